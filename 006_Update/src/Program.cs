@@ -1,0 +1,175 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Windows.Forms;
+using DravaTor;
+
+namespace Update
+{
+    static class Program
+    {
+        [STAThread]
+        static void Main(string[] args)
+        {
+            // Config
+            foreach (string item in args)
+            {
+                if (item.ToLower() == "/config"
+                    || item.ToLower() == "-config")
+                {
+                    Config.CreateConfigurationFile();
+                    return;
+                }
+            }
+
+            // If .xml exists, auto update
+            if (Config.Count > 0)
+            {
+                // Temp files
+                ArrayList temp = new ArrayList();
+
+                string ngdir = Config.AppSettings("dir");
+                if (ngdir == null)
+                {
+                    ngdir = AppDomain.CurrentDomain.BaseDirectory;
+                }
+                else
+                {
+                    if (!ngdir.EndsWith("\\")) ngdir += "\\";
+                    if (!Directory.Exists(ngdir))
+                    {
+                        return;
+                    }
+                }
+
+                // Parse all directories
+                string[] dirs = Config.AppSettings2("ngdir");
+                if (dirs.Length > 0)
+                {
+                    for (int i = 0; i < dirs.Length; i++)
+                    {
+                        try
+                        {
+                            string dir = dirs[i];
+                            if (!dir.EndsWith("\\")) dir += "\\";
+                            Common.Log(dir);
+                            // Create directories
+                            Common.CreateNETGeniumDirectory(dir);
+
+                            // Update log
+                            bool log = true;
+
+                            // --------------
+                            // Tester mode?
+                            // --------------
+                            bool tester = File.Exists(dir + "Config\\Tester.txt");
+
+                            // --------------
+                            // 32 bits?
+                            // --------------
+                            bool x = File.Exists(dir + "Config\\x.txt");
+
+                            // --------------
+                            // Up to date?
+                            // --------------
+                            if (!Common.UpToDate(dir, ngdir, tester, x))
+                            {
+                                // -------------
+                                // netgenium.zip
+                                // -------------
+                                string filename = Common.FileName("netgenium", tester, x, ".zip");
+                                if (!File.Exists(ngdir + filename))
+                                {
+                                    // Download file
+                                    try
+                                    {
+                                        WebRequest req =
+                                            WebRequest.Create(Common.UrlDir + filename);
+                                        WebResponse response = req.GetResponse();
+                                        long filetotalsize = response.ContentLength;
+                                        byte[] buffer = new byte[4096];
+                                        FileStream outstream =
+                                            new FileStream(ngdir + filename, FileMode.OpenOrCreate, FileAccess.Write);
+                                        Stream instream = response.GetResponseStream();
+                                        int bytesRead;
+                                        do
+                                        {
+                                            // read from the file
+                                            bytesRead = instream.Read(buffer, 0, buffer.Length);
+                                            // save to the file
+                                            outstream.Write(buffer, 0, bytesRead);
+                                        } while (bytesRead > 0);
+                                        instream.Close();
+                                        outstream.Close();
+                                        response.Close();
+                                        if (!temp.Contains(ngdir + filename))
+                                        {
+                                            temp.Add(ngdir + filename);
+                                        }
+                                    }
+                                    catch
+                                    {
+                                        // No internet
+                                    }
+                                }
+                                if (File.Exists(ngdir + filename))
+                                {
+                                    // Extract
+                                    Common.Extract(
+                                        ngdir + filename,
+                                        dir,
+                                        true,
+                                        filename,
+                                        true,
+                                        i != (dirs.Length - 1));
+
+                                    // Do not update log
+                                    log = false;
+                                }
+                                else
+                                {
+                                    Common.Log("The system cannot find the file '" + filename + "'.");
+                                }
+                            }
+
+                            if (log)
+                            {
+                                Common.Log("Up-to-date");
+                            }
+                            else
+                            {
+                                Common.Log("OK");
+                            }
+                        }
+                        catch (Exception e)
+                        {
+                            Common.Log(e.Message);
+                        }
+                    }
+
+                    // Delete all .zip
+                    foreach (string file in temp) Files.Delete(file);
+
+                    // Move the program itself prior to NETGenium installation.
+                    try
+                    {
+                        Process.Start(Config.RootPath + "FinishUpdate.exe", "-j -nb");
+                    }
+                    catch
+                    {
+                        // There shouldn't be other exceptions than access exceptions.
+                    }
+                }
+            }
+            // Manual update
+            else
+            {
+                Application.EnableVisualStyles();
+                Application.SetCompatibleTextRenderingDefault(false);
+                Application.Run(new Form1(args));
+            }
+        }
+    }
+}

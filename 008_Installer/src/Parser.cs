@@ -1,0 +1,22 @@
+using System;
+
+namespace Installer
+{
+	class Parser
+	{
+		public static string ToASCII(string text)
+		{	
+			text = new ASCII().Convert(text).ToLower();
+			string nt = "";
+			for (int i = 0; i < text.Length; i++)
+			{
+				byte b = Convert.ToByte(text[i]);
+				if ((b >= 97 && b <= 122))
+				{
+					nt = nt + text[i];
+				}
+			}
+			return nt;
+		}
+	}
+}

@@ -1,0 +1,115 @@
+using System;
+using Microsoft.VisualC;
+using System.ComponentModel;
+using System.Runtime.InteropServices;
+
+namespace bralavo {
+    /// <summary>
+    /// Values match the Win32 SE_OBJECT_TYPE numbering and are passed to the security calls as
+    /// integers.
+    /// </summary>
+    public enum SecuredObjectType : int {
+        RegistryWOW64_32Key = 12,
+        WMIGuidObject = 11,
+        ProviderDefinedObject = 10,
+        DSObjectAll = 9,
+        DSObject = 8,
+        WindowObject = 7,
+        KernelObject = 6,
+        LMShare = 5,
+        Printer = 3,
+        Service = 2,
+        FileObject = 1,
+        UnknownObjectType = 0,
+        RegistryKey = 4,
+    };
+
+    public class SecuredObject : ICloneable {
+        internal unsafe MString* objName;
+        internal IntPtr objHandle;
+        internal SecuredObjectType objType;
+        internal PermissionsList perms;
+        internal AuditingList audit;
+
+        /// <summary>
+        /// Uses the name when there is no handle and the handle otherwise; a nonzero Win32 result
+        /// is thrown as a Win32Exception with that code.
+        /// </summary>
+        internal unsafe void SetInfo(uint secInfo, Win32._SID* pOwner, Win32._SID* pGroup, Win32._ACL* pDacl, Win32._ACL* pSacl) {
+            UInt32 ret;
+
+            int type = (int)objType;
+            if (objHandle == IntPtr.Zero) {
+                ret = Module.SetNamedSecurityInfoA(objName->buf, type, secInfo, pOwner, pGroup, pDacl, pSacl);
+            }
+            else {
+                ret = Module.SetSecurityInfo(((IntPtr)objHandle).ToPointer(), type, secInfo, pOwner, pGroup, pDacl, pSacl);
+            }
+            if (0u != ret) {
+                throw new Win32Exception((int)ret);
+            }
+        }
+        /// <summary>
+        /// Objects built from a handle have no name, so SetInfo goes through SetSecurityInfo.
+        /// </summary>
+        public SecuredObject(IntPtr hObject, SecuredObjectType ObjectType) {
+            this.objHandle = hObject;
+            this.objType = ObjectType;
+        }
+
+        public unsafe SecuredObject(String ObjectName, SecuredObjectType ObjectType) {
+            // If allocation fails, nameStr stays null and the object is left without a name.
+            MString* pMStr = (MString*)Module.@new(4u);
+            bool ret = false;
+            MString* nameStr;
+
+            try {
+                if (pMStr != null) {
+                    pMStr->buf = null;
+                    // The name is copied into unmanaged memory as ANSI because
+                    // SetNamedSecurityInfoA takes an ANSI string.
+                    IntPtr ptrName = Marshal.StringToHGlobalAnsi(ObjectName);
+                    pMStr->buf = (byte*)ptrName.ToPointer();
+                    nameStr = pMStr;
+                }
+                else {
+                    nameStr = null;
+                }
+                ret = true;
+            }
+            finally {
+                // ret is set only after every step succeeds, so the holder is freed only when a
+                // step threw.
+                if (!ret) {
+                    Module.delete(pMStr);
+                }
+            }
+            this.objName = nameStr;
+            this.objType = ObjectType;
+        }
+
+        public virtual unsafe Object Clone() {
+            SecuredObject res;
+            // A named object is copied by passing the MString pointer as an IntPtr, so the new
+            // object goes through the handle constructor.
+            if (objHandle == IntPtr.Zero) {
+                IntPtr ptrname = default(IntPtr);
+                ptrname = new IntPtr((void*)this.objName);
+
+                res = new SecuredObject(ptrname, this.objType);
+            }
+            else {
+                res = new SecuredObject(this.objHandle, this.objType);
+            }
+            return res;
+        }
+        public unsafe WindowsUser Group {
+            set {
+                // 2 is GROUP_SECURITY_INFORMATION, so only the primary group is written; owner and
+                // lists stay null.
+                SetInfo(2u, null, value.m_pSid, null, null);
+            }
+        }
+    }
+
+}

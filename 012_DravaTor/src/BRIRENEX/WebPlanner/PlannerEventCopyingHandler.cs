@@ -1,0 +1,6 @@
+namespace BRIRENEX.WebPlanner;
+
+/// <summary>
+/// Raised before an event is copied.
+/// </summary>
+public delegate void PlannerEventCopyingHandler(object sender, PlannerEventCopyingEventArgs e);

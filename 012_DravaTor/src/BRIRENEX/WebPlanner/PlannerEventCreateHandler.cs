@@ -1,0 +1,6 @@
+namespace BRIRENEX.WebPlanner;
+
+/// <summary>
+/// Raised when an event is created.
+/// </summary>
+public delegate void PlannerEventCreateHandler(object sender, PlannerEventCreateEventArgs e);

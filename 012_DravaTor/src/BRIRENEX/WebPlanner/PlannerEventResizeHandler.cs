@@ -1,0 +1,6 @@
+namespace BRIRENEX.WebPlanner;
+
+/// <summary>
+/// Raised when an event is resized.
+/// </summary>
+public delegate void PlannerEventResizeHandler(object sender, PlannerEventResizeEventArgs e);

@@ -1,0 +1,6 @@
+namespace BRIRENEX.WebPlanner;
+
+/// <summary>
+/// Raised when the side bar is clicked.
+/// </summary>
+public delegate void PlannerSideBarClickEventHandler(object sender, PlannerSideBarClickEventArgs e);

@@ -1,0 +1,9 @@
+namespace DravaTor.C
+{
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	public class Translation
+	{
+	}
+}

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using DravaTor;
+using DravaTor.C;
+using DbCommand = DravaTorConnection.DbCommand;
+using DbConnection = DravaTorConnection.DbConnection;
+using DbDataReader = DravaTorConnection.DbDataReader;
+
+namespace DravaTor.ScriptDesigner
+{
+	/// <summary>
+	/// Editor row for a jump step with no expression: only the target line.
+	/// </summary>
+	public class T18 : System.Web.UI.UserControl
+	{
+		protected System.Web.UI.WebControls.Literal					lID;
+		protected System.Web.UI.HtmlControls.HtmlTable				Table1;
+		protected System.Web.UI.WebControls.ImageButton				ibDelete;
+		protected System.Web.UI.HtmlControls.HtmlGenericControl		lbl;
+		protected System.Web.UI.HtmlControls.HtmlSelect ddl;
+		protected System.Web.UI.WebControls.Literal l;
+		protected System.Web.UI.WebControls.Literal lLine;
+
+		private User user;
+
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+			if(Page.IsPostBack)
+			{
+				// Applies the posted selection again on postback so the chosen line stays
+				// selected.
+				C.Controls.ddl_SelectValue(ddl, C.Controls.ddl_SelectedValue(ddl));
+			}
+
+			lLine.Text = user.Dictionary[388];
+		}
+
+		internal void FillControl(DravaTor.C.Script script, int i, System.Web.UI.WebControls.Literal ddlLine)
+		{
+			script.SetupFirst(Table1, i, lbl, ibDelete);
+
+			C.Controls.ddl_Init(ddl);
+			// The line number is matched as text against the list values, and its setup script is
+			// added to l.
+			C.Controls.ddl_SelectValue(ddl, script.Line(i).ToString(), ddlLine, l);
+
+			l.Text = Client.JavaScript(l.Text);
+			lID.Text = script.ID(i).ToString();
+
+		}
+
+		override protected void OnInit(EventArgs e)
+		{
+			InitializeComponent();
+			base.OnInit(e);
+			user					= User.Current;
+		}
+		
+		/// <summary>
+		///		Required method for Designer support - do not modify
+		///		the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.ibDelete.Click += new System.Web.UI.ImageClickEventHandler(this.ibDelete_Click);
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+
+		public void Save(DbCommand cmd)
+		{
+			DataSaver ds			= new DataSaver("sngscript", Parser.ToInt32(lID.Text), cmd);
+			// The selected line value is stored as an integer in the line column.
+			ds.Add("line",			Parser.ToInt32(C.Controls.ddl_SelectedValue(ddl)));
+			ds.Execute();
+		}
+
+		private void ibDelete_Click(object sender, System.Web.UI.ImageClickEventArgs e)
+		{
+			if (user.AdministratorRights && !Sys.Demo)
+			{
+				DbConnection conn		= new DbConnection(Conn.ConnectionString);
+				conn.Open();
+
+				// Only administrators on a non-demo system reach this delete, which then clears
+				// both caches.
+				Script2.Delete(Parser.ToInt32(lID.Text), null, conn);
+
+				C.QueryBuilder.ClearCache(true, conn);
+				C.Script.ClearCache(true, conn);
+				conn.Close();
+				conn.Dispose();
+				Response.Redirect(DragDrop.Url(((Script) Page).ScrollX, ((Script) Page).ScrollY));
+			}
+		}
+	}
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+
+using DravaTor.C;
+
+namespace DravaTor.ScriptDesigner
+{
+	/// <summary>
+	/// Row editor for a condition without the exception text and the third column that T2 has.
+	/// </summary>
+	public class T25 : System.Web.UI.UserControl
+	{
+        protected Literal lID;
+        protected HtmlTable Table1;
+        protected ImageButton ibDelete;
+        protected HtmlGenericControl lbl;
+        protected HtmlSelect ope1;
+        protected VariableXColumn vxc1;
+        protected VariableXColumnXValue vcv1;
+        protected Literal l;
+        protected Label lblText;
+
+	    protected override void OnInit(EventArgs e)
+	    {
+	        //
+	        // CODEGEN: This call is required by the ASP.NET Web Form Designer.
+	        //
+	        InitializeComponent();
+            base.OnInit(e);
+            user = User.Current;
+	    }
+
+	    private void InitializeComponent()
+		{
+            ibDelete.Click += new ImageClickEventHandler(ibDelete_Click);
+            this.Load += new System.EventHandler(this.Page_Load);
+        }
+
+        private User user;
+        private void Page_Load(object sender, System.EventArgs e)
+		{
+            // Re-selects the posted operator so the server-side selection matches what the browser
+            // sent.
+            if (Page.IsPostBack)
+            {
+                DravaTor.C.Controls.ddl_SelectValue(ope1, DravaTor.C.Controls.ddl_SelectedValue(ope1));
+            }
+            int ope = Parser.ToInt32(DravaTor.C.Controls.ddl_SelectedValue(ope1));
+            // Cell 3 is hidden for Between and isBetween only.
+            Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(ope != (int)Ope.Between && ope != (int)Ope.isBetween);
+            lblText.Text = user.Dictionary[770];
+		}
+
+        internal void FillControl(Script script, int i, Literal ddlVXC, Literal ddlOperator1, Literal ddlVCV)
+        {
+            script.SetupFirst(Table1, i, lbl, ibDelete);
+            vxc1.FillControl(script.Var1(i), script.Col1(i), 0, ddlVXC, l);
+            DravaTor.C.Controls.ddl_Init(ope1);
+            DravaTor.C.Controls.ddl_SelectValue(ope1, script.Operator1(i).ToString(), ddlOperator1, l);
+            // The client rule shows cell 3 only while selectedIndex is below 10, so it depends on
+            // the order of the operator list.
+            ope1.Attributes["onchange"] += Client.ID(Table1) + ".rows[0].cells[3].style.visibility = jsVisibility(this.selectedIndex < 10);";
+            vcv1.FillControl(script.Var2(i), script.Col2(i), 0, script.Value2(i), null, ddlVCV, l);
+            // Wrapped after every FillControl call above has appended its script to l.
+            l.Text = Client.JavaScript(l.Text);
+            lID.Text = script.ID(i).ToString();
+        }
+
+        public void Save(DbCommand cmd)
+        {
+            // Saves the same condition columns as T2 except exception and col3, which this row
+            // leaves untouched.
+            DataSaver ds = new DataSaver("sngscript", Parser.ToInt32(lID.Text), cmd);
+            ds.Add("var1", vxc1.Variable);
+            ds.Add("col1", vxc1.Column);
+            ds.Add("operator1", Parser.ToInt32(DravaTor.C.Controls.ddl_SelectedValue(ope1)));
+            ds.Add("var2", vcv1.Variable);
+            ds.Add("col2", vcv1.Column);
+            ds.Add("value2", vcv1.Value);
+            ds.Execute();
+        }
+
+        private void ibDelete_Click(object sender, ImageClickEventArgs e)
+        {
+            // Deletion needs administrator rights and is refused in demo mode.
+            if (user.AdministratorRights && !Sys.Demo)
+            {
+                DbConnection conn = new DbConnection(Conn.ConnectionString);
+                conn.Open();
+                Script2.Delete(Parser.ToInt32(lID.Text), null, conn);
+                QueryBuilder.ClearCache(true, conn);
+                Script.ClearCache(true, conn);
+                conn.Close();
+                conn.Dispose();
+                Response.Redirect(DragDrop.Url(((Script)Page).ScrollX, ((Script)Page).ScrollY));
+            }
+        }
+	}
+}
