@@ -4,7 +4,7 @@ using System.Data;
 using System.IO;
 using System.Text;
 
-using DravaTor.C.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace FileUpload
 {
