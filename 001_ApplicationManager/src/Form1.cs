@@ -9,7 +9,7 @@ namespace ApplicationManager
 	public class Form1 : System.Windows.Forms.Form
 	{
 		public DravaTor.DbConnection conn;
-		public System.NETGeniumUser user;
+		public DravaTor.C.User user;
 		public System.Data.DataTable appgroups;
 		public System.Data.DataTable apps;
 		public string dir;
@@ -17,7 +17,7 @@ namespace ApplicationManager
 		public int company;
 		public int appgroup;
 		public int app;
-		public System.NETGeniumDictionary2 dictionary;
+		public DravaTor.DravaTorDictionary2 dictionary;
 
 		private Label lbl;
 		private Label lastlbl;
@@ -79,14 +79,14 @@ namespace ApplicationManager
 			}
 
 			dir = System.Config.RootPath;
-			dictionary = new System.NETGeniumDictionary2(DravaTor.Files.Read(dir + "Config\\DefaultLanguage.txt"));
+			dictionary = new DravaTor.DravaTorDictionary2(DravaTor.Files.Read(dir + "Config\\DefaultLanguage.txt"));
 			developer = System.IO.File.Exists(dir + "Config\\Developer.txt");
 
 			conn = new DravaTor.DbConnection(DravaTor.Files.Read(dir + "Config\\ConnectionString.txt"));
 			conn.Open();
 
 			// All database work in this form runs as user 1.
-			user = new System.NETGeniumUser(1, conn);
+			user = new DravaTor.C.User(1, conn);
 
 			// Von Arguments
 			if (DeleteDemo)

@@ -5,7 +5,7 @@ namespace Setup
 	/// <summary>
 	/// Jednoducha databaze slovniku prekladu.
 	/// </summary>
-	public class Dictionary
+	public partial class Dictionary
 	{
 		public 				Dictionary() 
 		{

@@ -40,7 +40,7 @@ namespace Setup
         private System.Windows.Forms.TextBox ldapdomain;
         private System.Windows.Forms.TextBox ldapserver;
         private System.Windows.Forms.TextBox dir;
-        private string[] languages = DravaTor.Language.Get();
+        private string[] languages = Dictionary.Languages();
 
         public Form1()
 		{
@@ -65,7 +65,7 @@ namespace Setup
             {
                 // Items are added in the same order as languages, so lng.SelectedIndex doubles as
                 // the index into languages in Translate and btCreate_Click.
-                lng.Items.Add(new NETGeniumDictionary(languages[i])["English"]);
+                lng.Items.Add(new Dictionary(languages[i])["English"]);
             }
             lng.Text = lng.Items[0].ToString();
             // A stored default language overrides the first entry only on an exact, case-sensitive
@@ -100,7 +100,7 @@ namespace Setup
 
 		void Translate()
 		{
-			NETGeniumDictionary dictionary = new NETGeniumDictionary(languages[lng.SelectedIndex]);
+			Dictionary dictionary = new Dictionary(languages[lng.SelectedIndex]);
 			gb.Parent.Text = "NET Genium Setup";
 			gb.Text = dictionary["Setup_Welcome"];
 			lblWebServer.Text = dictionary["Setup_WebSite"];
@@ -127,7 +127,7 @@ namespace Setup
 			// instead of going on.
 			if ( createdb.Checked && File.Exists(dir.Text+"\\Config\\ConnectionString.txt") )
 			{
-				MessageBox.Show(new NETGeniumDictionary(languages[lng.SelectedIndex])["Setup_AlreadyInstalled"], "NET Genium Setup", MessageBoxButtons.OK, MessageBoxIcon.Information);
+				MessageBox.Show(new Dictionary(languages[lng.SelectedIndex])["Setup_AlreadyInstalled"], "NET Genium Setup", MessageBoxButtons.OK, MessageBoxIcon.Information);
 				Close();
 				return;
 			}

@@ -12,13 +12,13 @@ namespace Setup
 			// under the configured root path and shows no window.
 			if ( args.Length == 3 && args[0]=="/createcatalog" )
 			{
-				Installer.Setup.Install(false, 0, "", "", args[1], System.Config.RootPath, args[2], false, false, true, false, false, false, false, Environment.MachineName, Environment.UserDomainName, false, false, false, false);
+				Installer.Setup.Install(false, 0, "", "", args[1], System.IO.Directory.GetCurrentDirectory(), args[2], false, false, true, false, false, false, false, Environment.MachineName, Environment.UserDomainName, false, false, false, false);
 				return;
 			}
 			// "/removecatalog <virtual folder>" drops only that catalog.
 			if ( args.Length == 2 && args[0]=="/removecatalog" )
 			{
-				Installer.Setup.RemoveCatalog(false, System.Config.RootPath, args[1]);
+				Installer.Setup.RemoveCatalog(false, System.IO.Directory.GetCurrentDirectory(), args[1]);
 				return;
 			}
             Application.EnableVisualStyles();

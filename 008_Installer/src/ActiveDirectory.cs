@@ -9,6 +9,14 @@ namespace Installer
 	{
 		public static void Export(string dir)
 		{
+			Export(dir, Environment.MachineName, Environment.UserDomainName);
+		}
+
+		/// <summary>
+		/// Exports the users of the LDAP server to Config\DefaultUsers.xml, their accounts under the domain.
+		/// </summary>
+		public static void Export(string dir, string server, string domain)
+		{
 			DataSet ds = new DataSet();
 			ds.Tables.Add(new DataTable());
 			ds.Tables[0].Columns.Add("account");
@@ -24,7 +32,7 @@ namespace Installer
 
 			try
 			{
-				de = new DirectoryEntry("LDAP://" + Environment.MachineName);
+				de = new DirectoryEntry("LDAP://" + server);
 				searcher = new DirectorySearcher(de);
 				searcher.Filter = "(objectClass=user)";
 				foreach (SearchResult s in searcher.FindAll())
@@ -32,7 +40,7 @@ namespace Installer
 					entry = s.GetDirectoryEntry();
 					try
 					{
-						ds.Tables[0].Rows.Add(new Object[]{Environment.UserDomainName + @"\" + entry.Properties["sAMAccountName"][0],
+						ds.Tables[0].Rows.Add(new Object[]{domain + @"\" + entry.Properties["sAMAccountName"][0],
 						entry.Properties["sn"][0],
 						entry.Properties["givenName"][0],
 						entry.Properties["sAMAccountName"][0],

@@ -17,7 +17,7 @@ using System.Net;
 
 namespace Installer
 {
-	public class Setup
+	public partial class Setup
 	{
 		public static void Install(string dir, string vdir, string language, bool importUsers, bool createvdir, bool repair)
 		{
@@ -383,8 +383,8 @@ namespace Installer
 				try
 				{
 					WindowsUser user = new WindowsUser(accounts[t]);
-					SecuredObject so = new SecuredObject(dir, SecuredObjectType.Directory);
-					so.Permissions.SetAccess(user, AccessRights.Modify, AceInheritanceFlags.Recursive);
+					SecuredObject so = new SecuredObject(dir, SecuredObjectType.FileObject);
+					so.Permissions.SetAccess(user, AccessRights.FileModify, AceInheritanceFlags.ContainerInherit | AceInheritanceFlags.ObjectInherit);
 					connectionstring = connectionstring + "Directory permissions granted to " + accounts[t] + ".\r\n";
 					SqlUser su = new SqlUser(user.FullName);
 					su.SetAccess(sqlConn);

@@ -40,7 +40,7 @@ namespace bralavo {
 
             int type = (int)objType;
             if (objHandle == IntPtr.Zero) {
-                ret = Module.SetNamedSecurityInfoA(objName->buf, type, secInfo, pOwner, pGroup, pDacl, pSacl);
+                ret = Module.SetNamedSecurityInfoA((sbyte*)objName->buf, type, secInfo, pOwner, pGroup, pDacl, pSacl);
             }
             else {
                 ret = Module.SetSecurityInfo(((IntPtr)objHandle).ToPointer(), type, secInfo, pOwner, pGroup, pDacl, pSacl);
@@ -102,6 +102,32 @@ namespace bralavo {
                 res = new SecuredObject(this.objHandle, this.objType);
             }
             return res;
+        }
+        /// <summary>
+        /// The object's permission list (DACL, security information 4); a change to it is written
+        /// back to the object.
+        /// </summary>
+        public unsafe PermissionsList Permissions {
+            get {
+                if (perms == null) {
+                    Win32._ACL* pDacl = null;
+                    void* pSD = null;
+                    uint ret;
+                    if (objHandle == IntPtr.Zero) {
+                        ret = Module.GetNamedSecurityInfoA((sbyte*)objName->buf, (int)objType, 4u, null, null, &pDacl, null, &pSD);
+                    }
+                    else {
+                        ret = Module.GetSecurityInfo(objHandle.ToPointer(), (int)objType, 4u, null, null, &pDacl, null, &pSD);
+                    }
+                    if (0u != ret) {
+                        throw new Win32Exception((int)ret);
+                    }
+                    perms = new PermissionsList(pDacl);
+                    Module.LocalFree(pSD);
+                    perms.OnAclChange = delegate(AccessList acl) { SetInfo(4u, null, null, acl.m_pAcl, null); };
+                }
+                return perms;
+            }
         }
         public unsafe WindowsUser Group {
             set {

@@ -11,32 +11,40 @@ using m_TAclPtr = bralavo.c;
 using m_TTokenUserPtr = bralavo.d;
 using m_TSecurityDescriptorPtr = bralavo.e;
 
-class Module
+namespace bralavo {
+partial class Module
 {
+    [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe void* GetCurrentThread();
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int OpenThreadToken(void* param0, uint param1, int param2, void** param3);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static int ImpersonateSelf(int param0);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static int RevertToSelf();
 
+    [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int CloseHandle(void* param0);
 
+    [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static uint GetLastError();
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int AdjustTokenPrivileges(
@@ -47,6 +55,7 @@ class Module
         Win32._TOKEN_PRIVILEGES* param4,
         uint* param5);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int LookupPrivilegeValueA(
@@ -54,6 +63,7 @@ class Module
         sbyte* param1,
         Win32._LUID* param2);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int PrivilegeCheck(
@@ -61,14 +71,17 @@ class Module
         Win32._PRIVILEGE_SET* param1,
         int* param2);
 
+    [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe void* LocalFree(void* param0);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int EqualSid(void* param0, void* param1);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int GetAclInformation(
@@ -77,6 +90,7 @@ class Module
         uint param2,
         int param3);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int GetAce(
@@ -84,6 +98,7 @@ class Module
         uint param1,
         void** param2);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe uint GetEffectiveRightsFromAclA(
@@ -91,10 +106,12 @@ class Module
         Win32._TRUSTEE_A* param1,
         uint* param2);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe void BuildTrusteeWithSidA(Win32._TRUSTEE_A* param0, void* param1);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe uint GetAuditedPermissionsFromAclA(
@@ -103,6 +120,7 @@ class Module
         uint* param2,
         uint* param3);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe uint SetSecurityInfo(
@@ -114,6 +132,7 @@ class Module
         Win32._ACL* param5,
         Win32._ACL* param6);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe uint SetNamedSecurityInfoA(
@@ -125,34 +144,42 @@ class Module
         Win32._ACL* param5,
         Win32._ACL* param6);
 
+    [DllImport("msvcrt.dll", EntryPoint = "free")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe void delete(void* param0);
 
+    [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe void* LocalReAlloc(void* param0, uint param1, uint param2);
 
+    [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe void* LocalAlloc(uint param0, uint param1);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int DeleteAce(Win32._ACL* param0, uint param1);
 
+    [DllImport("msvcrt.dll", EntryPoint = "malloc")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe void* @new(uint param0);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int CopySid(uint param0, void* param1, void* param2);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe uint GetLengthSid(void* param0);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int LookupAccountNameA(
@@ -164,14 +191,17 @@ class Module
         uint* param5,
         int* param6);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static uint GetSidLengthRequired(byte param0);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe uint* GetSidSubAuthority(void* param0, uint param1);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int InitializeSid(
@@ -179,6 +209,7 @@ class Module
         Win32._SID_IDENTIFIER_AUTHORITY* param1,
         byte param2);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int GetTokenInformation(
@@ -188,6 +219,7 @@ class Module
         uint param3,
         uint* param4);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int LookupAccountSidA(
@@ -199,22 +231,27 @@ class Module
         uint* param5,
         int* param6);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int ConvertSidToStringSidA(void* param0, sbyte** param1);
 
+    [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe void* GetCurrentProcess();
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int OpenProcessToken(void* param0, uint param1, void** param2);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int InitializeAcl(Win32._ACL* param0, uint param1, uint param2);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe uint SetEntriesInAclA(
@@ -223,6 +260,7 @@ class Module
         Win32._ACL* param2,
         Win32._ACL** param3);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe uint GetSecurityInfo(
@@ -235,6 +273,7 @@ class Module
         Win32._ACL** param6,
         void** param7);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe uint GetNamedSecurityInfoA(
@@ -247,6 +286,7 @@ class Module
         Win32._ACL** param6,
         void** param7);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int ConvertSecurityDescriptorToStringSecurityDescriptorA(
@@ -256,10 +296,12 @@ class Module
         sbyte** param3,
         uint* param4);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int ConvertStringSidToSidA(sbyte* param0, void** param1);
 
+    [DllImport("advapi32.dll", SetLastError = true)]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public extern static unsafe int NativeCall(void* param0, uint param1, void* param2);
@@ -650,6 +692,7 @@ class Module
         ((void**)p)[0] = null;
     }
 } // class Module;
+}
 
 namespace bralavo
 {

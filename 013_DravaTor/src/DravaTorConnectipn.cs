@@ -289,7 +289,7 @@ namespace System
 				return "";
             // The id is padded with leading zeros before it is encrypted with the file key; an id
             // of 0 returns an empty string instead of a link.
-            return url + "Download.aspx?" + DravaTor.Security.Encrypt("0000000000" + nID, DravaTor.Security.key_File);
+            return url + "Download.aspx?" + DravaTor.Security.Encrypt("0000000000" + nID, DravaTor.C.Security.key_File);
         }
 		
 		/// <summary>
@@ -334,7 +334,7 @@ namespace System
         public string EncryptPassword(string password)
         {	
 			CheckMethod("EncryptPassword(string password)");
-            return DravaTor.Security.Encrypt(password, DravaTor.Security.key_Password);
+            return DravaTor.Security.Encrypt(password, DravaTor.C.Security.key_Password);
         }
 		
 		/// <summary>

@@ -6,7 +6,7 @@ using System.Globalization;
 using System.Threading;
 
 using DravaTor;
-using NETGeniumConnection;
+using DravaTor;
 using NG = DravaTor;
 using C = DravaTor.C;
 

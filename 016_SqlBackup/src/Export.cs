@@ -122,7 +122,7 @@ namespace SqlBackup {
 
             // For Firebird the database name is a file path, so only the bare file name is used in
             // the zip name.
-            if (cons.Driver == DbDriver.FbClient)
+            if (cons.Driver == DbDriver.Firebird)
                 dbname = Path.GetFileNameWithoutExtension(dbname);
 
             // The zip name is the language file's content for /demo and "yyyy-MM-dd dbname"
@@ -135,7 +135,7 @@ namespace SqlBackup {
             DataSet ds = new DataSet();
 
             if (complete) {
-                if (cons.Driver != DbDriver.SqlClient) {
+                if (cons.Driver != DbDriver.SqlServer) {
                     Program.Error("Installation template cannot be created from a non SQL Server database.");
                     return;
                 }

@@ -32,7 +32,7 @@ namespace SqlBackup
 
             Console.WriteLine();
 
-            NETGeniumUser user = new NETGeniumUser();
+            DravaTor.C.User user = new DravaTor.C.User();
             user.Language = "en";
 
             DbConnection dnconn = new DbConnection(Files.Read(conn));

@@ -273,7 +273,7 @@ namespace SqlBackup {
                               + " AND NOT dbname = ''";
             ArrayList columns = new ArrayList();
             for (int j = 0; j < colview.Count; j++) {
-              coltype = DbType.Get(colview[j]["type"].ToString(), colview[j]["validation"].ToString(),
+              coltype = DravaTor.DbType.Get(colview[j]["type"].ToString(), colview[j]["validation"].ToString(),
                                  Parser.ToInt32(colview[j]["maxlength"]), conn.Driver);
               columns.Add(new DbColumn((int)colview[j]["id"], colview[j]["dbname"].ToString(),
                                        coltype, Parser.ToBool(colview[j]["indexcolumn"]),

@@ -34,7 +34,7 @@ namespace SqlBackup
 
             // User
             Console.WriteLine();
-            NETGeniumUser user = new NETGeniumUser();
+            DravaTor.C.User user = new DravaTor.C.User();
             user.Language = "en";
 
             // Connection

@@ -31,7 +31,7 @@ namespace SqlBackup {
                 return;
             }
 
-            System.NETGeniumUser user = new System.NETGeniumUser();
+            DravaTor.C.User user = new DravaTor.C.User();
             user.Language = "en";
 
             DbConnection cons = new DbConnection(Files.Read(connectionsrv));

@@ -26,7 +26,7 @@ namespace SqlBackup {
 			DbConnection cn = new DbConnection(Files.Read(connectionStringFile));
 			cn.Open();
 
-			if (cn.Driver == DbDriver.MSSQLServer) {
+			if (cn.Driver == DbDriver.SqlServer) {
 				DbStructure structure = new DbStructure(DbStructure.A(), cn);
 				DbCommand cmd = new DbCommand(cn);
 				System.Data.DataTable tables = cn.Tables(false);

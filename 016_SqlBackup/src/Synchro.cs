@@ -30,7 +30,7 @@ namespace SqlBackup
             if (url == "") url = "http://localhost/NETGenium";
 
             // User
-            NETGeniumUser user = new NETGeniumUser();
+            DravaTor.C.User user = new DravaTor.C.User();
 
             // Database
             string rootPath = Config.RootPath;

@@ -83,7 +83,7 @@ public class AppGroup_Export : System.Web.UI.Page
     dt.Dispose();
     dt = null;
    }
-   lTitle.Text = ViewFields.Title.Html(user.Dictionary[334], user);
+   lTitle.Text = C.ViewFields.Title.Html(user.Dictionary[334], user);
    C.Controls.Fill(lblAppGroups, user.Dictionary[68]);
    C.Controls.Fill(lblOptions, user.Dictionary[705]);
 

@@ -68,7 +68,7 @@ public class AppGroup_Import : System.Web.UI.Page
       form.Enctype="multipart/form-data";
 	 }
    }
-   lTitle.Text = ViewFields.Title.Html(user.Dictionary[442], user);
+   lTitle.Text = C.ViewFields.Title.Html(user.Dictionary[442], user);
    C.Controls.Fill(lblOptions, user.Dictionary[705]);
    C.Controls.Fill(lblSelect, user.Dictionary[853], file);
 

@@ -9,6 +9,7 @@ using System.Text;
 using DravaTor;
 using DravaTor.C;
 using DravaTor.Web;
+using Page = System.Web.UI.Page;
 
 
 namespace DravaTor
@@ -117,7 +118,7 @@ namespace DravaTor
 			}
 
 			// Always stuff
-			lTitle.Text = ViewFields.Title.Html(lTitleText.Text, user);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, user);
 
 			C.Controls.Fill(lblName, Html.RequiredField(user.Dictionary[602]), tbName);
             C.Controls.Fill(rfvName, user.Dictionary[602]);
@@ -271,8 +272,8 @@ namespace DravaTor
 					Export.ClearCache(true, conn);
 					ColumnInfo.ClearCache(true, conn);
 					Assignments.ClearCache(true, conn);
-					QueryBuilder.ClearCache(true, conn);
-					Script.ClearCache(true, conn);
+					C.QueryBuilder.ClearCache(true, conn);
+					C.Script.ClearCache(true, conn);
 
 
 					conn.Close();

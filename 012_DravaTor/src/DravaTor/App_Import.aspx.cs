@@ -64,7 +64,7 @@ namespace DravaTor
 				}
 			}
 			//---
-			lTitle.Text = ViewFields.Title.Html(user.Dictionary[441], user);
+			lTitle.Text = C.ViewFields.Title.Html(user.Dictionary[441], user);
 			C.Controls.Fill(lblOptions, user.Dictionary[705]);
 			C.Controls.Fill(lblSelect, user.Dictionary[853], file);
 			//---

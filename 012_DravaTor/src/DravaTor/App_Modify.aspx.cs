@@ -116,7 +116,7 @@ namespace DravaTor
 				conn.Dispose();
 			}
 			//---
-			lTitle.Text = ViewFields.Title.Html(lTitleText.Text, user);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, user);
 			C.Controls.Fill(lblAppGroup, user.Dictionary[1131], ddlAppGroup);
 			C.Controls.Fill(lblName, Html.RequiredField(user.Dictionary[602]), tbName);
 			C.Controls.Fill(rfvName, user.Dictionary[602]);
@@ -261,8 +261,8 @@ namespace DravaTor
 					Export.ClearCache(true, conn);
 					ColumnInfo.ClearCache(true, conn);
 					Assignments.ClearCache(true, conn);
-					QueryBuilder.ClearCache(true, conn);
-					Script.ClearCache(true, conn);
+					C.QueryBuilder.ClearCache(true, conn);
+					C.Script.ClearCache(true, conn);
 
 					//---
 					conn.Close();

@@ -450,7 +450,7 @@ namespace DravaTor
 			dg2.DataBind();
 			AppInfo.Format(dg2);
 			
-			DataTable portlets = pid == appgroup.ID.ToString() ? Portlets.Get(user.ID, null, false, adoConnection) : null;
+			DataTable portlets = pid == appgroup.ID.ToString() ? C.Portlets.Get(user.ID, null, false, adoConnection) : null;
 
 
             HtmlTable portalsTable = Table5;
@@ -692,7 +692,7 @@ namespace DravaTor
                             {
                                 case 0: t.Rows[0].Cells[0].Style["visibility"] = DravaTor.C.Controls.Visibility(false); break;
                                 case 1: t.Rows[0].Cells[0].InnerHtml = "<img src=\"Images/SeparatorA.gif\" width=\"128\" height=\"1\">"; break;
-                                case 2: t.Rows[0].Cells[0].InnerHtml = DomLib.IsIE56 ? Columns.Space.HtmlTable("SeparatorB") : "<img src=\"Images/SeparatorB.png\" width=\"128\" height=\"1\">"; break;
+                                case 2: t.Rows[0].Cells[0].InnerHtml = DomLib.IsIE56 ? C.Columns.Space.HtmlTable("SeparatorB") : "<img src=\"Images/SeparatorB.png\" width=\"128\" height=\"1\">"; break;
                             }
                         }
                         else
@@ -709,8 +709,8 @@ namespace DravaTor
                                 case 2:
                                     if (DomLib.IsIE56)
                                     {
-                                        dg2.Items[i].Cells[0].Text = Columns.Space.HtmlTable("SeparatorB_Left");
-                                        dg2.Items[i].Cells[1].Text = Columns.Space.HtmlTable("SeparatorB_Right");
+                                        dg2.Items[i].Cells[0].Text = C.Columns.Space.HtmlTable("SeparatorB_Left");
+                                        dg2.Items[i].Cells[1].Text = C.Columns.Space.HtmlTable("SeparatorB_Right");
                                     }
                                     else
                                     {

@@ -9,7 +9,6 @@ namespace DravaTor
 	using DravaTor.C;
 	using DravaTor.Email;
 	using DravaTor.Web;
-	using DravaTor.Js;
 	using DravaTor.Db;
 
 	/// <summary>

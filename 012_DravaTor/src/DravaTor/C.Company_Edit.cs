@@ -112,7 +112,7 @@ namespace DravaTor
 			C.Sys.Synchro = chbSynchro.Checked;
 
 			// Settings are stored in row 1 of scompanies, one row for the whole company.
-			C.DataSaver d = new C.DataSaver("scompanies", 1, null);
+			C.DataSaver d = new C.DataSaver("scompanies", 1, (DbCommand)null);
 			d.Add("name", tbName.Text);
 			d.Add("fulltext", tbFulltext.Text);
 			d.Add("smtp", tbSMTP.Text);

@@ -12,7 +12,6 @@ namespace DravaTor
 	using DravaTor.C;	
 	using System.Data.OleDb;
 	using DravaTor.Web;
-	using DravaTor.Js;
 	using DravaTor.Db;
 	
 	/// <summary>
@@ -150,7 +149,7 @@ namespace DravaTor
 			}
 
 			// HTML
-			lTitle.Text = ViewFields.Title.Html(lTitleText.Text, user);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, user);
 			// Labels are filled on every request, postbacks included, because they are not set
 			// only once above.
 			DravaTor.C.Controls.Fill(lblName, Html.RequiredField(user.Dictionary[602]), tbName);
@@ -308,8 +307,8 @@ namespace DravaTor
 				ViewPageInfo.ClearCache(true, conn);
 				ViewFieldInfo.ClearCache(true, conn);
 				// Query and script caches are also cleared here, unlike after saving.
-				QueryBuilder.ClearCache(true, conn);
-				Script.ClearCache(true, conn);
+				C.QueryBuilder.ClearCache(true, conn);
+				C.Script.ClearCache(true, conn);
 				conn.Close();
 				conn.Dispose();
 

@@ -9,7 +9,6 @@ namespace DravaTor
 	using DravaTor.C;
 	using System.Text;
 	using DravaTor.Web;
-	using DravaTor.Js;
 
 	/// <summary>
 	/// Colour picker; the chosen colour is written back into the opener's field or rich text box.
@@ -131,7 +130,7 @@ namespace DravaTor
 			}
 
 			// HTML
-			lTitle.Text = ViewFields.Title.Html(user.Dictionary[149], user);
+			lTitle.Text = C.ViewFields.Title.Html(user.Dictionary[149], user);
 			DravaTor.C.Controls.Fill(lblRed, user.Dictionary[769], null);
 			DravaTor.C.Controls.Fill(lblGreen, user.Dictionary[395], null);
 			DravaTor.C.Controls.Fill(lblBlue, user.Dictionary[110], null);

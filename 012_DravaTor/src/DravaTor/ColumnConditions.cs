@@ -64,7 +64,7 @@ namespace DravaTor
 			hl.Attributes["onclick"] = Client.Open(url) + " return false;";
 			// The tooltip holds the current conditions as readable text and can be updated after
 			// editing.
-			hl.Attributes["onmouseover"] = ToolTip.OnMouseOver_Updatable(QueryBuilder.Title(conditions.Value, user, conn));
+			hl.Attributes["onmouseover"] = ToolTip.OnMouseOver_Updatable(C.QueryBuilder.Title(conditions.Value, user, conn));
 		}
 
 		// Init

@@ -6,11 +6,7 @@ namespace DravaTor
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
 	using DravaTor.C;
-	using DravaTorConnection;
-	using Independentsoft.Email.Imap;
-	using Independentsoft.Email.Pop3;
-	using Independentsoft.Email.Smtp;
-	using Independentsoft.Email.Exchange;
+	using DravaTor;
 	using System.Collections.Generic;
 	using System.Linq;
 
@@ -61,15 +57,15 @@ namespace DravaTor
 
 			DataTable joins = this.joins.Value;
 
-			QueryBuilder.FillBracketsA(this.braA);
+			C.QueryBuilder.FillBracketsA(this.braA);
 			// The left column list comes from the form in the query string, and the right list
 			// comes from "form2". Both are rebuilt on every request because the grid templates
 			// read them when rows are reloaded.
-			QueryBuilder.FillColumn(this.c, null, QS.Form, 0, joins, true, false, false, false, QueryBuilder.ColumnType.All, false, user, cn);
-			QueryBuilder.FillColumn(this.c2, null, 0, Parser.ToInt32(Request.QueryString["form2"]), joins, true, false, false, false, QueryBuilder.ColumnType.All, false, user, cn);
-			QueryBuilder.FillOperator(this.ope, false, this.user);
-			QueryBuilder.FillBracketsB(this.braB);
-			QueryBuilder.FillAndOr(this.ao, this.user);
+			C.QueryBuilder.FillColumn(this.c, null, QS.Form, 0, joins, true, false, false, false, C.QueryBuilder.ColumnType.All, false, user, cn);
+			C.QueryBuilder.FillColumn(this.c2, null, 0, Parser.ToInt32(Request.QueryString["form2"]), joins, true, false, false, false, C.QueryBuilder.ColumnType.All, false, user, cn);
+			C.QueryBuilder.FillOperator(this.ope, false, this.user);
+			C.QueryBuilder.FillBracketsB(this.braB);
+			C.QueryBuilder.FillAndOr(this.ao, this.user);
 
 			if (!this.Page.IsPostBack)
 			{
@@ -99,7 +95,7 @@ namespace DravaTor
 			else
 				this.Table1.Visible = true;
 
-			this.lTitle.Text = ViewFields.Title.Html(this.user.Dictionary[167], this.user);
+			this.lTitle.Text = C.ViewFields.Title.Html(this.user.Dictionary[167], this.user);
 
 			// Disposing the local copy leaves the joins control untouched. Save reads
 			// this.joins.Value again.
@@ -198,7 +194,7 @@ namespace DravaTor
 
 			// An empty grid passes null rather than an empty list, and query.DbCondition is then
 			// expected to be empty, which skips the test query below.
-			QueryBuilder query = new QueryBuilder(fi.DbName, (ddWhere.Rows.Count == 0 ? null : Data.ArrayList(ddWhere)), Data.ArrayList(joins.Value), (Script)null, ds, this.user, cn);
+			C.QueryBuilder query = new C.QueryBuilder(fi.DbName, (ddWhere.Rows.Count == 0 ? null : Data.ArrayList(ddWhere)), Data.ArrayList(joins.Value), (C.Script)null, ds, this.user, cn);
 
 			if (query.DbCondition.Length > 0)
 			{
@@ -207,7 +203,7 @@ namespace DravaTor
 					// The condition is tried with "AND 0=1" in front, so the database parses the
 					// joins and the condition but returns no rows. A syntax or column error
 					// surfaces here before anything reaches the opener.
-					DataTable test = Data.Get("SELECT * FROM " + fi.DbName + query.Join + QueryBuilder.WHERE(" AND 0=1" + query.DbCondition.ToString(), false), cn);
+					DataTable test = Data.Get("SELECT * FROM " + fi.DbName + query.Join + C.QueryBuilder.WHERE(" AND 0=1" + query.DbCondition.ToString(), false), cn);
 					test.Dispose();
 					test = null;
 				}
@@ -215,7 +211,7 @@ namespace DravaTor
 				{
 					// The message shows the statement without the "AND 0=1" guard, so the
 					// administrator sees the condition as it would really run.
-					Client.Error(Page, user.Dictionary[477], "SELECT * FROM " + fi.DbName + query.Join + QueryBuilder.WHERE(query.DbCondition.ToString(), false) + "<br><br>" + ex.Message, this.lblMessage);
+					Client.Error(Page, user.Dictionary[477], "SELECT * FROM " + fi.DbName + query.Join + C.QueryBuilder.WHERE(query.DbCondition.ToString(), false) + "<br><br>" + ex.Message, this.lblMessage);
 
 					query.Dispose();
 					query = null;

@@ -5,7 +5,7 @@ namespace DravaTor
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
 	using DravaTor.C;
-	using DravaTorConnection;
+	using DravaTor;
 
 	public class ComboBox2 : System.Web.UI.UserControl
 	{

@@ -5,7 +5,6 @@ namespace DravaTor
 	using System.Web.UI;
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
-	using Mediachase.Web.UI.WebControls;
 
 	public partial class ConfirmSMS : System.Web.UI.Page
 	{

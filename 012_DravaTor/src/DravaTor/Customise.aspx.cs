@@ -49,7 +49,7 @@ public class Tree_Customise : Page {
             if (Table1.Visible){
                 DbConnection conn = new DbConnection(Conn.ConnectionString);
                 conn.Open();
-                QueryBuilder qb = new QueryBuilder(QS.QID, user, conn);
+                C.QueryBuilder qb = new C.QueryBuilder(QS.QID, user, conn);
 
                 // Texts
                 btSave.Text = user.Dictionary[819];
@@ -83,7 +83,7 @@ public class Tree_Customise : Page {
             }
         }
 
-        lTitle.Text = ViewFields.Title.Html(user.Dictionary[222], 
+        lTitle.Text = C.ViewFields.Title.Html(user.Dictionary[222], 
             user); 
         C.Controls.Fill(lblColumns, user.Dictionary[155], mlb);
         C.Controls.Fill(lblUsers, user.Dictionary[828], mlbu);
@@ -141,7 +141,7 @@ public class Tree_Customise : Page {
 
         DbCommand comm = new DbCommand(conn);
 
-        QueryBuilder qb = new QueryBuilder(QS.QID, user, conn);
+        C.QueryBuilder qb = new C.QueryBuilder(QS.QID, user, conn);
         ArrayList columns = mlb.Selected;
 
         for (int i = 0; i < items.Count; i++){

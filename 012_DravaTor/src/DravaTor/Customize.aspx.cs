@@ -71,7 +71,7 @@ namespace DravaTor
                     SqlConnection conn = new SqlConnection(DravaTor.C.Conn.ConnectionString);
                     conn.Open();
                     DravaTor.C.User user = DravaTor.C.User.Current;
-                    QueryBuilder qb = new QueryBuilder(nQID, false, conn);
+                    C.QueryBuilder qb = new C.QueryBuilder(nQID, false, conn);
                     lTitleText.Text = DravaTor.C.Portlets.Name(DravaTor.C.Sys.QS_ID, conn);
                     // The title text is read back into itself: first the portlet name, then the
                     // translated caption wrapping that name.

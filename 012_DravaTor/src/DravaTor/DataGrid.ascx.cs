@@ -18,7 +18,7 @@ namespace DravaTor
 	{    
 		private int id,
 			index;
-		private QueryBuilder qb;
+		private C.QueryBuilder qb;
 		protected System.Web.UI.WebControls.Literal Detail;
 		protected System.Web.UI.HtmlControls.HtmlTable TableDetails;
 		private string
@@ -221,7 +221,7 @@ namespace DravaTor
 			}
 		}
 
-		internal void InitControl(QueryBuilder qb, ExtendedViewFieldInfo evi, int i)
+		internal void InitControl(C.QueryBuilder qb, ExtendedViewFieldInfo evi, int i)
 		{			
 			this.evi = evi;
 
@@ -249,7 +249,7 @@ namespace DravaTor
 			}					
 		}
 
-		internal void InitControl(QueryBuilder qb, ExtendedColumnInfo eci, int i)
+		internal void InitControl(C.QueryBuilder qb, ExtendedColumnInfo eci, int i)
 		{	
 			eci.SaveControl(i, Table1.ClientID);
 			this.eci = eci;
@@ -535,7 +535,7 @@ namespace DravaTor
 
 				dgc.SetupSearch(GridColumns, DetailColumns, tbSearch, lSearch, btSearch, btCancelSearch, btCancelAll, imSearchPlus, ts, chbs, hlESearch);
 
-				QueryBuilder.FillRpp(rpp, dg.PageSize);
+				C.QueryBuilder.FillRpp(rpp, dg.PageSize);
 				if (dgc.UseFilterAtOnce)
 				{
 					rpp.Attributes["onchange"] = Client.ddl_ClickButton(btRefresh);
@@ -746,8 +746,8 @@ namespace DravaTor
 			string ad = "";
 			if (hfFilter.Value.Length != 0)
 			{
-				DataTable confcon = ComposedCondition.Get(user.ID, qb.ID, conn);
-				QueryBuilder qb3 = new QueryBuilder(qb.FormInfo.DbName, confcon.Rows.Count == 0 ? null : Data.ArrayList(confcon), qb.Joins, null, null, user, conn);
+				DataTable confcon = C.ComposedCondition.Get(user.ID, qb.ID, conn);
+				C.QueryBuilder qb3 = new C.QueryBuilder(qb.FormInfo.DbName, confcon.Rows.Count == 0 ? null : Data.ArrayList(confcon), qb.Joins, null, null, user, conn);
 				qb.IncludeComposedCondition(qb3);
 
 				string coninfo = Html.RemoveTags(qb3.ConditionInWords.Replace("<br>", " ").Replace(" > ", " [X1] ").Replace(" >= ", " [X2] ").Replace(" < ", " [X3] ").Replace(" <= ", " [X4] ")).Replace(" [X1] ", " > ").Replace(" [X2] ", " >= ").Replace(" [X3] ", " < ").Replace(" [X4] ", " <= ");
@@ -956,17 +956,17 @@ namespace DravaTor
 						
 			if (hlExport.Visible)
 			{
-				hlExport.Attributes["onclick"] = Client.Open(HfValue.Url("DataGrid_Export.aspx?qid=" + qb.ID + "&dc=" + denycustomization + "&title=" + Client.Text(HttpUtility.UrlEncode(name)), h4)) + " return false;";			
+				hlExport.Attributes["onclick"] = Client.Open(C.HfValue.Url("DataGrid_Export.aspx?qid=" + qb.ID + "&dc=" + denycustomization + "&title=" + Client.Text(HttpUtility.UrlEncode(name)), h4)) + " return false;";			
 			}
 			if (hlExcel.Visible)
 			{
 				hlExcel.Attributes["onclick"] =
-					Client.Open(HfValue.Url("DataGrid_Excel.aspx?qid=" + qb.ID + "&dc=" + denycustomization + "&title=" + Client.Text(HttpUtility.UrlEncode(name))
+					Client.Open(C.HfValue.Url("DataGrid_Excel.aspx?qid=" + qb.ID + "&dc=" + denycustomization + "&title=" + Client.Text(HttpUtility.UrlEncode(name))
 						 + "&export=" + !denyexport + "&import=" + excelimport, h4)) + " return false;";
 			}
 			if (hlSortOrder.Visible)
 			{
-				hlSortOrder.Attributes["onclick"] = Client.Open(HfValue.Url("DataGrid_SortOrder.aspx?qid=" + qb.ID + "&form=" + qb.FormInfo.ID, h4)) + " return false;";
+				hlSortOrder.Attributes["onclick"] = Client.Open(C.HfValue.Url("DataGrid_SortOrder.aspx?qid=" + qb.ID + "&form=" + qb.FormInfo.ID, h4)) + " return false;";
 			}
 
 			dg.Columns[0].ItemStyle.Width = System.Web.UI.WebControls.Unit.Pixel(0);
@@ -1198,7 +1198,7 @@ namespace DravaTor
 			lNoEntry.Text = Client.ErrorLabel(message, "");
 			Table2.Rows[4].Visible = true; 
 		}
-		private void HideError(QueryBuilder qb, DataGrid_Control dgc)
+		private void HideError(C.QueryBuilder qb, DataGrid_Control dgc)
 		{
 			DateTable.Visible = 
 				qb.DateColumnInfo.ID != 0;
@@ -1349,9 +1349,9 @@ namespace DravaTor
 		private void ibDelete_Click(object sender, System.Web.UI.ImageClickEventArgs e)
 		{
 			DataGrid_Control dgc = Settings();
-			if (qb.FormInfo.DbName != "susers" && qb.FormInfo.DbName != "susergroups" && qb.FormInfo.DenyHistory && qb.Join.Length == 0 && Links.Count(qb.FormInfo.ID, conn) == 0 && Export.Count(qb.FormInfo.ID, conn) == 0)
+			if (qb.FormInfo.DbName != "susers" && qb.FormInfo.DbName != "susergroups" && qb.FormInfo.DenyHistory && qb.Join.Length == 0 && C.Links.Count(qb.FormInfo.ID, conn) == 0 && Export.Count(qb.FormInfo.ID, conn) == 0)
 			{
-				DbCommand dbc = new DbCommand("DELETE FROM " + qb.FormInfo.DbName + QueryBuilder.WHERE(dgc.FinalDbCondition, false), conn);
+				DbCommand dbc = new DbCommand("DELETE FROM " + qb.FormInfo.DbName + C.QueryBuilder.WHERE(dgc.FinalDbCondition, false), conn);
 				dbc.CommandTimeout = 0;
 				dbc.ExecuteNonQuery();
 				dbc.Dispose();
@@ -1359,7 +1359,7 @@ namespace DravaTor
 			else
 			{
 				int formID = qb.FormInfo.ID;
-				DataSaverSynchro ds = new DataSaverSynchro(formID, "SELECT " + qb.FormInfo.DbName + ".* FROM " + qb.FormInfo.DbName + qb.Join + QueryBuilder.WHERE(dgc.FinalDbCondition, false), user, conn);
+				DataSaverSynchro ds = new DataSaverSynchro(formID, "SELECT " + qb.FormInfo.DbName + ".* FROM " + qb.FormInfo.DbName + qb.Join + C.QueryBuilder.WHERE(dgc.FinalDbCondition, false), user, conn);
 				ds.Delete(null, null, conn);
 				
 				SynchroThread st = new SynchroThread("DataGrid/Delete", user, conn);

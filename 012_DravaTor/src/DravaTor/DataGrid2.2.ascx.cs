@@ -43,7 +43,7 @@ namespace DravaTor
 		public bool ShowGrid { get { return Parser.ToBool(Table1.Attributes["ShowGrid"]); } set { Table1.Attributes["ShowGrid"]= value.ToString(); } }
 		public bool ShowFooter { get { return Parser.ToBool(Table1.Attributes["ShowFooter"]); } set { Table1.Attributes["ShowFooter"]= value.ToString(); } }
 
-		public void InitControl(QueryBuilder2 qb, SqlConnection conn)
+		public void InitControl(C.QueryBuilder2 qb, SqlConnection conn)
 		{
 			Query= qb.ID;
 			
@@ -121,7 +121,7 @@ namespace DravaTor
 				ds.Execute();
 			}
 
-			QueryBuilder2 qb= new QueryBuilder2(Query, conn);
+			C.QueryBuilder2 qb= new C.QueryBuilder2(Query, conn);
 			DataTable dtQueryColumns= qb.KeyColumns();
 			DataTable dtKeyData= qb.KeyData(Date1.Date, Date2.Date, conn);
 			DataTable dtData;
@@ -158,8 +158,8 @@ namespace DravaTor
 						// Each cell filters the data view to this key plus the column's own
 						// conditions, then aggregates the matching rows. Any failure writes 0 for
 						// that cell.
-						dvData.RowFilter= sKeyFilter + new QueryBuilder(qb.FormInfo.DbName, new SerializableDataTable(dtQueryColumns.Rows[i]["conditions"].ToString()).DataTable, conn).GetCondition(true, conn);
-						dr1[1 + i]= QueryBuilder2.AggregateData(dvData, dtQueryColumns.Rows[i], true);
+						dvData.RowFilter= sKeyFilter + new C.QueryBuilder(qb.FormInfo.DbName, new SerializableDataTable(dtQueryColumns.Rows[i]["conditions"].ToString()).DataTable, conn).GetCondition(true, conn);
+						dr1[1 + i]= C.QueryBuilder2.AggregateData(dvData, dtQueryColumns.Rows[i], true);
 					}
 					catch
 					{
@@ -177,7 +177,7 @@ namespace DravaTor
 				{
 					// Footer totals are computed from the grid's already aggregated rows, column 1
 					// + j.
-					drFooter[1 + j]= QueryBuilder2.AggregateDataForFooter(HtmlGrid1.View, 1 + j, dtQueryColumns.Rows[j]);
+					drFooter[1 + j]= C.QueryBuilder2.AggregateDataForFooter(HtmlGrid1.View, 1 + j, dtQueryColumns.Rows[j]);
 				}
 				HtmlGrid1.Footer= drFooter;
 			}

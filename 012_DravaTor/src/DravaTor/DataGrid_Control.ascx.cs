@@ -103,7 +103,7 @@ namespace DravaTor
 			bool nullConn = conn == null; if (nullConn) { conn = new SqlConnection(Conn.ConnectionString); conn.Open(); }
 			User User = User.Current;
 
-			QueryBuilder qb = new QueryBuilder(a.Query, a.HistoryMode, conn);
+			C.QueryBuilder qb = new C.QueryBuilder(a.Query, a.HistoryMode, conn);
 			SqlCommand cmd = new SqlCommand();
 			cmd.Connection = conn;
 			cmd.CommandTimeout = 0;
@@ -302,7 +302,7 @@ namespace DravaTor
 
 			if (!ignoreChange)
 			{
-				a.FinalCondition = a.SystemCondition + (hfFilter.Value == "" ? cond : new QueryBuilder(a.FormInfo_DbName, Multiselect.Get(User.ID, a.Query, conn), conn).Condition);
+				a.FinalCondition = a.SystemCondition + (hfFilter.Value == "" ? cond : new C.QueryBuilder(a.FormInfo_DbName, C.Multiselect.Get(User.ID, a.Query, conn), conn).Condition);
 				a.RecordsPerPage = Parser.ToInt32(ddlRpp.SelectedValue);
 			}
 			a.SaveUserSettings(cmd, tbSearch.Text, hfFilter.Value);
@@ -328,7 +328,7 @@ namespace DravaTor
 				if (a.ColorColumn_ID != 0)
 				{
 					Panel p = (Panel)dg.Items[i].FindControl("p");
-					p.BackColor = ColorPicker.ToColor(dt.Rows[i]["color"]);
+					p.BackColor = C.ColorPicker.ToColor(dt.Rows[i]["color"]);
 					p.Visible = true;
 				}
 				HtmlImage im = (HtmlImage)dg.Items[i].FindControl("im");
@@ -368,11 +368,11 @@ namespace DravaTor
 			lFound.Text = "<nobr>" + GridItems_Count + " / " + GridItems2_Count;
 			lPage.Text = "<nobr>" + Dictionary.Page + " " + (a.CurrentPageIndex + 1) + " / " + (a.PageCount == 0 ? 1 : a.PageCount);
 
-			hlExport.Attributes["onclick"] = Client.NewWindow(HfValue.URL("DataGrid_Export.aspx?qid=" + a.Query + "&title=" + Client.FormatJS(a.Title), lblQuery.ClientID));
-			hlExcel.Attributes["onclick"] = Client.NewWindow(HfValue.URL("DataGrid_Excel.aspx?qid=" + a.Query + "&title=" + Client.FormatJS(a.Title) + "&import=" + a.ExcelImport, lblQuery.ClientID));
-			hlWord.Attributes["onclick"] = Client.NewWindow(HfValue.URL("DataGrid_Word.aspx?qid=" + a.Query + "&title=" + Client.FormatJS(a.Title), lblQuery.ClientID));
-			hlOutlook.Attributes["onclick"] = Client.NewWindow(HfValue.URL("DataGrid_Outlook.aspx?qid=" + a.Query + "&title=" + Client.FormatJS(a.Title), lblQuery.ClientID));
-			hlSortOrder.Attributes["onclick"] = Client.NewWindow(HfValue.URL("DataGrid_SortOrder.aspx?qid=" + a.Query + "&form=" + a.FormInfo_ID, lblQuery.ClientID));
+			hlExport.Attributes["onclick"] = Client.NewWindow(C.HfValue.URL("DataGrid_Export.aspx?qid=" + a.Query + "&title=" + Client.FormatJS(a.Title), lblQuery.ClientID));
+			hlExcel.Attributes["onclick"] = Client.NewWindow(C.HfValue.URL("DataGrid_Excel.aspx?qid=" + a.Query + "&title=" + Client.FormatJS(a.Title) + "&import=" + a.ExcelImport, lblQuery.ClientID));
+			hlWord.Attributes["onclick"] = Client.NewWindow(C.HfValue.URL("DataGrid_Word.aspx?qid=" + a.Query + "&title=" + Client.FormatJS(a.Title), lblQuery.ClientID));
+			hlOutlook.Attributes["onclick"] = Client.NewWindow(C.HfValue.URL("DataGrid_Outlook.aspx?qid=" + a.Query + "&title=" + Client.FormatJS(a.Title), lblQuery.ClientID));
+			hlSortOrder.Attributes["onclick"] = Client.NewWindow(C.HfValue.URL("DataGrid_SortOrder.aspx?qid=" + a.Query + "&form=" + a.FormInfo_ID, lblQuery.ClientID));
 
 			a.SetupHeader(Table1, GridColumns, null, lblTitle, ibReload, hlSearch, tbSearch, btCancelSearch, a.Join, new string[] { cond }, FilterAnalyzer, cmd);
 
@@ -454,7 +454,7 @@ namespace DravaTor
 
 			for (int i = 0; i < dg.Items.Count; i++)
 				if (i == n)
-					dg.Items[i].BackColor = ColorPicker.ToColor("192,192,192");
+					dg.Items[i].BackColor = C.ColorPicker.ToColor("192,192,192");
 				else
 					dg.Items[i].BackColor = i % 2 == 0 ? a.ItemColor : a.AlternatingItemColor;
 
@@ -656,7 +656,7 @@ namespace DravaTor
 						{
 							int n = Parser.ToInt32(dt2.Rows[j][0]);
 							mc.Add("DELETE FROM [sfiles] WHERE [id] = " + n);
-							mc.DeleteFile(Attachment.GetPath(n, Sys.RootPath, conn));
+							mc.DeleteFile(Attachment.FilePath(n, Sys.RootPath, conn));
 						}
 					}
 				mc.Add("DELETE FROM [" + a.FormInfo_DbName + "]");

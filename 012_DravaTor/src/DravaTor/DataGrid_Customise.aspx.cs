@@ -6,7 +6,6 @@ namespace DravaTor
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
 	using System.Text;
-	using Mediachase.Web.UI.WebControls;
 	
 	public partial class DataGrid_Customise : System.Web.UI.Page
 	{

@@ -108,7 +108,7 @@ namespace DravaTor
 		{
 			if (nQID != 0)
 			{
-				return Parser.ToArray(ColumnInfo2.GridColumns(new QueryBuilder(nQID, HistoryMode, conn), true, user, conn), "columnid");
+				return Parser.ToArray(ColumnInfo2.GridColumns(new C.QueryBuilder(nQID, HistoryMode, conn), true, user, conn), "columnid");
 			}
 			else
 			{
@@ -171,7 +171,7 @@ namespace DravaTor
 					FormInfo infoo = new FormInfo(0, conn);
 					if (nQID != 0)
 					{
-						QueryBuilder q = new QueryBuilder(nQID, false, conn);
+						C.QueryBuilder q = new C.QueryBuilder(nQID, false, conn);
 						info = q.FormInfo;
 						infoo = q.FormInfo2;
 						// The title comes from the query string and is HTML encoded before it is
@@ -267,7 +267,7 @@ namespace DravaTor
 
 			// This runs on every request, because these texts and the script are not restored by
 			// the postback.
-			lTitle.Text = ViewFields.Title.HTML(lTitleText.Text);
+			lTitle.Text = C.ViewFields.Title.HTML(lTitleText.Text);
 
 			lblSortColumn.Text = Dictionary.SortColumn;
 			lblRpp.Text = "<nobr>" + Dictionary.RecordsPerPage;
@@ -275,11 +275,11 @@ namespace DravaTor
 			lblOptions1.Text = lblOptions2.Text = lblOptions3.Text = Dictionary.Options;
 			lblColumns1.Text = lblColumns2.Text = Dictionary.Columns;
 
-			Columns.Space.RegisterHTML(s1_, s2_, s3_);
+			C.Columns.Space.RegisterHTML(s1_, s2_, s3_);
 			
 			lblTitle.Text = Dictionary.Title;
 
-			Columns.Space.RegisterHTML(s1, s2, s3);
+			C.Columns.Space.RegisterHTML(s1, s2, s3);
 
 			/*********************** JavaScript ******************************/
 			lJavaScript.Text = Client.JavaScript("function jsOnLoad() { " + Table2.ClientID + ".rows(3).style.display = jsDisplay(document.forms[0]." + chbShowFilters.ClientID + ".checked); " + Client.ResizeTo_Script(Table1) + " } ");

@@ -108,7 +108,7 @@ namespace DravaTor
                 rbl.Items[0].Selected = true;
             }
 
-            lTitle.Text = ViewFields.Title.Html(lTitleText.Text, user);
+            lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, user);
             C.Controls.Fill(lblType, user.Dictionary[1000], rbl);
             C.Controls.Fill(lblSelect, user.Dictionary[853], file);
             C.Controls.Fill(lblOptions, user.Dictionary[705], null);
@@ -235,7 +235,7 @@ namespace DravaTor
 			Conn.Open();
 			string param = HfValue1.Value;
 			Boolean sucess = false;
-			QueryBuilder builder = new QueryBuilder(QS.QID, user, Conn);
+			C.QueryBuilder builder = new C.QueryBuilder(QS.QID, user, Conn);
 			DataTable columns = Export.GetColumns(builder, chbAllColumns.Checked, false, false, user, Conn);
 			DataTable rows = Export.GetData(builder, param, columns, false, user, Conn);
 			OfficeExcel Excel = new OfficeExcel(user, Conn);

@@ -85,7 +85,7 @@ namespace DravaTor
                 }
                 rbl.Items[0].Selected = true;
             }
-            lTitle.Text = ViewFields.Title.Html(user.Dictionary[335], user);
+            lTitle.Text = C.ViewFields.Title.Html(user.Dictionary[335], user);
             C.Controls.Fill(lbl, user.Dictionary[332], rbl);
             C.Controls.Fill(lblOptions, user.Dictionary[705], null);
 
@@ -131,7 +131,7 @@ namespace DravaTor
 
             DbConnection Conn = new DbConnection(C.Conn.ConnectionString);
             Conn.Open();
-            QueryBuilder builder = new QueryBuilder(QS.QID, user, Conn);
+            C.QueryBuilder builder = new C.QueryBuilder(QS.QID, user, Conn);
 			// The xls flag and the history flag change which columns GetColumns returns. GetData
 			// is then asked for its formatted variant, which the Excel page does not use.
 			DataTable columns = Export.GetColumns(builder, chbAllColumns.Checked, Request.QueryString["history"] != null, rbl.SelectedValue == "xls", user, Conn);

@@ -10,6 +10,7 @@ namespace DravaTor {
   using System.Data.OleDb;
   using System.Collections;
   using System.Xml;
+  using DataSaver = DravaTor.C.DataSaver;
 
   public class DataGrid_Import : Page {
     protected HtmlTable Table1;
@@ -114,7 +115,7 @@ namespace DravaTor {
 
         case ".csv":
           DataTable t = new DataTable();
-          ArrayList rows = Files.ReadLines(path, Files.GetEncoding(path));
+          ArrayList rows = C.Files.ReadLines(path, C.Files.GetEncoding(path));
           if (rows.Count > 1) {
             string[] cols = null;
             foreach (string row in rows)
@@ -359,7 +360,7 @@ namespace DravaTor {
               case "pform": iPForm = true; break;
             }
             type[i] = ((TextBox)dg.Items[i].FindControl("tb")).Attributes["NgType"];
-            ngtype[i] = global::DbType.GetType(type[i], tb.Attributes["Validation"]);
+            ngtype[i] = global::DravaTor.DbType.GetType(type[i], tb.Attributes["Validation"]);
             index[i] = ddl.SelectedValue;
           }
         }

@@ -9,7 +9,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Data.SqlClient;
-using CDO;
 using ADODB;
 using DravaTor.C;
 
@@ -51,7 +50,7 @@ namespace DravaTor
 				Client.SetWaitButton(ToolbarTable, 0, btOK, lblWait);
 			}
 
-			lTitle.Text = ViewFields.Title.HTML("Outlook Express Export");
+			lTitle.Text = C.ViewFields.Title.HTML("Outlook Express Export");
 			lblOptions.Text = Dictionary.Options;
 		}
 
@@ -84,7 +83,7 @@ namespace DravaTor
 			SqlConnection conn = new SqlConnection(Conn.ConnectionString);
 			conn.Open();
 			DravaTor.C.User user = DravaTor.C.User.Current;
-			QueryBuilder qb = new QueryBuilder(nQID, false, conn);
+			C.QueryBuilder qb = new C.QueryBuilder(nQID, false, conn);
 			
 			//Columns
 			DataTable dtColumns = AppInfo2.ExportColumns(qb, chbAllColumns.Checked, user, conn);
@@ -145,7 +144,7 @@ namespace DravaTor
 								// Each attachment is copied to a unique temporary name first, so
 								// attachments with the same file name do not overwrite each other.
 								tempFiles.Add(Files.UniqueName2(Path.GetTempPath() + Attachment.FileName(nFID, conn)));
-								File.Copy(Attachment.GetPath(nFID, Sys.RootPath, conn), tempFiles[tempFiles.Count - 1].ToString(), true);
+								File.Copy(Attachment.FilePath(nFID, Sys.RootPath, conn), tempFiles[tempFiles.Count - 1].ToString(), true);
 								m.AddAttachment(tempFiles[tempFiles.Count - 1].ToString(), null, null);
 							}
 							else

@@ -38,7 +38,7 @@ namespace DravaTor
 			}
 
 			// Title and options label are set on every request, including postbacks.
-			lTitle.Text = ViewFields.Title.HTML("Microsoft Word Export");
+			lTitle.Text = C.ViewFields.Title.HTML("Microsoft Word Export");
 
 			lblOptions.Text= Dictionary.Options;
 		}

@@ -68,7 +68,7 @@ namespace DravaTor
 		protected Literal lCount;
 		protected DropDownList period;
 		protected DatePicker d2;
-		private QueryBuilder[] qbs;
+		private C.QueryBuilder[] qbs;
 		private int id;
 		private string name;
 		private string error;
@@ -131,10 +131,10 @@ namespace DravaTor
 			mlb.Table.Style["margin-bottom"] = "15px";
 			mlb.OnChange = DravaTor.C.Client.ClickButton(bt);
 
-			qbs = new QueryBuilder[dt2.Rows.Count];
+			qbs = new C.QueryBuilder[dt2.Rows.Count];
 			for (int j = 0; j < qbs.Length; j++)
 			{
-				qbs[j] = new QueryBuilder((int) dt2.Rows[j]["query"], false, evi, user, conn, false);
+				qbs[j] = new C.QueryBuilder((int) dt2.Rows[j]["query"], false, evi, user, conn, false);
 			}
 			try
 			{
@@ -299,7 +299,7 @@ namespace DravaTor
 				ibResetFilters.ToolTip = user.Dictionary[791];
 				ibRefresh.ToolTip = user.Dictionary[773];
 				s.SetupSearch(GridColumns_All, DetailColumns_All, tbSearch, lSearch, btSearch, btCancelSearch, btCancelAll, imSearchPlus, ts, chbs, hlESearch);
-				QueryBuilder.FillRpp(rpp, dg.PageSize);
+				C.QueryBuilder.FillRpp(rpp, dg.PageSize);
 				if (s.UseFilterAtOnce)
 				{
 					rpp.Attributes["onchange"] = DravaTor.C.Client.ddl_ClickButton(btRefresh);
@@ -743,7 +743,7 @@ namespace DravaTor
 			finalFilter += sa.ViewCondition;
 			// Column filters are applied only when filters are shown, but the search condition is
 			// always appended.
-			dv.RowFilter = QueryBuilder.WHERE(finalFilter, true);
+			dv.RowFilter = C.QueryBuilder.WHERE(finalFilter, true);
 			// Sorts by the chosen column only when its id is above 1 and its alias exists in the
 			// merged table. Otherwise it falls back to "id" in the saved direction.
 			dv.Sort = ((Order.ID > 1) && dv.Table.Columns.Contains(Order.Alias) ? Order.Alias : "id") + " " + s.SortDirection;
@@ -791,7 +791,7 @@ namespace DravaTor
 				int id2 = Parser.ToInt32(dv[start + i]["id"]);
 				int form_ = Parser.ToInt32(dv[start + i]["form"]);
 
-				QueryBuilder qb = null;
+				C.QueryBuilder qb = null;
 				for (int j = 0; j < qbs.Length; j++)
 				{
 					if (qbs[j].FormInfo.ID == form_)
@@ -1057,7 +1057,7 @@ namespace DravaTor
 					}
 					try
 					{
-						QueryBuilder qb = qbs[i];
+						C.QueryBuilder qb = qbs[i];
 						int page = 0;
 						bool getCount = false;
 						// Loads only the record with this id from the matching form's table.

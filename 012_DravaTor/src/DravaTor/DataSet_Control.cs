@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using DravaTor.C;
-using Dundas.Charting.WebControl;
 
 namespace DravaTor
 {
@@ -116,8 +115,8 @@ namespace DravaTor
             Settings.DataSet = viewfield;
             // The five arrays are sized to match the queries, one slot per selected table.
             Settings.FormInfos_ID = Settings.FormInfos_DbName = Settings.FormInfos_AllowModify = Settings.SystemConditions = Settings.FinalConditions = new string[queries.Length];
-            QueryBuilder[] Builders = new QueryBuilder[queries.Length];
-            for (int i = 0; i < queries.Length; i++) Builders[i] = new QueryBuilder(Parser.ToInt32(queries[i]), false, conn);
+            C.QueryBuilder[] Builders = new C.QueryBuilder[queries.Length];
+            for (int i = 0; i < queries.Length; i++) Builders[i] = new C.QueryBuilder(Parser.ToInt32(queries[i]), false, conn);
             try
             {
                 DataTable GridColumns = ColumnInfo2.GridColumns(Builders, User.Current, conn).Tables[DataSet_Control.cAll];
@@ -173,7 +172,7 @@ namespace DravaTor
             {
                 // The chosen row is shown in grey. Every other row gets its alternating colour
                 // back, so a row chosen earlier is cleared.
-                if (i == n) dg.Items[i].BackColor = ColorPicker.ToColor("192,192,192");
+                if (i == n) dg.Items[i].BackColor = C.ColorPicker.ToColor("192,192,192");
                 else dg.Items[i].BackColor = i % 2 == 0 ? Settings.ItemColor : Settings.AlternatingItemColor;
             }
             // Only the first matching form id is used, because the loop breaks after it.

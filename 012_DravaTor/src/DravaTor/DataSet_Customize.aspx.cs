@@ -6,6 +6,8 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using DravaTor.C;
 using DravaTor.C.ViewFields;
+using Button = System.Web.UI.WebControls.Button;
+using DataGrid = System.Web.UI.WebControls.DataGrid;
 
 namespace DravaTor
 {

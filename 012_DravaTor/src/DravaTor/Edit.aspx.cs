@@ -136,7 +136,7 @@ namespace DravaTor
 			}
 			if (remoteOK == true)
 			{ 
-				C.DataSaver DS = new C.DataSaver("slinkedservers", C.Servers.QS, null);
+				C.DataSaver DS = new C.DataSaver("slinkedservers", C.Servers.QS, (DbCommand)null);
 				DS.Add("name", tbName.Text);
 				DS.Add("url", tbURL.Text);
 				DS.Add("intraneturl", tbIntranetURL.Text);

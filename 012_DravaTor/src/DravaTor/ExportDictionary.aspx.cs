@@ -40,7 +40,7 @@ namespace DravaTor
 				bt.ToolTip = user.Dictionary[697];
 				bt.Attributes["onclick"] = "jsWait();";
 				
-				foreach(string s in Language.Get(Config.RootPath)) {
+				foreach(string s in C.Language.Get(Config.RootPath)) {
 					lb.Items.Add(s);
 					lb.Items[lb.Items.Count-1].Selected = true;
 					ddl.Items.Add(s);

@@ -32,7 +32,7 @@ public class Filters : System.Web.UI.Page
 				int gcID = Parser.ToInt32(Request.QueryString["gcid"]);
 				DropDownList ddl = new DropDownList();
 				if (type == "DataGrid" && gcID != 0) {
-					QueryBuilder qb = new QueryBuilder(qID, user, conn);
+					C.QueryBuilder qb = new C.QueryBuilder(qID, user, conn);
 					FilterAnalyzer fa = new FilterAnalyzer(qb, Data.ArrayList(ColumnInfo.Columns(qb, 1, true, false, false, user, conn)), user, conn);
 					fa.DataGrid = true;
 					foreach (DataRow c in fa.columns)
@@ -46,7 +46,7 @@ public class Filters : System.Web.UI.Page
 					qb = null;
 				}
 				else if (type == "Picker" && cID != 0) {
-					QueryBuilder qb = new QueryBuilder(qID, user, conn);
+					C.QueryBuilder qb = new C.QueryBuilder(qID, user, conn);
 					FilterAnalyzer fa = new FilterAnalyzer(qb, Data.ArrayList(ColumnInfo.PickerColumns(cID, user, conn)), user, conn);
 					for (int i = 0; i < fa.columns.Count; i++)
 						if (i == gcID) {
@@ -61,7 +61,7 @@ public class Filters : System.Web.UI.Page
 					qb = null;
 				}
 				else if (type == "Filters") {
-					QueryBuilder qb = new QueryBuilder(qID, user, conn, true);
+					C.QueryBuilder qb = new C.QueryBuilder(qID, user, conn, true);
 					FilterAnalyzer fa = new FilterAnalyzer(qb, null, null, null, true, user, conn);
 					foreach (DataRow c in fa.columns)
 					if (fa.ID(c) == gcID) {
@@ -129,9 +129,9 @@ public class Filters : System.Web.UI.Page
 					DropDownList ddl = new DropDownList();
 					if (gcID != 0) {
 						DataTable userRelations = ViewFieldInfo.UserRelations(qID, user, conn);
-						QueryBuilder[] qbs = new QueryBuilder[userRelations.Rows.Count];
+						C.QueryBuilder[] qbs = new C.QueryBuilder[userRelations.Rows.Count];
 						for (int i = 0; i < qbs.Length; i++)
-							qbs[i] = new QueryBuilder((int)userRelations.Rows[i]["query"], user, conn);
+							qbs[i] = new C.QueryBuilder((int)userRelations.Rows[i]["query"], user, conn);
 						DataSet columns2 = ColumnInfo.Columns(qbs, 1, user, conn);
 						ArrayList columns = Data.ArrayList(columns2.Tables["all"]);
 						userRelations.Dispose();

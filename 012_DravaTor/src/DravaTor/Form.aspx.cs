@@ -692,9 +692,9 @@ namespace DravaTor
 					conn.ClientEvents.Append("function jsMoveActionButtons() {}");
 				}
 
-				if (Script.Error != null && Script.Error.ToString() != "") {
-					Message = Script.Error.ToString();
-					Script.Error = null;
+				if (C.Script.Error != null && C.Script.Error.ToString() != "") {
+					Message = C.Script.Error.ToString();
+					C.Script.Error = null;
 				}
 
 				if (IsPicker) {
@@ -729,7 +729,7 @@ namespace DravaTor
 
 				conn.ClientEvents.Register(js2);
 				if (!ds.FormInfo.DenyOnAfterOpen) {
-					Script script2 = RunScript(-3, false, false, !user.AdministratorRights, null, false);
+					C.Script script2 = RunScript(-3, false, false, !user.AdministratorRights, null, false);
 					if (script2 != null) {
 						if (script2.updateform) Update(false);
 						script2.Dispose();
@@ -1068,7 +1068,7 @@ namespace DravaTor
 			int i;
 			bool GroupsUsers_Changed;
 			int _nID;
-			Script s;
+			C.Script s;
 			DbCommand dbc;
 			int j;
 			_ForeignKey _fk;
@@ -1135,7 +1135,7 @@ namespace DravaTor
 
 			GroupsUsers_Changed = false;
 			_nID = 0;
-			s = new Script(ds.FormInfo.ID, 0, Sys.Synchro && !Sys.DenySynchro, Page, user, conn, Conn);
+			s = new C.Script(ds.FormInfo.ID, 0, Sys.Synchro && !Sys.DenySynchro, Page, user, conn, Conn);
 			if (s.eci != null) s.eci.ds = ds;
 			dbc = new DbCommand(conn);
 			dbc.Transaction = conn.BeginTransaction();
@@ -1266,7 +1266,7 @@ namespace DravaTor
 
 			if (!ds.FormInfo.DenyOnAfterSave) {
 				int i2 = s.NID;
-				s = new Script(ds.FormInfo.ID, -1, Sys.Synchro && !Sys.DenySynchro, Page, user, conn, Conn);
+				s = new C.Script(ds.FormInfo.ID, -1, Sys.Synchro && !Sys.DenySynchro, Page, user, conn, Conn);
 				s.NID = i2;
 				if (s.eci != null) s.eci.ds = ds;
 				dbc = new DbCommand(conn);
@@ -1281,7 +1281,7 @@ namespace DravaTor
 					dbc.Transaction.Rollback();
 
 					int index = ErrorMessage.IndexOf("alert");
-					Script.Error = (index != -1 ? "<script type=\"text/javascript\">" + ErrorMessage.Substring(index) : ErrorMessage) + ex.Message;
+					C.Script.Error = (index != -1 ? "<script type=\"text/javascript\">" + ErrorMessage.Substring(index) : ErrorMessage) + ex.Message;
 				}
 				dbc.Dispose();
 			}
@@ -1321,7 +1321,7 @@ namespace DravaTor
 		private void btSave2_Click(object sender, System.EventArgs e) {
 			if (Save(false, false)) {
 				if (!ds.FormInfo.DenyOnBeforeOpen) {
-					Script script = RunScript(-4, false, false, false, null, false);
+					C.Script script = RunScript(-4, false, false, false, null, false);
 					if (script != null) {
 						script.Dispose();
 						script = null;
@@ -1353,7 +1353,7 @@ namespace DravaTor
 			Conn.Open();
 			Conn.EnableLogging = true;
 
-			Script s = new Script(ds.FormInfo.ID, -2, Sys.Synchro && !Sys.DenySynchro, Page, user, conn, Conn);
+			C.Script s = new C.Script(ds.FormInfo.ID, -2, Sys.Synchro && !Sys.DenySynchro, Page, user, conn, Conn);
 			if (s.eci != null) s.eci.ds = ds;
 			DbCommand dbc = new DbCommand(conn);
 			dbc.Transaction = conn.BeginTransaction();
@@ -1380,7 +1380,7 @@ namespace DravaTor
 
 			if (!ds.FormInfo.DenyOnAfterDelete) {
 				int i = s.NID;
-				s = new Script(ds.FormInfo.ID, -5, Sys.Synchro && !Sys.DenySynchro, Page, user, conn, Conn);
+				s = new C.Script(ds.FormInfo.ID, -5, Sys.Synchro && !Sys.DenySynchro, Page, user, conn, Conn);
 				s.NID = i;
 				if (s.eci != null) s.eci.ds = ds;
 				dbc = new DbCommand(conn);
@@ -1394,7 +1394,7 @@ namespace DravaTor
 					dbc.Transaction.Rollback();
 
 					int index = ErrorMessage.IndexOf("alert");
-					Script.Error = (index != -1 ? "<script type=\"text/javascript\">" + ErrorMessage.Substring(index) : ErrorMessage) + ex.Message;
+					C.Script.Error = (index != -1 ? "<script type=\"text/javascript\">" + ErrorMessage.Substring(index) : ErrorMessage) + ex.Message;
 				}
 				dbc.Dispose();
 			}
@@ -1496,7 +1496,7 @@ namespace DravaTor
 			Redirect(C.DragDrop.Url(hfScrollX, hfScrollY));
 		}
 
-		internal Script RunScript(int action, bool saveAfter, bool openFormAfter, bool executeRedirects, string template, bool setValuesToForm) {
+		internal C.Script RunScript(int action, bool saveAfter, bool openFormAfter, bool executeRedirects, string template, bool setValuesToForm) {
 			if (action != -3 && action != -4) {
 				if (!DomLib.IsIE && !DomLib.IsGecko && !DomLib.IsSafari) {
 					ErrorMessage = ErrorMessage + Client.JavaScript(C.Client.Alert(Message = user.Dictionary[321]));
@@ -1510,7 +1510,7 @@ namespace DravaTor
 			conn.EnableLogging = true;
 			if (template != null) conn.PrintingProcess = new PrintingProcess(null, null, template, null, ds.FormInfo.ID, 0);
 
-			Script s = new Script(ds.FormInfo.ID, action, Sys.Synchro && !Sys.DenySynchro, Page, user, this.conn, conn);
+			C.Script s = new C.Script(ds.FormInfo.ID, action, Sys.Synchro && !Sys.DenySynchro, Page, user, this.conn, conn);
 			if (s.eci != null) s.eci.ds = ds;
 
 			if (s.Commands.Rows.Count != 0) {

@@ -7,7 +7,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using DravaTor;
 using DravaTor.C;
-using DravaTor.Html;
 using DravaTor.Web;
 using DravaTor.Email;
 
@@ -139,7 +138,7 @@ namespace DravaTor
 			InitializeComponent();
 			base.OnInit(e);
 
-			user = DravaTor.User.Current;
+			user = DravaTor.C.User.Current;
 		}
 		
 		/// <summary>

@@ -7,7 +7,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using DravaTor;
 using DravaTor.C;
-using DravaTor.Html;
 using DravaTor.Web;
 
 namespace DravaTor
@@ -163,7 +162,7 @@ namespace DravaTor
 				conn.Dispose();
 			}
 
-			lTitle.Text = ViewFields.Title.Html(lTitleText.Text, user);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, user);
 
 			DravaTor.C.Controls.Fill(lblName, DravaTor.C.Html.RequiredField(user.Dictionary[602]), tbName);
 			DravaTor.C.Controls.Fill(rfvName, user.Dictionary[602]);
@@ -332,7 +331,7 @@ namespace DravaTor
 			InitializeComponent();
 			base.OnInit(e);
 
-			user = DravaTor.User.Current;
+			user = DravaTor.C.User.Current;
 			DravaTor.C.HeaderTable.Init(Table1, HeaderTable, hfHeader, lblHeaderJavaScript, 
 				new string[] { user.Dictionary[385] }, 
 				new HtmlTable[] { Table2 }, 

@@ -161,13 +161,13 @@ namespace DravaTor {
 					Reader.Close();
 					ACmd.Dispose();
 
-					WebService WS = null;
+					C.WebService WS = null;
 					// Cleared when authentication fails, so the remote lists are not requested.
 					bool VS = true;
 					try {
-						WebServiceAuthentication Auth = new WebServiceAuthentication();
+						C.WebServiceAuthentication Auth = new C.WebServiceAuthentication();
 						Auth.Password = LinkPassword;
-						WS = new WebService(LinkUrl);
+						WS = new C.WebService(LinkUrl);
 						WS.WebServiceAuthenticationValue = Auth;
 						WS.AuthenticateRequest();
 					}
@@ -268,7 +268,7 @@ namespace DravaTor {
 			}
 			// Runs on every request, because titles, labels and the script are not kept between
 			// postbacks.
-			lTitle.Text = ViewFields.Title.Html(lTitleText.Text, user);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, user);
 			DravaTor.C.Controls.Fill(lblServer, "Server", ddlServer);
 			DravaTor.C.Controls.Fill(lblForm, user.Dictionary[303], null);
 			DravaTor.C.Controls.Fill(lblCondition, user.Dictionary[166], eb);
@@ -454,7 +454,7 @@ namespace DravaTor {
 				// True only when the remote synchronization returned without an exception.
 				bool WS = false;
 				try {
-					WebServiceAuthentication Auth = new WebServiceAuthentication();
+					C.WebServiceAuthentication Auth = new C.WebServiceAuthentication();
 					Auth.Password = Link.Password;
 					DravaTor.C.WebService rWS = new DravaTor.C.WebService(Link.URL);
 					rWS.WebServiceAuthenticationValue = Auth;

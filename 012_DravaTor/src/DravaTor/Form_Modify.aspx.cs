@@ -177,7 +177,7 @@ namespace DravaTor
 				conn.Close();
 				conn.Dispose();
 			}
-			this.lTitle.Text = ViewFields.Title.Html(lTitleText.Text, user);
+			this.lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, user);
 			DravaTor.C.Controls.Fill(lblName, Html.RequiredField(this.user.Dictionary[602]), tbName);
 			DravaTor.C.Controls.Fill(rfvName, this.user.Dictionary[602]);
 			// The column link exists only for a stored form. A new form has no columns yet.
@@ -297,12 +297,12 @@ namespace DravaTor
 				// with the owner rights.
 				if (QS.Form == 0)
 				{
-					var title = new Columns.Title(0, null);
+					var title = new C.Columns.Title(0, null);
 					title.Form = f;
 					title.Text = tbName.Text;
 					title.Rights = mlb.Selected;
 					title.Save(dbc);
-					var space = new Columns.Space(0, null);
+					var space = new C.Columns.Space(0, null);
 					space.Form = f;
 					space.Line = true;
 					space.Rights = mlb.Selected;
@@ -316,7 +316,7 @@ namespace DravaTor
 				{
 					ColumnInfo.ClearCache(true, conn);
 				}
-				QueryBuilder.ClearCache(true, conn);
+				C.QueryBuilder.ClearCache(true, conn);
 			}
 			catch (Exception ex)
 			{
@@ -391,8 +391,8 @@ namespace DravaTor
 			}
 			dbc.Dispose();
 			ColumnInfo.ClearCache(true, conn);
-			QueryBuilder.ClearCache(true, conn);
-			Script.ClearCache(true, conn);
+			C.QueryBuilder.ClearCache(true, conn);
+			C.Script.ClearCache(true, conn);
 			conn.Close();
 			conn.Dispose();
 			Client.RefreshOpener(Response, "main");
@@ -417,8 +417,8 @@ namespace DravaTor
 				Export.ClearCache(true, conn);
 				ColumnInfo.ClearCache(true, conn);
 				Assignments.ClearCache(true, conn);
-				QueryBuilder.ClearCache(true, conn);
-				Script.ClearCache(true, conn);
+				C.QueryBuilder.ClearCache(true, conn);
+				C.Script.ClearCache(true, conn);
 				conn.Close();
 				conn.Dispose();
 				// fi was loaded before deletion, so its application IDs are still available here

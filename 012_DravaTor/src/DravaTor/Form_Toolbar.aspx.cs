@@ -10,14 +10,9 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Collections.Generic;
-using DundasWC = Dundas.Charting.WebControl;
-using AsposeE = Aspose.Excel;
-using AsposeW = Aspose.Words;
 using System.Drawing.Imaging;
-using Mime = Independentsoft.Email.Mime;
 using System.Drawing;
 using C = DravaTor.C;
-using CT = DravaTor.ColumnTypes;
 using DravaTor.Web;
 
 namespace DravaTor

@@ -46,17 +46,17 @@ namespace DravaTor
 				//
 				string sys_dir = Config.Root;
 				string sys_root = Config.RootPath;
-				C.Sys.Language = Files.Read(sys_root + "Config\\DefaultLanguage.txt");
-				C.Sys.Version = Files.Read(sys_root + "Config\\Version.txt");
+				C.Sys.Language = C.Files.Read(sys_root + "Config\\DefaultLanguage.txt");
+				C.Sys.Version = C.Files.Read(sys_root + "Config\\Version.txt");
 				C.Sys.BlindFriendly = File.Exists(sys_root + "Config\\BlindFriendly.txt");
-				C.Sys.Copyright = File.Exists(sys_root + "Config\\Copyright.txt") ? Files.Read(sys_root + "Config\\Copyright.txt") : "© " + C.Sys.Version_Date.Year + " DravaTor";
+				C.Sys.Copyright = File.Exists(sys_root + "Config\\Copyright.txt") ? C.Files.Read(sys_root + "Config\\Copyright.txt") : "© " + C.Sys.Version_Date.Year + " DravaTor";
 				C.Sys.DenyExport = File.Exists(sys_root + "Config\\DenyExport.txt");
 				C.Sys.DenySynchro = File.Exists(sys_root + "Config\\DenySynchro.txt");
 				C.Sys.Developer = File.Exists(sys_root + "Config\\Developer.txt");
 				C.Sys.FlatDesign = File.Exists(sys_root + "Config\\FlatDesign.txt");
 				C.Sys.SingleLogin = File.Exists(sys_root + "Config\\SingleLogin.txt");
 				C.Sys.Demo = File.Exists(sys_root + "Config\\Demo.txt");
-				C.Sys.SessionTimeout = Parser.ToDouble(Files.Read(sys_root + "Config\\SessionTimeout.txt"));
+				C.Sys.SessionTimeout = Parser.ToDouble(C.Files.Read(sys_root + "Config\\SessionTimeout.txt"));
 
 				//MAC
 				string mac = C.Licence.MAC();
@@ -75,7 +75,7 @@ namespace DravaTor
 				// Layout: field 0 holds the '|'-separated licensed MACs, field 1 is skipped, and
 				// fields from 2 on are options. Only the first VALIDUNTIL option counts. A past
 				// date or an unparsable date clears the licence.
-				string licence = Files.Read(sys_root + "Config\\license.txt");
+				string licence = C.Files.Read(sys_root + "Config\\license.txt");
 				if (licence == "")
 				{
 					C.Log.WriteToLogsDirectory("System", "The licence key was not found or could not be loaded");
@@ -114,7 +114,7 @@ namespace DravaTor
 				string[] servers = new string[0];
 				bool earlyShutdown = true;
 				bool clearCharts = true;
-				DbConnection conn = new DbConnection(Files.Read(sys_root + "Config\\ConnectionString.txt"));
+				DbConnection conn = new DbConnection(C.Files.Read(sys_root + "Config\\ConnectionString.txt"));
 				Application["ConnectionString"] = conn.ConnectionString;
 				// Up to 10 attempts six seconds apart, so about one minute of waiting in total.
 				// After the last failure conn is null and all database cleanup is skipped.
@@ -230,7 +230,7 @@ namespace DravaTor
 						for (int i = 0; i < files.Length; i++)
 						{
 							string file = files[i];
-							Files.Delete(file);
+							C.Files.Delete(file);
 						}
 					}
 					catch
@@ -539,7 +539,7 @@ namespace DravaTor
 			if (sql == null)
 			{
 				// Used when the session ends before startup stored the connection string.
-				sql = Files.Read(Config.RootPath + "Config\\ConnectionString.txt");
+				sql = C.Files.Read(Config.RootPath + "Config\\ConnectionString.txt");
 			}
 			DbConnection conn = new DbConnection(sql.ToString());
 			conn.Open();

@@ -54,7 +54,7 @@ namespace DravaTor
       Client.JavaScript1(sb);
       Client.Try1(sb);
       sb.Append("opener.document.getElementById('"); sb.Append(C.Client.Text(Request.QueryString["hftable"])); sb.Append("').value = '"); sb.Append(C.Client.Text(Value2)); sb.Append("';");
-      if (columnConditions) sb.Append(ToolTip.UpdateOpener(Request.QueryString["hl"], QueryBuilder.Title(value, user, conn)));
+      if (columnConditions) sb.Append(ToolTip.UpdateOpener(Request.QueryString["hl"], C.QueryBuilder.Title(value, user, conn)));
       Client.Try2(sb);
       Client.JavaScript2(sb);
       response.Write(sb.ToString());

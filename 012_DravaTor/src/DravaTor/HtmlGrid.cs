@@ -149,7 +149,7 @@ public class HtmlGrid : UserControl
 		}
 	}
 
-	private void AddColumn(string name, string dbtype, int alignment)
+	internal void AddColumn(string name, string dbtype, int alignment)
 	{
 		AddColumn(name, dbtype, alignment, false, false, false, dbtype, false, false);
 	}
@@ -651,7 +651,7 @@ public class HtmlGrid : UserControl
 		return hml.ToString();
 	}
 
-	internal string FillDataGrid2(QueryBuilder qb, DataTable data, HtmlGenericControl h4, bool sorting, bool showgrid, bool showfooter, string xmlpath, bool nobr, Literal lCount, HtmlTableRow PortletFooter, Literal lPage, ImageButton imfp, ImageButton impp, ImageButton imnp, ImageButton imlp, Label lblMessage, User user, DbConnection conn)
+	internal string FillDataGrid2(C.QueryBuilder qb, DataTable data, HtmlGenericControl h4, bool sorting, bool showgrid, bool showfooter, string xmlpath, bool nobr, Literal lCount, HtmlTableRow PortletFooter, Literal lPage, ImageButton imfp, ImageButton impp, ImageButton imnp, ImageButton imlp, Label lblMessage, User user, DbConnection conn)
 	{
 		
 		if (firstCall)
@@ -765,7 +765,7 @@ public class HtmlGrid : UserControl
 			data.Columns.Add("tooltip");
 		}
 
-		QueryBuilder qb = new QueryBuilder(0, user, conn);
+		C.QueryBuilder qb = new C.QueryBuilder(0, user, conn);
 		if (DateTable != null && DateTable.Visible)
 		{
 			qb.ViewUserCondition.Append(" AND " + ParserSql.Date("c7", d1.Value.Date, d2.Value.Date.AddDays(1), null, DbDriver.DataView));

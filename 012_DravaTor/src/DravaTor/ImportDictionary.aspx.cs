@@ -48,7 +48,7 @@ namespace DravaTor
 						f.Enctype = "multipart/form-data";
 					}
 				}
-				foreach (string s in Language.Get(System.Config.RootPath))
+				foreach (string s in C.Language.Get(System.Config.RootPath))
 				{
 					ddl.Items.Add(s);
 				}
@@ -80,7 +80,7 @@ namespace DravaTor
 				
 				string s;
 				
-				System.NETGeniumUser en_user = new System.NETGeniumUser();
+				DravaTor.C.User en_user = new DravaTor.C.User();
 				en_user.Language = "en";
 				DbConnection conn = new DbConnection(C.Conn.ConnectionString);
 				conn.Open();
@@ -242,7 +242,7 @@ namespace DravaTor
 			}
 			Response.Redirect("Tools.aspx");
 		}
-		private static string Value(DataRow row, string defaultlanguage, string postfix, System.NETGeniumUser en_user)
+		private static string Value(DataRow row, string defaultlanguage, string postfix, DravaTor.C.User en_user)
 		{
 			bool trim = postfix != "3";
 			string value = row[defaultlanguage + postfix].ToString();

@@ -80,12 +80,12 @@ namespace DravaTor
 					}
 					conn.Close();
 					conn.Dispose();
-					Files.Delete(ft);
+					C.Files.Delete(ft);
 					if (files != null)
 					{
 						foreach (string s in files)
 						{
-							Files.Delete(s);
+							C.Files.Delete(s);
 						}
 					}
 					Html.FlushAjaxContent(message);

@@ -1,6 +1,5 @@
 using System;
 using Literal = System.Web.UI.WebControls.Literal;
-using NETGenium.Email;
 
 namespace DravaTor
 {

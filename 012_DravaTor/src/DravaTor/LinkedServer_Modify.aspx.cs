@@ -70,7 +70,7 @@ namespace DravaTor
          
             if (!Page.IsPostBack)
             {
-                 foreach (string s in  DravaTor.Language.Get(System.Config.RootPath)) ddlLanguage.Items.Add(s);
+                 foreach (string s in  DravaTor.C.Language.Get(System.Config.RootPath)) ddlLanguage.Items.Add(s);
                  btSave.Text = user.Dictionary[819]; C.Client.SetWaitButton(ToolbarTable, 0, btSave, lblWait, user);
                  btDelete.Text = user.Dictionary[250]; C.Client.SetWaitButton(ToolbarTable, 0, btDelete, lblWait, user);
                
@@ -89,7 +89,7 @@ namespace DravaTor
                          tbName.Text = t.Rows[0]["name"].ToString();
                          tbURL.Text = t.Rows[0]["url"].ToString();
                          tbIntranetURL.Text = t.Rows[0]["intraneturl"].ToString();
-                         try { tbPassword.Text = DravaTor.Web.Security.Decrypt(t.Rows[0]["password"].ToString(), C.Security.key_Password, C.Security.IV); }
+                         try { tbPassword.Text = C.Security.Decrypt(t.Rows[0]["password"].ToString(), C.Security.key_Password, C.Security.IV); }
                          catch { }
                          DravaTor.C.Controls.ddl_SelectValue(ddlLanguage, t.Rows[0]["language"].ToString());
                          t.Dispose(); t = null;
@@ -159,7 +159,7 @@ namespace DravaTor
             try
             {
                 C.WebServiceAuthentication wsa = new C.WebServiceAuthentication();
-                wsa.Password = DravaTor.Web.Security.Encrypt(tbPassword.Text, C.Security.key_Password, C.Security.IV);
+                wsa.Password = C.Security.Encrypt(tbPassword.Text, C.Security.key_Password, C.Security.IV);
                 C.WebService ws = new C.WebService(tbURL.Text);
                 ws.WebServiceAuthenticationValue = wsa;
                 ws.AuthenticateRequest();
@@ -180,7 +180,7 @@ namespace DravaTor
                 saver.Add("name", tbName.Text);
                 saver.Add("url", tbURL.Text);
                 saver.Add("intraneturl", tbIntranetURL.Text);
-                saver.Add("password", DravaTor.Web.Security.Encrypt(tbPassword.Text, C.Security.key_Password, C.Security.IV));
+                saver.Add("password", C.Security.Encrypt(tbPassword.Text, C.Security.key_Password, C.Security.IV));
                 saver.Add("language", ddlLanguage.SelectedValue);
                 saver.Execute();
                 cmd.Dispose();

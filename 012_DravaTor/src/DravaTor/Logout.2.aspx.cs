@@ -78,7 +78,7 @@ namespace DravaTor
 			C.Controls.Fill(lblActual, Html.InNobr(user.Dictionary[29]), tbActual);
 			C.Controls.Fill(lblNew, user.Dictionary[631], tbNew);
 			C.Controls.Fill(lblNew2, user.Dictionary[801], tbNew2);
-			lTitle.Text = ViewFields.Title.Html(user.Dictionary[548], user);
+			lTitle.Text = C.ViewFields.Title.Html(user.Dictionary[548], user);
 			lCipher.Text = ToolTip.HelpIcon(user.Dictionary[137],  DomLib.Hand, C.Client.ClickButton(btCipher));
 			lNew2.Text = user.Dictionary[802];
 

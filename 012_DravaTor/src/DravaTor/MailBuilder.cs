@@ -3,8 +3,7 @@ using System.Collections;
 using System.Data;
 using System.IO;
 using System.Text.RegularExpressions;
-using DravaTorConnection;
-using Independentsoft.Email;
+using DravaTor;
 using Independentsoft.Email.Mime;
 
 namespace DravaTor

@@ -9,25 +9,15 @@ namespace DravaTor
 	using System.Collections;
 	using System.ComponentModel;
 	using System.Drawing;
-	using Client = DravaTor.C.Client;
 	using Parser = DravaTor.C.Parser;
-	using Data = DravaTor.C.Data;
+	using Data = DravaTor.Data;
 	using User = DravaTor.C.User;
-	using DomLib = DravaTor.C.DomLib;
-	using DbCommand = DravaTor.C.DbCommand;
-	using Link = DravaTor.C.Link;
+	using DbCommand = DravaTor.DbCommand;
 	using FormPath = DravaTor.C.FormPath;
 	using Details = DravaTor.C.Details;
-	using Attachment = DravaTor.C.Attachment;
-	using FilterInfo = DravaTor.C.FilterInfo;
-	using FilterBuilder = DravaTor.C.FilterBuilder;
-	using FilterCodebook = DravaTor.C.FilterCodebook;
-	using FilterCodebookGroup = DravaTor.C.FilterCodebookGroup;
 	using FilterAnalyzer = DravaTor.C.FilterAnalyzer;
-	using QueryBuilder = DravaTor.C.QueryBuilder;
 	using DataSaver = DravaTor.C.DataSaver;
 	using DataSaverSynchro = DravaTor.C.DataSaverSynchro;
-	using PersonalSettings = DravaTor.C.PersonalSettings;
 	using StringAnalyzer = DravaTor.C.StringAnalyzer;
 	using DefaultColumns = DravaTor.C.DefaultColumns;
 
@@ -171,7 +161,7 @@ namespace DravaTor
 
 			// Which builder is used depends on which InitControl ran. An ID of 0 means no usable
 			// query, so only a message is shown.
-			QueryBuilder qb = evi != null ? new QueryBuilder(query, false, evi, user, conn, true) : new QueryBuilder(query, eci, user, conn, true);
+			C.QueryBuilder qb = evi != null ? new C.QueryBuilder(query, false, evi, user, conn, true) : new C.QueryBuilder(query, eci, user, conn, true);
 			if (qb.ID == 0)
 			{
 				l1.Text = user.Dictionary[312];

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.Data;
 using System.Web.UI.WebControls;
-using DravaTorConnection;
+using DravaTor;
 
 namespace DravaTor
 {
@@ -174,7 +174,7 @@ internal class MobileNumber {
 		}
 
 		// Send SMS
-		message.Text = DravaTor.Client.JavaScript(DravaTor.Client.Open("ConfirmSMS.aspx?" + DravaTor.Security.Encrypt(from.Name + (char)8 + from.ToString() + (char)8 + recipient.ToString() + (char)8 + tb.Text, DravaTor.Security.key_Download, DravaTor.Security.IV)));
+		message.Text = DravaTor.Client.JavaScript(DravaTor.Client.Open("ConfirmSMS.aspx?" + DravaTor.Security.Encrypt(from.Name + (char)8 + from.ToString() + (char)8 + recipient.ToString() + (char)8 + tb.Text, DravaTor.C.Security.key_Download, DravaTor.C.Security.IV)));
 		tb.Text = "";
 	}
 }

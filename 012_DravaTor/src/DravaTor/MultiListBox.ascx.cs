@@ -9,7 +9,6 @@ namespace DravaTor
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
 	using System.Drawing;
-	using Mediachase.Web.UI.WebControls;
 	using System.Text;
 
 	/// <summary>

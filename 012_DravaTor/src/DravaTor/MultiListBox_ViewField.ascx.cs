@@ -9,7 +9,6 @@ namespace DravaTor
     using System.Web.UI.HtmlControls;
     using System.Web.UI.WebControls;
 
-    using Mediachase.Web.UI.WebControls;
 
     using DravaTor.C;
 

@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using DravaTor.Web;
 using DravaTor.C;
-using System.Web.Mobile;
 
 namespace DravaTor
 {

@@ -146,7 +146,7 @@ namespace DravaTor
                 // both the login name and the full name. With no search, the filter is empty and
                 // all rows are shown.
                 DataView dv = new DataView(LoginManagement.OnlineUsers2(false, user, conn), Request.QueryString["search"] == null ? "" :
-                    "loginname LIKE " + ParserSql.ToString(Request.QueryString["search"], true, true, DbDriver.MSSql) + " OR fullname LIKE " + ParserSql.ToString(Request.QueryString["search"], true, true, DbDriver.MSSql),
+                    "loginname LIKE " + ParserSql.ToString(Request.QueryString["search"], true, true, DbDriver.SqlServer) + " OR fullname LIKE " + ParserSql.ToString(Request.QueryString["search"], true, true, DbDriver.SqlServer),
                     "", DataViewRowState.CurrentRows);
 
                 bool l2 = false;

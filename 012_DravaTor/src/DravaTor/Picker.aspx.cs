@@ -86,7 +86,7 @@ namespace DravaTor
 				}
 			}
 
-			lTitle.Text = ViewFields.Title.Html(title.Text = "Picker", "white", user);
+			lTitle.Text = C.ViewFields.Title.Html(title.Text = "Picker", "white", user);
 
 			DravaTor.C.Client.SetupBusy(this.Page);
 
@@ -366,7 +366,7 @@ namespace DravaTor
 				if (Request.QueryString["search"] != null) tbSearch.Text = Request.QueryString["search"];
 
 				// Picker
-				QueryBuilder.FillRpp(rpp, dg.PageSize);
+				C.QueryBuilder.FillRpp(rpp, dg.PageSize);
 
 				// Javascripts
 				System.Text.StringBuilder sb = new System.Text.StringBuilder();
@@ -927,7 +927,7 @@ namespace DravaTor
 								int pf = Parser.ToInt32(info["valuesquery_"]);
 								if (pf != 0)
 								{
-									QueryBuilder qb = new QueryBuilder(pf, user, conn);
+									C.QueryBuilder qb = new C.QueryBuilder(pf, user, conn);
 									if (qb.ID != 0)
 									{
 										try

@@ -7,13 +7,9 @@ using System.Web.Security;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using Independentsoft.Email.Mime;
-using Independentsoft.Email.Pop3;
 using DravaTor;
-using Aspose.Excel;
 using System.Text;
 using DravaTor.C;
-using DravaTor.C.SQL;
 using System.IO;
 
 namespace DravaTor
@@ -178,7 +174,7 @@ namespace DravaTor
 				this.tbName.Text = Sys.Name;
 				this.tbUrl.Text = Sys.Url;
 				this.tbCatalog.Text = Sys.Catalog;
-				System.Data.DataTable dtColors = ColorPicker.Colors();
+				System.Data.DataTable dtColors = C.ColorPicker.Colors();
 				QueryBuilder2.LoadGrid_Colors(dg, dtColors, lblNoColor, btColor, lColors, ddjs, this.user);
 				this.tbEmail.Text = Sys.Email;
 				this.tbSmtp.Text = Sys.SmtpServer;
@@ -210,7 +206,7 @@ namespace DravaTor
 				dtColors.Dispose(); dtColors = null;
 			}
 
-			lTitle.Text = ViewFields.Title.Html(user.Join(" ", new object[] { "NET Genium v" + DravaTor.C.Sys.Version, "(" + user.FormatDate(DravaTor.C.Sys.Version_Date) + ")" }), user);
+			lTitle.Text = C.ViewFields.Title.Html(user.Join(" ", new object[] { "NET Genium v" + DravaTor.C.Sys.Version, "(" + user.FormatDate(DravaTor.C.Sys.Version_Date) + ")" }), user);
 			C.Controls.Fill(lblName, user.Dictionary[602], tbName);
 			lName.Text = user.Dictionary[736];
 			C.Controls.Fill(lblUrl, "URL", tbUrl);
@@ -396,7 +392,7 @@ namespace DravaTor
 			DravaTor.C.Sys.Catalog = tbCatalog.Text;
 
 			// The grid is read before any settings change, because the later SQL writes its rows.
-			System.Data.DataTable dt = ColorPicker.SaveGrid(dg);
+			System.Data.DataTable dt = C.ColorPicker.SaveGrid(dg);
 
 			DravaTor.C.Sys.Email = tbEmail.Text;
 			user.Settings.SmtpServer = s = tbSmtp.Text; DravaTor.C.Sys.SmtpServer = s;
@@ -473,7 +469,7 @@ namespace DravaTor
 		{
 			if (e.CommandName == "Delete")
 			{
-				System.Data.DataTable dt = ColorPicker.SaveGrid(dg);
+				System.Data.DataTable dt = C.ColorPicker.SaveGrid(dg);
 				// The grid's item index equals the row index in the table rebuilt from it, so the
 				// clicked colour is the one removed.
 				dt.Rows.RemoveAt(e.Item.ItemIndex);
@@ -484,7 +480,7 @@ namespace DravaTor
 
 		private void btColor_Click(object sender, System.EventArgs e)
 		{
-			System.Data.DataTable dt = ColorPicker.SaveGrid(dg);
+			System.Data.DataTable dt = C.ColorPicker.SaveGrid(dg);
 			// The current grid is read first so that colours edited but not yet saved survive the
 			// added line.
 			DragDrop1.InsertNewLine(dt, dg);
@@ -498,7 +494,7 @@ namespace DravaTor
 			// reorders the colour grid.
 			if (DragDrop1.Command == btColor.ID)
 			{
-				System.Data.DataTable dt = ColorPicker.SaveGrid(dg);
+				System.Data.DataTable dt = C.ColorPicker.SaveGrid(dg);
 				DragDrop1.Drag(dt);
 				QueryBuilder2.LoadGrid_Colors(dg, dt, lblNoColor, btColor, lColors, ddjs, user);
 				dt.Dispose(); dt = null;

@@ -8,9 +8,7 @@ namespace DravaTor
     using System.Web.UI.HtmlControls;
     using System.Drawing;
 	using Dundas.Charting.WebControl;
-    using C = DravaTor.C;
     using Parser = DravaTor.C.Parser;
-    using ViewFields = DravaTor.C.ViewFields;
 
     /// <summary>
     /// Chart widget. The font created in FillControl is owned here and disposed on Unload.
@@ -102,7 +100,7 @@ namespace DravaTor
 		private void Update(int id)
 		{
 			// The four query IDs are passed in a fixed order: Query, then Query1 to Query3.
-			ViewFields.Chart.Fill(id, ch, font, vfi.XAuto, vfi.Enable3D, new int[] { vfi.Query, vfi.Query1, vfi.Query2, vfi.Query3 }, vfi.Default, vfi.Font, null, null, null, null, null, null, null, "", "", DateTime.Now, null, null, null, null, null, user, conn, null, firstCall, null, vfi.Height);
+			C.ViewFields.Chart.Fill(id, ch, font, vfi.XAuto, vfi.Enable3D, new int[] { vfi.Query, vfi.Query1, vfi.Query2, vfi.Query3 }, vfi.Default, vfi.Font, null, null, null, null, null, null, null, "", "", DateTime.Now, null, null, null, null, null, user, conn, null, firstCall, null, vfi.Height);
 			firstCall = false;
         }
 

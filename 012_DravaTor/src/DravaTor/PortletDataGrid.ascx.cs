@@ -28,7 +28,7 @@ namespace DravaTor
 
 		private int id;
 		private ViewFieldInfo vfi;
-		private QueryBuilder qb;
+		private C.QueryBuilder qb;
 		private DbConnection conn;
 		private User user;
 		private System.Collections.ArrayList PortletColumns;
@@ -286,7 +286,7 @@ namespace DravaTor
 				hlCustomise.Attributes["onclick"] = Client.Open("PortletDataGrid_Customise.aspx?id=" + this.id + "&qid=" + this.qb.ID + "&dc=" + (this.vfi.DenyCustomization && !this.user.AdministratorRights) + "") + " return false;";
 				ibRefresh.ToolTip = user.Dictionary[773];
 				this.lNoEntry.Text = Html.InNobr(user.Dictionary[661]);
-				QueryBuilder.FillRpp(rpp, dg.PageSize);
+				C.QueryBuilder.FillRpp(rpp, dg.PageSize);
 				DravaTor.C.Controls.ddl_InitResizing(rpp, conn.ClientEvents, true);
 				System.Text.StringBuilder sb = new System.Text.StringBuilder();
 				Client.JavaScript1(sb);

@@ -31,7 +31,7 @@ namespace DravaTor
 
 		private int id;
 		private ViewFieldInfo vfi;
-		private QueryBuilder qb;
+		private C.QueryBuilder qb;
 		private User user;
 		private DbConnection conn;
 
@@ -108,7 +108,7 @@ namespace DravaTor
 			hlCustomise.ToolTip = user.Dictionary[219];
 			hlCustomise.Attributes["onclick"] = Client.Open("PortletDataGrid2_Customise.aspx?id=" + id+"&qid="+qb.ID) + " return false;";
 
-			QueryBuilder.FillRpp(rpp, dg.PageSize);
+			C.QueryBuilder.FillRpp(rpp, dg.PageSize);
 			rpp.Attributes["onchange"] = Client.ddl_ClickButton(btRefresh);
 			DravaTor.C.Controls.ddl_InitResizing(rpp, conn.ClientEvents, true);
 

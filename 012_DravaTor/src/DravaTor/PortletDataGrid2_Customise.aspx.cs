@@ -56,8 +56,8 @@ namespace DravaTor
 				{
 					DbConnection conn = new DbConnection(Conn.ConnectionString);
 					conn.Open();
-					QueryBuilder qb = new QueryBuilder(QS.QID, user, conn);
-					lTitleText.Text = Portlets.Name(QS.ID, user, conn);
+					C.QueryBuilder qb = new C.QueryBuilder(QS.QID, user, conn);
+					lTitleText.Text = C.Portlets.Name(QS.ID, user, conn);
 					lTitleText.Text = string.Format(user.Dictionary[220], lTitleText.Text);
 					btSave.Text = user.Dictionary[819];
 					Client.SetWaitButton(ToolbarTable, 0, btSave, lblWait, user);
@@ -69,7 +69,7 @@ namespace DravaTor
 					}
 					// The default of 10 rows per page is replaced by the saved value when a row
 					// exists.
-					QueryBuilder.FillRpp(ddlRpp, 10);
+					C.QueryBuilder.FillRpp(ddlRpp, 10);
 
 					DbCommand cmd = new DbCommand("SELECT * FROM susers_portlet WHERE userid = " + user.ID + " AND query = " + QS.QID, conn);
 					DbDataReader dr = cmd.ExecuteReader();
@@ -85,7 +85,7 @@ namespace DravaTor
 				}
 			}
 
-			lTitle.Text = ViewFields.Title.Html(lTitleText.Text, user);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, user);
 
 			DravaTor.C.Controls.Fill(lblRpp, user.Dictionary[767], ddlRpp);
 			DravaTor.C.Controls.Fill(lblUsers, user.Dictionary[828], mlbu);

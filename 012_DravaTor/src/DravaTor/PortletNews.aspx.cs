@@ -6,7 +6,6 @@ namespace DravaTor
     using System.Web.UI;
     using System.Web.UI.WebControls;
     using System.Web.UI.HtmlControls;
-    using C = DravaTor.C;
     using Controls = DravaTor.C.Controls;
 
     /// <summary>

@@ -70,8 +70,8 @@ namespace DravaTor
 				{
 					DbConnection conn = new DbConnection(Conn.ConnectionString);
 					conn.Open();
-					QueryBuilder qb = new QueryBuilder(QS.QID, user, conn);
-					lTitleText.Text = Portlets.Name(QS.ID, user, conn);
+					C.QueryBuilder qb = new C.QueryBuilder(QS.QID, user, conn);
+					lTitleText.Text = C.Portlets.Name(QS.ID, user, conn);
 					lTitleText.Text = string.Format(user.Dictionary[220], lTitleText.Text);
 					chbShowToolTip.Text = user.Dictionary[903];
 					btSave.Text = user.Dictionary[819];
@@ -84,11 +84,11 @@ namespace DravaTor
 						Client.SetWaitButton(ToolbarTable, 0, btSave2, lblWait, user);
 						Rights.FillGroupsUsers(mlbu, conn);
 					}
-					QueryBuilder.FillColumn(ddlSortColumn, null, qb.FormInfo.ID, 0, qb.Joins, false, true, false, false, QueryBuilder.ColumnType.Sort, false, user, conn);
-					QueryBuilder.FillDirection(ddlSortDirection, user);
+					C.QueryBuilder.FillColumn(ddlSortColumn, null, qb.FormInfo.ID, 0, qb.Joins, false, true, false, false, C.QueryBuilder.ColumnType.Sort, false, user, conn);
+					C.QueryBuilder.FillDirection(ddlSortDirection, user);
 					// The default of 10 rows per page is replaced below when the user already has
 					// a saved row.
-					QueryBuilder.FillRpp(ddlRpp, 10);
+					C.QueryBuilder.FillRpp(ddlRpp, 10);
 
 					DbCommand cmd = new DbCommand("SELECT * FROM susers_portlet WHERE userid = " + user.ID + " AND query = " + QS.QID, conn);
 					DbDataReader dr = cmd.ExecuteReader();
@@ -130,7 +130,7 @@ namespace DravaTor
 			}
 
 			// This runs on every request; on postback lTitleText keeps its text from view state.
-			lTitle.Text = ViewFields.Title.Html(lTitleText.Text, user);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, user);
 
 			DravaTor.C.Controls.Fill(lblSortColumn, user.Dictionary[708], ddlSortColumn);
 			DravaTor.C.Controls.Fill(lblRpp, user.Dictionary[767], ddlRpp);

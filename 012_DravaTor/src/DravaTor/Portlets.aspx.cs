@@ -264,10 +264,10 @@ namespace DravaTor
 				}
 
 				//SCRIPT HAS INVALID CHARACTERS
-				if (Script.Error != null && Script.Error.ToString() != "")
+				if (C.Script.Error != null && C.Script.Error.ToString() != "")
 				{
-					lblErrorMessage.Text = Script.Error.ToString();
-					Script.Error = null;
+					lblErrorMessage.Text = C.Script.Error.ToString();
+					C.Script.Error = null;
 				}
 
 				//SCROLL LEFT & TOP
@@ -430,7 +430,7 @@ namespace DravaTor
 					if (vf.ID != 0)
 					{
 						//CREATE QUERYBUILDER
-						QueryBuilder qb = vf.Type == "DataGrid" ? new QueryBuilder(vf.Query, user, conn) : null;
+						C.QueryBuilder qb = vf.Type == "DataGrid" ? new C.QueryBuilder(vf.Query, user, conn) : null;
 
 						//LOAD CONTROL
 						Control control = null;

@@ -55,7 +55,7 @@ namespace DravaTor
                 }
 
                 bool loggedInUser = !admin;
-                DataView dv = Portlets.Get(userid, user.Language, loggedInUser, conn).DefaultView;
+                DataView dv = C.Portlets.Get(userid, user.Language, loggedInUser, conn).DefaultView;
 
                 dv.RowFilter = "columnid = " + 1;
                 mlb1.FillControl(loggedInUser, user, conn);
@@ -70,10 +70,10 @@ namespace DravaTor
                 mlb3.Selected = dv;
 
                 ViewPageInfo.ddl_FillInterval(ddlInterval, user);
-                DravaTor.C.Controls.ddl_SelectValue(ddlInterval, Portlets.RefreshInterval(userid, conn).ToString());
+                DravaTor.C.Controls.ddl_SelectValue(ddlInterval, C.Portlets.RefreshInterval(userid, conn).ToString());
 
                 chbImage.Text = user.Dictionary[94];
-                chbImage.Checked = Portlets.ShowImage(userid, conn);
+                chbImage.Checked = C.Portlets.ShowImage(userid, conn);
 
                 rbl.Items.Add(new ListItem(Html.InNobr(user.Dictionary[783]), "0"));
                 rbl.Items.Add(new ListItem(Html.InNobr(user.Dictionary[37]), "1"));
@@ -189,15 +189,15 @@ namespace DravaTor
 
                         foreach (DataRowView drv in dv1)
                         {
-                            Portlets.Add(userid, App, 1, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
+                            C.Portlets.Add(userid, App, 1, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
                         }
                         foreach (DataRowView drv in dv2)
                         {
-                            Portlets.Add(userid, App, 2, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
+                            C.Portlets.Add(userid, App, 2, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
                         }
                         foreach (DataRowView drv in dv3)
                         {
-                            Portlets.Add(userid, App, 3, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
+                            C.Portlets.Add(userid, App, 3, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
                         }
                     }
                     else if (type == Type.Remove)
@@ -224,7 +224,7 @@ namespace DravaTor
 
             foreach (int userid in items) if (userid != 0)
             {
-                Portlets.SaveUserSettings(userid, Parser.ToInt32(ddlInterval.SelectedValue), chbImage.Checked, user, cmd);
+                C.Portlets.SaveUserSettings(userid, Parser.ToInt32(ddlInterval.SelectedValue), chbImage.Checked, user, cmd);
             }
             cmd.Dispose();
 

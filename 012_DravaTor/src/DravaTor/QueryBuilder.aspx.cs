@@ -177,10 +177,10 @@ namespace DravaTor {
 
 
 				// --- Existing query ---
-				QueryBuilder2 r;
+				C.QueryBuilder2 r;
 				int id;
 
-				r = new QueryBuilder2(QueryBuilder.QS, conn);
+				r = new C.QueryBuilder2(C.QueryBuilder.QS, conn);
 				Form  = id = r.FormInfo.ID;		// Must be designated before dg1.DataBind() !
 				_Form = id;
 				_Form2 = r.FormInfo2.ID;
@@ -220,7 +220,7 @@ namespace DravaTor {
 				DravaTor.C.Controls.ddl_SelectValue(ddlJoin, r.Join);
 
 				// --- Load grids ---
-				QueryBuilder.LoadGrid_Conditions(dg1, r.Conditions, lblEmpty1, btCondition, braA, c, ope, fc, braB, ao);
+				C.QueryBuilder.LoadGrid_Conditions(dg1, r.Conditions, lblEmpty1, btCondition, braA, c, ope, fc, braB, ao);
 				QueryBuilder2.LoadGrid_Columns(dg2, r.Columns, r.FormInfo.ID, Type, lblEmpty2, btColumn, c, t, a);
 				QueryBuilder2.LoadGrid_Headers(dg3, r.Headers, lblEmpty3, btHeader);
 				QueryBuilder2.LoadGrid_Colors(dg4, r.Colors, lblEmpty4, btColor, lColors);
@@ -231,35 +231,35 @@ namespace DravaTor {
 				Table2.Rows[4].Visible = Table2.Rows[5].Visible = Type == "DataGrid" || Type == "Chart" || Type == "History";
 				Table2.Rows[6].Visible = Type == "DataGrid" || Type == "Chart";
 				btSave.Enabled = Form != 0;
-				btDeleteQuery.Enabled = QueryBuilder.QS != 0;
+				btDeleteQuery.Enabled = C.QueryBuilder.QS != 0;
 			}
 
 
 			// --- Condition and Fill ---
-			QueryBuilder.FillBracketsA(braA);
-			QueryBuilder.FillColumn(c, Form, true, false, conn);
-			QueryBuilder.FillOperator(ope, Type != "InQuery");
+			C.QueryBuilder.FillBracketsA(braA);
+			C.QueryBuilder.FillColumn(c, Form, true, false, conn);
+			C.QueryBuilder.FillOperator(ope, Type != "InQuery");
 			if (FormInfo.QS != 0) {
-				QueryBuilder.FillColumn(fc, FormInfo.QS, true, false, conn);
+				C.QueryBuilder.FillColumn(fc, FormInfo.QS, true, false, conn);
 			}
-			QueryBuilder.FillBracketsB(braB);
-			QueryBuilder.FillAndOr(ao);
+			C.QueryBuilder.FillBracketsB(braB);
+			C.QueryBuilder.FillAndOr(ao);
 
 			// --- Column and Fill ---
-			QueryBuilder2.FillType(t, Type);
-			QueryBuilder2.FillAlignment(a);
+			C.QueryBuilder2.FillType(t, Type);
+			C.QueryBuilder2.FillAlignment(a);
 
 			// --- Save changes to session ---
 			if (Page.IsPostBack) {
 				DravaTor.C.Controls.ddl_SelectValue(ddlValueColumn, DravaTor.C.Controls.ddl_SelectedValue(ddlValueColumn));
 				DravaTor.C.Controls.ddl_SelectValue(ddlColorColumn, DravaTor.C.Controls.ddl_SelectedValue(ddlColorColumn));
-				QueryBuilder.SaveGrid_Conditions(dg1);
+				C.QueryBuilder.SaveGrid_Conditions(dg1);
 				QueryBuilder2.SaveGrid_Columns(dg2, c);
 			}
 
 
 			// --- Texts ---
-			lTitle.Text = ViewFields.Title.HTML(Dictionary.Get("SQL Dotaz", "SQL Query", "SQL-Abfrage", "SQL Demande"));
+			lTitle.Text = C.ViewFields.Title.HTML(Dictionary.Get("SQL Dotaz", "SQL Query", "SQL-Abfrage", "SQL Demande"));
 			string s;
 			lblTable.Text = lblTable2.Text = s = Dictionary.Table;
 			lblValueColumn.Text = Dictionary.Column;
@@ -354,7 +354,7 @@ namespace DravaTor {
 			Form = Parser.ToInt32(ddlForms.SelectedValue);
 			btSave.Enabled = Form != 0;
 			c.Items.Clear();
-			QueryBuilder.FillColumn(c, Form, true, false, conn);
+			C.QueryBuilder.FillColumn(c, Form, true, false, conn);
 			FillColumns(conn);
 			QueryBuilder2.LoadGrid_Columns(dg2, QueryBuilder2.SaveGrid_Columns(dg2, c), Form, Type, lblEmpty2, btColumn, c, t, a);
 
@@ -367,9 +367,9 @@ namespace DravaTor {
 		}
 		private void dg1_ItemCommand(object source, System.Web.UI.WebControls.DataGridCommandEventArgs e) {
 			if (e.CommandName == "Delete") {
-				System.Data.DataTable r = QueryBuilder.SaveGrid_Conditions(dg1);
+				System.Data.DataTable r = C.QueryBuilder.SaveGrid_Conditions(dg1);
 				r.Rows.RemoveAt(e.Item.ItemIndex);
-				QueryBuilder.LoadGrid_Conditions(dg1, r, lblEmpty1, btCondition, braA, c, ope, fc, braB, ao);
+				C.QueryBuilder.LoadGrid_Conditions(dg1, r, lblEmpty1, btCondition, braA, c, ope, fc, braB, ao);
 			}
 		}
 		private void dg2_ItemCommand(object source, System.Web.UI.WebControls.DataGridCommandEventArgs e) {
@@ -394,16 +394,16 @@ namespace DravaTor {
 			}
 		}
 		private void btCondition_Click(object sender, System.EventArgs e) {
-			System.Data.DataTable t = QueryBuilder.SaveGrid_Conditions(dg1);
+			System.Data.DataTable t = C.QueryBuilder.SaveGrid_Conditions(dg1);
 			DragDrop1.InsertNewLine(t, dg1);
-			QueryBuilder.LoadGrid_Conditions(dg1, t, lblEmpty1, btCondition, braA, c, ope, fc, braB, ao);
+			C.QueryBuilder.LoadGrid_Conditions(dg1, t, lblEmpty1, btCondition, braA, c, ope, fc, braB, ao);
 		}
 		private void btColumn_Click(object sender, System.EventArgs e) {
 			System.Data.DataTable table = QueryBuilder2.SaveGrid_Columns(dg2, c);
 			System.Data.DataRow r = DragDrop1.InsertNewLine(table, dg2);
 			r["type"] = 2;
 			r["column"] = 1;
-			r["conditions"] = new SerializableDataTable(QueryBuilder.ConditionsSchema().DefaultView).Hash;
+			r["conditions"] = new SerializableDataTable(C.QueryBuilder.ConditionsSchema().DefaultView).Hash;
 			QueryBuilder2.LoadGrid_Columns(dg2, table, Form, Type, lblEmpty2, btColumn, c, t, a);
 		}
 		private void btHeader_Click(object sender, System.EventArgs e) {
@@ -425,12 +425,12 @@ namespace DravaTor {
 
 
 			// Load data
-			QueryBuilder2 r = new QueryBuilder2(QueryBuilder.QS, null);
+			C.QueryBuilder2 r = new C.QueryBuilder2(C.QueryBuilder.QS, null);
 			int valueColumn = Parser.ToInt32(DravaTor.C.Controls.ddl_SelectedValue(ddlValueColumn));
 			int colorColumn = Parser.ToInt32(DravaTor.C.Controls.ddl_SelectedValue(ddlColorColumn));
-			System.Data.DataTable conditions = QueryBuilder.SaveGrid_Conditions(dg1);
+			System.Data.DataTable conditions = C.QueryBuilder.SaveGrid_Conditions(dg1);
 			System.Data.DataTable columns = QueryBuilder2.SaveGrid_Columns(dg2, c);
-			System.Data.DataTable keys = QueryBuilder2.KeyColumns(columns);
+			System.Data.DataTable keys = C.QueryBuilder2.KeyColumns(columns);
 			System.Data.DataTable headers = QueryBuilder2.SaveGrid_Headers(dg3);
 			System.Data.DataTable colors = QueryBuilder2.SaveGrid_Colors(dg4);
 			FormInfo form2 = new FormInfo(Form, null);
@@ -440,11 +440,11 @@ namespace DravaTor {
 			string condition = "";
 			if (Form != 0) {
 				if (FormInfo.QS == 0) {
-					condition = new QueryBuilder2(form2, conditions, columns).Condition;
+					condition = new C.QueryBuilder2(form2, conditions, columns).Condition;
 				}
 				else if (FormInfo.QS != 0) {
 					DravaTor.C.Script script = new DravaTor.C.Script(FormInfo.QS, 0, null, null);
-					condition = new QueryBuilder(form2.DbName, conditions, script, new System.Data.DataTable(), new System.Data.DataTable()).Condition;
+					condition = new C.QueryBuilder(form2.DbName, conditions, script, new System.Data.DataTable(), new System.Data.DataTable()).Condition;
 				}
 			}
 			if (condition != "") {
@@ -469,7 +469,7 @@ namespace DravaTor {
 			if (columns.Rows.Count != 0) {
 				for (i = 0; i < columns.Rows.Count; i++) {
 					if (columns.Rows[i]["name"].ToString() == "") {
-						columns.Rows[i]["name"] = columns.Rows[i]["columnname"].ToString() + " (" + QueryBuilder2.TypeName(Parser.ToInt32(columns.Rows[i]["type"])) + ")";
+						columns.Rows[i]["name"] = columns.Rows[i]["columnname"].ToString() + " (" + C.QueryBuilder2.TypeName(Parser.ToInt32(columns.Rows[i]["type"])) + ")";
 					}
 				}
 				for (i = 0; i < columns.Rows.Count; i++) {
@@ -496,7 +496,7 @@ namespace DravaTor {
 			form = Parser.ToInt32(ddlForms2.SelectedValue);
 			if (Form != _Form) {
 				// Different table - Must re-create the query from scratch
-				qs = QueryBuilder.Save(0, Form, form, valueColumn,
+				qs = C.QueryBuilder.Save(0, Form, form, valueColumn,
 					Parser.ToInt32(ddlSortColumn.SelectedValue), ddlSortDirection.SelectedValue, colorColumn,
 					Parser.ToInt32(ddlDateColumn.SelectedValue), tbDefaultDate.Text, chbStatistics.Checked,
 					ddlJoin.SelectedValue,
@@ -504,7 +504,7 @@ namespace DravaTor {
 				);
 			}
 			else {
-				qs = QueryBuilder.Save(QueryBuilder.QS, Form, form, valueColumn,
+				qs = C.QueryBuilder.Save(C.QueryBuilder.QS, Form, form, valueColumn,
 					Parser.ToInt32(ddlSortColumn.SelectedValue), ddlSortDirection.SelectedValue, colorColumn,
 					Parser.ToInt32(ddlDateColumn.SelectedValue), tbDefaultDate.Text, chbStatistics.Checked,
 					ddlJoin.SelectedValue,
@@ -525,7 +525,7 @@ namespace DravaTor {
 
 			// --- Update query handle in opener window ---
 			if (Request.QueryString["tb"] != null) {
-				if (qs != QueryBuilder.QS || changed) {
+				if (qs != C.QueryBuilder.QS || changed) {
 					Client.JavaScript_Void("try { opener.document.forms[0]['" + JsString(Request.QueryString["tb"]) + "'].value = '" + qs + "'; opener.document.all['" + JsString(Request.QueryString["update"]) + "'].click(); } catch (e) {}");
 				}
 			}
@@ -561,9 +561,9 @@ namespace DravaTor {
 
 		private void lbt_Click(object sender, System.EventArgs e) {
 			if (DragDrop1.Command == btCondition.ID) {
-				System.Data.DataTable t = QueryBuilder.SaveGrid_Conditions(dg1);
+				System.Data.DataTable t = C.QueryBuilder.SaveGrid_Conditions(dg1);
 				DragDrop1.Drag(t);
-				QueryBuilder.LoadGrid_Conditions(dg1, t, lblEmpty1, btCondition, braA, c, ope, fc, braB, ao);
+				C.QueryBuilder.LoadGrid_Conditions(dg1, t, lblEmpty1, btCondition, braA, c, ope, fc, braB, ao);
 			}
 			else if (DragDrop1.Command == btColumn.ID) {
 				System.Data.DataTable table = QueryBuilder2.SaveGrid_Columns(dg2, c);

@@ -326,7 +326,7 @@ namespace DravaTor
                 SaveGrid_Columns(dg3, cddl);
             }
 
-            lTitle.Text = ViewFields.Title.Html(user.Dictionary[229], user);
+            lTitle.Text = C.ViewFields.Title.Html(user.Dictionary[229], user);
             C.Controls.Fill(lblTable, user.Dictionary[233]);
             C.Controls.Fill(lblValueColumn, user.Dictionary[152], ddlValueColumn);
             C.Controls.Fill(lblSortColumn, user.Dictionary[708], ddlSortColumn);
@@ -610,7 +610,7 @@ namespace DravaTor
                     // With a calling form, the condition is built with that form's script, so the
                     // condition can use form values.
                     DataSaverSynchro ds = new DataSaverSynchro(QS.Form, 0, user, conn);
-                    using (Script Script = new Script(ds.FormInfo.ID, 0, false, Page, user, conn, conn))
+                    using (C.Script Script = new C.Script(ds.FormInfo.ID, 0, false, Page, user, conn, conn))
                         using (C.QueryBuilder qb = new C.QueryBuilder(fi.DbName, list1, list2, Script, ds, user, conn))
                             cond = qb.DbCondition.ToString();
                     ds.Dispose();
@@ -736,7 +736,7 @@ namespace DravaTor
                 else
                 {
                     DataSaverSynchro ds = new DataSaverSynchro(QS.Form, 0, user, conn);
-                    using (Script Script = new Script(ds.FormInfo.ID, 0, false, Page, user, conn, conn))
+                    using (C.Script Script = new C.Script(ds.FormInfo.ID, 0, false, Page, user, conn, conn))
                         using (C.QueryBuilder qb = new C.QueryBuilder(fi.DbName, list1, list2, Script, ds, user, conn))
                             cond = qb.DbCondition.ToString();
                     ds.Dispose();
@@ -1443,7 +1443,7 @@ namespace DravaTor
             return data;
         }
 
-        private static void LoadGrid_Columns(System.Web.UI.WebControls.DataGrid dg, DataTable data, int form, HfTable hfJoins, string type, System.Web.UI.WebControls.Label lbl, System.Web.UI.WebControls.Button bt, System.Web.UI.WebControls.Literal ddlColumn_Template, System.Web.UI.WebControls.Literal ddlType_Template, System.Web.UI.WebControls.Literal ddlAlignment_Template, System.Web.UI.WebControls.Literal ddjs, C.User user, DbConnection conn)
+        internal static void LoadGrid_Columns(System.Web.UI.WebControls.DataGrid dg, DataTable data, int form, HfTable hfJoins, string type, System.Web.UI.WebControls.Label lbl, System.Web.UI.WebControls.Button bt, System.Web.UI.WebControls.Literal ddlColumn_Template, System.Web.UI.WebControls.Literal ddlType_Template, System.Web.UI.WebControls.Literal ddlAlignment_Template, System.Web.UI.WebControls.Literal ddjs, C.User user, DbConnection conn)
         {
             if(data != null)
             {
@@ -1492,7 +1492,7 @@ namespace DravaTor
             }
         }
 
-        private static DataTable SaveGrid_Columns(System.Web.UI.WebControls.DataGrid dg, System.Web.UI.WebControls.DropDownList ddlColumn_Template)
+        internal static DataTable SaveGrid_Columns(System.Web.UI.WebControls.DataGrid dg, System.Web.UI.WebControls.DropDownList ddlColumn_Template)
         {
             // The query is run only for the table's schema. columnname and conditions are added
             // because the stored table does not have them.
@@ -1609,7 +1609,7 @@ namespace DravaTor
             return data;
         }
 
-        private static void LoadGrid_Headers(System.Web.UI.WebControls.DataGrid dg, DataTable data, System.Web.UI.WebControls.Label lbl, System.Web.UI.WebControls.Button bt, System.Web.UI.WebControls.Literal ddjs, C.User user)
+        internal static void LoadGrid_Headers(System.Web.UI.WebControls.DataGrid dg, DataTable data, System.Web.UI.WebControls.Label lbl, System.Web.UI.WebControls.Button bt, System.Web.UI.WebControls.Literal ddjs, C.User user)
         {
             if(data != null)
             {
@@ -1629,7 +1629,7 @@ namespace DravaTor
             }
         }
 
-        private static DataTable SaveGrid_Headers(System.Web.UI.WebControls.DataGrid dg)
+        internal static DataTable SaveGrid_Headers(System.Web.UI.WebControls.DataGrid dg)
         {
             // The query is run only for the schema, and its rows are cleared before the grid is
             // read.

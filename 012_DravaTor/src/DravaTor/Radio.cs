@@ -67,7 +67,7 @@ namespace Columns
 		/// </summary>
 		private MultipleDataSaver onsave = null;
 
-		private System.NETGeniumDictionary2 Dictionary = null;
+		private DravaTor.DravaTorDictionary2 Dictionary = null;
 
 		private int valuesType = 0;
 		private int valuesQuery = 0;
@@ -89,7 +89,7 @@ namespace Columns
 		/// With id 0 the object stays a blank new field and no rights are loaded; otherwise the
 		/// cached row fills it, and rights load even when no row is found.
 		/// </summary>
-		public Radio(int id, System.NETGeniumDictionary2 dictionary, Drivers.DbConnection conn)
+		public Radio(int id, DravaTor.DravaTorDictionary2 dictionary, DbConnection conn)
 		{
 			Dictionary = dictionary;
 			if (id == 0)
@@ -355,7 +355,7 @@ namespace Columns
 		/// Returns the row id, which is new when the field was new. Pending onsave work runs first
 		/// so renames and length changes land before the row is written.
 		/// </summary>
-		public int Save(string language, Drivers.DbCommand cmd)
+		public int Save(string language, DbCommand cmd)
 		{
 			if (this.onsave != null)
 				this.onsave.Execute(cmd);
@@ -378,7 +378,7 @@ namespace Columns
 				fi = new C.Forms.FormInfo(form, null);
 				// The translated display name becomes the database name, made unique within the
 				// form's table; SystemName switches off the flag passed as the third argument.
-				ds.Add("dbname", this.dbname = DbColumn.UniqueName(global::System.NETGeniumDictionary.Translate(this.name, language), fi.DbName, !this.systemname, cmd));
+				ds.Add("dbname", this.dbname = DbColumn.UniqueName(global::DravaTor.DravaTorDictionary.Translate(this.name, language), fi.DbName, !this.systemname, cmd));
 			}
 			else
 			{

@@ -105,7 +105,7 @@ namespace DravaTor
 					tbEmail.Text = Request.Cookies["RegisterEmail"].Value;
 			}
 
-			lTitle.Text = ViewFields.Title.Html
+			lTitle.Text = C.ViewFields.Title.Html
 			(
 				user.Dictionary[Sys.NoLicence ? 527 : 630],
 				user
@@ -207,7 +207,7 @@ namespace DravaTor
 
 			string encryptText = Security.Encrypt(
 			(  
-				Licence.MAC() +
+				C.Licence.MAC() +
 				Convert.ToChar(8) +
 				"" +
 				Convert.ToChar(8) +

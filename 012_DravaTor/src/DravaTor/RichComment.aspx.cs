@@ -106,7 +106,7 @@ namespace DravaTor
 				);
 			}
 
-			lTitle.Text = ViewFields.Title.Html(tb == null ?
+			lTitle.Text = C.ViewFields.Title.Html(tb == null ?
 
 				user.Join(" ", user.Dictionary[566],
 					loginName != null ? user.Join(" ", user.Dictionary[1114],

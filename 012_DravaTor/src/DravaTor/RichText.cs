@@ -23,7 +23,7 @@ namespace Columns
 
 		private ArrayList rights = C.Rights.Default;
 
-		public RichText(int id, Drivers.DbConnection conn)
+		public RichText(int id, DbConnection conn)
 		{
 			if (id == 0)
 				return;
@@ -70,7 +70,7 @@ namespace Columns
 			set {this.rights = value;}
 		}
 
-		public int Save(Drivers.DbCommand cmd)
+		public int Save(DbCommand cmd)
 		{
 			DataSaver ds = new DataSaver("scolumns", this.id, cmd);
 			ds.Add("system", this.system.ToString());

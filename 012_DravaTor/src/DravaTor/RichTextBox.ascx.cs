@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using C;
-using Controls;
 
 public class RichTextBox : UserControl {
 	protected Literal lJavaScript;

@@ -55,7 +55,7 @@ namespace Columns
 
 		private bool visible = true;
 
-		public RichTextBox(int id, Drivers.DbConnection conn)
+		public RichTextBox(int id, DbConnection conn)
 		{
 			if (id == 0)
 				return;
@@ -258,7 +258,7 @@ namespace Columns
 		/// Same order as Radio.Save: pending renames first, then the row, then the physical column
 		/// only when no dbname existed. No index handling is done.
 		/// </summary>
-		public int Save(string language, Drivers.DbCommand cmd)
+		public int Save(string language, DbCommand cmd)
 		{
 			if (this.onsave != null)
 				this.onsave.Execute(cmd);
@@ -275,7 +275,7 @@ namespace Columns
 			if (this.dbname == null)
 			{
 				fi = new C.Forms.FormInfo(this.form, null);
-				ds.Add("dbname", this.dbname = DbColumn.UniqueName(global::System.NETGeniumDictionary.Translate(this.name, language), fi.DbName, !this.systemname, cmd));
+				ds.Add("dbname", this.dbname = DbColumn.UniqueName(global::DravaTor.DravaTorDictionary.Translate(this.name, language), fi.DbName, !this.systemname, cmd));
 			}
 			else
 			{

@@ -5,7 +5,6 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Mediachase.Web.UI.WebControls;
 using DravaTor;
 using DravaTor.C;
 

@@ -7,7 +7,6 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Mediachase.Web.UI.WebControls;
 using DravaTor;
 using DravaTor.C;
 
@@ -126,7 +125,7 @@ namespace DravaTor
                                             }
                                             else
                                             {
-                                                QueryBuilder queryBuilder = new QueryBuilder(columnInfo.ValuesQuery, user, conn);
+                                                C.QueryBuilder queryBuilder = new C.QueryBuilder(columnInfo.ValuesQuery, user, conn);
                                                 // If the values query does not resolve, pid and
                                                 // pform keep their previous values.
                                                 if (queryBuilder.ID != 0)

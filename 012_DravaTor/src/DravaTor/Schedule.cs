@@ -13,12 +13,12 @@ namespace Columns
 		public static void Create(int form, string ddmi)
 		{
 			User user = User.Current;
-			Drivers.DbConnection conn = new Drivers.DbConnection(DravaTor.Conn.ConnectionString);
+			DbConnection conn = new DbConnection(DravaTor.Conn.ConnectionString);
 			conn.Open();
 
 			System.Collections.ArrayList rights = C.Forms.FormInfo.LoadRights(form, conn);
 			
-			Drivers.DbCommand cmd = new Drivers.DbCommand(conn);
+			DbCommand cmd = new DbCommand(conn);
 
 			Space space = new Space(0, null);
 			space.Form = form;

@@ -71,11 +71,11 @@ namespace DravaTor
 			}
 
 			// Header title
-			lTitle.Text = ViewFields.Title.HTML(lTitleText.Text);
+			lTitle.Text = C.ViewFields.Title.HTML(lTitleText.Text);
 
 			// Labels
 			lblStyle.Text = Dictionary.Style;
-			Columns.Space.RegisterHTML(s1, s2, s3);
+			C.Columns.Space.RegisterHTML(s1, s2, s3);
 			lblHeight.Text = rfvHeight.ErrorMessage = rvHeight.ErrorMessage = Dictionary.Height;
 
 			// Validator sumary

@@ -6,7 +6,6 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Mediachase.Web.UI.WebControls;
 using DravaTor.C;
 
 namespace DravaTor
@@ -191,8 +190,8 @@ namespace DravaTor
 				Export.ClearCache(true, conn);
 				ColumnInfo.ClearCache(true, conn);
 				Assignments.ClearCache(true, conn);
-				QueryBuilder.ClearCache(true, conn);
-				Script.ClearCache(true, conn);
+				C.QueryBuilder.ClearCache(true, conn);
+				C.Script.ClearCache(true, conn);
 				conn.Close();
 				conn.Dispose();
 				Client.RedirectOpener(Response, "menu", "Apps.aspx?appgroup=" + appInfo.AppGroupInfo.ID);

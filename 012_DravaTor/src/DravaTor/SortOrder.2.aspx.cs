@@ -9,6 +9,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using DravaTor.C;
 using DravaTor.Web;
+using Page = System.Web.UI.Page;
 using HtmlControls = System.Web.UI.HtmlControls;
 using WebControls = System.Web.UI.WebControls;
 using DravaTorUser = DravaTor.C.User;
@@ -99,7 +100,7 @@ public class Tree_SortOrder : Page {
 
             dt.Dispose(); dt = null;
         }
-        lTitle.Text = ViewFields.Title.Html(user.Dictionary[917], 
+        lTitle.Text = C.ViewFields.Title.Html(user.Dictionary[917], 
             user);
         C.Controls.Fill(lblText, 
             C.Html.RequiredField(user.Dictionary[971]), ddl);

@@ -24,7 +24,7 @@ namespace DravaTor
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			// Replaces the application-wide value on every visit to this page.
-			Application["ConnectionString"] = Files.Read(System.Config.RootPath + "Config\\ConnectionString.txt");
+			Application["ConnectionString"] = C.Files.Read(System.Config.RootPath + "Config\\ConnectionString.txt");
 
 			// The error text comes from the query string and is HTML-encoded before being shown.
 			l.Text = Email.Message.Container(user.Join(" ", user.Dictionary[922], HttpUtility.HtmlEncode(Request.QueryString["error"])) + "<br><a href=Default.aspx>" + user.Join("", user.Dictionary[998], "...") + "</a>");

@@ -121,7 +121,7 @@ namespace DravaTor
 					(eci.ds.FormInfo.DbName != "susers" && (eci.ds.Contains("ng_user") && eci.ds.Get("ng_user").ToString() != eci.user.LoginName && eci.ds.Get("ng_user").ToString() != eci.user.ID.ToString())))
 				{
 					value = "*****";
-					if (!eci.user.UserAdministrator || (new DravaTorUser(eci.ds.nID(0), eci.conn).AdministratorRights && !eci.user.AdministratorRights)) tb.Enabled = false;
+					if (!eci.user.UserAdministrator || (new DravaTor.C.User(eci.ds.nID(0), eci.conn).AdministratorRights && !eci.user.AdministratorRights)) tb.Enabled = false;
 				}
 			}
 

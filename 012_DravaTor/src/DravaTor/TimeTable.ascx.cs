@@ -4,7 +4,6 @@ namespace DravaTor
 	using System.Text;	
 	using System.Data;
 	using System.Collections;
-	using C = DravaTor.C;
 	using System.Web.UI;
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;

@@ -170,7 +170,7 @@ namespace DravaTor
 					// Types 2 to 4 read sys.fulltext_languages, sys.fulltext_indexes and
 					// sp_help_fulltext_columns. These exist only on SQL Server, so the items are
 					// offered only there.
-					if (conn.Driver == DbDriver.MicrosoftSqlServer)
+					if (conn.Driver == DbDriver.SqlServer)
 					{
 						ddl4.Items.Add(new ListItem(user.Dictionary[381], "2"));
 						ddl4.Items.Add(new ListItem(user.Dictionary[380], "3"));

@@ -59,7 +59,7 @@ namespace DravaTor
 		private string name;
 		private int type;
 		private int alignment;
-		private QueryBuilder qb;
+		private C.QueryBuilder qb;
 		private Hashtable users_vf;
 		private Hashtable users_vfc;
 		private DbConnection conn;
@@ -114,7 +114,7 @@ namespace DravaTor
 			name = evi.Name(i);
 			type = evi.DefaultType(i);
 			alignment = evi.TextType(i);
-			qb = new QueryBuilder(evi.Query(i), false, evi, evi.user, evi.conn, true);
+			qb = new C.QueryBuilder(evi.Query(i), false, evi, evi.user, evi.conn, true);
 			users_vf = evi.users_vf;
 			users_vfc = evi.users_vfc;
 			conn = evi.conn;
@@ -196,7 +196,7 @@ namespace DravaTor
 			{
 				hlSortOrder.ToolTip = user.Join("", user.Dictionary[917], "...");
 				hlSortOrder.Attributes["onclick"] =
-					Client.Open(HfValue.Url("Tree_SortOrder.aspx?qid=" + qb.ID + "&form=" + qb.FormInfo.ID +
+					Client.Open(C.HfValue.Url("Tree_SortOrder.aspx?qid=" + qb.ID + "&form=" + qb.FormInfo.ID +
 					"&id=' + " + Client.ID(hf) + ".value + '", h4)) + " return false;";
 			}
 
@@ -379,7 +379,7 @@ namespace DravaTor
 				DataView ndv2 = null;
 				if (sa.DbCondition != "")
 				{
-					ndv2 = new DataView(dt, QueryBuilder.WHERE(qb.ViewUserCondition.ToString() + sa.ViewCondition, true), "", DataViewRowState.Unchanged | DataViewRowState.Added | DataViewRowState.ModifiedCurrent);
+					ndv2 = new DataView(dt, C.QueryBuilder.WHERE(qb.ViewUserCondition.ToString() + sa.ViewCondition, true), "", DataViewRowState.Unchanged | DataViewRowState.Added | DataViewRowState.ModifiedCurrent);
 				}
 
 				StringBuilder sb = new StringBuilder();
@@ -449,7 +449,7 @@ namespace DravaTor
 			}
 		}
 
-		private void FillDetail(int id, QueryBuilder qb, ArrayList DetailColumns, TreePickerInfo tpi)
+		private void FillDetail(int id, C.QueryBuilder qb, ArrayList DetailColumns, TreePickerInfo tpi)
 		{
 			foreach (DataRow dr in DetailColumns) qb.Include(dr);
 			try
@@ -549,7 +549,7 @@ namespace DravaTor
 				if ((int) dss.Get("id") != 0)
 				{
 					dss = new DataSaverSynchro(qb.FormInfo.ID,
-						"SELECT * FROM " + qb.FormInfo.DbName + QueryBuilder.WHERE(qb.DbCondition.ToString() + " AND pid = " + dss.nPID(0), false) + QueryBuilder.ORDERBY(qb.SortColumnInfo.DbName, qb.SortColumnInfo.DbType == "Date", qb.FormInfo.DbName + ".id", qb.SortDirection), user, conn);
+						"SELECT * FROM " + qb.FormInfo.DbName + C.QueryBuilder.WHERE(qb.DbCondition.ToString() + " AND pid = " + dss.nPID(0), false) + C.QueryBuilder.ORDERBY(qb.SortColumnInfo.DbName, qb.SortColumnInfo.DbType == "Date", qb.FormInfo.DbName + ".id", qb.SortDirection), user, conn);
 					for (int i = 0; i < dss.Count; i++)
 					{
 						dss.Set(i, qb.SortColumnInfo.DbName, i + 1);

@@ -81,7 +81,7 @@ namespace DravaTor
 						Client.SetWaitButton(ToolbarTable, 0, btSaveToAllUsers, lblWait);
 					}
 
-					mlb.Available = ColumnInfo2.Get(new QueryBuilder(nQID, false, conn).FormInfo.ID, true, true, true, conn);
+					mlb.Available = ColumnInfo2.Get(new C.QueryBuilder(nQID, false, conn).FormInfo.ID, true, true, true, conn);
 					mlb.InsertInternalIDToAvailable();
 					mlb.InsertSpaceToAvailable();
 					mlb.Width = 400;
@@ -93,7 +93,7 @@ namespace DravaTor
 
 				}
 			}
-			lTitle.Text = ViewFields.Title.HTML(Dictionary.CustomizeTree);
+			lTitle.Text = C.ViewFields.Title.HTML(Dictionary.CustomizeTree);
 			lblColumns.Text = Dictionary.Columns;
 		}
 		#endregion

@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.ComponentModel;
-using Mediachase.UI.Web.Controls.PlannerView.Parts;
 
 namespace DravaTor
 {

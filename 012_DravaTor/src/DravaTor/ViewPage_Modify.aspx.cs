@@ -177,7 +177,7 @@ namespace DravaTor {
 				conn.Dispose();
 			}
 
-			lTitle.Text = ViewFields.Title.Html(lTitleText.Text, user);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, user);
 
 			DravaTor.C.Controls.Fill(lblApp, user.Dictionary[1131], ddlApp);
 			DravaTor.C.Controls.Fill(rfvApp, user.Dictionary[1131]);
@@ -368,8 +368,8 @@ namespace DravaTor {
 
 				ViewPageInfo.ClearCache(true, conn);
 				ViewFieldInfo.ClearCache(true, conn);
-				QueryBuilder.ClearCache(true, conn);
-				Script.ClearCache(true, conn);
+				C.QueryBuilder.ClearCache(true, conn);
+				C.Script.ClearCache(true, conn);
 				conn.Close();
 				conn.Dispose();
 				// The menu URL depends on Sys.Navigator. A value of 0 uses Apps.aspx with the app

@@ -10,7 +10,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Text;
 using DravaTor;
 using C = DravaTor.C;
-using System.Web.Mobile;
 
 namespace DravaTor
 {

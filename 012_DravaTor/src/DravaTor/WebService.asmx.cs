@@ -127,7 +127,7 @@ namespace DravaTor
     {
       Authenticate();
 
-      DravaTorUser user = new DravaTorUser(); user.Language = C.Sys.Language;
+      DravaTor.C.User user = new DravaTor.C.User(); user.Language = C.Sys.Language;
       System.Data.DataSet ds = new System.Data.DataSet();
       ds.Tables.Add(C.ColumnInfo.Get(form, onlyDB, true, false, user));
       return ds;
@@ -142,7 +142,7 @@ namespace DravaTor
       dbname = SqlName(dbname);
 
       DbConnection conn = new DbConnection(C.Conn.ConnectionString); conn.Open();
-      DbLock locked = new DbLock(LockedType.NoIDs, new DravaTorUser(), conn);
+      DbLock locked = new DbLock(LockedType.NoIDs, new DravaTor.C.User(), conn);
       bool already_locked = locked.IsLocked();
       if (already_locked)
       {
@@ -185,7 +185,7 @@ namespace DravaTor
     {
       Authenticate();
       string filepath = Config.RootPath + "Synchro\\Import\\" + dataset + ".zip";
-      if (Files.Size(filepath) == size)
+      if (C.Files.Size(filepath) == size)
       {
         DravaTor.C.Synchronization_WebService.SaveRow(id, pform, pid, owner, ref id2, ref pid2, filepath, user, created);
         return true;
@@ -197,7 +197,7 @@ namespace DravaTor
     public int TempSize(int temp)
     {
       Authenticate();
-      return (int) Files.Size(DravaTor.C.Synchronization_WebService.TempPath(temp));
+      return (int) C.Files.Size(DravaTor.C.Synchronization_WebService.TempPath(temp));
     }
 
     [System.Web.Services.WebMethod, SoapHeader("Authentication")]

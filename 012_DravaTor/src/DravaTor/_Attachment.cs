@@ -83,7 +83,7 @@ namespace DravaTor
 					Directory = DravaTor.C.Temp.CreateTempDirectory(true);
 				// Path.GetFileName strips any client-side folder part, and UniquePath keeps a
 				// same-named upload from overwriting an existing file.
-				file.PostedFile.SaveAs(Files.UniquePath(Directory + Path.GetFileName(file.PostedFile.FileName)));
+				file.PostedFile.SaveAs(C.Files.UniquePath(Directory + Path.GetFileName(file.PostedFile.FileName)));
 				Update();
 			}
 		}

@@ -6,8 +6,6 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Independentsoft.Email.Mime.Header;
-using Independentsoft.Email.Pop3;
 
 namespace DravaTor
 {
@@ -145,7 +143,7 @@ namespace DravaTor
 				// Time-validated text columns are converted by Varchar2Int before aggregating; on
 				// SQL Server the function needs the dbo. prefix.
 				if (ci.Type == "TextBox" && ci.Validation == "Time")
-					dbname = (eci.conn.Driver == DbDriver.SQL ? "dbo." : "") + "Varchar2Int(" + dbname + ")";
+					dbname = (eci.conn.Driver == DbDriver.SqlServer ? "dbo." : "") + "Varchar2Int(" + dbname + ")";
 				if (ci.FormInfo.View)
 					ci.FormInfo.DbName += "_view";
 				try

@@ -103,7 +103,7 @@ namespace DravaTor
 			PageInfo pie = new PageInfo(Page);
 			if (pie.User == null)
 				return;
-			Script script = null;
+			C.Script script = null;
 
 			switch (type)
 			{

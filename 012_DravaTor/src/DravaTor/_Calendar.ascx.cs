@@ -393,7 +393,7 @@ namespace DravaTor
 			ArrayList al = mlb.Selected;
 
 			string[] dbnames = new string[2], aliases = new string[2];
-			DataTable dt = ViewFields.Schedule.Template("Calendar");
+			DataTable dt = C.ViewFields.Schedule.Template("Calendar");
 
 			//query
 			DbCommand cmd = new DbCommand(conn);
@@ -452,7 +452,7 @@ namespace DravaTor
 				if (dt2.Rows.Count > 0)
 				{
 					string colorH = Parser.ToString(Parser.ToColor(dt2.Rows[0]["def"]));
-					QueryBuilder qb = evi != null ? new QueryBuilder(Parser.ToInt32(dt2.Rows[0]["query"]), false, evi, user, conn, true) : new QueryBuilder(Parser.ToInt32(dt2.Rows[0]["query"]), eci, user, conn, true);
+					C.QueryBuilder qb = evi != null ? new C.QueryBuilder(Parser.ToInt32(dt2.Rows[0]["query"]), false, evi, user, conn, true) : new C.QueryBuilder(Parser.ToInt32(dt2.Rows[0]["query"]), eci, user, conn, true);
 					if (qb.ID == 0)
 					{
 						dt2.Dispose();
@@ -546,7 +546,7 @@ namespace DravaTor
 					DataView dv = qb.DataView(dtData, qb.ViewUserCondition.ToString(), qb.SortColumnInfo, null, qb.SortDirection);
 
 					for (int j = 0; j < dv.Count; j++)
-						dt.Rows.Add(ViewFields.Schedule.Row(this.Page, id, "Calendar", false, dv, j, dt, aliases, null, active, denyopen, colorH, false, true, qb, pdrs1, pdrs2, user, conn));
+						dt.Rows.Add(C.ViewFields.Schedule.Row(this.Page, id, "Calendar", false, dv, j, dt, aliases, null, active, denyopen, colorH, false, true, qb, pdrs1, pdrs2, user, conn));
 
 					if (fa != null)
 					{
@@ -950,7 +950,7 @@ namespace DravaTor
 					continue;
 				}
 
-				QueryBuilder qb = evi != null ? new QueryBuilder(Parser.ToInt32(dt2.Rows[0]["query"]), false, evi, user, conn, true) : new QueryBuilder(Parser.ToInt32(dt2.Rows[0]["query"]), eci, user, conn, true);
+				C.QueryBuilder qb = evi != null ? new C.QueryBuilder(Parser.ToInt32(dt2.Rows[0]["query"]), false, evi, user, conn, true) : new C.QueryBuilder(Parser.ToInt32(dt2.Rows[0]["query"]), eci, user, conn, true);
 				if (qb.ID == 0)
 				{
 					dt2.Dispose();

@@ -8,7 +8,7 @@ using Dundas.Charting.WebControl;
 
 using DravaTor.C;
 
-using DravaTorConnection.C;
+using DravaTor.C;
 
 using ChartFont = System.Drawing.Font;
 

@@ -72,7 +72,7 @@ using DravaTor.C;
       protected HtmlInputHidden hfRestore;
       protected ImageButton ibDataSource;
 
-      QueryBuilder qb;
+      C.QueryBuilder qb;
       int history = 0;
       string name;
       bool denycustomization = false;
@@ -105,7 +105,7 @@ using DravaTor.C;
       }
 
       internal void InitControl(ExtendedViewFieldInfo evi, int i) {
-         qb = new QueryBuilder(evi.Query(i), true, evi, evi.user, evi.conn, false);
+         qb = new C.QueryBuilder(evi.Query(i), true, evi, evi.user, evi.conn, false);
          name = evi.Name(i);
          denycustomization = evi.DenyCustomization(i) && !evi.user.AdministratorRights;
          users_vf = evi.users_vf;
@@ -123,7 +123,7 @@ using DravaTor.C;
       }
 
       internal void InitControl(ExtendedColumnInfo eci, int i) {
-         qb = new QueryBuilder(0, true, null, eci.user, eci.conn, false);
+         qb = new C.QueryBuilder(0, true, null, eci.user, eci.conn, false);
          // history is assigned here and stays nonzero for the rest of the request; that value
          // switches the whole control into history mode.
          qb.FormInfo = new FormInfo(history = eci.Form(i), conn);
@@ -376,7 +376,7 @@ using DravaTor.C;
 
             settings.SetupSearch(GridColumns, DetailColumns, tbSearch, lSearch, btSearch, btCancelSearch, btCancelAll, imSearchPlus, ts, chbs, hlESearch);
 
-            QueryBuilder.FillRpp(rpp, dg.PageSize);
+            C.QueryBuilder.FillRpp(rpp, dg.PageSize);
 
             if (settings.UseFilterAtOnce) {
                rpp.Attributes["onchange"] = C.Client.ddl_ClickButton(btRefresh);
@@ -525,8 +525,8 @@ using DravaTor.C;
 
          string whereCondition = "";
          if (hfFilter.Value.Length != 0) {
-            DataTable ConnectedFilter = ComposedCondition.Get(user.ID, qb.ID, conn);
-            QueryBuilder qb2 = new QueryBuilder(qb.FormInfo.DbName, ConnectedFilter.Rows.Count == 0 ? null : Data.ArrayList(ConnectedFilter), qb.Joins, null, null, user, conn);
+            DataTable ConnectedFilter = C.ComposedCondition.Get(user.ID, qb.ID, conn);
+            C.QueryBuilder qb2 = new C.QueryBuilder(qb.FormInfo.DbName, ConnectedFilter.Rows.Count == 0 ? null : Data.ArrayList(ConnectedFilter), qb.Joins, null, null, user, conn);
             qb.IncludeComposedCondition(qb2);
 
             // Comparison operators are swapped for placeholders before tags are stripped, because

@@ -77,7 +77,7 @@ namespace DravaTor{
 			lb.TabIndex=eci.TabIndex++;
 			lb.Width=eci.Width(i);
 			// A non-positive row count falls back to the Columns.ListBox default.
-			lb.Rows=eci.Rows(i)>0 ? eci.Rows(i) : new Columns.ListBox(0, eci.user.Dictionary, null).Rows;
+			lb.Rows=eci.Rows(i)>0 ? eci.Rows(i) : new C.Columns.ListBox(0, eci.user.Dictionary, null).Rows;
 			string s;
 			// Handlers are appended, so scripts already set on the attributes are kept.
 			if ((s=eci.ReplaceVariables(eci.OnBlur(i), true)).Length!=0) lb.Attributes["onblur"]+=s;

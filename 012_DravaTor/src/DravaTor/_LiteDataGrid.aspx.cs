@@ -57,7 +57,7 @@ namespace DravaTor {
 		private int id;
 		private int index;
 		private int pagesize = 10;
-		internal QueryBuilder qb;
+		internal C.QueryBuilder qb;
 
 		private string name;
 		private string name2;
@@ -254,7 +254,7 @@ namespace DravaTor {
 					ibRefresh.ToolTip = user.Dictionary[773];
 					dg.CurrentPageIndex = 0;
 					dg.PageSize = pagesize;
-					QueryBuilder.FillRpp(rpp, dg.PageSize);
+					C.QueryBuilder.FillRpp(rpp, dg.PageSize);
 					rpp.Attributes["onchange"] = Client.ddl_ClickButton(btRefresh);
 					C.Controls.ddl_InitResizing(rpp, conn.ClientEvents, firstCall);
 					imfp.ToolTip = user.Dictionary[357];
@@ -270,7 +270,7 @@ namespace DravaTor {
 							hlSortOrder.ToolTip = user.Join("", user.Dictionary[917], "...");
 							hlSortOrder.Attributes["onclick"] =
 								Client.Open(
-								HfValue.Url("DataGrid_SortOrder.aspx?qid=" + qb.ID + "&form=" + qb.FormInfo.ID, h4))
+								C.HfValue.Url("DataGrid_SortOrder.aspx?qid=" + qb.ID + "&form=" + qb.FormInfo.ID, h4))
 								+ " return false;";
 						}
 					}
@@ -415,10 +415,10 @@ namespace DravaTor {
 						if (index > 0 && eci.Type(index - 1) == "ForeignKey" && eci.Width(index - 1) == 0
 							|| index > 1 && eci.Type(index - 2) == "ForeignKey" && eci.Width(index - 2) == 0 && eci.Type(index - 1) == "Button")
 						{
-							Columns.HTML.Control_1(sb, eci, true);
-							Columns.HTML.Control_2_1(sb, eci);
+							C.Columns.HTML.Control_1(sb, eci, true);
+							C.Columns.HTML.Control_2_1(sb, eci);
 							sb.Append("&nbsp;");
-							Columns.HTML.Control_2_2(sb, true, true);
+							C.Columns.HTML.Control_2_2(sb, true, true);
 							for (int j = 0; j < dv.Count; j++)
 							{
 								if (j != 0) sb.Append("<div style=\"width:1px;height:4px\"></div>");
@@ -453,10 +453,10 @@ namespace DravaTor {
 									sb.Append("</a>");
 								}
 							}
-							Columns.HTML.Control_2_3(sb, eci);
+							C.Columns.HTML.Control_2_3(sb, eci);
 							sb.Append("&nbsp;");
-							Columns.HTML.Control_2_4(sb);
-							Columns.HTML.Control_3(sb);
+							C.Columns.HTML.Control_2_4(sb);
+							C.Columns.HTML.Control_3(sb);
 						}
 						else
 						{
@@ -469,27 +469,27 @@ namespace DravaTor {
 
 							for (int j = 0; j < dv.Count; j++)
 							{
-								Columns.HTML.Control_1(sb, eci, skipFirstTr);
+								C.Columns.HTML.Control_1(sb, eci, skipFirstTr);
 								bool OpenRecord = !denyopen;
 								if (j != 0)
 								{
-									Columns.HTML.Control_2_1(sb, eci);
+									C.Columns.HTML.Control_2_1(sb, eci);
 									sb.Append("&nbsp;");
 
-									Columns.HTML.Control_2_2(sb, true, false);
+									C.Columns.HTML.Control_2_2(sb, true, false);
 									sb.Append("&nbsp;");
 
-									Columns.HTML.Control_2_3(sb, eci);
+									C.Columns.HTML.Control_2_3(sb, eci);
 									sb.Append("&nbsp;");
 
-									Columns.HTML.Control_2_4(sb);
+									C.Columns.HTML.Control_2_4(sb);
 								}
 								for (int k = 0; k < dtDefaultColumns.Rows.Count; k++)
 								{
 
-									Columns.HTML.Control_2_1(sb, eci);
+									C.Columns.HTML.Control_2_1(sb, eci);
 									sb.Append(Html.InNobr(dtDefaultColumns.Rows[k]["name"].ToString()));
-									Columns.HTML.Control_2_2(sb, true, j == dv.Count - 1 && k == dtDefaultColumns.Rows.Count - 1);
+									C.Columns.HTML.Control_2_2(sb, true, j == dv.Count - 1 && k == dtDefaultColumns.Rows.Count - 1);
 
 									string value = Parser2.FormatValue(Parser2.ValueStyle.Grid, qb, dv[j].Row, dtDefaultColumns.Rows[k], user, conn);
 									if (qb.FulltextWords != null)
@@ -517,11 +517,11 @@ namespace DravaTor {
 										OpenRecord = false;
 									}
 
-									Columns.HTML.Control_2_3(sb, eci);
+									C.Columns.HTML.Control_2_3(sb, eci);
 									sb.Append("&nbsp;");
-									Columns.HTML.Control_2_4(sb);
+									C.Columns.HTML.Control_2_4(sb);
 								}
-								Columns.HTML.Control_3(sb);
+								C.Columns.HTML.Control_3(sb);
 							}
 						}
 					}

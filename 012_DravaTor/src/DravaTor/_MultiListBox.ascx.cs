@@ -5,9 +5,6 @@ namespace DravaTor
 	using System.Web.UI.WebControls;
 	using DravaTor.C;
 	using DravaTor.C.Columns;
-	using DravaTor.C.Files;
-	using DravaTor.C.Utilities;
-	using DravaTor.C.Reflection;
 
 	public partial class _MultiListBox : System.Web.UI.UserControl
 	{
@@ -145,7 +142,7 @@ namespace DravaTor
 					// was.
 					if(eci.ValuesQuery(i) != 0)
 					{
-						QueryBuilder qb = new QueryBuilder(eci.ValuesQuery(i), eci, eci.user, eci.conn, false);
+						C.QueryBuilder qb = new C.QueryBuilder(eci.ValuesQuery(i), eci, eci.user, eci.conn, false);
 						// Only a query that loads with a nonzero ID is run and disposed here.
 						if(qb.ID != 0)
 							using(qb)

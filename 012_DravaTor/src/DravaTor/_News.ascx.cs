@@ -3,8 +3,6 @@ namespace DravaTor
 	using System;
 	using System.Web.UI.WebControls;
 	using DravaTor.C;
-	using DravaTor.C.Files;
-	using DravaTor.C.Reflection;
 
 	public partial class _News : System.Web.UI.UserControl
 	{

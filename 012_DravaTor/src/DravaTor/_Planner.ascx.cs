@@ -12,7 +12,6 @@ namespace DravaTor
 	using System.Collections.Generic;
 	using System.Text;
 	
-	using Mediachase.Web.UI.WebControls;
 	using BRIRENEX.WebPlanner;
 
 
@@ -150,7 +149,7 @@ namespace DravaTor
             this.evi = evi;
 
             id = evi.ID(i);
-            sid = Script.Vf2N(evi.ID(i));
+            sid = C.Script.Vf2N(evi.ID(i));
             query = evi.Query(i);
             name = evi.Name(i);
             width = evi.Width(i);

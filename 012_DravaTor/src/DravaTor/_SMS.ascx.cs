@@ -5,7 +5,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using DravaTor.C;
-using DravaTorConnection;
+using DravaTor;
 
 namespace DravaTor
 {	

@@ -29,10 +29,10 @@ namespace DravaTor
 			// right end, and any other value leaves all literals empty.
 			switch (Parser.ToInt32(ViewState["line"]))
 			{
-				case 1: l3.Text = Columns.Space.Middle(); break;
-				case 2: l3.Text = Columns.Space.Middle_Blank(); break;
-				case 3: l1.Text = Columns.Space.Left(); l2.Text = Columns.Space.Middle(); l3.Text = Columns.Space.Right(); break;
-				case 4: l1.Text = Columns.Space.Left(); l2.Text = Columns.Space.Middle(); l3.Text = Columns.Space.Right_White(); break;
+				case 1: l3.Text = C.Columns.Space.Middle(); break;
+				case 2: l3.Text = C.Columns.Space.Middle_Blank(); break;
+				case 3: l1.Text = C.Columns.Space.Left(); l2.Text = C.Columns.Space.Middle(); l3.Text = C.Columns.Space.Right(); break;
+				case 4: l1.Text = C.Columns.Space.Left(); l2.Text = C.Columns.Space.Middle(); l3.Text = C.Columns.Space.Right_White(); break;
 			}
 		}
 

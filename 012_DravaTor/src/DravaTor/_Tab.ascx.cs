@@ -28,7 +28,7 @@ namespace DravaTor
 		#region Page_Panel(Load)
 		private void Page_Load(object sender, EventArgs e)
 		{
-			l3.Text = Columns.Space.Middle_Blank();
+			l3.Text = C.Columns.Space.Middle_Blank();
 		}
 
 		internal void InitControl(ExtendedViewFieldInfo evi, int i)

@@ -6,6 +6,8 @@ namespace DravaTor {
 	using System.Web.UI.HtmlControls;
 	using DravaTor.C;
 	using DravaTor.C.Columns;
+	using Button = System.Web.UI.WebControls.Button;
+	using TextBox = System.Web.UI.WebControls.TextBox;
 	
 	public class _TextArea : UserControl  {
 		DravaTor.C.ExtendedColumnInfo eci = null;

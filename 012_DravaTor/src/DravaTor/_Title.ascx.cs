@@ -4,8 +4,6 @@ namespace DravaTor
 	using System.Web;
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
-	using Mediachase.Web.Console.Interfaces;
-	using Mediachase.Web.Console.Controls;
 
 	public class _Title : System.Web.UI.UserControl
 	{

@@ -66,7 +66,7 @@ public class Download_Page : System.Web.UI.Page
 				}
 			}
 
-			if (Files.Size (filePath) < 52428800) {
+			if (C.Files.Size (filePath) < 52428800) {
 				Response.Clear ();
 				Response.AppendHeader ("Content-Disposition", (isImage ? "" : "attachment; ") +  "filename=" + Attachment.DownloadFileName (DbName.FileName (fileName)));
 				Response.ContentType = Attachment.ContentType (fileName);

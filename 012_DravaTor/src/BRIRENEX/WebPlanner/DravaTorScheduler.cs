@@ -4,9 +4,6 @@ using System.Resources;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Mediachase.Data.Provider;
-using Mediachase.UI.Web.Modules;
-using Mediachase.UI.Web.Util;
 namespace BRIRENEX.WebPlanner
 {
     [Serializable]

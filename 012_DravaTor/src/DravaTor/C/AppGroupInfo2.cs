@@ -3,7 +3,6 @@ using System.Collections;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Mediachase.Web.UI.WebControls;
 
 namespace DravaTor.C
 {

@@ -1,7 +1,6 @@
 using System.Data;
 using System.Data.SqlClient;
 using System.Collections;
-using NETGenium.CD;
 
 namespace DravaTor.C {
 	/// <summary>
@@ -128,7 +127,7 @@ namespace DravaTor.C {
 		/// Nothing is deleted directly: every statement is queued on ds, so the caller decides when
 		/// and whether they run.
 		/// </summary>
-		public static void Delete(int id, bool deleteviewpages, MultipleDataSaver ds, System.NETGeniumUser user, DbConnection conn) {
+		public static void Delete(int id, bool deleteviewpages, MultipleDataSaver ds, DravaTor.C.User user, DbConnection conn) {
 			bool useLocalConn = conn == null;
 			if (useLocalConn) { conn = new DbConnection(Conn.ConnectionString); conn.Open(); }
 

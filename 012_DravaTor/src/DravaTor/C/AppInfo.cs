@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Collections;
-using NETGenium.CD;
 
 namespace DravaTor.C {
 	/// <summary>
@@ -187,7 +186,7 @@ namespace DravaTor.C {
 			ArrayList vpids = Rights.Ids("SELECT id FROM sviewpages WHERE app = " + id + " AND category = 0", conn);
 			foreach(int vpid in vpids) ViewPageInfo.Delete(vpid, true, ds, conn);
 		}
-		public static void Delete(int id, bool deleteviewpages, MultipleDataSaver ds, System.NETGeniumUser user, DbConnection conn) {
+		public static void Delete(int id, bool deleteviewpages, MultipleDataSaver ds, DravaTor.C.User user, DbConnection conn) {
 			bool useLocalConn = conn == null;
 			if (useLocalConn) { conn = new DbConnection(Conn.ConnectionString); conn.Open(); }
 

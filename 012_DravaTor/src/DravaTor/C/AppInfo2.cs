@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Mediachase.Web.UI.WebControls;
 using DravaTor.C;
 
 
@@ -409,7 +408,7 @@ namespace DravaTor.C
                 intID = (int)sfiles.Rows[i]["id"];
                 // Each file is copied next to the XML as base.xml.<id>, matching the names built
                 // into strFiles below.
-                System.IO.File.Copy(Attachment.GetPath(intID, strPath, sfiles.Rows[i]["filename"].ToString()), strTempFileDatasource + "." + intID, true);
+                System.IO.File.Copy(Attachment.FilePath(intID, strPath, sfiles.Rows[i]["filename"].ToString()), strTempFileDatasource + "." + intID, true);
             }
 
             // Slot 0 is the XML itself, then the file copies, then the templates. Example: 3 files

@@ -326,5 +326,122 @@ namespace DravaTor.C {
 			}
 			return value;
 		}
+
+		/// <summary>
+		/// Where a stored file lies: Files\ in the root, named by its id and its extension.
+		/// </summary>
+		public static string FilePath(int value, string rootpath, string filename) {
+			return rootpath + @"Files\" + value.ToString() + System.IO.Path.GetExtension(filename);
+		}
+
+		public static string FilePath(int value, string rootpath, DbConnection conn) {
+			return FilePath(value, rootpath, FileName(value, conn));
+		}
+
+		/// <summary>
+		/// The file name and the content type of a stored file; null when there is none.
+		/// </summary>
+		public static string[] Info(int value, DbConnection conn) {
+			string[] info = null;
+			DbCommand cmd = new DbCommand("SELECT filename, type FROM sfiles WHERE id = @id", conn);
+			cmd.AddParameter("@id", value);
+			DbDataReader reader = cmd.ExecuteReader();
+			if (reader.Read())
+				info = new string[] { reader["filename"].ToString(), reader["type"].ToString() };
+			reader.Close();
+			cmd.Dispose();
+			return info;
+		}
+
+		/// <summary>
+		/// The name of a stored file, "" when there is none.
+		/// </summary>
+		public static string FileName(int value, DbConnection conn) {
+			string[] info = Info(value, conn);
+			return info == null ? "" : info[0];
+		}
+
+		public static string ContentType(string filename) {
+			return MimeMapping.GetMimeMapping(filename);
+		}
+
+		public static bool IsImage(string extension) {
+			switch (extension.ToLower()) {
+				case ".jpg": case ".jpeg": case ".gif": case ".png": case ".bmp": case ".tif": case ".tiff":
+					return true;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// The pixel size of a stored image, empty when it cannot be read.
+		/// </summary>
+		public static System.Drawing.Size ImageSize(int value, string rootpath, DbConnection conn) {
+			try {
+				System.IO.FileStream fs = System.IO.File.OpenRead(FilePath(value, rootpath, conn));
+				System.Drawing.Image image = System.Drawing.Image.FromStream(fs);
+				System.Drawing.Size size = image.Size;
+				image.Dispose();
+				fs.Close();
+				return size;
+			}
+			catch {
+				return System.Drawing.Size.Empty;
+			}
+		}
+
+		/// <summary>
+		/// A file name for the Content-Disposition header: IE reads it URL-encoded, the others
+		/// quoted.
+		/// </summary>
+		public static string DownloadFileName(string filename) {
+			if (DomLib.IsIE) return HttpUtility.UrlPathEncode(filename);
+			return "\"" + filename.Replace("\"", "") + "\"";
+		}
+
+		/// <summary>
+		/// Adds the ids of the stored files that the rich text links (Download.aspx?...) to ids,
+		/// a comma-separated list. Links that do not decrypt are passed over.
+		/// </summary>
+		public static void rtbExport(string html, ref string ids) {
+			string link = "Download.aspx?";
+			int n = 0, m;
+			while (n < html.Length && (n = html.IndexOf(link, n)) != -1) {
+				n += link.Length;
+				if ((m = html.IndexOf('"', n)) == -1) break;
+				try {
+					int id = Parser.ToInt32(DravaTor.Security.Decrypt(html.Substring(n, m - n), Security.key_File, Security.IV).Split(';')[0]);
+					if (id != 0 && ("," + ids + ",").IndexOf("," + id + ",") == -1)
+						ids += (ids.Length == 0 ? "" : ",") + id;
+				}
+				catch {
+				}
+			}
+		}
+
+		/// <summary>
+		/// Stores a copy of the file at path as a new attachment and returns its id.
+		/// </summary>
+		public static int Save(string filename, string type, string path, string rootpath, DbCommand cmd) {
+			DataSaver saver = new DataSaver("sfiles", 0, cmd);
+			saver.Add("filename", filename);
+			saver.Add("type", type);
+			int value = saver.Execute();
+			System.IO.File.Copy(path, FilePath(value, rootpath, filename), true);
+			return value;
+		}
+
+		/// <summary>
+		/// A player for a video: Flash files in the Flash player, the others in the browser's
+		/// plug-in for their type.
+		/// </summary>
+		public static string Video(string filename, string url, object width, object height) {
+			string src = HttpUtility.HtmlAttributeEncode(url);
+			string size = " width=\"" + width + "\" height=\"" + height + "\"";
+			string title = " title=\"" + HttpUtility.HtmlAttributeEncode(filename) + "\"";
+			if (System.IO.Path.GetExtension(filename).ToLower() == ".swf")
+				return "<object type=\"application/x-shockwave-flash\" data=\"" + src + "\"" + size + title + "><param name=\"movie\" value=\"" + src + "\"></object>";
+			return "<embed src=\"" + src + "\" type=\"" + ContentType(filename) + "\" autostart=\"false\"" + size + title + ">";
+		}
 	}
 }

@@ -1,7 +1,6 @@
 using System.Data;
 using System.Data.SqlClient;
 using System.Collections;
-using NETGenium.CD;
 
 namespace DravaTor.C {
 	/// <summary>

@@ -537,5 +537,102 @@ namespace DravaTor.C
 		{
 			table.Attributes["onmouseover"] = table.Attributes["onmouseout"] = "";
 		}
+
+		/// <summary>
+		/// Opens and closes a script element.
+		/// </summary>
+		public static void JavaScript1(System.Text.StringBuilder sb)
+		{
+			sb.Append("<script type=\"text/javascript\">");
+		}
+		public static void JavaScript2(System.Text.StringBuilder sb)
+		{
+			sb.Append("</script>");
+		}
+		public static string JavaScript(string value)
+		{
+			return "<script type=\"text/javascript\">" + value + "</script>";
+		}
+
+		/// <summary>
+		/// The text as the content of a JavaScript string in single or double quotes, in a script
+		/// element or an event attribute (a double quote becomes \x22).
+		/// </summary>
+		public static string Text(string value)
+		{
+			if (value == null) return "";
+			return value.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\x22").Replace("\r", "\\r").Replace("\n", "\\n").Replace("</", "<\\/");
+		}
+
+		/// <summary>
+		/// Script that focuses the control; it does nothing where the control cannot take focus.
+		/// </summary>
+		public static string Focus(System.Web.UI.Control value)
+		{
+			return Try(ID(value) + ".focus();");
+		}
+
+		/// <summary>
+		/// try { ... } catch (e) { } around script: Try1 and Try2 around what is appended between
+		/// them, or Try1, Try2b (the catch block opens) ... Try3.
+		/// </summary>
+		public static void Try1(System.Text.StringBuilder sb)
+		{
+			sb.Append("try { ");
+		}
+		public static void Try2(System.Text.StringBuilder sb)
+		{
+			sb.Append(" } catch (e) { }");
+		}
+		public static void Try2b(System.Text.StringBuilder sb)
+		{
+			sb.Append(" } catch (e) { ");
+		}
+		public static void Try3(System.Text.StringBuilder sb)
+		{
+			sb.Append(" }");
+		}
+		public static string Try(string value)
+		{
+			return "try { " + value + " } catch (e) { }";
+		}
+
+		/// <summary>
+		/// Stops the event from reaching the elements around (in an event attribute).
+		/// </summary>
+		public static string CancelBubble()
+		{
+			return "cancelBubble2(event);";
+		}
+
+		/// <summary>
+		/// The target and the argument of the __doPostBack that posted the page.
+		/// </summary>
+		public static string EventTarget { get { return Parser.ToString(System.Web.HttpContext.Current.Request.Form["__EVENTTARGET"]); } }
+		public static string EventArgument { get { return Parser.ToString(System.Web.HttpContext.Current.Request.Form["__EVENTARGUMENT"]); } }
+
+		/// <summary>
+		/// Whether the control posted the page: a button by its posted name, any other control
+		/// (auto post back) as the event target.
+		/// </summary>
+		public static bool IsPostBack(System.Web.UI.Control value)
+		{
+			System.Collections.Specialized.NameValueCollection form = System.Web.HttpContext.Current.Request.Form;
+			if (value is System.Web.UI.WebControls.IButtonControl)
+				return form[value.UniqueID] != null || form[value.UniqueID + ".x"] != null;
+			return EventTarget == value.UniqueID;
+		}
+
+		/// <summary>
+		/// Selects the item whose text is the value (case-sensitive); nothing changes when none
+		/// has it.
+		/// </summary>
+		public static void SelectText(System.Web.UI.WebControls.DropDownList ddl, string value)
+		{
+			System.Web.UI.WebControls.ListItem li = ddl.Items.FindByText(value);
+			if (li == null) return;
+			ddl.ClearSelection();
+			li.Selected = true;
+		}
 	}
 }

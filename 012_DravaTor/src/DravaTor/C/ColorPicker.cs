@@ -10,7 +10,7 @@ using System.Text;
 namespace DravaTor.C {
 internal class ColorPicker {
     
-    public static void SetupTextBox(TextBox tb, HtmlAnchor a, HtmlImage im, Literal l, bool IsPostBack, DravaTor.User user) {
+    public static void SetupTextBox(TextBox tb, HtmlAnchor a, HtmlImage im, Literal l, bool IsPostBack, DravaTor.C.User user) {
         // The anchor passes the text box's current client-side value to the picker page; the
         // quotes splice the script expression into the URL string at click time.
         a.Attributes["onclick"] = Client.Open(System.Config.Dots2Root + "ColorPicker.aspx?tb=" + tb.ClientID + "&color=' + " + Client.ID(tb) + ".value + '") + " return false;";

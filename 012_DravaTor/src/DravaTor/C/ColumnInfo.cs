@@ -1,10 +1,9 @@
 using System;
-using System.NETGenium;
 using System.Data;
 using System.Collections;
 using System.Text;
 using System.Web.UI.WebControls;
-using System.NETGeniumConnection;
+using DravaTor;
 
 namespace DravaTor.C
 {
@@ -403,7 +402,7 @@ namespace DravaTor.C
 			return row;
 		}
 
-		public static DataTable Get(int form, bool onlyDB, bool includeInvisible, bool useRights, NETGeniumUser user, DbConnection conn)
+		public static DataTable Get(int form, bool onlyDB, bool includeInvisible, bool useRights, User user, DbConnection conn)
 		{
 			return Get(form, onlyDB, includeInvisible, useRights, null, user, conn);
 		}
@@ -412,7 +411,7 @@ namespace DravaTor.C
 		/// controls is an optional comma-separated list of field ids. It is split for the cached
 		/// path, but inserted as text into an SQL IN clause on the database path.
 		/// </summary>
-		public static DataTable Get(int form, bool onlyDB, bool includeInvisible, bool useRights, string controls, NETGeniumUser user, DbConnection conn)
+		public static DataTable Get(int form, bool onlyDB, bool includeInvisible, bool useRights, string controls, User user, DbConnection conn)
 		{
 			DataTable dt;
 
@@ -523,7 +522,7 @@ namespace DravaTor.C
 		/// rows get jid = join index + 1, their name gets the form name in brackets, and jdbname2 =
 		/// "J" + jid + "." + dbname.
 		/// </summary>
-		public static DataTable Get(QueryBuilder qb, bool includeInvisible, bool useRights, NETGeniumUser user, DbConnection conn)
+		public static DataTable Get(QueryBuilder qb, bool includeInvisible, bool useRights, User user, DbConnection conn)
 		{
 			DataTable dt = Get(qb.FormInfo.ID, true, includeInvisible, useRights, user, conn);
 			// Without joins the table has no jid or jdbname columns, so code that reads them must
@@ -704,7 +703,7 @@ namespace DravaTor.C
 			string[] fields = new string[]{"onblur", "onchange", "onclick", "onfocus", "button_onclick", "indexcolumns"};
 			foreach(DataRow row in dt.Rows)
 			{
-				DataSaver ds = new DataSaver("scolumns", (int)row["id"], null);
+				DataSaver ds = new DataSaver("scolumns", (int)row["id"], (DbCommand)null);
 				Update(row, fields, oldvalue, newvalue, ds, onsave);
 			}
 
@@ -715,7 +714,7 @@ namespace DravaTor.C
 			{
 				if(row["type"].ToString() == "HTML" || row["type"].ToString() == "JavaScript")
 				{
-					DataSaver ds = new DataSaver("scolumns", (int)row["id"], null);
+					DataSaver ds = new DataSaver("scolumns", (int)row["id"], (DbCommand)null);
 					Update(row, fields, oldvalue, newvalue, ds, onsave);
 				}
 			}
@@ -729,7 +728,7 @@ namespace DravaTor.C
 			fields = new string[]{"value1", "value2", "value3", "value4", "value5", "exception", "comment"};
 			foreach(DataRow row in dt2.Rows)
 			{
-				DataSaver ds = new DataSaver("sngscript", (int)row["id"], null);
+				DataSaver ds = new DataSaver("sngscript", (int)row["id"], (DbCommand)null);
 				Update(row, fields, oldvalue, newvalue, ds, onsave);
 			}
 
@@ -737,7 +736,7 @@ namespace DravaTor.C
 			fields = new string[]{"value1", "value2", "value3", "value4", "header", "footer"};
 			foreach(DataRow row in dt10.Rows)
 			{
-				DataSaver ds = new DataSaver("semailbuilder", (int)row["id"], null);
+				DataSaver ds = new DataSaver("semailbuilder", (int)row["id"], (DbCommand)null);
 				Update(row, fields, oldvalue, newvalue, ds, onsave);
 			}
 
@@ -745,7 +744,7 @@ namespace DravaTor.C
 			fields = new string[]{"value1", "value2"};
 			foreach(DataRow row in dt3.Rows)
 			{
-				DataSaver ds = new DataSaver("snewrecord", (int)row["id"], null);
+				DataSaver ds = new DataSaver("snewrecord", (int)row["id"], (DbCommand)null);
 				Update(row, fields, oldvalue, newvalue, ds, onsave);
 			}
 
@@ -753,7 +752,7 @@ namespace DravaTor.C
 			fields = new string[]{"value2"};
 			foreach(DataRow row in dt4.Rows)
 			{
-				DataSaver ds = new DataSaver("sexpressionbuilder", (int)row["id"], null);
+				DataSaver ds = new DataSaver("sexpressionbuilder", (int)row["id"], (DbCommand)null);
 				Update(row, fields, oldvalue, newvalue, ds, onsave);
 			}
 
@@ -761,7 +760,7 @@ namespace DravaTor.C
 			fields = new string[]{"value"};
 			foreach(DataRow row in dt5.Rows)
 			{
-				DataSaver ds = new DataSaver("scolumns_conditions", (int)row["id"], null);
+				DataSaver ds = new DataSaver("scolumns_conditions", (int)row["id"], (DbCommand)null);
 				Update(row, fields, oldvalue, newvalue, ds, onsave);
 			}
 
@@ -770,7 +769,7 @@ namespace DravaTor.C
 			DataTable dt6 = Data.Get("SELECT id, value FROM sselect WHERE " + Export.c("line", ids2) + " ORDER BY id", conn);
 			foreach(DataRow row in dt6.Rows)
 			{
-				DataSaver ds = new DataSaver("sselect", (int)row["id"], null);
+				DataSaver ds = new DataSaver("sselect", (int)row["id"], (DbCommand)null);
 				Update(row, fields, oldvalue, newvalue, ds, onsave);
 			}
 
@@ -790,7 +789,7 @@ namespace DravaTor.C
 			DataTable dt9 = Data.Get("SELECT id, value FROM squerybuilder_conditions WHERE " + Export.c("query", ids3, ids4, ids5, ids6) + " ORDER BY id", conn);
 			foreach(DataRow row in dt9.Rows)
 			{
-				DataSaver ds = new DataSaver("squerybuilder_conditions", (int)row["id"], null);
+				DataSaver ds = new DataSaver("squerybuilder_conditions", (int)row["id"], (DbCommand)null);
 				Update(row, fields, oldvalue, newvalue, ds, onsave);
 			}
 
@@ -855,7 +854,7 @@ namespace DravaTor.C
 		/// A private connection is always opened here and closed before any resize error is thrown
 		/// again, so no connection is left open on failure. maxlength may be changed by Resize.
 		/// </summary>
-		public static void SetNewMaxLength(int id, string dbname, int form, string type, string validation, bool index, string indexcolumns, ref int maxlength, int maxlength2, MultipleDataSaver onsave, NETGeniumDictionary2 dictionary)
+		public static void SetNewMaxLength(int id, string dbname, int form, string type, string validation, bool index, string indexcolumns, ref int maxlength, int maxlength2, MultipleDataSaver onsave, DravaTorDictionary2 dictionary)
 		{
 			Exception error = null;
 
@@ -1135,7 +1134,7 @@ namespace DravaTor.C
 		/// queued. dropcolumn also queues removal of the physical column, and deletetemplates
 		/// queues the print template file.
 		/// </summary>
-		public static void Delete(int id, DataRow column, MultipleDataSaver ds, bool deletetemplates, bool dropcolumn, NETGeniumUser user, DbConnection conn)
+		public static void Delete(int id, DataRow column, MultipleDataSaver ds, bool deletetemplates, bool dropcolumn, User user, DbConnection conn)
 		{
 			bool close = conn==null;
 			if(close)
@@ -1170,7 +1169,7 @@ namespace DravaTor.C
 							{
 								dt2.Dispose();
 								dt2 = null;
-								throw new Exception(string.Format(new NETGeniumDictionary2(user.Language)[255],r["name"]));
+								throw new Exception(string.Format(new DravaTorDictionary2(user.Language)[255],r["name"]));
 							}
 						}
 						dt2.Dispose();
@@ -1857,7 +1856,7 @@ namespace DravaTor.C
 				else
 				{
 					foreach(DataRow dr in dt.Rows)
-						dr["name"] = NETGeniumDictionary.TranslateToAllLanguages(" / ", dr["name"].ToString());
+						dr["name"] = DravaTorDictionary.TranslateToAllLanguages(" / ", dr["name"].ToString());
 				}
 			}
 			else
@@ -1921,7 +1920,7 @@ namespace DravaTor.C
 		{
 			// Unchecked system control means the name is built with the ng_ prefix rule. The
 			// second identifier keeps its part before "#.#" and replaces only the field part.
-			string newdbname = GetNewDbName(QS.ID, !chbSystemControl.Checked, DravaTor.User.Current, null);
+			string newdbname = GetNewDbName(QS.ID, !chbSystemControl.Checked, DravaTor.C.User.Current, null);
 			if(newdbname!=null)
 			{
 				tbIdentifier.Text = "#" + newdbname + "#";

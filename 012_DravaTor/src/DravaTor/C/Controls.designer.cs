@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using DravaTor;
-using Mediachase.Web.UI.WebControls;
 using DravaTor.ScriptDesigner;
 
 namespace DravaTor.C

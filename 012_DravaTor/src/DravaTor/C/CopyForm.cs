@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Collections;
-using NETGeniumConnection;
+using DravaTor;
 using DravaTor;
 
 namespace DravaTor.C
@@ -121,7 +121,7 @@ namespace DravaTor.C
 				ds.Add("app", source.AppInfo.ID);
 				// The display name is built from the unstripped source.Name, while dbname uses the
 				// stripped and uniquified x.
-				ds.Add("name", System.NETGeniumDictionary.JoinTerms(" - ", source.Name, xo));
+				ds.Add("name", DravaTor.DravaTorDictionary.JoinTerms(" - ", source.Name, xo));
 				ds.Add("dbname", x);
 				ds.Add("indexpid", source.IndexPID);
 				ds.Add("denyhistory", source.DenyHistory.ToString());

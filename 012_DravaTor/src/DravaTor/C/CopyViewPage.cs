@@ -7,7 +7,7 @@ using System.Data;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using DravaTorConnection;
+using DravaTor;
 
 namespace DravaTor.C
 {
@@ -197,7 +197,7 @@ namespace DravaTor.C
 								// action holds the encoded view field id; it is decoded, remapped
 								// to the new field, and encoded again so the new script stays
 								// attached to the copied field.
-								inserter.Add(col.Name, DravaTor.Script.Vf2N(Import.tID(DravaTor.Script.Vf2N(Parser.ToInt32(Import.c(dtScript, i, col.Name))), tViewFields, false)));
+								inserter.Add(col.Name, DravaTor.C.Script.Vf2N(Import.tID(DravaTor.C.Script.Vf2N(Parser.ToInt32(Import.c(dtScript, i, col.Name))), tViewFields, false)));
 								break;
 							case "query":
 								inserter.Add(col.Name, Import.tID(Import.c(dtScript, i, col.Name), tQueryBuilder, false));

@@ -6,7 +6,6 @@ using System.Web.UI.HtmlControls;
 using System.Data;
 using System.Data.SqlClient;
 using DravaTor.C;
-using Mediachase.Web.UI.WebControls;
 
 namespace DravaTor.C
 {
@@ -21,6 +20,11 @@ namespace DravaTor.C
 
         // command
         private SqlCommand cmd;
+        // The DbCommand forms: dbcmd null opens a connection of its own; insertWithThisId makes a
+        // row with nID (and the values) instead of updating it.
+        private bool db;
+        private DbCommand dbcmd;
+        private bool insertWithThisId;
         /// <summary>
         /// Counts the values added so far. At most 100 fit into the fixed arrays, and a 101st Add
         /// throws.
@@ -41,6 +45,59 @@ namespace DravaTor.C
             this.nID = nID;
             this.cmd = cmd;
 		}
+
+        public DataSaver(string formdbname, int nID, DbCommand cmd)
+        {
+            this.formdbname = formdbname;
+            this.nID = nID;
+            this.dbcmd = cmd;
+            this.db = true;
+        }
+
+        public DataSaver(string formdbname, int nID, bool insertWithThisId, DbCommand cmd) : this(formdbname, nID, cmd)
+        {
+            this.insertWithThisId = insertWithThisId && nID != 0;
+        }
+
+        public DataSaver(string formdbname, int nID, DbCommand cmd, string dbname, object o) : this(formdbname, nID, cmd)
+        {
+            Add(dbname, o);
+        }
+
+        public DbCommand DbCommand
+        {
+            get { return dbcmd; }
+        }
+
+        /// <summary>
+        /// Adds every column of the row but id.
+        /// </summary>
+        public void Add(DataRow row)
+        {
+            foreach (DataColumn column in row.Table.Columns)
+                if (column.ColumnName.ToLower() != "id")
+                    Add(column.ColumnName, row[column]);
+        }
+
+        public int Count
+        {
+            get { return parameter; }
+        }
+
+        public bool Empty
+        {
+            get { return parameter == 0; }
+        }
+
+        public string DbName(int i)
+        {
+            return columns[i];
+        }
+
+        public object Value(int i)
+        {
+            return values[i];
+        }
 
         public void Add(string dbname, object o)
         {
@@ -111,6 +168,9 @@ namespace DravaTor.C
 
         public int Execute()
         {
+            if (db)
+                return ExecuteWith(null);
+
             SqlConnection conn = null;
 
             if (cmd == null)
@@ -182,6 +242,89 @@ namespace DravaTor.C
                 conn.Dispose();
             }
 
+            return this.nID;
+        }
+
+        private string Name(string name, DbDriver driver)
+        {
+            return driver == DbDriver.Firebird ? name : "[" + name + "]";
+        }
+
+        /// <summary>
+        /// Execute on the saver's DbCommand, or on command when it has none (MultipleDataSaver).
+        /// </summary>
+        internal int ExecuteWith(DbCommand command)
+        {
+            DbConnection conn = null;
+            if (dbcmd != null)
+                command = dbcmd;
+            if (command == null)
+            {
+                conn = new DbConnection(Conn.ConnectionString);
+                conn.Open();
+                command = new DbCommand(conn);
+            }
+            try
+            {
+                DbDriver driver = command.Driver;
+                string table = Name(this.formdbname, driver);
+                command.ClearParameters();
+
+                // As Execute above: the row is made with its id first when it is missing, so the
+                // UPDATE below has something to change.
+                if (this.nID != 0 && !insertWithThisId)
+                {
+                    command.SetIdentity(this.formdbname, true);
+                    try
+                    {
+                        command.CommandText = "INSERT INTO " + table + " (" + Name("id", driver) + ") VALUES (" + this.nID + ")";
+                        command.ExecuteNonQuery();
+                    }
+                    catch{}
+                    command.SetIdentity(this.formdbname, false);
+                }
+
+                if (parameter > 0)
+                {
+                    string names = "", values = "", sets = "";
+                    for (int i = 0; i < parameter; i++)
+                    {
+                        string separator = i == 0 ? "" : ", ";
+                        names += separator + Name(columns[i], driver);
+                        values += separator + "@p" + i;
+                        sets += separator + Name(columns[i], driver) + " = @p" + i;
+                        command.AddParameter("@p" + i, this.values[i]);
+                    }
+                    command.CommandTimeout = 0;
+                    if (this.nID == 0)
+                    {
+                        command.CommandText = "INSERT INTO " + table + " (" + names + ") VALUES (" + values + "); SELECT @@IDENTITY";
+                        this.nID = Parser.ToInt32(command.ExecuteScalar());
+                    }
+                    else if (insertWithThisId)
+                    {
+                        command.SetIdentity(this.formdbname, true);
+                        command.CommandText = "INSERT INTO " + table + " (" + Name("id", driver) + ", " + names + ") VALUES (" + this.nID + ", " + values + ")";
+                        command.ExecuteNonQuery();
+                        command.SetIdentity(this.formdbname, false);
+                    }
+                    else
+                    {
+                        command.CommandText = "UPDATE " + table + " SET " + sets + " WHERE " + Name("id", driver) + " = " + this.nID;
+                        command.ExecuteNonQuery();
+                    }
+                }
+                command.ClearParameters();
+            }
+            finally
+            {
+                if (conn != null)
+                {
+                    command.Dispose();
+                    conn.Close();
+                    conn.Dispose();
+                }
+            }
             return this.nID;
         }
 	}

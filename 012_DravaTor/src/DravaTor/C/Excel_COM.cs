@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Drawing;
 
 using Excel;
-using Office;
 
 using Application=Excel.ApplicationClass;
 
@@ -860,7 +859,7 @@ namespace DravaTor.C
 								// If the picture cannot be loaded, the cell is simply left empty.
 								try
 								{
-									string path = Attachment.GetPath(attachment, user.Settings.RootPath, conn2);
+									string path = Attachment.FilePath(attachment, user.Settings.RootPath, conn2);
 									Image image = Image.FromFile(path);
 									
 									sheet.Shapes.AddPicture(path, Office.MsoTriState.msoTrue, Office.MsoTriState.msoTrue,

@@ -3,7 +3,7 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Data.OleDb;
-using System.NETGeniumUser;
+using DravaTor.C;
 
 namespace DravaTor.C
 {

@@ -53,7 +53,7 @@ namespace DravaTor.C {
 			this.form = form;
 			this.conn = conn;
 			this.user = user;
-			columns = ColumnInfo.Get(form, onlyDB, includeInvisible, useRights, ListOfControls, (global::System.NETGeniumUser)user, conn);
+			columns = ColumnInfo.Get(form, onlyDB, includeInvisible, useRights, ListOfControls, (global::DravaTor.C.User)user, conn);
 			this.ListOfControls = Rights.Ids(columns, "id");
 			Init(analyzeLayout);
 			

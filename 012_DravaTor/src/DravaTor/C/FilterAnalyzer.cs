@@ -7,7 +7,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.MobileControls;
 using System.Web.UI.WebControls;
-using DravaTorConnection;
+using DravaTor;
 using DravaTor;
 
 namespace DravaTor.C {
@@ -946,7 +946,7 @@ public partial class FilterAnalyzer {
                                         " GROUP BY "+dbName+" ORDER BY "+dbName;
 
                                     try {
-                                        DbCommand dc = new DravaTorConnection.DbCommand(q1, conn);
+                                        DbCommand dc = new DravaTor.DbCommand(q1, conn);
                                         DbDataReader dr = dc.ExecuteReader();
 
                                         if (firstTime) {
@@ -992,7 +992,7 @@ public partial class FilterAnalyzer {
                                 " GROUP BY "+DbName2+" ORDER BY "+DbName2;
 
                             try {    
-                                DbCommand dc = new DravaTorConnection.DbCommand(q2, conn);
+                                DbCommand dc = new DravaTor.DbCommand(q2, conn);
                                 DbDataReader dr = dc.ExecuteReader();
 
                                 while (dr.Read()) {                                       

@@ -1,5 +1,5 @@
 using System;
-using System.NETGeniumDictionary;
+using DravaTor;
 using System.Collections;
 using System.Data;
 
@@ -718,7 +718,7 @@ namespace DravaTor.C
         /// Queues every statement and file deletion into ds; nothing is removed until the caller
         /// executes ds. An empty dbname queues nothing.
         /// </summary>
-        public static void Delete(int id, string dbname, int indexpid, bool deleteTemplates, MultipleDataSaver ds, System.NETGeniumUser user, DbConnection conn)
+        public static void Delete(int id, string dbname, int indexpid, bool deleteTemplates, MultipleDataSaver ds, DravaTor.C.User user, DbConnection conn)
         {
             bool needclose = conn == null;
             if (needclose)
@@ -734,7 +734,7 @@ namespace DravaTor.C
             {
                 // Delete files
                 DataTable tb = Data.Get("SELECT id, type, dbname, valuesquery, query, helpquery, filterquery, texttype, printtemplate FROM scolumns WHERE form = " + id, conn);
-                String root = C.Config.RootPath;
+                String root = System.Config.RootPath;
                 foreach (DataRow row in tb.Rows)
                 {
                     // Attachment columns: files referenced from both the live table and its

@@ -1,5 +1,5 @@
 using System;
-using System.NETGeniumDictionary;
+using DravaTor;
 
 namespace DravaTor.C
 {
@@ -25,11 +25,11 @@ namespace DravaTor.C
 
             // Picker parameters are carried over so the picked value can return to the opening
             // page.
-            if (DravaTor.C.Config.QueryString("picker") != null)
+            if (System.Config.QueryString("picker") != null)
             {
-                url.Append("&picker="); url.Append(DravaTor.C.Config.QueryString("picker"));
-                url.Append("&id3="); url.Append(DravaTor.C.Config.QueryString("id3"));
-                url.Append("&pid3="); url.Append(DravaTor.C.Config.QueryString("pid3"));
+                url.Append("&picker="); url.Append(System.Config.QueryString("picker"));
+                url.Append("&id3="); url.Append(System.Config.QueryString("id3"));
+                url.Append("&pid3="); url.Append(System.Config.QueryString("pid3"));
             }
 
             return url.ToString();
@@ -42,7 +42,7 @@ namespace DravaTor.C
 		{
             // The path is a semicolon list of form;id pairs, e.g. "5;10" becomes "5;10;7;3" for
             // form 7, record 3.
-            string qs = Parser.ToString(C.Config.QueryString("path"));
+            string qs = Parser.ToString(System.Config.QueryString("path"));
             System.Text.StringBuilder url = new System.Text.StringBuilder();
 			url.Append("&path=" );
 			url.Append(qs);
@@ -58,7 +58,7 @@ namespace DravaTor.C
 		/// </summary>
 		public static String Back(out int pform, out int pid, DbConnection conn)
 		{
-            if (Parser.ToString(C.Config.QueryString("path")) == "")
+            if (Parser.ToString(System.Config.QueryString("path")) == "")
             {
                 pform = pid = 0;
                 return "";
@@ -66,7 +66,7 @@ namespace DravaTor.C
 
 		    // The last pair gives the previous form and record; the rest is returned as the
 		    // shortened path, e.g. "5;10;7;3" yields form 7, id 3 and "5;10".
-		    string[] p = C.Config.QueryString("path").Split(';');
+		    string[] p = System.Config.QueryString("path").Split(';');
             
             pform = Parser.ToInt32(p[p.Length - 2]);
             // The record id is mapped through IdAfterSynchro before use.

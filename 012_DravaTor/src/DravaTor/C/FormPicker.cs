@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Mediachase.Web.UI.WebControls;
 using System.Data;
 namespace DravaTor.C {
 	using System;
@@ -10,7 +9,6 @@ namespace DravaTor.C {
 	using System.Web.UI;
 	using System.Text;
 	using System.Collections.Generic;
-	using Mediachase.Web.UI.WebControls;
 
 	/// <summary>
 	/// Builds the cascading pickers: groups, then applications per group, then forms per

@@ -1,6 +1,4 @@
 using System;
-using System.NETGeniumCore;
-using System.Config;
 namespace DravaTor.C
 {
 	/// <summary>
@@ -427,7 +425,7 @@ namespace DravaTor.C
 					{
 						if(al2 == null || al2.Contains(dr["id"].ToString()))
 						{
-							if(Rights.HasRights("sviewfields_rights", "viewfieldid", (int)dr["id"], (System.NETGeniumUser)user, conn))
+							if(Rights.HasRights("sviewfields_rights", "viewfieldid", (int)dr["id"], (DravaTor.C.User)user, conn))
 							{
 								dt.Rows.Add(dr.ItemArray);
 							}
@@ -506,7 +504,7 @@ namespace DravaTor.C
 				// Relations are removed where the widget is either side of the link.
 				ds.Add("DELETE FROM srelations WHERE viewfield = " + id + " OR datagrid = " + id);
 				ds.Add("DELETE FROM susers_relations WHERE viewfield = " + id + " OR datagrid = " + id);
-				foreach(int scriptID in Rights.Ids("SELECT id FROM sngscript WHERE action = " + DravaTor.Script.Vf2N(id), conn))
+				foreach(int scriptID in Rights.Ids("SELECT id FROM sngscript WHERE action = " + DravaTor.C.Script.Vf2N(id), conn))
 				{
 					Script2.Delete(scriptID, ds, conn);
 				}

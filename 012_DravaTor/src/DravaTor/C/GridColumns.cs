@@ -1,6 +1,6 @@
 using System.Data;
 using System.Collections;
-using DravaTorConnection;
+using DravaTor;
 namespace DravaTor.C {
 	/// <summary>
 	/// Grid column metadata. The user-editable columns are copied to "...2" shadows so that only

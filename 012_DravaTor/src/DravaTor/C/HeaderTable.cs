@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Collections;
-using Mediachase.Web.UI.WebControls;
 namespace DravaTor.C {
 	using System;
 	using System.Drawing;
@@ -11,7 +10,6 @@ namespace DravaTor.C {
 	using System.Web.UI;
 	using System.Collections;
 	using System.Text;
-	using Mediachase.Web.UI.WebControls;
 
 	/// <summary>
 	/// Renders a row of folder-style tabs and the client script that switches the panels below

@@ -575,5 +575,62 @@ namespace DravaTor.C
 
         return DravaTor.Html.RemoveTags(html);
     }
+
+    /// <summary>
+    /// The text kept on one line.
+    /// </summary>
+    public static string InNobr(string value)
+    {
+        return "<nobr>" + value + "</nobr>";
+    }
+
+    /// <summary>
+    /// The text without its tags; entities stay as they are.
+    /// </summary>
+    public static string RemoveTags(string value)
+    {
+        return System.Text.RegularExpressions.Regex.Replace(value, "<[^>]*>", "");
+    }
+
+    /// <summary>
+    /// The markup without what runs script or loads other documents: script and style elements
+    /// with their content, frame, object, embed, applet, meta, link and base tags, on...
+    /// event attributes and javascript: addresses. Text and other markup stay.
+    /// </summary>
+    public static string RemoveUnsafeTags(string value)
+    {
+        System.Text.RegularExpressions.RegexOptions o = System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline;
+        value = System.Text.RegularExpressions.Regex.Replace(value, @"<(script|style)\b[^>]*>.*?</\1\s*>", "", o);
+        value = System.Text.RegularExpressions.Regex.Replace(value, @"</?(script|style|iframe|frame|frameset|object|embed|applet|meta|link|base)\b[^>]*>", "", o);
+        string before;
+        do
+        {
+            before = value;
+            value = System.Text.RegularExpressions.Regex.Replace(value, @"(<[^>]*?)\s+on\w+\s*=\s*(""[^""]*""|'[^']*'|[^\s>]+)", "$1", o);
+            value = System.Text.RegularExpressions.Regex.Replace(value, @"(<[^>]*?)javascript\s*:", "$1", o);
+        }
+        while (value != before);
+        return value;
+    }
+
+    /// <summary>
+    /// The text HTML-encoded.
+    /// </summary>
+    public static string Encode(string value)
+    {
+        return System.Web.HttpUtility.HtmlEncode(value);
+    }
+
+    /// <summary>
+    /// Answers an AJAX request with the value alone and ends the response.
+    /// </summary>
+    public static void FlushAjaxContent(string value)
+    {
+        System.Web.HttpResponse response = System.Web.HttpContext.Current.Response;
+        response.Clear();
+        response.ContentType = "text/html";
+        response.Write(value);
+        response.End();
+    }
     }
 }

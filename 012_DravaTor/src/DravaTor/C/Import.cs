@@ -7,7 +7,6 @@ using System.Text;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Mediachase.Web.UI.WebControls;
 using System.Text.RegularExpressions;
 using DravaTor.C.Moduls;
 
@@ -48,14 +47,14 @@ namespace DravaTor.C
     private Hashtable tViewPages = new Hashtable();
     private Hashtable tViewFields = new Hashtable();
     private Hashtable tFiles = new Hashtable();
-    private DravaTorUser user;
+    private User user;
     private DravaTorDictionary2 dictionary;
     private string xml;
     private ArrayList zip;
     private DbStructure dbs;
     private DbForm dbform;
 
-    public Import(string path, bool unzip, bool deletefile, DravaTorUser user, DravaTorDictionary2 dictionary)
+    public Import(string path, bool unzip, bool deletefile, User user, DravaTorDictionary2 dictionary)
     {
       this.user = user;
       this.dictionary = dictionary;
@@ -172,7 +171,7 @@ namespace DravaTor.C
     {
       return Import.tID(Import.c(data, i, dbname), tQueryBuilder, true);
     }
-    public bool Execute(int portal, int appgroup, DravaTorUser owner, bool importHistory, bool importRights, bool importBindings, bool importAsDemo, string dir, bool developer, DbConnection conn)
+    public bool Execute(int portal, int appgroup, User owner, bool importHistory, bool importRights, bool importBindings, bool importAsDemo, string dir, bool developer, DbConnection conn)
     {
       DataSaver saver = null;
       string file, type, value, dbname;
@@ -907,7 +906,7 @@ namespace DravaTor.C
               break;
               case "action":
                 realCID = Parser.ToInt32(Import.c(t_sngscript, i, column.Name));
-                realCID = realCID < -10 ? DravaTor.Script.Vf2N(tID(DravaTor.Script.Vf2N(realCID), tViewFields, true)) : tColumn(t_sngscript, i, column.Name, !importBindings);
+                realCID = realCID < -10 ? DravaTor.C.Script.Vf2N(tID(DravaTor.C.Script.Vf2N(realCID), tViewFields, true)) : tColumn(t_sngscript, i, column.Name, !importBindings);
                 saver.Add(column.Name, realCID);
               break;
               case "col1":
@@ -1455,7 +1454,7 @@ namespace DravaTor.C
 
       return systemPortalUnit;
     }
-    private void ImportData(DataTable tables, DataView columns, Hashtable files_hash, DbCommand cmd, DataSaver saver, bool importHistory, bool importBindings, DravaTorUser owner, double version)
+    private void ImportData(DataTable tables, DataView columns, Hashtable files_hash, DbCommand cmd, DataSaver saver, bool importHistory, bool importBindings, User owner, double version)
     {
       int i, j;
       string type, dbname;

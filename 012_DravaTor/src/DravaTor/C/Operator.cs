@@ -3,7 +3,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Data.SqlClient;
-using ADODB;
 using System.Management;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Data.OleDb;

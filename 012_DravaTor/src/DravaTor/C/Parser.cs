@@ -276,7 +276,7 @@ namespace DravaTor.C
 		}
 
 		// DateTime
-		private static CultureInfo DateCulture { get { return new CultureInfo("cs-CZ"); } }
+		internal static CultureInfo DateCulture { get { return new CultureInfo("cs-CZ"); } }
 		public static DateTime Monday()
 		{
 			DateTime date = DateTime.Now;
@@ -305,7 +305,7 @@ namespace DravaTor.C
 		}
 
 		// Format DateTime
-		public enum Format { Date_Prefix, Time_Separator, DateTime_Prefix }
+		public enum Format { Date_Prefix, Time_Separator, DateTime_Prefix, Auto, DayAndDate, Default, Line, Mail, None, Time, WithDayPrefix, ShortDate = 64, ShortTime = 128 }
 		public static string FormatDate(object o)
 		{
 			// formatovat datum dd.MM.yyyy
@@ -571,6 +571,123 @@ namespace DravaTor.C
 
 	public class ParserSql
 	{
+		#region Driver-aware forms
+		public static string ToString(object o)
+		{
+			return ToString(o, false);
+		}
+		public static string ToString(object o, DbDriver driver)
+		{
+			return ToString(o, driver == DbDriver.SqlServer);
+		}
+		/// <summary>
+		/// A LIKE pattern of the text, with % before it (anyStart) and after it (anyEnd).
+		/// </summary>
+		public static string ToString(string text, bool anyStart, bool anyEnd, DbDriver driver)
+		{
+			return (driver == DbDriver.SqlServer ? "N" : "") + "'" + (anyStart ? "%" : "") + Parser.ToString(text).Replace("'", "''") + (anyEnd ? "%" : "") + "'";
+		}
+		public static string ToString(object o, int ope, string type, string dbname, DbDriver driver)
+		{
+			return ToString(o, ope, type, dbname, driver == DbDriver.SqlServer);
+		}
+		/// <summary>
+		/// The column's values in newdata (a list column holds several) as a list for IN (...);
+		/// "NULL" when there are none.
+		/// </summary>
+		public static string ToString(DataTable newdata, string type, string validation, string dbname, string[] dateFormat, DbDriver driver)
+		{
+			string[] Array = Parser.ToArray(newdata, dbname, type);
+			string Text = "";
+			for (int i = 0; i < Array.Length; i++)
+			{
+				string value;
+				switch (DbType.GetType(type, validation))
+				{
+					case "Integer": value = Parser.ToInt32(Array[i]).ToString(); break;
+					case "Double": value = ToDouble(Array[i]); break;
+					case "Date":
+						try
+						{
+							value = ToDateTime(Parser.ToDateTime(Array[i]), dateFormat, driver);
+						}
+						catch
+						{
+							continue;
+						}
+						break;
+					default: value = ToString(Array[i], driver); break;
+				}
+				if (Text != "") Text += ", ";
+				Text += value;
+			}
+			if (Text == "") return "NULL";
+			return Text;
+		}
+		/// <summary>
+		/// A date literal: in the connection's DateFormat() (dateFormat[0] for a date, [1] with
+		/// time) for a server, #MM/dd/yyyy HH:mm:ss# for Access and the row-filter formats.
+		/// </summary>
+		public static string ToDateTime(DateTime d, string[] dateFormat, DbDriver driver)
+		{
+			bool time = d.TimeOfDay != TimeSpan.Zero;
+			switch (driver)
+			{
+				case DbDriver.Access:
+				case DbDriver.Text:
+				case DbDriver.DataView:
+					return "#" + d.ToString(time ? "MM/dd/yyyy HH:mm:ss" : "MM/dd/yyyy", CultureInfo.InvariantCulture) + "#";
+			}
+			if (dateFormat == null)
+				dateFormat = new DbConnection("Driver=" + driver).DateFormat();
+			return "'" + d.ToString(dateFormat[time ? 1 : 0], CultureInfo.InvariantCulture) + "'";
+		}
+		/// <summary>
+		/// The condition from &lt;= expression &lt; to.
+		/// </summary>
+		public static string Date(string expression, DateTime from, DateTime to, string[] dateFormat, DbDriver driver)
+		{
+			return "(" + expression + " >= " + ToDateTime(from, dateFormat, driver) + " AND " + expression + " < " + ToDateTime(to, dateFormat, driver) + ")";
+		}
+		/// <summary>
+		/// The expression's date without the time.
+		/// </summary>
+		public static string Date(string expression, string[] dateFormat, DbDriver driver)
+		{
+			switch (driver)
+			{
+				case DbDriver.MySQL: return "DATE(" + expression + ")";
+				case DbDriver.Firebird: return "CAST(" + expression + " AS DATE)";
+			}
+			return "CAST(CONVERT(varchar(8), " + expression + ", 112) AS datetime)";
+		}
+		public static string Year(string expression, DbDriver driver)
+		{
+			if (driver == DbDriver.Firebird) return "EXTRACT(YEAR FROM " + expression + ")";
+			return "YEAR(" + expression + ")";
+		}
+		/// <summary>
+		/// Year and week as one number: yyyyww.
+		/// </summary>
+		public static string Week(string expression, DbDriver driver)
+		{
+			switch (driver)
+			{
+				case DbDriver.MySQL: return "YEARWEEK(" + expression + ", 3)";
+				case DbDriver.Firebird: return "(EXTRACT(YEAR FROM " + expression + ") * 100 + EXTRACT(WEEK FROM " + expression + "))";
+			}
+			return "(YEAR(" + expression + ") * 100 + DATEPART(wk, " + expression + "))";
+		}
+		/// <summary>
+		/// Year and month as one number: yyyymm.
+		/// </summary>
+		public static string YearMonth(string expression, DbDriver driver)
+		{
+			if (driver == DbDriver.Firebird) return "(EXTRACT(YEAR FROM " + expression + ") * 100 + EXTRACT(MONTH FROM " + expression + "))";
+			return "(YEAR(" + expression + ") * 100 + MONTH(" + expression + "))";
+		}
+		#endregion
+
 		public static string ToString(object o, bool N)
 		{
 			return (N ? "N" : "") + "'" + Parser.ToString(o).Replace("'", "''") + "'";

@@ -6,17 +6,15 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Text;
 using System.Web;
-using System.Web.Mobile;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Xml.Xsl;
 
-using DravaTorDb;
+using DravaTor;
 
 using DravaTor;
-using DravaTor.Portal;
 
 namespace DravaTor.C
 {

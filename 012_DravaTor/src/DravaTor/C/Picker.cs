@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using System.Web;
-using System.NETGeniumUser;
+using DravaTor.C;
 
 namespace DravaTor.C
 {

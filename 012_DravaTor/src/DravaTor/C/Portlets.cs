@@ -2,9 +2,8 @@ using System;
 using System.Data.SqlClient;
 using System.Web;
 using System.Data;
-using System.NETGeniumConnection;
-using System.NETGeniumEngine;
-using System.NETGeniumUser;
+using DravaTor;
+using DravaTor.C;
 
 namespace DravaTor.C
 {

@@ -2,8 +2,8 @@ using System;
 using System.Data;
 using System.Web;
 using System.Text;
-using System.NETGeniumConnection;
-using System.NETGeniumUser;
+using DravaTor;
+using DravaTor.C;
 
 namespace DravaTor.C
 {

@@ -1,7 +1,6 @@
 using System.Web;
-using System.NETGeniumConnection;
-using System.NETGeniumEngine;
-using System.NETGeniumUser;
+using DravaTor;
+using DravaTor.C;
 
 
 namespace DravaTor.C

@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Collections;
 using System.Data;
-using DravaTor.S;
 
 namespace DravaTor.C
 {
@@ -1066,7 +1065,7 @@ namespace DravaTor.C
 										// column is matched with JoinNtext or JoinText: ">" 0 for
 										// EqualTo and "=" 0 for NotEqualTo. Other columns use IN
 										// over the split values. A "NULL" result becomes IS NULL.
-										left = value == "NULL"? left_view + " IS NULL": columnA.Type == "MultiListBox" && (Parser.ToInt32(row["operator"]) == Operator.EqualTo || Parser.ToInt32(row["operator"]) == Operator.NotEqualTo)? left_view + " IS NOT NULL AND " + (conn.Driver == DbDriver.SQLServer? "dbo.JoinNtext": "JoinText") + "(" + left_view + ", " + ParserSql.ToString(ds.Get(columnB.DbName).ToString().Replace(";","\t"), conn.Driver) + ") " + (Parser.ToInt32(row["operator"]) == Operator.EqualTo? ">": "=") + " 0": left_view + " IN (" + value + ")";
+										left = value == "NULL"? left_view + " IS NULL": columnA.Type == "MultiListBox" && (Parser.ToInt32(row["operator"]) == Operator.EqualTo || Parser.ToInt32(row["operator"]) == Operator.NotEqualTo)? left_view + " IS NOT NULL AND " + (conn.Driver == DbDriver.SqlServer? "dbo.JoinNtext": "JoinText") + "(" + left_view + ", " + ParserSql.ToString(ds.Get(columnB.DbName).ToString().Replace(";","\t"), conn.Driver) + ") " + (Parser.ToInt32(row["operator"]) == Operator.EqualTo? ">": "=") + " 0": left_view + " IN (" + value + ")";
 										value = ParserSql.ToString(ds.newdata, columnB.Type, columnB.Validation, columnB.DbName, user.Settings.DateFormat, DbDriver.Text);
 										right = right_view + (value == "NULL"? " IS NULL": " IN (" + value + ")");
 									}
@@ -1087,7 +1086,7 @@ namespace DravaTor.C
 											// elsewhere. Values separated by ';' are passed
 											// separated by tabs.
 											if(columnA.Type == "MultiListBox" && (Parser.ToInt32(row["operator"]) == Operator.EqualTo || Parser.ToInt32(row["operator"]) == Operator.NotEqualTo))
-												left = left_view + " IS NOT NULL AND " + (conn.Driver == DbDriver.SQLServer? "dbo.JoinNtext": "JoinText") + "(" + left_view + ", " + ParserSql.ToString(javascriptValue.Replace(";","\t"), conn.Driver) + ") " + (Parser.ToInt32(row["operator"]) == Operator.EqualTo? ">": "=") + " 0";
+												left = left_view + " IS NOT NULL AND " + (conn.Driver == DbDriver.SqlServer? "dbo.JoinNtext": "JoinText") + "(" + left_view + ", " + ParserSql.ToString(javascriptValue.Replace(";","\t"), conn.Driver) + ") " + (Parser.ToInt32(row["operator"]) == Operator.EqualTo? ">": "=") + " 0";
 											else
 												left += ParserSql.ToString(javascriptValue, Parser.ToInt32(row["operator"]), columnA.Type, left_view, conn.Driver);
 											right += ParserSql.ToString(javascriptValue, Parser.ToInt32(row["operator"]), columnA.Type, right_view, DbDriver.Text);
@@ -1234,10 +1233,10 @@ namespace DravaTor.C
 										case "String":
 											// MLB
 											if(columnA.Type == "MultiListBox" && (Parser.ToInt32(row["operator"]) == Operator.EqualTo || Parser.ToInt32(row["operator"]) == Operator.NotEqualTo))
-												left = left_view + " IS NOT NULL AND " + (conn.Driver == DbDriver.SQLServer? "dbo.JoinNtext": "JoinText") + "(" + left_view + ", " + ParserSql.ToString(value.Replace(";", "\t"), conn.Driver) + ") " + (Parser.ToInt32(row["operator"]) == Operator.EqualTo? ">": "=") + " 0";
+												left = left_view + " IS NOT NULL AND " + (conn.Driver == DbDriver.SqlServer? "dbo.JoinNtext": "JoinText") + "(" + left_view + ", " + ParserSql.ToString(value.Replace(";", "\t"), conn.Driver) + ") " + (Parser.ToInt32(row["operator"]) == Operator.EqualTo? ">": "=") + " 0";
 											// Multilinear search
 											else if(columnA.Type == "TextBox" && columnA.Validation == "String" && (Parser.ToInt32(row["operator"]) == Operator.EqualTo || Parser.ToInt32(row["operator"]) == Operator.NotEqualTo) && value.StartsWith("(mlb)"))
-												left = (conn.Driver == DbDriver.SQLServer? "dbo.JoinNtext": "JoinText2") + "(" + left_view + ", " + ParserSql.ToString(value.Substring(5).Replace(";", "\t"), conn.Driver) + ") " + (Parser.ToInt32(row["operator"]) == Operator.EqualTo? ">": "=") + " 0";
+												left = (conn.Driver == DbDriver.SqlServer? "dbo.JoinNtext": "JoinText2") + "(" + left_view + ", " + ParserSql.ToString(value.Substring(5).Replace(";", "\t"), conn.Driver) + ") " + (Parser.ToInt32(row["operator"]) == Operator.EqualTo? ">": "=") + " 0";
 											else
 												left += ParserSql.ToString(value, Parser.ToInt32(row["operator"]), columnA.Type, left_view, conn.Driver);
 											right += ParserSql.ToString(value, Parser.ToInt32(row["operator"]), columnA.Type, right_view, DbDriver.Text);
@@ -1340,7 +1339,7 @@ namespace DravaTor.C
 							// Column A is a multi-value list: the inner query's values are joined
 							// with tabs and matched with JoinNtext or JoinText, > 0 for IN and = 0
 							// for NOT IN. An empty result is passed as "EmptyString".
-							left = (this.conn.Driver == DbDriver.SQLServer? "dbo.JoinNtext": "JoinText") + "(" + left_view + ", ";
+							left = (this.conn.Driver == DbDriver.SqlServer? "dbo.JoinNtext": "JoinText") + "(" + left_view + ", ";
 
 							DataTable q1 = null;
 							try
@@ -3665,7 +3664,7 @@ namespace DravaTor.C
 			// MySQL). For charts the value is divided by 60.
 			return column["validation"].ToString() == "Time"? conn.Driver != DbDriver.MySQL? "dbo.Varchar2Int(" + column["dbname2"] + ")" + (hours? " / 60": ""): "Varchar2Int(" + column["dbname2"] + ")" + (hours? " / 60": ""): column["dbname2"].ToString();
 		}
-		private void Update(ref DataTable data, StringBuilder sort)
+		internal void Update(ref DataTable data, StringBuilder sort)
 		{
 			// Timetable and other JOIN formats return NULL values instead of 0 when running a SUM or AVERAGE function
 			foreach(DataRow virtualcolumn in this.VirtualColumns.Rows)

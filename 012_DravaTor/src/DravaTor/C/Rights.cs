@@ -121,7 +121,7 @@ namespace DravaTor.C
 
 		// you have to include rightstable if you want to sort by something and not just want to see total count
 		// otherwise it won't be distinct !!!
-		public static string UserCondition(string rightstable, System.NETGeniumUser user)
+		public static string UserCondition(string rightstable, DravaTor.C.User user)
 		{
 			if (rightstable != "") rightstable += ".";
 			if (user.GroupId.Length == 0)
@@ -139,7 +139,7 @@ namespace DravaTor.C
 		/// A null user or an administrator passes without any lookup. With caching on, the "U"/"G"
 		/// entry list is checked in memory; otherwise the first matching row decides.
 		/// </summary>
-		public static bool HasRights(string rightstable, string column, int id, System.NETGeniumUser user, DbConnection conn)
+		public static bool HasRights(string rightstable, string column, int id, DravaTor.C.User user, DbConnection conn)
 		{
 			if (user == null || user.AdministratorRights == true) return true;
 
@@ -226,7 +226,7 @@ namespace DravaTor.C
 
 				foreach (System.Data.DataRowView item in cache)
 				{
-					if (HasRights(dbname + "_rights", name + "id", (int) item["id"], (System.NETGeniumUser) user, conn) == true)
+					if (HasRights(dbname + "_rights", name + "id", (int) item["id"], (DravaTor.C.User) user, conn) == true)
 					{
 						// A list of all ids begins with a comma, as in ",4,9", which ToArray
 						// expects; firstOnly gives just "4".

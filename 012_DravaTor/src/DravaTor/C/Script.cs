@@ -251,7 +251,7 @@ namespace DravaTor.C
 
 			for(int i=0; i<eci.Count; i++)
 			{
-				if(eci.ID(i)==id) return DbType.GetType(eci.Type(i), eci.Validation(i));
+				if(eci.ID(i)==id) return DravaTor.DbType.GetType(eci.Type(i), eci.Validation(i));
 			}
 
 			return null;			
@@ -1979,7 +1979,7 @@ namespace DravaTor.C
 			// same id is cleared on both the success path and the exception path below.
 			if(action==OnBeforeSave || action==OnBeforeDelete || IsOnClick)
 			{
-				id=DravaTor.Script.SetProcessing(form, action, true, conn2);
+				id=DravaTor.C.Script.SetProcessing(form, action, true, conn2);
 			}
 
 			try
@@ -2700,7 +2700,7 @@ namespace DravaTor.C
 			{
 				if(id!=0)
 				{
-					DravaTor.Script.SetProcessing(id, false, conn2);
+					DravaTor.C.Script.SetProcessing(id, false, conn2);
 				}
 
 				if(lErrorMessage!=null)
@@ -2716,7 +2716,7 @@ namespace DravaTor.C
 			
 			if(id!=0)
 			{
-				DravaTor.Script.SetProcessing(id, false, conn2);
+				DravaTor.C.Script.SetProcessing(id, false, conn2);
 			}
 
 			// Default values are saved only when some were set and a session exists.
@@ -2853,7 +2853,7 @@ namespace DravaTor.C
 				{
 					foreach(int id in sscript)
 					{
-						script=DravaTor.Script.Vf2N(id);
+						script=DravaTor.C.Script.Vf2N(id);
 
 						Script s=new Script(0, id, synchro, page, user, conn, conn2);
 

@@ -18,7 +18,7 @@ namespace DravaTor.C
 			string text;
 			if (action < -10)
 			{
-				viewFieldInfo = new ViewFieldInfo(DravaTor.Script.Vf2N(action), conn);
+				viewFieldInfo = new ViewFieldInfo(DravaTor.C.Script.Vf2N(action), conn);
 				if (pageName)
 				{
 					return user.Join(" ", new object[]
@@ -112,7 +112,7 @@ namespace DravaTor.C
 			{
 				// With form 0, n is a view field value and is converted through Vf2N before it is
 				// used in the count query and in the URL.
-				n = DravaTor.Script.Vf2N(n);
+				n = DravaTor.C.Script.Vf2N(n);
 			}
 			hl.Text = user.Join(" ", new object[]
 			{

@@ -5,7 +5,7 @@ namespace DravaTor.C
 	/// <summary>
 	/// Kljucevi i dekriptiranje query stringa.
 	/// </summary>
-	class Security
+	class Security : DravaTor.Security
 	{
 		/// <summary>
 		/// Inicijalizacijski key.

@@ -9,6 +9,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Security.Cryptography;
 using DravaTor.C.Columns;
+using Image = System.Drawing.Image;
 
 namespace DravaTor.C
 {
@@ -1190,10 +1191,10 @@ namespace DravaTor.C
                                         sb5.Append(chars[bytes[j] % chars.Length]);
                                     string password = sb5.ToString();
 
-                                    System.NETGeniumDictionary2 nv = new System.NETGeniumDictionary2(dr["lng"].ToString());
+                                    DravaTor.DravaTorDictionary2 nv = new DravaTor.DravaTorDictionary2(dr["lng"].ToString());
 
                                     sb5 = new StringBuilder();
-                                    sb5.Append(System.NETGeniumDictionary.Translate(arguments[3].ToString(), nv.Language).Trim());
+                                    sb5.Append(DravaTor.DravaTorDictionary.Translate(arguments[3].ToString(), nv.Language).Trim());
                                     if (sb5.Length != 0)
                                         sb5.Append("\r\n\r\n");
                                     sb5.Append(nv[544]);
@@ -1207,7 +1208,7 @@ namespace DravaTor.C
                                     Independentsoft.Email.Mime.Message oMessage = new Independentsoft.Email.Mime.Message();
                                     oMessage.From.EmailAddress = arguments[1].ToString();
                                     oMessage.To.Add(dr["email"].ToString());
-                                    oMessage.Subject = System.NETGeniumDictionary.Translate(arguments[2].ToString(), nv.Language);
+                                    oMessage.Subject = DravaTor.DravaTorDictionary.Translate(arguments[2].ToString(), nv.Language);
 
                                     Independentsoft.Email.Mime.BodyPart oBodyPart = new Independentsoft.Email.Mime.BodyPart();
                                     oBodyPart.ContentType = new Independentsoft.Email.Mime.ContentType("text", "plain", "utf-8");
@@ -1378,10 +1379,10 @@ namespace DravaTor.C
                                     try { password = Security.Decrypt(dr["password"].ToString(), Security.key_Password, Security.IV); }
                                     catch { continue; }
 
-                                    System.NETGeniumDictionary2 nv = new System.NETGeniumDictionary2(dr["lng"].ToString());
+                                    DravaTor.DravaTorDictionary2 nv = new DravaTor.DravaTorDictionary2(dr["lng"].ToString());
 
                                     StringBuilder sb6 = new StringBuilder();
-                                    sb6.Append(System.NETGeniumDictionary.Translate(arguments[3].ToString(), nv.Language).Trim());
+                                    sb6.Append(DravaTor.DravaTorDictionary.Translate(arguments[3].ToString(), nv.Language).Trim());
                                     if (sb6.Length != 0)
                                         sb6.Append("\r\n\r\n");
                                     sb6.Append(nv[544]);
@@ -1395,7 +1396,7 @@ namespace DravaTor.C
                                     Independentsoft.Email.Mime.Message oMessage = new Independentsoft.Email.Mime.Message();
                                     oMessage.From.EmailAddress = arguments[1].ToString();
                                     oMessage.To.Add(dr["email"].ToString());
-                                    oMessage.Subject = System.NETGeniumDictionary.Translate(arguments[2].ToString(), nv.Language);
+                                    oMessage.Subject = DravaTor.DravaTorDictionary.Translate(arguments[2].ToString(), nv.Language);
 
                                     Independentsoft.Email.Mime.BodyPart oBodyPart = new Independentsoft.Email.Mime.BodyPart();
                                     oBodyPart.ContentType = new Independentsoft.Email.Mime.ContentType("text", "plain", "utf-8");

@@ -3,7 +3,6 @@ using System.Data;
 using System.Collections;
 using System.Text;
 using System.IO;
-using Mediachase.Web.UI.WebControls;
 using DravaTor;
 
 namespace DravaTor.C

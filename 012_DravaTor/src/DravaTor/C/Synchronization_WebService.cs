@@ -696,7 +696,7 @@ namespace DravaTor.C
 		public static void SynchronizeForm(byte[] buffer, int form, int lform)
 		{
 			//Creating base objects
-			DravaTorUser user = new DravaTorUser();
+			User user = new User();
 			user.Language = Sys.Language;
 			DbConnection dbc = new DbConnection(Conn.ConnectionString);
 			dbc.Open();

@@ -213,6 +213,33 @@ namespace DravaTor.C
                         }
                         break;
                     }
+                case DbDriver.MySQL:
+                    {
+                        // The MySQL query paths call Varchar2Int, JoinText and JoinText2 without a
+                        // prefix; each is created when its probe fails, with the meaning of its
+                        // SQL Server counterpart (JoinText: parts split on tabs that both share).
+                        string join = " (a LONGTEXT, b LONGTEXT) RETURNS INT DETERMINISTIC BEGIN DECLARE n INT DEFAULT 0; DECLARE i INT DEFAULT 1; DECLARE j INT; DECLARE x LONGTEXT; DECLARE ca INT; DECLARE cb INT; SET a = IFNULL(a, ''), b = IFNULL(b, ''); SET ca = 1 + CHAR_LENGTH(a) - CHAR_LENGTH(REPLACE(a, '\t', '')), cb = 1 + CHAR_LENGTH(b) - CHAR_LENGTH(REPLACE(b, '\t', '')); WHILE i <= ca DO SET x = SUBSTRING_INDEX(SUBSTRING_INDEX(a, '\t', i), '\t', -1), j = 1; WHILE j <= cb DO IF SUBSTRING_INDEX(SUBSTRING_INDEX(b, '\t', j), '\t', -1) = x THEN SET n = n + 1; END IF; SET j = j + 1; END WHILE; SET i = i + 1; END WHILE; RETURN n; END";
+                        string[][] functions = new string[][]
+                        {
+                            new string[] { "SELECT Varchar2Int('')", "CREATE FUNCTION Varchar2Int (s VARCHAR(250)) RETURNS DOUBLE DETERMINISTIC BEGIN DECLARE i INT; DECLARE h INT DEFAULT 0; DECLARE m INT DEFAULT 0; SET i = LOCATE(':', s); IF i > 0 THEN SET h = CAST(SUBSTRING(s, 1, i - 1) AS SIGNED), m = CAST(SUBSTRING(s, i + 1, 2) AS SIGNED); IF LOCATE('-', s) = 1 THEN SET m = -m; END IF; END IF; RETURN h * 60 + m; END" },
+                            new string[] { "SELECT JoinText('DravaTor', 'DravaTor')", "CREATE FUNCTION JoinText" + join },
+                            new string[] { "SELECT JoinText2('DravaTor', 'DravaTor')", "CREATE FUNCTION JoinText2" + join }
+                        };
+                        foreach (string[] function in functions)
+                        {
+                            try
+                            {
+                                cmd.CommandText = function[0];
+                                cmd.ExecuteNonQuery();
+                            }
+                            catch
+                            {
+                                cmd.CommandText = function[1];
+                                cmd.ExecuteNonQuery();
+                            }
+                        }
+                        break;
+                    }
                 case DbDriver.SqlServer:
                 default:
                     {

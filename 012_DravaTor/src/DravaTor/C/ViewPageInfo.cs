@@ -209,7 +209,7 @@ namespace DravaTor.C
 			get {
 					if (category == 0) return name;
                     if (CategoryInfo.Name == name) return name;
-                    return global::System.NETGeniumDictionary.JoinTerms(" / ", CategoryInfo.Name, name);
+                    return global::DravaTor.DravaTorDictionary.JoinTerms(" / ", CategoryInfo.Name, name);
 				}
 		}
 		public int Type

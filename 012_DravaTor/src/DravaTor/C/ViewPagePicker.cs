@@ -100,7 +100,7 @@ namespace DravaTor.C
 						// App with Subname
 						string vpname = viewpage["name"].ToString();
 						if (category["name"].ToString().Length > 0)
-							vpname = System.NETGeniumDictionary.JoinTerms(" / ", category["name"], vpname);
+							vpname = DravaTor.DravaTorDictionary.JoinTerms(" / ", category["name"], vpname);
 						dt.Rows.Add(viewpage["id"], vpname);
 
 						if (sbViewPageID.Length > 0) { sbViewPageID.Append(";"); sbViewPageName.Append(";"); }

@@ -6,7 +6,6 @@ using System.Text;
 using System.Web;
 using System.Web.UI.MobileControls;
 using DravaTor.Email;
-using DravaTor.Web.UI;
 
 namespace DravaTor.C
 {

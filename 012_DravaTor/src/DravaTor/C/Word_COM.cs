@@ -1,6 +1,4 @@
-using Microsoft.Office.Interop.Word;
 using Word=Microsoft.Office.Interop.Word;
-using Office=Microsoft.Office.Core;
 using System;
 using System.IO;
 using System.Web;
@@ -26,7 +24,7 @@ namespace DravaTor.C
       private Word.Paragraph p;
       private Word.Range range;
       private Word.Table table;
-      private object mv = Type.Missing;
+      private object mv = System.Type.Missing;
       private object endOfDocument = "\\endofdoc";
       private object pageBreak = Word.WdBreakType.wdPageBreak;
 
@@ -105,7 +103,7 @@ namespace DravaTor.C
                      // attachment, so the cell stays empty.
                      if (Parser.ToInt32(value) != 0)
                      {
-                        string pathToFile = Attachment.GetPath(Parser.ToInt32(value), user.Settings.RootPath, conn2);
+                        string pathToFile = Attachment.FilePath(Parser.ToInt32(value), user.Settings.RootPath, conn2);
                         range.InlineShapes.AddPicture(pathToFile, ref mv, ref mv, ref mv);
                      }  
                      break;
@@ -261,7 +259,7 @@ namespace DravaTor.C
          {
             try
             {
-               string path = Attachment.GetPath(image, Sys.RootPath, conn2);
+               string path = Attachment.FilePath(image, Sys.RootPath, conn2);
                System.Drawing.Image file = System.Drawing.Image.FromFile(path);
                object LinkToFile=Office.MsoTriState.msoTrue;
                object SaveWithDocument=Office.MsoTriState.msoTrue;

@@ -220,7 +220,7 @@ namespace DravaTor.Columns
 			DravaTor.C.Controls.SetDisplay(Table3.Rows[5].Style, chbSaveAndNew.Checked);
 			DravaTor.C.Controls.SetDisplay(Table3.Rows[6].Style, chbSaveAndNew.Checked);
 
-			lTitle.Text = ViewFields.Title.Html("ActionButtons", user);
+			lTitle.Text = C.ViewFields.Title.Html("ActionButtons", user);
 			DravaTor.C.Controls.Fill(lblOptions, user.Dictionary[705], null);
 			DravaTor.C.Controls.Fill(lblOptions2, user.Dictionary[705], null);
 			lSaveAndNew.Text = user.Dictionary[822];

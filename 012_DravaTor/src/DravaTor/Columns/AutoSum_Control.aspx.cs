@@ -152,7 +152,7 @@ namespace DravaTor.Columns
 
                 //--- Function
 
-                QueryBuilder.FillType(ddlFunction, "AutoSum", user);
+                C.QueryBuilder.FillType(ddlFunction, "AutoSum", user);
                 DravaTor.C.Controls.ddl_SelectValue(ddlFunction, c.Function.ToString());
 
                 //--- Column
@@ -232,7 +232,7 @@ namespace DravaTor.Columns
 
             // The code below runs on every request, postbacks included, because these texts are
             // set on each load instead of being restored from view state.
-            lTitle.Text = ViewFields.Title.Html("AutoSum", user);
+            lTitle.Text = C.ViewFields.Title.Html("AutoSum", user);
 
             DravaTor.C.Controls.Fill(lblName, Html.RequiredField(user.Dictionary[602]), tbName);
             DravaTor.C.Controls.Fill(rfvName, user.Dictionary[602]);
@@ -396,8 +396,8 @@ namespace DravaTor.Columns
                 // Caches are cleared only after the commit succeeds, so a failed save never
                 // invalidates cached column, query or script data.
                 ColumnInfo.ClearCache(true, Conn);
-                QueryBuilder.ClearCache(true, Conn);
-                Script.ClearCache(true, Conn);
+                C.QueryBuilder.ClearCache(true, Conn);
+                C.Script.ClearCache(true, Conn);
             }
             catch (Exception err)
             {
@@ -414,7 +414,7 @@ namespace DravaTor.Columns
             // the id the database assigned.
             if (QS.ID == 0)
             {
-                DragDrop.SaveNewColumn(id, user, Conn);
+                C.DragDrop.SaveNewColumn(id, user, Conn);
             }
             else if (DravaTor.C.Rights.Ids(Rights) != DravaTor.C.Rights.Ids(c.Rights))
             {
@@ -512,8 +512,8 @@ namespace DravaTor.Columns
 
                     ColumnInfo.ClearCache(true, Conn);
                     Assignments.ClearCache(true, Conn);
-                    QueryBuilder.ClearCache(true, Conn);
-                    Script.ClearCache(true, Conn);
+                    C.QueryBuilder.ClearCache(true, Conn);
+                    C.Script.ClearCache(true, Conn);
                     Conn.Close();
                     Conn.Dispose();
                     Client.RefreshOpener(Response, "main");

@@ -2,7 +2,6 @@ using System;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using DravaTor.C.Columns;
-using DravaTor.W;
 using DravaTor.Web;
 
 namespace DravaTor.Columns

@@ -11,8 +11,10 @@ using System.Text;
 using DravaTor;
 using DravaTor.C;
 using DravaTor.C.Columns;
+using Button = System.Web.UI.WebControls.Button;
+using CheckBox = System.Web.UI.WebControls.CheckBox;
+using TextBox = System.Web.UI.WebControls.TextBox;
 using System.Data.SqlClient;
-using DravaTor.C.WebControls;
 
 namespace DravaTor.Columns
 {
@@ -136,7 +138,7 @@ namespace DravaTor.Columns
 
 				LoadColumns(conn);
 
-				ColorPicker.SetupTextBox(tbColor, cp, imcp, l, IsPostBack, user);
+				C.ColorPicker.SetupTextBox(tbColor, cp, imcp, l, IsPostBack, user);
 
 				Rights1.FillControl("Calendar", conn);
 			
@@ -146,7 +148,7 @@ namespace DravaTor.Columns
 			// End !Postback
 
 			// DravaTor Fill
-			lTitle.Text = ViewFields.Title.Html("Calendar", user);
+			lTitle.Text = C.ViewFields.Title.Html("Calendar", user);
 
 			DravaTor.C.Controls.Fill(lblName, Html.RequiredField(user.Dictionary[602]), tbName);
 			DravaTor.C.Controls.Fill(rfvName, user.Dictionary[602]);
@@ -357,7 +359,7 @@ namespace DravaTor.Columns
 				// Caches
 				ColumnInfo.ClearCache(true, conn);
 				DravaTor.C.QueryBuilder.ClearCache(true, conn);
-				Script.ClearCache(true, conn);
+				C.Script.ClearCache(true, conn);
 			}
 			catch(Exception ex)
 			{
@@ -368,7 +370,7 @@ namespace DravaTor.Columns
 
 			// New DragDrop
 			if (QS.ID == 0)
-				DragDrop.SaveNewColumn(id, user, conn);
+				C.DragDrop.SaveNewColumn(id, user, conn);
 
 			conn.Close();
 			conn.Dispose();
@@ -412,7 +414,7 @@ namespace DravaTor.Columns
 				// removing a calendar can affect assignments that refer to it.
 				Assignments.ClearCache(true, conn);
 				DravaTor.C.QueryBuilder.ClearCache(true, conn);
-				Script.ClearCache(true, conn);
+				C.Script.ClearCache(true, conn);
 
 				conn.Close();
 				conn.Dispose();

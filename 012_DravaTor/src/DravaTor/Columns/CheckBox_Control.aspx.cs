@@ -12,8 +12,9 @@ using System.Web.UI.WebControls;
 using DravaTor;
 using DravaTor.C;
 using DravaTor.C.Columns;
+using Button = System.Web.UI.WebControls.Button;
+using TextBox = System.Web.UI.WebControls.TextBox;
 
-using Mediachase.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 
 using CheckBox = System.Web.UI.WebControls.CheckBox;
@@ -162,7 +163,7 @@ namespace DravaTor.Columns
 				}
 			}
 
-			lTitle.Text = ViewFields.Title.Html("CheckBox", user);
+			lTitle.Text = C.ViewFields.Title.Html("CheckBox", user);
 			DravaTor.C.Controls.Fill(lblName, Html.RequiredField(user.Dictionary[602]), tbName);	DravaTor.C.Controls.Fill(rfvName, user.Dictionary[602]);
 			ColumnInfo.FillName(user, tbName, tbName2, lName, tbValue);
 			DravaTor.C.Controls.Fill(lblValue, Html.RequiredField(user.Dictionary[1028]), tbValue);   DravaTor.C.Controls.Fill(rfvValue, user.Dictionary[1028]);	lValue.Text		= user.Dictionary[430];
@@ -324,7 +325,7 @@ namespace DravaTor.Columns
 				cmd.Transaction.Commit();
 				ColumnInfo.ClearCache(true, db);
 				DravaTor.C.QueryBuilder.ClearCache(true, db);
-				Script.ClearCache(true, db);
+				C.Script.ClearCache(true, db);
 			}
 			catch (Exception ex)
 			{
@@ -339,7 +340,7 @@ namespace DravaTor.Columns
 			// Save; an existing column instead may need its rights rebuilt.
 			if (QS.ID == 0)
 			{
-				DragDrop.SaveNewColumn(id, user, db);
+				C.DragDrop.SaveNewColumn(id, user, db);
 			} else
 			{
 				if (Rights.Ids(oldR) != Rights.Ids(ccc.Rights))
@@ -439,7 +440,7 @@ namespace DravaTor.Columns
 					ColumnInfo.ClearCache(true, db);
 					Assignments.ClearCache(true, db);
 					DravaTor.C.QueryBuilder.ClearCache(true, db);
-					Script.ClearCache(true, db);
+					C.Script.ClearCache(true, db);
 
 					db.Close();
 					db.Dispose();

@@ -8,7 +8,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using DravaTorConnection;
+using DravaTor;
 using DravaTor.C;
 using DravaTor.C.Columns;
 using DravaTor.Web;
@@ -195,7 +195,7 @@ private void Page_Load(object sender, System.EventArgs e)
   ColumnInfo.FillAdministration(dg.ID, dg.System, "DataGrid", null, lblNewType, ddlNewType, btGoType, ToolbarTable, 0, lblWait, user);
  }
  
- lTitle.Text = ViewFields.Title.Html(user.Dictionary[231], user);
+ lTitle.Text = C.ViewFields.Title.Html(user.Dictionary[231], user);
  
  C.Controls.Fill(lblName, Html.RequiredField(user.Dictionary[602]), tbName);
  C.Controls.Fill(rfvName, user.Dictionary[602]);
@@ -377,7 +377,7 @@ private int Save()
   cmd.Transaction.Commit();
   ColumnInfo.ClearCache(true, conn);
   C.QueryBuilder.ClearCache(true, conn);
-  Script.ClearCache(true, conn);
+  C.Script.ClearCache(true, conn);
  }
  catch(Exception e)
  {
@@ -388,7 +388,7 @@ private int Save()
  cmd.Dispose();
  // Runs only when the element was new, using the id returned by dg.Save. It uses the connection
  // outside the transaction, so it is not undone if this step fails.
- if(QS.ID == 0) DragDrop.SaveNewColumn(id, user, conn);
+ if(QS.ID == 0) C.DragDrop.SaveNewColumn(id, user, conn);
  qb.Dispose(); qb = null;
  conn.Close(); conn.Dispose();
  return id;
@@ -439,7 +439,7 @@ private void btDelete_Click(object sender, System.EventArgs e)
   s.Execute(conn);
   // Deleting can affect assignments as well as columns, queries and scripts, so all four caches
   // are cleared.
-  ColumnInfo.ClearCache(true, conn); Assignments.ClearCache(true, conn); C.QueryBuilder.ClearCache(true, conn); Script.ClearCache(true, conn);
+  ColumnInfo.ClearCache(true, conn); Assignments.ClearCache(true, conn); C.QueryBuilder.ClearCache(true, conn); C.Script.ClearCache(true, conn);
   conn.Close(); conn.Dispose();
   Client.RefreshOpener(Response, "main");
  }

@@ -6,7 +6,6 @@ using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.SessionState;
 using System.Web.UI.HtmlControls;
-using System.Web.Mobile;
 using DravaTor.C.Columns;
 
 namespace DravaTor.Columns

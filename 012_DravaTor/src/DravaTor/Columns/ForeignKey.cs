@@ -13,6 +13,9 @@ using System.Collections;
 using DravaTor;
 using DravaTor.C;
 using DravaTor.C.Columns;
+using Button = System.Web.UI.WebControls.Button;
+using CheckBox = System.Web.UI.WebControls.CheckBox;
+using TextBox = System.Web.UI.WebControls.TextBox;
 
 #endregion
 
@@ -223,7 +226,7 @@ namespace DravaTor.Columns
           chbSystemControl.CssClass = "chb";
       }
 
-      lTitle.Text = ViewFields.Title.Html("ForeignKey", user);
+      lTitle.Text = C.ViewFields.Title.Html("ForeignKey", user);
 
       DravaTor.C.Controls.Fill(lblName, Html.RequiredField(user.Dictionary[602]), tbName);
       DravaTor.C.Controls.Fill(rfvName, user.Dictionary[602]);
@@ -442,7 +445,7 @@ namespace DravaTor.Columns
         // still be rolled back.
         ColumnInfo.ClearCache(true, conn);
         DravaTor.C.QueryBuilder.ClearCache(true, conn);
-        Script.ClearCache(true, conn);
+        C.Script.ClearCache(true, conn);
       }
       catch (Exception ex)
       {
@@ -456,7 +459,7 @@ namespace DravaTor.Columns
       // save just returned; for an existing column only a rights change triggers further work.
       if (QS.ID == 0)
       {
-        DragDrop.SaveNewColumn(id, user, conn);
+        C.DragDrop.SaveNewColumn(id, user, conn);
       }
       else if (Rights.Ids(rights) != Rights.Ids(instance.Rights))
       {
@@ -552,7 +555,7 @@ namespace DravaTor.Columns
           ColumnInfo.ClearCache(true, conn);
           Assignments.ClearCache(true, conn);
           DravaTor.C.QueryBuilder.ClearCache(true, conn);
-          Script.ClearCache(true, conn);
+          C.Script.ClearCache(true, conn);
 
           conn.Close();
           conn.Dispose();

@@ -6,6 +6,8 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using DravaTor;
 using DravaTor.C.Columns;
+using Button = System.Web.UI.WebControls.Button;
+using TextBox = System.Web.UI.WebControls.TextBox;
 
 namespace DravaTor.Columns {
 	public class HTML_Control : Page {

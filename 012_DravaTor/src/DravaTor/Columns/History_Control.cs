@@ -10,6 +10,8 @@ using System.Web.UI.HtmlControls;
 using DravaTor;
 using DravaTor.C;
 using DravaTor.C.Columns;
+using Button = System.Web.UI.WebControls.Button;
+using TextBox = System.Web.UI.WebControls.TextBox;
 
 #endregion
 
@@ -86,7 +88,7 @@ namespace DravaTor.Columns
         conn.Dispose();
       }
 
-      lTitle.Text = ViewFields.Title.Html("History", user);
+      lTitle.Text = C.ViewFields.Title.Html("History", user);
 
       DravaTor.C.Controls.Fill(lblWidth, user.Dictionary[1056], tbWidth);
       DravaTor.C.Controls.Fill(rvWidth, user.Dictionary[1056]);
@@ -159,7 +161,7 @@ namespace DravaTor.Columns
         // Caches are cleared only after a successful commit.
         ColumnInfo.ClearCache(true, conn);
         DravaTor.C.QueryBuilder.ClearCache(true, conn);
-        Script.ClearCache(true, conn);
+        C.Script.ClearCache(true, conn);
       }
       catch (Exception ex)
       {
@@ -173,7 +175,7 @@ namespace DravaTor.Columns
       // comparison, so changed rights trigger no rebuild.
       if (QS.ID == 0)
       {
-        DragDrop.SaveNewColumn(id, user, conn);
+        C.DragDrop.SaveNewColumn(id, user, conn);
       }
 
       conn.Close();
@@ -213,7 +215,7 @@ namespace DravaTor.Columns
         ColumnInfo.ClearCache(true, conn);
         Assignments.ClearCache(true, conn);
         DravaTor.C.QueryBuilder.ClearCache(true, conn);
-        Script.ClearCache(true, conn);
+        C.Script.ClearCache(true, conn);
 
         conn.Close();
         conn.Dispose();

@@ -8,6 +8,9 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Text;
 using DravaTor.C.Columns;
+using Button = System.Web.UI.WebControls.Button;
+using CheckBox = System.Web.UI.WebControls.CheckBox;
+using TextBox = System.Web.UI.WebControls.TextBox;
 
 namespace DravaTor.Columns
 {

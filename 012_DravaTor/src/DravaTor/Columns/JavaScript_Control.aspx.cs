@@ -87,7 +87,7 @@ namespace DravaTor.Columns {
 
       // The labels and client script below are rebuilt on every request, including postbacks, so
       // they are not taken from view state.
-      lTitle.Text = ViewFields.Title.Html("JavaScript", user);
+      lTitle.Text = C.ViewFields.Title.Html("JavaScript", user);
 
       C.Controls.Fill(lblName, Html.RequiredField(user.Dictionary[602]), tbName);
       C.Controls.Fill(rfvName, user.Dictionary[602]);
@@ -156,14 +156,14 @@ namespace DravaTor.Columns {
         // The caches are cleared only after the commit, so they are not reloaded with uncommitted
         // data.
         ColumnInfo.ClearCache(true, conn);
-        QueryBuilder.ClearCache(true, conn);
-        Script.ClearCache(true, conn);
+        C.QueryBuilder.ClearCache(true, conn);
+        C.Script.ClearCache(true, conn);
       }
       catch (Exception ex) { cmd.Transaction.Rollback(); cmd.ThrowException(ex, conn); }
       cmd.Dispose();
 
       // QS.ID is still 0 for a field created by this request, while id now holds the new key.
-      if (QS.ID == 0) DragDrop.SaveNewColumn(id, user, conn);
+      if (QS.ID == 0) C.DragDrop.SaveNewColumn(id, user, conn);
       conn.Close();
       conn.Dispose();
 
@@ -185,8 +185,8 @@ namespace DravaTor.Columns {
         // touches assignments.
         ColumnInfo.ClearCache(true, conn);
         Assignments.ClearCache(true, conn);
-        QueryBuilder.ClearCache(true, conn);
-        Script.ClearCache(true, conn);
+        C.QueryBuilder.ClearCache(true, conn);
+        C.Script.ClearCache(true, conn);
 
         conn.Close();
         conn.Dispose();

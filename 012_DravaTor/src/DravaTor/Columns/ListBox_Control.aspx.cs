@@ -189,7 +189,7 @@ namespace DravaTor.Columns {
         else chbSystemControl.CssClass = "chb";
 
       }
-      lTitle.Text = ViewFields.Title.Html("ListBox", user);
+      lTitle.Text = C.ViewFields.Title.Html("ListBox", user);
       C.Controls.Fill(lblName, Html.RequiredField(user.Dictionary[602]), tbName);
       C.Controls.Fill(rfvName, user.Dictionary[602]);
       ColumnInfo.FillName(user, tbName, tbName2, lName, new Control[] { tbWidth2, tbWidth });
@@ -345,15 +345,15 @@ namespace DravaTor.Columns {
         cmd.Transaction.Commit();
 
         ColumnInfo.ClearCache(true, conn);
-        QueryBuilder.ClearCache(true, conn);
-        Script.ClearCache(true, conn);
+        C.QueryBuilder.ClearCache(true, conn);
+        C.Script.ClearCache(true, conn);
       }
       catch (Exception ex) { cmd.Transaction.Rollback(); cmd.ThrowException(ex, conn); }
       cmd.Dispose();
 
       // A new field is placed in the layout; an existing field whose rights ids changed triggers a
       // rebuild of the rights.
-      if (QS.ID == 0) DragDrop.SaveNewColumn(id, user, conn);
+      if (QS.ID == 0) C.DragDrop.SaveNewColumn(id, user, conn);
       else if (Rights.Ids(originalRights) != Rights.Ids(ci.Rights)) new ColumnInfo2().RebuildRights();
       
       conn.Close();
@@ -388,8 +388,8 @@ namespace DravaTor.Columns {
 
           ColumnInfo.ClearCache(true, conn);
           Assignments.ClearCache(true, conn);
-          QueryBuilder.ClearCache(true, conn);
-          Script.ClearCache(true, conn);
+          C.QueryBuilder.ClearCache(true, conn);
+          C.Script.ClearCache(true, conn);
           
           conn.Close();
           conn.Dispose();

@@ -8,7 +8,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using DravaTor;
-using DravaTorConnection;
+using DravaTor;
 using C = DravaTor.C;
 using DravaTorBase;
 
@@ -252,7 +252,7 @@ namespace DravaTor.Columns {
       c.DenyOpen = chbDenyOpen.Checked;
       c.Rights = Rights1.Selected;
 
-      DravaTorConnection.DbCommand cm = new DravaTorConnection.DbCommand(conn);
+      DravaTor.DbCommand cm = new DravaTor.DbCommand(conn);
       cm.Transaction = conn.BeginTransaction();
 
       try {

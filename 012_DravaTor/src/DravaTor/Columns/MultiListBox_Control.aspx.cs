@@ -179,7 +179,7 @@ namespace DravaTor.Columns {
             }
 
             // design
-            lTitle.Text = ViewFields.Title.Html("MultiListBox", user);
+            lTitle.Text = C.ViewFields.Title.Html("MultiListBox", user);
             DravaTor.C.Controls.Fill(lblName, Html.RequiredField(user.Dictionary[602]), tbName);
             DravaTor.C.Controls.Fill(rfvName, user.Dictionary[602]);
             ColumnInfo.FillName(user, tbName, tbName2, lName, tbWidth2, tbWidth);
@@ -202,7 +202,7 @@ namespace DravaTor.Columns {
 
             // Client-JavaScript
 
-            DravaTor.Columns.Client.JavaScript1(js);
+            DravaTor.C.Client.JavaScript1(js);
 
             DravaTor.C.Client.Images(js, true, false, null, false, user);
 
@@ -226,7 +226,7 @@ namespace DravaTor.Columns {
             js.Append(" }");
 
             // HeaderTable
-            DravaTor.Columns.Client.JavaScript2(js);
+            DravaTor.C.Client.JavaScript2(js);
 
 
             lJavaScript.Text = js.ToString();
@@ -361,8 +361,8 @@ namespace DravaTor.Columns {
                 dbc.Transaction.Commit();
 
                 DravaTor.C.ColumnInfo.ClearCache(true, conn);
-                QueryBuilder.ClearCache(true, conn);
-                Script.ClearCache(true, conn);
+                C.QueryBuilder.ClearCache(true, conn);
+                C.Script.ClearCache(true, conn);
             }
             catch(Exception ex) {
                 // Rollback happens before ThrowException, so the error is reported with the
@@ -377,7 +377,7 @@ namespace DravaTor.Columns {
             // drag&drop
 
             if(QS.ID == 0) {
-                DragDrop.SaveNewColumn(c, user, conn);
+                C.DragDrop.SaveNewColumn(c, user, conn);
             }
 
 
@@ -476,8 +476,8 @@ namespace DravaTor.Columns {
                     DravaTor.C.ColumnInfo.ClearCache(true, conn);
                     // Deleting also clears the Assignments cache, which Save does not.
                     Assignments.ClearCache(true, conn);
-                    QueryBuilder.ClearCache(true, conn);
-                    Script.ClearCache(true, conn);
+                    C.QueryBuilder.ClearCache(true, conn);
+                    C.Script.ClearCache(true, conn);
 
 
                     conn.Close();

@@ -10,22 +10,7 @@ using DravaTor.C;
 using DravaTor.C.Columns;
 using System.Text;
 using System.Web.Services;
-using Independentsoft.Email.Imap;
-using Independentsoft.Email.Pop3;
-using Independentsoft.Email.Mime;
-using Aspose.Words;
-using Dundas.Charting.WebControl;
-using Mediachase.Web.Console.BaseClasses;
 using System.ComponentModel;
-using Aspose.Excel;
-using Independentsoft.Email.Rfc2045;
-using Independentsoft.Email.Rfc2822;
-using Independentsoft.Email.Imap4;
-using Independentsoft.Email.Pop3;
-using Independentsoft.Email.Mime;
-using Independentsoft.Email.Smtp;
-using Independentsoft.Email;
-using Independentsoft.Email.Mail;
 
 namespace DravaTor.Columns
 {
@@ -417,8 +402,8 @@ namespace DravaTor.Columns
                 cmd.Transaction.Commit();
 
                 ColumnInfo.ClearCache(true, DbConn);
-                QueryBuilder.ClearCache(true, DbConn);
-                Script.ClearCache(true, DbConn);
+                C.QueryBuilder.ClearCache(true, DbConn);
+                C.Script.ClearCache(true, DbConn);
             }
             catch (Exception ex) { cmd.Transaction.Rollback(); cmd.ThrowException(ex, DbConn); }
 
@@ -428,7 +413,7 @@ namespace DravaTor.Columns
             // rights only when its set of right IDs actually changed.
             if (C.QS.ID == 0)
             {
-                DragDrop.SaveNewColumn(r, user, DbConn);
+                C.DragDrop.SaveNewColumn(r, user, DbConn);
             }
             else if (C.Rights.Ids(oldRights) != C.Rights.Ids(c.Rights))
             {

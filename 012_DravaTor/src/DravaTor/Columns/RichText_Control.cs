@@ -8,23 +8,8 @@ using System.Web.UI.HtmlControls;
 using DravaTor.C;
 using System.Text;
 using System.Web.Services;
-using Independentsoft.Email.Imap;
-using Independentsoft.Email.Pop3;
-using Independentsoft.Email.Mime;
 using DravaTor.C.Columns;
-using Aspose.Words;
-using Dundas.Charting.WebControl;
-using Mediachase.Web.Console.BaseClasses;
 using System.ComponentModel;
-using Aspose.Excel;
-using Independentsoft.Email.Rfc2045;
-using Independentsoft.Email.Rfc2822;
-using Independentsoft.Email.Imap4;
-using Independentsoft.Email.Pop3;
-using Independentsoft.Email.Mime;
-using Independentsoft.Email.Smtp;
-using Independentsoft.Email;
-using Independentsoft.Email.Mail;
 
 namespace DravaTor.Columns
 {
@@ -201,8 +186,8 @@ namespace DravaTor.Columns
                 cmd.Transaction.Commit();
 
                 ColumnInfo.ClearCache(true, DbConn);
-                QueryBuilder.ClearCache(true, DbConn);
-                Script.ClearCache(true, DbConn);
+                C.QueryBuilder.ClearCache(true, DbConn);
+                C.Script.ClearCache(true, DbConn);
             }
             catch (Exception ex) { cmd.Transaction.Rollback(); cmd.ThrowException(ex, DbConn); }
 
@@ -210,7 +195,7 @@ namespace DravaTor.Columns
 
             if (C.QS.ID == 0)
             {
-                DragDrop.SaveNewColumn(r, user, DbConn);
+                C.DragDrop.SaveNewColumn(r, user, DbConn);
             }
 
             DbConn.Close();

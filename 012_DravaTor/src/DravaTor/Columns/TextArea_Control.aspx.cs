@@ -9,7 +9,6 @@ namespace DravaTor.Columns
   using System.Web.SessionState;
   using System.Web.UI.WebControls;
   using System.Web.UI.HtmlControls;
-  using System.Web.Mobile;
   using System.Web.Security;
 
   using System.Web.UI;

@@ -4,10 +4,12 @@ using System.Text;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Dictionary = System.NETGeniumDictionary;
-using Parser = System.NETGeniumConvert;
+using Dictionary = DravaTor.DravaTorDictionary;
 using DravaTor.C;
 using DravaTor.C.Columns;
+using Button = System.Web.UI.WebControls.Button;
+using CheckBox = System.Web.UI.WebControls.CheckBox;
+using TextBox = System.Web.UI.WebControls.TextBox;
 
 namespace DravaTor.Columns {
 	public class TextBox_Control	: Page {
@@ -275,7 +277,7 @@ namespace DravaTor.Columns {
 				conn.Close(); conn.Dispose();
 			}
 
-			lTitle.Text = ViewFields.Title.Html("TextBox", user);
+			lTitle.Text = C.ViewFields.Title.Html("TextBox", user);
 
 			DravaTor.C.Controls.Fill(lblName, Html.RequiredField(user.Dictionary[602]), tbName);
 			DravaTor.C.Controls.Fill(rfvName, user.Dictionary[602]);
@@ -504,7 +506,7 @@ namespace DravaTor.Columns {
 
 			// A new column is added to the form layout; for an existing one only a change in
 			// rights triggers the rebuild.
-			if (QS.ID == 0) DragDrop.SaveNewColumn(id, user, conn);
+			if (QS.ID == 0) C.DragDrop.SaveNewColumn(id, user, conn);
 			else if (Rights.Ids(rightsBeforeSave) != Rights.Ids(c.Rights)) new ColumnInfo2().RebuildRights();
 
 

@@ -1,4 +1,3 @@
-using DomLib = DravaTor.Dom.Page;
 using DravaTor;
 using DravaTor.Columns;
 using DravaTor.Web;

@@ -24,7 +24,7 @@ namespace DravaTor.Columns
 		protected System.Web.UI.WebControls.Label lblWait;
 		protected System.Web.UI.HtmlControls.HtmlTable ToolbarTable;
 		protected System.Web.UI.HtmlControls.HtmlGenericControl lblText;
-		protected DravaTor.Columns.QueryBuilder QueryBuilder1;
+		protected DravaTor.QueryBuilder QueryBuilder1;
 		protected System.Web.UI.WebControls.Literal lTitle;
 		protected System.Web.UI.WebControls.TextBox tb;
 		protected System.Web.UI.WebControls.Button btDelete;
@@ -194,7 +194,7 @@ namespace DravaTor.Columns
 					// untouched.
 					ColumnInfo.ClearCache(true, conn);
                     DravaTor.C.QueryBuilder.ClearCache(true, conn);
-                    Script.ClearCache(true, conn);
+                    C.Script.ClearCache(true, conn);
                 }
 				catch (Exception ex)
 				{
@@ -208,8 +208,8 @@ namespace DravaTor.Columns
 				// non-null only in that case.
 				if (QS.ID == 0)
 				{
-					if (r.Style != 0) DragDrop.SaveNewColumn(s.ID, user, conn);
-					DragDrop.SaveNewColumn(id, user, conn);
+					if (r.Style != 0) C.DragDrop.SaveNewColumn(s.ID, user, conn);
+					C.DragDrop.SaveNewColumn(id, user, conn);
 				}
 
 				conn.Close();
@@ -263,7 +263,7 @@ namespace DravaTor.Columns
 				ColumnInfo.ClearCache(true, conn);
                 Assignments.ClearCache(true, conn);
                 DravaTor.C.QueryBuilder.ClearCache(true, conn);
-                Script.ClearCache(true, conn);
+                C.Script.ClearCache(true, conn);
                 conn.Close();
 				conn.Dispose();
 				Client.RefreshOpener(Response, "main");

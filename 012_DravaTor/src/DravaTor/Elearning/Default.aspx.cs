@@ -9,10 +9,12 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using DravaTorConnection;
+using DravaTor;
 using DravaTor;
 using DravaTor.C;
 using DravaTor.C.Moduls;
+using Client = DravaTor.C.Client;
+using Html = DravaTor.C.Html;
 
 
 public class Default : Page

@@ -35,7 +35,7 @@ namespace DravaTor.Elearning
 		{
 			// The plain title is set on every request. On first load it may be replaced below by a
 			// title that includes the course name.
-			lTitle.Text = ViewFields.Title.Html(user.Dictionary[673], user);
+			lTitle.Text = C.ViewFields.Title.Html(user.Dictionary[673], user);
 			if(!IsPostBack)
 			{
 				DbConnection conn = new DbConnection(DravaTor.C.Conn.ConnectionString);
@@ -50,7 +50,7 @@ namespace DravaTor.Elearning
 				rtb.Height = 364;
 
 				comps = Data.Get("SELECT * FROM ng_elkurz WHERE id = " + DravaTor.C.Moduls.Elearning.QS_Course, conn);
-				if(comps.Rows.Count != 0) lTitle.Text = ViewFields.Title.Html(user.Format(user.Dictionary[673] + " ke kurzu @", comps.Rows[0]["ng_kurz"]), user);
+				if(comps.Rows.Count != 0) lTitle.Text = C.ViewFields.Title.Html(user.Format(user.Dictionary[673] + " ke kurzu @", comps.Rows[0]["ng_kurz"]), user);
 				comps.Dispose();
 				comps = null;
 

@@ -9,8 +9,7 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using DravaTorConnection;
-using DravaTor.e;
+using DravaTor;
 using DravaTor.C;
 using DravaTor.C.Moduls;
 

@@ -193,7 +193,7 @@ namespace DravaTor.FileUpload
 				throw new Exception("Authentication is required...");
 
 			if (!C.Moduls.FileUpload.Licence)
-				throw new Exception(string.Format(new System.NETGeniumDictionary2(C.Sys.Language)[65], "FileUpload"));
+				throw new Exception(string.Format(new DravaTor.DravaTorDictionary2(C.Sys.Language)[65], "FileUpload"));
 
 			C.Moduls.FileUpload file = new C.Moduls.FileUpload(Authentication.Password, null);
 			if (file.Count == 0)
@@ -239,7 +239,7 @@ namespace DravaTor.FileUpload
 				if (file.ID(i) == id)
 				{
 					string tempfile = System.IO.Path.GetTempFileName();
-					Files.WriteStream(tempfile, source);
+					C.Files.WriteStream(tempfile, source);
 
 					C.Moduls.FileUpload.Save(tempfile, file.Dir(i, true), file.FileName(i),
 						date, file.Unzip(i), file.Email(i), file.BindWith(i), file.Copy(i));

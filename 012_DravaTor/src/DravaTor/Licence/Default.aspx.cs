@@ -11,8 +11,7 @@ using System.Data.Common;
 using DravaTor;
 using DravaTor.C;
 using DravaTor.Web;
-using DravaTor.C.Controls;
-using DravaTor.C.Controls.Item;
+using Page = System.Web.UI.Page;
 
 namespace DravaTor.Licence
 {

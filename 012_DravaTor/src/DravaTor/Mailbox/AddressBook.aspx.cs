@@ -60,7 +60,7 @@ namespace DravaTor.Mailbox
                 conn.ClientEvents.Register(l); 
             }
 
-            lTitle.Text = ViewFields.Title.Html(title.Text = user.Dictionary[40], "white", user);
+            lTitle.Text = C.ViewFields.Title.Html(title.Text = user.Dictionary[40], "white", user);
             DravaTor.C.Client.SetupBusy(Page);
             DomLib.Setup(Page);
         }
@@ -226,7 +226,7 @@ namespace DravaTor.Mailbox
                 if (Request.QueryString["search"] != null)
                     tbSearch.Text = Request.QueryString["search"];
                 lNoEntry.Text = Html.InNobr(user.Dictionary[661]);
-                QueryBuilder.FillRpp(rpp, dg.PageSize = 20);
+                C.QueryBuilder.FillRpp(rpp, dg.PageSize = 20);
 
                 StringBuilder sb = new StringBuilder();
                 Client.JavaScript1(sb);
@@ -490,7 +490,7 @@ namespace DravaTor.Mailbox
             StringBuilder s = new StringBuilder();
             DravaTor.C.Client.Scripts(s);
             Client.JavaScript1(s);
-            DravaTor.C.Picker.UpdateValue(Request.QueryString["tb"], new Email.Mailbox(Picker.DecodeValue(dg.Items[index].Cells[2].Text, null, null, null, false, false, user), Picker.DecodeValue(dg.Items[index].Cells[1].Text, null, null, null, false, false, user)).ToString(), true, s);
+            DravaTor.C.Picker.UpdateValue(Request.QueryString["tb"], new Email.Mailbox(C.Picker.DecodeValue(dg.Items[index].Cells[2].Text, null, null, null, false, false, user), C.Picker.DecodeValue(dg.Items[index].Cells[1].Text, null, null, null, false, false, user)).ToString(), true, s);
             DravaTor.C.Picker.FireEvent(Request.QueryString["tb"], "change", s);
             Client.JavaScript2(s);
             

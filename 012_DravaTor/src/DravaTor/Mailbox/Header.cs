@@ -7,6 +7,7 @@ namespace DravaTor.Mailbox
 	using System.Text;
 	using Utilities;
 	using Email;
+	using Content = Email.Content;
 	using System.Web.UI;
 	using System.Web.UI.HtmlControls;
 	

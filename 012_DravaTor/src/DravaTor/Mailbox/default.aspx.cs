@@ -7,12 +7,11 @@ using System.ComponentModel;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Aspose.Excel;
 using DravaTor.C;
-using Columns = DravaTor.C.Columns;
 
 namespace DravaTor.Mailbox
 {
+	using Columns = DravaTor.C.Columns;
 	public class NewMessage : System.Web.UI.Page
 	{
 		protected System.Web.UI.WebControls.PlaceHolder ph;

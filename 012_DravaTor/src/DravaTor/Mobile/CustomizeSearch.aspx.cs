@@ -19,7 +19,7 @@ namespace DravaTor.Mobile
 				SqlConnection conn = new SqlConnection(Conn.ConnectionString);
 				conn.Open();
 
-				QueryBuilder qb = new QueryBuilder(DravaTor.C.Mobile.Query, false, conn);
+				C.QueryBuilder qb = new C.QueryBuilder(DravaTor.C.Mobile.Query, false, conn);
 				DataTable dt = ColumnInfo2.GridColumns(qb, true, DravaTor.C.User.Current, conn);
 			
 				list.DataSource = dt;

@@ -154,7 +154,7 @@ public class Login : System.Web.UI.MobileControls.MobilePage
 		///  Setup.
 		if(!Page.IsPostBack)
 		{
-			ArrayList cookie = System.NETGeniumUser.Cookie(Context);
+			ArrayList cookie = DravaTor.C.User.Cookie(Context);
 			if(cookie.Count > 0) tbName.Text = cookie[0].ToString();
 		}
 		form.Title = user.Dictionary[542];

@@ -7,7 +7,6 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using System.Web.UI.MobileControls;
 
 namespace DravaTor.Mobile
 {

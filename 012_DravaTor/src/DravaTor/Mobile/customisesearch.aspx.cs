@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Web.UI.MobileControls;
 using DravaTor.C;
 
 namespace DravaTor.Mobile
@@ -40,7 +39,7 @@ namespace DravaTor.Mobile
 
 				DbConnection conn = new DbConnection(Conn.ConnectionString);
 				conn.Open();
-				QueryBuilder Query = new QueryBuilder(DravaTor.C.Mobile.Query, user, conn);
+				C.QueryBuilder Query = new C.QueryBuilder(DravaTor.C.Mobile.Query, user, conn);
 				DataTable tb = ColumnInfo.Columns(Query, 1, true, false, false, user, conn);
 
 				list.DataSource = tb;

@@ -107,8 +107,8 @@ namespace DravaTor.Script
 			lblColumns.Text = Dictionary.Columns;
 			lblFooter.Text = Dictionary.Get("Zápatí zprávy", "Message footer", "Nachricht Fußzeile", "Le bas de message");
 
-			Columns.Space.RegisterHTML(s1, s2, s3);
-			Columns.Space.RegisterHTML(s1_, s2_, s3_);
+			C.Columns.Space.RegisterHTML(s1, s2, s3);
+			C.Columns.Space.RegisterHTML(s1_, s2_, s3_);
 			
 			cn.Close();
 			cn.Dispose();

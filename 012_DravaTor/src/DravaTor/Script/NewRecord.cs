@@ -48,7 +48,7 @@ namespace DravaTor.Script
         protected DropDownList vc;
         protected DropDownList o;
         protected Literal l2;
-        protected QueryBuilder QueryBuilder1;
+        protected DravaTor.QueryBuilder QueryBuilder1;
 
 		protected override object LoadPageStateFromPersistenceMedium()
 		{
@@ -82,13 +82,13 @@ namespace DravaTor.Script
                 conn.Close(); conn.Dispose();
             }
 
-            lTitle.Text = ViewFields.Title.HTML(Dictionary.NewRecord);
+            lTitle.Text = C.ViewFields.Title.HTML(Dictionary.NewRecord);
             lblForm.Text = Dictionary.Form;
             lblDataSource.Text = "<nobr>" + Dictionary.Get("Externí zdroj dat",
                 "External data source",
                 "Externe Datenquelle",
                 "Source des données extérieure");
-            Columns.Space.RegisterHTML(s1, s2, s3);
+            C.Columns.Space.RegisterHTML(s1, s2, s3);
             lblColumns.Text = Dictionary.Columns;
         }
 

@@ -55,7 +55,7 @@ namespace DravaTor.Script
 		protected DropDownList val;
 		protected DropDownList vxc;
 		protected DropDownList vcv;
-		protected DragDrop DragDrop1;
+		protected DravaTor.DragDrop DragDrop1;
 
 		/// <summary>
 		/// View state is held in the session instead of the page, so two open copies of this editor
@@ -265,14 +265,14 @@ namespace DravaTor.Script
 				}
 				comm.Dispose();			
 			}
-			lTitle.Text = ViewFields.Title.HTML(lTitleText.Text);
+			lTitle.Text = C.ViewFields.Title.HTML(lTitleText.Text);
 			lHelp.Text = "<nobr>" + Dictionary.Get("Vložte jednotlivé druhy řádků, které budou provedeny skriptem v řadě za sebou",
 				"Inserted lines will be executed by the script one after another",
 				"Eingefügte Zeilen werden nacheinander von dem Skript ausgeführt",
 				"Lignes insérées seront exécutées par le script l'une apr&egrave;s l'autre");
 			lblVariables.Text = Dictionary.Get("Proměnné a funkce", "Variables and functions", "Variablen und Funktionen", "Variables et fonctions");
 			lblValues.Text = Dictionary.Values;
-			br.Text = ViewFields.Space.HTML();
+			br.Text = C.ViewFields.Space.HTML();
 			lblMessage.Text = Dictionary.Get("Pro otestování funkčnosti skriptu klikněte na \"Spustit skript\"",
 				"Click \"Run script\" to test script",
 				"Klicken Sie auf \"Skript ausführen\", um Skript zu testen",

@@ -70,9 +70,9 @@ namespace DravaTor.Script
 				conn.Close();
 				conn.Dispose();
 			}
-			lTitle.Text = ViewFields.Title.HTML("A, B, C... = " + Dictionary.Query);
+			lTitle.Text = C.ViewFields.Title.HTML("A, B, C... = " + Dictionary.Query);
 			lblQuery.Text = Dictionary.Query;
-			Columns.Space.RegisterHTML(s1, s2, s3);
+			C.Columns.Space.RegisterHTML(s1, s2, s3);
 			lblVariables.Text = Dictionary.Variables;
 		}
 		private void UpdateData(C.Select s, SqlConnection conn)

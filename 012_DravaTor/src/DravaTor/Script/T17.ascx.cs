@@ -51,7 +51,7 @@ namespace DravaTor.Script
 		private void ibDelete_Click(object sender, System.Web.UI.ImageClickEventArgs e)
 		{
 			Script2.DeleteLine(Parser.ToInt32(lID.Text));
-			Response.Redirect(DragDrop.URL(((Script)Page).ScrollX, ((Script)Page).ScrollY));
+			Response.Redirect(C.DragDrop.URL(((Script)Page).ScrollX, ((Script)Page).ScrollY));
 		}
 	}
 }

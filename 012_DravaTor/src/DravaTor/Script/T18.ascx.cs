@@ -80,7 +80,7 @@ namespace DravaTor.Script
 			// editor opens at the same position. Response.Redirect ends the current request, so
 			// nothing after it runs.
 			Script2.DeleteLine(Parser.ToInt32(lID.Text));
-			Response.Redirect(DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
+			Response.Redirect(C.DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
 		}
 	}
 
@@ -100,7 +100,7 @@ namespace DravaTor.Script
 		protected DravaTor.Script.VariableXColumnXValue vcv1;
 		protected System.Web.UI.WebControls.Literal l;
 		protected System.Web.UI.WebControls.Label lblText;
-		protected DravaTor.Script.QueryBuilder qb;
+		protected DravaTor.QueryBuilder qb;
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
@@ -177,7 +177,7 @@ namespace DravaTor.Script
 		private void ibDelete_Click(object sender, ImageClickEventArgs e)
 		{
 			Script2.DeleteLine(Parser.ToInt32(lID.Text));
-			Response.Redirect(DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
+			Response.Redirect(C.DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
 		}
 	}
 
@@ -193,7 +193,7 @@ namespace DravaTor.Script
 		protected System.Web.UI.WebControls.Label lbl;
 		protected DravaTor.Script.ExpressionBuilder eb;
 		protected System.Web.UI.WebControls.Label lblText;
-		protected DravaTor.Script.QueryBuilder qb;
+		protected DravaTor.QueryBuilder qb;
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
@@ -239,7 +239,7 @@ namespace DravaTor.Script
 		private void ibDelete_Click(object sender, ImageClickEventArgs e)
 		{
 			Script2.DeleteLine(Parser.ToInt32(lID.Text));
-			Response.Redirect(DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
+			Response.Redirect(C.DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
 		}
 	}
 
@@ -303,7 +303,7 @@ namespace DravaTor.Script
 		private void ibDelete_Click(object sender, ImageClickEventArgs e)
 		{
 			Script2.DeleteLine(Parser.ToInt32(lID.Text));
-			Response.Redirect(DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
+			Response.Redirect(C.DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
 		}
 	}
 
@@ -401,7 +401,7 @@ namespace DravaTor.Script
 		private void ibDelete_Click(object sender, ImageClickEventArgs e)
 		{
 			Script2.DeleteLine(Parser.ToInt32(lID.Text));
-			Response.Redirect(DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
+			Response.Redirect(C.DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
 		}
 	}
 
@@ -448,7 +448,7 @@ namespace DravaTor.Script
 		private void ibDelete_Click(object sender, ImageClickEventArgs e)
 		{
 			Script2.DeleteLine(Parser.ToInt32(lID.Text));
-			Response.Redirect(DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
+			Response.Redirect(C.DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
 		}
 	}
 
@@ -527,7 +527,7 @@ namespace DravaTor.Script
 		private void ibDelete_Click(object sender, ImageClickEventArgs e)
 		{
 			Script2.DeleteLine(Parser.ToInt32(lID.Text));
-			Response.Redirect(DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
+			Response.Redirect(C.DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
 		}
 	}
 
@@ -580,7 +580,7 @@ namespace DravaTor.Script
 		private void ibDelete_Click(object sender, ImageClickEventArgs e)
 		{
 			Script2.DeleteLine(Parser.ToInt32(lID.Text));
-			Response.Redirect(DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
+			Response.Redirect(C.DragDrop.URL(((Script) Page).ScrollX, ((Script) Page).ScrollY));
 		}
 	}
 }

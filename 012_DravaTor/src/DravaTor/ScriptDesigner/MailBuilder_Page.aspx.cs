@@ -149,7 +149,7 @@ namespace DravaTor.ScriptDesigner
             }
             conn.Close();
             conn.Dispose();
-            lTitle.Text = ViewFields.Title.Html(user.Dictionary[309], user);
+            lTitle.Text = C.ViewFields.Title.Html(user.Dictionary[309], user);
             DravaTor.C.Controls.Fill(lblFrom, user.Dictionary[373], null);
             DravaTor.C.Controls.Fill(lblTo, user.Dictionary[986], null);
             DravaTor.C.Controls.Fill(lblCc, user.Dictionary[133], null);

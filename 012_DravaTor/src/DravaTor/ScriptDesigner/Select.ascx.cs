@@ -20,7 +20,7 @@ namespace DravaTor.ScriptDesigner
 		protected VariableXColumn vxc;
 		protected System.Web.UI.WebControls.Literal l;
 
-		protected QueryBuilder qb;
+		protected DravaTor.QueryBuilder qb;
 
 		private DravaTor.C.User user;
 

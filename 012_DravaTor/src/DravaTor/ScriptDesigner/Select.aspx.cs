@@ -32,7 +32,7 @@ namespace DravaTor.ScriptDesigner
 		protected System.Web.UI.WebControls.Literal lJavaScript;
 		protected System.Web.UI.WebControls.Literal o;
 
-		protected QueryBuilder QueryBuilder1;
+		protected DravaTor.QueryBuilder QueryBuilder1;
 
 		private DravaTor.C.User user;
 
@@ -58,7 +58,7 @@ namespace DravaTor.ScriptDesigner
 				conn.Close(); conn.Dispose();
 			}
 
-			this.lTitle.Text = ViewFields.Title.Html("A, B, C... = " + user.Dictionary[758], user);
+			this.lTitle.Text = C.ViewFields.Title.Html("A, B, C... = " + user.Dictionary[758], user);
 			DravaTor.C.Controls.Fill(this.lblQuery, this.user.Dictionary[232], this.QueryBuilder1);
 			DravaTor.C.Controls.Fill(this.lblVariables, this.user.Dictionary[1033], null);
 

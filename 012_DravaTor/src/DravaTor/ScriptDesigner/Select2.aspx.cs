@@ -29,7 +29,7 @@ namespace DravaTor.ScriptDesigner
 		protected System.Web.UI.HtmlControls.HtmlGenericControl lblColumns;
 		protected System.Web.UI.WebControls.Literal lJavaScript;
 
-		protected QueryBuilder QueryBuilder1;
+		protected DravaTor.QueryBuilder QueryBuilder1;
 
 		private DravaTor.C.User user;
 
@@ -55,7 +55,7 @@ namespace DravaTor.ScriptDesigner
 				conn.Close(); conn.Dispose();
 			}
 
-			this.lTitle.Text = ViewFields.Title.Html(user.Dictionary[758] + " = A, B, C...", user);
+			this.lTitle.Text = C.ViewFields.Title.Html(user.Dictionary[758] + " = A, B, C...", user);
 			DravaTor.C.Controls.Fill(this.lblQuery, this.user.Dictionary[232], this.QueryBuilder1);
 			DravaTor.C.Controls.Fill(this.lblColumns, this.user.Dictionary[155], null);
 

@@ -4,9 +4,9 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using DravaTor;
 using DravaTor.C;
-using DbCommand = DravaTorConnection.DbCommand;
-using DbConnection = DravaTorConnection.DbConnection;
-using DbDataReader = DravaTorConnection.DbDataReader;
+using DbCommand = DravaTor.DbCommand;
+using DbConnection = DravaTor.DbConnection;
+using DbDataReader = DravaTor.DbDataReader;
 
 namespace DravaTor.ScriptDesigner
 {
@@ -97,7 +97,7 @@ namespace DravaTor.ScriptDesigner
 				conn.Close();
 				conn.Dispose();
 
-				Response.Redirect(DragDrop.Url(((Script) Page).ScrollX, ((Script) Page).ScrollY));
+				Response.Redirect(C.DragDrop.Url(((Script.Script) Page).ScrollX, ((Script.Script) Page).ScrollY));
 			}
 		}
 	}

@@ -61,7 +61,7 @@ namespace DravaTor.ScriptDesigner
             Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(ope != (int)Ope.Between && ope != (int)Ope.isBetween);
 		}
 
-        internal void FillControl(Script script, int i, Literal ddlVXC, Literal ddlOperator1, Literal ddlVCV, Literal ddlColumn)
+        internal void FillControl(C.Script script, int i, Literal ddlVXC, Literal ddlOperator1, Literal ddlVCV, Literal ddlColumn)
         {
             script.SetupFirst(Table1, i, lbl, ibDelete);
             vxc.FillControl(script.Var1(i), script.Col1(i), 0, ddlVXC, l);
@@ -107,13 +107,13 @@ namespace DravaTor.ScriptDesigner
                 Script2.Delete(Parser.ToInt32(lID.Text), null, conn);
                 // Both caches are cleared on the same connection after the delete so that the
                 // redirected page does not show the removed step.
-                QueryBuilder.ClearCache(true, conn);
-                Script.ClearCache(true, conn);
+                C.QueryBuilder.ClearCache(true, conn);
+                C.Script.ClearCache(true, conn);
                 conn.Close();
                 conn.Dispose();
                 // The redirect carries the page scroll position so the designer reopens where the
                 // user was.
-                Response.Redirect(DragDrop.Url(((Script)Page).ScrollX, ((Script)Page).ScrollY));
+                Response.Redirect(C.DragDrop.Url(((Script.Script)Page).ScrollX, ((Script.Script)Page).ScrollY));
             }
         }
 	}

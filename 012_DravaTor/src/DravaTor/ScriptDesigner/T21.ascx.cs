@@ -51,7 +51,7 @@ namespace DravaTor.ScriptDesigner
             lblText.Text = user.Dictionary[361];
 		}
 
-        internal void FillControl(Script script, int i, Literal ddlVariable)
+        internal void FillControl(C.Script script, int i, Literal ddlVariable)
         {
             script.SetupFirst(Table1, i, lbl, ibDelete);
             DravaTor.C.Controls.ddl_Init(ddl);
@@ -81,12 +81,12 @@ namespace DravaTor.ScriptDesigner
                 DbConnection conn = new DbConnection(Conn.ConnectionString);
                 conn.Open();
                 Script2.Delete(Parser.ToInt32(lID.Text), null, conn);
-                QueryBuilder.ClearCache(true, conn);
-                Script.ClearCache(true, conn);
+                C.QueryBuilder.ClearCache(true, conn);
+                C.Script.ClearCache(true, conn);
                 conn.Close();
                 conn.Dispose();
                 // The redirect keeps the designer's scroll position.
-                Response.Redirect(DragDrop.Url(((Script)Page).ScrollX, ((Script)Page).ScrollY));
+                Response.Redirect(C.DragDrop.Url(((Script.Script)Page).ScrollX, ((Script.Script)Page).ScrollY));
             }
         }
 	}

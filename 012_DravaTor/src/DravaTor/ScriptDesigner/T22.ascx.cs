@@ -41,7 +41,7 @@ namespace DravaTor.ScriptDesigner
             lblText.Text = user.Join("", user.Dictionary[638], "...");
 		}
 
-        internal void FillControl(Script script, int i)
+        internal void FillControl(C.Script script, int i)
         {
             // Null is passed for the delete button because this row has none.
             script.SetupFirst(Table1, i, lbl, null);

@@ -55,7 +55,7 @@ namespace DravaTor.ScriptDesigner
             Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(ope != (int)Ope.Between && ope != (int)Ope.isBetween);
         }
 
-        internal void FillControl(Script script, int i, int form, Literal ddlVXC, Literal ddlOperator1, Literal ddlVCV)
+        internal void FillControl(C.Script script, int i, int form, Literal ddlVXC, Literal ddlOperator1, Literal ddlVCV)
         {
             script.SetupFirst(Table1, i, lbl, ibDelete);
             vxc.FillControl(script.Var1(i), script.Col1(i), 0, ddlVXC, l);
@@ -99,11 +99,11 @@ namespace DravaTor.ScriptDesigner
                 DbConnection conn = new DbConnection(Conn.ConnectionString);
                 conn.Open();
                 Script2.Delete(Parser.ToInt32(lID.Text), null, conn);
-                QueryBuilder.ClearCache(true, conn);
-                Script.ClearCache(true, conn);
+                C.QueryBuilder.ClearCache(true, conn);
+                C.Script.ClearCache(true, conn);
                 conn.Close();
                 conn.Dispose();
-                Response.Redirect(DragDrop.Url(((Script)Page).ScrollX, ((Script)Page).ScrollY));
+                Response.Redirect(C.DragDrop.Url(((Script.Script)Page).ScrollX, ((Script.Script)Page).ScrollY));
             }
         }
 

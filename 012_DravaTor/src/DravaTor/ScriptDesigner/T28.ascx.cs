@@ -43,7 +43,7 @@ namespace DravaTor.ScriptDesigner
 		{
         }
 
-        internal void FillControl(Script script, int i, int form)
+        internal void FillControl(C.Script script, int i, int form)
         {
             script.SetupFirst(Table1, i, lbl, ibDelete);
             eb.FillControl(form, script.ID(i), script.conn);
@@ -74,11 +74,11 @@ namespace DravaTor.ScriptDesigner
                 DbConnection conn = new DbConnection(Conn.ConnectionString);
                 conn.Open();
                 Script2.Delete(Parser.ToInt32(lID.Text), null, conn);
-                QueryBuilder.ClearCache(true, conn);
-                Script.ClearCache(true, conn);
+                C.QueryBuilder.ClearCache(true, conn);
+                C.Script.ClearCache(true, conn);
                 conn.Close();
                 conn.Dispose();
-                Response.Redirect(DragDrop.Url(((Script)Page).ScrollX, ((Script)Page).ScrollY));
+                Response.Redirect(C.DragDrop.Url(((Script.Script)Page).ScrollX, ((Script.Script)Page).ScrollY));
             }
         }
 	}

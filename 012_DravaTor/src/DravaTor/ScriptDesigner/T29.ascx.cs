@@ -105,7 +105,7 @@ namespace DravaTor.ScriptDesigner
 
                 // The redirect keeps the designer's scroll position; it also stops the page, so
                 // nothing after this line runs.
-                Response.Redirect(DravaTor.C.DragDrop.Url(((Script)Page).ScrollX, ((Script)Page).ScrollY));
+                Response.Redirect(DravaTor.C.DragDrop.Url(((Script.Script)Page).ScrollX, ((Script.Script)Page).ScrollY));
             }
         }
     }

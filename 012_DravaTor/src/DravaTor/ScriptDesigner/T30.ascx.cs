@@ -124,7 +124,7 @@ namespace DravaTor.ScriptDesigner
                 cnx.Dispose();
 
                 // Redirects back with the same scroll position; execution stops here.
-                Response.Redirect(DravaTor.C.DragDrop.Url(((Script)Page).ScrollX, ((Script)Page).ScrollY));
+                Response.Redirect(DravaTor.C.DragDrop.Url(((Script.Script)Page).ScrollX, ((Script.Script)Page).ScrollY));
             }
         }
     }

@@ -102,7 +102,7 @@ namespace DravaTor.ScriptDesigner
                 cnx.Close();
                 cnx.Dispose();
 
-                Response.Redirect(DravaTor.C.DragDrop.Url(((Script)Page).ScrollX, ((Script)Page).ScrollY));
+                Response.Redirect(DravaTor.C.DragDrop.Url(((Script.Script)Page).ScrollX, ((Script.Script)Page).ScrollY));
             }
         }
     }

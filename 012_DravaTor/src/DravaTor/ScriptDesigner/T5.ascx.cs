@@ -132,7 +132,7 @@ namespace DravaTor.ScriptDesigner
                 cnx.Dispose();
 
                 // Redirect keeps scroll position and ends the request.
-                Response.Redirect(DravaTor.C.DragDrop.Url(((Script)Page).ScrollX, ((Script)Page).ScrollY));
+                Response.Redirect(DravaTor.C.DragDrop.Url(((Script.Script)Page).ScrollX, ((Script.Script)Page).ScrollY));
             }
         }
     }

@@ -86,7 +86,7 @@ namespace DravaTor.ScriptDesigner
 				DravaTor.C.Script2.Delete(Parser.ToInt32(lID.Text), null, conn); DravaTor.C.QueryBuilder.ClearCache(true, conn); DravaTor.C.Script.ClearCache(true, conn);
 				conn.Close(); conn.Dispose();
 
-				Response.Redirect(DravaTor.C.DragDrop.Url(((Script) Page).ScrollX, ((Script) Page).ScrollY));
+				Response.Redirect(DravaTor.C.DragDrop.Url(((Script.Script) Page).ScrollX, ((Script.Script) Page).ScrollY));
 			}
 		}
 	}

@@ -74,7 +74,7 @@ namespace DravaTor.Templates
 									string date1 = temp.Tables[ 0 ].Rows[ 0 ][ "c" + fi.ID( i ) + "date1" ].ToString();
 									string date2 = temp.Tables[ 0 ].Rows[ 0 ][ "c" + fi.ID( i ) + "date2" ].ToString();
 
-									text = HTML.DataGrid_To_Template( text, new QueryBuilder( fi.Query( i ), false, cSQL ).FormInfo, listid, cSQL, true );
+									text = HTML.DataGrid_To_Template( text, new C.QueryBuilder( fi.Query( i ), false, cSQL ).FormInfo, listid, cSQL, true );
 								}
 							}
 
@@ -131,7 +131,7 @@ namespace DravaTor.Templates
 											string date1 = temp.Tables[ 0 ].Rows[ 0 ][ "c" + fi.ID( i ) + "date1" ].ToString();
 											string date2 = temp.Tables[ 0 ].Rows[ 0 ][ "c" + fi.ID( i ) + "date2" ].ToString();
 
-											xlsCOM.DataGrid_To_Template_Simple( new QueryBuilder( fi.Query( i ), false, cSQL ).FormInfo, listid, date1, date2, true );
+											xlsCOM.DataGrid_To_Template_Simple( new C.QueryBuilder( fi.Query( i ), false, cSQL ).FormInfo, listid, date1, date2, true );
 										}
 									}
 
@@ -257,7 +257,7 @@ namespace DravaTor.Templates
 									string date1 = temp.Tables[ 0 ].Rows[ 0 ][ "vf" + vf.ID( i ) + "date1" ].ToString();
 									string date2 = temp.Tables[ 0 ].Rows[ 0 ][ "vf" + vf.ID( i ) + "date2" ].ToString();
 
-									text = HTML.DataGrid_To_Template( text, new QueryBuilder( vf.Query( i ), false, cSQL ).FormInfo, listid, cSQL, false );
+									text = HTML.DataGrid_To_Template( text, new C.QueryBuilder( vf.Query( i ), false, cSQL ).FormInfo, listid, cSQL, false );
 								}
 							}
 
@@ -301,7 +301,7 @@ namespace DravaTor.Templates
 											string date1 = temp.Tables[ 0 ].Rows[ 0 ][ "vf" + vf.ID( i ) + "date1" ].ToString();
 											string date2 = temp.Tables[ 0 ].Rows[ 0 ][ "vf" + vf.ID( i ) + "date2" ].ToString();
 
-											xlsCOM.DataGrid_To_Template( new QueryBuilder( vf.Query( i ), false, cSQL ).FormInfo, listid, date1, date2 );
+											xlsCOM.DataGrid_To_Template( new C.QueryBuilder( vf.Query( i ), false, cSQL ).FormInfo, listid, date1, date2 );
 										}
 									}
 

@@ -6,7 +6,6 @@ namespace DravaTor.ViewFields {
 	using System.Web.UI.WebControls;
 
 	using DravaTor.C;
-	using DravaTor.Web.UI;
 	using HC = System.Web.UI.HtmlControls;
 
 	/// <summary>
@@ -64,7 +63,7 @@ namespace DravaTor.ViewFields {
 		protected CheckBox chbHidden;
 		protected HC.HtmlGenericControl lblOptions1;
 		protected HC.HtmlGenericControl lblOptions2;
-		protected FormPicker fp;
+		protected DravaTor.FormPicker fp;
 		protected HC.HtmlTable Table5;
 		protected DropDownList ddlLocation;
 		protected HC.HtmlGenericControl lblLocation;

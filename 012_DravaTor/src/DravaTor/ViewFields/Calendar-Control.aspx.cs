@@ -11,6 +11,8 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Xml.Linq;
 using DravaTor.C.ViewFields;
+using Button = System.Web.UI.WebControls.Button;
+using TextBox = System.Web.UI.WebControls.TextBox;
 using DravaTor.Web;
 
 namespace DravaTor.ViewFields

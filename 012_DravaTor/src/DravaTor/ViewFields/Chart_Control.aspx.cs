@@ -10,6 +10,8 @@ namespace DravaTor.ViewFields {
     using System.Collections;
     using DravaTor.C;
     using DravaTor.C.ViewFields;
+    using Button = System.Web.UI.WebControls.Button;
+    using TextBox = System.Web.UI.WebControls.TextBox;
 
     public class Chart_Control: Page {
         protected RangeValidator rvWidth;
@@ -22,10 +24,10 @@ namespace DravaTor.ViewFields {
         protected Table HeaderTable;
         protected HtmlInputHidden hfHeader;
         protected Literal lJavaScript;
-        protected QueryBuilder QueryBuilder1;
-        protected QueryBuilder QueryBuilder2;
-        protected QueryBuilder QueryBuilder3;
-        protected QueryBuilder QueryBuilder4;
+        protected DravaTor.QueryBuilder QueryBuilder1;
+        protected DravaTor.QueryBuilder QueryBuilder2;
+        protected DravaTor.QueryBuilder QueryBuilder3;
+        protected DravaTor.QueryBuilder QueryBuilder4;
         protected HtmlGenericControl lblOptions;
         protected Literal lTitle;
         protected MultiListBox Rights1;
@@ -468,7 +470,7 @@ namespace DravaTor.ViewFields {
             // x is decremented after RemoveAt so that the row that shifts into the freed slot is
             // still checked.
             for (int x = 0; x < dt2.Rows.Count; x++)
-                if (DbType.GetType(dt2.Rows[x]["type"].ToString(), dt2.Rows[x]["validation"].ToString())=="String") {
+                if (DravaTor.DbType.GetType(dt2.Rows[x]["type"].ToString(), dt2.Rows[x]["validation"].ToString())=="String") {
                     dt2.Rows.RemoveAt(x);
                     x--;
                 }

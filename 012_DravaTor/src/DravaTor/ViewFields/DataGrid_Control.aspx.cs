@@ -429,7 +429,7 @@ namespace DravaTor.ViewFields
       else
       {
         // Portlets are renamed only when the name really changed.
-        if (viewField.Name != name) Portlets.Rename(result, viewField.Name, "DataGrid", user, dc);
+        if (viewField.Name != name) C.Portlets.Rename(result, viewField.Name, "DataGrid", user, dc);
         // Rights are compared by their ID lists, so a change in order alone does not count as a
         // change.
         if (Rights.Ids(oldRights) != Rights.Ids(viewField.Rights)) new ViewFieldInfo2().RebuildRights();
@@ -470,7 +470,7 @@ namespace DravaTor.ViewFields
         ViewFieldInfo.Delete(QS.ID, null, false, multipleDS, conn);
         multipleDS.Execute(conn);
         ViewFieldInfo.ClearCache(true, conn);
-        Script.ClearCache(true, conn);
+        C.Script.ClearCache(true, conn);
         conn.Close(); conn.Dispose();
         Client.RefreshOpener(Response, "main");
       }

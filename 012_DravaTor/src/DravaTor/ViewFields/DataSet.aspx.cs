@@ -227,7 +227,7 @@ namespace DravaTor.ViewFields
       
       // write field in page
       if (DravaTor.C.QS.ID == 0) {
-        DragDrop.SaveNewViewField(id, user, conn);
+        C.DragDrop.SaveNewViewField(id, user, conn);
       }
       
       // close

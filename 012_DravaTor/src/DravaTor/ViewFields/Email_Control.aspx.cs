@@ -6,10 +6,11 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using Mediachase.Web.UI.WebControls;
 using DravaTor.C;
 using DravaTor.C.ViewFields;
+using Button = System.Web.UI.WebControls.Button;
 using DravaTor.Web;
+using Page = System.Web.UI.Page;
 
 namespace DravaTor.ViewFields {
     public class Email_Control : Page {
@@ -576,7 +577,7 @@ namespace DravaTor.ViewFields {
             // A new field (QS.ID of 0) is registered under the id that Save just returned. An
             // existing field only triggers a rights rebuild when its rights changed.
             if (QS.ID == 0)
-                DragDrop.SaveNewViewField(id, user, conn);
+                C.DragDrop.SaveNewViewField(id, user, conn);
             else if (Rights.Ids(sl) != Rights.Ids(s.Rights))
                 new ViewFieldInfo2().RebuildRights();
 
@@ -635,7 +636,7 @@ namespace DravaTor.ViewFields {
                 cmd.Execute(conn);
 
                 ViewFieldInfo.ClearCache(true, conn);
-                Script.ClearCache(true, conn);
+                C.Script.ClearCache(true, conn);
 
                 conn.Close();
                 conn.Dispose();

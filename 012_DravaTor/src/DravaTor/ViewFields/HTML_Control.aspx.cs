@@ -9,6 +9,7 @@ using DravaTor;
 using DravaTor.C;
 
 using DravaTor.C.ViewFields;
+using HTML = DravaTor.C.ViewFields.HTML;
 
 namespace DravaTor.ViewFields
 {
@@ -213,11 +214,11 @@ namespace DravaTor.ViewFields
 			}
 
 			if (QS.ID == 0)
-				DragDrop.SaveNewViewField(id, user, conn);
+				C.DragDrop.SaveNewViewField(id, user, conn);
 			else
 			{
 				if (viewfield.Name != oldName)
-					Portlets.Rename(id, viewfield.Name, "HTML", user, cmd);
+					C.Portlets.Rename(id, viewfield.Name, "HTML", user, cmd);
 
 				if (Rights.Ids(exRights) != Rights.Ids(viewfield.Rights))
 					new ViewFieldInfo2().RebuildRights();
@@ -276,7 +277,7 @@ namespace DravaTor.ViewFields
 				mds.Execute(conn);
 
 				ViewFieldInfo.ClearCache(true, conn);
-				Script.ClearCache(true, conn);
+				C.Script.ClearCache(true, conn);
 
 				conn.Close();
 				conn.Dispose();

@@ -12,6 +12,7 @@ using DravaTor;
 using DravaTor.C;
 
 using DravaTor.C.ViewFields;
+using History = DravaTor.C.ViewFields.History;
 
 namespace DravaTor.ViewFields
 {
@@ -334,7 +335,7 @@ namespace DravaTor.ViewFields
 			cmd.Dispose();
 
 			if (QS.ID == 0)
-				DragDrop.SaveNewViewField(id, user, conn);
+				C.DragDrop.SaveNewViewField(id, user, conn);
 
 			q.Dispose();
 			q = null;
@@ -369,7 +370,7 @@ namespace DravaTor.ViewFields
 				mds.Execute(conn);
 
 				ViewFieldInfo.ClearCache(true, conn);
-				Script.ClearCache(true, conn);
+				C.Script.ClearCache(true, conn);
 
 				conn.Close();
 				conn.Dispose();

@@ -6,7 +6,7 @@ namespace DravaTor.ViewFields
 	using System.Web.UI;
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
-	using DravaTorConnection;
+	using DravaTor;
 	using DravaTor.C;
 
 	/// <summary>

@@ -9,6 +9,8 @@ using System.Web.UI.HtmlControls;
 using DravaTor;
 using DravaTor.C;
 using DravaTor.C.ViewFields;
+using Button = System.Web.UI.WebControls.Button;
+using TextBox = System.Web.UI.WebControls.TextBox;
 using DravaTor.Web;
 namespace DravaTor.ViewFields {
 public class Planner_Control : System.Web.UI.Page {

@@ -10,6 +10,10 @@ namespace DravaTor.ViewFields
 	using DravaTor;
 	using DravaTor.C;
 	using DravaTor.Web;
+	using Client = DravaTor.C.Client;
+	using Html = DravaTor.C.Html;
+	using Page = System.Web.UI.Page;
+	using QueryBuilder = DravaTor.QueryBuilder;
 
 	public class TextBox_Control : Page
 	{
@@ -128,7 +132,7 @@ namespace DravaTor.ViewFields
 			Client.JavaScript2(javascript);
 			lJavaScript.Text = javascript.ToString();
 
-			DravaTor.C.DomLib.Setup(Page);
+			DravaTor.DomLib.Setup(Page);
 		}
 
 		protected override void OnInit(EventArgs e)

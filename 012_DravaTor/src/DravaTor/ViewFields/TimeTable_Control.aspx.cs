@@ -10,6 +10,7 @@ using System.Web.UI.WebControls;
 using DravaTor.C;
 using DravaTor.ViewFields;
 using DravaTor.Web;
+using Page = System.Web.UI.Page;
 
 #endregion
 
@@ -156,7 +157,7 @@ namespace DravaTor.ViewFields
 
                 // This is called only on the first load, so it always receives false for
                 // Page.IsPostBack.
-                ColorPicker.SetupTextBox(tbColor, cp, imcp, l, Page.IsPostBack, user);
+                C.ColorPicker.SetupTextBox(tbColor, cp, imcp, l, Page.IsPostBack, user);
 
                 ViewFieldInfo.FillRightsControl(Rights1, conn);
                 ViewFieldInfo.FillAdministration(info.ID, ddlLocation, user, conn);
@@ -473,7 +474,7 @@ namespace DravaTor.ViewFields
             // A new view is registered with SaveNewViewField using the id that info.Save returned.
             // This runs after the transaction, on the same connection.
             if (QS.ID == 0)
-                DragDrop.SaveNewViewField(id, user, conn);
+                C.DragDrop.SaveNewViewField(id, user, conn);
 
             conn.Close();
             conn.Dispose();
@@ -512,7 +513,7 @@ namespace DravaTor.ViewFields
                 mds.Execute(conn);
 
                 ViewFieldInfo.ClearCache(true, conn);
-                Script.ClearCache(true, conn);
+                C.Script.ClearCache(true, conn);
 
                 conn.Close();
                 conn.Dispose();

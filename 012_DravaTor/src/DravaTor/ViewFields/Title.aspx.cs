@@ -1,5 +1,4 @@
 using System;
-using System.NETGeniumApp;
 using System.Management;
 using System.Text;
 using System.Web;

@@ -1,5 +1,4 @@
 using System;
-using System.NETGeniumApp;
 using System.Collections;
 using System.Data;
 using System.Text;

@@ -201,7 +201,7 @@ namespace DravaTor.C.Columns
 		private string indexcolumns = "";
 		private string indexcolumns2 = "";
 		private MultipleDataSaver onsave;
-		private System.NETGeniumDictionary2 dictionary;
+		private DravaTor.DravaTorDictionary2 dictionary;
 		private int valuesType;
 		private string values = "";
 		private int valuesQuery;
@@ -240,7 +240,7 @@ namespace DravaTor.C.Columns
 		/// The dictionary is kept even when id is 0, because the MaxLength setter passes it on when
 		/// the length changes.
 		/// </summary>
-		public ListBox(int id, System.NETGeniumDictionary2 dictionary, DbConnection conn)
+		public ListBox(int id, DravaTor.DravaTorDictionary2 dictionary, DbConnection conn)
 		{
 			this.dictionary = dictionary;
 
@@ -601,7 +601,7 @@ namespace DravaTor.C.Columns
 				// The database name comes from the field name translated into the save language.
 				// UniqueName makes it unique within the form's table. The third argument is the
 				// negation of SystemName, so a system-named field is passed false.
-				ds.Add("dbname", this.dbname = DbColumn.UniqueName(global::System.NETGeniumDictionary.Translate(this.name, language), form.DbName, !this.systemname, cmd));
+				ds.Add("dbname", this.dbname = DbColumn.UniqueName(global::DravaTor.DravaTorDictionary.Translate(this.name, language), form.DbName, !this.systemname, cmd));
 			}
 			else
 				ds.Add("dbname", this.dbname);
@@ -1000,7 +1000,7 @@ namespace DravaTor.C.Columns
 			if (this.dbname == null)
 			{
 				form = new FormInfo(this.form, null);
-				ds.Add("dbname", this.dbname = DbColumn.UniqueName(global::System.NETGeniumDictionary.Translate(this.name, language), form.DbName, !this.systemname, cmd));
+				ds.Add("dbname", this.dbname = DbColumn.UniqueName(global::DravaTor.DravaTorDictionary.Translate(this.name, language), form.DbName, !this.systemname, cmd));
 			}
 			else
 				ds.Add("dbname", this.dbname);

@@ -11,7 +11,7 @@ namespace DravaTor.C.Columns
         public const int DefaultType_Query = 5;
 
         #region Values
-        private NETGeniumDictionary2 dictionary;
+        private DravaTorDictionary2 dictionary;
         private int id;
         private int form;
         private int sortid = 1000;
@@ -50,7 +50,7 @@ namespace DravaTor.C.Columns
         #endregion
 
         #region Constructor
-        public CheckBox(int id, NETGeniumDictionary2 dictionary, DbConnection conn)
+        public CheckBox(int id, DravaTorDictionary2 dictionary, DbConnection conn)
         {
             this.dictionary = dictionary;
             // An id of zero means a new column: fields keep their defaults and no cache or rights
@@ -170,7 +170,7 @@ namespace DravaTor.C.Columns
             if (dbname == null)
             {
                 fInfo = new FormInfo(form, null);
-                ds.Add("dbname", dbname = DbColumn.UniqueName(global::System.NETGeniumDictionary.Translate(name, language), fInfo.DbName, !systemname, cmd));
+                ds.Add("dbname", dbname = DbColumn.UniqueName(global::DravaTor.DravaTorDictionary.Translate(name, language), fInfo.DbName, !systemname, cmd));
             }
             else ds.Add("dbname", dbname);
             ds.Add("indexcolumn", index.ToString());
@@ -421,7 +421,7 @@ namespace DravaTor.C.Columns
             if (dbname == null)
             {
                 fInfo = new FormInfo(form, null);
-                ds.Add("dbname", dbname = DbColumn.UniqueName(global::System.NETGeniumDictionary.Translate(name, language), fInfo.DbName, !systemname, cmd));
+                ds.Add("dbname", dbname = DbColumn.UniqueName(global::DravaTor.DravaTorDictionary.Translate(name, language), fInfo.DbName, !systemname, cmd));
             }
             else ds.Add("dbname", dbname);
             ds.Add("indexcolumn", index.ToString());

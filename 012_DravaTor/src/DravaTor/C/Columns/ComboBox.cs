@@ -4,7 +4,6 @@ using System.Data;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using System.NETGeniumIO;
 using DravaTor.C.Columns;
 
 
@@ -37,10 +36,10 @@ namespace DravaTor.C.Columns
 		/// <summary>
 		/// Used only when MaxLength is changed and passed on to SetNewMaxLength.
 		/// </summary>
-		private NETGeniumDictionary2 dictionary;
+		private DravaTorDictionary2 dictionary;
 		MultipleDataSaver onsave;
 
-		public ComboBox(int id, NETGeniumDictionary2 dictionary, DbConnection conn)
+		public ComboBox(int id, DravaTorDictionary2 dictionary, DbConnection conn)
 		{
 			this.dictionary = dictionary;
 			if (id==0) return;
@@ -180,7 +179,7 @@ namespace DravaTor.C.Columns
 			if (dbname == null)
             {
                 f = new FormInfo(form, null);
-                s.Add("dbname", dbname = DbColumn.UniqueName(NETGeniumDictionary.Translate(name, language), f.DbName, !systemname, cmd));
+                s.Add("dbname", dbname = DbColumn.UniqueName(DravaTorDictionary.Translate(name, language), f.DbName, !systemname, cmd));
 			}
 			else s.Add("dbname", dbname);
 

@@ -3,7 +3,6 @@ using System.Data;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using DravaTor.C.Columns;
-using System.NETGeniumIO;
 
 namespace DravaTor.C.Columns
 {

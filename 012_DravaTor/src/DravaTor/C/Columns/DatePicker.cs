@@ -3,7 +3,6 @@ using System.IO;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using System.NETGeniumIO;
 using System.Drawing.Printing;
 using System.Data;
 using DravaTor.C.Columns;
@@ -147,7 +146,7 @@ namespace DravaTor.C.Columns
 			if (dbname == null)
 			{
 				f = new FormInfo(form, null);
-				s.Add("dbname", dbname = DbColumn.UniqueName( NETGeniumDictionary.Translate(name, language), f.DbName, !systemname, cmd)  ) ;
+				s.Add("dbname", dbname = DbColumn.UniqueName( DravaTorDictionary.Translate(name, language), f.DbName, !systemname, cmd)  ) ;
 			}
 			else s.Add("dbname", dbname);
 			s.Add("indexcolumn", index.ToString());

@@ -380,7 +380,7 @@ namespace DravaTor.C.Columns
 				form = new FormInfo(this.form, null); // Load current page and take the table name
 				// The assignment inside the call keeps the generated name for ColumnInfo.Create
 				// below.
-				saver.Add("dbname", dbname = DbColumn.UniqueName(global::System.NETGeniumDictionary.Translate(name, language), form.DbName, systemname == false, cmd));
+				saver.Add("dbname", dbname = DbColumn.UniqueName(global::DravaTor.DravaTorDictionary.Translate(name, language), form.DbName, systemname == false, cmd));
 			}
 			else
 			{

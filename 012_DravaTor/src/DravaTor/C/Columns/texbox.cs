@@ -117,7 +117,7 @@ namespace DravaTor.C.Columns {
 		private bool multipleAssignment;
 		private int filterRpp;
 		private int filterGroup;
-		private System.NETGeniumDictionary2 dictionary;
+		private DravaTor.DravaTorDictionary2 dictionary;
 		private System.Collections.ArrayList rights = DravaTor.C.Rights.Default;			// Right classes
 		private bool visible = true;
 		private string pickerToolTip = "";
@@ -128,7 +128,7 @@ namespace DravaTor.C.Columns {
 		/// <param name="id">The id of the column as in scolumns table.</param>
 		/// <param name="dictionary">The dictionary.</param>
 		/// <param name="conn">The conn.</param>
-		public TextBox(int id, System.NETGeniumDictionary2 dictionary, DbConnection conn) {
+		public TextBox(int id, DravaTor.DravaTorDictionary2 dictionary, DbConnection conn) {
 			this.dictionary = dictionary;
 			// Placeholder taken from the dictionary; a new column (id 0) keeps it, a loaded column
 			// replaces it with the stored symbol.
@@ -611,7 +611,7 @@ namespace DravaTor.C.Columns {
 			// and the form's table name, and is written back to dbname.
 			if(dbname == null) {
 				form = new FormInfo(this.form);
-				saver.Add("dbname", dbname = DbColumn.UniqueName(global::System.NETGeniumDictionary.Translate(name, language), form.DbName, !systemname, cmd));
+				saver.Add("dbname", dbname = DbColumn.UniqueName(global::DravaTor.DravaTorDictionary.Translate(name, language), form.DbName, !systemname, cmd));
 			} else {
 				saver.Add("dbname", dbname);
 			}

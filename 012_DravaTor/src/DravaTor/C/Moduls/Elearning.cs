@@ -1550,7 +1550,7 @@ namespace DravaTor.C.Moduls
                                  case "Na střed": sb.Append("<div align=\"center\">"); align = true; break;
                               }
 
-                              sb.Append(DravaTor.Web.Attachment.Video(attachmentInfo[0], attachmentInfo[2], row["ng_sirka"], row["ng_vyska"]));
+                              sb.Append(DravaTor.Attachment.Video(attachmentInfo[0], attachmentInfo[2], row["ng_sirka"], row["ng_vyska"]));
 
                               if (align)
                               {
@@ -1623,7 +1623,7 @@ namespace DravaTor.C.Moduls
                   int height = Parser.ToInt32(args.Value("height"));
 
                   text = text.Substring(text.IndexOf(':') + 1);
-                  text = DravaTor.Web.Attachment.Video(DravaTor.Html.RemoveTags(text), new DravaTor.Web.Link(text).Href(), (object)(width == 0 ? 100 : width), (object)(height == 0 ? 100 : height));
+                  text = DravaTor.Attachment.Video(DravaTor.Html.RemoveTags(text), new DravaTor.Web.Link(text).Href(), (object)(width == 0 ? 100 : width), (object)(height == 0 ? 100 : height));
                }
                else
                {

@@ -57,7 +57,7 @@ namespace DravaTor.C.Moduls {
 		}
 
 		public static string Dir(char lastchar) {
-			string dir = DravaTor.C.Config.UrlIdentifier;
+			string dir = System.Config.UrlIdentifier;
 			// A null identifier gives an empty prefix, so paths resolve to the application root.
 			return dir == null ? "" : dir + lastchar;
 		}

@@ -53,11 +53,96 @@ namespace DravaTor.C.Moduls
         }
         #endregion
 
+        #region Holidays of a connection (DbConnection.Holidays)
+        private System.Collections.Hashtable all = new System.Collections.Hashtable();
+        private System.Collections.Hashtable fullday = new System.Collections.Hashtable();
+        private System.Collections.Hashtable partday = new System.Collections.Hashtable();
+
+        /// <summary>
+        /// The holidays of sholiday, limited by the connection's Holidays_RowFilter (an SQL
+        /// condition). A row with partday filled is a part-day holiday.
+        /// </summary>
+        internal static Holidays Load(DbConnection conn)
+        {
+            Holidays holidays = new Holidays();
+            string filter = conn.Holidays_RowFilter;
+            DataTable table = Data.Get("SELECT date_, name, partday FROM sholiday WHERE date_ IS NOT NULL" + (filter == null || filter.Length == 0 ? "" : " AND (" + filter + ")"), conn);
+            foreach (DataRow row in table.Rows)
+            {
+                System.DateTime date = ((System.DateTime)row["date_"]).Date;
+                string name = row["name"].ToString();
+                holidays.all[date] = name;
+                if (row["partday"].ToString().Length == 0)
+                    holidays.fullday[date] = name;
+                else
+                    holidays.partday[date] = name;
+            }
+            table.Dispose();
+            return holidays;
+        }
+
+        /// <summary>
+        /// Every holiday: date -> name.
+        /// </summary>
+        public System.Collections.Hashtable All { get { return all; } }
+        public System.Collections.Hashtable Fullday { get { return fullday; } }
+        public System.Collections.Hashtable Partday { get { return partday; } }
+
+        /// <summary>
+        /// The holiday's name on the date, or null when it is none.
+        /// </summary>
+        public string Name(System.DateTime date)
+        {
+            return (string)all[date.Date];
+        }
+
+        public bool Weekend(System.DateTime date)
+        {
+            return date.DayOfWeek == System.DayOfWeek.Saturday || date.DayOfWeek == System.DayOfWeek.Sunday;
+        }
+
+        private bool WorkDay(System.DateTime date)
+        {
+            return !Weekend(date) && !fullday.Contains(date.Date);
+        }
+
+        /// <summary>
+        /// The date the given number of work days (neither weekend nor full-day holiday) after
+        /// the date, or before it for a negative number.
+        /// </summary>
+        public System.DateTime AddWorkDays(System.DateTime date, int days)
+        {
+            int step = days < 0 ? -1 : 1;
+            for (int n = System.Math.Abs(days); n > 0; )
+            {
+                date = date.AddDays(step);
+                if (WorkDay(date))
+                    n--;
+            }
+            return date;
+        }
+
+        /// <summary>
+        /// The work days from one date to the other, both included; negative when to is before
+        /// from.
+        /// </summary>
+        public int MeasureWorkDays(System.DateTime from, System.DateTime to)
+        {
+            if (to.Date < from.Date)
+                return -MeasureWorkDays(to, from);
+            int n = 0;
+            for (System.DateTime date = from.Date; date <= to.Date; date = date.AddDays(1))
+                if (WorkDay(date))
+                    n++;
+            return n;
+        }
+        #endregion
+
         /// <summary>
         /// Creates the holiday form, its columns and the list page only when the sholiday table is
         /// not yet registered, so a repeated call does nothing.
         /// </summary>
-        public void CreateModul(System.NETGeniumDictionary2 dictionary, DbCommand cmd)
+        public void CreateModul(DravaTor.DravaTorDictionary2 dictionary, DbCommand cmd)
         {
             cmd.CommandText = "SELECT id FROM stables WHERE dbname = 'sholiday'";
             if (cmd.ExecuteScalar2() == 0)
@@ -222,7 +307,7 @@ namespace DravaTor.C.Moduls
         public static void GenerateHolidays()
         {
             // Česká republika
-            System.NETGeniumUser user = new System.NETGeniumUser();
+            DravaTor.C.User user = new DravaTor.C.User();
             // The user's language decides how Easter-based dates are formatted. Those dates have
             // to match the dd.MM.yyyy form of the fixed dates.
             user.Language = "cs";
@@ -287,9 +372,9 @@ namespace DravaTor.C.Moduls
                 fr.Append("25.12."); fr.Append(d); fr.Append(";Jour de Noël\r\n");
             }
             string rp = System.Config.RootPath;
-            DravaTor.Files.Write(rp + "Config\\Resources\\cs\\Holidays.txt", cs.ToString());
-            DravaTor.Files.Write(rp + "Config\\Resources\\de\\Holidays.txt", de.ToString());
-            DravaTor.Files.Write(rp + "Config\\Resources\\fr\\Holidays.txt", fr.ToString());
+            DravaTor.C.Files.Write(rp + "Config\\Resources\\cs\\Holidays.txt", cs.ToString());
+            DravaTor.C.Files.Write(rp + "Config\\Resources\\de\\Holidays.txt", de.ToString());
+            DravaTor.C.Files.Write(rp + "Config\\Resources\\fr\\Holidays.txt", fr.ToString());
         }
 
         private static System.DateTime Easter(int year)

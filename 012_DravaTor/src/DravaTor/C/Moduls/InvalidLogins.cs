@@ -9,7 +9,7 @@ namespace DravaTor.C.Moduls
         /// Creates the form and list page for failed login attempts, but only once: nothing is done
         /// if sinvalidlogins is already registered.
         /// </summary>
-        public void CreateModul(System.NETGeniumDictionary2 dictionary, DbCommand cmd)
+        public void CreateModul(DravaTor.DravaTorDictionary2 dictionary, DbCommand cmd)
         {
             cmd.CommandText = "SELECT id FROM stables WHERE dbname = 'sinvalidlogins'";
             if (cmd.ExecuteScalar2() == 0)

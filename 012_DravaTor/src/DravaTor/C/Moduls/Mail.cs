@@ -9,6 +9,7 @@ using DravaTor.Email;
 
 namespace DravaTor.C.Moduls
 {
+	using Mailbox = DravaTor.Email.Mailbox;
 	/// <summary>
 	/// Object model for MAIL.LIC.
 	/// </summary>

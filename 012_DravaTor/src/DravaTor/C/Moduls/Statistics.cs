@@ -9,7 +9,7 @@ namespace DravaTor.C.Moduls
         /// Creates whichever of the three statistics forms is missing. Each form is checked
         /// separately, so a partly installed setup is completed rather than duplicated.
         /// </summary>
-        public void CreateModul(System.NETGeniumDictionary2 dictionary, DbCommand cmd)
+        public void CreateModul(DravaTor.DravaTorDictionary2 dictionary, DbCommand cmd)
         {
             cmd.CommandText = "SELECT id FROM stables WHERE dbname = 'sstatistics'";
             int formId = cmd.ExecuteScalar2();

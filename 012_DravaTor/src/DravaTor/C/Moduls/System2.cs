@@ -5,6 +5,12 @@ using System.IO;
 using System.Data;
 using DravaTor.C.Columns;
 using DravaTor.C.ViewFields;
+using Title = DravaTor.C.Columns.Title;
+using TextBox = DravaTor.C.Columns.TextBox;
+using DataGrid = DravaTor.C.ViewFields.DataGrid;
+using Button = DravaTor.C.ViewFields.Button;
+using DataSet = System.Data.DataSet;
+using File = System.IO.File;
 
 namespace DravaTor.C.Moduls
 {
@@ -17,7 +23,7 @@ namespace DravaTor.C.Moduls
 		public const int MaxId = 19;
 
 		#region CreateModul
-		public void CreateModul(NETGeniumDictionary2 dictionary, DbCommand cmd)
+		public void CreateModul(DravaTorDictionary2 dictionary, DbCommand cmd)
 		{
 			#region Empty Database
             MultipleDataSaver mdsColumnInfo = null;
@@ -406,7 +412,7 @@ namespace DravaTor.C.Moduls
 							ds.Add("email", ri["email"]);
 							// The initial password is the login name, encrypted with the shared
 							// password key.
-							ds.Add("password", DravaTor.Security.Encrypt(ri["loginname"].ToString(), DravaTor.Security.key_Password, DravaTor.Security.IV));
+							ds.Add("password", DravaTor.Security.Encrypt(ri["loginname"].ToString(), DravaTor.C.Security.key_Password, DravaTor.C.Security.IV));
 							ds.Add("lng", dictionary.Language);
 							ds.Execute();
 						}
@@ -662,7 +668,7 @@ namespace DravaTor.C.Moduls
 						// one batch.
 						AppGroupInfo.DeleteViewPages(id, mds, cmd.Connection);
 					}
-					System.NETGeniumUser user = new System.NETGeniumUser();
+					DravaTor.C.User user = new DravaTor.C.User();
 					user.Language = "en";
 					foreach (int id in ids)
 					{
@@ -697,7 +703,7 @@ namespace DravaTor.C.Moduls
 
 				try
 				{
-					System.NETGeniumUser adminUser = new System.NETGeniumUser();
+					DravaTor.C.User adminUser = new DravaTor.C.User();
 					adminUser.Language = dictionary.Language;
 					Import import = new Import(demo, false, true, adminUser, dictionary);
 					import.Execute(

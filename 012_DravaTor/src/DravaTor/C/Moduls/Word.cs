@@ -69,7 +69,7 @@ namespace DravaTor.C.Moduls
  			// Narrow margins and landscape give wide tables room; the settings apply to the
  			// current section.
  			builder.PageSetup.LeftMargin = builder.PageSetup.RightMargin = builder.PageSetup.TopMargin = builder.PageSetup.BottomMargin = 10;
-			builder.PageSetup.Orientation = Orientation.Landscape;
+			builder.PageSetup.Orientation = Aspose.Word.Orientation.Landscape;
 			builder.EndRow();
 
             builder.Font.Bold = false;

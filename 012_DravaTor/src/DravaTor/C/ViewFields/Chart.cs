@@ -38,7 +38,7 @@ namespace DravaTor.C.ViewFields
 		public const int cY2 = 2;
 
 		#region Ascx
-		public static void FillTypes( DropDownList ddl, DravaTor.User user )
+		public static void FillTypes( DropDownList ddl, DravaTor.C.User user )
 		{
 			ddl.Items.Add( new ListItem( user.Dictionary[154] , "6" ) );
 			ddl.Items.Add( new ListItem( user.Dictionary[926] , "12" ) );
@@ -56,7 +56,7 @@ namespace DravaTor.C.ViewFields
 			ddl.Items.Add( new ListItem( user.Dictionary[114] , "8" ) );
 		}
 
-		public static void FillPalette( DropDownList ddl, DravaTor.User user )
+		public static void FillPalette( DropDownList ddl, DravaTor.C.User user )
 		{
 			Controls.ddl_Init( ddl );
 
@@ -74,7 +74,7 @@ namespace DravaTor.C.ViewFields
 			ddl.Items.Add( new ListItem( user.Dictionary[657] , "None" ) );
 		}
 
-		public static void FillBubbleTypes( DropDownList ddl, DravaTor.User user )
+		public static void FillBubbleTypes( DropDownList ddl, DravaTor.C.User user )
 		{
 			Controls.ddl_Init( ddl );
 
@@ -89,7 +89,7 @@ namespace DravaTor.C.ViewFields
 			ddl.Items.Add( new ListItem( user.Dictionary[927] , "Star10" ) );
 		}
 
-		public static void FillLabelPosition( DropDownList ddl, DravaTor.User user )
+		public static void FillLabelPosition( DropDownList ddl, DravaTor.C.User user )
 		{
 			Controls.ddl_Init( ddl );
 
@@ -275,7 +275,7 @@ namespace DravaTor.C.ViewFields
 		/// Draws up to four series slots from the saved definition onto the chart. Pie and doughnut
 		/// slots end the loop once drawn, because those types take the whole area.
 		/// </summary>
-		public static void Fill( int id , Dundas.Charting.WebControl.Chart ch , Font font , bool xauto , bool e3d , int[] queries , string def , string fontname , HtmlInputHidden hf , HtmlTable DateTable , HtmlGenericControl from , DatePicker d1 , DatePicker d2 , DropDownList ddl1 , DropDownList ddl2 , string ddl1_value , string ddl2_value , DateTime todate , DataList dl , HtmlGenericControl title , Label lblMessage , DbCommand cmd , ExtendedViewFieldInfo evi , DravaTor.User user , DbConnection conn , Literal lFilters , bool firstCall , ArrayList usedcolors , int height )
+		public static void Fill( int id , Dundas.Charting.WebControl.Chart ch , Font font , bool xauto , bool e3d , int[] queries , string def , string fontname , HtmlInputHidden hf , HtmlTable DateTable , HtmlGenericControl from , DatePicker d1 , DatePicker d2 , DropDownList ddl1 , DropDownList ddl2 , string ddl1_value , string ddl2_value , DateTime todate , DataList dl , HtmlGenericControl title , Label lblMessage , DbCommand cmd , ExtendedViewFieldInfo evi , DravaTor.C.User user , DbConnection conn , Literal lFilters , bool firstCall , ArrayList usedcolors , int height )
 		{
 			bool draw = false;
 

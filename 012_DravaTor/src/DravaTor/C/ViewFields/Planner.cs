@@ -1,11 +1,8 @@
 using System;
 using System.Collections;
 using System.Data;
-using Mediachase.Web.UI.WebControls;
 using System.Web.UI;
 using DravaTor.C;
-using DravaTor.C.PageExtenders;
-using Aspose.Excel;
 namespace DravaTor.C.ViewFields
 {
     /// <summary>

@@ -1,12 +1,9 @@
 using System;
 using System.Collections;
 using System.Data;
-using Mediachase.Web.UI.WebControls;
 using System.Text;
 using System.Web.UI;
 using DravaTor.C;
-using DravaTor.C.PageExtenders;
-using Aspose.Excel;
 namespace DravaTor.C.ViewFields
 {
     /// <summary>

@@ -8,8 +8,6 @@ using System.Data.Common;
 using System.Text;
 using DravaTor;
 using DravaTor.C;
-using DravaTor.C.Controls;
-using DravaTor.C.Controls.Item;
 
 namespace DravaTor.Mailbox.Mobile
 {

@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.MobileControls;
 using DravaTor;
 using DravaTor.C;
-using DravaTor.C.Controls;
 using DravaTor.Email;
 
 namespace DravaTor.Mailbox.Mobile

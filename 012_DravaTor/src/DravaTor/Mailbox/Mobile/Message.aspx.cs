@@ -5,14 +5,10 @@ namespace DravaTor.Mailbox.Mobile
 	using System.Web;
 	using System.Text;
 	using System.Web.UI;
-	using System.Web.UI.MobileControls;
 	using System.Web.UI.MobileControls.Adapters;
-	using Independentsoft.Email.Mime;
 	using DravaTor;
 	using DravaTor.C;
-	using DravaTor.Admin;
 	using DravaTor.Email;
-	using DravaTor.NG_Mail;
 
 	/// <summary>
 	/// Mobile page that shows one received message, marks it as read and offers delete and back

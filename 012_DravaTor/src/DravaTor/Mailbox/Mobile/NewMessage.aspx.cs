@@ -6,13 +6,9 @@ namespace DravaTor.Mailbox.Mobile
 	using System.Data;
 	using System.Web.UI;
 	using System.Web.UI.MobileControls;
-	using System.Web.UI.MobileControls.Adapters;
-	using Independentsoft.Email.Mime;
 	using DravaTor;
 	using DravaTor.C;
-	using DravaTor.Admin;
 	using DravaTor.Email;
-	using DravaTor.NG_Mail;
 
 	/// <summary>
 	/// Mobile page for composing and sending a message, with saved contacts offered as an extra

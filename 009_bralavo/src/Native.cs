@@ -1,0 +1,75 @@
+using System;
+
+namespace bralavo {
+    /// <summary>
+    /// An ANSI copy of a managed string in unmanaged memory (Module.MStringCtor fills it).
+    /// </summary>
+    public unsafe struct MString {
+        public byte* buf;
+    }
+
+    /// <summary>
+    /// The handle of the thread's access token (Module.AccessTokenCtor opens it).
+    /// </summary>
+    public unsafe struct CAccessToken {
+        public void* hToken;
+    }
+
+    /// <summary>A SID in LocalAlloc memory (Module.SidPtr*).</summary>
+    public unsafe struct a {
+        public Win32._SID* p;
+    }
+
+    /// <summary>An ANSI string in LocalAlloc memory (Module.StringPtr*).</summary>
+    public unsafe struct b {
+        public sbyte* p;
+    }
+
+    /// <summary>An ACL in LocalAlloc memory (Module.AclPtr*).</summary>
+    public unsafe struct c {
+        public Win32._ACL* p;
+    }
+
+    /// <summary>A TOKEN_USER in LocalAlloc memory (Module.TokenUserPtr*).</summary>
+    public unsafe struct d {
+        public Win32._TOKEN_USER* p;
+    }
+
+    /// <summary>A security descriptor in LocalAlloc memory (Module.SecurityDescriptorPtr*).</summary>
+    public unsafe struct e {
+        public Win32._SECURITY_DESCRIPTOR* p;
+    }
+
+    partial class Module {
+        /// <summary>Sub-authorities of a SID with one sub-authority.</summary>
+        public const int j = 1;
+
+        /// <summary>Sub-authorities of a SID with two sub-authorities.</summary>
+        public const int k = 2;
+
+        /// <summary>
+        /// Copies an ACL into LocalAlloc memory that the caller frees with LocalFree; null gives null.
+        /// </summary>
+        public static unsafe Win32._ACL* am(Win32._ACL* pAcl) {
+            if (pAcl == null) {
+                return null;
+            }
+            Win32._ACL* copy = (Win32._ACL*)LocalAlloc(64, pAcl->AclSize);
+            Buffer.MemoryCopy(pAcl, copy, pAcl->AclSize, pAcl->AclSize);
+            return copy;
+        }
+
+        /// <summary>
+        /// Copies a SID into LocalAlloc memory that the caller frees with LocalFree; null gives null.
+        /// </summary>
+        public static unsafe Win32._SID* ak(Win32._SID* pSid) {
+            if (pSid == null) {
+                return null;
+            }
+            uint length = GetLengthSid(pSid);
+            void* copy = LocalAlloc(64, length);
+            CopySid(length, copy, pSid);
+            return (Win32._SID*)copy;
+        }
+    }
+}

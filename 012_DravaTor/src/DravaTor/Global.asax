@@ -1,0 +1,1 @@
+<%@ Application Inherits="DravaTor.Global" Language="C#" %>

@@ -1,0 +1,19 @@
+#!/usr/bin/env bash
+# Starts the web app: fastcgi-mono-server4 on the web root behind nginx, both on 127.0.0.1.
+# Usage: host/start.sh [port]   (default 8080; fastcgi on port+1000). Stop: host/start.sh stop
+set -euo pipefail
+here="$(cd "$(dirname "$0")" && pwd)"
+root="$(cd "$here/../012_DravaTor/src/DravaTor" && pwd)"
+port="${1:-8080}"
+if [ "$port" = stop ]; then
+    nginx -c /tmp/dravator-nginx.conf -s stop 2>/dev/null || true
+    pkill -f "fastcgi-mono-server4.*$root" || true
+    exit 0
+fi
+fcgi=$((port + 1000))
+mkdir -p "$root/Logs" "$root/Temp" "$root/Files" "$root/Images/Charts" "$root/Backup" "$root/Synchro"
+export MONO_IOMAP=all
+nohup fastcgi-mono-server4 /applications=/:"$root/" /socket=tcp:127.0.0.1:$fcgi > /tmp/dravator-fastcgi.log 2>&1 &
+sed -e "s|WEBROOT|$root|; s|FCGIPORT|$fcgi|; s|PORT|$port|" "$here/nginx.conf" > /tmp/dravator-nginx.conf
+nginx -c /tmp/dravator-nginx.conf
+echo "http://127.0.0.1:$port/"
