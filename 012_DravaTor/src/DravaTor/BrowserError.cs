@@ -9,7 +9,7 @@ namespace DravaTor
 	using DravaTor.C;
 	using DravaTor.Email;
 	using DravaTor.Web;
-	using DravaTor.Db;
+	using DravaTor;
 
 	/// <summary>
 	/// Page that shows a browser-error notice; the user is read in OnInit after base.OnInit, so it

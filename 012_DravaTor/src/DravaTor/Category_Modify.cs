@@ -12,7 +12,7 @@ namespace DravaTor
 	using DravaTor.C;	
 	using System.Data.OleDb;
 	using DravaTor.Web;
-	using DravaTor.Db;
+	using DravaTor;
 	
 	/// <summary>
 	/// Create and edit page for a category; QS.Category zero means a new category under QS.App,
@@ -272,7 +272,7 @@ namespace DravaTor
 			c = new CategoryInfo(f, conn1);
 
 			// Close
-			Client.RedirectOpener(Response, (Sys.Navigator == DravaTorNavigator.MakeUp) ? ("Apps.aspx?appgroup=" + c.AppInfo.AppGroupInfo.ID + "&app=" + c.AppInfo.ID + "&category=" + c.ID + "&type=viewpages") : ("App.aspx?app=" + c.AppInfo.ID + "&category=" + c.ID + "&type=viewpages"));
+			Client.RedirectOpener(Response, (Sys.Navigator == Sys.NavigatorType.MakeUp) ? ("Apps.aspx?appgroup=" + c.AppInfo.AppGroupInfo.ID + "&app=" + c.AppInfo.ID + "&category=" + c.ID + "&type=viewpages") : ("App.aspx?app=" + c.AppInfo.ID + "&category=" + c.ID + "&type=viewpages"));
 			conn1.Close();
 			conn1.Dispose();
 			conn2.Close();
@@ -313,7 +313,7 @@ namespace DravaTor
 				conn.Dispose();
 
 				// Refresh Frames
-				if (Sys.Navigator == DravaTorNavigator.MakeUp)
+				if (Sys.Navigator == Sys.NavigatorType.MakeUp)
 				{
 					// Left, Main
 					Client.RedirectOpener(Response, "menu", "Apps.aspx?appgroup=" + c.AppInfo.AppGroupInfo.ID + "&app=" + c.AppInfo.ID + "&type=viewpages");

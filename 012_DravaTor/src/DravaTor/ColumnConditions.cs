@@ -5,7 +5,7 @@ namespace DravaTor
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
 	using DravaTor.C;
-	using DravaTor.Db;
+	using DravaTor;
 
 	/// <summary>
 	/// Link control that opens the column-conditions editor in a new window.

@@ -204,9 +204,9 @@ namespace DravaTor
 			}		
 		}
 
-		private DataGrid_Control Settings()
+		private C.DataGrid_Control Settings()
 		{
-			return new DataGrid_Control(ViewState, dg, user);
+			return new C.DataGrid_Control(ViewState, dg, user);
 		}
 
 		private bool ContainsAjaxControls
@@ -309,7 +309,7 @@ namespace DravaTor
 				Table2.Width = evi.Width(i).ToString();
 			}
 
-			DataGrid_Control dgc = Settings();
+			C.DataGrid_Control dgc = Settings();
 			if (evi.OpenTab)
 			{
 				dgc.LeftPadding = 10;
@@ -334,7 +334,7 @@ namespace DravaTor
 			}
 			Table1.Rows[1].Cells[2].Style["padding-left"] = "4px";
 			
-			DataGrid_Control dgc = Settings();
+			C.DataGrid_Control dgc = Settings();
 			dgc.LeftPadding = eci.max[0] + 4;			
 			dgc.ShowFilters = eci.ShowFilters(i);
 			dgc.UseFilterAtOnce = eci.UseFilterAtOnce(i);
@@ -388,7 +388,7 @@ namespace DravaTor
 				return;
 			}
 
-			DataGrid_Control dgc = Settings();
+			C.DataGrid_Control dgc = Settings();
 			ArrayList DetailColumns = null;
 			DbCommand d = new DbCommand(conn);
 
@@ -428,8 +428,8 @@ namespace DravaTor
 				{
 					dgc.vf = (int) row["id"];
 			
-					dg.CurrentPageIndex = DataGrid_Control.ParsePageIndex(row["currentpageindex"]);
-					dg.PageSize = DataGrid_Control.ParsePageSize(row["recordsperpage"]);
+					dg.CurrentPageIndex = C.DataGrid_Control.ParsePageIndex(row["currentpageindex"]);
+					dg.PageSize = C.DataGrid_Control.ParsePageSize(row["recordsperpage"]);
 					if (!(Page is Form)) 
 					{
 						tbSearch.Text = row["search"].ToString();
@@ -518,7 +518,7 @@ namespace DravaTor
 					hlExport.ToolTip = user.Join("", user.Dictionary[335], "...");
 				}
 				hlExcel.Visible = !qb.FormInfo.View && excelimport;
-				hlSortOrder.Visible = !qb.FormInfo.View && DataGrid_Control.SortOrder(qb, conn);
+				hlSortOrder.Visible = !qb.FormInfo.View && C.DataGrid_Control.SortOrder(qb, conn);
 				if (hlSortOrder.Visible)
 				{
 					hlSortOrder.ToolTip = user.Join("", user.Dictionary[917], "...");
@@ -711,7 +711,7 @@ namespace DravaTor
 
 				if (Page.IsPostBack)
 				{
-					fa.Update(row, DataGrid_Control.FindCheckBox(i+1, dg));
+					fa.Update(row, C.DataGrid_Control.FindCheckBox(i+1, dg));
 				}
 
 
@@ -721,7 +721,7 @@ namespace DravaTor
 
 					if (Page.IsPostBack && !assignValue)
 					{
-						fa.Update(row, DataGrid_Control.FindDropDownList(i+1, dg), resetFilters);
+						fa.Update(row, C.DataGrid_Control.FindDropDownList(i+1, dg), resetFilters);
 					}
 
 					if (fa.Eval(row) != "")
@@ -973,12 +973,12 @@ namespace DravaTor
 			dg.ShowFooter = dgc.ShowFooter && dv.Count != 0;
 			if (dg.ShowFooter)
 			{
-				DataGrid_Control.FindImage(dg).Attributes["title"] = user.Dictionary[939];
+				C.DataGrid_Control.FindImage(dg).Attributes["title"] = user.Dictionary[939];
 				if (dv.Count < 1000)
 				{
 					for (int i = 0; i < fa.Count; i++)
 					{					
-						DataGrid_Control.FindLiteral(i+1, false, dg).Text = (string) DataGrid_Control.CalculateFooter(dv, (DataRow) GridColumns[i], user); 
+						C.DataGrid_Control.FindLiteral(i+1, false, dg).Text = (string) C.DataGrid_Control.CalculateFooter(dv, (DataRow) GridColumns[i], user); 
 					}
 				}
 				else
@@ -1054,7 +1054,7 @@ namespace DravaTor
 			{
 				for (int i = 0; i < GridColumns.Count; i++)
 				{
-					DropDownList ddl = DataGrid_Control.FindDropDownList(i+1, dg);
+					DropDownList ddl = C.DataGrid_Control.FindDropDownList(i+1, dg);
 					if (ddl.Visible && ddl.Items.Count != 0)
 					{
 						DataRow row = (DataRow) GridColumns[i];
@@ -1115,10 +1115,10 @@ namespace DravaTor
 
 		private void FillDetail(int n, ArrayList DetailColumns)
 		{
-			DataGrid_Control dgc = Settings();
+			C.DataGrid_Control dgc = Settings();
 
 			int id = dgc.Items_ID(n);
-			DataGrid_Control.SaveLastDetail(dgc.LastDetail_ID = id, qb.FormInfo.ID, dgc.LastDetail_ID2 = dgc.Items_ID(n-1), qb.FormInfo.ID, dgc.vf, conn);
+			C.DataGrid_Control.SaveLastDetail(dgc.LastDetail_ID = id, qb.FormInfo.ID, dgc.LastDetail_ID2 = dgc.Items_ID(n-1), qb.FormInfo.ID, dgc.vf, conn);
 
 			impr.Enabled = n != 0 || dgc.PrevItem_ID != 0;
 			imnr.Enabled = n != dg.Items.Count-1 || dgc.NextItem_ID != 0;
@@ -1317,7 +1317,7 @@ namespace DravaTor
 			hfFilter.Value = "";
 			resetFilters = true;
 
-			DataGrid_Control dgc = Settings();
+			C.DataGrid_Control dgc = Settings();
 			dgc.NoData = !dgc.NoData;
 
 			Update(true);
@@ -1348,7 +1348,7 @@ namespace DravaTor
 
 		private void ibDelete_Click(object sender, System.Web.UI.ImageClickEventArgs e)
 		{
-			DataGrid_Control dgc = Settings();
+			C.DataGrid_Control dgc = Settings();
 			if (qb.FormInfo.DbName != "susers" && qb.FormInfo.DbName != "susergroups" && qb.FormInfo.DenyHistory && qb.Join.Length == 0 && C.Links.Count(qb.FormInfo.ID, conn) == 0 && Export.Count(qb.FormInfo.ID, conn) == 0)
 			{
 				DbCommand dbc = new DbCommand("DELETE FROM " + qb.FormInfo.DbName + C.QueryBuilder.WHERE(dgc.FinalDbCondition, false), conn);
@@ -1391,7 +1391,7 @@ namespace DravaTor
 
 		private void rpp_SelectedIndexChanged(object sender, EventArgs e)
 		{			
-			dg.PageSize = DataGrid_Control.ParsePageSize(rpp.SelectedValue);
+			dg.PageSize = C.DataGrid_Control.ParsePageSize(rpp.SelectedValue);
 		}
 
 		private void imfp2_Click(object sender, System.Web.UI.ImageClickEventArgs e)
@@ -1411,7 +1411,7 @@ namespace DravaTor
 
 		private void impr2_Click(object sender, System.Web.UI.ImageClickEventArgs e)
 		{
-			DataGrid_Control dgc = Settings();
+			C.DataGrid_Control dgc = Settings();
 
 			int n = dgc.Items_Index_DataGrid();
 			if (n == 0)
@@ -1431,7 +1431,7 @@ namespace DravaTor
 
 		private void imnr2_Click(object sender, System.Web.UI.ImageClickEventArgs e)
 		{
-			DataGrid_Control dgc = Settings();
+			C.DataGrid_Control dgc = Settings();
 
 			int n = dgc.Items_Index_DataGrid();
 			if (n == dg.Items.Count-1)

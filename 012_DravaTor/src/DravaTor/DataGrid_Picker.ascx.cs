@@ -81,10 +81,10 @@ namespace DravaTor
             set
                 { dg.Attributes["ResizeWindowScript"] = value; }
             }
-        public DataGrid_Control Settings
+        public C.DataGrid_Control Settings
             {
             get
-                { return new DataGrid_Control(dg, null, null); }
+                { return new C.DataGrid_Control(dg, null, null); }
             }
 
         public void InitControl(int nID, HtmlTable table)
@@ -113,7 +113,7 @@ namespace DravaTor
             }
         public void FillControl()
             {
-            DataGrid_Control dgc = Settings;
+            C.DataGrid_Control dgc = Settings;
 
             SqlConnection conn = new SqlConnection(Conn.ConnectionString);
             conn.Open();
@@ -579,7 +579,7 @@ namespace DravaTor
             }
         private void btLastPage_Click(object sender, ImageClickEventArgs e)
             {
-            DataGrid_Control dgc = Settings;
+            C.DataGrid_Control dgc = Settings;
             ignoreChange = true;
             dgc.CurrentPageIndex = dgc.PageCount - 1;
             FillControl();

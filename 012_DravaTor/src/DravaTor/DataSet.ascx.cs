@@ -98,9 +98,9 @@ namespace DravaTor
 				ViewState["ContainsAjaxControls"] = value.ToString();
 			}
 		}
-		private DataGrid_Control Settings()
+		private C.DataGrid_Control Settings()
 		{
-			return new DataGrid_Control(ViewState, dg, user);
+			return new C.DataGrid_Control(ViewState, dg, user);
 		}
 		/// <summary>
 		/// Builds the data sources and grid columns for tab i. A column load failure is kept in
@@ -189,7 +189,7 @@ namespace DravaTor
 				return;
 			}
 
-			DataGrid_Control s = Settings();
+			C.DataGrid_Control s = Settings();
 			DataSet DetailColumns = null;
 			ArrayList DetailColumns_All = null;
 
@@ -221,8 +221,8 @@ namespace DravaTor
 				if (reader.Read())
 				{
 					s.vf = (int) reader["id"];
-					dg.CurrentPageIndex = DataGrid_Control.ParsePageIndex(reader["currentpageindex"]);
-					dg.PageSize = DataGrid_Control.ParsePageSize(reader["recordsperpage"]);
+					dg.CurrentPageIndex = C.DataGrid_Control.ParsePageIndex(reader["currentpageindex"]);
+					dg.PageSize = C.DataGrid_Control.ParsePageSize(reader["recordsperpage"]);
 					if (!(dg.Page is Form))
 					{
 						tbSearch.Text = reader["search"].ToString();
@@ -466,7 +466,7 @@ namespace DravaTor
 				// postback. On first load the controls do not exist yet.
 				if (Page.IsPostBack)
 				{
-					HtmlInputCheckBox cb = DataGrid_Control.FindCheckBox(i + 1, dg);
+					HtmlInputCheckBox cb = C.DataGrid_Control.FindCheckBox(i + 1, dg);
 					fa.Update(drAll, cb);
 				}
 
@@ -476,7 +476,7 @@ namespace DravaTor
 
 					if (Page.IsPostBack)
 					{
-						DropDownList ddl = DataGrid_Control.FindDropDownList(i + 1, dg);
+						DropDownList ddl = C.DataGrid_Control.FindDropDownList(i + 1, dg);
 						fa.Update(drAll, ddl, resetFilters);
 					}
 					for (int j = 0; j < qbs.Length; j++)
@@ -883,10 +883,10 @@ namespace DravaTor
 			dg.ShowFooter = s.ShowFooter && dv.Count != 0;
 			if (dg.ShowFooter)
 			{
-				DataGrid_Control.FindImage(dg).Attributes["title"] = user.Dictionary[939];
+				C.DataGrid_Control.FindImage(dg).Attributes["title"] = user.Dictionary[939];
 				for (int i = 0; i < fa.Count; i++)
 				{
-					DataGrid_Control.FindLiteral(i + 1, false, dg).Text = DataGrid_Control.CalculateFooter(dv, GridColumns.Tables["all"].Rows[i], user);
+					C.DataGrid_Control.FindLiteral(i + 1, false, dg).Text = C.DataGrid_Control.CalculateFooter(dv, GridColumns.Tables["all"].Rows[i], user);
 				}
 			}
 
@@ -961,7 +961,7 @@ namespace DravaTor
 			{
 				for (int i = 0; i < GridColumns_All.Count; i++)
 				{
-					DropDownList ddl3 = DataGrid_Control.FindDropDownList(i + 1, dg);
+					DropDownList ddl3 = C.DataGrid_Control.FindDropDownList(i + 1, dg);
 					if ((ddl3.Visible) && (ddl3.Items.Count != 0))
 					{
 						DataRow dataRow = (DataRow) GridColumns_All[i];
@@ -1018,14 +1018,14 @@ namespace DravaTor
 		}
 		private void FillDetail(int n, DataSet DetailColumns)
 		{
-			DataGrid_Control s = Settings();
+			C.DataGrid_Control s = Settings();
 
 			// n is a row index on the current page. The row before it is stored as the second last
 			// detail.
 			int id = s.Items_ID(n);
 			int form_ = s.Items_Form(n);
 
-			DataGrid_Control.SaveLastDetail(s.LastDetail_ID = id, s.LastDetail_Form = form_,
+			C.DataGrid_Control.SaveLastDetail(s.LastDetail_ID = id, s.LastDetail_Form = form_,
 				s.LastDetail_ID2 = s.Items_ID(n - 1), s.LastDetail_Form2 = s.Items_Form(n - 1), s.vf, conn);
 
 			// Previous is enabled unless this is the first row and no earlier page has a row. Next
@@ -1201,7 +1201,7 @@ namespace DravaTor
 		}
 		private void ibDataSource_Click(object sender, ImageClickEventArgs e)
 		{
-			DataGrid_Control s = Settings();
+			C.DataGrid_Control s = Settings();
 			s.ShowDataSource = !s.ShowDataSource;
 			Update(true);
 		}
@@ -1235,7 +1235,7 @@ namespace DravaTor
 		{
 			// Only sets the page size. The grid is rebuilt by the refresh that the client onchange
 			// handler triggers, or by PreRender.
-			dg.PageSize = DataGrid_Control.ParsePageSize(rpp.SelectedValue);
+			dg.PageSize = C.DataGrid_Control.ParsePageSize(rpp.SelectedValue);
 		}
 		private void imfp2_Click(object sender, ImageClickEventArgs e)
 		{
@@ -1252,7 +1252,7 @@ namespace DravaTor
 		}
 		private void impr2_Click(object sender, ImageClickEventArgs e)
 		{
-			DataGrid_Control s = Settings();
+			C.DataGrid_Control s = Settings();
 
 			int frame_index = s.Items_Index_DataSet();
 			// At the first row of the page, the previous record is on the page before. The last
@@ -1286,7 +1286,7 @@ namespace DravaTor
 		}
 		private void imnr2_Click(object sender, ImageClickEventArgs e)
 		{
-			DataGrid_Control s = Settings();
+			C.DataGrid_Control s = Settings();
 
 			int frame_index = s.Items_Index_DataSet();
 			// At the last row, the next record is on the following page, which is then shown with

@@ -90,11 +90,11 @@ namespace DravaTor
         /// Each read builds a new wrapper over the grid and the dates, so the methods copy it into
         /// a local variable once.
         /// </summary>
-        public DataGrid_Control Settings { get { return new DataGrid_Control(dg, _Date1, _Date2); } }
+        public C.DataGrid_Control Settings { get { return new C.DataGrid_Control(dg, _Date1, _Date2); } }
 
         public void InitControl(int viewfield, SqlConnection conn)
         {
-            DataGrid_Control Settings = this.Settings;
+            C.DataGrid_Control Settings = this.Settings;
             mlb.Available = ViewFieldInfo2.Relations(viewfield, conn);
             mlb.AllowNonExistingItems = false;
             DataTable relations = ViewFieldInfo2.UserRelations(viewfield, conn);
@@ -147,7 +147,7 @@ namespace DravaTor
 
         void FillDetail(int n, DataSet DetailColumns, SqlConnection conn)
         {
-            DataGrid_Control Settings = this.Settings;
+            C.DataGrid_Control Settings = this.Settings;
             // With a null conn, this method opens its own connection and closes it at the end. A
             // connection passed in by the caller is left open.
             bool r = conn == null;
@@ -158,7 +158,7 @@ namespace DravaTor
             }
             int ID = Parser.ToInt32(Settings.Items_ID(n));
             string Form = Settings.Items_Form(n);
-            DataGrid_Control.SaveLastDetail(Settings.LastDetail_ID = ID, Settings.LastDetail_Form = Parser.ToInt32(Form),
+            C.DataGrid_Control.SaveLastDetail(Settings.LastDetail_ID = ID, Settings.LastDetail_Form = Parser.ToInt32(Form),
                 Settings.LastDetail_ID2 = Parser.ToInt32(Settings.Items_ID(n - 1)),
                 Settings.LastDetail_Form2 = Parser.ToInt32(Settings.Items_Form(n - 1)), Settings.Users_vf_ID, conn);
             // Prev stays enabled on the first row of the page when there is a previous item, which
@@ -261,7 +261,7 @@ namespace DravaTor
 
         private void btPrev_Upper_Click(object sender, ImageClickEventArgs e)
         {
-            DataGrid_Control Settings = this.Settings;
+            C.DataGrid_Control Settings = this.Settings;
             int i = Settings.Items_Index_DataSet();
             // On the first row of the page, the previous record is on the page before. LastDetail
             // is set to it before paging so that the refill can show its detail.
@@ -285,7 +285,7 @@ namespace DravaTor
 
         private void btNext_Upper_Click(object sender, ImageClickEventArgs e)
         {
-            DataGrid_Control Settings = this.Settings;
+            C.DataGrid_Control Settings = this.Settings;
             int i = Settings.Items_Index_DataSet();
             // On the last row of the page, the next record is on the following page. LastDetail is
             // set to it before paging so that the refill can show its detail.
@@ -451,7 +451,7 @@ namespace DravaTor
 
         private void ibDataSource_Click(object sender, ImageClickEventArgs e)
         {
-            DataGrid_Control Settings = this.Settings;
+            C.DataGrid_Control Settings = this.Settings;
             // Each click switches the data source display between shown and hidden.
             Settings.ShowDataSource = !Settings.ShowDataSource;
             FillControl(null);

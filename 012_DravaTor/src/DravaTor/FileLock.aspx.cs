@@ -3,7 +3,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using DravaTorWsql;
+using DravaTor;
 using DravaTor.C;
 
 namespace DravaTor {
@@ -13,7 +13,7 @@ namespace DravaTor {
 	{
 		int id = QS.ID;
 		if (id!=0) {
-			User user = User.Current;
+			User user = C.User.Current;
 			DbConnection conn = new DbConnection(C.Conn.ConnectionString);
 			conn.Open();
 			string result = "OK";

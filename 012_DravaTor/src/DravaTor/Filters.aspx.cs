@@ -4,7 +4,7 @@ using System.Data;
 using System.Text;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using DravaTorWsql;
+using DravaTor;
 using DravaTor.C;
 
 namespace DravaTor {
@@ -25,7 +25,7 @@ public class Filters : System.Web.UI.Page
 				condition.ToLower().IndexOf("drop") == -1 &&
 				(search == null || search.Length != 0 && !search.EndsWith("[*8*]"))) {
 				if (search != null) search = search.Replace("[*8*]", Convert.ToChar(8).ToString());
-				User user = User.Current;
+				User user = C.User.Current;
 				DbConnection conn = new DbConnection(C.Conn.ConnectionString);
 				conn.Open();
 				int cID = Parser.ToInt32(Request.QueryString["cid"]);
@@ -121,7 +121,7 @@ public class Filters : System.Web.UI.Page
 					(search == null || search.Length != 0 && !search.EndsWith("[*8*]"))) {
 					string[] conditions = System.Text.RegularExpressions.Regex.Split(condition, System.Text.RegularExpressions.Regex.Escape("[*VS*]")); //Delim
 					if (search != null) search = search.Replace("[*8*]", Convert.ToChar(8).ToString());
-					User user = User.Current;
+					User user = C.User.Current;
 					DbConnection conn = new DbConnection(C.Conn.ConnectionString);
 					conn.Open();
 					Parser.ToInt32(Request.QueryString["cid"]);

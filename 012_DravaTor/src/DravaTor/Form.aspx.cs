@@ -725,7 +725,7 @@ namespace DravaTor
 					conn.ClientEvents.OnLoad.Append(" }");
 				}
 
-				if ((vf != 0) && (nID != 0)) DataGrid_Control.SaveLastDetail(nID, ds.FormInfo.ID, Parser.ToInt32(Request.QueryString["id_"]), Parser.ToInt32(Request.QueryString["form_"]), vf, conn);
+				if ((vf != 0) && (nID != 0)) C.DataGrid_Control.SaveLastDetail(nID, ds.FormInfo.ID, Parser.ToInt32(Request.QueryString["id_"]), Parser.ToInt32(Request.QueryString["form_"]), vf, conn);
 
 				conn.ClientEvents.Register(js2);
 				if (!ds.FormInfo.DenyOnAfterOpen) {
@@ -1288,7 +1288,7 @@ namespace DravaTor
 
 			ds.SendEmails(user, conn, Conn);
 
-			if ((vf != 0) && (nID != 0)) DataGrid_Control.SaveLastDetail(nID, ds.FormInfo.ID, Parser.ToInt32(Request.QueryString["id_"]), Parser.ToInt32(Request.QueryString["form_"]), vf, conn);
+			if ((vf != 0) && (nID != 0)) C.DataGrid_Control.SaveLastDetail(nID, ds.FormInfo.ID, Parser.ToInt32(Request.QueryString["id_"]), Parser.ToInt32(Request.QueryString["form_"]), vf, conn);
 
 			if (ds.FormInfo.DbName == "susers" && nID == user.ID) {
 				C.User.Current = new C.User(nID, user.Settings, user.Local, conn);

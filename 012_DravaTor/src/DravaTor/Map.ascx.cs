@@ -10,9 +10,7 @@ namespace DravaTor
 	using System.ComponentModel;
 	using System.Drawing;
 	using Parser = DravaTor.C.Parser;
-	using Data = DravaTor.Data;
 	using User = DravaTor.C.User;
-	using DbCommand = DravaTor.DbCommand;
 	using FormPath = DravaTor.C.FormPath;
 	using Details = DravaTor.C.Details;
 	using FilterAnalyzer = DravaTor.C.FilterAnalyzer;

@@ -93,9 +93,9 @@ namespace DravaTor
 			DomLib.Setup(this.Page);
 		}
 
-		private DataGrid_Control Settings()
+		private C.DataGrid_Control Settings()
 		{
-			return new DataGrid_Control(this.ViewState, dg, user);
+			return new C.DataGrid_Control(this.ViewState, dg, user);
 		}
 
 		/// <summary> Gets or sets the system condition. </summary>
@@ -241,7 +241,7 @@ namespace DravaTor
 		public void FillControl()
 		{
 			// Settings
-			DataGrid_Control dg_Control = Settings();
+			C.DataGrid_Control dg_Control = Settings();
 
 			// Architecture
 			ColumnInfo form_ci = new ColumnInfo(DravaTor.C.Picker.ID, true, conn);
@@ -343,7 +343,7 @@ namespace DravaTor
 			// Postback
 			if (!this.Page.IsPostBack)
 			{
-				dg.PageSize = DataGrid_Control.ParsePageSize(form_ci.PickerRpp);
+				dg.PageSize = C.DataGrid_Control.ParsePageSize(form_ci.PickerRpp);
 
 				// Init grid
 				SortColumn = asg.QueryBuilder.SortColumnInfo.ID;
@@ -362,7 +362,7 @@ namespace DravaTor
 				}
 				ibResetFilters.ToolTip = user.Dictionary[791];
 				ibRefresh.ToolTip = user.Dictionary[773];
-				DataGrid_Control.SetupSearch(tbSearch, lSearch, btSearch, btCancelSearch, btCancelAll, user);
+				C.DataGrid_Control.SetupSearch(tbSearch, lSearch, btSearch, btCancelSearch, btCancelAll, user);
 				if (Request.QueryString["search"] != null) tbSearch.Text = Request.QueryString["search"];
 
 				// Picker
@@ -439,12 +439,12 @@ namespace DravaTor
 				if(this.Page.IsPostBack)
 				{
 					// ShowColumn
-					HtmlInputCheckBox d = DataGrid_Control.FindCheckBox(j + 1, dg);
+					HtmlInputCheckBox d = C.DataGrid_Control.FindCheckBox(j + 1, dg);
 					fa.Update(info, d);
 					// Filters
 					if (fa.ShowFilter(info))
 					{
-						DropDownList ddl = DataGrid_Control.FindDropDownList(j + 1, dg);
+						DropDownList ddl = C.DataGrid_Control.FindDropDownList(j + 1, dg);
 						fa.Update(info, ddl, resetFilters);
 					}
 				}
@@ -599,7 +599,7 @@ namespace DravaTor
 			DravaTor.C.Controls.ddl_InitResizing(rpp, conn.ClientEvents, firstCall);
 			for (int i = 0; i < GridColumns.Rows.Count; i++)
 			{
-				DropDownList ddl = DataGrid_Control.FindDropDownList(i + 1, dg);
+				DropDownList ddl = C.DataGrid_Control.FindDropDownList(i + 1, dg);
 				if (ddl.Visible && ddl.Items.Count != 0)
 				{
 					if (GridColumns.Rows[i]["type"].ToString() != "CheckBox")
@@ -622,7 +622,7 @@ namespace DravaTor
 				{
 					if (GridColumns.Rows[i]["dbname_"].ToString() != "")
 					{
-						DropDownList ddl = DataGrid_Control.FindDropDownList(i + 1, dg);
+						DropDownList ddl = C.DataGrid_Control.FindDropDownList(i + 1, dg);
 						if (ddl.Items.Count != 0)
 						{
 							if (names.Length != 0) { names.Append(", "); ids.Append(", "); }
@@ -797,7 +797,7 @@ namespace DravaTor
 
 		private void rpp_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			dg.PageSize = DataGrid_Control.ParsePageSize(rpp.SelectedValue);
+			dg.PageSize = C.DataGrid_Control.ParsePageSize(rpp.SelectedValue);
 			FillControl();
 		}
 

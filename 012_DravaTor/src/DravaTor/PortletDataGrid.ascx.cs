@@ -43,9 +43,9 @@ namespace DravaTor
 			}
 		}
 
-		private DataGrid_Control Settings()
+		private C.DataGrid_Control Settings()
 		{
-			return new DataGrid_Control(ViewState, dg, user);
+			return new C.DataGrid_Control(ViewState, dg, user);
 		}
 
 		// Properties of control
@@ -211,7 +211,7 @@ namespace DravaTor
 			}
 		}
 
-		internal void InitControl(System.Data.DataRow portlet, ViewFieldInfo vfi, System.Collections.Hashtable portletcolumns, QueryBuilder qb, User user, DbConnection conn)
+		internal void InitControl(System.Data.DataRow portlet, ViewFieldInfo vfi, System.Collections.Hashtable portletcolumns, C.QueryBuilder qb, User user, DbConnection conn)
 		{
 			h4.EnableViewState = false;
 			h4.InnerHtml = Html.InNobr(portlet["name"].ToString());
@@ -259,8 +259,8 @@ namespace DravaTor
 				System.Data.DataRow dr = Data.DataRow(usersettings, qb.ID);
 				if (dr != null) {
 					vf = (int)dr["id"];
-					dg.CurrentPageIndex = DataGrid_Control.ParsePageIndex(dr["currentpageindex"]);
-					dg.PageSize = DataGrid_Control.ParsePageSize(dr["recordsperpage"]);
+					dg.CurrentPageIndex = C.DataGrid_Control.ParsePageIndex(dr["currentpageindex"]);
+					dg.PageSize = C.DataGrid_Control.ParsePageSize(dr["recordsperpage"]);
 					this.SortColumn = Parser.ToInt32(dr["sortcolumn"]);
 					this.SortDirection = dr["sortdirection"].ToString();
 					this.ShowToolTip = Parser.ToBool(dr["showtooltip"]);
@@ -494,7 +494,7 @@ namespace DravaTor
 				// header link buttons only exist once the grid has been bound.
 				for (j = 0; j < dg.Columns.Count - 1; j++) {
 					column = (System.Data.DataRow)this.PortletColumns[j];
-					LinkButton linkButton = DataGrid_Control.FindLinkButton(j + 1, true, dg);
+					LinkButton linkButton = C.DataGrid_Control.FindLinkButton(j + 1, true, dg);
 					if (column["name2"].ToString().Length != 0) {
 						linkButton.Text = column["name2"].ToString();
 						linkButton.ToolTip = column["name"].ToString();
@@ -665,7 +665,7 @@ namespace DravaTor
 
 		private void rpp_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			dg.PageSize = DataGrid_Control.ParsePageSize(rpp.SelectedValue);
+			dg.PageSize = C.DataGrid_Control.ParsePageSize(rpp.SelectedValue);
 			save = true;
 			FillControl(null);
 		}

@@ -60,7 +60,7 @@ namespace DravaTor
 		/// <summary>
 		/// Must be called before FillControl or Update, because both use the fields set here.
 		/// </summary>
-		internal void InitControl(DataRow portlet, ViewFieldInfo vfi, QueryBuilder qb, User user, DbConnection conn)
+		internal void InitControl(DataRow portlet, ViewFieldInfo vfi, C.QueryBuilder qb, User user, DbConnection conn)
 		{
 			h4.EnableViewState = false;
 			h4.InnerHtml = Html.InNobr(portlet["name"].ToString());
@@ -82,8 +82,8 @@ namespace DravaTor
 			if(drus != null)
 			{
 				vf = (int)drus["id"];
-				dg.CurrentPageIndex = DataGrid_Control.ParsePageIndex(drus["currentpageindex"]);
-				dg.PageSize = DataGrid_Control.ParsePageSize(drus["recordsperpage"]);
+				dg.CurrentPageIndex = C.DataGrid_Control.ParsePageIndex(drus["currentpageindex"]);
+				dg.PageSize = C.DataGrid_Control.ParsePageSize(drus["recordsperpage"]);
 				dg.SortColumn = Parser.ToInt32(drus["sortcolumn"]);
 				dg.SortDirection = drus["sortdirection"].ToString();
 			}
@@ -197,12 +197,12 @@ namespace DravaTor
 		}
 		private void lbt_Click(object sender, System.EventArgs e)
 		{
-			dg.PageSize = DataGrid_Control.ParsePageSize(rpp.SelectedValue);
+			dg.PageSize = C.DataGrid_Control.ParsePageSize(rpp.SelectedValue);
 			Update();
 		}
 		private void btRefresh_Click(object sender, System.EventArgs e)
 		{
-			dg.PageSize = DataGrid_Control.ParsePageSize(rpp.SelectedValue);
+			dg.PageSize = C.DataGrid_Control.ParsePageSize(rpp.SelectedValue);
 			Update();
 		}
 		private void ibRefresh_Click(object sender, System.Web.UI.ImageClickEventArgs e)

@@ -15,7 +15,7 @@ namespace DravaTor
 ///<summary>
 ///Restart
 ///</summary>
-public class Restart : System.Web.UI.Page
+public class Restart_Page : System.Web.UI.Page
 {
 
 

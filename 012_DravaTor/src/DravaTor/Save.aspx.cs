@@ -24,7 +24,7 @@ namespace DravaTor
 				string[] id = Request.QueryString["id"].ToString().Split(';');
 				if (id.Length == 2)
 				{
-					User user = User.Current;
+					User user = C.User.Current;
 					// User ID 2 never gets a write here; only the empty response is returned.
 					if (user.ID != 2)
 					{

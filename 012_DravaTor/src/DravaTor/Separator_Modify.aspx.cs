@@ -165,7 +165,7 @@ namespace DravaTor
 			conn.Dispose();
 			// The redirect reads appInfo.ID after Save, so a new separator opens at its freshly
 			// assigned ID. Mobile uses App.aspx and all other devices Apps.aspx.
-			Client.RedirectOpener(Response, DravaTor.C.Sys.Navigator == Sys.NavigatorType.Mobile ? "App.aspx?app=" + appInfo.ID + "&type=app" : "Apps.aspx?appgroup=" + appInfo.AppGroupInfo.ID + "&app=" + appInfo.ID + "&type=app");
+			Client.RedirectOpener(Response, DravaTor.C.Sys.Navigator == Sys.NavigatorType.Grid ? "App.aspx?app=" + appInfo.ID + "&type=app" : "Apps.aspx?appgroup=" + appInfo.AppGroupInfo.ID + "&app=" + appInfo.ID + "&type=app");
 			Client.Close(Response);
 		}
 

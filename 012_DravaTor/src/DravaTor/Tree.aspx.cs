@@ -189,9 +189,9 @@ namespace DravaTor
 				"if (t.rows[1].style.display == '') t.rows[1].style.display = 'none'; " +
 				"else { t.rows[1].style.display = ''; " + Client.ID(tbSearch) + ".focus(); } return false;";
 			
-			DataGrid_Control.SetupSearch(tbSearch, lSearch, btSearch, btCancelSearch, null, user);
+			C.DataGrid_Control.SetupSearch(tbSearch, lSearch, btSearch, btCancelSearch, null, user);
 			
-			hlSortOrder.Visible = !qb.FormInfo.View && DataGrid_Control.SortOrder(qb, conn);
+			hlSortOrder.Visible = !qb.FormInfo.View && C.DataGrid_Control.SortOrder(qb, conn);
 			if (hlSortOrder.Visible)
 			{
 				hlSortOrder.ToolTip = user.Join("", user.Dictionary[917], "...");

@@ -100,8 +100,8 @@ using DravaTor.C;
          set { h4.Attributes["query"] = HfValue.Encode(value); }
       }
 
-      DataGrid_Control Settings() {
-         return new DataGrid_Control(ViewState, dg, user);
+      C.DataGrid_Control Settings() {
+         return new C.DataGrid_Control(ViewState, dg, user);
       }
 
       internal void InitControl(ExtendedViewFieldInfo evi, int i) {
@@ -150,7 +150,7 @@ using DravaTor.C;
             Table2.Width = evi.Width(i).ToString();
          }
 
-         DataGrid_Control settings = Settings();
+         C.DataGrid_Control settings = Settings();
 
          if (evi.OpenTab) {
             settings.LeftPadding = 10;
@@ -173,7 +173,7 @@ using DravaTor.C;
             Table2.Width = eci.Width(i).ToString();
          }
 
-         DataGrid_Control settings = Settings();
+         C.DataGrid_Control settings = Settings();
          settings.ShowFilters = true;
          settings.UseFilterAtOnce = true;
 
@@ -181,14 +181,14 @@ using DravaTor.C;
       }
 
       internal void Update(ExtendedViewFieldInfo evi) {
-         DataGrid_Control settings = Settings();
+         C.DataGrid_Control settings = Settings();
          settings.SystemCondition = qb.DbCondition.ToString();
 
          Update(false);
       }
 
       internal void Update(ExtendedColumnInfo eci, int id) {
-         DataGrid_Control settings = Settings();
+         C.DataGrid_Control settings = Settings();
          // In history mode only entries of one record are shown, matched on changedid.
          settings.SystemCondition = " AND changedid = " + id;
 
@@ -221,7 +221,7 @@ using DravaTor.C;
             return;
          }
 
-         DataGrid_Control settings = Settings();
+         C.DataGrid_Control settings = Settings();
 
          ArrayList DetailColumns = null;
          DbCommand cmd = new DbCommand(conn);
@@ -271,8 +271,8 @@ using DravaTor.C;
             DbDataReader reader = cmd.ExecuteReader();
             if (reader.Read()) {
                settings.vf = (int) reader["id"];
-               dg.CurrentPageIndex = DataGrid_Control.ParsePageIndex(reader["currentpageindex"]);
-               dg.PageSize = DataGrid_Control.ParsePageSize(reader["recordsperpage"]);
+               dg.CurrentPageIndex = C.DataGrid_Control.ParsePageIndex(reader["currentpageindex"]);
+               dg.PageSize = C.DataGrid_Control.ParsePageSize(reader["recordsperpage"]);
 
                // The saved search text is restored only outside a Form page.
                if (!(Page is Form)) {
@@ -495,7 +495,7 @@ using DravaTor.C;
             GridColumn2 = (DataRow) GridColumns[i];
 
             if (Page.IsPostBack) {
-               HtmlInputCheckBox cb = DataGrid_Control.FindCheckBox(i + 1, dg);
+               HtmlInputCheckBox cb = C.DataGrid_Control.FindCheckBox(i + 1, dg);
                filter.Update(GridColumn2, cb);
             }
 
@@ -503,7 +503,7 @@ using DravaTor.C;
                usingFilter = true;
 
                if (Page.IsPostBack) {
-                  DropDownList ddl = DataGrid_Control.FindDropDownList(i + 1, dg);
+                  DropDownList ddl = C.DataGrid_Control.FindDropDownList(i + 1, dg);
                   filter.Update(GridColumn2, ddl, resetFilters);
                }
 
@@ -743,12 +743,12 @@ using DravaTor.C;
          dg.Columns[0].ItemStyle.Width = Unit.Pixel(0);
          dg.ShowFooter = (settings.ShowFooter && view.Count != 0);
          if (dg.ShowFooter) {
-            DataGrid_Control.FindImage(dg).Attributes["title"] = user.Dictionary[939];
+            C.DataGrid_Control.FindImage(dg).Attributes["title"] = user.Dictionary[939];
             // Footers for fewer than 1000 rows are computed from the view in memory; larger sets
             // are handed to the database through CalculateFooter.
             if (view.Count < 1000) {
                for (int i = 0; i < filter.Count; i++) {
-                  DataGrid_Control.FindLiteral(i + 1, false, dg).Text = DataGrid_Control.CalculateFooter(view, (DataRow) GridColumns[i], user);
+                  C.DataGrid_Control.FindLiteral(i + 1, false, dg).Text = C.DataGrid_Control.CalculateFooter(view, (DataRow) GridColumns[i], user);
                }
             }
             else {
@@ -806,7 +806,7 @@ using DravaTor.C;
 
          if (ShowFilters) {
             for (int i = 0; i < GridColumns.Count; i++) {
-               DropDownList ddl = DataGrid_Control.FindDropDownList(i + 1, dg);
+               DropDownList ddl = C.DataGrid_Control.FindDropDownList(i + 1, dg);
                if (ddl.Visible && ddl.Items.Count != 0) {
                   C.Controls.ddl_InitResizing(ddl, conn.ClientEvents, firstCall);
                   if (settings.UseFilterAtOnce) {
@@ -829,12 +829,12 @@ using DravaTor.C;
       }
 
       void FillDetail(int n, ArrayList DetailColumns) {
-         DataGrid_Control settings = Settings();
+         C.DataGrid_Control settings = Settings();
 
          int ContentId = settings.Items_ID(n);
          // The shown record and the one before it are stored as the last detail, so the selection
          // can be restored on the next visit.
-         DataGrid_Control.SaveLastDetail(
+         C.DataGrid_Control.SaveLastDetail(
             settings.LastDetail_ID = ContentId,
             qb.FormInfo.ID,
             settings.LastDetail_ID2 = settings.Items_ID(n - 1),
@@ -996,7 +996,7 @@ using DravaTor.C;
          hfFilter.Value = "";
          resetFilters = true;
 
-         DataGrid_Control settings = Settings();
+         C.DataGrid_Control settings = Settings();
          settings.NoData = !settings.NoData;
 
          Update(true);
@@ -1043,7 +1043,7 @@ using DravaTor.C;
       /// Only the page size changes here; the refresh that follows reloads with it.
       /// </summary>
       void rpp_SelectedIndexChanged(object sender, System.EventArgs e) {
-         dg.PageSize = DataGrid_Control.ParsePageSize(rpp.SelectedValue);
+         dg.PageSize = C.DataGrid_Control.ParsePageSize(rpp.SelectedValue);
       }
 
       void imfp2_Click(object sender, System.Web.UI.ImageClickEventArgs e) {
@@ -1059,7 +1059,7 @@ using DravaTor.C;
       }
 
       void impr2_Click(object sender, System.Web.UI.ImageClickEventArgs e) {
-         DataGrid_Control settings = Settings();
+         C.DataGrid_Control settings = Settings();
 
          int View_Index_DataGrid = settings.Items_Index_DataGrid();
 
@@ -1078,7 +1078,7 @@ using DravaTor.C;
       }
 
       void imnr2_Click(object sender, System.Web.UI.ImageClickEventArgs e) {
-         DataGrid_Control settings = Settings();
+         C.DataGrid_Control settings = Settings();
 
          int View_Index_DataGrid = settings.Items_Index_DataGrid();
 

@@ -120,7 +120,7 @@ namespace DravaTor {
 			set { ViewState["sc"] = value; }
 		}
 
-		internal void InitControl(QueryBuilder qb, ExtendedViewFieldInfo evi, int i) {
+		internal void InitControl(C.QueryBuilder qb, ExtendedViewFieldInfo evi, int i) {
 			this.id = evi.ID(i);
 			this.qb = qb;
 			this.name = evi.Name(i);
@@ -133,7 +133,7 @@ namespace DravaTor {
 			user = evi.user;
 			AnalyzeName();
 		}
-		internal void InitControl(QueryBuilder qb, ExtendedColumnInfo eci, int i) {
+		internal void InitControl(C.QueryBuilder qb, ExtendedColumnInfo eci, int i) {
 			this.eci = eci;
 			this.id = eci.ID(i);
 			this.index = i;
@@ -264,7 +264,7 @@ namespace DravaTor {
 
 					if (!qb.Statistics)
 					{
-						this.hlSortOrder.Visible = !qb.FormInfo.View && DataGrid_Control.SortOrder(qb, conn);
+						this.hlSortOrder.Visible = !qb.FormInfo.View && C.DataGrid_Control.SortOrder(qb, conn);
 						if (this.hlSortOrder.Visible)
 						{
 							hlSortOrder.ToolTip = user.Join("", user.Dictionary[917], "...");
@@ -813,7 +813,7 @@ namespace DravaTor {
 								sb.Append("\"><nobr>");
 								// Totals are computed from the unfiltered table's default view,
 								// not from dv, so view user conditions do not apply to them.
-								sb.Append(DataGrid_Control.CalculateFooter(dt.DefaultView, dtDefaultColumns.Rows[i], user));
+								sb.Append(C.DataGrid_Control.CalculateFooter(dt.DefaultView, dtDefaultColumns.Rows[i], user));
 								sb.Append("</nobr></td>");
 							}
 							sb.Append("</tr>");
@@ -951,7 +951,7 @@ namespace DravaTor {
 		private void rpp_SelectedIndexChanged(object sender, System.EventArgs e) {
 			// Only the page size changes here; the grid is redrawn by btRefresh, which the
 			// drop-down's onchange script clicks.
-			dg.PageSize = DataGrid_Control.ParsePageSize(rpp.SelectedValue);
+			dg.PageSize = C.DataGrid_Control.ParsePageSize(rpp.SelectedValue);
 		}
 
 		private void imfp_Click(object sender, System.Web.UI.ImageClickEventArgs e) {

@@ -124,9 +124,11 @@ namespace DravaTor
 					case DbDriver.MySQL:
 						MySqlConnector.MySqlConnectionStringBuilder mb = new MySqlConnector.MySqlConnectionStringBuilder(b.ConnectionString);
 						// The code's SQL may hold @name texts that are no parameters; zero dates
-						// (written by the non-strict mode) read as DateTime.MinValue.
+						// (written by the non-strict mode) read as DateTime.MinValue; parameter
+						// values are escaped for the NO_BACKSLASH_ESCAPES mode set below.
 						mb.AllowUserVariables = true;
 						mb.ConvertZeroDateTime = true;
+						mb.NoBackslashEscapes = true;
 						connection = new MySqlConnector.MySqlConnection(mb.ConnectionString);
 						break;
 					case DbDriver.SqlServer:

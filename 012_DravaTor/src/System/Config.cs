@@ -65,8 +65,8 @@ namespace System
 			{
 				HttpRequest request = Request;
 				if (request == null) return "";
-				string path = request.AppRelativeCurrentExecutionFilePath;
-				return path.StartsWith("~/") ? path.Substring(2) : path.TrimStart('~', '/');
+				string path = request.Path, root = Root;
+				return path.StartsWith(root, StringComparison.OrdinalIgnoreCase) ? path.Substring(root.Length) : path.TrimStart('/');
 			}
 		}
 
@@ -89,7 +89,7 @@ namespace System
 		/// </summary>
 		public static string Page
 		{
-			get { return Request == null ? "" : Path.GetFileName(Request.FilePath); }
+			get { return Request == null ? "" : Path.GetFileName(Request.Path); }
 		}
 
 		/// <summary>
@@ -121,7 +121,7 @@ namespace System
 		/// </summary>
 		public static bool WebService
 		{
-			get { return Request != null && Request.FilePath.EndsWith(".asmx", StringComparison.OrdinalIgnoreCase); }
+			get { return Request != null && Request.Path.IndexOf(".asmx", StringComparison.OrdinalIgnoreCase) != -1; }
 		}
 
 		/// <summary>

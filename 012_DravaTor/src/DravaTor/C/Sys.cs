@@ -174,5 +174,43 @@ namespace DravaTor.C
 			if (!param.Contains(value))
 				param.Add(value);
 		}
+
+		/// <summary>
+		/// The web demo: the designer's save buttons only close their windows.
+		/// </summary>
+		public static bool WebDemo { get { return Parser.ToBool(HttpContext.Current.Application["WebDemo"]); } set { HttpContext.Current.Application["WebDemo"] = value.ToString(); } }
+
+		/// <summary>
+		/// Values of Navigator: the menu of Apps.aspx, or the grid of App.aspx.
+		/// </summary>
+		public static class NavigatorType
+		{
+			public const int MakeUp = 0;
+			public const int Grid = 1;
+		}
+
+		/// <summary>
+		/// The rows of a query, read through the connection (the old pages' SqlConnection), or
+		/// through a connection of its own.
+		/// </summary>
+		public static System.Data.DataTable DT(string query, System.Data.SqlClient.SqlConnection conn)
+		{
+			System.Data.DataTable table = new System.Data.DataTable();
+			System.Data.SqlClient.SqlDataAdapter adapter = new System.Data.SqlClient.SqlDataAdapter(query, conn);
+			adapter.SelectCommand.CommandTimeout = 0;
+			adapter.Fill(table);
+			adapter.Dispose();
+			return table;
+		}
+
+		public static System.Data.DataTable DT(string query)
+		{
+			System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(Conn.ConnectionString);
+			conn.Open();
+			System.Data.DataTable table = DT(query, conn);
+			conn.Close();
+			conn.Dispose();
+			return table;
+		}
 	}
 }

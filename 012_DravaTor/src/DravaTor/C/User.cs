@@ -23,7 +23,7 @@ namespace DravaTor.C
 		private string language, groupId = "", groupName = "";
 		private bool administratorRights, likeAdministrator, local = true, requiresExternalLicense;
 		private Settings settings;
-		private Hashtable attributes = new Hashtable();
+		private Hashtable attributes = new Hashtable(StringComparer.OrdinalIgnoreCase);
 		private DravaTorDictionary2 dictionary;
 		private CultureInfo culture;
 		private Random random = new Random();
@@ -100,9 +100,9 @@ namespace DravaTor.C
 			bool found = dr.Read();
 			if (found)
 			{
-				attributes = new Hashtable();
+				attributes = new Hashtable(StringComparer.OrdinalIgnoreCase);
 				for (int i = 0; i < dr.FieldCount; i++)
-					attributes[dr.GetName(i).ToLower()] = dr[i];
+					attributes[dr.GetName(i)] = dr[i];
 				this.id = Convert.ToInt32(dr["id"]);
 				loginName = dr["loginname"].ToString();
 				// Name as WebService2's login builds it: full name, else title name surname, else login name.
@@ -383,7 +383,7 @@ namespace DravaTor.C
 		public bool UserAdministrator { get { return administratorRights || likeAdministrator; } }
 
 		/// <summary>
-		/// The columns of the user's susers row by lower-case name.
+		/// The columns of the user's susers row by name (any case).
 		/// </summary>
 		public Hashtable Attributes { get { return attributes; } }
 

@@ -76,7 +76,7 @@ namespace DravaTor.C
             return "<br>" + sb.ToString();
         }
 
-        public static string FillEmail(ArrayList delete, SelectionList list, ref int pageIndex, User user, Connections.DbConnection conn)
+        public static string FillEmail(ArrayList delete, SelectionList list, ref int pageIndex, User user, DbConnection conn)
         {
             // This overload discards the new-message flag and the page count.
             bool temp = true;
@@ -84,7 +84,7 @@ namespace DravaTor.C
             return FillEmail( delete, list, ref temp, ref pageIndex, ref pageCount, user, conn);
         }
 
-        public static string FillEmail(ArrayList delete, SelectionList list, ref bool newmessage, ref int pageIndex, ref int pageCount, User user, Connections.DbConnection conn)
+        public static string FillEmail(ArrayList delete, SelectionList list, ref bool newmessage, ref int pageIndex, ref int pageCount, User user, DbConnection conn)
         {
             if (!Moduls.Mail.Licence)
             {

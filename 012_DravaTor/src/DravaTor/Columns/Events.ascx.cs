@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using DravaTor.C;
 using DravaTor;
-using ngef;
 
 namespace DravaTor.Columns
 {

@@ -10,7 +10,6 @@ using System.Web.UI.HtmlControls;
 using DravaTor;
 using DravaTor;
 using C = DravaTor.C;
-using DravaTorBase;
 
 namespace DravaTor.Columns {
   public class Map_Control : System.Web.UI.Page {

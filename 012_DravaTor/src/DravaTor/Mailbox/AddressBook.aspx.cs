@@ -68,8 +68,8 @@ namespace DravaTor.Mailbox
         #endregion
         #region Properties
 
-        DataGrid_Control Settings() 
-        { return new DataGrid_Control(ViewState, dg, user); }
+        C.DataGrid_Control Settings() 
+        { return new C.DataGrid_Control(ViewState, dg, user); }
 
         public int vf
         {
@@ -202,7 +202,7 @@ namespace DravaTor.Mailbox
 
         public void FillControl()
         {
-            DataGrid_Control gc = Settings();
+            C.DataGrid_Control gc = Settings();
 
             // herstellung der spalten unabhaenging von den anderen spalten
             DravaTor.C.Moduls.Mail f = new DravaTor.C.Moduls.Mail(user, conn);
@@ -222,7 +222,7 @@ namespace DravaTor.Mailbox
                 DravaTor.C.Client.InitMenuTable(MenuTable, PickerTable, true, conn);
                 ibRefresh.ToolTip = user.Dictionary[773];
                 hlSearch.Text = user.Join("", user.Dictionary[843], "...");
-                DataGrid_Control.SetupSearch(tbSearch, lSearch, btSearch, btCancelSearch, null, user);
+                C.DataGrid_Control.SetupSearch(tbSearch, lSearch, btSearch, btCancelSearch, null, user);
                 if (Request.QueryString["search"] != null)
                     tbSearch.Text = Request.QueryString["search"];
                 lNoEntry.Text = Html.InNobr(user.Dictionary[661]);
@@ -289,7 +289,7 @@ namespace DravaTor.Mailbox
             if (Page.IsPostBack)
                 for (int i = 0; i < fa.Count; ++i)
                 {
-                    System.Web.UI.HtmlControls.HtmlInputCheckBox cb = DataGrid_Control.FindCheckBox(i + 1, dg);
+                    System.Web.UI.HtmlControls.HtmlInputCheckBox cb = C.DataGrid_Control.FindCheckBox(i + 1, dg);
                     fa.Update(t.Rows[i], cb);
                 }
 
@@ -369,7 +369,7 @@ namespace DravaTor.Mailbox
             DravaTor.C.Controls.ddl_InitResizing(rpp, conn.ClientEvents, firstCall);
             for (int i = 0; i < t.Rows.Count; ++i)
             {
-                System.Web.UI.WebControls.DropDownList ddl = DataGrid_Control.FindDropDownList(i + 1, dg);
+                System.Web.UI.WebControls.DropDownList ddl = C.DataGrid_Control.FindDropDownList(i + 1, dg);
                 if (ddl.Visible && ddl.Items.Count != 0)
                 {
                     DravaTor.C.Controls.ddl_InitResizing(ddl, conn.ClientEvents, firstCall);
@@ -469,7 +469,7 @@ namespace DravaTor.Mailbox
         }
 
         private void rpp_SelectedIndexChanged(object sender, System.EventArgs e)
-        { dg.PageSize = DataGrid_Control.ParsePageSize(rpp.SelectedValue); FillControl(); }
+        { dg.PageSize = C.DataGrid_Control.ParsePageSize(rpp.SelectedValue); FillControl(); }
 
         private void imfp_Click(object sender, System.Web.UI.ImageClickEventArgs e)
         { dg.CurrentPageIndex = 0; FillControl(); }

@@ -5,7 +5,7 @@ namespace DravaTor.Mailbox
 	using System.Web;
 	using System.Web.UI.WebControls;
 	using System.Text;
-	using Utilities;
+	using DravaTor.C;
 	using Email;
 	using Content = Email.Content;
 	using System.Web.UI;

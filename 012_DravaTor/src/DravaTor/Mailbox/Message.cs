@@ -4,7 +4,7 @@ namespace DravaTor.Mailbox
 	using System.Web;
 	using System.Web.UI.WebControls;
 	using System.Text;
-	using Utilities;
+	using DravaTor.C;
 	using Email;
 	
 	public class Message : System.Web.UI.Page

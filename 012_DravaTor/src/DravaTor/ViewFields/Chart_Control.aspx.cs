@@ -402,7 +402,7 @@ namespace DravaTor.ViewFields {
             // once for hidden series tables, so later postbacks do not shift it again.
             bool filled = Parser.ToBool(ViewState["foo"]);
             ArrayList switchedOff = new ArrayList();
-            QueryBuilder[] builders = { QueryBuilder1, QueryBuilder2, QueryBuilder3, QueryBuilder4 };
+            DravaTor.QueryBuilder[] builders = { QueryBuilder1, QueryBuilder2, QueryBuilder3, QueryBuilder4 };
             // When any series query is a statistics query, every other series table is hidden and
             // only that series stays editable; the first such query found wins, and the loop stops
             // there.

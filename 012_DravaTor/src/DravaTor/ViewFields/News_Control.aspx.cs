@@ -8,6 +8,9 @@ namespace DravaTor.ViewFields
 	using System.Web.UI.HtmlControls;
 	using DravaTor;
 	using DravaTor.C;
+	using Client = DravaTor.C.Client;
+	using Html = DravaTor.C.Html;
+	using Portlets = DravaTor.C.Portlets;
 
 	/// <summary>
 	/// Admin dialog for one RSS/RDF news view field; QS.ID 0 means a new feed, otherwise the feed
@@ -184,8 +187,8 @@ namespace DravaTor.ViewFields
 			{
 				// The title is saved before the news field so it is placed first; both placements
 				// run after the commit and outside the transaction.
-				DragDrop.SaveNewViewField(title.ID, user, dbc);
-				DragDrop.SaveNewViewField(id, user, dbc);
+				C.DragDrop.SaveNewViewField(title.ID, user, dbc);
+				C.DragDrop.SaveNewViewField(id, user, dbc);
 			}
 			else
 			{

@@ -34,7 +34,7 @@ namespace DravaTor.Mailbox.Mobile
 
 			if(Request.QueryString["pi"] != null)
 			{
-				pageIndex = DataGrid_Control.ParsePageIndex(Request.QueryString["pi"]);
+				pageIndex = C.DataGrid_Control.ParsePageIndex(Request.QueryString["pi"]);
 			}
 
 			lbl.Text = Wap.FillEmail(null, null, ref noNewMessage, ref pageIndex, ref pageCount, user, conn);

@@ -29,7 +29,7 @@ namespace DravaTor.Mailbox.Mobile
 			int pageIndex = 0;
 			if(Request.QueryString["pi"] != null)
 			{
-				pageIndex = DataGrid_Control.ParsePageIndex(Request.QueryString["pi"]);
+				pageIndex = C.DataGrid_Control.ParsePageIndex(Request.QueryString["pi"]);
 			}
 
 			if(!this.Page.IsPostBack)
@@ -95,7 +95,7 @@ namespace DravaTor.Mailbox.Mobile
 			int pageIndex = 0;
 			if(Request.QueryString["pi"] != null)
 			{
-				pageIndex = DataGrid_Control.ParsePageIndex(Request.QueryString["pi"]);
+				pageIndex = C.DataGrid_Control.ParsePageIndex(Request.QueryString["pi"]);
 			}
 
 			DbConnection conn = new DbConnection(Conn.ConnectionString);
