@@ -3,6 +3,8 @@ using System.IO;
 using System.Net;
 using System.Text;
 using DravaTor;
+using Files = DravaTor.C.Files;
+using Parser = DravaTor.C.Parser;
 
 namespace Update
 {

@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Windows.Forms;
 using DravaTor;
+using Files = DravaTor.C.Files;
 
 namespace Update
 {

@@ -19,6 +19,9 @@ namespace Installer
 		{
 			// This call is required by the Designer.
 			InitializeComponent();
+			// Mono's installutil gives its installers no context: the parameters (name=value) are
+			// then read from its command line. Windows' installutil replaces this context with its own.
+			this.Context = new InstallContext(null, System.Environment.GetCommandLineArgs());
 		}
 
 		/// <summary> 

@@ -298,23 +298,31 @@ namespace Installer
 		}
 
 		/// <summary>
-		/// Drops the full-text catalog that Install creates for the virtual directory.
+		/// Drops the full-text catalog that Install creates for the virtual directory, as Uninstall
+		/// drops it.
 		/// </summary>
 		public static void RemoveCatalog(bool first, string dir, string vdir)
 		{
-			AdminIndexServer idx = new AdminIndexServerClass();
-			if (idx.IsRunning())
-			{
-				idx.Stop();
-			}
 			try
 			{
-				idx.RemoveCatalog(Parser.ToASCII(vdir), true);
+				AdminIndexServer idx = new AdminIndexServerClass();
+				if (idx.IsRunning()) 
+				{		
+					idx.Stop();
+				}
+				try
+				{
+					idx.RemoveCatalog(Parser.ToASCII(vdir), true);
+				}
+				catch
+				{
+				}
+				idx.Start();
+				idx = null;
 			}
 			catch
 			{
 			}
-			idx.Start();
 		}
 
 		/// <summary>

@@ -4,39 +4,39 @@ namespace bralavo {
     /// <summary>
     /// An ANSI copy of a managed string in unmanaged memory (Module.MStringCtor fills it).
     /// </summary>
-    public unsafe struct MString {
+    internal unsafe struct MString {
         public byte* buf;
     }
 
     /// <summary>
     /// The handle of the thread's access token (Module.AccessTokenCtor opens it).
     /// </summary>
-    public unsafe struct CAccessToken {
+    internal unsafe struct CAccessToken {
         public void* hToken;
     }
 
     /// <summary>A SID in LocalAlloc memory (Module.SidPtr*).</summary>
-    public unsafe struct a {
+    internal unsafe struct a {
         public Win32._SID* p;
     }
 
     /// <summary>An ANSI string in LocalAlloc memory (Module.StringPtr*).</summary>
-    public unsafe struct b {
+    internal unsafe struct b {
         public sbyte* p;
     }
 
     /// <summary>An ACL in LocalAlloc memory (Module.AclPtr*).</summary>
-    public unsafe struct c {
+    internal unsafe struct c {
         public Win32._ACL* p;
     }
 
     /// <summary>A TOKEN_USER in LocalAlloc memory (Module.TokenUserPtr*).</summary>
-    public unsafe struct d {
+    internal unsafe struct d {
         public Win32._TOKEN_USER* p;
     }
 
     /// <summary>A security descriptor in LocalAlloc memory (Module.SecurityDescriptorPtr*).</summary>
-    public unsafe struct e {
+    internal unsafe struct e {
         public Win32._SECURITY_DESCRIPTOR* p;
     }
 

@@ -95,7 +95,7 @@ namespace Columns
 			if (id == 0)
 				return;
 
-			DataRow row = C.Columns.ColumnInfo.FromCache(id, conn);
+			DataRow row = C.ColumnInfo.FromCache(id, conn);
 			if (row != null)
 			{
 				this.id = id;
@@ -141,7 +141,7 @@ namespace Columns
 				this.visible = Parser.ToBool(row["visible"]);
 				this.pickerToolTip = row["pickertooltip"].ToString();
 			}
-			this.rights = C.Columns.ColumnInfo.LoadRights(id, conn);
+			this.rights = C.ColumnInfo.LoadRights(id, conn);
 		}
 
 		public int ID
@@ -190,7 +190,7 @@ namespace Columns
 			set {
 				if (this.onsave == null)
 					this.onsave = new MultipleDataSaver();
-				C.Columns.ColumnInfo.SetNewDbName(this.id, "Radio", null, this.index2, this.form, ref this.dbname, value, ref this.onblur, ref this.onchange, ref this.onclick, ref this.onfocus, ref this.buttonOnClick, this.onsave, null);
+				C.ColumnInfo.SetNewDbName(this.id, "Radio", null, this.index2, this.form, ref this.dbname, value, ref this.onblur, ref this.onchange, ref this.onclick, ref this.onfocus, ref this.buttonOnClick, this.onsave, null);
 			}
 		}
 		public int ValuesType
@@ -247,7 +247,7 @@ namespace Columns
 				// The new value is applied through the ref argument, so maxLength changes only as
 				// SetNewMaxLength decides; index state is passed so the column can be altered
 				// along with it.
-				C.Columns.ColumnInfo.SetNewMaxLength(this.id, this.dbname, this.form, "Radio", null, this.index2, this.indexcolumns2, ref this.maxLength, value, this.onsave, this.Dictionary);
+				C.ColumnInfo.SetNewMaxLength(this.id, this.dbname, this.form, "Radio", null, this.index2, this.indexcolumns2, ref this.maxLength, value, this.onsave, this.Dictionary);
 			}
 		}
 		public int Alignment
@@ -362,7 +362,7 @@ namespace Columns
 
 			bool isnew = this.id == 0;
 
-			C.Forms.FormInfo fi = null;
+			C.FormInfo fi = null;
 
 			DataSaver ds = new DataSaver("scolumns", this.id, cmd);
 			ds.Add("system", this.system.ToString());
@@ -375,7 +375,7 @@ namespace Columns
 			// row is saved.
 			if (this.dbname == null)
 			{
-				fi = new C.Forms.FormInfo(form, null);
+				fi = new C.FormInfo(form, null);
 				// The translated display name becomes the database name, made unique within the
 				// form's table; SystemName switches off the flag passed as the third argument.
 				ds.Add("dbname", this.dbname = DbColumn.UniqueName(global::DravaTor.DravaTorDictionary.Translate(this.name, language), fi.DbName, !this.systemname, cmd));
@@ -439,22 +439,22 @@ namespace Columns
 			// dropped, created or rebuilt only when the indexed flag or its column list changed
 			// since loading.
 			if (fi != null)
-				C.Columns.ColumnInfo.Create(fi.ID, fi.DbName, this.id, this.dbname, DbType.Get("Radio", null, this.maxLength, cmd.Driver), this.index, this.indexcolumns, cmd, mds);
+				C.ColumnInfo.Create(fi.ID, fi.DbName, this.id, this.dbname, DbType.Get("Radio", null, this.maxLength, cmd.Driver), this.index, this.indexcolumns, cmd, mds);
 			else if (!isnew)
 			{
 				if (this.index2 && !this.index)
 				{
-					fi = new C.Forms.FormInfo(form, null);
+					fi = new C.FormInfo(form, null);
 					DbColumn.DeleteIndex(id, dbname, fi.ID, fi.DbName, cmd.Driver, mds);
 				}
 				else if (!this.index2 && this.index)
 				{
-					fi = new C.Forms.FormInfo(form, null);
+					fi = new C.FormInfo(form, null);
 					DbColumn.CreateIndex(id, dbname, fi.ID, fi.DbName, indexcolumns, cmd.Driver, mds);
 				}
 				else if (this.index && this.indexcolumns2 != this.indexcolumns)
 				{
-					fi = new C.Forms.FormInfo(form, null);
+					fi = new C.FormInfo(form, null);
 					DbColumn.DeleteIndex(id, dbname, fi.ID, fi.DbName, cmd.Driver, mds);
 					DbColumn.CreateIndex(id, dbname, fi.ID, fi.DbName, indexcolumns, cmd.Driver, mds);
 				}

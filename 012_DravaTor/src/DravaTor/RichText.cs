@@ -28,7 +28,7 @@ namespace Columns
 			if (id == 0)
 				return;
 
-			DataRow row = C.Columns.ColumnInfo.FromCache(id, conn);
+			DataRow row = C.ColumnInfo.FromCache(id, conn);
 			if (row != null)
 			{
 				this.id = id;
@@ -38,7 +38,7 @@ namespace Columns
 
 				this.text = row["val"].ToString();
 			}
-			this.rights = C.Columns.ColumnInfo.LoadRights(id, conn);
+			this.rights = C.ColumnInfo.LoadRights(id, conn);
 		}
 
 		public int ID

@@ -60,7 +60,7 @@ namespace Columns
 			if (id == 0)
 				return;
 
-			DataRow row = C.Columns.ColumnInfo.FromCache(id, conn);
+			DataRow row = C.ColumnInfo.FromCache(id, conn);
 			if (row != null)
 			{
 				this.id = id;
@@ -97,7 +97,7 @@ namespace Columns
 				this.showFilter = Parser.ToBool(row["showfilter"]);
 				this.visible = Parser.ToBool(row["visible"]);
 			}
-			this.rights = C.Columns.ColumnInfo.LoadRights(id, conn);
+			this.rights = C.ColumnInfo.LoadRights(id, conn);
 		}
 
 		public int ID
@@ -143,7 +143,7 @@ namespace Columns
 				if (this.onsave == null)
 					this.onsave = new MultipleDataSaver();
 				// Passes false as the index flag because this field type is never indexed.
-				C.Columns.ColumnInfo.SetNewDbName(this.id, "RichTextBox", null, false, this.form, ref this.dbname, value, ref this.onblur, ref this.onchange, ref this.onclick, ref this.onfocus, ref this.buttonOnClick, this.onsave, null);
+				C.ColumnInfo.SetNewDbName(this.id, "RichTextBox", null, false, this.form, ref this.dbname, value, ref this.onblur, ref this.onchange, ref this.onclick, ref this.onfocus, ref this.buttonOnClick, this.onsave, null);
 			}
 		}
 		public int Width
@@ -263,7 +263,7 @@ namespace Columns
 			if (this.onsave != null)
 				this.onsave.Execute(cmd);
 
-			C.Forms.FormInfo fi = null;
+			C.FormInfo fi = null;
 
 			DataSaver ds = new DataSaver("scolumns", this.id, cmd);
 			ds.Add("system", this.system.ToString());
@@ -274,7 +274,7 @@ namespace Columns
 			ds.Add("name2", this.name2);
 			if (this.dbname == null)
 			{
-				fi = new C.Forms.FormInfo(this.form, null);
+				fi = new C.FormInfo(this.form, null);
 				ds.Add("dbname", this.dbname = DbColumn.UniqueName(global::DravaTor.DravaTorDictionary.Translate(this.name, language), fi.DbName, !this.systemname, cmd));
 			}
 			else
@@ -314,7 +314,7 @@ namespace Columns
 			{
 				MultipleDataSaver mds = new MultipleDataSaver();
 				// Length 0 and no index are passed for this column type.
-				C.Columns.ColumnInfo.Create(fi.ID, fi.DbName, this.id, this.dbname, DbType.Get("RichTextBox", null, 0, cmd.Driver), false, null, cmd, mds);
+				C.ColumnInfo.Create(fi.ID, fi.DbName, this.id, this.dbname, DbType.Get("RichTextBox", null, 0, cmd.Driver), false, null, cmd, mds);
 				mds.Execute(cmd);
 			}
 

@@ -13,10 +13,10 @@ namespace Columns
 		public static void Create(int form, string ddmi)
 		{
 			User user = User.Current;
-			DbConnection conn = new DbConnection(DravaTor.Conn.ConnectionString);
+			DbConnection conn = new DbConnection(DravaTor.C.Conn.ConnectionString);
 			conn.Open();
 
-			System.Collections.ArrayList rights = C.Forms.FormInfo.LoadRights(form, conn);
+			System.Collections.ArrayList rights = C.FormInfo.LoadRights(form, conn);
 			
 			DbCommand cmd = new DbCommand(conn);
 

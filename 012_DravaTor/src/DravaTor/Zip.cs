@@ -103,6 +103,45 @@ namespace DravaTor
 		}
 
 		/// <summary>
+		/// Unpacks an update package over a web root (Update's Common.Extract): each file replaces
+		/// the one of the same path; the web root's other files stay. The files the updater holds
+		/// while it runs (bin\DravaTorConnection.dll, bin\ngef.dll, bin\Update.exe) are written
+		/// beside as .new, which FinishUpdate puts in place. With config false the package's Config
+		/// folder is left out and the web root's Config stays as it is.
+		/// </summary>
+		public static void UnzipUpdate(string zipfile, string dir, bool config)
+		{
+			string root = Path.GetFullPath(dir.Replace('\\', Path.DirectorySeparatorChar)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			ZipInputStream zip = new ZipInputStream(File.OpenRead(zipfile));
+			ZipEntry entry;
+			while ((entry = zip.GetNextEntry()) != null)
+			{
+				string name = entry.Name.Replace('\\', '/').TrimStart('/');
+				if (!config && name.StartsWith("Config/", StringComparison.OrdinalIgnoreCase))
+					continue;
+				string path = Path.GetFullPath(root + name.Replace('/', Path.DirectorySeparatorChar));
+				if (!path.StartsWith(root))
+					continue;
+				if (entry.IsDirectory)
+				{
+					Directory.CreateDirectory(path);
+					continue;
+				}
+				switch (name.ToLower())
+				{
+					case "bin/dravatorconnection.dll":
+					case "bin/ngef.dll":
+					case "bin/update.exe":
+						path = Path.ChangeExtension(path, "new");
+						break;
+				}
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+				Write(zip, path);
+			}
+			zip.Close();
+		}
+
+		/// <summary>
 		/// Unpacks an archive beside it.
 		/// </summary>
 		public static ArrayList UnzipFile(string path)

@@ -21,6 +21,21 @@ namespace DravaTor
 			return View(Get(sql, conn), rowFilter, sort);
 		}
 
+		public static DataTable Get(string sql, string connectionString)
+		{
+			DbConnection conn = new DbConnection(connectionString);
+			conn.Open();
+			try
+			{
+				return Get(sql, conn);
+			}
+			finally
+			{
+				conn.Close();
+				conn.Dispose();
+			}
+		}
+
 		/// <summary>
 		/// Get without a time limit.
 		/// </summary>
@@ -233,6 +248,58 @@ namespace DravaTor
 			int n = cmd.ExecuteScalar2();
 			cmd.Dispose();
 			return n == 0 ? id2 : n;
+		}
+
+		/// <summary>
+		/// Computes the AutoSum columns of a record again, as the form shows them (_AutoSum), and
+		/// saves them on cmd (in its transaction) or, without one, on conn.
+		/// </summary>
+		public static void UpdateAutoSum(int id, int form, C.User user, string rootPath, DbCommand cmd, DbConnection conn)
+		{
+			if (id == 0 || form == 0)
+				return;
+			C.DataSaverSynchro ds = new C.DataSaverSynchro(form, id, user, conn);
+			C.DataSaver saver = new C.DataSaver(ds.FormInfo.DbName, id, cmd == null ? new DbCommand(conn) : cmd);
+			foreach (DataRow column in Get("SELECT id, dbname, def, texttype, rnd, readonly FROM scolumns WHERE form = " + form + " AND type = 'AutoSum'", conn).Rows)
+			{
+				C.ColumnInfo ci = new C.ColumnInfo(C.Parser.ToInt32(column["def"]), false, conn);
+				if (ci.ID == 0)
+					continue;
+				string dbname = ci.DbName;
+				if (ci.Type == "TextBox" && ci.Validation == "Time")
+					dbname = (conn.Driver == DbDriver.SqlServer ? "dbo." : "") + "Varchar2Int(" + dbname + ")";
+				string table = ci.FormInfo.DbName + (ci.FormInfo.View ? "_view" : "");
+				string function;
+				switch (C.Parser.ToInt32(column["texttype"]))
+				{
+					case 2: function = "COUNT(" + dbname + ")"; break;
+					case 4: function = "SUM(" + dbname + "), COUNT(*)"; break;
+					case 5: function = "MAX(" + dbname + ")"; break;
+					case 6: function = "MIN(" + dbname + ")"; break;
+					default: function = "SUM(" + dbname + ")"; break;
+				}
+				C.QueryBuilder qb = new C.QueryBuilder(table, C.Columns.AutoSum.GetConditions(C.Parser.ToInt32(column["id"]), conn), (ArrayList)null, (C.Script)null, ds, user, conn);
+				DbRow row = new DbRow("SELECT " + function + " FROM " + table + C.QueryBuilder.WHERE(qb.DbCondition.ToString() + (C.Parser.ToBool(column["readonly"]) ? " AND pform = " + form + " AND pid = " + id : ""), false), conn);
+				double value = 0;
+				if (row.Read())
+				{
+					value = Math.Round(C.Parser.ToDouble(row[0]), 10);
+					if (C.Parser.ToInt32(column["texttype"]) == 4 && C.Parser.ToDouble(row[1]) != 0)
+						value /= C.Parser.ToDouble(row[1]);
+				}
+				int rnd = C.Parser.ToInt32(column["rnd"]);
+				switch (rnd)
+				{
+					case -2: value = value > 0 ? Math.Ceiling(value) : Math.Floor(value); break;
+					case -1: value = value > 0 ? Math.Floor(value) : Math.Ceiling(value); break;
+					case -3: value = Math.Round(value, MidpointRounding.AwayFromZero); break;
+					case 0: break;
+					default: value = Math.Round(value, rnd, MidpointRounding.AwayFromZero); break;
+				}
+				qb.Dispose();
+				saver.Add(column["dbname"].ToString(), value);
+			}
+			saver.Execute();
 		}
 		#endregion
 

@@ -7,8 +7,8 @@ namespace DravaTor
 {
 	/// <summary>
 	/// A physical column of a form table and of its _history table, and the DDL that creates,
-	/// changes, indexes and drops such columns. Methods taking a MultipleDataSaver queue their
-	/// statements there; the caller executes it.
+	/// changes, indexes and drops such columns. Statements handed a MultipleDataSaver are queued
+	/// there for the caller to execute.
 	/// </summary>
 	public class DbColumn
 	{
@@ -57,15 +57,19 @@ namespace DravaTor
 		}
 
 		/// <summary>
-		/// Queues the column in the form table and its history table, and its index.
+		/// Adds the column to the form table and its history table now (callers write rows with
+		/// it before they execute indexes) and queues its index, which may name later columns.
 		/// </summary>
-		public void Create(int form, string formdbname, object def, DbCommand cmd, MultipleDataSaver ds)
+		public void Create(int form, string formdbname, object def, DbCommand cmd, MultipleDataSaver indexes)
 		{
 			if (def == null) def = this.def;
-			ds.Add("ALTER TABLE " + formdbname + " ADD " + Definition(name, sqlType, def, cmd.Connection));
-			ds.Add("ALTER TABLE " + formdbname + "_history ADD " + Definition(name, sqlType, def, cmd.Connection));
+			foreach (string table in new string[] { formdbname, formdbname + "_history" })
+			{
+				cmd.CommandText = "ALTER TABLE " + table + " ADD " + Definition(name, sqlType, def, cmd.Connection);
+				cmd.ExecuteNonQuery();
+			}
 			if (index)
-				CreateIndex(id, name, form, formdbname, indexcolumns, cmd.Driver, ds);
+				CreateIndex(id, name, form, formdbname, indexcolumns, cmd.Driver, indexes);
 		}
 
 		/// <summary>

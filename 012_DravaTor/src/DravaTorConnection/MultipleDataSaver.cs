@@ -101,14 +101,14 @@ namespace DravaTor
 		}
 
 		/// <summary>
-		/// Runs everything in one transaction: the command's own if it has one open (the caller
-		/// commits it and deletes the files), else a new one that is committed here, at each
+		/// Runs everything in one transaction: the one open on the command or its connection if
+		/// there is one (the caller commits it and deletes the files), else a new one that is committed here, at each
 		/// DbCommit and at the end, after which the queued files are deleted. On an error the
 		/// new transaction is rolled back, the error is in ErrorLog and is thrown again.
 		/// </summary>
 		public void Execute(DbCommand cmd)
 		{
-			bool own = cmd.Transaction == null || cmd.Transaction.Connection == null;
+			bool own = (cmd.Transaction == null || cmd.Transaction.Connection == null) && cmd.Connection.ActiveTransaction == null;
 			if (own)
 				cmd.Transaction = cmd.Connection.BeginTransaction();
 			cmd.CommandTimeout = 0;

@@ -97,7 +97,13 @@ namespace System
 		/// </summary>
 		public static string Page_FullQueryString
 		{
-			get { return Request == null ? "" : Page + Request.Url.Query; }
+			get
+			{
+				if (Request == null) return "";
+				string url = Request.RawUrl;
+				int i = url.IndexOf('?');
+				return i == -1 ? Page : Page + url.Substring(i);
+			}
 		}
 
 		/// <summary>
@@ -105,7 +111,7 @@ namespace System
 		/// </summary>
 		public static string Page_FullQueryStringAndPath
 		{
-			get { return Request == null ? "" : Request.Url.PathAndQuery; }
+			get { return Request == null ? "" : Request.RawUrl; }
 		}
 
 		/// <summary>
@@ -179,7 +185,7 @@ namespace System
 		public static string[] AppSettings2(string key)
 		{
 			XmlConfig config = new XmlConfig(ConfigurationFile);
-			string[] values = config[key, 0];
+			string[] values = config[key] == null ? new string[0] : config[key, 0];
 			config.Dispose();
 			return values;
 		}

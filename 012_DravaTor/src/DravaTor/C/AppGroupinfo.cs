@@ -8,6 +8,11 @@ namespace DravaTor.C {
 	/// scoped to a portal through the "company" column.
 	/// </summary>
 	public class AppGroupInfo {
+		/// <summary>
+		/// The application group of the query string (QS.AppGroup).
+		/// </summary>
+		public static int QS { get { return C.QS.AppGroup; } }
+
 		public static ArrayList LoadRights(int id, DbConnection conn) {
 			// Id 0 means an unsaved group, so it gets the default rights instead of a database
 			// lookup.

@@ -9,6 +9,11 @@ namespace DravaTor.C {
 	/// visual separator line (type -1).
 	/// </summary>
 	public class AppInfo {
+		/// <summary>
+		/// The application of the query string (QS.App).
+		/// </summary>
+		public static int QS { get { return C.QS.App; } }
+
 		public const string SeparatorText = "-------------------------";
 		public const int TypeSeparator = -1;
 		public const int TypeTable = 0;

@@ -5,6 +5,20 @@ namespace DravaTor.C
 	
 	public class Files
 	{
+		/// <summary>
+		/// Deletes a file; a file that cannot be deleted (in use, no rights) stays.
+		/// </summary>
+		public static void Delete(string path)
+		{
+			try
+			{
+				System.IO.File.Delete(path);
+			}
+			catch
+			{
+			}
+		}
+
 		public static string Read(string path)
 		{
 			try

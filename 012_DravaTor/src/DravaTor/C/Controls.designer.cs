@@ -88,9 +88,9 @@ namespace DravaTor.C
                 return;
             }
 
-            if (c is QueryBuilder)
+            if (c is DravaTor.QueryBuilder)
             {
-                lbl.Attributes["for"] = ((QueryBuilder)c).HyperLink.ClientID;
+                lbl.Attributes["for"] = ((DravaTor.QueryBuilder)c).HyperLink.ClientID;
                 return;
             }
 

@@ -6,6 +6,23 @@ namespace DravaTor.C
     public class Dictionary
     {
         /// <summary>
+        /// The text in the current user's language: Czech (also for Slovak), English, German or
+        /// French; English for the other languages.
+        /// </summary>
+        public static string Get(string cs, string en, string de, string fr)
+        {
+            switch (User.Current.Language)
+            {
+                case "cs": case "sk": return cs;
+                case "de": return de;
+                case "fr": return fr;
+            }
+            return en;
+        }
+
+        public static string General { get { return Get("Obecné", "General", "Allgemein", "Général"); } }
+
+        /// <summary>
         /// German keeps its capital letters, since its nouns are capitalized. Other languages lower
         /// only the first character. An empty value throws.
         /// </summary>

@@ -14,6 +14,11 @@ namespace DravaTor.C
 	public class FormInfo
     {
         /// <summary>
+        /// The form of the query string (QS.Form).
+        /// </summary>
+        public static int QS { get { return C.QS.Form; } }
+
+        /// <summary>
         /// Script fragment that turns off client-side validation before a click.
         /// </summary>
         public const String OnClick_MissValidation = "Page_ValidationActive = false;";

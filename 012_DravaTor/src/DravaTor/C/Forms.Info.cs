@@ -8,7 +8,7 @@ namespace DravaTor.C
 	public class PageInfo
 	{
 		private System.Web.UI.Page page;
-		private Portlets p;
+		private DravaTor.Portlets p;
 		private Form f;
 		private ViewPage vp;
 		private PrintControl pc;
@@ -28,9 +28,9 @@ namespace DravaTor.C
 			this.page = page;
 			// Each flag is set by the assignment inside the test, so at most one of the four
 			// becomes true and later flags stay false once a match returns.
-			if(portlets = page is Portlets)
+			if(portlets = page is DravaTor.Portlets)
 			{
-				p = (Portlets)page;
+				p = (DravaTor.Portlets)page;
 				return;
 			}
 			if(form = page is Form)

@@ -59,7 +59,7 @@ namespace DravaTor.C
 
     public static string FormatTitle(User user)
     {
-        string name = DravaTor.Sys.Name2(user);
+        string name = DravaTor.C.Sys.Name2(user);
         if (name.Length == 0)
             name = "NET Genium";
         return FormatTitle(name, user);

@@ -304,6 +304,47 @@ namespace DravaTor.C
 			return ToDateTime(p[0].Trim()).AddDays(-ToDouble(p[1].Trim()));
 		}
 
+		/// <summary>
+		/// A date as typed or stored: parsed whole first (so 2024-01-31 is a date), then as
+		/// ToDateTime reads it (a date plus or minus days).
+		/// </summary>
+		public static DateTime ToDateTime2(string text)
+		{
+			DateTime d;
+			if (DateTime.TryParse(text, DateCulture, DateTimeStyles.None, out d)) return d;
+			return ToDateTime(text);
+		}
+
+		/// <summary>
+		/// A colour given as "r,g,b", as #rrggbb or by name; Color.Empty for none or an invalid one.
+		/// </summary>
+		public static System.Drawing.Color ToColor(object o)
+		{
+			string s = o == null ? "" : o.ToString().Trim();
+			if (s.Length == 0) return System.Drawing.Color.Empty;
+			try
+			{
+				if (s.IndexOf(',') != -1)
+				{
+					string[] rgb = s.Split(',');
+					return System.Drawing.Color.FromArgb(ToInt32(rgb[0].Trim()), ToInt32(rgb[1].Trim()), ToInt32(rgb[2].Trim()));
+				}
+				return System.Drawing.ColorTranslator.FromHtml(s);
+			}
+			catch
+			{
+				return System.Drawing.Color.Empty;
+			}
+		}
+
+		/// <summary>
+		/// A colour as HTML writes it ("" for none).
+		/// </summary>
+		public static string ToString(System.Drawing.Color c)
+		{
+			return c.IsEmpty ? "" : System.Drawing.ColorTranslator.ToHtml(c);
+		}
+
 		// Format DateTime
 		public enum Format { Date_Prefix, Time_Separator, DateTime_Prefix, Auto, DayAndDate, Default, Line, Mail, None, Time, WithDayPrefix, ShortDate = 64, ShortTime = 128 }
 		public static string FormatDate(object o)

@@ -3913,7 +3913,7 @@ namespace DravaTor.C
 				return "&nbsp;";
 			}
 			if(virtualcolumn != null && virtualcolumn.ColumnInfo.Type == "TextBox" && virtualcolumn.ColumnInfo.Validation == "Time" || column != null && column["type1"].ToString() == "TextBox" && column["validation"].ToString() == "Time")
-				return DravaTor.Parser.Int2Time((int) DravaTor.Parser.ToDouble(value));
+				return DravaTor.C.Parser.Int2Time((int) DravaTor.C.Parser.ToDouble(value));
 			else if(value is DateTime)
 			{
 				if(virtualcolumn != null && virtualcolumn.ColumnInfo.DayPrefix)

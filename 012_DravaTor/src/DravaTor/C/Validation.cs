@@ -9,7 +9,7 @@ namespace DravaTor.C
 	/// Validators of the form fields and the server-side check that goes with the page's
 	/// ValidationSummary (vs) and its script literal (vsjs).
 	/// </summary>
-	class Validation
+	public class Validation
 	{
 		/// <summary>
 		/// The summary's header, and client script only where the browser runs it.

@@ -42,7 +42,7 @@ namespace DravaTor.Columns
         protected System.Web.UI.HtmlControls.HtmlGenericControl lblViewPage;
         protected System.Web.UI.HtmlControls.HtmlGenericControl lblTemplate;
         protected System.Web.UI.HtmlControls.HtmlGenericControl lblRows;
-        protected DravaTor.W._Rights Rights1;
+        protected DravaTor.Columns._Rights Rights1;
         protected System.Web.UI.WebControls.CheckBox chbPdf;
         protected System.Web.UI.WebControls.Literal lJs;
         protected System.Web.UI.HtmlControls.HtmlGenericControl lblSheet;
@@ -61,8 +61,8 @@ namespace DravaTor.Columns
         protected System.Web.UI.WebControls.Literal lSheets;
         protected System.Web.UI.WebControls.CheckBox chbSave;
         protected System.Web.UI.WebControls.CheckBox chbSave2;
-        protected DravaTor.W.FormPicker f;
-        protected DravaTor.W.Help Help1;
+        protected DravaTor.FormPicker f;
+        protected DravaTor.Columns.Help Help1;
         protected System.Web.UI.WebControls.RadioButtonList rblAction;
         protected ComboBox cbOnClick;
 

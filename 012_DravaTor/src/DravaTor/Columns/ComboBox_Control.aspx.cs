@@ -23,11 +23,11 @@ namespace DravaTor.Columns
 		protected System.Web.UI.WebControls.Table HeaderTable;
 		protected System.Web.UI.HtmlControls.HtmlInputHidden hfHeader;
 		protected System.Web.UI.WebControls.Literal lJavaScript;
-		protected DravaTor._Values Values1;
-		protected DravaTor.Events Events1;
-		protected DravaTor.Help Help1;
-		protected DravaTor._Button_Control Button1;
-		protected DravaTor.Filter Filter1;
+		protected DravaTor.Columns._Values Values1;
+		protected DravaTor.Columns.Events Events1;
+		protected DravaTor.Columns.Help Help1;
+		protected DravaTor.Columns._Button_Control Button1;
+		protected DravaTor.Columns.Filter Filter1;
 		protected System.Web.UI.WebControls.CheckBox chbEditMode;
 		protected System.Web.UI.WebControls.Button btGoType;
 		protected System.Web.UI.HtmlControls.HtmlTable Table3;
@@ -69,7 +69,7 @@ namespace DravaTor.Columns
 		protected System.Web.UI.WebControls.CheckBox chbSnapToPrevious;
 		protected System.Web.UI.HtmlControls.HtmlAnchor ap;
 		protected System.Web.UI.WebControls.CheckBox chbAllowChanges;
-		protected DravaTor._Rights Rights1;
+		protected DravaTor.Columns._Rights Rights1;
 		
 		DravaTor.C.User user;
 

@@ -245,7 +245,7 @@ namespace DravaTor.Columns {
       c.Name = tbName.Text;
       c.Width = tbWidth.Text;
       c.Height = tbHeight.Text;
-      c.Zoom = DravaTor.Parser.ToInt32(ddlZoom.SelectedValue);
+      c.Zoom = DravaTor.C.Parser.ToInt32(ddlZoom.SelectedValue);
       
       c.Query = qb1.Query;
       c.DenyOpen = chbDenyOpen.Checked;

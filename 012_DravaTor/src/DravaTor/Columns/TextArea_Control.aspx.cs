@@ -68,11 +68,11 @@ namespace DravaTor.Columns
     protected System.Web.UI.WebControls.Literal lJavaScript;
     protected System.Web.UI.HtmlControls.HtmlTable Table2;
     protected System.Web.UI.HtmlControls.HtmlTable Table3;
-    protected DravaTor.Events Events1;
-    protected DravaTor.Help Help1;
-    protected DravaTor._Button_Control Button1;
-    protected DravaTor._Rights Rights1;
-    protected DravaTor.Filter Filter1;
+    protected DravaTor.Columns.Events Events1;
+    protected DravaTor.Columns.Help Help1;
+    protected DravaTor.Columns._Button_Control Button1;
+    protected DravaTor.Columns._Rights Rights1;
+    protected DravaTor.Columns.Filter Filter1;
     #region AdministrationControls
     protected System.Web.UI.WebControls.Label lblHeaderJavaScript;
     protected System.Web.UI.WebControls.Table HeaderTable;

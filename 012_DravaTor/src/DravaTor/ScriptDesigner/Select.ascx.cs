@@ -84,7 +84,7 @@ namespace DravaTor.ScriptDesigner
 				DravaTor.C.QueryBuilder.ClearCache(true, conn);
 				DravaTor.C.Script.ClearCache(true, conn);
 				conn.Close(); conn.Dispose();
-				this.Response.Redirect(DragDrop.Url(((Script)this.Page).ScrollX, ((Script)this.Page).ScrollY));
+				this.Response.Redirect(DragDrop.Url(((DravaTor.Script.Script)this.Page).ScrollX, ((DravaTor.Script.Script)this.Page).ScrollY));
 			}
 		}
 	}

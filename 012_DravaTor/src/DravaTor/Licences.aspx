@@ -1,0 +1,7 @@
+<%@ Page Language="C#" Inherits="DravaTor.Licences" AutoEventWireup="false" %>
+<html>
+<head><title></title></head>
+<body>
+<asp:Literal id="l" runat="server" />
+</body>
+</html>
