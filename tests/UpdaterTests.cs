@@ -34,7 +34,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(key, "values.xml"),
                 "<values>\n<value name=\"ProductName\" type=\"string\">Windows 7 Professional</value>\n</values>");
             string exe = Path.Combine(root, "FinishUpdate.exe");
-            File.Copy(typeof(DravaTor.IIS).Assembly.Location, exe);
+            File.Copy(typeof(FinishUpdate.OfficeChart).Assembly.Location, exe);
 
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" /j /nb");
             start.UseShellExecute = false;

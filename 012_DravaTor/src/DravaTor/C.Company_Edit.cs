@@ -54,7 +54,7 @@ namespace DravaTor
 				lTitleText.Text = C.Dictionary.EditCompany + " (" + (C.Sys.Demo ? "Demo" : C.LoginManagement.Max() + C.Dictionary.Get(" licencí", " licenses", " Lizenzen", " licences")) + ")";
 				// The fields are filled from the in-memory settings, not from a database read.
 				tbName.Text = C.Sys.Name;
-				tbFulltext.Text = C.Sys.Fulltext;
+				tbFulltext.Text = C.Sys.Catalog;
 				tbSMTP.Text = C.Sys.SMTP;
 				tbURL.Text = C.Sys.Url;
 				tbEmail.Text = C.Sys.Email;
@@ -105,7 +105,7 @@ namespace DravaTor
 
 			// The in-memory settings change first, so later requests see the new values at once.
 			C.Sys.Name = tbName.Text;
-			C.Sys.Fulltext = tbFulltext.Text;
+			C.Sys.Catalog = tbFulltext.Text;
 			C.Sys.SMTP = tbSMTP.Text;
 			C.Sys.Url = tbURL.Text;
 			C.Sys.Email = tbEmail.Text;

@@ -1198,7 +1198,7 @@ namespace DravaTor
 			lNoEntry.Text = Client.ErrorLabel(message, "");
 			Table2.Rows[4].Visible = true; 
 		}
-		private void HideError(C.QueryBuilder qb, DataGrid_Control dgc)
+		private void HideError(C.QueryBuilder qb, C.DataGrid_Control dgc)
 		{
 			DateTable.Visible = 
 				qb.DateColumnInfo.ID != 0;

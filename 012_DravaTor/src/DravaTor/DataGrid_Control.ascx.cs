@@ -656,7 +656,7 @@ namespace DravaTor
 						{
 							int n = Parser.ToInt32(dt2.Rows[j][0]);
 							mc.Add("DELETE FROM [sfiles] WHERE [id] = " + n);
-							mc.DeleteFile(Attachment.FilePath(n, Sys.RootPath, conn));
+							mc.DeleteFile(Attachment.FilePath(n, global::System.Config.RootPath, conn));
 						}
 					}
 				mc.Add("DELETE FROM [" + a.FormInfo_DbName + "]");

@@ -144,7 +144,7 @@ namespace DravaTor
 								// Each attachment is copied to a unique temporary name first, so
 								// attachments with the same file name do not overwrite each other.
 								tempFiles.Add(Files.UniqueName2(Path.GetTempPath() + Attachment.FileName(nFID, conn)));
-								File.Copy(Attachment.FilePath(nFID, Sys.RootPath, conn), tempFiles[tempFiles.Count - 1].ToString(), true);
+								File.Copy(Attachment.FilePath(nFID, global::System.Config.RootPath, conn), tempFiles[tempFiles.Count - 1].ToString(), true);
 								m.AddAttachment(tempFiles[tempFiles.Count - 1].ToString(), null, null);
 							}
 							else

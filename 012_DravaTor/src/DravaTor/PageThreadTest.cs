@@ -48,7 +48,7 @@ namespace DravaTor
         #region Run
         private void bt_Click(object sender, EventArgs e)
         {
-            string dir = Sys.RootPath + @"Logs\SQLTest.csv";
+            string dir = global::System.Config.RootPath + @"Logs\SQLTest.csv";
             if (System.IO.File.Exists(dir)) System.IO.File.Delete(dir);
             int pocet = Parser.ToInt32(tb.Text);
             for (int i = 0; i < pocet; i++)

@@ -210,7 +210,7 @@ namespace DravaTor {
 				DravaTor.C.Controls.ddl_SelectValue(ddlDateColumn, (id = r.DateColumnInfo.ID).ToString());
 				tbDefaultDate.Text = r.DefaultDate;
 				chbStatistics.Checked = r.Statistics;
-				imDatePicker.Attributes["onclick"] = Client.NewWindow(Sys.Root + "DatePicker.aspx?tb=" + tbDefaultDate.ClientID, true);
+				imDatePicker.Attributes["onclick"] = Client.NewWindow(global::System.Config.Root + "DatePicker.aspx?tb=" + tbDefaultDate.ClientID, true);
 
 				// --- Join ---
 				ddlJoin.Items.Add(new System.Web.UI.WebControls.ListItem(Dictionary.Get("Ekvivalentní join", "Inner join", "Equi-Join", "Equijoin"), "INNER"));

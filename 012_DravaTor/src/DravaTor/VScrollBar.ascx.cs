@@ -83,8 +83,8 @@ namespace DravaTor
                 hf.ClientID + ".value) + inc; if (n < 0) n = 0; if (n > im.hf.max) n = im.hf.max; document.forms[0]." +
                 hf.ClientID + ".value = im.style.marginTop = n; im.style.marginBottom = im.hf.max - n; " + hf.Attributes["onchange"] + " } document.all." +
 				im.ClientID + ".hf = document.forms[0]." + hf.ClientID + ";" + C.Client.imDown(imUp) + C.Client.imDown(imDown));
-			im.Style["behavior"] = "url(" + C.Sys.Root + "Behaviors/VScrollBar.htc)";
-			imUp.Style["behavior"] = imDown.Style["behavior"] = Table1.Rows[1].Cells[0].Style["behavior"] = "url(" + C.Sys.Root + "Behaviors/IntervalOnClick.htc)";
+			im.Style["behavior"] = "url(" + global::System.Config.Root + "Behaviors/VScrollBar.htc)";
+			imUp.Style["behavior"] = imDown.Style["behavior"] = Table1.Rows[1].Cells[0].Style["behavior"] = "url(" + global::System.Config.Root + "Behaviors/IntervalOnClick.htc)";
 			imUp.Attributes["onclick"] = funcName + "(-1);";
 			imDown.Attributes["onclick"] = funcName + "(1);";
             // On mouse down, decides whether the click was above the thumb, which makes the

@@ -289,7 +289,7 @@ namespace DravaTor.C
                    // is silently skipped.
                    if (Parser.ToInt32(scolumns.Rows[i]["texttype"]) == 2 && scolumns.Rows[i]["printtemplate"].ToString() != "" && !Parser.Contains(stemplates, "printtemplate", scolumns.Rows[i]["printtemplate"].ToString()))
                 {
-                       if (System.IO.File.Exists(strFile = Sys.RootPath + "Templates\\" + scolumns.Rows[i]["printtemplate"]))
+                       if (System.IO.File.Exists(strFile = global::System.Config.RootPath + "Templates\\" + scolumns.Rows[i]["printtemplate"]))
                     {
                         // The .ct and .vft suffixes plus the row id keep form and view-field
                         // template copies from overwriting each other.
@@ -302,7 +302,7 @@ namespace DravaTor.C
             {
                 if (Parser.ToInt32(sviewfields.Rows[i]["texttype"]) == 2 && sviewfields.Rows[i]["printtemplate"].ToString() != "" && !Parser.Contains(stemplates, "printtemplate", sviewfields.Rows[i]["printtemplate"].ToString()))
                 {
-                    if (System.IO.File.Exists(strFile = Sys.RootPath + "Templates\\" + sviewfields.Rows[i]["printtemplate"]))
+                    if (System.IO.File.Exists(strFile = global::System.Config.RootPath + "Templates\\" + sviewfields.Rows[i]["printtemplate"]))
                     {
                         System.IO.File.Copy(strFile, strFileZIP = strTempFileDatasource + ".vft" + sviewfields.Rows[i]["id"], true);
                         stemplates.Rows.Add(new object[]{strFileZIP, sviewfields.Rows[i]["printtemplate"].ToString()});
@@ -401,7 +401,7 @@ namespace DravaTor.C
             DataTable sfiles = Sys.DT("SELECT * FROM [sfiles] WHERE " + RTFqueries, conn);
             sfiles.TableName = "sfiles";
             ds.Tables.Add(sfiles);
-            string strPath = Sys.RootPath;
+            string strPath = global::System.Config.RootPath;
             int intID;
             for (int i = 0; i < sfiles.Rows.Count; i++)
             {

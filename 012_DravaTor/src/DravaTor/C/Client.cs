@@ -596,6 +596,10 @@ namespace DravaTor.C
 		{
 			return "try { " + value + " } catch (e) { }";
 		}
+		public static string Try(string value, string onError)
+		{
+			return "try { " + value + " } catch (e) { " + onError + " }";
+		}
 
 		/// <summary>
 		/// Stops the event from reaching the elements around (in an event attribute).

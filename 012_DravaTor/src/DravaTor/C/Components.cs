@@ -19,6 +19,70 @@ namespace DravaTor.C
 			}
 		}
 
+		/// <summary>
+		/// Empties a folder (its files and subfolders); the folder itself stays.
+		/// </summary>
+		public static void DeleteTempDirectory(string path)
+		{
+			foreach (string file in System.IO.Directory.GetFiles(path))
+				System.IO.File.Delete(file);
+			foreach (string dir in System.IO.Directory.GetDirectories(path))
+				System.IO.Directory.Delete(dir, true);
+		}
+
+		/// <summary>
+		/// The encoding of a text file by its byte order mark; the system's default encoding for
+		/// a file without one (or one that cannot be read).
+		/// </summary>
+		public static System.Text.Encoding GetEncoding(string path)
+		{
+			byte[] bom = new byte[3];
+			int n = 0;
+			try
+			{
+				System.IO.FileStream stream = System.IO.File.OpenRead(path);
+				n = stream.Read(bom, 0, 3);
+				stream.Close();
+			}
+			catch
+			{
+			}
+			if (n >= 3 && bom[0] == 0xEF && bom[1] == 0xBB && bom[2] == 0xBF) return System.Text.Encoding.UTF8;
+			if (n >= 2 && bom[0] == 0xFF && bom[1] == 0xFE) return System.Text.Encoding.Unicode;
+			if (n >= 2 && bom[0] == 0xFE && bom[1] == 0xFF) return System.Text.Encoding.BigEndianUnicode;
+			return System.Text.Encoding.Default;
+		}
+
+		public static string Read(string path, System.Text.Encoding encoding)
+		{
+			return System.IO.File.ReadAllText(path, encoding);
+		}
+
+		public static ArrayList ReadLines(string path, System.Text.Encoding encoding)
+		{
+			return new ArrayList(System.IO.File.ReadAllLines(path, encoding));
+		}
+
+		/// <summary>
+		/// The size of a file as text ("1.5 kB").
+		/// </summary>
+		public static string Size2(string path)
+		{
+			return Size(Size(path));
+		}
+
+		/// <summary>
+		/// The path, or when a file has it already the path with " (1)", " (2)"... before the
+		/// extension.
+		/// </summary>
+		public static string UniquePath(string path)
+		{
+			string unique = path;
+			for (int i = 1; System.IO.File.Exists(unique); i++)
+				unique = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(path), System.IO.Path.GetFileNameWithoutExtension(path) + " (" + i + ")" + System.IO.Path.GetExtension(path));
+			return unique;
+		}
+
 		public static string Read(string path)
 		{
 			try

@@ -569,7 +569,7 @@ namespace DravaTor.C
             if (dbname == null)
             {
                 uniquenameused = true;
-                dbname = DbForm.UniqueName(Dictionary.Translate(name, language), false, cmd);
+                dbname = DbForm.UniqueName(DravaTorDictionary.Translate(name, language), false, cmd);
                 ds.Add("dbname", dbname);
             }
             else ds.Add("dbname", dbname);
@@ -739,7 +739,7 @@ namespace DravaTor.C
             {
                 // Delete files
                 DataTable tb = Data.Get("SELECT id, type, dbname, valuesquery, query, helpquery, filterquery, texttype, printtemplate FROM scolumns WHERE form = " + id, conn);
-                String root = System.Config.RootPath;
+                String root = global::System.Config.RootPath;
                 foreach (DataRow row in tb.Rows)
                 {
                     // Attachment columns: files referenced from both the live table and its

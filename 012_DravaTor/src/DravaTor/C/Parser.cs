@@ -345,6 +345,77 @@ namespace DravaTor.C
 			return c.IsEmpty ? "" : System.Drawing.ColorTranslator.ToHtml(c);
 		}
 
+		/// <summary>
+		/// The items joined by the separator.
+		/// </summary>
+		public static string Join(string separator, IEnumerable values)
+		{
+			System.Text.StringBuilder sb = new System.Text.StringBuilder();
+			foreach (object o in values)
+			{
+				if (sb.Length != 0) sb.Append(separator);
+				sb.Append(o);
+			}
+			return sb.ToString();
+		}
+
+		/// <summary>
+		/// The text with its first letter, or with firstLetter false all of it, in capitals.
+		/// </summary>
+		public static string ToUpper(string value, bool firstLetter)
+		{
+			if (value == null || value.Length == 0) return "";
+			return firstLetter ? value.Substring(0, 1).ToUpper() + value.Substring(1) : value.ToUpper();
+		}
+
+		/// <summary>
+		/// The text cut to at most length characters.
+		/// </summary>
+		public static string Substring(string value, int length)
+		{
+			return value.Length > length ? value.Substring(0, length) : value;
+		}
+
+		/// <summary>
+		/// The week of the year (ISO 8601: weeks from Monday, week 1 holds 4 January).
+		/// </summary>
+		public static int ToWeek(DateTime date)
+		{
+			DayOfWeek day = CultureInfo.InvariantCulture.Calendar.GetDayOfWeek(date);
+			if (day >= DayOfWeek.Monday && day <= DayOfWeek.Wednesday) date = date.AddDays(3);
+			return CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(date, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
+		}
+
+		/// <summary>
+		/// The week with its year, as 05/2024 (the year the week belongs to).
+		/// </summary>
+		public static string FormatWeek(DateTime date)
+		{
+			int week = ToWeek(date);
+			int year = week == 1 && date.Month == 12 ? date.Year + 1 : week >= 52 && date.Month == 1 ? date.Year - 1 : date.Year;
+			return FormatInt32(week) + "/" + year;
+		}
+
+		/// <summary>
+		/// The date plus ('+') or minus ('-') the number of days.
+		/// </summary>
+		public static DateTime Add(DateTime date, char operation, string days)
+		{
+			double n = ToDouble(days);
+			return date.AddDays(operation == '-' ? -n : n);
+		}
+
+		/// <summary>
+		/// A date as an object: the DateTime given or read from the text, DBNull for none.
+		/// </summary>
+		public static object ToDate(object o)
+		{
+			if (o is DateTime) return o;
+			string s = o == null ? "" : o.ToString().Trim();
+			if (s.Length == 0) return DBNull.Value;
+			return ToDateTime2(s);
+		}
+
 		// Format DateTime
 		public enum Format { Date_Prefix, Time_Separator, DateTime_Prefix, Auto, DayAndDate, Default, Line, Mail, None, Time, WithDayPrefix, ShortDate = 64, ShortTime = 128 }
 		public static string FormatDate(object o)
@@ -450,7 +521,7 @@ namespace DravaTor.C
 
 		#region Value
 
-		public static string FormatValue(int format, string s, string dbname, string type, string validation, string symbol, bool dayPrefix, bool time, bool editmode, string def, bool html, bool picker, User user, SqlClient.SqlConnection conn)
+		public static string FormatValue(int format, string s, string dbname, string type, string validation, string symbol, bool dayPrefix, bool time, bool editmode, string def, bool html, bool picker, User user, DbConnection conn)
 		{
 			switch (type)
 			{
@@ -498,14 +569,14 @@ namespace DravaTor.C
 					break;
 				case "ListBox":
 				case "ComboBox":
-					s = Dictionary.Get(s, user.Language).Text;
+					s = user.Translate(s);
 					break;
 				case "MultiListBox":
 					if (format == FormatDetail && html) s = s.Replace(Convert.ToChar(9).ToString(), "<br>");
 					else s = s.Replace(Convert.ToChar(9).ToString(), ", ");
 					break;
 				case "Radio":
-					s = Dictionary.Get(s, user.Language).Text;
+					s = user.Translate(s);
 					break;
 				case "CheckBox":
                     if (editmode && format == FormatDataGrid && html)
@@ -515,7 +586,7 @@ namespace DravaTor.C
 					}
 					else
 					{
-						s = Dictionary.Get(s, user.Language).Text;
+						s = user.Translate(s);
 					}
 					break;
 				case "File":
@@ -532,7 +603,7 @@ namespace DravaTor.C
 							}
 							catch{}
 							if (FirstValue == 0) s = Attachment.FILE(ToInt32(s), false, picker, user, conn);
-							else s = Attachment.IMG(ToInt32(s));
+							else s = Attachment.IMG(ToInt32(s), false, picker, null, 0, 0, null, user, conn);
 							break;
 						case FormatDetail:
 							try
@@ -541,7 +612,7 @@ namespace DravaTor.C
 							}
 							catch{}
 							if (FirstValue == 0) s = Attachment.FILE(ToInt32(s), true, picker, user, conn);
-							else s = Attachment.IMG(ToInt32(s));
+							else s = Attachment.IMG(ToInt32(s), false, picker, null, 0, 0, null, user, conn);
 							break;
 					}
 					break;
@@ -584,25 +655,25 @@ namespace DravaTor.C
 			return scheme == "http" || scheme == "https" || scheme == "ftp" || scheme == "mailto";
 		}
 
-		public static string FormatValue(int format, DataRow drv, string dbname, string type, string validation, string symbol, bool dayPrefix, bool time, bool editmode, string def, bool visible, bool allowModify, bool html, bool picker, User user, SqlClient.SqlConnection conn)
+		public static string FormatValue(int format, DataRow drv, string dbname, string type, string validation, string symbol, bool dayPrefix, bool time, bool editmode, string def, bool visible, bool allowModify, bool html, bool picker, User user, DbConnection conn)
 		{
 			int UserID = ToInt32(drv["user"]);
 			if (visible || user.Administrator || UserID == 0 || UserID == user.ID || allowModify) return FormatValue(format, drv[dbname].ToString(), dbname, type, validation, symbol, dayPrefix, time, editmode, def, html, picker, user, conn);
 			return "";
 		}
-		public static string FormatValue_DataGrid(string s, DataRow GridColumn, bool picker, User user, SqlClient.SqlConnection conn)
+		public static string FormatValue_DataGrid(string s, DataRow GridColumn, bool picker, User user, DbConnection conn)
 		{
 			return FormatValue(FormatDataGrid, s, GridColumn["dbname"].ToString(), GridColumn["type"].ToString(), GridColumn["validation"].ToString(), GridColumn["symbol"].ToString(), ToBool(GridColumn["dayprefix"]), ToBool(GridColumn["time"]), ToBool(GridColumn["editmode"]), GridColumn["default"].ToString(), true, picker, user, conn);
 		}
-		public static string FormatValue_Detail(DataRow drv, DataRowView DetailColumn, bool allowModify, bool html, User user, SqlClient.SqlConnection conn)
+		public static string FormatValue_Detail(DataRow drv, DataRowView DetailColumn, bool allowModify, bool html, User user, DbConnection conn)
 		{
 			return FormatValue(FormatDetail, drv, DetailColumn["dbname"].ToString(), DetailColumn["type"].ToString(), DetailColumn["validation"].ToString(), DetailColumn["symbol"].ToString(), ToBool(DetailColumn["dayprefix"]), ToBool(DetailColumn["time"]), ToBool(DetailColumn["editmode"]), DetailColumn["default"].ToString(), ToBool(DetailColumn["visible"]), allowModify, html, false, user, conn);
 		}
-		public static string FormatValue_Calendar(string s, DataRowView GridColumn, User user, SqlClient.SqlConnection conn)
+		public static string FormatValue_Calendar(string s, DataRowView GridColumn, User user, DbConnection conn)
 		{
 			return FormatValue(FormatDataGrid, s, GridColumn["dbname"].ToString(), GridColumn["type1"].ToString(), GridColumn["validation"].ToString(), GridColumn["symbol"].ToString(), ToBool(GridColumn["dayprefix"]), ToBool(GridColumn["time"]), ToBool(GridColumn["editmode"]), GridColumn["default"].ToString(), true, false, user, conn);
 		}
-		public static string FormatValue_CalendarDetail(string s, DataRowView GridColumn, User user, SqlClient.SqlConnection conn)
+		public static string FormatValue_CalendarDetail(string s, DataRowView GridColumn, User user, DbConnection conn)
 		{
 			return FormatValue(FormatDetail, s, GridColumn["dbname"].ToString(), GridColumn["type1"].ToString(), GridColumn["validation"].ToString(), GridColumn["symbol"].ToString(), ToBool(GridColumn["dayprefix"]), ToBool(GridColumn["time"]), ToBool(GridColumn["editmode"]), GridColumn["default"].ToString(), true, false, user, conn);
 		}

@@ -13,6 +13,21 @@ namespace DravaTor.C
   {
     static char ch8 = Convert.ToChar(8);
 
+    /// <summary>
+    /// The words of a full-text condition (those in double quotes, without wildcards), to mark
+    /// them in the results; null when it has none.
+    /// </summary>
+    public static string[] FulltextWords(string condition)
+    {
+      System.Collections.ArrayList words = new System.Collections.ArrayList();
+      foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(condition, "\"([^\"]+)\""))
+      {
+        string word = m.Groups[1].Value.Replace("*", "").Trim();
+        if (word.Length != 0 && !words.Contains(word)) words.Add(word);
+      }
+      return words.Count == 0 ? null : (string[])words.ToArray(typeof(string));
+    }
+
     public static string GetCondition(string search, DataTable columns, string FormInfo_DbName, SqlConnection conn)
     {
       string s, sOr, sqlWhere = "";
@@ -36,7 +51,7 @@ namespace DravaTor.C
           sOr = "or";
           break;
       }
-      if(Sys.Fulltext != "")
+      if(Sys.Catalog != "")
       {
         bool exit = false;
         for(int i=0; i<columns.Rows.Count; i++)
@@ -53,7 +68,7 @@ namespace DravaTor.C
           try
           {
             DataSet dsFT = new DataSet();
-            System.Data.OleDb.OleDbConnection connFT = new System.Data.OleDb.OleDbConnection("Provider=MSIDXS;Data Source=" + Sys.Fulltext);
+            System.Data.OleDb.OleDbConnection connFT = new System.Data.OleDb.OleDbConnection("Provider=MSIDXS;Data Source=" + Sys.Catalog);
             System.Data.OleDb.OleDbDataAdapter adapFT = new System.Data.OleDb.OleDbDataAdapter("SELECT filename, size, vPath, path, write, characterization FROM SCOPE() AS fulltext WHERE CONTAINS('" + search.Replace(" " + s + " ", " AND ").Replace(" " + sOr + " ", " OR ") + "') > 0", connFT);
             adapFT.Fill(dsFT, "fulltext");
             for(int i = 0; i < dsFT.Tables[0].Rows.Count; i++)
@@ -68,7 +83,7 @@ namespace DravaTor.C
           }
           catch(Exception ex)
           {
-            try{ Files.WriteLine(Sys.RootPath + @"Logs\Fulltext.log", DateTime.Now + ": " + ex.Message); }
+            try{ Files.WriteLine(global::System.Config.RootPath + @"Logs\Fulltext.log", DateTime.Now + ": " + ex.Message); }
             catch{}
           }
           if(id != "")

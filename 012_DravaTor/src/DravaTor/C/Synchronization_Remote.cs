@@ -9,7 +9,7 @@ namespace DravaTor.C
 	{
 		public static string TempPath( int temp )
 		{
-			return Sys.RootPath + @"Synchro\Temp\" + temp + ".dat";
+			return global::System.Config.RootPath + @"Synchro\Temp\" + temp + ".dat";
 		}
 
 		/// <summary>
@@ -75,7 +75,7 @@ namespace DravaTor.C
 					t[ i , 0 ] = (int) files.Rows[ i ][ "id" ];
 					t[ i , 1 ] = Attachment.Save( files.Rows[ i ][ "filename" ].ToString() ,
 						files.Rows[ i ][ "type" ].ToString() , catalogue + "." + files.Rows[ i ][ "id" ] , 
-						Sys.RootPath , cmd );
+						global::System.Config.RootPath , cmd );
 				}
 
 				// insert

@@ -259,7 +259,7 @@ namespace DravaTor.C
          {
             try
             {
-               string path = Attachment.FilePath(image, Sys.RootPath, conn2);
+               string path = Attachment.FilePath(image, global::System.Config.RootPath, conn2);
                System.Drawing.Image file = System.Drawing.Image.FromFile(path);
                object LinkToFile=Office.MsoTriState.msoTrue;
                object SaveWithDocument=Office.MsoTriState.msoTrue;

@@ -69,7 +69,7 @@ namespace DravaTor.Script
 		public void FillControl(int nForm, int nLine, SqlConnection conn)
 		{
 			tb.Text = DravaTor.C.Sys.ExecuteScalar("SELECT COUNT(*) FROM [sexpressionbuilder] WHERE [line] = " + nLine, conn).ToString();
-			hl.NavigateUrl = Client.NewWindow(DravaTor.C.Sys.Root + "Script/ExpressionBuilder.aspx?count=' + document.forms[0]." 
+			hl.NavigateUrl = Client.NewWindow(global::System.Config.Root + "Script/ExpressionBuilder.aspx?count=' + document.forms[0]." 
 				+ tb.ClientID + ".value + '&form=" + nForm + "&line=" + nLine + "&tb=" + tb.ClientID + "&update=" + lbtUpdate.ClientID);
 			hl.Enabled = (nLine != 0);
 			Update();
