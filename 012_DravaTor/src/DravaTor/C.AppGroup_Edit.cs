@@ -56,7 +56,7 @@ namespace DravaTor
 				}
 			}
 
-			lTitle.Text = C.ViewFields.Title.HTML(lTitleText.Text);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, C.User.Current);
 			lblName.Text = rfvName.ErrorMessage = C.Dictionary.Name;
 			lblImage.Text = C.Dictionary.Get("Obrázek", "Image", "Bild", "Image");
 			ValidationSummary1.HeaderText = C.Dictionary.GetValidationSummary();

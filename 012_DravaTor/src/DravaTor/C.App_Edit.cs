@@ -62,7 +62,7 @@ namespace DravaTor
 			}
 
 			// The following lines run on every request, postbacks included.
-			lTitle.Text = C.ViewFields.Title.HTML(lTitleText.Text);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, C.User.Current);
 			lblAppGroup.Text = C.Dictionary.ApplicationGroup;
 			lblName.Text = rfvName.ErrorMessage = C.Dictionary.Name;
 			ValidationSummary1.HeaderText = C.Dictionary.GetValidationSummary();

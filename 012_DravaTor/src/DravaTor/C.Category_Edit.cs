@@ -50,7 +50,7 @@ namespace DravaTor
 				}
 			}
 
-			lTitle.Text = C.ViewFields.Title.HTML(lTitleText.Text);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, C.User.Current);
 			lblName.Text = rfvName.ErrorMessage = C.Dictionary.Name;
 			ValidationSummary1.HeaderText = C.Dictionary.GetValidationSummary();
 			lJavaScript.Text = C.Client.Focus(tbName);

@@ -67,7 +67,7 @@ namespace DravaTor
 			if (! Page.IsPostBack)
 			{
 				// On first load the condition table comes from the opener window.
-				HfTable1.GetTableFromOpener(Table1);
+				HfTable1.GetFromOpener(true);
 
 				lblEmpty.Text = C.Dictionary.NoConditions;
 
@@ -83,7 +83,7 @@ namespace DravaTor
 				C.Controls.ddl_ReduceTemplates(dg, new DropDownList[] { braA, c, ope, braB, ao});
 			}
 
-			lTitle.Text = C.ViewFields.Title.HTML(C.Dictionary.Conditions);
+			lTitle.Text = C.ViewFields.Title.Html(C.Dictionary.Conditions, C.User.Current);
 
 			conn.Close();
 			conn.Dispose();
@@ -99,7 +99,7 @@ namespace DravaTor
 			C.HeaderTable.Init(Table1, HeaderTable, hfHeader, lblHeaderJavaScript, new string[] { C.Dictionary.General }, new HtmlTable[] { Table2 }, Table3);
 			// These handlers are attached after base.OnInit, once the child controls exist.
 			DragDrop1.lbt.Click += new System.EventHandler(lbt_Click);
-			HfTable1.lbt.Click += new EventHandler(lbt1_Click);
+			HfTable1.Button.Click += new EventHandler(lbt1_Click);
 		}
 		
 		/// <summary>
@@ -154,7 +154,7 @@ namespace DravaTor
 
 			// The table goes back to the opener only after the test query passed or there were no
 			// conditions.
-			HfTable1.SendTableToOpener(t);
+			HfTable1.SendToOpener(Response, t, false, null, null);
 			C.Client.CloseWindow();
 		}
 

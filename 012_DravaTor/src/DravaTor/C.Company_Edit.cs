@@ -62,7 +62,7 @@ namespace DravaTor
 			}
 
 			// The labels are set on every request, postbacks included.
-			lTitle.Text = C.ViewFields.Title.HTML(lTitleText.Text);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, C.User.Current);
 			lblName.Text = rfvName.ErrorMessage = C.Dictionary.Name;
 			lblFulltext.Text = C.Dictionary.FulltextCatalog;
 			lFulltext.Text = C.Dictionary.Get("Indexing Service", "Indexing Service", "Indexdienst", "Indexing Service");

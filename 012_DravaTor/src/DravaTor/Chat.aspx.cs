@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using Literal = System.Web.UI.WebControls.Literal;
+using DravaTor.C;
 
 namespace DravaTor
 {

@@ -12,14 +12,17 @@ namespace DravaTor
 	public class ClientEvents
 	{
 		private StringBuilder script = new StringBuilder();
+		private StringBuilder onLoad0 = new StringBuilder();
 		private StringBuilder onLoad = new StringBuilder();
 		private StringBuilder onScroll = new StringBuilder();
 		private ArrayList filters = new ArrayList();
 		private ArrayList dragDropObjects = new ArrayList();
 
 		/// <summary>
-		/// Script run by the window's load event.
+		/// Script run by the window's load event; OnLoad_0 runs first (the layout that the other
+		/// scripts measure).
 		/// </summary>
+		public StringBuilder OnLoad_0 { get { return onLoad0; } }
 		public StringBuilder OnLoad { get { return onLoad; } }
 
 		/// <summary>
@@ -55,9 +58,11 @@ namespace DravaTor
 			Client.JavaScript1(sb);
 			sb.Append(script.ToString());
 
-			if (onLoad.Length != 0 || filters.Count != 0 || dragDropObjects.Count != 0)
+			if (onLoad0.Length != 0 || onLoad.Length != 0 || filters.Count != 0 || dragDropObjects.Count != 0)
 			{
 				sb.Append(" attachEvent2(window, 'load', function() { ");
+				sb.Append(onLoad0.ToString());
+				sb.Append(" ");
 				foreach (string id in filters)
 				{
 					sb.Append("ddl_MinSize(");

@@ -5,6 +5,7 @@ namespace DravaTor
 	using System.Web.UI.HtmlControls;
 	using System.Web.UI.WebControls;
 	using System.Text;
+	using DravaTor.C;
 
 	public partial class ConnectionError : System.Web.UI.Page
 	{

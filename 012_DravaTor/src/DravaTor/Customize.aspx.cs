@@ -126,7 +126,7 @@ namespace DravaTor
 
             // These run on every request, so the title and captions are set again after a
             // postback.
-            this.lTitle.Text = DravaTor.C.ViewFields.Title.HTML(this.lTitleText.Text);
+            this.lTitle.Text = DravaTor.C.ViewFields.Title.Html(this.lTitleText.Text, C.User.Current);
 
             this.lblSortColumn.Text = Dictionary.SortColumn;
             this.lblRpp.Text = "<nobr>" + Dictionary.RecordsPerPage;

@@ -6,6 +6,7 @@ namespace DravaTor
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
 	using System.Text;
+	using DravaTor.C;
 	
 	public partial class DataGrid_Customise : System.Web.UI.Page
 	{

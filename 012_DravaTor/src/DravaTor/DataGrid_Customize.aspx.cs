@@ -267,7 +267,7 @@ namespace DravaTor
 
 			// This runs on every request, because these texts and the script are not restored by
 			// the postback.
-			lTitle.Text = C.ViewFields.Title.HTML(lTitleText.Text);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, C.User.Current);
 
 			lblSortColumn.Text = Dictionary.SortColumn;
 			lblRpp.Text = "<nobr>" + Dictionary.RecordsPerPage;

@@ -11,6 +11,7 @@ namespace DravaTor {
   using System.Collections;
   using System.Xml;
   using DataSaver = DravaTor.C.DataSaver;
+  using DravaTor.C;
 
   public class DataGrid_Import : Page {
     protected HtmlTable Table1;

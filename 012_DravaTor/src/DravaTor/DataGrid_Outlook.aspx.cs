@@ -43,14 +43,14 @@ namespace DravaTor
 		{
 			if (!Page.IsPostBack)
 			{
-				HfValue1.GetValueFromOpener(Table1);
+				// HfValue1 copies the opener's value itself on the first load (its Page_Load).
 
 				chbAllData.Text = Dictionary.AllData;
 				chbAllColumns.Text = Dictionary.AllColumns;
 				Client.SetWaitButton(ToolbarTable, 0, btOK, lblWait);
 			}
 
-			lTitle.Text = C.ViewFields.Title.HTML("Outlook Express Export");
+			lTitle.Text = C.ViewFields.Title.Html("Outlook Express Export", C.User.Current);
 			lblOptions.Text = Dictionary.Options;
 		}
 

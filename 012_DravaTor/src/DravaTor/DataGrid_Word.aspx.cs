@@ -30,7 +30,7 @@ namespace DravaTor
 			{
 				// Hidden field values and option captions are set only on the first request so
 				// postbacks keep the values the user chose.
-				HfValue1.GetValueFromOpener(Table1);
+				// HfValue1 copies the opener's value itself on the first load (its Page_Load).
 				chbAllData.Text= Dictionary.AllData;
 				chbAllColumns.Text= Dictionary.AllColumns;
 
@@ -38,7 +38,7 @@ namespace DravaTor
 			}
 
 			// Title and options label are set on every request, including postbacks.
-			lTitle.Text = C.ViewFields.Title.HTML("Microsoft Word Export");
+			lTitle.Text = C.ViewFields.Title.Html("Microsoft Word Export", C.User.Current);
 
 			lblOptions.Text= Dictionary.Options;
 		}

@@ -123,7 +123,7 @@ namespace DravaTor
 					conn.Close();
 				}
 			}
-			lTitle.Text = C.ViewFields.Title.HTML(lTitleText.Text);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, C.User.Current);
 
 			lblRpp.Text = "<nobr>" + Dictionary.RecordsPerPage;
 			

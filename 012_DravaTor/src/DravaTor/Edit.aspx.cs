@@ -79,7 +79,7 @@ namespace DravaTor
 				}
 			}
 
-			lTitle.Text = C.ViewFields.Title.HTML(lTitleText.Text);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, C.User.Current);
 
 			lblName.Text = rfvName.ErrorMessage = C.Dictionary.Name;
 			lblURL.Text = rfvURL.ErrorMessage = "URL";

@@ -11,6 +11,7 @@ using System.Web.UI.HtmlControls;
 
 
 using System.Data.Odbc;
+using DravaTor.C;
 
 namespace DravaTor
 {

@@ -5,6 +5,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Threading;
 using C = DravaTor.C;
+using DravaTor.C;
 
 namespace DravaTor
 {

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using DravaTor;
 using System.Text;
+using DravaTor.C;
 
 namespace DravaTor
 {

@@ -37,7 +37,7 @@ namespace DravaTor
 				Rights1.DenySort = true;
 			}
 
-			lTitle.Text = C.ViewFields.Title.HTML(Dictionary.Get("Vlastnické právo", "Owner right", "Eigentümerrecht", "Droit de propriétaire") + ": " + lTitle.Text);
+			lTitle.Text = C.ViewFields.Title.Html(Dictionary.Get("Vlastnické právo", "Owner right", "Eigentümerrecht", "Droit de propriétaire") + ": " + lTitle.Text, C.User.Current);
 			
 			lblRights.Text = Dictionary.Rights;
 		}

@@ -7,6 +7,7 @@ using System.Web.Security;
 using System.Web.SessionState;
 using System.Security.Principal;
 using DravaTor.Web;
+using DravaTor.C;
 
 namespace DravaTor
 {

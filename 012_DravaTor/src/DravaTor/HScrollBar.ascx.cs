@@ -5,6 +5,7 @@ namespace DravaTor
   using System.Web;
   using System.Web.UI.WebControls;
   using System.Web.UI.HtmlControls;
+  using DravaTor.C;
 
   public class HScrollBar : System.Web.UI.UserControl
   {

@@ -4,6 +4,7 @@ using System.Text;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.IO;
+using DravaTor.C;
 
 namespace DravaTor
 {

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Threading;
 using System.Data;
 using System.Xml;
+using DravaTor.C;
 
 namespace DravaTor
 {

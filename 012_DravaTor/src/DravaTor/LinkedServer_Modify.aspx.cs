@@ -10,6 +10,7 @@ using System.Web.UI.HtmlControls;
 
 using DravaTor;
 using System.Web.SessionState;
+using DravaTor.C;
 
 #endregion
 

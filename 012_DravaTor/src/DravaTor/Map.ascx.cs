@@ -9,7 +9,6 @@ namespace DravaTor
 	using System.Collections;
 	using System.ComponentModel;
 	using System.Drawing;
-	using Parser = DravaTor.C.Parser;
 	using User = DravaTor.C.User;
 	using FormPath = DravaTor.C.FormPath;
 	using Details = DravaTor.C.Details;

@@ -10,6 +10,7 @@ namespace DravaTor
 	using System.Web.UI.HtmlControls;
 	using System.Drawing;
 	using System.Text;
+	using DravaTor.C;
 
 	/// <summary>
 	///		Summary description for MultiListBox.

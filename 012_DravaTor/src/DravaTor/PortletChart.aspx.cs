@@ -8,7 +8,6 @@ namespace DravaTor
     using System.Web.UI.HtmlControls;
     using System.Drawing;
 	using Dundas.Charting.WebControl;
-    using Parser = DravaTor.C.Parser;
 
     /// <summary>
     /// Chart widget. The font created in FillControl is owned here and disposed on Unload.

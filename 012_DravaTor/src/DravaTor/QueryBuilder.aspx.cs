@@ -259,7 +259,7 @@ namespace DravaTor {
 
 
 			// --- Texts ---
-			lTitle.Text = C.ViewFields.Title.HTML(Dictionary.Get("SQL Dotaz", "SQL Query", "SQL-Abfrage", "SQL Demande"));
+			lTitle.Text = C.ViewFields.Title.Html(Dictionary.Get("SQL Dotaz", "SQL Query", "SQL-Abfrage", "SQL Demande"), C.User.Current);
 			string s;
 			lblTable.Text = lblTable2.Text = s = Dictionary.Table;
 			lblValueColumn.Text = Dictionary.Column;

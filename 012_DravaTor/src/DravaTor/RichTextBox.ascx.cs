@@ -202,9 +202,9 @@ public class RichTextBox : UserControl {
 		bt.Attributes["onclick"] = "var rtb = " + Client.ID(lbl) + "; rtb.contentWindow.document.body.innerHTML = " + Client.ID(tb) + ".value = innerText2(rtb.contentWindow.document.body); rtb.contentWindow.focus(); rtb.Update = true;";
 		if (isSafari) bt.Style["margin-right"] = "0px";
 		C.Controls.ddl_Init(ddl);
-		ddl.Attributes["onchange"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "fontname", "ddl_SelectedItem_Value(this)");
+		ddl.Attributes["onchange"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "fontname", "ddl_SelectedItem_Value(this)");
 		C.Controls.ddl_Init(ddl2);
-		ddl2.Attributes["onchange"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "fontsize", "ddl_SelectedItem_Value(this)");
+		ddl2.Attributes["onchange"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "fontsize", "ddl_SelectedItem_Value(this)");
 		StringBuilder sb = new StringBuilder();
 		Client.JavaScript1(sb);
 		if (ce) {
@@ -317,43 +317,43 @@ public class RichTextBox : UserControl {
 		sb.Append(lbl.ClientID);
 		sb.Append("_Init();");
 		b.Attributes["title"] = user.Dictionary[112];
-		b.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "bold");
+		b.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "bold");
 		b.Style["cursor"] = hand;
 		b.EnableViewState = false;
 		i.Attributes["title"] = user.Dictionary[494];
-		i.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "italic");
+		i.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "italic");
 		i.Style["cursor"] = hand;
 		i.EnableViewState = false;
 		u.Attributes["title"] = user.Dictionary[1005];
-		u.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "underline");
+		u.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "underline");
 		u.Style["cursor"] = hand;
 		u.EnableViewState = false;
 		lj.Attributes["title"] = user.Dictionary[519];
-		lj.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "justifyleft");
+		lj.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "justifyleft");
 		lj.Style["cursor"] = hand;
 		lj.EnableViewState = false;
 		cj.Attributes["title"] = user.Dictionary[135];
-		cj.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "justifycenter");
+		cj.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "justifycenter");
 		cj.Style["cursor"] = hand;
 		cj.EnableViewState = false;
 		rj.Attributes["title"] = user.Dictionary[805];
-		rj.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "justifyright");
+		rj.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "justifyright");
 		rj.Style["cursor"] = hand;
 		rj.EnableViewState = false;
 		nl.Attributes["title"] = user.Dictionary[679];
-		nl.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "insertorderedlist");
+		nl.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "insertorderedlist");
 		nl.Style["cursor"] = hand;
 		nl.EnableViewState = false;
 		bl.Attributes["title"] = user.Dictionary[115];
-		bl.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "insertunorderedlist");
+		bl.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "insertunorderedlist");
 		bl.Style["cursor"] = hand;
 		bl.EnableViewState = false;
 		o.Attributes["title"] = user.Dictionary[712];
-		o.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "outdent");
+		o.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "outdent");
 		o.Style["cursor"] = hand;
 		o.EnableViewState = false;
 		id.Attributes["title"] = user.Dictionary[448];
-		id.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "indent");
+		id.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "indent");
 		id.Style["cursor"] = hand;
 		id.EnableViewState = false;
 		bc.Attributes["title"] = user.Dictionary[92];
@@ -367,19 +367,19 @@ public class RichTextBox : UserControl {
 		c.Attributes["title"] = user.Dictionary[224];
 		// Outside IE, clipboard commands may be blocked by browser policy; the try wraps the
 		// command, and a failure asks the user whether to open a page on those settings.
-		c.Attributes["onclick"] = isIE ? DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "cut") : Client.Try(DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "cut"), "if (confirm('The Cut, Copy, and Paste commands are disabled for security reasons.\\r\\nDo you want to see more on http://www.mozilla.org/editor/midasdemo/securityprefs.html?')) window.open('http://www.mozilla.org/editor/midasdemo/securityprefs.html', '_blank');");
+		c.Attributes["onclick"] = isIE ? DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "cut") : Client.Try(DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "cut"), "if (confirm('The Cut, Copy, and Paste commands are disabled for security reasons.\\r\\nDo you want to see more on http://www.mozilla.org/editor/midasdemo/securityprefs.html?')) window.open('http://www.mozilla.org/editor/midasdemo/securityprefs.html', '_blank');");
 		c.Style["cursor"] = hand;
 		c.EnableViewState = false;
 		co.Attributes["title"] = user.Dictionary[181];
-		co.Attributes["onclick"] = isIE ? DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "copy") : Client.Try(DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "copy"), "if (confirm('The Cut, Copy, and Paste commands are disabled for security reasons.\\r\\nDo you want to see more on http://www.mozilla.org/editor/midasdemo/securityprefs.html?')) window.open('http://www.mozilla.org/editor/midasdemo/securityprefs.html', '_blank');");
+		co.Attributes["onclick"] = isIE ? DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "copy") : Client.Try(DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "copy"), "if (confirm('The Cut, Copy, and Paste commands are disabled for security reasons.\\r\\nDo you want to see more on http://www.mozilla.org/editor/midasdemo/securityprefs.html?')) window.open('http://www.mozilla.org/editor/midasdemo/securityprefs.html', '_blank');");
 		co.Style["cursor"] = hand;
 		co.EnableViewState = false;
 		p.Attributes["title"] = user.Dictionary[726];
-		p.Attributes["onclick"] = isIE ? DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "paste") : Client.Try(DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "paste"), "if (confirm('The Cut, Copy, and Paste commands are disabled for security reasons.\\r\\nDo you want to see more on http://www.mozilla.org/editor/midasdemo/securityprefs.html?')) window.open('http://www.mozilla.org/editor/midasdemo/securityprefs.html', '_blank');");
+		p.Attributes["onclick"] = isIE ? DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "paste") : Client.Try(DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "paste"), "if (confirm('The Cut, Copy, and Paste commands are disabled for security reasons.\\r\\nDo you want to see more on http://www.mozilla.org/editor/midasdemo/securityprefs.html?')) window.open('http://www.mozilla.org/editor/midasdemo/securityprefs.html', '_blank');");
 		p.Style["cursor"] = hand;
 		p.EnableViewState = false;
 		r.Attributes["title"] = user.Dictionary[470];
-		r.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "inserthorizontalrule");
+		r.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "inserthorizontalrule");
 		r.Style["cursor"] = hand;
 		r.EnableViewState = false;
 		d.Attributes["title"] = user.Dictionary[463];
@@ -397,28 +397,28 @@ public class RichTextBox : UserControl {
 		li.Attributes["title"] = user.Dictionary[467];
 		// Without the tree picker the link target is typed in a prompt; an empty or cancelled
 		// prompt adds no link.
-		li.Attributes["onclick"] = !TreePicker ? "var url = prompt('" + Client.Text(user.Dictionary[316]) + "', 'http://'); if (url != null && url != '') { " + DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "createlink", "url") + " }" : Client.Open(rpp + "TreePicker.aspx?lbl=" + lbl.ClientID + "&viewpage=" + QS.ViewPage);
+		li.Attributes["onclick"] = !TreePicker ? "var url = prompt('" + Client.Text(user.Dictionary[316]) + "', 'http://'); if (url != null && url != '') { " + DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "createlink", "url") + " }" : Client.Open(rpp + "TreePicker.aspx?lbl=" + lbl.ClientID + "&viewpage=" + QS.ViewPage);
 		li.Style["cursor"] = hand;
 		li.EnableViewState = false;
 		rl.Attributes["title"] = user.Dictionary[780];
 		// Removes the link and then clears formatting in one click.
-		rl.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "unlink|removeformat");
+		rl.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "unlink|removeformat");
 		rl.Style["cursor"] = hand;
 		rl.EnableViewState = false;
 		s.Attributes["title"] = user.Dictionary[942];
-		s.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "superscript");
+		s.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "superscript");
 		s.Style["cursor"] = hand;
 		s.EnableViewState = false;
 		su.Attributes["title"] = user.Dictionary[938];
-		su.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "subscript");
+		su.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "subscript");
 		su.Style["cursor"] = hand;
 		su.EnableViewState = false;
 		st.Attributes["title"] = user.Dictionary[933];
-		st.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "strikethrough");
+		st.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "strikethrough");
 		st.Style["cursor"] = hand;
 		st.EnableViewState = false;
 		rf.Attributes["title"] = user.Dictionary[779];
-		rf.Attributes["onclick"] = DravaTor.Controls.RichTextBox.Execute(lbl.ClientID, "removeformat");
+		rf.Attributes["onclick"] = DravaTor.C.Controls.RichTextBox.Execute(lbl.ClientID, "removeformat");
 		rf.Style["cursor"] = hand;
 		rf.EnableViewState = false;
 		Client.JavaScript2(sb);
@@ -443,7 +443,7 @@ public class RichTextBox : UserControl {
 	}
 
 	public string Update() {
-		return DravaTor.Controls.RichTextBox.Update(lbl.ClientID, ta.ClientID, tb.ClientID, chb.ClientID);
+		return DravaTor.C.Controls.RichTextBox.Update(lbl.ClientID, ta.ClientID, tb.ClientID, chb.ClientID);
 	}
 
 	/// <summary>

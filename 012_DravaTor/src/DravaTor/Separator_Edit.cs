@@ -71,7 +71,7 @@ namespace DravaTor
 			}
 
 			// Header title
-			lTitle.Text = C.ViewFields.Title.HTML(lTitleText.Text);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, C.User.Current);
 
 			// Labels
 			lblStyle.Text = Dictionary.Style;

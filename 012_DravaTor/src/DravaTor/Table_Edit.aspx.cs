@@ -65,7 +65,7 @@ namespace DravaTor
 				conn.Close();
 			}
 
-			lTitle.Text = C.ViewFields.Title.HTML(lTitleText.Text);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, C.User.Current);
 
 			lblName.Text = rfvName.ErrorMessage = Dictionary.Name;
 			lblApp.Text = Dictionary.Application;

@@ -7,6 +7,7 @@ namespace DravaTor
 	using System.Web.UI;
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
+	using DravaTor.C;
 
 	public class _TimeTable : UserControl
 	{

@@ -7,6 +7,7 @@ using System.Web.UI.HtmlControls;
 using System.Text;
 using System.Collections;
 using System.Data;
+using DravaTor.C;
 
 public class TreePicker : Page {
 

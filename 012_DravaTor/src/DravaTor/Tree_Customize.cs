@@ -93,7 +93,7 @@ namespace DravaTor
 
 				}
 			}
-			lTitle.Text = C.ViewFields.Title.HTML(Dictionary.CustomizeTree);
+			lTitle.Text = C.ViewFields.Title.Html(Dictionary.CustomizeTree, C.User.Current);
 			lblColumns.Text = Dictionary.Columns;
 		}
 		#endregion

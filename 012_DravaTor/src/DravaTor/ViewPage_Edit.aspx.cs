@@ -84,7 +84,7 @@ namespace DravaTor
                     C.CategoryPicker.FillControl(ddlAppGroup, vpage.AppInfo.AppGroupInfo.ID, ddlApp, vpage.AppInfo.ID, ddlCategory, vpage.Category, l, Table1, con);
                     tbName.Text = vpage.Name;
                     C.Controls.rbl_SelectValue(rbl, vpage.Type.ToString());
-                    tbGoToURL.Text = vpage.GoToURL;
+                    tbGoToURL.Text = vpage.Url;
                     C.Controls.ddl_Fill(ddlForm, vpage.Form.ToString(), C.FormInfo.Get(vpage.AppInfo.ID, con));
                     C.Controls.ddl_Fill(ddlBackViewPage, vpage.BackViewPage.ToString(), C.ViewPageInfo.Get(vpage.AppInfo.ID, con));
                     chbOpenFirstRecord.Checked = vpage.OpenFirstRecord;
@@ -111,7 +111,7 @@ namespace DravaTor
                 }
                 con.Close();
             }
-            lTitle.Text = C.ViewFields.Title.HTML(lTitleText.Text);
+            lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, C.User.Current);
             lblApp.Text = rfvApp.ErrorMessage = C.Dictionary.Application;
             lblName.Text = rfvName.ErrorMessage = C.Dictionary.Name;
             lblOptions1.Text = lblOptions2.Text = C.Dictionary.Options;
@@ -180,7 +180,7 @@ namespace DravaTor
 				vi.Category = C.Parser.ToInt32(ddlCategory.SelectedValue);
 				vi.Name = tbName.Text;
 				vi.Type = C.Parser.ToInt32(rbl.SelectedValue);
-				vi.GoToURL = tbGoToURL.Text;
+				vi.Url = tbGoToURL.Text;
 				vi.Form = C.Parser.ToInt32(ddlForm.SelectedValue);
 				vi.BackViewPage = C.Parser.ToInt32(ddlBackViewPage.SelectedValue);
 				vi.OpenFirstRecord = chbOpenFirstRecord.Checked;

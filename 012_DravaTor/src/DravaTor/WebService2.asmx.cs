@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.Services;
 using DravaTor;
 using C = DravaTor.C;
+using DravaTor.C;
 
 namespace DravaTor
 {

@@ -13,6 +13,7 @@ namespace DravaTor
 	using System.Text;
 	
 	using BRIRENEX.WebPlanner;
+	using DravaTor.C;
 
 
 	/// <summary>

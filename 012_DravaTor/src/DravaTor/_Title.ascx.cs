@@ -4,6 +4,7 @@ namespace DravaTor
 	using System.Web;
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
+	using DravaTor.C;
 
 	public class _Title : System.Web.UI.UserControl
 	{

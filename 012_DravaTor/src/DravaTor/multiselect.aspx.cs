@@ -84,7 +84,7 @@ namespace DravaTor
 			}
 
 			// naplnit titulek
-			lTitle.Text = C.ViewFields.Title.HTML(C.Dictionary.Multiselect);
+			lTitle.Text = C.ViewFields.Title.Html(C.Dictionary.Multiselect, C.User.Current);
 
 			conn.Close();
 			conn.Dispose();

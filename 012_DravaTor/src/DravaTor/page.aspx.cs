@@ -7,6 +7,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Drawing;
 using System.Drawing.Imaging;
+using DravaTor.C;
 namespace DravaTor
 {
 public class Download_Page : System.Web.UI.Page

@@ -7,6 +7,11 @@ namespace DravaTor.C {
 	/// Menu category: groups view pages under an application, with rights in scategories_rights.
 	/// </summary>
 	public class CategoryInfo {
+		/// <summary>
+		/// The category of the query string (QS.Category).
+		/// </summary>
+		public static int QS { get { return C.QS.Category; } }
+
 		public static ArrayList LoadRights(int id, DbConnection conn) {
 			return (id == 0) ? Rights.Default : Rights.Load("scategories_rights", "categoryid", id, conn);
 		}

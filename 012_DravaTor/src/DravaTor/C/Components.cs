@@ -303,11 +303,11 @@ namespace DravaTor.C
 		}
 
 
-		public static string DataGrid_To_Template(string html, FormInfo fi, string query, System.Data.SqlClient.SqlConnection conn, bool form)
+		public static string DataGrid_To_Template(string html, FormInfo fi, string query, DbConnection conn, bool form)
 		{
 			User user = User.Current;
-			System.Data.DataTable data = Sys.DT(query, conn);
-			System.Data.DataTable ci = ColumnInfo2.Get(fi.ID, true, true, true, conn);
+			System.Data.DataTable data = Data.Get(query, conn);
+			System.Data.DataTable ci = ColumnInfo.Get(fi.ID, true, true, true, user, conn);
 			// Each pass replaces the whole row template, placeholders included, so the next GetTR
 			// finds the next templated row or returns null. With no data rows the template row is
 			// replaced by an empty string and disappears.
@@ -407,6 +407,32 @@ namespace DravaTor.C
 		public const string en = "en";
 		public const string de = "de";
 		public const string fr = "fr";
+
+		/// <summary>
+		/// The languages that have a dictionary file (Config\Dictionary.&lt;language&gt;.txt under the
+		/// root path), sorted.
+		/// </summary>
+		public static string[] Get(string rootPath)
+		{
+			string dir = System.IO.Path.Combine(rootPath, "Config");
+			if (!System.IO.Directory.Exists(dir)) return new string[0];
+			ArrayList list = new ArrayList();
+			foreach (string file in System.IO.Directory.GetFiles(dir, "Dictionary.*.txt"))
+			{
+				string name = System.IO.Path.GetFileNameWithoutExtension(file);
+				list.Add(name.Substring(name.IndexOf('.') + 1));
+			}
+			list.Sort();
+			return (string[])list.ToArray(typeof(string));
+		}
+
+		/// <summary>
+		/// The user's language as a language code: the old constant cz is cs; others stay.
+		/// </summary>
+		public static string Convert(string language)
+		{
+			return language == cz ? "cs" : language;
+		}
 	}
 
 
@@ -570,6 +596,14 @@ namespace DravaTor.C
 		public LexicalAnalyzer()
 		{
 			functions = Functions();
+		}
+
+		/// <summary>
+		/// The callers pass the user's language; the analyzer reads '.' and ',' alike, and its
+		/// error texts follow the current user's language through Dictionary.
+		/// </summary>
+		public LexicalAnalyzer(string language) : this()
+		{
 		}
 
 		private Token NextToken()
@@ -893,6 +927,34 @@ namespace DravaTor.C
 			i = -1;
 			token = NextToken();
 			return E();
+		}
+
+		/// <summary>
+		/// The value of a formula such as "2*(3+1)"; a malformed formula throws.
+		/// </summary>
+		public double ToDouble(string text)
+		{
+			return Translate(text).Eval();
+		}
+
+		public int ToInt32(string text)
+		{
+			return Convert.ToInt32(ToDouble(text));
+		}
+
+		/// <summary>
+		/// As ToDouble, but 0 for a formula that cannot be evaluated.
+		/// </summary>
+		public double ToDouble_NoError(string text)
+		{
+			try { return ToDouble(text); }
+			catch { return 0; }
+		}
+
+		public int ToInt32_NoError(string text)
+		{
+			try { return ToInt32(text); }
+			catch { return 0; }
 		}
 	}
 

@@ -145,6 +145,123 @@ namespace DravaTor.C
         }
 
         /// <summary>
+        /// The value for a control's CSS display property: "" shows it, "none" hides it.
+        /// </summary>
+        public static string Display(bool value)
+        {
+            return value ? "" : "none";
+        }
+
+        /// <summary>
+        /// The control of the given ID in the header or footer row of the DataGrid (the filter
+        /// lists "DropDownListN_H", check boxes "CheckBoxN", header links "LinkButtonN_H", footer
+        /// totals "LiteralN_F"); null when the grid has no such control.
+        /// </summary>
+        private static Control Find(string id, DataGrid dg)
+        {
+            if (dg.Controls.Count == 0) return null;
+            foreach (Control c in dg.Controls[0].Controls)
+            {
+                DataGridItem item = c as DataGridItem;
+                if (item == null || (item.ItemType != ListItemType.Header && item.ItemType != ListItemType.Footer)) continue;
+                Control found = item.FindControl(id);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        public static DropDownList ddl(string id, DataGrid dg)
+        {
+            return (DropDownList)Find(id, dg);
+        }
+
+        public static HtmlInputCheckBox chb_html(string id, DataGrid dg)
+        {
+            return (HtmlInputCheckBox)Find(id, dg);
+        }
+
+        public static Literal l(string id, DataGrid dg)
+        {
+            return (Literal)Find(id, dg);
+        }
+
+        public static LinkButton lbt(string id, DataGrid dg)
+        {
+            return (LinkButton)Find(id, dg);
+        }
+
+        /// <summary>
+        /// Client script and file references of the rich-text editor (RichTextBox.ascx), whose
+        /// frame is the element lbl.
+        /// </summary>
+        public class RichTextBox
+        {
+            public static string Execute(string lbl, string command)
+            {
+                return Execute(lbl, command, "null");
+            }
+
+            /// <summary>
+            /// Script that runs the editing command(s) on the frame's document; commands joined
+            /// with '|' run one after another. value is a client expression (a list's selected
+            /// value, a prompted URL).
+            /// </summary>
+            public static string Execute(string lbl, string command, string value)
+            {
+                StringBuilder sb = new StringBuilder();
+                sb.Append("var rtb = ");
+                sb.Append(Client.ID(lbl));
+                sb.Append("; rtb.contentWindow.focus(); ");
+                foreach (string c in command.Split('|'))
+                {
+                    sb.Append("rtb.contentWindow.document.execCommand('");
+                    sb.Append(c);
+                    sb.Append("', false, ");
+                    sb.Append(value);
+                    sb.Append("); ");
+                }
+                sb.Append("rtb.Update = true;");
+                return sb.ToString();
+            }
+
+            /// <summary>
+            /// Script that copies the edited HTML into the hidden box tb: from the text area ta
+            /// while the raw-HTML check box chb is checked, else from the frame.
+            /// </summary>
+            public static string Update(string lbl, string ta, string tb, string chb)
+            {
+                return Client.ID(tb) + ".value = " + Client.ID(chb) + ".checked ? " + Client.ID(ta) + ".value : " + Client.ID(lbl) + ".contentWindow.document.body.innerHTML;";
+            }
+
+            /// <summary>
+            /// Appends to files the ids of the stored files that the quoted Download.aspx links of
+            /// the HTML point to, joined with ','. Links that fail to decrypt are skipped.
+            /// </summary>
+            public static void GetFiles(string html, StringBuilder files)
+            {
+                int n = 0;
+                while (n < html.Length && (n = html.IndexOf("Download.aspx?", n)) != -1)
+                {
+                    int m;
+                    if ((m = html.IndexOf('"', n + 1)) != -1)
+                    {
+                        try
+                        {
+                            int id = Parser.ToInt32(DravaTor.Security.Decrypt(html.Substring(n + "Download.aspx?".Length, m - (n + "Download.aspx?".Length)), Security.key_File, Security.IV).Split(';')[0]);
+                            if (id != 0)
+                            {
+                                if (files.Length != 0) files.Append(",");
+                                files.Append(id);
+                            }
+                        }
+                        catch { }
+                    }
+                    n++;
+                }
+            }
+        }
+
+        /// <summary>
         /// Gets visibility of the control.
         /// </summary>
         /// <param name="value">Visibility of the control</param>

@@ -21,6 +21,9 @@ namespace DravaTor.C
         }
 
         public static string General { get { return Get("Obecné", "General", "Allgemein", "Général"); } }
+        public static string LeftParenthesisExpected { get { return Get("Očekávána levá závorka", "Left parenthesis expected", "Linke Klammer erwartet", "Parenthèse gauche attendue"); } }
+        public static string RightParenthesisExpected { get { return Get("Očekávána pravá závorka", "Right parenthesis expected", "Rechte Klammer erwartet", "Parenthèse droite attendue"); } }
+        public static string SyntaxError { get { return Get("Chyba syntaxe", "Syntax error", "Syntaxfehler", "Erreur de syntaxe"); } }
 
         /// <summary>
         /// German keeps its capital letters, since its nouns are capitalized. Other languages lower

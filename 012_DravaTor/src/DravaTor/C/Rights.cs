@@ -17,7 +17,13 @@ namespace DravaTor.C
 		{
 			Nothing = 0,
 			Single = 1,
-			Minus = 2
+			Minus = 2,
+			// The summaries of access rights (AccessRights_Summary, Tools) mark their rows with
+			// these; Rights2.tr writes no icon for them.
+			Function = 3,
+			Group = 4,
+			Read = 5,
+			ReadOnly = 6
 		};
 		
 		/// <summary>

@@ -14,6 +14,27 @@ namespace DravaTor.C
     static char ch8 = Convert.ToChar(8);
 
     /// <summary>
+    /// The words of a search text, split at spaces; words in double quotes stay together.
+    /// </summary>
+    public static string[] Words(string search)
+    {
+      System.Collections.ArrayList words = new System.Collections.ArrayList();
+      System.Text.StringBuilder word = new System.Text.StringBuilder();
+      bool quoted = false;
+      foreach (char c in search + " ")
+      {
+        if (c == '"') quoted = !quoted;
+        else if (c == ' ' && !quoted)
+        {
+          if (word.Length != 0) words.Add(word.ToString());
+          word.Length = 0;
+        }
+        else word.Append(c);
+      }
+      return (string[])words.ToArray(typeof(string));
+    }
+
+    /// <summary>
     /// The words of a full-text condition (those in double quotes, without wildcards), to mark
     /// them in the results; null when it has none.
     /// </summary>

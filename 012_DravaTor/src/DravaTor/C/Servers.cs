@@ -7,6 +7,11 @@ namespace DravaTor.C
 	/// </summary>
 	class Servers
 	{
+		/// <summary>
+		/// The linked server of the query string (QS.LServer).
+		/// </summary>
+		public static int QS { get { return C.QS.LServer; } }
+
 		public static DataTable Get(DbConnection conn)
 		{
 			return Data.Get("SELECT * FROM slinkedservers ORDER BY name", conn);

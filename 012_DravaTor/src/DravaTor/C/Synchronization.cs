@@ -236,7 +236,7 @@ namespace DravaTor.C
 							temp2.Columns.Add(LinkedColumn_DbName(i), newdata.Columns[ci.DbName].DataType);
 							temp2.Rows[0][LinkedColumn_DbName(i)] = r[ci.DbName];
 							if (ci.Type == "RichTextBox")
-								DravaTor.Controls.RichTextBox.GetFiles(r[ci.DbName].ToString(), atts);
+								DravaTor.C.Controls.RichTextBox.GetFiles(r[ci.DbName].ToString(), atts);
 							else if (NgType.IsAttachment(ci.Type))
 							{
 								int fileid = Parser.ToInt32(r[ci.DbName]);

@@ -181,6 +181,11 @@ namespace DravaTor.C
 		public static bool WebDemo { get { return Parser.ToBool(HttpContext.Current.Application["WebDemo"]); } set { HttpContext.Current.Application["WebDemo"] = value.ToString(); } }
 
 		/// <summary>
+		/// The function table of the expression parser (LexicalAnalyzer), built on its first use.
+		/// </summary>
+		public static Hashtable ah;
+
+		/// <summary>
 		/// Values of Navigator: the menu of Apps.aspx, or the grid of App.aspx.
 		/// </summary>
 		public static class NavigatorType

@@ -7,6 +7,8 @@ using DravaTor.C.Columns;
 
 namespace DravaTor.C
 {
+    using ComboBox = DravaTor.C.Columns.ComboBox;
+
     class Update
     {
         public static void CreateSystem(string dir, string language, DbCommand cmd)

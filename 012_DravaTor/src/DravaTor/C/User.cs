@@ -593,6 +593,14 @@ namespace DravaTor.C
 		}
 
 		/// <summary>
+		/// Date and time (the date alone at midnight), with the week of the year when weekNumber.
+		/// </summary>
+		public string FormatDateTime(DateTime value, bool weekNumber)
+		{
+			return FormatDateTime(value, weekNumber, Parser.Format.Default, false);
+		}
+
+		/// <summary>
 		/// Date and time as the format says: Time the time of a time value ("HH:mm", may be
 		/// negative); Auto, DayAndDate, WithDayPrefix, Line and Mail with the day name before the
 		/// date; None the long date; ShortDate without the year, ShortTime the time. Midnight times

@@ -12,6 +12,11 @@ namespace DravaTor.C
 	/// </summary>
 	public class ViewPageInfo
 	{
+		/// <summary>
+		/// The view page of the query string (QS.ViewPage).
+		/// </summary>
+		public static int QS { get { return C.QS.ViewPage; } }
+
 		public  const int TypeCommon = 0;
 		public  const int TypeWebPage = 1;
 		public  const int TypeForm = 2;

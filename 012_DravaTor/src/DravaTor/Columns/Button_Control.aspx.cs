@@ -3,6 +3,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using DravaTor.C.Columns;
 using DravaTor.Web;
+using DravaTor.C;
 
 namespace DravaTor.Columns
 {

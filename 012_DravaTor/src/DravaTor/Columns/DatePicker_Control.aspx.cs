@@ -9,6 +9,7 @@ using System.Web.UI.WebControls;
 using DravaTor;
 using C = DravaTor.C;
 using DravaTor.C.Columns;
+using DravaTor.C;
 
 namespace DravaTor.Columns
 {

@@ -7,6 +7,7 @@ using System.Web.UI.WebControls;
 using System.Web.SessionState;
 using System.Web.UI.HtmlControls;
 using DravaTor.C.Columns;
+using DravaTor.C;
 
 namespace DravaTor.Columns
 {

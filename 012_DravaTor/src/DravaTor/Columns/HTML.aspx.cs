@@ -8,6 +8,7 @@ using DravaTor;
 using DravaTor.C.Columns;
 using Button = System.Web.UI.WebControls.Button;
 using TextBox = System.Web.UI.WebControls.TextBox;
+using DravaTor.C;
 
 namespace DravaTor.Columns {
 	public class HTML_Control : Page {

@@ -11,6 +11,7 @@ using DravaTor.C.Columns;
 using Button = System.Web.UI.WebControls.Button;
 using CheckBox = System.Web.UI.WebControls.CheckBox;
 using TextBox = System.Web.UI.WebControls.TextBox;
+using DravaTor.C;
 
 namespace DravaTor.Columns
 {

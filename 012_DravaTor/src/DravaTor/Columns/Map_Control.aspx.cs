@@ -10,6 +10,7 @@ using System.Web.UI.HtmlControls;
 using DravaTor;
 using DravaTor;
 using C = DravaTor.C;
+using DravaTor.C;
 
 namespace DravaTor.Columns {
   public class Map_Control : System.Web.UI.Page {

@@ -1,3 +1,4 @@
+using DravaTor.C;
 namespace DravaTor.Columns
 {
 	using System;

@@ -7,6 +7,7 @@ using System.Data;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
+using DravaTor.C;
 
 namespace DravaTor.Columns {
 

@@ -7,6 +7,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using DravaTor;
+using DravaTor.C;
 
 namespace DravaTor.FileUpload
 {

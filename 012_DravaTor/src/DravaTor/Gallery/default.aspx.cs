@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Drawing;
+using DravaTor.C;
 
 namespace DravaTor.Gallery
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Web.UI;
 using System.IO;
+using DravaTor.C;
 
 namespace DravaTor.Mailbox
 {

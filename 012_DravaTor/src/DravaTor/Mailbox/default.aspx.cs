@@ -181,7 +181,7 @@ namespace DravaTor.Mailbox
 
 			Columns.Button btn = new Columns.Button(0, null);
 			btn.Name = user.Dictionary[859];
-			btn.OnClickType = Operation.Save;
+			btn.OnClickType = Columns.Button.Type_Save;
 			btn.Width = "85";
 			eci.Add(btn);
 
@@ -335,8 +335,8 @@ namespace DravaTor.Mailbox
 						int attachment = Parser.ToInt32(dv.Table.Rows[0]["attachment"]);
 						if (attachment != 0)
 						{
-							string filename = Attachment.FileName(attachment, conn);
-							string filepath = Attachment.FilePath(attachment, user.Settings.RootPath, filename);
+							string filename = C.Attachment.FileName(attachment, conn);
+							string filepath = C.Attachment.FilePath(attachment, user.Settings.RootPath, filename);
 							if (File.Exists(filepath))
 							{
 								if (attachmentDirectory == null)

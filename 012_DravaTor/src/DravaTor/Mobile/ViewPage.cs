@@ -7,6 +7,7 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
+using DravaTor.C;
 
 namespace DravaTor.Mobile
 {
@@ -489,7 +490,7 @@ namespace DravaTor.Mobile
 
 				if (dt.Rows.Count != 0)
 				{
-					DataSaver ds_vf = new DataSaver("susers_vf", (int)dt.Rows[0]["id"], cmd);
+					C.DataSaver ds_vf = new C.DataSaver("susers_vf", (int)dt.Rows[0]["id"], cmd);
 					ds_vf.Add("mobilepageindex", mobilePageIndex);
 					ds_vf.Add("sortcolumn", iColumn);
 					ds_vf.Add("sortdirection", sDirection);
@@ -498,7 +499,7 @@ namespace DravaTor.Mobile
 				}
 				else
 				{
-					DataSaver ds_vf = new DataSaver("susers_vf", 0, cmd);
+					C.DataSaver ds_vf = new C.DataSaver("susers_vf", 0, cmd);
 					ds_vf.Add("userid", user.ID);
 					ds_vf.Add("query", queryBuilder.ID);
 					ds_vf.Add("mobilepageindex", mobilePageIndex);

@@ -87,14 +87,14 @@ namespace DravaTor.Script
 				// QS 0 means there is no stored script. In that case conditions come from the
 				// opener's hidden table and go back there on save.
 				if(Script2.QS==0)
-					HfTable1.GetTableFromOpener(Table1);
+					HfTable1.GetFromOpener(true);
 				else
 					ExpressionBuilder.LoadGrid(dg, ExpressionBuilder.LoadData(Script2.QS, cn), FormInfo.QS, lblEmpty, braA, cl, ope, cr, braB, ao);
 
 				DravaTor.C.Controls.ddl_ReduceTemplates(dg, braA, cl, ope, cr, braB, ao);
 			}
 
-			lTitle.Text=DravaTor.C.ViewFields.Title.HTML(Dictionary.Expression);
+			lTitle.Text=DravaTor.C.ViewFields.Title.Html(Dictionary.Expression, C.User.Current);
 			
 			cn.Close();
 			cn.Dispose();
@@ -108,7 +108,7 @@ namespace DravaTor.Script
 			DravaTor.C.HeaderTable.Init(Table1, HeaderTable, hfHeader, lblHeaderJavaScript, new string[]{Dictionary.Conditions}, new HtmlTable[]{Table2}, null);
 
 			DragDrop1.lbt.Click += new EventHandler(lbt_Click);
-			HfTable1.lbt.Click += new EventHandler(lbt1_Click);
+			HfTable1.Button.Click += new EventHandler(lbt1_Click);
 		}
 		private void InitializeComponent()
 		{
@@ -145,7 +145,7 @@ namespace DravaTor.Script
 
 			DataTable dt=ExpressionBuilder.SaveGrid(dg);
 			if(Script2.QS==0)
-				HfTable1.SendTableToOpener(dt);
+				HfTable1.SendToOpener(Response, dt, false, null, null);
 			else
 			{
 				ExpressionBuilder.Save(Script2.QS, dt);

@@ -98,7 +98,7 @@ namespace DravaTor.Script
 				tbFooter.Text=m.Footer;
 			}
 
-			lTitle.Text=DravaTor.C.ViewFields.Title.HTML("e-Mail");
+			lTitle.Text=DravaTor.C.ViewFields.Title.Html("e-Mail", C.User.Current);
 			lblFrom.Text = Dictionary.From;
 			lblTo.Text = Dictionary.Get("Komu", "To", "An", "A");
 			lblCc.Text = Dictionary.Get("Kopie", "Cc", "Cc", "Cc");

@@ -82,7 +82,7 @@ namespace DravaTor.Script
                 conn.Close(); conn.Dispose();
             }
 
-            lTitle.Text = C.ViewFields.Title.HTML(Dictionary.NewRecord);
+            lTitle.Text = C.ViewFields.Title.Html(Dictionary.NewRecord, C.User.Current);
             lblForm.Text = Dictionary.Form;
             lblDataSource.Text = "<nobr>" + Dictionary.Get("Externí zdroj dat",
                 "External data source",

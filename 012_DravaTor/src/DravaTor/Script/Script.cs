@@ -265,7 +265,7 @@ namespace DravaTor.Script
 				}
 				comm.Dispose();			
 			}
-			lTitle.Text = C.ViewFields.Title.HTML(lTitleText.Text);
+			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, C.User.Current);
 			lHelp.Text = "<nobr>" + Dictionary.Get("Vložte jednotlivé druhy řádků, které budou provedeny skriptem v řadě za sebou",
 				"Inserted lines will be executed by the script one after another",
 				"Eingefügte Zeilen werden nacheinander von dem Skript ausgeführt",

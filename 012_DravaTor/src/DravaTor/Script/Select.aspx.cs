@@ -70,7 +70,7 @@ namespace DravaTor.Script
 				conn.Close();
 				conn.Dispose();
 			}
-			lTitle.Text = C.ViewFields.Title.HTML("A, B, C... = " + Dictionary.Query);
+			lTitle.Text = C.ViewFields.Title.Html("A, B, C... = " + Dictionary.Query, C.User.Current);
 			lblQuery.Text = Dictionary.Query;
 			C.Columns.Space.RegisterHTML(s1, s2, s3);
 			lblVariables.Text = Dictionary.Variables;

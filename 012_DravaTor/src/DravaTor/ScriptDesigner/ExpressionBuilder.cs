@@ -5,6 +5,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using DravaTor;
+using DravaTor.C;
 
 namespace DravaTor.ScriptDesigner {
 public class ExpressionBuilder : System.Web.UI.UserControl {

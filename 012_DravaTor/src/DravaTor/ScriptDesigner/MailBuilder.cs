@@ -4,6 +4,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using DravaTor;
+using DravaTor.C;
 
 namespace DravaTor.ScriptDesigner {
 public class MailBuilder : System.Web.UI.UserControl {

@@ -112,7 +112,7 @@ namespace DravaTor.ScriptDesigner
                 btSave.Text = user.Dictionary[819];
                 Client.SetWaitButton(ToolbarTable, 0, btSave, lblWait, user);
                 btDelete.Text = user.Dictionary[250];
-                MailBuilder mb = new MailBuilder(QS.ID, conn);
+                C.MailBuilder mb = new C.MailBuilder(QS.ID, conn);
                 if (mb.ID != 0) Client.ActivateDelete(btDelete, user.Dictionary[310], user);
                 // All four condition controls share one width and one 250-character limit.
                 vcv1.Width = vcv2.Width = vcv3.Width = vcv4.Width = 210;
@@ -238,7 +238,7 @@ namespace DravaTor.ScriptDesigner
                 cmd.Transaction.Commit();
                 // The cache is cleared only after the commit succeeds. A rolled-back save leaves
                 // the cache untouched.
-                MailBuilder.ClearCache(true, conn);
+                C.MailBuilder.ClearCache(true, conn);
             }
             catch (Exception ex)
             {
@@ -270,7 +270,7 @@ namespace DravaTor.ScriptDesigner
             // The tb value is JavaScript-encoded because it is placed inside a single-quoted
             // string in the emitted script.
             sb.Append("opener.document.getElementById('"); sb.Append(HttpUtility.JavaScriptStringEncode(Request.QueryString["tb"])); sb.Append("').value = '"); sb.Append(id); sb.Append("';");
-            sb.Append(ToolTip.UpdateOpener(Request.QueryString["hl"], MailBuilder.Title(id, user, conn)));
+            sb.Append(ToolTip.UpdateOpener(Request.QueryString["hl"], C.MailBuilder.Title(id, user, conn)));
             Client.Try2(sb);
             Client.JavaScript2(sb);
             Response.Write(sb.ToString());

@@ -2,6 +2,7 @@ namespace DravaTor.ScriptDesigner
 {
     using System;
     using System.Web.UI.WebControls;
+    using DravaTor.C;
 
     /// <summary>
     /// Editor panel for one script line that holds only a comment plus a link to a selection window

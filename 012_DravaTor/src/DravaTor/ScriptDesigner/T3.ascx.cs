@@ -2,6 +2,7 @@ namespace DravaTor.ScriptDesigner
 {
     using System;
     using System.Web.UI.WebControls;
+    using DravaTor.C;
 
     /// <summary>
     /// Editor panel for a script line that runs a query and stores a result in a variable, column

@@ -2,6 +2,7 @@ namespace DravaTor.ScriptDesigner
 {
     using System;
     using System.Web.UI.WebControls;
+    using DravaTor.C;
 
     /// <summary>
     /// Editor panel for a conditional query line: a variable or column, an operator, a compared

@@ -2,6 +2,7 @@ namespace DravaTor.ScriptDesigner
 {
     using System;
     using System.Web.UI.WebControls;
+    using DravaTor.C;
 
     /// <summary>
     /// Editor panel for a line that validates one variable against a chosen validation type.

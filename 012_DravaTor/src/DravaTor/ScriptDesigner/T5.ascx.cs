@@ -2,6 +2,7 @@ namespace DravaTor.ScriptDesigner
 {
     using System;
     using System.Web.UI.WebControls;
+    using DravaTor.C;
 
     /// <summary>
     /// Editor panel for a two-part condition: first comparison, a second comparison joined by a

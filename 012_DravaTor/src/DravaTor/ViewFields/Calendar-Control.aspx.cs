@@ -14,6 +14,7 @@ using DravaTor.C.ViewFields;
 using Button = System.Web.UI.WebControls.Button;
 using TextBox = System.Web.UI.WebControls.TextBox;
 using DravaTor.Web;
+using DravaTor.C;
 
 namespace DravaTor.ViewFields
 {

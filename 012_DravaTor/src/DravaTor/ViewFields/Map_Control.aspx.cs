@@ -6,6 +6,7 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
+using DravaTor.C;
 
 namespace DravaTor.ViewFields
 {

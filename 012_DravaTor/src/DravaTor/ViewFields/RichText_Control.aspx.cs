@@ -3,6 +3,7 @@ using System.Text;
 using System.Collections;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
+using DravaTor.C;
 
 namespace DravaTor.ViewFields
 {

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
+using DravaTor.C;
 
 namespace DravaTor.ViewFields
 {

@@ -7,7 +7,6 @@ namespace DravaTor.ViewFields
 	using System.Web.UI;
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
-	using DravaTor;
 	using DravaTor.C;
 	using DravaTor.Web;
 	using Client = DravaTor.C.Client;

@@ -14,6 +14,8 @@ using File = System.IO.File;
 
 namespace DravaTor.C.Moduls
 {
+	using ComboBox = DravaTor.C.Columns.ComboBox;
+
 	/// <summary>
 	/// Installs system data on first run; each region checks what already exists, so running it
 	/// again only adds what is missing.

@@ -60,7 +60,7 @@ namespace DravaTor.C.ViewFields
 			sb.Append("<table cellSpacing=\"0\" cellPadding=\"0\" width=\"100%\" style=\"margin-bottom: 7px\">");
 			// The heading inserts value without escaping, unlike the title above, so callers pass
 			// markup they intend to render.
-			sb.Append("<tr><td class=\"TitleControlTD\"><h1><img src=\"" + Config.Dots2Root + "Images/TitleButton.gif\" style=\"left: -5px; position: relative\" height=11 width=11>" + value + "</h1></td></tr></table>");
+			sb.Append("<tr><td class=\"TitleControlTD\"><h1><img src=\"" + global::System.Config.Dots2Root + "Images/TitleButton.gif\" style=\"left: -5px; position: relative\" height=11 width=11>" + value + "</h1></td></tr></table>");
 
 			return sb.ToString();
 		}

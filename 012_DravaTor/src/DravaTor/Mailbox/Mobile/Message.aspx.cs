@@ -20,7 +20,7 @@ namespace DravaTor.Mailbox.Mobile
 		protected System.Web.UI.MobileControls.Form form;
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			User user = DravaTor.Admin.User.Current;
+			User user = DravaTor.C.User.Current;
 			Email.Message m;
 			StringBuilder sbDetail = new StringBuilder();
 			int i;

@@ -81,7 +81,7 @@ namespace DravaTor.Mailbox.Mobile
 			base.OnInit(e);
 			// The user is set in OnInit so it is available when Page_Load and the send handler
 			// run.
-			user = DravaTor.Admin.User.Current;
+			user = DravaTor.C.User.Current;
 		}
 		
 		/// <summary>
