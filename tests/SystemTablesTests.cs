@@ -44,6 +44,10 @@ namespace Tests
             string dir = Path.Combine(Path.GetTempPath(), "systables") + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(dir + "Config");
             Directory.CreateDirectory(dir + "Backup");
+            // What Global.OnStart sets before it (C.Sys keeps it in the application state).
+            System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest("", "http://localhost/", ""), new System.Web.HttpResponse(TextWriter.Null));
+            System.Web.HttpContext.Current.Application["Language"] = "en";
+            System.Web.HttpContext.Current.Application["Version"] = "5.0";
             DbCommand cmd = new DbCommand(conn);
             cmd.CommandTimeout = 0;
             try

@@ -79,10 +79,10 @@ namespace ApplicationManager
 			}
 
 			dir = System.Config.RootPath;
-			dictionary = new DravaTor.DravaTorDictionary2(DravaTor.Files.Read(dir + "Config\\DefaultLanguage.txt"));
+			dictionary = new DravaTor.DravaTorDictionary2(DravaTor.C.Files.Read(dir + "Config\\DefaultLanguage.txt"));
 			developer = System.IO.File.Exists(dir + "Config\\Developer.txt");
 
-			conn = new DravaTor.DbConnection(DravaTor.Files.Read(dir + "Config\\ConnectionString.txt"));
+			conn = new DravaTor.DbConnection(DravaTor.C.Files.Read(dir + "Config\\ConnectionString.txt"));
 			conn.Open();
 
 			// All database work in this form runs as user 1.
@@ -125,28 +125,28 @@ namespace ApplicationManager
 			lblExport.Text = dictionary[332];
 			lblImport.Text = lblImport2.Text = dictionary[440];
 
-			company = DravaTor.Parser.ToInt32(DravaTor.Data.ExecuteScalar("SELECT id FROM scompanies WHERE active = '" + true + "'", conn));
+			company = DravaTor.C.Parser.ToInt32(DravaTor.Data.ExecuteScalar("SELECT id FROM scompanies WHERE active = '" + true + "'", conn));
 			// If no company is active, or the query returns nothing, company 1 is used.
 			if (company == 0) company = 1;
 
 			DataTable temp = DravaTor.Data.Get("SELECT * FROM slayout WHERE NOT SaveAsActiveLayout = ''", conn);
 			if (temp.Rows.Count > 0)
 			{
-				header_top.BackColor = DravaTor.Parser.ToColor(temp.Rows[0]["Header_Top_BackColor"]);
-				header_bottom.BackColor = DravaTor.Parser.ToColor(temp.Rows[0]["Header_Bottom_BackColor"]);
-				header_appgroups.BackColor = DravaTor.Parser.ToColor(temp.Rows[0]["Header_AppGroups_BackColor"]);
+				header_top.BackColor = DravaTor.C.Parser.ToColor(temp.Rows[0]["Header_Top_BackColor"]);
+				header_bottom.BackColor = DravaTor.C.Parser.ToColor(temp.Rows[0]["Header_Bottom_BackColor"]);
+				header_appgroups.BackColor = DravaTor.C.Parser.ToColor(temp.Rows[0]["Header_AppGroups_BackColor"]);
 
-				header_vline_blue.BackColor = toolbar_5.BackColor = toolbar2_5.BackColor = DravaTor.Parser.ToColor(temp.Rows[0]["Header_VLine_BackColor"]);
+				header_vline_blue.BackColor = toolbar_5.BackColor = toolbar2_5.BackColor = DravaTor.C.Parser.ToColor(temp.Rows[0]["Header_VLine_BackColor"]);
 
-				this.BackColor = DravaTor.Parser.ToColor(temp.Rows[0]["Menu_BackColor"]);
+				this.BackColor = DravaTor.C.Parser.ToColor(temp.Rows[0]["Menu_BackColor"]);
 
-				lblAppGroups.ForeColor = lblApps.ForeColor = DravaTor.Parser.ToColor(temp.Rows[0]["Menu_Title_Color"]);
+				lblAppGroups.ForeColor = lblApps.ForeColor = DravaTor.C.Parser.ToColor(temp.Rows[0]["Menu_Title_Color"]);
 
-				toolbar_2.BackColor = toolbar2_2.BackColor = DravaTor.Parser.ToColor(temp.Rows[0]["Menu_Title_BackColor"]);
+				toolbar_2.BackColor = toolbar2_2.BackColor = DravaTor.C.Parser.ToColor(temp.Rows[0]["Menu_Title_BackColor"]);
 
-				lblExport.ForeColor = lblImport.ForeColor = lblImport2.ForeColor = DravaTor.Parser.ToColor(temp.Rows[0]["Menu_AdminText_Color"]);
+				lblExport.ForeColor = lblImport.ForeColor = lblImport2.ForeColor = DravaTor.C.Parser.ToColor(temp.Rows[0]["Menu_AdminText_Color"]);
 
-				int id = DravaTor.Parser.ToInt32(temp.Rows[0]["logoA"]);
+				int id = DravaTor.C.Parser.ToInt32(temp.Rows[0]["logoA"]);
 				if (id != 0)
 				{
 					box = new PictureBox();
@@ -154,7 +154,7 @@ namespace ApplicationManager
 					{
 						// The logo is loaded from Images using the attachment's file extension.
 						// Any failure leaves the form without that logo.
-						Image img = Image.FromFile(dir + "Images/" + "LogoA" + System.IO.Path.GetExtension(DravaTor.Attachment.FilePath(id, dir, conn)));
+						Image img = Image.FromFile(dir + "Images/" + "LogoA" + System.IO.Path.GetExtension(DravaTor.C.Attachment.FilePath(id, dir, conn)));
 						box.Image = img;
 						box.Location = new Point(0, 0);
 						box.Size = img.Size;
@@ -164,13 +164,13 @@ namespace ApplicationManager
 					catch { }
 				}
 
-				id = DravaTor.Parser.ToInt32(temp.Rows[0]["logoB"]);
+				id = DravaTor.C.Parser.ToInt32(temp.Rows[0]["logoB"]);
 				if (id != 0)
 				{
 					box = new PictureBox();
 					try
 					{
-						Image img = Image.FromFile(dir + "Images/" + "LogoB" + System.IO.Path.GetExtension(DravaTor.Attachment.FilePath(id, dir, conn)));
+						Image img = Image.FromFile(dir + "Images/" + "LogoB" + System.IO.Path.GetExtension(DravaTor.C.Attachment.FilePath(id, dir, conn)));
 						box.Image = img;
 						box.Location = new Point(0, 49);
 						box.Size = img.Size;
@@ -270,7 +270,7 @@ namespace ApplicationManager
 		{
 			// App labels are named "ap_" plus the app id. The id is stored in the app field before
 			// the dialog opens, so the dialog runs with that app selected.
-			this.app = DravaTor.Parser.ToInt32(((Label)sender).Name.Substring(((Label)sender).Name.IndexOf("_") + 1));
+			this.app = DravaTor.C.Parser.ToInt32(((Label)sender).Name.Substring(((Label)sender).Name.IndexOf("_") + 1));
 
 			ExportApp form = new ExportApp();
 			form.Owner = this;
@@ -377,7 +377,7 @@ namespace ApplicationManager
 					Table.RowFilter = "id = " + id;
 
 					// Groups flagged as system cannot be exported.
-					lblExport.Enabled = !DravaTor.Parser.ToBool(Table[0]["system"]);
+					lblExport.Enabled = !DravaTor.C.Parser.ToBool(Table[0]["system"]);
 
 					lblApps.Text = dictionary[70] + "\r\n" + lbl.Text;
 					lblApps.Refresh();
@@ -421,7 +421,7 @@ namespace ApplicationManager
 
 						// The auto-sized width is captured before the label is fixed in size.
 						// Afterwards the width stays constant and the height is held at 13 px.
-						int width = lbl.Width;
+						int width = lbl.PreferredWidth;
 
 						// The label must be in the panel before InsertIcon, which adds the icon to
 						// the label's parent.

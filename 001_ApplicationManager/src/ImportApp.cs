@@ -37,7 +37,7 @@ namespace ApplicationManager
 			string opCaption = f.dictionary[441];
 
 			// Title of the form
-			Text = (f.name != "" ? f.dictionary.Join(" - ", f.name, opCaption) : opCaption);
+			Text = (f.name != "" ? f.user.Join(" - ", f.name, opCaption) : opCaption);
 
 			// To show the label with options
 			lblOptions.Text = f.dictionary[385];
@@ -46,7 +46,7 @@ namespace ApplicationManager
 			string lblApp = f.dictionary[434];
 			// Text over 38 characters becomes its first 35 plus "...", so 38 is the longest
 			// result; a 40-character text becomes 38.
-			if(lblApp.Length > 38) lblApp = f.dictionary.Join("", lblApp.Substring(0,35), "...");
+			if(lblApp.Length > 38) lblApp = f.user.Join("", lblApp.Substring(0,35), "...");
 			chbOwner.Text = lblApp;
 
 			// To show the checkbox for history of the application

@@ -23,12 +23,12 @@ namespace ApplicationManager
             Form1 owner = (Form1)this.Owner;
             string label = owner.dictionary[442];
 
-            this.Text = owner.name == "" ? label : owner.dictionary.Join(" - ", owner.name, label);
+            this.Text = owner.name == "" ? label : owner.user.Join(" - ", owner.name, label);
             lblOptions.Text = owner.dictionary[385];
             
             string text = owner.dictionary[434];
             // Longer texts are cut to 35 characters plus "...", so 50 characters become 38.
-            this.chbOwner.Text = text.Length > 38 ? owner.dictionary.Join("", text.Substring(0,35), "...") : text;
+            this.chbOwner.Text = text.Length > 38 ? owner.user.Join("", text.Substring(0,35), "...") : text;
 
             chbHistory.Text = owner.dictionary[444];
             chbRights.Text = owner.dictionary[1101];

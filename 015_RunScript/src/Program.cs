@@ -38,7 +38,7 @@ namespace RunScript
       }
 
       // Priprava connectionString
-      DbConnection db = new DbConnection(Files.Read(connectionString));
+      DbConnection db = new DbConnection(C.Files.Read(connectionString));
 
       // Any failure to open the database ends the program with a message instead of an unhandled
       // exception.
@@ -67,13 +67,13 @@ namespace RunScript
       C.User u = new C.User(0, settings, true, db);
 
       // Datovy format
-      Thread.CurrentThread.CurrentCulture = (CultureInfo)Parser.DateCulture;
+      Thread.CurrentThread.CurrentCulture = (CultureInfo)C.Parser.DateCulture;
 
       // Registrace uzivatele
       db.Register(null, null, null, null, u);
 
       // Priprava skriptu
-      C.Script s = new C.Script(0, Script.Vf2N(Parser.ToInt32(args[0])), settings.Synchro, null, u, db, db2);
+      C.Script s = new C.Script(0, C.Script.Vf2N(C.Parser.ToInt32(args[0])), settings.Synchro, null, u, db, db2);
 
       // Ma skript prikazy?
       if (s.Commands.Rows.Count != 0)

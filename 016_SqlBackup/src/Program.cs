@@ -1,3 +1,4 @@
+global using DravaTor.C;
 using System;
 using System.IO;
 using System.Collections;

@@ -89,7 +89,7 @@ namespace DravaTor {
 			// set tools
 			hlTools.Text = user.Dictionary[992];
 			// Appends rather than assigns, keeping any handler already set in markup.
-			tt.Attributes["onclick"] += C.ToolTip.OnClick(div);
+			tt.Attributes["onclick"] += C.ToolTip.OnClick(div, 0);
 			
 			// dialog - common
 

@@ -76,7 +76,7 @@ namespace DravaTor {
 					C.Client.ClickHtml(this.t);
 
 				hlTools.Text = user.Dictionary[992];
-				tt.Attributes["onclick"] += C.ToolTip.OnClick(div);
+				tt.Attributes["onclick"] += C.ToolTip.OnClick(div, 0);
 
 				hlNew.ToolTip = user.Join("", user.Dictionary[627], "...");
 				hlNew.Attributes["onclick"] = C.Client.Open("Form_Modify.aspx?form=0&app="+app) + " return false;";
@@ -101,7 +101,7 @@ namespace DravaTor {
 				C.AppInfo.Format(dg);
 				// Marks the current form from the query string and links items to the form toolbar
 				// page.
-				C.AppInfo.FormatMenu(this.dg, C.QS.Form, "Form_ToolBar.aspx?form=", false, true);
+				C.AppInfo.FormatMenu(this.dg, C.QS.Form, "Form_ToolBar.aspx?form=", false, true, null);
 
 				// Expanding happens only inside an application row, since AppTable must be
 				// non-null.

@@ -10,6 +10,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Xml.Linq;
 using DravaTor.C;
+using Moduls = DravaTor.C.Moduls;
 
 namespace DravaTor
 {

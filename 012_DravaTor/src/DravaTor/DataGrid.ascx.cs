@@ -901,7 +901,7 @@ namespace DravaTor
 				{
 					if (qb.FormInfo.ID == 1 || qb.FormInfo.ID == 2)
 					{
-						((Literal) dg.Items[i].FindControl("div2")).Text = Chat.Controls(qb.FormInfo.ID, id, denyopen, user);
+						((Literal) dg.Items[i].FindControl("div2")).Text = C.Chat.Controls(qb.FormInfo.ID, id, denyopen, user);
 					}
 				}
 

@@ -328,7 +328,7 @@ namespace DravaTor
 				if (a.ColorColumn_ID != 0)
 				{
 					Panel p = (Panel)dg.Items[i].FindControl("p");
-					p.BackColor = C.ColorPicker.ToColor(dt.Rows[i]["color"]);
+					p.BackColor = C.Parser.ToColor(dt.Rows[i]["color"]);
 					p.Visible = true;
 				}
 				HtmlImage im = (HtmlImage)dg.Items[i].FindControl("im");
@@ -454,7 +454,7 @@ namespace DravaTor
 
 			for (int i = 0; i < dg.Items.Count; i++)
 				if (i == n)
-					dg.Items[i].BackColor = C.ColorPicker.ToColor("192,192,192");
+					dg.Items[i].BackColor = C.Parser.ToColor("192,192,192");
 				else
 					dg.Items[i].BackColor = i % 2 == 0 ? a.ItemColor : a.AlternatingItemColor;
 

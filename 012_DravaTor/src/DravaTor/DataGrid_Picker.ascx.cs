@@ -586,7 +586,7 @@ namespace DravaTor
             }
 
         bool ignoreChange = false;
-        private string SearchCondition(DataGrid_Control dgc, DataTable GridColumns, FilterAnalyzer fa, SqlConnection conn)
+        private string SearchCondition(C.DataGrid_Control dgc, DataTable GridColumns, FilterAnalyzer fa, SqlConnection conn)
             {
             DataTable dt = GridColumns.Clone();
             DataRow dr;

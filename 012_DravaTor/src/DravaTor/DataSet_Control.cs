@@ -95,9 +95,9 @@ namespace DravaTor
         public void InitControl(int viewfield, SqlConnection conn)
         {
             C.DataGrid_Control Settings = this.Settings;
-            mlb.Available = ViewFieldInfo2.Relations(viewfield, conn);
+            mlb.Available = ViewFieldInfo.Relations(viewfield, C.User.Current, conn);
             mlb.AllowNonExistingItems = false;
-            DataTable relations = ViewFieldInfo2.UserRelations(viewfield, conn);
+            DataTable relations = ViewFieldInfo.UserRelations(viewfield, C.User.Current, conn);
             mlb.Selected = Parser.ToArray(relations, "id", "Integer");
             mlb.RequiredFieldValidator.Enabled = true;
             // The message is given in four languages; Dictionary.Get picks one of them.
@@ -172,7 +172,7 @@ namespace DravaTor
             {
                 // The chosen row is shown in grey. Every other row gets its alternating colour
                 // back, so a row chosen earlier is cleared.
-                if (i == n) dg.Items[i].BackColor = C.ColorPicker.ToColor("192,192,192");
+                if (i == n) dg.Items[i].BackColor = C.Parser.ToColor("192,192,192");
                 else dg.Items[i].BackColor = i % 2 == 0 ? Settings.ItemColor : Settings.AlternatingItemColor;
             }
             // Only the first matching form id is used, because the loop breaks after it.
@@ -442,7 +442,7 @@ namespace DravaTor
         {
             // Response.Redirect ends the request here, so the lines below run only when saving
             // reports no change.
-            if (ViewFieldInfo2.SaveUserRelations(Settings.DataSet, mlb.Selected))
+            if (ViewFieldInfo.SaveUserRelations(Settings.DataSet, mlb.Selected, C.User.Current))
                 // presmerovani je nutne nez se generuji formulare a obsah gridu !
                 Response.Redirect("ViewPage.aspx?viewpage=" + ViewPageInfo.QS);
             dg.CurrentPageIndex = 0;

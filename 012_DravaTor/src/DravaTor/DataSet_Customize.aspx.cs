@@ -96,7 +96,7 @@ namespace DravaTor
 					SqlConnection conn = new SqlConnection(Conn.ConnectionString);
 					conn.Open();
 					
-					DataTable dt = ViewFieldInfo2.Relations(DataSetID, conn);
+					DataTable dt = ViewFieldInfo.Relations(DataSetID, C.User.Current, conn);
 					dg.DataSource = dt;
 					dg.DataBind();
 					for (int index = 0; index < dg.Items.Count; index++)

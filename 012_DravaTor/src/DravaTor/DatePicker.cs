@@ -35,7 +35,7 @@ namespace DravaTor
 			if (this.Time)
 			{
 				tbTime.Enabled = chb.Checked;
-				bt.Style["visibility"] = Controls.Visibility(chb.Checked);
+				bt.Style["visibility"] = C.Controls.Visibility(chb.Checked);
 			}
 		}
 		#endregion
@@ -96,8 +96,8 @@ namespace DravaTor
 				if (d.Items.Count == 0)
 					this.FillDropDownLists();
 
-				Controls.ddl_SelectValue(d, value.Day.ToString());
-				Controls.ddl_SelectValue(m, value.Month.ToString());
+				C.Controls.ddl_SelectValue(d, value.Day.ToString());
+				C.Controls.ddl_SelectValue(m, value.Month.ToString());
 				cb.Value = value.Year.ToString();
 
 				if (!this.Time)
@@ -159,12 +159,12 @@ namespace DravaTor
 			for (int i = 1; i <= 31; i++)
 				d.Items.Add(i.ToString());
 			d.Items.FindByValue(DateTime.Now.Day.ToString()).Selected = true;
-			Controls.ddl_Init(d);
+			C.Controls.ddl_Init(d);
 
 			for (int i = 1; i <= 12; i++)
 				m.Items.Add(new ListItem(new DateTime(2002, i, 1).ToString("MMMM", user.Culture), i.ToString()));
 			m.Items.FindByValue(DateTime.Now.Month.ToString()).Selected = true;
-			Controls.ddl_Init(m);
+			C.Controls.ddl_Init(m);
 
 			for (int i = DateTime.Now.Year - 3; i <= DateTime.Now.Year + 3; i++)
 				cb.Items.Add(i.ToString());

@@ -60,7 +60,7 @@ namespace DravaTor
       // are loaded before anything formats dates.
       try
       {
-        string dateFormat = user.Settings.DateFormat;
+        string[] dateFormat = user.Settings.DateFormat;
       }
       catch
       {
@@ -98,10 +98,10 @@ namespace DravaTor
       {
 				im.Src = logo;
 				// A logo wider than the menu hides itself on hover and reappears after 2000 ms.
-				im.Attributes["onmouseover"] = "if (this.width > " + C.Moduls.CSS.MenuWidth(conn) + ") { this.style.display = 'none'; setTimeout('" + C.Client.Text(C.Client.ID(im) + ".style.display = '';") + "', 2000); }" ;
+				im.Attributes["onmouseover"] = "if (this.width > " + CSS.MenuWidth(conn) + ") { this.style.display = 'none'; setTimeout('" + C.Client.Text(C.Client.ID(im) + ".style.display = '';") + "', 2000); }" ;
 			}
-      FontUnit fontSize = FontUnit.Parse(C.Moduls.CSS.FontSize(conn));
-      string sep = C.Moduls.CSS.ngef("HeaderSeparator", null, conn);
+      FontUnit fontSize = FontUnit.Parse(CSS.FontSize(conn));
+      string sep = CSS.ngef("HeaderSeparator", null, conn);
 
       // User
       lblName.Text = C.Sys.Name2(user);
@@ -219,7 +219,7 @@ namespace DravaTor
       Table2.Rows[0].Cells[2].Visible = user.AdministratorRights;
       if (Table2.Rows[0].Cells[2].Visible)
       {
-        string[] headerHeight = C.Moduls.CSS.HeaderHeight(conn);
+        string[] headerHeight = CSS.HeaderHeight(conn);
         if (sep != null) hs2.Text = "<span style=\"visibility:hidden\">" + sep + "</span>";
         hlTools.Text = user.Dictionary[992]; // Tools...
         // The tools popup is placed from the first three header heights plus half the fourth minus

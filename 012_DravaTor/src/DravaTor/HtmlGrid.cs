@@ -17,6 +17,8 @@ using DravaTor.Email;
 public class HtmlGrid : UserControl
 {
 	private const string Command = "nghgc";
+	// Positions in a column's object[] (AddColumn).
+	private enum Columns { Name, Alignment, Time, DayPrefix, Size, Currency, IdColumn, ColorPicker }
 	protected HtmlInputHidden hfSC;
 	protected HtmlInputHidden hfSD;
 	protected LinkButton _lbt;

@@ -60,7 +60,7 @@ namespace DravaTor
 							{
 								conn.Register(null, null, Page, null, user);
 								Thread.CurrentThread.CurrentCulture = Parser.DateCulture;
-								message = ExternalFunctions.garrano("NETGenium.ImportXml", new string[0], false, null, conn);
+								message = ExternalFunctions.ngef("NETGenium.ImportXml", new string[0], false, null, conn);
 							}
 							else
 							{

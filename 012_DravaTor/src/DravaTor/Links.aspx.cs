@@ -109,7 +109,7 @@ namespace DravaTor
             {
                 StringBuilder jsb = new StringBuilder();
                 DravaTor.C.Client.JavaScript1(jsb);
-                DravaTor.C.Client.Images(jsb, false, true, DravaTor.C.CSS.MenuBodyBackColor_Hex(conn), false, user);
+                DravaTor.C.Client.Images(jsb, false, true, DravaTor.CSS.MenuBodyBackColor_Hex(conn), false, user);
                 DravaTor.C.Client.OnMouseWheel(jsb);
                 C.Client.JavaScript2(jsb);
                 lJavaScript.Text = jsb.ToString();

@@ -14,6 +14,7 @@ namespace DravaTor
 	using Details = DravaTor.C.Details;
 	using FilterAnalyzer = DravaTor.C.FilterAnalyzer;
 	using DataSaver = DravaTor.C.DataSaver;
+	using Parser = DravaTor.C.Parser;
 	using DataSaverSynchro = DravaTor.C.DataSaverSynchro;
 	using StringAnalyzer = DravaTor.C.StringAnalyzer;
 	using DefaultColumns = DravaTor.C.DefaultColumns;

@@ -203,6 +203,24 @@ namespace DravaTor
 		}
 
 		/// <summary>
+		///		Available list of items to select (SetAvailable)
+		/// </summary>
+		public DataTable Available {set {SetAvailable(value);}}
+
+		/// <summary>
+		///		The validator of the selection (EnableValidator turns it on with a message)
+		/// </summary>
+		public RequiredFieldValidator RequiredFieldValidator {get {return rfv;}}
+
+		/// <summary>
+		///		Warns with the message when more than max items are selected
+		/// </summary>
+		public void SetMax(int max, string message)
+		{
+			OnChange = "if (" + C.Client.ID(lb2) + ".options.length > " + max + ") alert('" + C.Client.Text(message) + "');";
+		}
+
+		/// <summary>
 		///		Set available list of items to select
 		/// </summary>
 		public void SetAvailable(string[] value)

@@ -163,9 +163,9 @@ namespace DravaTor
             imnr.Style["cursor"] = impr.Style["cursor"] = imur.Style["cursor"] = imdr.Style["cursor"] = DomLib.Hand;
 
             StringBuilder sb = new StringBuilder();
-            global::Client.JavaScript1(sb);
+            C.Client.JavaScript1(sb);
             sb.Append(enabled);
-            global::Client.JavaScript2(sb);
+            C.Client.JavaScript2(sb);
             l2.Text = sb.ToString();
 
             // Every action that changes ListBox2 rewrites both hidden strings at once, so their

@@ -94,9 +94,9 @@ namespace DravaTor
                 imnr.Style["cursor"] = impr.Style["cursor"] = imur.Style["cursor"] = imdr.Style["cursor"] = ims.Style["cursor"] = DomLib.Hand;
 
                 StringBuilder sb = new StringBuilder();
-                global::Client.JavaScript1(sb);
+                C.Client.JavaScript1(sb);
                 sb.Append(enabled);
-                global::Client.JavaScript2(sb);
+                C.Client.JavaScript2(sb);
                 // Appended with +=, so any text FillControl_Favorites put into l is kept.
                 l.Text += sb.ToString();
 

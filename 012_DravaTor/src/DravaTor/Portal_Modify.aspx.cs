@@ -11,6 +11,7 @@ using DravaTor;
 using System.Text;
 using DravaTor.C;
 using System.IO;
+using Moduls = DravaTor.C.Moduls;
 
 namespace DravaTor
 {

@@ -7,6 +7,7 @@ namespace DravaTor
     using System.Web.UI.WebControls;
     using System.Web.UI.HtmlControls;
     using System.Drawing;
+    using DravaTor.C;
 	using Dundas.Charting.WebControl;
 
     /// <summary>
@@ -51,7 +52,7 @@ namespace DravaTor
             {
                 C.Client.InitMenuTable(t1, conn);
             }
-			ch.Legends[0].BackColor = ch.ChartAreas[0].BackColor = ch.BackColor = Parser.ToColor(C.CSS.FooterColor(conn));
+			ch.Legends[0].BackColor = ch.ChartAreas[0].BackColor = ch.BackColor = Parser.ToColor(CSS.FooterColor(conn));
             // If the configured font name or size cannot build a Font, Arial 10 is used instead.
             try { font = new Font(vfi.Font, vfi.Size); } catch { font = new Font("Arial", 10); }
 			ch.ChartAreas[0].AxisX.LabelStyle.Font = ch.ChartAreas[0].AxisY.LabelStyle.Font = font;

@@ -400,7 +400,7 @@ namespace DravaTor
 							// System entry Chat
 							if (qb.FormInfo.ID == 1 || qb.FormInfo.ID == 2) {
 								Literal div = (Literal)dg2.Items[j].FindControl("div2");
-								div.Text = Chat.Controls(qb.FormInfo.ID, id, vfi.DenyOpen, user);
+								div.Text = C.Chat.Controls(qb.FormInfo.ID, id, vfi.DenyOpen, user);
 							}
 						}
 					}
@@ -471,7 +471,7 @@ namespace DravaTor
 						// System entry Chat
 						if (qb.FormInfo.ID == 1 || qb.FormInfo.ID == 2) {
 							Literal div = (Literal)dg.Items[j].FindControl("div2");
-							div.Text = Chat.Controls(qb.FormInfo.ID, id, vfi.DenyOpen, user);
+							div.Text = C.Chat.Controls(qb.FormInfo.ID, id, vfi.DenyOpen, user);
 						}
 					}
 					HtmlAnchor a = (HtmlAnchor)dg.Items[j].FindControl("a");

@@ -76,7 +76,7 @@ namespace DravaTor
 			// PageSize assignment above.
 			C.QueryBuilder.FillRpp(rpp, dg.PageSize);
 			rpp.Attributes["onchange"] = C.Client.ddl_ClickButton(btRefresh);
-            Controls.ddl_InitResizing(rpp, conn.ClientEvents, true);
+            C.Controls.ddl_InitResizing(rpp, conn.ClientEvents, true);
 
             StringBuilder js = new StringBuilder();
             Client.JavaScript1(js);

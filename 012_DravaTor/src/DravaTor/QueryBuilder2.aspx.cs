@@ -600,7 +600,7 @@ namespace DravaTor
                 // Only PickerQuery passes that saver to the builder.
                 if(QS.Form == 0)
                 {
-                    DataSaverSynchro ds = new DataSaverSynchro(new ColumnInfo(Picker.ID, false, conn).Form, 0, user, conn);
+                    DataSaverSynchro ds = new DataSaverSynchro(new ColumnInfo(C.Picker.ID, false, conn).Form, 0, user, conn);
                     using (C.QueryBuilder qb = Type == "PickerQuery" ? new C.QueryBuilder(fi, list1, list2, columns, ds, user, conn) : new C.QueryBuilder(fi, list1, list2, columns, null, user, conn))
                         cond = qb.DbCondition.ToString();
                     ds.Dispose();
@@ -728,7 +728,7 @@ namespace DravaTor
             {
                 if(QS.Form == 0)
                 {
-                    DataSaverSynchro ds = new DataSaverSynchro(new ColumnInfo(Picker.ID, false, conn).Form, 0, user, conn);
+                    DataSaverSynchro ds = new DataSaverSynchro(new ColumnInfo(C.Picker.ID, false, conn).Form, 0, user, conn);
                     using (C.QueryBuilder qb = Type == "PickerQuery" ? new C.QueryBuilder(fi, list1, list2, columns, ds, user, conn) : new C.QueryBuilder(fi, list1, list2, columns, null, user, conn))
                         cond = qb.DbCondition.ToString();
                     ds.Dispose();

@@ -6,6 +6,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using DravaTor.C;
 using DravaTor.Web;
+using Moduls = DravaTor.C.Moduls;
 
 namespace DravaTor
 {

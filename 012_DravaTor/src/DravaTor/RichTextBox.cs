@@ -15,6 +15,16 @@ namespace Columns
 	/// </summary>
 	internal class RichTextBox
 	{
+		/// <summary>
+		/// The default types an editor field offers (the numbers of the text box's list: none 0,
+		/// query 5).
+		/// </summary>
+		public enum DefaultTypeEnum
+		{
+			No = 0,
+			Query = 5
+		}
+
 		private int id = 0;
 		private int form = 0;
 		private bool system = false;

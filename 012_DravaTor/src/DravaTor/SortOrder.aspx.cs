@@ -88,19 +88,19 @@ namespace DravaTor
 
 				if (Request.QueryString["portals"] != null)
 				{
-					DataTable dt = C.PortalInfo.Get(user);
+					DataTable dt = C.PortalInfo.Get(user, null);
 					mlb.SetAvailable(dt);
 					dt.Dispose(); dt = null;
 				}
 				else if (Request.QueryString["appgroups"] != null)
 				{
-					DataTable dt = C.AppGroupInfo.Get(user);
+					DataTable dt = C.AppGroupInfo.Get(user, null);
 					mlb.SetAvailable(dt);
 					dt.Dispose(); dt = null;
 				}
 				else if (C.QS.AppGroup != 0)
 				{
-					DataTable dt = C.AppInfo.Get(C.QS.AppGroup, false, user);
+					DataTable dt = C.AppInfo.Get(C.QS.AppGroup, false, user, null);
 					mlb.SetAvailable(dt);
 					dt.Dispose(); dt = null;
 				}
@@ -109,21 +109,21 @@ namespace DravaTor
 					{
 						case "forms":
 						{
-							DataTable dt = C.FormInfo.Get(C.QS.App, user.Language);
+							DataTable dt = C.FormInfo.Get(C.QS.App, user.Language, null);
 							mlb.SetAvailable(dt);
 							dt.Dispose(); dt = null;
 							break;
 						}
 						case "categories":
 						{
-							DataTable dt = C.CategoryInfo.Get(C.QS.App, true, user);
+							DataTable dt = C.CategoryInfo.Get(C.QS.App, true, user, null);
 							mlb.SetAvailable(dt);
 							dt.Dispose(); dt = null;
 							break;
 						}
 						case "viewpages":
 						{
-							DataTable dt = C.ViewPageInfo.Get(C.QS.App, C.QS.Category, false, true, user);
+							DataTable dt = C.ViewPageInfo.Get(C.QS.App, C.QS.Category, false, true, user, null);
 							// View pages used only in portlets get a suffix on their display name
 							// so they can be told apart in the list; the change is made to the
 							// loaded table before it is shown.
@@ -137,7 +137,7 @@ namespace DravaTor
 					}
 				else if (C.QS.Form != 0)
 				{
-					DataTable dt = C.Links.Get(C.QS.Form);
+					DataTable dt = C.Links.Get(C.QS.Form, null);
 					mlb.SetAvailable(dt);
 					dt.Dispose(); dt = null;
 				}

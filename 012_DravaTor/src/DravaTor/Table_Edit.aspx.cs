@@ -122,7 +122,7 @@ namespace DravaTor
 				id = fi.Save(cmd);
 				if (FormInfo.QS == 0)
 				{
-					DravaTor.C.Columns.Title ct = new DravaTor.C.Columns.Title(0);
+					DravaTor.C.Columns.Title ct = new DravaTor.C.Columns.Title(0, null);
 						ct.Form = id;
 						ct.Text = tbName.Text;
 					ct.Save(cmd);

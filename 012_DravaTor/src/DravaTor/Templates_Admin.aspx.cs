@@ -144,7 +144,7 @@ namespace DravaTor
 				Literal l = (Literal)dg.Items[i].FindControl("l");
 				// Names are compared in lower case, so usage is matched regardless of case.
 				if (!alUsed.Contains(name.ToLower()))
-					l.Text += C.ToolTip.HelpIcon(user.Dictionary[1008], "help");
+					l.Text += C.ToolTip.HelpIcon(user.Dictionary[1008], "help", null);
 				
 				ImageButton ib = (ImageButton)dg.Items[i].FindControl("d");
 				ib.ToolTip = user.Dictionary[273];

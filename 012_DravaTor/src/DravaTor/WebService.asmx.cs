@@ -105,14 +105,14 @@ namespace DravaTor
     public int AppGroup(int form)
     {
       Authenticate();
-      return new C.FormInfo(form).AppInfo.AppGroupInfo.ID;
+      return new C.FormInfo(form, null).AppInfo.AppGroupInfo.ID;
     }
 
     [System.Web.Services.WebMethod(), SoapHeader("Authentication")]
     public int App(int form)
     {
       Authenticate();
-      return new C.FormInfo(form).AppInfo.ID;
+      return new C.FormInfo(form, null).AppInfo.ID;
     }
 
     [System.Web.Services.WebMethod, SoapHeader("Authentication")]
@@ -120,7 +120,7 @@ namespace DravaTor
     {
       Authenticate();
       System.Data.DataSet ds = new System.Data.DataSet();
-      ds.Tables.Add(C.FormInfo.Get(app, C.Sys.Language));
+      ds.Tables.Add(C.FormInfo.Get(app, C.Sys.Language, null));
       return ds;
     }
     [System.Web.Services.WebMethod, SoapHeader("Authentication")]
@@ -130,7 +130,7 @@ namespace DravaTor
 
       DravaTor.C.User user = new DravaTor.C.User(); user.Language = C.Sys.Language;
       System.Data.DataSet ds = new System.Data.DataSet();
-      ds.Tables.Add(C.ColumnInfo.Get(form, onlyDB, true, false, user));
+      ds.Tables.Add(C.ColumnInfo.Get(form, onlyDB, true, false, user, null));
       return ds;
     }
 

@@ -12,6 +12,7 @@ namespace DravaTor
 	using System.Web.UI.HtmlControls;
 	using System.Web.UI.WebControls;
 	using DravaTor.C;
+	using Moduls = DravaTor.C.Moduls;
 	
 	/// <summary>
 	///		Summary description for Calendar.

@@ -219,7 +219,7 @@ namespace DravaTor
 					if( UI.ColorColumn_ID != 0 && i == 0)
 					{
 						Panel p = (Panel) dg2.Items[i].FindControl("p");
-						p.BackColor = C.ColorPicker.ToColor(data.Rows[0]["color"]); p.Visible = true;
+						p.BackColor = C.Parser.ToColor(data.Rows[0]["color"]); p.Visible = true;
 					}
 
 					HtmlImage im = (HtmlImage) dg2.Items[i].FindControl("im"); im.Visible = (i == 0);
@@ -248,7 +248,7 @@ namespace DravaTor
 					if (UI.ColorColumn_ID != 0)
 					{
 						Panel p = (Panel) dg.Items[i].FindControl("p");
-						p.BackColor = C.ColorPicker.ToColor (data.Rows[i]["color"]); p.Visible = true;
+						p.BackColor = C.Parser.ToColor (data.Rows[i]["color"]); p.Visible = true;
 					}
 
 					HtmlImage im = (HtmlImage) dg.Items[i].FindControl("im"); im.Alt = C.Dictionary.EditRecord;

@@ -71,6 +71,22 @@ namespace DravaTor
 				}
 			}
 
+			/// <summary>
+			/// Adds the ancestors of the row id (by pid, up to the top) to parents, so Get opens
+			/// the branches down to it.
+			/// </summary>
+			internal static void SearchParents(int id, Hashtable hash, ArrayList parents)
+			{
+				DataRow row = (DataRow)hash[id];
+				while (row != null)
+				{
+					int pid = Parser.ToInt32(row["pid"]);
+					if (pid == 0 || parents.Contains(pid)) break;
+					parents.Add(pid);
+					row = (DataRow)hash[pid];
+				}
+			}
+
 			string selectedtext = "";
 			public string SelectedText
 			{
@@ -80,7 +96,7 @@ namespace DravaTor
 				}
 			}
 
-			public Tree(QueryBuilder qb, DataView view, string clientID, bool dragdrop, bool denyopen, bool newrecord, int alignment, bool showdetails, bool showdetailsintree, bool showtooltip, bool expandall, CSS css, ArrayList DetailColumns, User user, DbConnection conn)
+			public Tree(QueryBuilder qb, DataView view, string clientID, bool dragdrop, bool denyopen, bool newrecord, int alignment, bool showdetails, bool showdetailsintree, bool showtooltip, bool expandall, C.Moduls.CSS css, ArrayList DetailColumns, User user, DbConnection conn)
 			{
 				this.qb = qb;
 				this.view = view;
@@ -122,13 +138,13 @@ namespace DravaTor
 				hash2 = Data.Hashtable(view, "pid", true);
 				this.search = Data.Hashtable(search);
 
-				DravaTor.Tree.SearchParents(selectedID, hash, parents);
+				SearchParents(selectedID, hash, parents);
 				int i;
 				if (search != null)
 				{
 					for (i = 0; i < search.Count; i++)
 					{
-						DravaTor.Tree.SearchParents((int)search[i]["id"], hash, parents);
+						SearchParents((int)search[i]["id"], hash, parents);
 					}
 				}
 				ArrayList rows = Data.ArrayList(hash2, 0);

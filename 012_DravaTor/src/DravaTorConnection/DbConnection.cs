@@ -224,6 +224,12 @@ namespace DravaTor
 		/// <summary>
 		/// Writes a line to Logs\DbConnection.log when logging is enabled on this connection.
 		/// </summary>
+		/// <summary>As Log with no count.</summary>
+		public void Log(string text, TimeSpan elapsed)
+		{
+			Log(text, elapsed, -1);
+		}
+
 		public void Log(string text, TimeSpan elapsed, int n)
 		{
 			if (EnableLogging || EnableLogging2)

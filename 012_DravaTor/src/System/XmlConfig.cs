@@ -4,6 +4,7 @@ using System.Xml;
 using System.IO;
 using System.Collections;
 using DravaTor;
+using DravaTor.C;
 
 namespace System {
     internal class XmlConfig {

@@ -23,7 +23,7 @@ namespace DravaTor.C {
 		/// <summary>
 		/// A new category defaults to the application taken from QS.App.
 		/// </summary>
-		private int app = QS.App;
+		private int app = C.QS.App;
 		private int sortid = 1000;
 		private string name = "";
 		private bool system;

@@ -201,6 +201,38 @@ namespace DravaTor.C
 
 	public class History
 	{
+		/// <summary>
+		/// Whether any column of newdata's first row differs from history's.
+		/// </summary>
+		/// <summary>
+		/// The key and system columns a history row never logs (as WriteSaveHistory leaves them out).
+		/// </summary>
+		public static bool SystemColumn(string dbname)
+		{
+			switch (dbname)
+			{
+				case "id": case "system": case "locked": case "ptable": case "pid": case "user":
+					return true;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Logs one column's value into the history row being written.
+		/// </summary>
+		public static void Save(DataSaver history, string dbname, object value)
+		{
+			history.Add(dbname, value);
+		}
+
+		public static bool Change(System.Data.DataTable history, System.Data.DataTable newdata)
+		{
+			foreach (System.Data.DataColumn column in newdata.Columns)
+				if (history.Columns.Contains(column.ColumnName) && Change(history, newdata, column.ColumnName))
+					return true;
+			return false;
+		}
+
 		public static bool Change(System.Data.DataTable history, System.Data.DataTable newdata, string dbname)
 		{
 			System.Data.DataRow data = newdata.Rows[0];
@@ -245,6 +277,75 @@ namespace DravaTor.C
 				ds.Execute();
 		}		
 
+
+		/// <summary>
+		/// Writes the history row of a save into dbname_history (date, userid = the login name,
+		/// changedid, created "x" for a new record, the record's pform, pid and owner) with the
+		/// columns whose value changed; nothing when none changed.
+		/// </summary>
+		public static void WriteSaveHistory(string dbname, int nID, System.Data.DataTable history, System.Data.DataTable newdata, string user, bool created, DbCommand cmd)
+		{
+			DataSaver ds = NewHistoryRow(dbname, nID, newdata.Rows[0], user, cmd);
+			if (created)
+				ds.Add("created", "x");
+			bool change = false;
+			foreach (System.Data.DataColumn column in newdata.Columns)
+			{
+				if (!FormColumn(column.ColumnName) && history.Columns.Contains(column.ColumnName) && Change(history, newdata, column.ColumnName))
+				{
+					change = true;
+					ds.Add(column.ColumnName, newdata.Rows[0][column]);
+				}
+			}
+			if (change)
+				ds.Execute();
+		}
+
+		/// <summary>
+		/// Marks the record's history rows deleted and adds a last one ("deleted" x) holding the
+		/// record's values as they were, so the record can be restored from it.
+		/// </summary>
+		public static void WriteDeleteHistory(string dbname, int nID, System.Data.DataTable history, string user, DbCommand cmd)
+		{
+			cmd.CommandText = "UPDATE " + dbname + "_history SET deleted = 'x' WHERE changedid = " + nID;
+			cmd.ExecuteNonQuery();
+
+			DataSaver ds = NewHistoryRow(dbname, nID, history.Rows[0], user, cmd);
+			ds.Add("deleted", "x");
+			foreach (System.Data.DataColumn column in history.Columns)
+				if (!FormColumn(column.ColumnName) && history.Rows[0][column] != System.DBNull.Value)
+					ds.Add(column.ColumnName, history.Rows[0][column]);
+			ds.Execute();
+		}
+
+		/// <summary>
+		/// A new row of dbname_history about record nID (row: the record's values).
+		/// </summary>
+		static DataSaver NewHistoryRow(string dbname, int nID, System.Data.DataRow row, string user, DbCommand cmd)
+		{
+			DataSaver ds = new DataSaver(dbname + "_history", 0, cmd);
+			ds.Add("date", System.DateTime.Now);
+			ds.Add("userid", user);
+			ds.Add("changedid", nID);
+			if (row.Table.Columns.Contains("pform")) ds.Add("pform", row["pform"]);
+			if (row.Table.Columns.Contains("pid")) ds.Add("pid", row["pid"]);
+			if (row.Table.Columns.Contains("userid")) ds.Add("userid2", row["userid"]);
+			return ds;
+		}
+
+		/// <summary>
+		/// The key and standard columns of a form table, which a history row holds in its own
+		/// columns or not at all.
+		/// </summary>
+		static bool FormColumn(string dbname)
+		{
+			switch (dbname.ToLower())
+			{
+				case "id": case "system": case "pform": case "pid": case "userid": case "id2": case "pid2": case "locked": case "ptable": case "user":
+					return true;
+			}
+			return false;
+		}
 
 		public static void WriteDeleteHistory(string dbname, int nID, System.DateTime date, string user, System.Data.SqlClient.SqlCommand cmd)
 		{

@@ -73,6 +73,14 @@ namespace DravaTor.C
         }
 
         /// <summary>
+        /// Assigns data to the HtmlGenericControl that labels no control.
+        /// </summary>
+        public static void Fill(HtmlGenericControl lbl, string value)
+        {
+            Controls.Fill(lbl, value, null);
+        }
+
+        /// <summary>
         /// Assigns data to the HtmlGenericControl.
         /// </summary>
         /// <param name="lbl">A HtmlGenericControl control</param>
@@ -94,9 +102,9 @@ namespace DravaTor.C
                 return;
             }
 
-            if (c is ExpressionBuilder)
+            if (c is ScriptDesigner.ExpressionBuilder)
             {
-                lbl.Attributes["for"] = ((ExpressionBuilder)c).HyperLink.ClientID;
+                lbl.Attributes["for"] = ((ScriptDesigner.ExpressionBuilder)c).HyperLink.ClientID;
                 return;
             }
 
@@ -259,6 +267,14 @@ namespace DravaTor.C
                     n++;
                 }
             }
+        }
+
+        /// <summary>
+        /// Shows the control.
+        /// </summary>
+        public static void SetDisplay(CssStyleCollection style)
+        {
+            Controls.SetDisplay(style, true);
         }
 
         /// <summary>
@@ -588,11 +604,34 @@ namespace DravaTor.C
         /// </summary>
         /// <param name="dg">DataGrid control</param>
         /// <param name="templates">Literal controls with the templates</param>
-        public static void ddl_ReduceTemplates(DataGrid dg, Literal[] templates)
+        public static void ddl_ReduceTemplates(DataGrid dg, params Literal[] templates)
         {
             if (dg.Items.Count == 0)
                 foreach (Literal template in templates)
                     template.Text = "";
+        }
+
+        /// <summary>
+        /// Stores the value to be selected and adds client script that copies the items of the
+        /// template list into the list.
+        /// </summary>
+        /// <returns>The value as string</returns>
+        public static string ddl_SelectValue(DropDownList ddl, object value, DropDownList template, Literal l)
+        {
+            l.Text += "ddl_Copy(" + Client.ID(template) + ", " + Client.ID(ddl) + ");";
+            string s = value.ToString();
+            ddl.Attributes["sv"] = s;
+            return s;
+        }
+
+        /// <summary>
+        /// Clears the template lists when the DataGrid has no items.
+        /// </summary>
+        public static void ddl_ReduceTemplates(DataGrid dg, params DropDownList[] templates)
+        {
+            if (dg.Items.Count == 0)
+                foreach (DropDownList template in templates)
+                    template.Items.Clear();
         }
 
         /// <summary>

@@ -343,6 +343,17 @@ namespace DravaTor.C
             }
 		}
 		
+		/// <summary>
+		/// The record id of the form (table) named dbname; the user comes with Save.
+		/// </summary>
+		public DataSaverSynchro(string dbname, int id, DbConnection conn) : this(new FormInfo(dbname, conn).ID, id, null, conn)
+		{
+			this.connection = conn;
+		}
+
+		/// <summary>The connection given to the constructor by table name (Save(user, rootPath) uses it).</summary>
+		private DbConnection connection;
+
 		public DataSaverSynchro(int form, string query, User user, DbConnection conn)
 		{
 			bool close = conn == null;
@@ -591,9 +602,43 @@ namespace DravaTor.C
             
             foreach ( int id in this.emails )
             {
-                Net.Email.MailBuilder.Send(id, user, conn2);
+                MailBuilder.Send(id, user, conn2);
             }
         }
+
+		/// <summary>
+		/// Sets a value of the record (Set).
+		/// </summary>
+		public void Add(string dbname, object oValue)
+		{
+			this.Set(dbname, oValue);
+		}
+
+		/// <summary>
+		/// Saves the record as user through the connection given to the constructor (no script, no
+		/// synchronisation of all links). rootPath is the web root the caller works in.
+		/// </summary>
+		public int Save(User user, string rootPath)
+		{
+			DbCommand cmd = new DbCommand(this.connection);
+			try
+			{
+				return this.Save(user, rootPath, cmd);
+			}
+			finally
+			{
+				cmd.Dispose();
+			}
+		}
+
+		/// <summary>
+		/// Saves the record as user through cmd (its connection also reads the links and exports).
+		/// </summary>
+		public int Save(User user, string rootPath, DbCommand cmd)
+		{
+			this.user = user;
+			return this.Save(false, null, cmd, cmd.Connection);
+		}
 
 		public int Save(bool synchronizeAll, Script script, DbCommand cmd, DbConnection conn2)
 		{

@@ -10,6 +10,20 @@ namespace DravaTor.C
     public class DefaultColumns
     {
         /// <summary>
+        /// The sdefaultcolumns type codes (ctype) of the time table: from, to, the two column lists,
+        /// the title and the from-to column.
+        /// </summary>
+        public enum Types
+        {
+            TimeTableFrom = 0,
+            TimeTableTo = 1,
+            TimeTableColumns = 2,
+            TimeTableResources = 3,
+            TimeTableTop = 5,
+            TimeTableFromTo = 7
+        }
+
+        /// <summary>
         /// Loads the default columns of all queries at once, so the cache can be filtered by query
         /// id. It omits the rights join, so the cached path checks rights per row in InvalidColumn.
         /// </summary>

@@ -415,7 +415,7 @@ namespace DravaTor.C
 					// MAX1 defaults marked as always used are recalculated inside the same
 					// transaction just before the save.
 					for(int i = 0; i < eci.Count; i++)
-						if(eci.Type(i) == "TextBox" && eci.Validation(i) == "Integer" && eci.DefaultType(i) == (int)Default.MAX1 && eci.Default_UseEver(i))
+						if(eci.Type(i) == "TextBox" && eci.Validation(i) == "Integer" && eci.DefaultType(i) == DravaTor.C.Columns.TextBox.DefaultType_MAX1 && eci.Default_UseEver(i))
 							ds.Set(eci.DbName(i), ds.CalculateMax1(eci.ID(i), eci.DbName(i), eci.MinIndex(i), new ColumnInfo(eci.ExtendedMAX1(i), false, conn2), cmd, conn2));
 					
 					ds.Save(false, script, cmd, conn2);
@@ -598,7 +598,7 @@ namespace DravaTor.C
 			bool colored = false;
 			
 			if(alternateColor)
-				workbook.set_Colors(53, ColorPicker.ToColor("241,241,241").ToArgb());
+				workbook.set_Colors(53, Parser.ToColor("241,241,241").ToArgb());
 			
 			for(int r = 0; r < data.Rows.Count; r++)
 			{
@@ -814,7 +814,7 @@ namespace DravaTor.C
 									case "ListBox":
 									case "Radio":
 									case "CheckBox":
-										range.Value2 = Dictionary.Get(text, user.Language).Text;
+										range.Value2 = DravaTorDictionary.Translate(text, user.Language);
 										break;
 									
 									case "TextArea":

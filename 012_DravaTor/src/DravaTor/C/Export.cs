@@ -756,7 +756,7 @@ namespace DravaTor.C
 			// With Type.Form every export of that form is removed; otherwise id is an export id.
 			if(type == Type.Form)
 			{
-				int[] ids = Rights.Ids("SELECT id FROM sexport WHERE form = " + id, conn);
+				global::System.Collections.ArrayList ids = Rights.Ids("SELECT id FROM sexport WHERE form = " + id, conn);
 
                 foreach(int cid in ids)
 				{

@@ -20,13 +20,15 @@ namespace DravaTor.C {
 		internal User user;
 		internal int form = 0, nid = 0, control_index = 0;
 		internal DataTable columns;
+		/// <summary>The columns as rows of a view, in the order of the table (i as for DbName(i)).</summary>
+		internal DataView view { get { return columns.DefaultView; } }
 		private  DataTable users_vf_table, users_vfc_table;
 		internal Hashtable users_vf, users_vfc;
 		internal ArrayList autosums, assignments, columns2, tablesinjs;
 		internal StringBuilder IDs = new StringBuilder(), Tables = new StringBuilder(), controls = new StringBuilder(), rblcontrols = new StringBuilder(), relativecontrols = new StringBuilder();
 		internal string LastSpace_ClientID = "";
 		internal int[] max = new int[] {120, 0};
-		internal CSS css;
+		internal Moduls.CSS css;
 		internal DataSaverSynchro ds;
 		internal short TabIndex = 1;
 		internal string ListOfControls;

@@ -15,6 +15,17 @@ namespace DravaTor.C
   /// </summary>
   public class ExtendedViewFieldInfo
   {
+    /// <summary>
+    /// Where a chart's legend stands (the alignment values of the chart designer's list).
+    /// </summary>
+    public enum ALIGNMENT : byte
+    {
+      LEFT = 0,
+      RIGHT = 1,
+      TOP = 2,
+      BOTTOM = 3
+    }
+
     internal DbConnection conn;
     internal User user;
     internal Moduls.CSS css;

@@ -375,6 +375,194 @@ public partial class FilterAnalyzer {
     }
 
     /// <summary>
+    /// Turns the selection stored in column (selectedvalue, and from/rank of an integer series)
+    /// into conditions on target's column: c1 on its SQL name (dbname2) for the database, c2 on its
+    /// alias for the row filter of the loaded data. Both start with " AND ", or are empty when the
+    /// selection keeps all records. The _datekey forms are the same, except for the date key column
+    /// whose own filter they leave out. Returns c1. Codes: 0 all, 1 blank (check box: no), 26 not
+    /// blank (check box: yes), 4/5 equal/not equal, 6-9 &lt; &lt;= &gt;= &gt;, 10/11 year equal/not
+    /// equal, 27 "n1:n2" range, 37 the search text, 12-25 and 32-36 the date periods of Fill.
+    /// </summary>
+    public string Eval(DataRow column, DataRow target) {
+        foreach (string name in new string[] { "c1", "c2", "c1_datekey", "c2_datekey" }) {
+            if (!target.Table.Columns.Contains(name)) target.Table.Columns.Add(name);
+        }
+
+        string value = Mobile ? Value_Mobile(column) : Value(column);
+        string ctype = column["type"].ToString();
+        string vtype = DbType.GetType(ctype, column["validation"].ToString());
+        string db = target["dbname2"].ToString(), view = "[" + target["alias"].ToString() + "]";
+        string[] dateFormat = user.Settings.DateFormat;
+        StringBuilder c1 = new StringBuilder(), c2 = new StringBuilder();
+
+        int code = -1;
+        string v = "";
+        int sep = value.IndexOf(ch8);
+        if (sep != -1) {
+            code = Parser.ToInt32(value.Substring(0, sep));
+            v = value.Substring(sep + 1);
+        }
+        else if (value.Length != 0) {
+            code = Parser.ToInt32(value);
+        }
+
+        if (code == 37) {
+            // The search text: a part of a text, a number or a date (or a year).
+            v = v.Trim();
+            if (vtype == "String") {
+                c1.Append(" AND " + db + " LIKE " + ParserSql.ToString(v, true, true, conn.Driver));
+                c2.Append(" AND " + view + " LIKE '*" + v.Replace("'", "''").Replace("*", "[*]").Replace("%", "[%]") + "*'");
+                code = -1;
+            }
+            else {
+                code = 4;
+            }
+        }
+
+        switch (code) {
+            case 1:
+            case 26:
+                bool blank = (code == 1) != (ctype == "CheckBox");
+                if (ctype == "CheckBox") {
+                    c1.Append(blank ? " AND (" + db + " IS NULL OR NOT " + db + " = 'True')" : " AND " + db + " = 'True'");
+                    c2.Append(blank ? " AND (" + view + " IS NULL OR NOT " + view + " = 'True')" : " AND " + view + " = 'True'");
+                }
+                else if (vtype == "String") {
+                    c1.Append(blank ? " AND (" + db + " IS NULL OR " + db + " = '')" : " AND NOT (" + db + " IS NULL OR " + db + " = '')");
+                    c2.Append(blank ? " AND (" + view + " IS NULL OR " + view + " = '')" : " AND NOT (" + view + " IS NULL OR " + view + " = '')");
+                }
+                else {
+                    c1.Append(blank ? " AND " + db + " IS NULL" : " AND NOT " + db + " IS NULL");
+                    c2.Append(blank ? " AND " + view + " IS NULL" : " AND NOT " + view + " IS NULL");
+                }
+                break;
+
+            case 4: case 5: case 6: case 7: case 8: case 9: case 10: case 11:
+                if (vtype == "Date") {
+                    DateTime from, to;
+                    if (!DateRange(v, out from, out to)) break;
+                    // 10/11 (a year) compare as 4/5.
+                    int ope = code == 10 ? 4 : code == 11 ? 5 : code;
+                    for (int i = 0; i < 2; i++) {
+                        string x = i == 0 ? db : view;
+                        DbDriver driver = i == 0 ? conn.Driver : DbDriver.DataView;
+                        string f = ParserSql.ToDateTime(from, dateFormat, driver), t = ParserSql.ToDateTime(to, dateFormat, driver);
+                        string c;
+                        switch (ope) {
+                            case 4: c = " AND " + x + " >= " + f + " AND " + x + " < " + t; break;
+                            case 5: c = " AND (" + x + " IS NULL OR " + x + " < " + f + " OR " + x + " >= " + t + ")"; break;
+                            case 6: c = " AND " + x + " < " + f; break;
+                            case 7: c = " AND " + x + " < " + t; break;
+                            case 8: c = " AND " + x + " >= " + f; break;
+                            default: c = " AND " + x + " >= " + t; break;
+                        }
+                        (i == 0 ? c1 : c2).Append(c);
+                    }
+                }
+                else if (code <= 9) {
+                    string o = code == 4 ? " = " : code == 5 ? " <> " : code == 6 ? " < " : code == 7 ? " <= " : code == 8 ? " >= " : " > ";
+                    string l1, l2;
+                    if (vtype == "Integer") l1 = l2 = Parser.ToInt32(v).ToString();
+                    else if (vtype == "Double") l1 = l2 = ParserSql.ToDouble(v);
+                    else { l1 = ParserSql.ToString(v, conn.Driver); l2 = "'" + v.Replace("'", "''") + "'"; }
+                    if (code == 5) {
+                        c1.Append(" AND (" + db + " IS NULL OR " + db + o + l1 + ")");
+                        c2.Append(" AND (" + view + " IS NULL OR " + view + o + l2 + ")");
+                    }
+                    else {
+                        c1.Append(" AND " + db + o + l1);
+                        c2.Append(" AND " + view + o + l2);
+                    }
+                }
+                break;
+
+            case 27:
+                string[] range = v.Split(':');
+                int r1 = Parser.ToInt32(range[0]), r2 = Parser.ToInt32(range.Length > 1 ? range[1] : range[0]);
+                c1.Append(" AND " + db + " >= " + r1 + " AND " + db + " <= " + r2);
+                c2.Append(" AND " + view + " >= " + r1 + " AND " + view + " <= " + r2);
+                break;
+
+            case 12: case 13: case 14: case 15: case 16: case 17: case 18: case 19: case 20:
+            case 21: case 22: case 23: case 24: case 25: case 32: case 33: case 34: case 35: case 36:
+                DateTime d1, d2;
+                Period(code, out d1, out d2);
+                c1.Append(" AND " + ParserSql.Date(db, d1, d2.AddDays(1), dateFormat, conn.Driver));
+                c2.Append(" AND " + ParserSql.Date(view, d1, d2.AddDays(1), dateFormat, DbDriver.DataView));
+                break;
+        }
+
+        // An integer series drilled into a bucket ("30" items) keeps only that bucket.
+        if (c1.Length == 0 && ctype == "TextBox" && vtype == "Integer" && Parser.ToInt32(column["filtergroup"]) == GroupSeries && From(column) > 0 && Rank(column) > 0) {
+            int step = Pow(Rank(column));
+            int b1 = (From(column) / step) * step; if (b1 == 0) b1 = 1;
+            int b2 = b1 + step + ((b1 == 1) ? -1 : 0);
+            c1.Append(" AND " + db + " >= " + b1 + " AND " + db + " < " + b2);
+            c2.Append(" AND " + view + " >= " + b1 + " AND " + view + " < " + b2);
+        }
+
+        bool dateKey = qb != null && qb.DateKey.ColumnInfo.ID != 0 && qb.DateKey.ColumnInfo.ID == Column(column);
+        target["c1"] = c1.ToString();
+        target["c2"] = c2.ToString();
+        target["c1_datekey"] = dateKey ? "" : c1.ToString();
+        target["c2_datekey"] = dateKey ? "" : c2.ToString();
+        return c1.ToString();
+    }
+
+    /// <summary>
+    /// The days a filter value stands for: a date is that day, a year (1901-9998) the whole year;
+    /// to is the first day after.
+    /// </summary>
+    static bool DateRange(string value, out DateTime from, out DateTime to) {
+        value = value.Trim();
+        int year = Parser.ToInt32(value);
+        if (value.Length == 4 && year > 1900 && year < 9999) {
+            from = new DateTime(year, 1, 1);
+            to = from.AddYears(1);
+            return true;
+        }
+        to = from = DateTime.MinValue;
+        try {
+            from = Parser.ToDateTime2(value.Replace(",", ".")).Date;
+        }
+        catch {
+            return false;
+        }
+        to = from.AddDays(1);
+        return true;
+    }
+
+    /// <summary>
+    /// The first and last day of a period code of Fill, as the static Eval sets them.
+    /// </summary>
+    static void Period(int code, out DateTime d1, out DateTime d2) {
+        DateTime now = DateTime.Now;
+        int quarter = (now.Month - 1) / 3 * 3 + 1;
+        DateTime month = new DateTime(now.Year, now.Month, 1);
+        switch (code) {
+            case 14: d1 = new DateTime(now.Year - 1, 1, 1); d2 = d1.AddYears(1).AddDays(-1); return;
+            case 12: d1 = new DateTime(now.Year, 1, 1); d2 = d1.AddYears(1).AddDays(-1); return;
+            case 13: d1 = new DateTime(now.Year + 1, 1, 1); d2 = d1.AddYears(1).AddDays(-1); return;
+            case 35: d1 = new DateTime(now.Year, quarter, 1).AddMonths(-6); d2 = d1.AddMonths(3).AddDays(-1); return;
+            case 17: d1 = new DateTime(now.Year, quarter, 1).AddMonths(-3); d2 = d1.AddMonths(3).AddDays(-1); return;
+            case 15: d1 = new DateTime(now.Year, quarter, 1); d2 = d1.AddMonths(3).AddDays(-1); return;
+            case 16: d1 = new DateTime(now.Year, quarter, 1).AddMonths(3); d2 = d1.AddMonths(3).AddDays(-1); return;
+            case 36: d1 = month.AddMonths(-2); d2 = d1.AddMonths(1).AddDays(-1); return;
+            case 20: d1 = month.AddMonths(-1); d2 = d1.AddMonths(1).AddDays(-1); return;
+            case 18: d1 = month; d2 = d1.AddMonths(1).AddDays(-1); return;
+            case 19: d1 = month.AddMonths(1); d2 = d1.AddMonths(1).AddDays(-1); return;
+            case 23: d1 = Parser.Monday().AddDays(-7); d2 = d1.AddDays(6); return;
+            case 21: d1 = Parser.Monday(); d2 = d1.AddDays(6); return;
+            case 22: d1 = Parser.Monday().AddDays(7); d2 = d1.AddDays(6); return;
+            case 25: d1 = d2 = now.Date.AddDays(-1); return;
+            case 32: d1 = d2 = now.Date.AddDays(1); return;
+            case 33: d1 = d2 = now.Date.AddDays(2); return;
+            case 34: d1 = d2 = now.Date.AddDays(3); return;
+            default: d1 = d2 = now.Date; return;
+        }
+    }
+
+    /// <summary>
     /// Widens the date pickers to include the range found in date1 and date2 and never narrows
     /// them. Nothing happens until both dates are set.
     /// </summary>

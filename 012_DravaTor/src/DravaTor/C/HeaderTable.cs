@@ -25,6 +25,13 @@ namespace DravaTor.C {
 			table.Attributes["HideHeader"] = (!visibility).ToString ();
 		}
 
+		/// <summary>
+		/// As Init with a button table, for pages without one.
+		/// </summary>
+		public static void Init (HtmlTable main, Table table, HtmlInputHidden hf, Label lbl, string[] titles, HtmlTable[] tables) {
+			Init (main, table, hf, lbl, titles, null, tables, null);
+		}
+
 		public static void Init (HtmlTable main, Table table, HtmlInputHidden hf, Label lbl, string[] titles, HtmlTable[] tables, HtmlTable buttonTable) {
 			Init (main, table, hf, lbl, titles, null, tables, buttonTable);
 		}

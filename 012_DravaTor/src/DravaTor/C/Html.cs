@@ -4,7 +4,7 @@ using System.Text;
 
 namespace DravaTor.C
 {
-    class Html
+    public class Html
     {
     public static string Back(string href, string value, string title, User user)
     {

@@ -21,6 +21,13 @@ namespace DravaTor.C
       else
         return System.DBNull.Value;
     }
+    /// <summary>
+    /// The translated id, or the id itself when the table does not hold it.
+    /// </summary>
+    public static int tID(object o, Hashtable tValues)
+    {
+      return tID(o, tValues, false);
+    }
     public static int tID(object o, Hashtable tValues, bool returnZeroIfNotFound)
     {
       int i = Parser.ToInt32(o);
@@ -1437,7 +1444,7 @@ namespace DravaTor.C
               if(row["groupid"] != DBNull.Value)
                 new DataSaver("susergroups_rights", 0, cmd, "groupid", row["groupid"]).Execute();
 
-          CSS.CreateDefaultLayout(dictionary, cmd);
+          Moduls.CSS.CreateDefaultLayout(dictionary, cmd);
           Holidays.CreateHolidays(dictionary.Language, cmd);
         }
 

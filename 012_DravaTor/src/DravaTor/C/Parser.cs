@@ -276,7 +276,7 @@ namespace DravaTor.C
 		}
 
 		// DateTime
-		internal static CultureInfo DateCulture { get { return new CultureInfo("cs-CZ"); } }
+		public static CultureInfo DateCulture { get { return new CultureInfo("cs-CZ"); } }
 		public static DateTime Monday()
 		{
 			DateTime date = DateTime.Now;
@@ -289,6 +289,11 @@ namespace DravaTor.C
 			date = DateTime.Now;
 			date = date.AddDays(-(int)DateTime.Now.DayOfWeek + 1);
 			return date.Date;
+		}
+		public static DateTime Monday(DateTime date)
+		{
+			if (date.DayOfWeek == DayOfWeek.Sunday) return date.Date.AddDays(-6);
+			return date.Date.AddDays(-(int)date.DayOfWeek + 1);
 		}
 		public static DateTime ToDateTime(string text)
 		{
@@ -490,6 +495,14 @@ namespace DravaTor.C
 				NewText = "";
 			}
 			return NewText;
+		}
+		public static string FormatDateTime(object o, User user)
+		{
+			return FormatDateTime(o, false, user);
+		}
+		public static string FormatDateTime(object o, bool weekNumber, User user)
+		{
+			return user.FormatDateTime(o, weekNumber, Format.Default, false);
 		}
 		public static string FormatDateTime(object o, Format format, bool html, User user)
 		{

@@ -5,7 +5,7 @@ namespace DravaTor.C
 	using System.Data;
 	using System.Collections;
 
-	public class Script
+	public class Script : IDisposable
 	{
 		public DbConnection conn;
 		public DbConnection conn2;
@@ -44,6 +44,59 @@ namespace DravaTor.C
 			Cache.Clear("sselect", 0, disableCacheForAWhile, conn);
 			Cache.Clear("snewrecord", 0, disableCacheForAWhile, conn);
 		}
+		/// <summary>
+		/// Turns a view field id into the action of its button scripts and back: a view field n
+		/// gives -10 - n, below the record events -5 to 0, and the same call decodes it.
+		/// </summary>
+		public static int Vf2N(int n)
+		{
+			return -10 - n;
+		}
+		/// <summary>
+		/// Flags the scripts of a form and action as running in sngscript_processing and returns
+		/// the flag's row id; with value false the row is added unflagged.
+		/// </summary>
+		public static int SetProcessing(int form, int action, bool value, DbConnection conn)
+		{
+			DbCommand cmd=new DbCommand("SELECT id FROM sngscript_processing WHERE form = @form AND action = @action", conn);
+			cmd.AddParameter("@form", form);
+			cmd.AddParameter("@action", action);
+			int id=cmd.ExecuteScalar2();
+			cmd.Dispose();
+			if(id==0)
+			{
+				DataSaver ds=new DataSaver("sngscript_processing", 0, new DbCommand(conn));
+				ds.Add("form", form);
+				ds.Add("action", action);
+				ds.Add("processing", value.ToString());
+				return ds.Execute();
+			}
+			SetProcessing(id, value, conn);
+			return id;
+		}
+		/// <summary>
+		/// Sets or clears the running flag of the sngscript_processing row id.
+		/// </summary>
+		public static void SetProcessing(int id, bool value, DbConnection conn)
+		{
+			DbCommand cmd=new DbCommand("UPDATE sngscript_processing SET processing = @processing WHERE id = @id", conn);
+			cmd.AddParameter("@processing", value.ToString());
+			cmd.AddParameter("@id", id);
+			cmd.ExecuteNonQuery();
+			cmd.Dispose();
+		}
+		/// <summary>
+		/// Whether the scripts of the form and action are running now (protectScript).
+		/// </summary>
+		public static bool GetProcessing(int form, int action, DbConnection conn)
+		{
+			DbCommand cmd=new DbCommand("SELECT processing FROM sngscript_processing WHERE form = @form AND action = @action", conn);
+			cmd.AddParameter("@form", form);
+			cmd.AddParameter("@action", action);
+			object o=cmd.ExecuteScalar();
+			cmd.Dispose();
+			return Parser.ToBool(o);
+		}
 		public ArrayList sscript=new ArrayList();
 		public int sviewpage=0;
 		public int sform=0;
@@ -58,6 +111,13 @@ namespace DravaTor.C
 		public const int OnBeforeOpen=-4;
 		public const int OnAfterDelete=-5;
 		
+		/// <summary>
+		/// The scripts of a form and action for the current user, without synchronisation or page.
+		/// </summary>
+		public Script(int form, int action, DbConnection conn, DbConnection conn2)
+			: this(form, action, false, null, User.Current, conn, conn2)
+		{
+		}
 		//-------------------------------------------------------
 		//creator
 		//-------------------------------------------------------
@@ -917,7 +977,7 @@ namespace DravaTor.C
 					if(values[0]==null || values[0]==DBNull.Value) return DBNull.Value;
 				}
 
-				return String.Join(Convert.ToChar(9).ToString(), Parser.ToArray(values));
+				return String.Join(Convert.ToChar(9).ToString(), Parser.ToArray(new ArrayList(values)));
 			}
 
 			if(values[0]==null) 
@@ -2981,6 +3041,16 @@ namespace DravaTor.C
 			get
 			{
 				return action==OnAfterDelete;
+			}
+		}
+		/// <summary>
+		/// The action whose lines this script holds (a record event, a column or Vf2N of a view field).
+		/// </summary>
+		public int Action
+		{
+			get
+			{
+				return action;
 			}
 		}
 		//-------------------------------------------------------

@@ -8,6 +8,57 @@ namespace DravaTor.C
 	internal class Script2
 	{
 		/// <summary>
+		/// The script line of the query string ("line").
+		/// </summary>
+		public static int QS { get { return C.QS.Line; } }
+
+		/// <summary>
+		/// The actions of the record events, as FillScript takes them (see the Script constants).
+		/// </summary>
+		public class ItemTypes
+		{
+			public const int BeforeSave = Script.OnBeforeSave;
+			public const int AfterSave = Script.OnAfterSave;
+			public const int BeforeDelete = Script.OnBeforeDelete;
+			public const int OnAfterOpen = Script.OnAfterOpen;
+			public const int OnBeforeOpen = Script.OnBeforeOpen;
+			public const int AfterDelete = Script.OnAfterDelete;
+		}
+
+		/// <summary>
+		/// The fixed variables every script knows, for tool tips (as FillHelpVariables lists them).
+		/// </summary>
+		public static string ToolTip()
+		{
+			return "#loginname#, #usergroup#, #userid#, #username#, #form#, #today#, #now#, #day#, #month#, #year#, #monday#, #sunday#";
+		}
+
+		/// <summary>
+		/// Add for the current user on a connection of its own, with the variable count of the
+		/// form's and action's lines.
+		/// </summary>
+		public static void AddLine(int form, int action, int type, string ddmi)
+		{
+			DbConnection conn = new DbConnection(Conn.ConnectionString);
+			conn.Open();
+			Script2.Add(form, action, type, Script2.VariableCount(form, action, conn), ddmi, User.Current, conn);
+			conn.Close();
+			conn.Dispose();
+		}
+
+		/// <summary>
+		/// Delete of one line with its dependent records, on a connection of its own.
+		/// </summary>
+		public static void DeleteLine(int id)
+		{
+			DbConnection conn = new DbConnection(Conn.ConnectionString);
+			conn.Open();
+			Script2.Delete(id, null, conn);
+			conn.Close();
+			conn.Dispose();
+		}
+
+		/// <summary>
 		/// Builds the display name of a trigger. An action below -10 encodes a view field through
 		/// Vf2N. The values -5 to 0 are fixed form events, and any other value is read as a column
 		/// id. When pageName is true, the view page or form name is prefixed, separated by "-".
@@ -266,7 +317,7 @@ namespace DravaTor.C
 			}
 			dataSaver.Add("vc", variableCount);
 			int num = dataSaver.Execute();
-			Script script = new Script(QS.Form, action, false, null, user, conn, conn);
+			Script script = new Script(C.QS.Form, action, false, null, user, conn, conn);
 			DragDrop.Save(num.ToString(), ddmi, "sngscript", script.Commands, true, conn);
 			script.Dispose();
 			script = null;

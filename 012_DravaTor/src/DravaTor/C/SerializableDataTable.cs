@@ -135,7 +135,7 @@ namespace DravaTor.C
 				for (i = 0; i < columns.Length; i++)
 				{
 					string [] j = columns[i].Split(':');
-					dt.Columns.Add(j[0], Type.GetType(j[1]));
+					dt.Columns.Add(j[0], global::System.Type.GetType(j[1]));
 				}
 
 				for (i = 1; i < rows.Length; i++)

@@ -581,7 +581,7 @@ namespace DravaTor.C
                         case 14: // control(dbName, value, type)
                             if (eci == null || arguments.Count != 3) break;
 
-                            multiplierString = HTML.Control(arguments[0], arguments[1], arguments[2], eci);
+                            multiplierString = Columns.HTML.Control(arguments[0], arguments[1], arguments[2], eci);
                             break;
                         #endregion
                         #region 1m. Attachment functions
@@ -1454,7 +1454,7 @@ namespace DravaTor.C
                                         if (i4 != 0)
                                             sb7.Append(", ");
 
-                                        Type type = dr3.GetFieldType(i4);
+                                        System.Type type = dr3.GetFieldType(i4);
 
                                         if (type == typeof(int) || type == typeof(long) || type == typeof(double) || type == typeof(decimal))
                                             sb7.Append(read ? Parser.ToDouble(dr3[i4]).ToString().Replace(',', '.') : "0");

@@ -396,7 +396,7 @@ namespace DravaTor.Columns
       instance.AllowChanges = chbAllowChanges.Checked;
       instance.SnapToPrevious = chbSnapToPrevious.Checked;
       instance.ValuesQuery = QueryBuilder1.Query;
-      instance.DefaultType = (DefaultType)Parser.ToInt32(rblDefault.SelectedValue);
+      instance.DefaultType = Parser.ToInt32(rblDefault.SelectedValue);
       instance.Default = tbDefault.Text;
       instance.Query = QueryBuilder2.Query;
       instance.UseEver = chbDefault_UseEver.Checked;

@@ -11,6 +11,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 using DravaTor.C;
+using Moduls = DravaTor.C.Moduls;
 
 namespace DravaTor.Elearning
 {

@@ -30,7 +30,7 @@ namespace DravaTor.Restart
 			if (user.AdministratorRights)
 				Go();
 
-			title.FillControl(user.Dictionary[799] /* Zopakovať operáciu */);
+			title.FillControl(user.Dictionary[799] /* Zopakovať operáciu */, 0, 0);
 			title.SetUserMode();
 
 			C.Controls.Fill(lPassword, user.Dictionary[725] /* Operáciu je potrebné potvrdiť heslom. */, tb);

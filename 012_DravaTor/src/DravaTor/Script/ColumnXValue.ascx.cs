@@ -24,7 +24,7 @@ namespace DravaTor.Script
 
 		public void ToolTip(string caption, string text)
 		{
-			DravaTor.C.ToolTip.Register(tb, caption, text);
+			tb.Attributes["onmouseover"] = DravaTor.C.ToolTip.OnMouseOver(caption, text);
 		}
 
 		public int Width

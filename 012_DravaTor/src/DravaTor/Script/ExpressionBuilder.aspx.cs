@@ -67,12 +67,12 @@ namespace DravaTor.Script
 
 			// Dropdowns are filled on every request, postbacks included, because grid rows are
 			// built from them as templates.
-			ExpressionBuilder.FillBracketsA(braA);
-			ExpressionBuilder.FillVariableXColumn(cl, FormInfo.QS, false, cn);
-			ExpressionBuilder.FillOperator(ope);
-			ExpressionBuilder.FillVariableXColumn(cr, FormInfo.QS, true, cn);
-			ExpressionBuilder.FillBracketsB(braB);
-			ExpressionBuilder.FillAndOr(ao);
+			C.ExpressionBuilder.FillBracketsA(braA);
+			C.ExpressionBuilder.FillVariableXColumn(cl, FormInfo.QS, false, cn);
+			C.ExpressionBuilder.FillOperator(ope);
+			C.ExpressionBuilder.FillVariableXColumn(cr, FormInfo.QS, true, cn);
+			C.ExpressionBuilder.FillBracketsB(braB);
+			C.ExpressionBuilder.FillAndOr(ao);
 
 			if(!this.Page.IsPostBack) 
 			{
@@ -89,7 +89,7 @@ namespace DravaTor.Script
 				if(Script2.QS==0)
 					HfTable1.GetFromOpener(true);
 				else
-					ExpressionBuilder.LoadGrid(dg, ExpressionBuilder.LoadData(Script2.QS, cn), FormInfo.QS, lblEmpty, braA, cl, ope, cr, braB, ao);
+					C.ExpressionBuilder.LoadGrid(dg, C.ExpressionBuilder.LoadData(Script2.QS, cn), FormInfo.QS, lblEmpty, braA, cl, ope, cr, braB, ao);
 
 				DravaTor.C.Controls.ddl_ReduceTemplates(dg, braA, cl, ope, cr, braB, ao);
 			}
@@ -124,9 +124,9 @@ namespace DravaTor.Script
 			{
 				// The grid is read back first so unsaved edits in other rows survive. ItemIndex
 				// matches the row position in the rebuilt table.
-				DataTable dt=ExpressionBuilder.SaveGrid(dg);
+				DataTable dt=C.ExpressionBuilder.SaveGrid(dg);
 				dt.Rows.RemoveAt(e.Item.ItemIndex);
-				ExpressionBuilder.LoadGrid(dg, dt, FormInfo.QS, lblEmpty, braA, cl, ope, cr, braB, ao);
+				C.ExpressionBuilder.LoadGrid(dg, dt, FormInfo.QS, lblEmpty, braA, cl, ope, cr, braB, ao);
 
 				DravaTor.C.Controls.ddl_ReduceTemplates(dg, braA, cl, ope, cr, braB, ao);
 			}
@@ -134,21 +134,21 @@ namespace DravaTor.Script
 		private void btCondition_Click(object sender, System.EventArgs e)
 		{
 			// The grid is read back before inserting so that current edits are kept.
-			DataTable dt=ExpressionBuilder.SaveGrid(dg);
+			DataTable dt=C.ExpressionBuilder.SaveGrid(dg);
 			DragDrop1.InsertNewLine(dt, dg);
-			ExpressionBuilder.LoadGrid(dg, dt, FormInfo.QS, lblEmpty, braA, cl, ope, cr, braB, ao);
+			C.ExpressionBuilder.LoadGrid(dg, dt, FormInfo.QS, lblEmpty, braA, cl, ope, cr, braB, ao);
 		}
 
 		private void btSave_Click(object sender, System.EventArgs e)
 		{
 			if(Sys.WebDemo) {Client.CloseWindow(); return;}
 
-			DataTable dt=ExpressionBuilder.SaveGrid(dg);
+			DataTable dt=C.ExpressionBuilder.SaveGrid(dg);
 			if(Script2.QS==0)
 				HfTable1.SendToOpener(Response, dt, false, null, null);
 			else
 			{
-				ExpressionBuilder.Save(Script2.QS, dt);
+				C.ExpressionBuilder.Save(Script2.QS, dt);
 				// The opener is refreshed only when the count crosses zero. For example 0→3 or 2→0
 				// refreshes, but 2→5 does not. The catch ignores a closed or changed opener.
 				if(Count==0 && dt.Rows.Count!=0 || Count!=0 && dt.Rows.Count==0) Client.JavaScript_Void("try { opener.document.forms[0]['" + JsString(Request.QueryString["tb"]) + "'].value = '" + dt.Rows.Count + "'; opener.document.all['" + JsString(Request.QueryString["update"]) + "'].click(); } catch (e) {}");
@@ -174,9 +174,9 @@ namespace DravaTor.Script
 		/// </summary>
 		private void lbt_Click(object sender, EventArgs e)
 		{
-			DataTable dt=ExpressionBuilder.SaveGrid(dg);
+			DataTable dt=C.ExpressionBuilder.SaveGrid(dg);
 			DragDrop1.Drag(dt);
-			ExpressionBuilder.LoadGrid(dg, dt, FormInfo.QS, lblEmpty, braA, cl, ope, cr, braB, ao);
+			C.ExpressionBuilder.LoadGrid(dg, dt, FormInfo.QS, lblEmpty, braA, cl, ope, cr, braB, ao);
 		}
 
 		/// <summary>
@@ -184,7 +184,7 @@ namespace DravaTor.Script
 		/// </summary>
 		private void lbt1_Click(object sender, EventArgs e)
 		{
-			ExpressionBuilder.LoadGrid(dg, HfTable1.Value, FormInfo.QS, lblEmpty, braA, cl, ope, cr, braB, ao);
+			C.ExpressionBuilder.LoadGrid(dg, HfTable1.Value, FormInfo.QS, lblEmpty, braA, cl, ope, cr, braB, ao);
 			DravaTor.C.Controls.ddl_ReduceTemplates(dg, braA, cl, ope, cr, braB, ao);
 		}
 	}

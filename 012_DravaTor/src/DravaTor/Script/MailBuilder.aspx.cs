@@ -57,7 +57,7 @@ namespace DravaTor.Script
 			cn.Open();
 
 			// This is filled on every request as the column source for the four pickers.
-			ExpressionBuilder.FillVariableXColumn(c, FormInfo.QS, true, cn);
+			C.ExpressionBuilder.FillVariableXColumn(c, FormInfo.QS, true, cn);
 
 			if(!this.Page.IsPostBack) 
 			{

@@ -1,3 +1,4 @@
+using DravaTor.ScriptDesigner;
 namespace DravaTor.Script
 {
     using System;
@@ -94,8 +95,8 @@ namespace DravaTor.Script
 			Script2.FillOperator2(ope2);
             script.FillLine(ln);
 			Script2.FillVariable(v);
-			ExpressionBuilder.FillVariableXColumn(vxc, FormInfo.QS, false, conn);
-			ExpressionBuilder.FillVariableXColumn(vcv, FormInfo.QS, true, conn);
+			C.ExpressionBuilder.FillVariableXColumn(vxc, FormInfo.QS, false, conn);
+			C.ExpressionBuilder.FillVariableXColumn(vcv, FormInfo.QS, true, conn);
             if (!Page.IsPostBack)
             {
                 lTitleText.Text = Dictionary.Script + " (" + C.Script.ActionName(nAction, conn) + ")";
@@ -272,7 +273,7 @@ namespace DravaTor.Script
 				"Lignes insérées seront exécutées par le script l'une apr&egrave;s l'autre");
 			lblVariables.Text = Dictionary.Get("Proměnné a funkce", "Variables and functions", "Variablen und Funktionen", "Variables et fonctions");
 			lblValues.Text = Dictionary.Values;
-			br.Text = C.ViewFields.Space.HTML();
+			br.Text = C.Columns.Space.Middle();
 			lblMessage.Text = Dictionary.Get("Pro otestování funkčnosti skriptu klikněte na \"Spustit skript\"",
 				"Click \"Run script\" to test script",
 				"Klicken Sie auf \"Skript ausführen\", um Skript zu testen",

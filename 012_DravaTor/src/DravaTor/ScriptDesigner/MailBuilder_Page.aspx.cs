@@ -100,7 +100,7 @@ namespace DravaTor.ScriptDesigner
             int variables = Script2.VariableCount(QS.Line, conn);
             // This runs on every request, postbacks included, before the save and delete handlers
             // read the vcv controls.
-            ExpressionBuilder.FillVariableXColumn(c, scriptId, true, variables, user, conn);
+            C.ExpressionBuilder.FillVariableXColumn(c, scriptId, true, variables, user, conn);
             if (!Page.IsPostBack)
             {
                 // Each display text is paired with a stored priority value. The list order is 1,

@@ -90,9 +90,9 @@ namespace DravaTor.ScriptDesigner
 				dr = dt.NewRow(); dr["id"] = -4; dr["name"] = "(ID2)"; dt.Rows.InsertAt(dr, 0);
 				dr = dt.NewRow(); dr["id"] = 1; dr["name"] = "(ID)"; dt.Rows.InsertAt(dr, 0);
 			}
-			ExpressionBuilder.FillVariableXColumn(this.v, QS.Form, true, select.VariableCount, this.user, conn);
+			C.ExpressionBuilder.FillVariableXColumn(this.v, QS.Form, true, select.VariableCount, this.user, conn);
 			DravaTor.C.Script2.FillOperator2(this.o);
-			ExpressionBuilder.FillTemplate2(this.c, false, QS.Form, qb, select.VariableCount, this.user, conn);
+			C.ExpressionBuilder.FillTemplate2(this.c, false, QS.Form, qb, select.VariableCount, this.user, conn);
 
 			this.dg.DataSource = dt; this.dg.DataBind();
 

@@ -86,7 +86,7 @@ namespace DravaTor.ScriptDesigner
 				dr = dt.NewRow(); dr["id"] = -1; dr["name"] = "(PID)"; dt.Rows.InsertAt(dr, 0);
 				dr = dt.NewRow(); dr["id"] = -4; dr["name"] = "(ID2)"; dt.Rows.InsertAt(dr, 0);
 			}
-			ExpressionBuilder.FillVariableXColumn(this.v, QS.Form, true, select.VariableCount, this.user, conn);
+			C.ExpressionBuilder.FillVariableXColumn(this.v, QS.Form, true, select.VariableCount, this.user, conn);
 
 			this.dg.DataSource = dt; this.dg.DataBind();
 

@@ -51,7 +51,7 @@ namespace DravaTor.ScriptDesigner
             // keeps the browser from following the link itself.
             hl.Attributes["onclick"] = Client.Open("Select.aspx?line=" + script.ID(i) + "&form=" + form + "&hl=" + hl.ClientID, Client.OpenParameter_Scrollbars) + " return false;";
             // The tooltip is built from the stored query of this row.
-            hl.Attributes["onmouseover"] = ToolTip.OnMouseOver_Updatable(Select.Title(script.ID(i), script.Query(i), user, script.conn));
+            hl.Attributes["onmouseover"] = ToolTip.OnMouseOver_Updatable(C.Select.Title(script.ID(i), script.Query(i), user, script.conn));
             c.Value = script.Comment(i);
             c.Width = 508;
             lID.Text = script.ID(i).ToString();
@@ -62,7 +62,7 @@ namespace DravaTor.ScriptDesigner
             int line = Parser.ToInt32(lID.Text);
             // The query is read back from sngscript here because the selection popup may have
             // changed it since the page was filled.
-            hl.Attributes["onmouseover"] = ToolTip.OnMouseOver_Updatable(Select.Title(line, Data.ExecuteScalar2("SELECT query FROM sngscript WHERE id = " + line, cmd.Connection), user, cmd.Connection));
+            hl.Attributes["onmouseover"] = ToolTip.OnMouseOver_Updatable(C.Select.Title(line, Data.ExecuteScalar2("SELECT query FROM sngscript WHERE id = " + line, cmd.Connection), user, cmd.Connection));
             DataSaver ds = new DataSaver("sngscript", line, cmd);
             ds.Add("comment", c.Value);
             ds.Execute();

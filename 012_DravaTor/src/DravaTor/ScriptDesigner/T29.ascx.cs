@@ -1,8 +1,8 @@
+using DravaTor.C;
 namespace DravaTor.ScriptDesigner
 {
     using System;
     using System.Web.UI.WebControls;
-    using DravaTor.C;
 
     /// <summary>
     /// Editor panel for one script line that holds only a comment plus a link to a selection window
@@ -106,7 +106,7 @@ namespace DravaTor.ScriptDesigner
 
                 // The redirect keeps the designer's scroll position; it also stops the page, so
                 // nothing after this line runs.
-                Response.Redirect(DravaTor.C.DragDrop.Url(((Script.Script)Page).ScrollX, ((Script.Script)Page).ScrollY));
+                Response.Redirect(DravaTor.C.DragDrop.Url(((DravaTor.Script.Script)Page).ScrollX, ((DravaTor.Script.Script)Page).ScrollY));
             }
         }
     }

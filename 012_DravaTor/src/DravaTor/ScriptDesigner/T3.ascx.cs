@@ -1,8 +1,8 @@
+using DravaTor.C;
 namespace DravaTor.ScriptDesigner
 {
     using System;
     using System.Web.UI.WebControls;
-    using DravaTor.C;
 
     /// <summary>
     /// Editor panel for a script line that runs a query and stores a result in a variable, column
@@ -109,7 +109,7 @@ namespace DravaTor.ScriptDesigner
                 cnx.Close();
                 cnx.Dispose();
 
-                Response.Redirect(DravaTor.C.DragDrop.Url(((Script.Script)Page).ScrollX, ((Script.Script)Page).ScrollY));
+                Response.Redirect(DravaTor.C.DragDrop.Url(((DravaTor.Script.Script)Page).ScrollX, ((DravaTor.Script.Script)Page).ScrollY));
             }
         }
     }

@@ -1,8 +1,8 @@
+using DravaTor.C;
 namespace DravaTor.ScriptDesigner
 {
     using System;
     using System.Web.UI.WebControls;
-    using DravaTor.C;
 
     /// <summary>
     /// Editor panel for a conditional query line: a variable or column, an operator, a compared
@@ -125,7 +125,7 @@ namespace DravaTor.ScriptDesigner
                 cnx.Dispose();
 
                 // Redirects back with the same scroll position; execution stops here.
-                Response.Redirect(DravaTor.C.DragDrop.Url(((Script.Script)Page).ScrollX, ((Script.Script)Page).ScrollY));
+                Response.Redirect(DravaTor.C.DragDrop.Url(((DravaTor.Script.Script)Page).ScrollX, ((DravaTor.Script.Script)Page).ScrollY));
             }
         }
     }

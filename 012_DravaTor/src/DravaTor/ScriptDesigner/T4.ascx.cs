@@ -1,8 +1,8 @@
+using DravaTor.C;
 namespace DravaTor.ScriptDesigner
 {
     using System;
     using System.Web.UI.WebControls;
-    using DravaTor.C;
 
     /// <summary>
     /// Editor panel for a line that validates one variable against a chosen validation type.
@@ -107,7 +107,7 @@ namespace DravaTor.ScriptDesigner
                 cnx.Close();
                 cnx.Dispose();
 
-                Response.Redirect(DravaTor.C.DragDrop.Url(((Script.Script)Page).ScrollX, ((Script.Script)Page).ScrollY));
+                Response.Redirect(DravaTor.C.DragDrop.Url(((DravaTor.Script.Script)Page).ScrollX, ((DravaTor.Script.Script)Page).ScrollY));
             }
         }
     }

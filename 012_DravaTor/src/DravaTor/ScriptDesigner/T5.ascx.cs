@@ -1,8 +1,8 @@
+using DravaTor.C;
 namespace DravaTor.ScriptDesigner
 {
     using System;
     using System.Web.UI.WebControls;
-    using DravaTor.C;
 
     /// <summary>
     /// Editor panel for a two-part condition: first comparison, a second comparison joined by a
@@ -133,7 +133,7 @@ namespace DravaTor.ScriptDesigner
                 cnx.Dispose();
 
                 // Redirect keeps scroll position and ends the request.
-                Response.Redirect(DravaTor.C.DragDrop.Url(((Script.Script)Page).ScrollX, ((Script.Script)Page).ScrollY));
+                Response.Redirect(DravaTor.C.DragDrop.Url(((DravaTor.Script.Script)Page).ScrollX, ((DravaTor.Script.Script)Page).ScrollY));
             }
         }
     }

@@ -18,6 +18,17 @@ namespace DravaTor.C.Columns {
     public const int Type_Script=3;
     public const int Type_Save=5;
 
+    /// <summary>
+    /// The on-click types as the designer page lists them (values as the Type_ constants).
+    /// </summary>
+    public enum JavaScriptType {
+      Undefined=Type_JavaScript,
+      NewForm=Type_Form,
+      Url=Type_ViewPage,
+      PrintTeplate=Type_PrintTemplate,
+      Script=Type_Script
+    }
+
     private int id;
 
     private int form;

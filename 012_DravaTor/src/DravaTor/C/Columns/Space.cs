@@ -72,6 +72,17 @@ namespace DravaTor.C.Columns
 			}
 		}
 
+		/// <summary>
+		/// Puts a separator line into three literals: left end, middle and right end (as the line
+		/// style 3 of the space control).
+		/// </summary>
+		public static void RegisterHTML(System.Web.UI.WebControls.Literal l1, System.Web.UI.WebControls.Literal l2, System.Web.UI.WebControls.Literal l3)
+		{
+			l1.Text = Left();
+			l2.Text = Middle();
+			l3.Text = Right();
+		}
+
 		// Default values
 		int sortid = 1000;
 		System.Collections.ArrayList rights = DravaTor.C.Rights.Default;

@@ -610,7 +610,7 @@ namespace DravaTor.C.Columns {
 			// physical column exists yet; a unique name is built from the translated display name
 			// and the form's table name, and is written back to dbname.
 			if(dbname == null) {
-				form = new FormInfo(this.form);
+				form = new FormInfo(this.form, null);
 				saver.Add("dbname", dbname = DbColumn.UniqueName(global::DravaTor.DravaTorDictionary.Translate(name, language), form.DbName, !systemname, cmd));
 			} else {
 				saver.Add("dbname", dbname);
@@ -696,13 +696,13 @@ namespace DravaTor.C.Columns {
 				// different columns, it is dropped and created again. Without a change nothing is
 				// queued.
 				if(this.index2 && !this.index) {
-					form = new FormInfo(this.form);
+					form = new FormInfo(this.form, null);
 					DbColumn.DeleteIndex(this.id, this.dbname, form.ID, form.DbName, cmd.Driver, msaver);
 				} else if(!this.index2 && this.index) {
-					form = new FormInfo(this.form);
+					form = new FormInfo(this.form, null);
 					DbColumn.CreateIndex(this.id, this.dbname, form.ID, form.DbName, indexcolumns, cmd.Driver, msaver);
 				} else if(this.index && this.indexcolumns2 != indexcolumns) {
-					form = new FormInfo(this.form);
+					form = new FormInfo(this.form, null);
 					DbColumn.DeleteIndex(this.id, this.dbname, form.ID, form.DbName, cmd.Driver, msaver);
 					DbColumn.CreateIndex(this.id, this.dbname, form.ID, form.DbName, indexcolumns, cmd.Driver, msaver);
 				}

@@ -19,7 +19,7 @@ namespace DravaTor.C.Moduls {
     using System.Web.UI.WebControls;
     using Aspose.Excel;
 
-    class OfficeExcel {
+    class OfficeExcel : IDisposable {
         internal string path;
         bool officeexcel;
         bool officechart;
@@ -174,6 +174,69 @@ namespace DravaTor.C.Moduls {
                         }
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Writes the grid into the first sheet: a header row with the column names, then one row
+        /// a record. With import the sheet gets the layout Excel_DataGrid reads back: row 0 holds
+        /// the database column names (hidden), column 0 the record id (hidden), the names are in
+        /// row 1 and the data starts at row 2.
+        /// </summary>
+        public void DataGrid_To_Excel(System.Data.DataTable columns, System.Data.DataView rows, bool import) {
+            Cells cells = ((Sheet)sheets[0]).Worksheet.Cells;
+            int firstRow = import ? 1 : 0;
+            int c = import ? 1 : 0;
+            if (import) {
+                cells[0, 0].PutValue("id");
+                cells[1, 0].PutValue("(ID)");
+                cells[1, 0].Style.Font.IsBold = true;
+            }
+            foreach (System.Data.DataRow column in columns.Rows) {
+                string dbname = column["dbname"].ToString();
+                string type = column["type"].ToString();
+                if (import && dbname == "id") {
+                    continue;
+                }
+                if (import) {
+                    cells[0, c].PutValue(dbname);
+                }
+                cells[firstRow, c].PutValue(column["name"].ToString());
+                cells[firstRow, c].Style.Font.IsBold = true;
+                cells[firstRow, c].Style.ForegroundColor = Color.LightGray;
+                if (rows.Table.Columns.Contains(dbname)) {
+                    string dbtype = DbType.GetType(type, column["validation"].ToString());
+                    for (int r = 0; r < rows.Count; r++) {
+                        object value = rows[r][dbname];
+                        if (value == DBNull.Value || value.ToString().Length == 0) {
+                            continue;
+                        }
+                        Cell cell = cells[firstRow + 1 + r, c];
+                        switch (dbtype) {
+                        case "Integer":
+                            cell.PutValue(Parser.ToInt32(value));
+                            break;
+                        case "Double":
+                            cell.PutValue(Parser.ToDouble(value));
+                            break;
+                        case "Date":
+                            cell.PutValue(value is DateTime ? value : value.ToString());
+                            break;
+                        default:
+                            // Excel keeps line breaks in a cell as "\n"; the import turns them back.
+                            cell.PutValue(type == "TextArea" ? value.ToString().Replace("\r\n", "\n") : value.ToString());
+                            break;
+                        }
+                    }
+                }
+                c++;
+            }
+            if (import) {
+                for (int r = 0; r < rows.Count; r++) {
+                    cells[2 + r, 0].PutValue(Parser.ToInt32(rows[r]["id"]));
+                }
+                cells.SetRowHeight(0, 0);
+                cells.SetColumnWidth(0, 0);
             }
         }
 

@@ -401,7 +401,7 @@ namespace DravaTor.C.ViewFields
 							if( legend == "" )
 								legend = user.Join( " " , user.Dictionary[ 429 ] , ( char )( ( int )'A' + i ) );
 
-							string[] colors = ( qs.Colors == null ) ? null : Parser.ToArray( qs.Colors , "color" , "TextBox" );
+							string[] colors = ( qs.Colors == null ) ? null : Parser.ToArray( DravaTor.Data.DataTable( qs.Colors ) , "color" , "TextBox" );
 							int ci = 0;
 
 							bool group = Parser.ToBool( Parser.ToString( sy , 6 ) );

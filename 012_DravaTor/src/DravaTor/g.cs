@@ -1,0 +1,37 @@
+using System.Collections;
+
+namespace DravaTor
+{
+	/// <summary>
+	/// Name maps the pages build on first use and share from then on: ViewPage.Update's view-field
+	/// type names (numbered as eNDes) and _Chart's palette names.
+	/// </summary>
+	internal class g
+	{
+		internal static Hashtable ed;
+		internal static Hashtable dn;
+
+		/// <summary>
+		/// The view-field types in the numbering of ViewPage.Update's map.
+		/// </summary>
+		internal enum eNDes
+		{
+			TextBox,
+			Title,
+			Tab,
+			RichText,
+			History,
+			DataGrid,
+			LiteDataGrid,
+			DataSet,
+			Calendar,
+			TimeTable,
+			Planner,
+			Chart,
+			Map,
+			Tree,
+			HTML,
+			JavaScript
+		}
+	}
+}
