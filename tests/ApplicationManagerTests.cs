@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Web;
 using DravaTor;
 using DravaTor.C;
 using Xunit;
@@ -21,6 +22,12 @@ namespace Tests
         {
             DbConnection conn = new DbConnection(ConnectionString);
             conn.Open();
+            // What Global.OnStart gives the system creation.
+            HttpContext context = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(new StringWriter()));
+            context.Application["Language"] = "en";
+            context.Application["Version"] = "5.0";
+            context.Application["ConnectionString"] = ConnectionString;
+            HttpContext.Current = context;
             Directory.CreateDirectory(dir + "Config");
             Directory.CreateDirectory(dir + "Backup");
             Directory.CreateDirectory(dir + "Files");
@@ -33,6 +40,10 @@ namespace Tests
             catch (System.Reflection.TargetInvocationException e)
             {
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
+            finally
+            {
+                HttpContext.Current = null;
             }
             return conn;
         }
@@ -57,7 +68,8 @@ namespace Tests
             cmd.ExecuteNonQuery();
             int group = Insert("sappgroups", "INSERT INTO sappgroups (company, name, sortid) VALUES (1, 'AM group', 1)", conn);
             int app = Insert("sapps", "INSERT INTO sapps (appgroup, name, sortid) VALUES (" + group + ", 'AM app', 1)", conn);
-            int form = Insert("stables", "INSERT INTO stables (app, dbname, name, sortid) VALUES (" + app + ", 'ng_amorders', 'AM orders', 1)", conn);
+            // Ids under 10 are the system forms' (Import keeps those ids).
+            int form = Insert("stables", "INSERT INTO stables (id, app, dbname, name, sortid) SELECT GREATEST(IFNULL(MAX(id), 0) + 1, 10), " + app + ", 'ng_amorders', 'AM orders', 1 FROM stables", conn);
             new DbForm(form, "ng_amorders", null, 0, conn).Create(0, 0).Execute(conn);
 
             DataSet ds;
@@ -85,7 +97,7 @@ namespace Tests
             new DbCommand("INSERT INTO scompanies (id, name, sortid) VALUES (2, 'Demo', 2)", conn).ExecuteNonQuery();
             int group = Insert("sappgroups", "INSERT INTO sappgroups (company, name, sortid) VALUES (2, 'Demo group', 1)", conn);
             int app = Insert("sapps", "INSERT INTO sapps (appgroup, name, sortid) VALUES (" + group + ", 'Demo app', 1)", conn);
-            Insert("sviewpages", "INSERT INTO sviewpages (app, name, sortid) VALUES (" + app + ", 'Demo page', 1)", conn);
+            Insert("sviewpages", "INSERT INTO sviewpages (app, category, name, sortid) VALUES (" + app + ", 0, 'Demo page', 1)", conn);
 
             // What Form1 runs for /deletedemo.
             User user = new User(1, conn);

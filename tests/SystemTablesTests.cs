@@ -5,8 +5,8 @@ using Xunit;
 
 namespace Tests
 {
-    // The system tables on MariaDB: C.Update.CreateSystem (what Global.OnStart runs), the column
-    // types of DbType and DbForm.UniqueName. The database of DRAVATOR_TEST_DB is a scratch one.
+    // The system tables on MariaDB: Global.OnStart (C.Update.CreateSystem) on an empty database,
+    // the column types of DbType and DbForm.UniqueName. DRAVATOR_TEST_DB names a scratch database.
     public class SystemTablesTests
     {
         static readonly string ConnectionString = Environment.GetEnvironmentVariable("DRAVATOR_TEST_DB")
@@ -39,44 +39,57 @@ namespace Tests
             }
         }
 
-        static void CreateSystem(DbConnection conn)
+        // Runs in the web application's domain: the first request starts it (Global.OnStart).
+        public class WebApp : MarshalByRefObject
         {
-            string dir = Path.Combine(Path.GetTempPath(), "systables") + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(dir + "Config");
-            Directory.CreateDirectory(dir + "Backup");
-            // What Global.OnStart sets before it (C.Sys keeps it in the application state).
-            System.Web.HttpContext.Current = new System.Web.HttpContext(new System.Web.HttpRequest("", "http://localhost/", ""), new System.Web.HttpResponse(TextWriter.Null));
-            System.Web.HttpContext.Current.Application["Language"] = "en";
-            System.Web.HttpContext.Current.Application["Version"] = "5.0";
-            DbCommand cmd = new DbCommand(conn);
-            cmd.CommandTimeout = 0;
-            try
+            public void Request()
             {
-                typeof(DbForm).Assembly.GetType("DravaTor.C.Update").GetMethod("CreateSystem").Invoke(null, new object[] { dir, "en", cmd });
-            }
-            catch (System.Reflection.TargetInvocationException e)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                System.Web.HttpRuntime.ProcessRequest(new System.Web.Hosting.SimpleWorkerRequest("Start.aspx", "", TextWriter.Null));
             }
         }
 
+        // A web root with Global.asax, the Config files Global.OnStart reads and this bin folder.
+        static string WebRoot()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "systables-root");
+            if (Directory.Exists(root))
+                Directory.Delete(root, true);
+            Directory.CreateDirectory(Path.Combine(root, "bin"));
+            Directory.CreateDirectory(Path.Combine(root, "Config"));
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+                File.Copy(file, Path.Combine(root, "bin", Path.GetFileName(file)));
+            File.WriteAllText(Path.Combine(root, "Global.asax"), "<%@ Application Inherits=\"DravaTor.Global\" %>");
+            File.WriteAllText(Path.Combine(root, "Config", "ConnectionString.txt"), ConnectionString);
+            File.WriteAllText(Path.Combine(root, "Config", "Version.txt"), "5.0");
+            File.WriteAllText(Path.Combine(root, "Config", "DefaultLanguage.txt"), "en");
+            File.WriteAllText(Path.Combine(root, "Config", "SessionTimeout.txt"), "120");
+            return root;
+        }
+
+        static void Start(string root)
+        {
+            ((WebApp)System.Web.Hosting.ApplicationHost.CreateApplicationHost(typeof(WebApp), "/", root)).Request();
+        }
+
         [Fact]
-        public void CreateSystem_EmptyDatabase_TwiceWithoutDuplicates()
+        public void GlobalOnStart_EmptyDatabase_TwiceWithoutDuplicates()
         {
             DbConnection conn = Open();
             Empty(conn);
+            string root = WebRoot();
 
-            CreateSystem(conn);
+            Start(root);
             foreach (DbForm form in new DbStructure(DbStructure.A(), conn).Forms)
                 Assert.True(form.Exists(new DbCommand(conn)), form.Name);
             Assert.Equal("Administrator", new DbCommand("SELECT loginname FROM susers WHERE id = 1", conn).ExecuteScalar());
             Assert.Equal("Anonymous", new DbCommand("SELECT loginname FROM susers WHERE id = 2", conn).ExecuteScalar());
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM scompanies WHERE id = 1", conn));
-            Assert.Equal(1, Count("SELECT COUNT(*) FROM sversion WHERE version > 0", conn));
-            string[] counted = { "susers", "susergroups", "sappgroups", "stables", "scolumns", "sviewpages", "sversion", "scompanies" };
+            Assert.Equal(3, Count("SELECT COUNT(*) FROM susergroups", conn));
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM scompanies WHERE id = 1 AND lastrestart IS NOT NULL", conn));
+            Assert.Equal(5, Count("SELECT version FROM sversion", conn));
+            string[] counted = { "susers", "susergroups", "sappgroups", "stables", "scolumns", "sviewpages", "sviewfields", "squerybuilder", "sversion", "scompanies" };
             int[] first = Array.ConvertAll(counted, t => Count("SELECT COUNT(*) FROM " + t, conn));
 
-            CreateSystem(conn);
+            Start(root);
             Assert.Equal(first, Array.ConvertAll(counted, t => Count("SELECT COUNT(*) FROM " + t, conn)));
             Assert.Equal(90, Count("SELECT Varchar2Int('1:30')", conn));
             Assert.Equal(2, Count("SELECT JoinText('a\tb\tc', 'c\tb')", conn));
@@ -111,7 +124,7 @@ namespace Tests
             DbForm stables = new DbStructure(DbStructure.A(), conn).Form("stables");
             if (!stables.Exists(cmd))
                 stables.Create(0, cmd);
-            cmd.CommandText = "DROP TABLE IF EXISTS ng_uniqueorders, ng_uniqueorders_history, ng_uniqueorders2";
+            cmd.CommandText = "DROP TABLE IF EXISTS ng_uniqueorders";
             cmd.ExecuteNonQuery();
             Assert.Equal("ng_uniqueorders", DbForm.UniqueName("Unique orders", false, cmd));
             cmd.CommandText = "CREATE TABLE ng_uniqueorders (id INT)";

@@ -37,7 +37,7 @@ namespace DravaTor
 			TableMenu.Attributes[ "onclick" ] += "miclt(" + Table2.ClientID + ", " + imPlus.ClientID + ");";
 			imPlus.Attributes[ "onclick" ] = TableMenu.ClientID + ".click();";
 
-			lbtActivate.Enabled = ( id != Sys.ActiveCompany );
+			lbtActivate.Enabled = ( id != Sys.ActivePortal );
 			lbtActivate.Text = Dictionary.Activate;
 			lbtActivate.CommandArgument = id.ToString();
 		}
@@ -70,9 +70,14 @@ namespace DravaTor
 		private void lbtActivate_Click(object sender, System.EventArgs e)
 		{
 			if ( !Sys.WebDemo )
-				Sys.ActiveCompany = Parser.ToInt32( lbtActivate.CommandArgument );
+			{
+				DbConnection conn = new DbConnection(Conn.ConnectionString);
+				conn.Open();
+				Sys.SetActivePortal( Parser.ToInt32( lbtActivate.CommandArgument ), conn );
+				conn.Close();
+			}
 
-			Client.Redirect( "header", "Header.aspx" );
+			Client.Redirect( Page, "header", "Header.aspx" );
 		}
 		#endregion
 	}

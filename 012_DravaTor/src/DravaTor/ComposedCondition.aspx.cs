@@ -51,7 +51,7 @@ namespace DravaTor
 			DravaTor.C.QueryBuilder.FillBracketsA(braA);
 			// The column list depends on chb, so showing fields not available for search takes
 			// effect on the postback that follows the checkbox change.
-			DravaTor.C.QueryBuilder.FillColumn(c, qs, qs.FormInfo.ID, 0, qs.Joins, false, true, false, false, chb.Checked ? DravaTor.C.QueryBuilder.ColumnType.CustomField : 0, Parser.ToBool(Request.QueryString["de"]), user, dc);
+			DravaTor.C.QueryBuilder.FillColumn(c, qs, qs.FormInfo.ID, 0, qs.Joins, false, true, false, false, chb.Checked ? DravaTor.C.QueryBuilder.ColumnType.All : DravaTor.C.QueryBuilder.ColumnType.All_Active, Parser.ToBool(Request.QueryString["de"]), user, dc);
 			DravaTor.C.QueryBuilder.FillOperator(ope, false, user);
 			DravaTor.C.QueryBuilder.FillBracketsB(braB);
 			DravaTor.C.QueryBuilder.FillAndOr(ao, user);		

@@ -83,7 +83,7 @@ namespace DravaTor
             System.Threading.Thread.Sleep(5000);
             if (conn != null)
             {
-                int maxID = Parser.ToInt32(Sys.ExecuteScalar("SELECT MAX(id) FROM [scolumns]", conn));
+                int maxID = Parser.ToInt32(new SqlCommand("SELECT MAX(id) FROM [scolumns]", conn).ExecuteScalar());
                 int id = index + 1;
                 while (maxID > 0 && id > maxID) id -= maxID;
                 System.Data.DataTable dt = Sys.DT("SELECT name FROM [scolumns] WHERE [id] = " + id, conn);

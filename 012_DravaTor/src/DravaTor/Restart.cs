@@ -15,7 +15,7 @@ namespace DravaTor
 ///<summary>
 ///Restart
 ///</summary>
-public class Restart_Page : System.Web.UI.Page
+public class Restart : System.Web.UI.Page
 {
 
 
@@ -32,15 +32,15 @@ public class Restart_Page : System.Web.UI.Page
 		{
 			sResponse =
 				oCSS.WaitPage(sTitle + Client.JavaScript(
-					"function Default() { top.location = '" + global::System.Config.Root + "Restart.aspx?refresh='; } " +
+					"function Default() { top.location = '" + Sys.Root + "Restart.aspx?refresh='; } " +
 					"setTimeout('Default();', 5000);"));
 		}
 		else 
 		{
 			sResponse = oCSS.WaitPage(sTitle + Client.JavaScript(
-				"top.location = '" + global::System.Config.Root + "Default.aspx';"));
+				"top.location = '" + Sys.Root + "Default.aspx';"));
 
-			string sRestartFile = global::System.Config.RootPath + "bin\\Restart.txt";
+			string sRestartFile = Sys.RootPath + "bin\\Restart.txt";
 			if ( File.Exists(sRestartFile) ) File.Delete(sRestartFile); else Files.Write(sRestartFile, "");
 		}
 

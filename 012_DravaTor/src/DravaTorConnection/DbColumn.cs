@@ -184,10 +184,16 @@ namespace DravaTor
 		/// <summary>
 		/// Queues the change of a text column from maxlength to maxlength2 characters (index
 		/// dropped and made again) and the field's new maxlength; maxlength becomes maxlength2.
-		/// Throws message when stored data are longer than maxlength2.
+		/// Throws message when stored data are longer than maxlength2. Nothing changes for a field
+		/// not saved yet (id 0, no column) or an unchanged length.
 		/// </summary>
 		public static void Resize(int id, string dbname, int formId, string formDbname, string type, string validation, bool index, string indexcolumns, ref int maxlength, int maxlength2, string message, DbConnection conn, MultipleDataSaver ds)
 		{
+			if (id == 0 || maxlength2 == maxlength)
+			{
+				maxlength = maxlength2;
+				return;
+			}
 			if (maxlength2 < maxlength)
 			{
 				string longest = null;

@@ -495,7 +495,7 @@ namespace BRIRENEX.WebPlanner
                         if (i < planner.GroupCaptions.Count)
                         {
 
-                            planner.GroupCaptions[i].Text =
+                            planner.GroupCaptions[i].Caption =
                                 DateUtil.GetShortDateString(dtCaptionDate, planner.Mode.DateTimeFormat);
                         }
                         else
@@ -560,7 +560,7 @@ namespace BRIRENEX.WebPlanner
                         string sCaption = resource != null ? resource.Name : string.Empty;
                         if (intOffsetResource < planner.GroupCaptions.Count)
                         {
-                            planner.GroupCaptions[intOffsetResource].Text = sCaption;
+                            planner.GroupCaptions[intOffsetResource].Caption = sCaption;
                         }
                         else
                         {

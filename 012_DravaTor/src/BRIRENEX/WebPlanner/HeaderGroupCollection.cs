@@ -39,9 +39,17 @@ namespace BRIRENEX.WebPlanner
 		}
 
 
+		public new HeaderGroup this[int index] 
+		{
+			get { return (HeaderGroup)base[index]; }
+		}
 		public int Add(HeaderGroup value) 
 		{
 			return base.Add (value);
+		}
+		public int Add(string caption) 
+		{
+			return this.Add (new HeaderGroup(caption, 1));
 		}
 		public void AddRange(HeaderGroup[] values) 
 		{

@@ -21,10 +21,7 @@ namespace DravaTor.C
         /// </summary>
         public static DataTable ExportColumns(QueryBuilder qb, bool allColumns, User user, SqlConnection conn)
         {
-            if (allColumns)
-                return ColumnInfo2.Get(qb.FormInfo.ID, true, false, true, conn);
-            else
-                return ColumnInfo2.GridColumns(qb, false, user, conn);
+            return C.Export.GetColumns(qb, allColumns, false, false, user, qb.conn);
         }
 
         /// <summary>
@@ -34,7 +31,7 @@ namespace DravaTor.C
         public static DataTable ExportData(QueryBuilder qb, string query, bool allData, SqlConnection conn, DataTable columns)
         {
             if (allData)
-                query = qb.GetQuery();
+                query = qb.GetQuery(0);
 
             DataTable data = Sys.DT(query, conn);
 
@@ -425,13 +422,13 @@ namespace DravaTor.C
             {
                 // Demo export takes the portlets, portlet columns and favourites of user 2 in the
                 // active company.
-                DataTable portlet2admin = Sys.DT("SELECT * FROM [sportlets] WHERE [company] = " + Sys.ActiveCompany + " AND [user] = 2", conn);
+                DataTable portlet2admin = Sys.DT("SELECT * FROM [sportlets] WHERE [company] = " + Sys.ActivePortal + " AND [user] = 2", conn);
                 portlet2admin.TableName = "sportlets";
                 ds.Tables.Add(portlet2admin);
                 DataTable sportlet_favorites2admin = Sys.DT("SELECT * FROM [susers_portletcolumns] WHERE [user] = 2 AND [query] IN " + queryCond, conn);
                 sportlet_favorites2admin.TableName = "susers_portletcolumns";
                 ds.Tables.Add(sportlet_favorites2admin);
-                DataTable favorites2admin = Sys.DT("SELECT * FROM [sfavorites] WHERE [company] = " + Sys.ActiveCompany + " AND [user] = 2", conn);
+                DataTable favorites2admin = Sys.DT("SELECT * FROM [sfavorites] WHERE [company] = " + Sys.ActivePortal + " AND [user] = 2", conn);
                 favorites2admin.TableName = "sfavorites";
                 ds.Tables.Add(favorites2admin);
             }

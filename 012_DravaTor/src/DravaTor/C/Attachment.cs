@@ -419,6 +419,14 @@ namespace DravaTor.C {
 			}
 		}
 
+		public static int Add(string filename, string path, string rootpath, DbCommand cmd) {
+			return Save(filename, ContentType(filename), path, rootpath, cmd);
+		}
+
+		public static int Add(string path, string rootpath, DbCommand cmd) {
+			return Add(System.IO.Path.GetFileName(path), path, rootpath, cmd);
+		}
+
 		/// <summary>
 		/// Stores a copy of the file at path as a new attachment and returns its id.
 		/// </summary>

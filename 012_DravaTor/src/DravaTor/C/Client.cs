@@ -265,9 +265,17 @@ namespace DravaTor.C
 		
 			response.Write(sb.ToString());
 		}
+		public static void RefreshOpener(System.Web.HttpResponse response)
+		{
+			DravaTor.C.Client.RefreshOpener(response, null, false);
+		}
 		public static void RefreshOpener(System.Web.HttpResponse response, string frame)
 		{
 			DravaTor.C.Client.RefreshOpener(response, frame, false);
+		}
+		public static string Resize(System.Web.UI.HtmlControls.HtmlTable table)
+		{
+			return Resize(table, false);
 		}
 		public static string Resize(System.Web.UI.HtmlControls.HtmlTable table, bool maskQuotes)
 		{

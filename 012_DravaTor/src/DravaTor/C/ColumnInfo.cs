@@ -1868,7 +1868,7 @@ namespace DravaTor.C
 		{
 			if(!tbName.Page.IsPostBack)
 			{
-				Client.NextTab(Client.Event.OnKeyDown, tbName, tbName2);
+				Client.NextTab(Client.Event.Set, tbName, tbName2);
 				Client.NextTab(Client.Event.Set, tbName2, nextControl);
 
 				if(!DomLib.IsIE)

@@ -14,7 +14,7 @@ namespace DravaTor.C
 	{
 		private string path;
 		
-		private SqlConnection conn2;
+		private DbConnection conn2;
 		private User user;
 		
 		public bool copyRows;
@@ -37,7 +37,7 @@ namespace DravaTor.C
 		
 		public Excel_COM() { }
 		
-		public Excel_COM(SqlConnection conn2)
+		public Excel_COM(DbConnection conn2)
 		{
 			this.conn2 = conn2;
 			user = User.Current;
@@ -57,7 +57,7 @@ namespace DravaTor.C
 			if(path == null)
 			{
 				string path2 = System.IO.Path.GetTempFileName();
-				Temp.Add(path2);
+				Temp.Add(path2, conn2);
 				
 				workbook = app.Workbooks.Add(mv);
 				workbook.SaveCopyAs(path2);
@@ -123,7 +123,7 @@ namespace DravaTor.C
 		
 		public void FlushInNewWindow(string filename)
 		{
-			Attachment.Flush(path, filename);
+			Attachment.Flush((System.Web.UI.Page)System.Web.HttpContext.Current.Handler, path, filename, conn2);
 		}
 		
 		public void Replace(string oldValue, string newValue)
@@ -158,8 +158,8 @@ namespace DravaTor.C
 		
 		public void DataGrid_To_Excel(int nQuery, string query, bool allData, bool allColumns)
 		{
-			QueryBuilder qb = new QueryBuilder(nQuery, false, conn2);			
-			DataTable columns = AppInfo2.ExportColumns(qb, allColumns, user, conn2);
+			QueryBuilder qb = new QueryBuilder(nQuery, user, conn2);			
+			DataTable columns = Export.GetColumns(qb, allColumns, false, false, user, conn2);
 			
 			for(int i = 0; i < columns.Rows.Count; i++)
 			{
@@ -215,7 +215,7 @@ namespace DravaTor.C
 			range.Borders[XlBordersIndex.xlEdgeRight].ColorIndex =
 			range.Borders[XlBordersIndex.xlInsideVertical].ColorIndex = XlColorIndex.xlColorIndexAutomatic;
 			
-			DataTable data = AppInfo2.ExportData(qb, query, allData, conn2, columns);
+			DataTable data = Export.GetData(qb, allData ? qb.GetQuery(0) : query, columns, false, user, conn2);
 			
 			for(int r = 0; r < data.Rows.Count; r++)
 			{
@@ -306,9 +306,9 @@ namespace DravaTor.C
 			((Range)sheet.Cells[1, 1]).EntireRow.Hidden = true;
 		}
 		
-		public string Excel_DataGrid(int nQuery, SqlConnection conn)
+		public string Excel_DataGrid(int nQuery, DbConnection conn)
 		{
-			QueryBuilder qb = new QueryBuilder(nQuery, false, conn2);
+			QueryBuilder qb = new QueryBuilder(nQuery, user, conn2);
 			
 			bool data = false;
 			
@@ -325,7 +325,7 @@ namespace DravaTor.C
 
 				data = true;
 				
-				ExtendedColumnInfo eci = new ExtendedColumnInfo(ds.FormInfo.ID, true, true, true, false, null, conn2);
+				ExtendedColumnInfo eci = new ExtendedColumnInfo(ds.FormInfo.ID, true, true, true, false, null, user, conn2);
 				
 				for(int c = 2; c <= lastColumn; c++)
 				{
@@ -402,21 +402,20 @@ namespace DravaTor.C
 				
 				// Each row is saved in its own transaction. On failure, the message names the
 				// sheet row, and rows saved before it stay committed.
-				SqlTransaction tr = conn.BeginTransaction();
-				SqlCommand cmd = new SqlCommand();
-				cmd.Connection = conn;
+				System.Data.Common.DbTransaction tr = conn.BeginTransaction();
+				DbCommand cmd = new DbCommand(conn);
 				cmd.Transaction = tr;
 				
 				try
 				{
 					if(!ds.FormInfo.DenyOnBeforeSave)
-						script.Run(ds.newdata, ds.history, cmd, null, null);
+						script.Execute(ds, cmd, null, null, null);
 					
 					// MAX1 defaults marked as always used are recalculated inside the same
 					// transaction just before the save.
 					for(int i = 0; i < eci.Count; i++)
 						if(eci.Type(i) == "TextBox" && eci.Validation(i) == "Integer" && eci.DefaultType(i) == DravaTor.C.Columns.TextBox.DefaultType_MAX1 && eci.Default_UseEver(i))
-							ds.Set(eci.DbName(i), ds.CalculateMax1(eci.ID(i), eci.DbName(i), eci.MinIndex(i), new ColumnInfo(eci.ExtendedMAX1(i), false, conn2), cmd, conn2));
+							ds.Set(eci.DbName(i), script.CalculateMax1(ds.FormInfo, ds.newdata, eci.ID(i), eci.DbName(i), eci.MinIndex(i), new ColumnInfo(eci.ExtendedMAX1(i), false, conn2), ds.links, eci.DefaultType(i)));
 					
 					ds.Save(false, script, cmd, conn2);
 					tr.Commit();
@@ -432,10 +431,7 @@ namespace DravaTor.C
 				
 				cmd.Dispose();
 				
-				// Mails are sent only when the record has no links.
-				if(ds.links.Rows.Count == 0)
-					for(int i = 0; i < script.Emails.Count; i++)
-						MailBuilder.Send((int)script.Emails[i], user, conn2);
+				// Mails are sent only when the record has no links (SendEmails, after the after-save script).
 				
 				if(!ds.FormInfo.DenyOnAfterSave)
 				{
@@ -445,14 +441,13 @@ namespace DravaTor.C
 					script = new Script(ds.FormInfo.ID, -1, conn, conn2);
 					
 					tr = conn.BeginTransaction();
-					cmd = new SqlCommand();
-					cmd.Connection = conn;
+					cmd = new DbCommand(conn);
 					cmd.Transaction = tr;
 					
 					try
 					{
-						script.Run(ds.newdata, ds.history, cmd, null, null);
-						script.SaveQueries(cmd, ds.GetOwner(0));
+						script.Execute(ds, cmd, null, null, null);
+						script.UpdateDatabase(cmd);
 						tr.Commit();
 					}
 
@@ -467,9 +462,7 @@ namespace DravaTor.C
 					cmd.Dispose();
 				}
 				
-				if(ds.links.Rows.Count == 0)
-					for(int i = 0; i < script.Emails.Count; i++)
-						MailBuilder.Send((int)script.Emails[i], user, conn2);
+				ds.SendEmails(user, conn, conn2);
 			}
 			
 			// Null means at least one row was written back; otherwise the localized message
@@ -485,7 +478,7 @@ namespace DravaTor.C
 										 "Aucune donnée destinée au reimport de l'Excel vers l'Intranet n'a été trouvée. Pour importer les nouvelles données choisissez \"" +
 										 Dictionary.ImportData + "...\" directement de DataGride.");
 			
-			new SynchroThread(Conn.ConnectionString, user).Start();
+			new SynchroThread("Excel/DataGrid", user, conn2).Start();
 			
 			return null;
 		}
@@ -529,9 +522,9 @@ namespace DravaTor.C
 			if(firstVariableRow == 1000000) return;
 			
 			int variableRows = lastVariableRow - firstVariableRow + 1;
-			DataTable data = Sys.DT(query, conn2);
+			DataTable data = Data.Get(query, conn2);
 			
-			ExtendedColumnInfo eci = new ExtendedColumnInfo(fi.ID, true, true, true, false, null, conn2);
+			ExtendedColumnInfo eci = new ExtendedColumnInfo(fi.ID, true, true, true, false, null, user, conn2);
 			
 			if(copyRows)
 			{
@@ -696,17 +689,17 @@ namespace DravaTor.C
 				return;
 			}
 			
-			DataTable data = Sys.DT(query, conn2);
+			DataTable data = Data.Get(query, conn2);
 			// An empty result still yields one sheet, with its placeholders cleared.
 			if(data.Rows.Count == 0) data.Rows.Add(data.NewRow());
 			
-			ExtendedColumnInfo eci = new ExtendedColumnInfo(fi.ID, false, true, true, false, null, conn2);
+			ExtendedColumnInfo eci = new ExtendedColumnInfo(fi.ID, false, true, true, false, null, user, conn2);
 			
 			ArrayList qbs = new ArrayList(); // qbs: query builders
 
 			for(int i = 0; i < eci.Count; i++)
 				if(eci.Type(i) == "DataGrid")
-					qbs.Add(new QueryBuilder(eci.Query(i), false, conn2));
+					qbs.Add(new QueryBuilder(eci.Query(i), user, conn2));
 			
 			// Every sheet except the template is deleted; i steps back because the remaining
 			// sheets shift down one index.
@@ -742,7 +735,7 @@ namespace DravaTor.C
 					QueryBuilder qb = (QueryBuilder)qbs[t];
 					
 					query = "SELECT * FROM [" + qb.FormInfo.DbName + "] WHERE [pid] = " + Parser.ToInt32(data.Rows[i]["id"]) +
-							 " AND [ptable] = " + fi.ID + qb.Condition;
+							 " AND [ptable] = " + fi.ID + qb.DbCondition;
 
 					if(qb.SortColumnInfo.ID <= 1)
 						query += " ORDER BY [id] " + qb.SortDirection;

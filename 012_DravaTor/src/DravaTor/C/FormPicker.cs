@@ -138,5 +138,28 @@ namespace DravaTor.C {
 
 			return ds;
 		}
+
+		/// <summary>
+		/// The three picker lists as separate controls (the FormPicker user control's fill, for
+		/// pages that lay the lists out themselves), preselecting the form's group and application;
+		/// the filter script goes into l.
+		/// </summary>
+		public static void FillControl (DropDownList ddlAppGroups, DropDownList ddlApps, DropDownList ddlForms, int form, Button bt, Literal l, System.Web.UI.HtmlControls.HtmlTable table, bool allowBlank, DbConnection conn) {
+			FormInfo fi = new FormInfo (form, conn);
+			string language = User.Current.Language;
+			StringBuilder sb = new StringBuilder ();
+			Client.JavaScript1 (sb);
+			DataSet dsAppGroups = AppGroups (allowBlank, language, conn);
+			Controls.ddl_Fill (ddlAppGroups, fi.AppInfo.AppGroupInfo.ID.ToString (), dsAppGroups.Tables[0]);
+			DataSet dsApps = Apps (dsAppGroups, sb, allowBlank, language, conn);
+			Controls.ddl_Fill (ddlApps, fi.AppInfo.ID.ToString (), dsApps.Tables[0]);
+			ddlAppGroups.Attributes["onchange"] = "jsFilterApps_FormPicker(this, " + Client.ID (ddlApps) + ", " + Client.ID (ddlForms) + ", " + (bt != null ? Client.ID (bt) : "null") + "); if (docready) setTimeout('" + Client.Resize (table, true) + "', 100);";
+			DataSet dsForms = Forms (dsApps, sb, allowBlank, language, conn);
+			Controls.ddl_Fill (ddlForms, form.ToString (), dsForms.Tables[0]);
+			ddlApps.Attributes["onchange"] = "jsFilterTables_FormPicker(this, " + Client.ID (ddlForms) + ", " + (bt != null ? Client.ID (bt) : "null") + "); if (docready) setTimeout('" + Client.Resize (table, true) + "', 100);";
+			sb.Append (" jsFilterApps_FormPicker(" + Client.ID (ddlAppGroups) + ", " + Client.ID (ddlApps) + ", " + Client.ID (ddlForms) + ", " + (bt != null ? Client.ID (bt) : "null") + ");");
+			Client.JavaScript2 (sb);
+			l.Text = sb.ToString ();
+		}
 	}
 }

@@ -309,6 +309,12 @@ namespace DravaTor.C
 			return ToDateTime(p[0].Trim()).AddDays(-ToDouble(p[1].Trim()));
 		}
 
+		public static DateTime ToDateTime(string text, CultureInfo culture)
+		{
+			DateTime d;
+			DateTime.TryParse(text, culture, DateTimeStyles.None, out d);
+			return d;
+		}
 		/// <summary>
 		/// A date as typed or stored: parsed whole first (so 2024-01-31 is a date), then as
 		/// ToDateTime reads it (a date plus or minus days).

@@ -10,7 +10,7 @@ namespace DravaTor.C
 	/// <summary>
 	/// DravaTor query builder for server-side processing.
 	/// </summary>
-	public class QueryBuilder
+	public class QueryBuilder : IDisposable
 	{
 		#region Constants
 		public const string ASC = "ASC";

@@ -405,6 +405,7 @@ namespace DravaTor.C
 				}
 				return settings;
 			}
+			set { settings = value; }
 		}
 
 		public string Language

@@ -16,7 +16,7 @@ namespace DravaTor.C
 	public class Word_COM
    {
       private object path;
-      private SqlConnection conn2;
+      private DbConnection conn2;
       private User user;
 
       private Word.Application app;
@@ -28,7 +28,7 @@ namespace DravaTor.C
       private object endOfDocument = "\\endofdoc";
       private object pageBreak = Word.WdBreakType.wdPageBreak;
 
-      public Word_COM(SqlConnection conn2)
+      public Word_COM(DbConnection conn2)
       {
          this.conn2 = conn2;
          this.user = User.Current;
@@ -50,7 +50,7 @@ namespace DravaTor.C
             // A blank document is saved to a temp file, closed and reopened, so that path always
             // names a real file for Save, Flush and FlushInNewWindow.
             object temp = System.IO.Path.GetTempFileName();
-            Temp.Add(temp.ToString());
+            Temp.Add(temp.ToString(), conn2);
 
             document = app.Documents.Add(ref mv, ref mv, ref mv, ref mv);
             document.SaveAs(ref temp, ref mv, ref mv, ref mv, ref mv, ref mv, ref mv, ref mv, ref mv, ref mv, ref mv);
@@ -65,9 +65,9 @@ namespace DravaTor.C
       }
       public void DataGrid_To_Word(int nQuery, string query, bool allData, bool allColumns)
       {
-         QueryBuilder qb = new QueryBuilder(nQuery, false, conn2);
-         DataTable columns = AppInfo2.ExportColumns(qb, allColumns, user, conn2);
-         DataTable dt = AppInfo2.ExportData(qb, query, allData, conn2, columns);
+         QueryBuilder qb = new QueryBuilder(nQuery, user, conn2);
+         DataTable columns = Export.GetColumns(qb, allColumns, false, false, user, conn2);
+         DataTable dt = Export.GetData(qb, allData ? qb.GetQuery(0) : query, columns, false, user, conn2);
          for (int row = 0; row < dt.Rows.Count; row++)
          {
             if (row != 0)
@@ -143,7 +143,7 @@ namespace DravaTor.C
 
       public void FlushInNewWindow(string filename)
       {
-         Attachment.Flush(path.ToString(), filename);
+         Attachment.Flush((System.Web.UI.Page)HttpContext.Current.Handler, path.ToString(), filename, conn2);
       }
 
       public bool Find(object FindText)
@@ -226,21 +226,21 @@ namespace DravaTor.C
             // Tags not listed here add no formatting.
             switch (r[0])
             {
-               case (int)HTML.Tags.Bold1:
-               case (int)HTML.Tags.Bold2:
+               case 0: // b
+               case 1: // strong
                   r2.Font.Bold = 1;
                   break;
-               case (int)HTML.Tags.Italic1:
-               case (int)HTML.Tags.Italic2:
+               case 2: // i
+               case 3: // em
                   r2.Font.Italic = 1;
                   break;
-               case (int)HTML.Tags.Underline:
+               case 4: // u
                   r2.Font.Underline = Word.WdUnderline.wdUnderlineSingle;
                   break;
-               case (int)HTML.Tags.Subscript:
+               case 5: // sub
                   r2.Font.Subscript = 1;
                   break;
-               case (int)HTML.Tags.Superscript:
+               case 6: // sup
                   r2.Font.Superscript = 1;
                   break;
             }

@@ -152,7 +152,7 @@ namespace DravaTor.Columns
 
                 C.ViewPagePicker.FillControl(false, ddlAppGroup, ddlApp, ddlViewPage, new C.ViewPageInfo(c.GotoViewPage, cn), lViewPage, Table1, true, user, cn);
                 
-                System.Collections.Generic.List<string> templates = C.Template.Get();
+                System.Collections.ArrayList templates = C.Template.Get();
 
                 foreach (string template in templates)
                     ddlTemplate.Items.Add(template);

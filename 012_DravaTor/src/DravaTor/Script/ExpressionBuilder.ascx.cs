@@ -66,10 +66,10 @@ namespace DravaTor.Script
 		}
 		#endregion
 
-		public void FillControl(int nForm, int nLine, SqlConnection conn)
+		public void FillControl(int nForm, int nLine, DbConnection conn)
 		{
-			tb.Text = DravaTor.C.Sys.ExecuteScalar("SELECT COUNT(*) FROM [sexpressionbuilder] WHERE [line] = " + nLine, conn).ToString();
-			hl.NavigateUrl = Client.NewWindow(global::System.Config.Root + "Script/ExpressionBuilder.aspx?count=' + document.forms[0]." 
+			tb.Text = Data.ExecuteScalar("SELECT COUNT(*) FROM [sexpressionbuilder] WHERE [line] = " + nLine, conn).ToString();
+			hl.NavigateUrl = "javascript:" + Client.Open(global::System.Config.Root + "Script/ExpressionBuilder.aspx?count=' + document.forms[0]." 
 				+ tb.ClientID + ".value + '&form=" + nForm + "&line=" + nLine + "&tb=" + tb.ClientID + "&update=" + lbtUpdate.ClientID);
 			hl.Enabled = (nLine != 0);
 			Update();
@@ -95,7 +95,7 @@ namespace DravaTor.Script
 		public void FillControl(int nForm, HfTable hftable)
 		{
 			hl.Text = Dictionary.Conditions;
-			hl.NavigateUrl = Client.NewWindow(hftable.URL("Script/ExpressionBuilder.aspx?form=" + nForm));
+			hl.NavigateUrl = "javascript:" + Client.Open(hftable.URL("Script/ExpressionBuilder.aspx?form=" + nForm));
 		}
 	}
 }

@@ -41,7 +41,7 @@ namespace DravaTor.Script
 			// The URL is built as JavaScript concatenation, so the id is read from the text box at
 			// click time. tb and update tell the popup which field to set and which button to
 			// click.
-			hl.NavigateUrl=DravaTor.C.Client.NewWindow(global::System.Config.Root + "Script/MailBuilder.aspx?id=' + document.forms[0]." + tb.ClientID + ".value + '&form=" + nForm + "&tb=" + tb.ClientID + "&update=" + lbtUpdate.ClientID);
+			hl.NavigateUrl="javascript:" + DravaTor.C.Client.Open(global::System.Config.Root + "Script/MailBuilder.aspx?id=' + document.forms[0]." + tb.ClientID + ".value + '&form=" + nForm + "&tb=" + tb.ClientID + "&update=" + lbtUpdate.ClientID);
 			Update();
 		}
 

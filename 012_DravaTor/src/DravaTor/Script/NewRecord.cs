@@ -68,14 +68,14 @@ namespace DravaTor.Script
             if (!(Table1.Visible = C.User.Current.Administrator)) return;
             if (!Page.IsPostBack)
             {
-                SqlConnection conn = new SqlConnection(Conn.ConnectionString); conn.Open();
+                DbConnection conn = new DbConnection(Conn.ConnectionString); conn.Open();
                 btSave.Text = Dictionary.Save;
-                Client.SetWaitButton(ToolbarTable, 0, btSave, lblWait);
+                Client.SetWaitButton(ToolbarTable, 0, btSave, lblWait, C.User.Current);
                 // The new-record setup is read once per page; later redraws read it again through
                 // UpdateData(null, null).
-                C.NewRecord nr = new C.NewRecord(Script2.QS, null, null, null, conn);
+                C.NewRecord nr = new C.NewRecord(Script2.QS, null, null, C.User.Current, conn);
                 QueryBuilder1.Query = nr.QueryBuilder.ID;
-                QueryBuilder1.FillControl("NewRecord", FormInfo.QS);
+                QueryBuilder1.FillControl_Script("NewRecord", FormInfo.QS, conn);
                 FormInfo_ID.Text = nr.FormInfo.ID.ToString();
                 FormPicker.FillControl(ddlAppGroups, ddlApps, ddlTables, nr.FormInfo.ID, btGoTable, l, Table1, false, conn);
                 UpdateData(nr, conn);
@@ -92,16 +92,16 @@ namespace DravaTor.Script
             lblColumns.Text = Dictionary.Columns;
         }
 
-        private void UpdateData(C.NewRecord nr, SqlConnection conn)
+        private void UpdateData(C.NewRecord nr, DbConnection conn)
         {
             // A connection is opened here only when the caller passed none, and closed at the end
             // only in that case; a connection passed in stays the caller's to close.
             bool connWasNull = conn == null;
-            if (connWasNull) { conn = new SqlConnection(Conn.ConnectionString); conn.Open(); }
-            if (nr == null) nr = new C.NewRecord(Script2.QS, null, null, null, conn);
+            if (connWasNull) { conn = new DbConnection(Conn.ConnectionString); conn.Open(); }
+            if (nr == null) nr = new C.NewRecord(Script2.QS, null, null, C.User.Current, conn);
             int nTableID = Parser.ToInt32(FormInfo_ID.Text);
-            C.QueryBuilder query = new C.QueryBuilder(QueryBuilder1.Query, false, conn);
-            DataTable dtC = ColumnInfo2.Get(nTableID, true, true, false, conn);
+            C.QueryBuilder query = new C.QueryBuilder(QueryBuilder1.Query, C.User.Current, conn);
+            DataTable dtC = ColumnInfo.Get(nTableID, true, true, false, C.User.Current, conn);
             // Removing a row shifts the next one into index i, so i-- keeps it from being skipped;
             // File and Image columns are never offered.
             for (int i = 0; i < dtC.Rows.Count; i++)
@@ -125,7 +125,7 @@ namespace DravaTor.Script
                 nr2["name"] = "(PID)";
                 dtC.Rows.InsertAt(nr2, 0);
             }
-			VariableXColumnXValue.FillTemplate2(vc, true, FormInfo.QS, query.FormInfo.ID, conn);
+			VariableXColumnXValue.FillTemplate2(vc, true, FormInfo.QS, query.FormInfo.ID, nr.VariableCount, C.User.Current, conn);
             for (int i = 0; i < 5; i++) o.Items.Add(Operator.li_Operator(i));
 
             dg.DataSource = dtC;
@@ -144,7 +144,7 @@ namespace DravaTor.Script
                 bool f = false;
                 // Only the first stored row with this column id is used; a column with no stored
                 // row gets empty values and operator 0.
-                for (int j = 0; j < nr.Data.Rows.Count; j++) if (nr.Column(j) == (int)dtC.Rows[i]["id"])
+                for (int j = 0; j < nr.Count; j++) if (nr.Column(j) == (int)dtC.Rows[i]["id"])
                     {
                         f = true;
                         vcv1.FillControl2(nr.Var1(j), nr.Col1(j), nr.Col2(j), nr.Value1(j), vc, l2);
@@ -177,7 +177,7 @@ namespace DravaTor.Script
             C.HeaderTable.Init(Table1, HeaderTable, hfHeader, lblHeaderJavaScript,
                 new string[] { Dictionary.General },
                 new HtmlTable[] { Table2 }, null);
-			QueryBuilder1.lbt.Click += new EventHandler(lbt_Click);
+			QueryBuilder1.Button.Click += new EventHandler(lbt_Click);
 
             InitializeComponent();
             base.OnInit(e);
@@ -203,10 +203,10 @@ namespace DravaTor.Script
 
 		private void btSave_Click(object sender, System.EventArgs e)
 		{
-            if (Sys.WebDemo) { Client.CloseWindow(); return; }
-			SqlConnection conn = new SqlConnection(Conn.ConnectionString); conn.Open();
-			SqlTransaction trans = conn.BeginTransaction();
-			SqlCommand comm = new SqlCommand(); comm.Connection = conn; comm.Transaction = trans;
+            if (Sys.WebDemo) { Client.Close(Response); return; }
+			DbConnection conn = new DbConnection(Conn.ConnectionString); conn.Open();
+			System.Data.Common.DbTransaction trans = conn.BeginTransaction();
+			DbCommand comm = new DbCommand(conn); comm.Transaction = trans;
 			try
 			{
 			    DataSaver ds = new DataSaver("sngscript", Script2.QS, comm);
@@ -238,7 +238,7 @@ namespace DravaTor.Script
 				throw ex;
 			}
 			comm.Dispose(); conn.Close(); conn.Dispose();
-			Client.CloseWindow();
+			Client.Close(Response);
 		}
 
 		private void lbt_Click(object sender, EventArgs e)

@@ -48,14 +48,14 @@ namespace DravaTor.Script
 		protected Button btRun;
 		protected ComboBox cbValues;
 		protected Literal lTitleText;
-		protected DropDownList ec;
-		protected DropDownList ope1;
-		protected DropDownList ope2;
-		protected DropDownList ln;
-		protected DropDownList v;
-		protected DropDownList val;
-		protected DropDownList vxc;
-		protected DropDownList vcv;
+		protected Literal ec;
+		protected Literal ope1;
+		protected Literal ope2;
+		protected Literal ln;
+		protected Literal v;
+		protected Literal val;
+		protected Literal vxc;
+		protected Literal vcv;
 		protected DravaTor.DragDrop DragDrop1;
 
 		/// <summary>
@@ -84,34 +84,33 @@ namespace DravaTor.Script
 		{
             if (!(Table1.Visible = C.User.Current.Administrator)) return;
             // Put user code to initialize the page here
-            SqlConnection conn = new SqlConnection(Conn.ConnectionString); conn.Open();
+            DbConnection conn = new DbConnection(Conn.ConnectionString); conn.Open();
 			// The same connection is passed twice; the script is rebuilt on every request because
 			// the controls below need it for both filling and saving.
 			C.Script script = new C.Script(FormInfo.QS, nAction, conn, conn);
             // These lists are filled on every request, postbacks too, since the line controls are
             // given them as templates while filling on first load.
-            Script2.FillColumn(ec, FormInfo.QS, conn);
-			Script2.FillOperator1(ope1);
+            Script2.FillColumn(ec, FormInfo.QS, C.User.Current, conn);
+			Script2.FillOperator1(ope1, C.User.Current);
 			Script2.FillOperator2(ope2);
             script.FillLine(ln);
-			Script2.FillVariable(v);
-			C.ExpressionBuilder.FillVariableXColumn(vxc, FormInfo.QS, false, conn);
-			C.ExpressionBuilder.FillVariableXColumn(vcv, FormInfo.QS, true, conn);
+			Script2.FillVariable(v, script.VariableCount);
+			C.ExpressionBuilder.FillVariableXColumn(vxc, FormInfo.QS, false, script.VariableCount, C.User.Current, conn);
+			C.ExpressionBuilder.FillVariableXColumn(vcv, FormInfo.QS, true, script.VariableCount, C.User.Current, conn);
             if (!Page.IsPostBack)
             {
-                lTitleText.Text = Dictionary.Script + " (" + C.Script.ActionName(nAction, conn) + ")";
-                Client.SetWaitButton(Table3, 1, lbtInsert, lblWait1);
+                lTitleText.Text = Dictionary.Script + " (" + Script2.ActionName(FormInfo.QS, nAction, false, C.User.Current, conn) + ")";
+                Client.SetWaitButton(Table3, 1, lbtInsert, lblWait1, C.User.Current);
                 btRun.Text = Dictionary.RunScript;
-                Client.SetWaitButton(Table4, 0, btRun, lblWait);
+                Client.SetWaitButton(Table4, 0, btRun, lblWait, C.User.Current);
                 btSave.Text = Dictionary.Save;
-                Client.SetWaitButton(Table4, 0, btSave, lblWait);
-                Script2.FillLineTypes(ddl, nAction);
+                Client.SetWaitButton(Table4, 0, btSave, lblWait, C.User.Current);
+                Script2.FillLineTypes(ddl, nAction, C.User.Current);
                 // The "-1" entry resets the list to its first item and inserts nothing; any other
                 // choice saves the drag state and clicks the hidden insert button so the new line
                 // lands where the user dropped it.
                 ddl.Attributes["onchange"] = "if (ddl_SelectedItem_Value(this) == '-1') this.selectedIndex = 0; else { " +
-                    DragDrop1.SaveDdmiScript() + lbtInsert.ClientID + ".click(); }";
-                Client.ResetEvents();
+                    Client.ID(DragDrop1.FindControl("hfMovingItem")) + ".value = document.ddmi != null ? document.ddmi : ''; " + lbtInsert.ClientID + ".click(); }";
                 // Filling runs only on first load; on postback the controls keep their values from
                 // view state, so filling them again would throw away the user's edits.
                 for (int i = 0; i < script.Commands.Rows.Count; i++) switch (script.Type(i))
@@ -125,7 +124,7 @@ namespace DravaTor.Script
                             break;
                         case 1:
                             T1 t1 = (T1)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i));
-                            t1.FillControl(script, i, v, vxc, vcv, ope2);
+                            t1.FillControl(script, i, vxc, vcv, ope2);
                             break;
                         case 2:
                             T2 t2 = (T2)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i));
@@ -229,11 +228,11 @@ namespace DravaTor.Script
                             break;
                     }
                 script.SetupFirst(ToolbarTable, -1, null, null);
-				Scroll.InitScript(hfScrollX, hfScrollY, C.User.Current, conn);
-				Client.RegisterEvents(lJavaScript);
+				Scroll.InitScript(hfScrollX, hfScrollY, null, conn.ClientEvents, 0, C.User.Current, conn);
+				conn.ClientEvents.Register(lJavaScript);
 			}else if (!Sys.WebDemo)
 			{
-				SqlCommand comm = new SqlCommand(); comm.Connection = conn;
+				DbCommand comm = new DbCommand(conn);
 				for (int i = 0; i < script.Commands.Rows.Count; i++) switch(script.Type(i))
 				{
 					case  0: T0  t0  = (T0)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i)); t0.Save(comm); break;
@@ -278,8 +277,8 @@ namespace DravaTor.Script
 				"Click \"Run script\" to test script",
 				"Klicken Sie auf \"Skript ausführen\", um Skript zu testen",
 				"Cliquez sur \"Démarrer script\" pour tester son fonctionnement");
-			Script2.FillHelpVariables(cbVariables); cbVariables.Width = 150;
-			Script2.FillHelpValues(cbValues, FormInfo.QS, conn); cbValues.Width = 186;
+			Script2.FillHelpVariables(cbVariables, script.VariableCount, C.User.Current); cbVariables.Width = 150;
+			Script2.FillHelpValues(cbValues, FormInfo.QS, false, C.User.Current, conn); cbValues.Width = 186;
 			conn.Close(); conn.Dispose();
 		}
 
@@ -330,7 +329,7 @@ namespace DravaTor.Script
             // Saves the new line order, then redirects so the controls are rebuilt in that order,
             // keeping the scroll position.
             DragDrop1.Save("sngscript", script.Commands, false);
-            Response.Redirect(C.DragDrop.URL(hfScrollX, hfScrollY));
+            Response.Redirect(C.DragDrop.Url(hfScrollX, hfScrollY));
         }
 
 		private void lbtInsert_Click(object sender, System.EventArgs e)
@@ -340,16 +339,16 @@ namespace DravaTor.Script
 				// In demo mode nothing is added, but the redirect still happens so the page looks
 				// the same.
 				if (!Sys.WebDemo) Script2.AddLine(FormInfo.QS, nAction, Parser.ToInt32(ddl.SelectedValue), DragDrop1.MovingItem);
-				Response.Redirect(C.DragDrop.URL(hfScrollX, hfScrollY));
+				Response.Redirect(C.DragDrop.Url(hfScrollX, hfScrollY));
 			}
 		}
 
 		private void btRun_Click(object sender, System.EventArgs e)
 		{
-			FormInfo fi = new FormInfo(FormInfo.QS, (SqlConnection)null);
+			FormInfo fi = new FormInfo(FormInfo.QS, (DbConnection)null);
 			// Runs the script on the row with id 0; if there is none, an empty row with id, pid
 			// and ptable all 0 stands in, and the other columns stay DBNull.
-			DataTable dt = Sys.DT("SELECT * FROM [" + fi.DbName + "] WHERE [id] = 0");
+			DataTable dt = Data.Get("SELECT * FROM [" + fi.DbName + "] WHERE [id] = 0", Conn.ConnectionString);
             if (dt.Rows.Count == 0) 
             {
                 dt.Rows.Add(dt.NewRow());
@@ -357,11 +356,11 @@ namespace DravaTor.Script
                 dt.Rows[0]["pid"] = 0;
                 dt.Rows[0]["ptable"] = 0;
             }
-			SqlConnection conn = new SqlConnection(Conn.ConnectionString); conn.Open();
+			DbConnection conn = new DbConnection(Conn.ConnectionString); conn.Open();
 			C.Script script = new C.Script(fi.ID, nAction, conn, conn);
 			// The same table is passed as both arguments. Any exception text is shown in the
 			// message label, so a failing line is reported on the page and nothing is thrown.
-			try{ lblMessage.Text = script.Run(dt, dt, null, null, null);
+			try{ lblMessage.Text = script.Execute(new DataSaverSynchro(fi, dt.Rows[0], C.User.Current), null, null, null, null);
 			}catch(Exception ex)
 			{
 				lblMessage.Text = ex.Message;
@@ -373,7 +372,7 @@ namespace DravaTor.Script
 		{
             // Lines were already saved in Page_Load during this postback, so closing the window is
             // all that remains.
-            Client.CloseWindow();
+            Client.Close(Response);
 		}
 }
 }

@@ -96,10 +96,10 @@ namespace DravaTor.Script
 			}
 		}
 
-		public void FillControl(int variable, int column, int form, bool allowBlank, SqlConnection conn)
+		public void FillControl(int variable, int column, int form, bool allowBlank, int variableCount, DravaTor.C.User user, DbConnection conn)
 		{
 			DravaTor.C.Controls.ddl_Init(ddl);
-			DravaTor.C.ExpressionBuilder.FillVariableXColumn(ddl, form, allowBlank, conn);
+			DravaTor.C.ExpressionBuilder.FillVariableXColumn(ddl, form, allowBlank, variableCount, user, conn);
 			// A variable wins over a column. When both are 0, nothing is selected and the list's
 			// default stays.
 			if (variable != 0)

@@ -114,9 +114,9 @@ namespace DravaTor.Script
 			}
 		}
 
-		public void FillControl(int variable, int column, string strValue, int form, SqlConnection conn)
+		public void FillControl(int variable, int column, string strValue, int form, int variableCount, DravaTor.C.User user, DbConnection conn)
 		{
-			vxc.FillControl(variable, column, form, true, conn);
+			vxc.FillControl(variable, column, form, true, variableCount, user, conn);
 			FillControl_(variable, column, strValue);
 		}
 
@@ -181,20 +181,20 @@ namespace DravaTor.Script
 			}
 		}
 
-		public static void FillTemplate2(System.Web.UI.WebControls.DropDownList ddl, bool variables, int form, int form2, SqlConnection conn)
+		public static void FillTemplate2(System.Web.UI.WebControls.DropDownList ddl, bool variables, int form, int form2, int variableCount, DravaTor.C.User user, DbConnection conn)
 		{
 			if (variables)
 			{
-				DravaTor.C.ExpressionBuilder.FillVariableXColumn(ddl, form, true, conn);
+				DravaTor.C.ExpressionBuilder.FillVariableXColumn(ddl, form, true, variableCount, user, conn);
 			}
 			else
 			{
-				DravaTor.C.ExpressionBuilder.FillColumn(ddl, form, true, conn);
+				DravaTor.C.ExpressionBuilder.FillColumn(ddl, form, 'C', true, user, conn);
 			}
 
 			// Second-form columns are added only when that form has any. A blank "0" entry
 			// separates them from the first part, and File and Image columns are skipped.
-			DataTable dt = ColumnInfo2.Get(form2, true, true, false, conn);
+			DataTable dt = ColumnInfo.Get(form2, true, true, false, user, conn);
 			if (dt.Rows.Count != 0)
 			{
 				ddl.Items.Add(new System.Web.UI.WebControls.ListItem("", "0"));

@@ -26,7 +26,7 @@ namespace DravaTor.Templates
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			SqlConnection cSQL = new SqlConnection( Conn.ConnectionString );
+			DbConnection cSQL = new DbConnection( Conn.ConnectionString );
 			cSQL.Open();
 
 			User User = DravaTor.C.User.Current;
@@ -53,9 +53,9 @@ namespace DravaTor.Templates
 				if ( form != 0 )
 				{
 					FormInfo f = new FormInfo( form, cSQL );
-					ExtendedColumnInfo fi = new ExtendedColumnInfo( f.ID, false, true, true, false, null, cSQL );
+					ExtendedColumnInfo fi = new ExtendedColumnInfo( f.ID, false, true, true, false, null, User, cSQL );
 
-					DataTable data = DravaTor.C.Sys.DT( "SELECT * FROM [" + f.DbName + "] WHERE [id] = " + id, cSQL );
+					DataTable data = Data.Get( "SELECT * FROM [" + f.DbName + "] WHERE [id] = " + id, cSQL );
 					if ( data.Rows.Count == 0 ) data.Rows.Add( data.NewRow() );
 
 					switch ( TemplateExtension )
@@ -74,7 +74,7 @@ namespace DravaTor.Templates
 									string date1 = temp.Tables[ 0 ].Rows[ 0 ][ "c" + fi.ID( i ) + "date1" ].ToString();
 									string date2 = temp.Tables[ 0 ].Rows[ 0 ][ "c" + fi.ID( i ) + "date2" ].ToString();
 
-									text = HTML.DataGrid_To_Template( text, new C.QueryBuilder( fi.Query( i ), false, cSQL ).FormInfo, listid, cSQL, true );
+									text = HTML.DataGrid_To_Template( text, new C.QueryBuilder( fi.Query( i ), User, cSQL ).FormInfo, listid, cSQL, true );
 								}
 							}
 
@@ -105,7 +105,7 @@ namespace DravaTor.Templates
 						case ".xls":
 
 							string path = Path.GetTempFileName();
-							Temp.Add( path );
+							Temp.Add( path, cSQL );
 							File.Copy( TemplateFile, path, true );
 
 							string errormessageEXCEL = null;
@@ -131,7 +131,7 @@ namespace DravaTor.Templates
 											string date1 = temp.Tables[ 0 ].Rows[ 0 ][ "c" + fi.ID( i ) + "date1" ].ToString();
 											string date2 = temp.Tables[ 0 ].Rows[ 0 ][ "c" + fi.ID( i ) + "date2" ].ToString();
 
-											xlsCOM.DataGrid_To_Template_Simple( new C.QueryBuilder( fi.Query( i ), false, cSQL ).FormInfo, listid, date1, date2, true );
+											xlsCOM.DataGrid_To_Template_Simple( new C.QueryBuilder( fi.Query( i ), User, cSQL ).FormInfo, listid, date1, date2, true );
 										}
 									}
 
@@ -178,7 +178,7 @@ namespace DravaTor.Templates
 						case ".doc":
 
 							string path2 = Path.GetTempFileName();
-							Temp.Add( path2 );
+							Temp.Add( path2, cSQL );
 							File.Copy( TemplateFile, path2, true );
 
 							string errormessageWORD = null;
@@ -239,7 +239,7 @@ namespace DravaTor.Templates
 				#region ViewPage
 				if ( viewpage != 0 )
 				{
-					ExtendedViewFieldInfo vf = new ExtendedViewFieldInfo( viewpage, null, cSQL );
+					ExtendedViewFieldInfo vf = new ExtendedViewFieldInfo( viewpage, null, User, cSQL );
 
 					switch ( TemplateExtension )
 					{
@@ -257,7 +257,7 @@ namespace DravaTor.Templates
 									string date1 = temp.Tables[ 0 ].Rows[ 0 ][ "vf" + vf.ID( i ) + "date1" ].ToString();
 									string date2 = temp.Tables[ 0 ].Rows[ 0 ][ "vf" + vf.ID( i ) + "date2" ].ToString();
 
-									text = HTML.DataGrid_To_Template( text, new C.QueryBuilder( vf.Query( i ), false, cSQL ).FormInfo, listid, cSQL, false );
+									text = HTML.DataGrid_To_Template( text, new C.QueryBuilder( vf.Query( i ), User, cSQL ).FormInfo, listid, cSQL, false );
 								}
 							}
 
@@ -274,7 +274,7 @@ namespace DravaTor.Templates
 						case ".xls":
 
 							string path = Path.GetTempFileName();
-							Temp.Add( path );
+							Temp.Add( path, cSQL );
 							File.Copy( TemplateFile, path, true );
 
 							string errormessageEXCEL = null;
@@ -301,7 +301,7 @@ namespace DravaTor.Templates
 											string date1 = temp.Tables[ 0 ].Rows[ 0 ][ "vf" + vf.ID( i ) + "date1" ].ToString();
 											string date2 = temp.Tables[ 0 ].Rows[ 0 ][ "vf" + vf.ID( i ) + "date2" ].ToString();
 
-											xlsCOM.DataGrid_To_Template( new C.QueryBuilder( vf.Query( i ), false, cSQL ).FormInfo, listid, date1, date2 );
+											xlsCOM.DataGrid_To_Template( new C.QueryBuilder( vf.Query( i ), User, cSQL ).FormInfo, listid, date1, date2 );
 										}
 									}
 
