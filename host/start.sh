@@ -8,12 +8,16 @@ port="${1:-8080}"
 if [ "$port" = stop ]; then
     nginx -c /tmp/dravator-nginx.conf -s stop 2>/dev/null || true
     pkill -f "fastcgi-mono-server4.*$root" || true
+    while pgrep -f "fastcgi-mono-server4.*$root" > /dev/null; do sleep 0.2; done
     exit 0
 fi
 fcgi=$((port + 1000))
 mkdir -p "$root/Logs" "$root/Temp" "$root/Files" "$root/Images/Charts" "$root/Backup" "$root/Synchro"
 export MONO_IOMAP=all
+# mono's server binds without address reuse: wait for the last run's closed connections to clear
+while ss -Htan state time-wait "( sport = :$fcgi )" | grep -q .; do sleep 1; done
 nohup fastcgi-mono-server4 /applications=/:"$root/" /socket=tcp:127.0.0.1:$fcgi > /tmp/dravator-fastcgi.log 2>&1 &
+for i in $(seq 1 100); do ss -Hltn "( sport = :$fcgi )" | grep -q . && break; sleep 0.2; done
 sed -e "s|WEBROOT|$root|; s|FCGIPORT|$fcgi|; s|PORT|$port|" "$here/nginx.conf" > /tmp/dravator-nginx.conf
 nginx -c /tmp/dravator-nginx.conf
 echo "http://127.0.0.1:$port/"

@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     // 016_SqlBackup (/export, /import, /replace) and 015_RunScript on the scratch MariaDB of
-    // DRAVATOR_TEST_DB (emptied, then given the system tables and a form ng_tools with the
+    // DRAVATOR_TEST_DB (emptied, then given the system tables, two users and a form ng_tools with the
     // columns ng_text and ng_n); the import goes into a second database named <database>_2.
     [Collection("Database")]
     public class ConsoleToolsTests : IDisposable
@@ -26,13 +26,18 @@ namespace Tests
 
         public ConsoleToolsTests()
         {
-            Directory.CreateDirectory(Path.Combine(folder, "Config"));
-            Directory.CreateDirectory(Path.Combine(folder, "Backup"));
+            Directory.CreateDirectory(folder);
             conn.Open();
             Empty(conn);
             DbCommand cmd = new DbCommand(conn);
             cmd.CommandTimeout = 0;
-            Invoke(typeof(DbForm).Assembly.GetType("DravaTor.C.Update").GetMethod("CreateSystem"), folder + Path.DirectorySeparatorChar, "en", cmd);
+            // The system tables as the import makes them (structure A, then B's columns).
+            foreach (DbForm system in new DbStructure(DbStructure.A(), conn).Forms)
+                system.Create(0, cmd);
+            foreach (DbForm system in new DbStructure(DbStructure.B(), conn).Forms)
+                system.CreateColumns("B", cmd);
+            Save("susers", "loginname", "Administrator");
+            Save("susers", "loginname", "Anonymous");
 
             form = Save("stables", "dbname", "ng_tools", "name", "Tools");
             textColumn = Save("scolumns", "form", form, "dbname", "ng_text", "name", "Text", "type", "TextBox", "validation", "");
