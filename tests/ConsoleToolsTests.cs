@@ -31,21 +31,16 @@ namespace Tests
             Empty(conn);
             DbCommand cmd = new DbCommand(conn);
             cmd.CommandTimeout = 0;
-            // The system tables as the import makes them (structure A, then B's columns).
+            // The system tables of structure A, and structure B's tables as the system module's forms.
             foreach (DbForm system in new DbStructure(DbStructure.A(), conn).Forms)
                 system.Create(0, cmd);
-            foreach (DbForm system in new DbStructure(DbStructure.B(), conn).Forms)
-                system.CreateColumns("B", cmd);
+            foreach (string name in new string[] { "ssynchro", "slayout", "sholiday", "sstatistics", "sstatistics2", "sstatistics3", "sinvalidlogins" })
+                Form(name);
+            Form("susergroups", "name");
+            Form("susers", "loginname");
             Save("susers", "loginname", "Administrator");
             Save("susers", "loginname", "Anonymous");
-
-            form = Save("stables", "dbname", "ng_tools", "name", "Tools");
-            textColumn = Save("scolumns", "form", form, "dbname", "ng_text", "name", "Text", "type", "TextBox", "validation", "");
-            int n = Save("scolumns", "form", form, "dbname", "ng_n", "name", "N", "type", "TextBox", "validation", "Integer");
-            System.Collections.ArrayList columns = new System.Collections.ArrayList();
-            columns.Add(new DbColumn(textColumn, "ng_text", DravaTor.DbType.Get("TextBox", "", 0, conn.Driver), false, "", null, conn));
-            columns.Add(new DbColumn(n, "ng_n", DravaTor.DbType.Get("TextBox", "Integer", 0, conn.Driver), false, "", null, conn));
-            new DbForm(form, "ng_tools", columns, 0, conn).Create(0, 0).Execute(cmd);
+            form = Form("ng_tools", "ng_text", "ng_n:Integer");
             foreach (string text in new string[] { "old", "old ", "xold", "Čeština" })
                 Save("ng_tools", "ng_text", text, "ng_n", text.Length);
             Save("ng_tools", "ng_n", 0);
@@ -58,9 +53,26 @@ namespace Tests
         {
             Environment.CurrentDirectory = previous;
             Directory.Delete(folder, true);
-            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config/ConnectionString.txt"));
+            foreach (string file in new string[] { "ConnectionString.txt", "DefaultLanguage.txt" })
+                File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", file));
             conn.Close();
             conn.Dispose();
+        }
+
+        // A form: its stables row, a TextBox scolumns row per column ("dbname" or "dbname:validation"), its tables.
+        int Form(string dbname, params string[] columns)
+        {
+            int id = Save("stables", "dbname", dbname, "name", dbname);
+            System.Collections.ArrayList list = new System.Collections.ArrayList();
+            foreach (string column in columns)
+            {
+                string[] c = (column + ":").Split(':');
+                int cid = Save("scolumns", "form", id, "dbname", c[0], "name", c[0], "type", "TextBox", "validation", c[1]);
+                if (c[0] == "ng_text") textColumn = cid;
+                list.Add(new DbColumn(cid, c[0], DravaTor.DbType.Get("TextBox", c[1], 0, conn.Driver), false, "", null, conn));
+            }
+            new DbForm(id, dbname, list, 0, conn).Create(0, 0).Execute(new DbCommand(conn));
+            return id;
         }
 
         int Save(string table, params object[] values)

@@ -22,17 +22,6 @@ namespace Tests
         readonly object zeros = KeyPassword.GetValue(null);
         readonly DbConnection conn;
 
-        static UserTests()
-        {
-            // The dictionary reads Config/Dictionary.<language>.txt under the web root, here the test's folder.
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            string shipped = dir;
-            while (shipped != null && !File.Exists(Path.Combine(shipped, "012_DravaTor/src/DravaTor/Config/Dictionary.en.txt")))
-                shipped = Path.GetDirectoryName(shipped.TrimEnd('/'));
-            Directory.CreateDirectory(Path.Combine(dir, "Config"));
-            File.Copy(Path.Combine(shipped, "012_DravaTor/src/DravaTor/Config/Dictionary.en.txt"), Path.Combine(dir, "Config/Dictionary.en.txt"), true);
-        }
-
         public UserTests()
         {
             KeyPassword.SetValue(null, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });

@@ -198,6 +198,9 @@ namespace ApplicationManager
 			lblDate.Text = DateTime.Now.ToString("D", user.Culture);
 			// Right-aligns the date to 3 px past the right edge of header_1.
 			lblDate.Left = header_1.Location.X + header_1.Size.Width + 3 - lblDate.Size.Width;
+			// Mono stacks the header labels in the order their windows are made, so lblUser, which
+			// spans the header, covered the date: the two are put back in the designer's order.
+			lblUser.BringToFront(); lblDate.BringToFront();
 
 			InsertIcon(lblExport);
 			InsertIcon(lblImport);

@@ -31,14 +31,8 @@
 <PagerStyle Visible="False" />
 <Columns>
 <asp:TemplateColumn />
-<asp:TemplateColumn><HeaderTemplate><asp:LinkButton id="lbt" runat="server" /> <input type="checkbox" id="chb" runat="server" /><br><asp:DropDownList id="ddl" runat="server" Visible="False" /></HeaderTemplate></asp:TemplateColumn>
-<asp:TemplateColumn><HeaderTemplate><asp:LinkButton id="lbt" runat="server" /> <input type="checkbox" id="chb" runat="server" /><br><asp:DropDownList id="ddl" runat="server" Visible="False" /></HeaderTemplate></asp:TemplateColumn>
-<asp:TemplateColumn><HeaderTemplate><asp:LinkButton id="lbt" runat="server" /> <input type="checkbox" id="chb" runat="server" /><br><asp:DropDownList id="ddl" runat="server" Visible="False" /></HeaderTemplate></asp:TemplateColumn>
-<asp:TemplateColumn><HeaderTemplate><asp:LinkButton id="lbt" runat="server" /> <input type="checkbox" id="chb" runat="server" /><br><asp:DropDownList id="ddl" runat="server" Visible="False" /></HeaderTemplate></asp:TemplateColumn>
-<asp:TemplateColumn><HeaderTemplate><asp:LinkButton id="lbt" runat="server" /> <input type="checkbox" id="chb" runat="server" /><br><asp:DropDownList id="ddl" runat="server" Visible="False" /></HeaderTemplate></asp:TemplateColumn>
-<asp:TemplateColumn><HeaderTemplate><asp:LinkButton id="lbt" runat="server" /> <input type="checkbox" id="chb" runat="server" /><br><asp:DropDownList id="ddl" runat="server" Visible="False" /></HeaderTemplate></asp:TemplateColumn>
-<asp:TemplateColumn><HeaderTemplate><asp:LinkButton id="lbt" runat="server" /> <input type="checkbox" id="chb" runat="server" /><br><asp:DropDownList id="ddl" runat="server" Visible="False" /></HeaderTemplate></asp:TemplateColumn>
-<asp:TemplateColumn><HeaderTemplate><asp:LinkButton id="lbt" runat="server" /> <input type="checkbox" id="chb" runat="server" /><br><asp:DropDownList id="ddl" runat="server" Visible="False" /></HeaderTemplate></asp:TemplateColumn>
+<asp:TemplateColumn><HeaderTemplate><asp:LinkButton id="lbt1" runat="server" /> <input type="checkbox" id="chb1" runat="server" /><br><asp:DropDownList id="ddl1" runat="server" Visible="False" /></HeaderTemplate></asp:TemplateColumn>
+<asp:TemplateColumn><HeaderTemplate><asp:LinkButton id="lbt2" runat="server" /> <input type="checkbox" id="chb2" runat="server" /><br><asp:DropDownList id="ddl2" runat="server" Visible="False" /></HeaderTemplate></asp:TemplateColumn>
 </Columns>
 </asp:DataGrid>
 </td>

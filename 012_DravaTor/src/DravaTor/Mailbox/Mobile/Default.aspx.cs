@@ -13,7 +13,7 @@ namespace DravaTor.Mailbox.Mobile
 {
 	public class Default : MobilePage
 	{
-		protected Form form;
+		protected System.Web.UI.MobileControls.Form form;
 		protected TextView links;
 		protected TextView back;
 		protected TextView pages;

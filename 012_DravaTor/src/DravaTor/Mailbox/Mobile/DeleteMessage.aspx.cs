@@ -12,7 +12,7 @@ namespace DravaTor.Mailbox.Mobile
 	public class DeleteMessage : MobilePage
 	{
 		protected Command btYes;
-		protected Form form;
+		protected System.Web.UI.MobileControls.Form form;
 		protected Label lbl;
 		protected Command btNo;
 

@@ -15,7 +15,7 @@ namespace DravaTor.Mailbox.Mobile
 	public class DeleteMessages : MobilePage
 	{
 		protected Link hlBack;
-		protected Form form;
+		protected System.Web.UI.MobileControls.Form form;
 		protected Command lbt;
 		protected TextView lbl;
 		protected SelectionList list;
