@@ -21,275 +21,24 @@ namespace Installer
 	{
 		public static void Install(string dir, string vdir, string language, bool importUsers, bool createvdir, bool repair)
 		{
-			// Remove last backslash
-
-			if (dir.EndsWith(@"\"))
-			{
-				dir = dir.Substring(0, dir.Length - 1);
-			}
-
-			// Check existence of Config subdirectory
-
-			if (!Directory.Exists(dir + "\\Config"))
-			{
-				throw new Exception(Dictionary.Get(
-					"Adresář \"" + dir + "\\Config\" nebyl nalezen. Instalace proběhla neúspěšně.",
-					"Directory \"" + dir + "\\Config\" could not be found on your computer. Installation process failed.",
-					"Das Verzeichnis \"" + dir + "\\Config\" konnte auf dem Computer nicht gefunden werden. Die Installation ist fehlerhaft.",
-					"Carnet d'adresses \"" + dir + "\\Config\" introuvable. L'installation a échoué.",
-					language));
-			}
-
-			// Check if SQL Server is running
-
-			SqlConnection sqlConn = new SqlConnection("server=(local);Trusted_Connection=true;database=master");
-			try
-			{
-				sqlConn.Open();
-				sqlConn.Close();
-			}
-			catch
-			{
-				throw new Exception(Dictionary.Get(
-					"SQL Server není spuštěn. Po instalaci SQL Serveru nebo MSDE je nutné restartovat Váš počítač. Prosím restartuje počítač a stusťte tuto instalaci znovu.",
-					"SQL Server is not running. It is necessary to restart your computer after installation of SQL Server or MSDE is complete. Please restart your computer and run this setup again.",
-					"Der SQL Server ist nicht gestartet. Nach erfolgreicher Installation von SQL Server bzw. MSDE muss der Computer neu gestartet werden. Bitte starten Sie den Computer und danach das Setup erneut.",
-					"Serveur SQL n'est pas actif. Il est indispensable de redémarrer votre ordinateur après l'installation du Serveur SQL ou MSDE. Veuillez redémarrer votre ordinateur et renouvelez ensuite cette installation.",
-					language));
-			}
-
-			// Check IIS
-
-			DirectoryEntry rootDir;
-			try
-			{
-				rootDir = new DirectoryEntry("IIS://localhost/W3SVC/1/Root");
-			}
-			catch
-			{
-				throw new Exception(Dictionary.Get(
-					"Internet Information Server (IIS) není spuštěn. Ověřte prosím, zda je služba IIS nainstalována na Vašem počítači a poté spusťte tuto instalaci znovu.",
-					"Internet Information Server (IIS) is not running. Please ensure that IIS is installed on your computer and run this setup again.",
-					"Der Internet-Informationsdienst (IIS) ist nicht gestartet. Bitte stellen Sie sicher, dass der IIS auf diesem Computer installiert und gestartet ist. Bitte führen Sie danach das Setup erneut aus.",
-					"Internet Information Server (IIS) n'est pas actif. Veuillez vérifier si le service IIS est bien installé dans votre ordinateur et redémarrez ensuite cette installation.",
-					language));
-			}
-
-			// Check Indexing service
-
-			AdminIndexServer idx;
-			try
-			{
-				idx = new AdminIndexServerClass();
-			}
-			catch
-			{
-				throw new Exception(Dictionary.Get(
-					"Služba Indexing Service není spuštěna. Ověřte prosím, zda je služba Indexing Service nainstalována na Vašem počítači a poté spusťte tuto instalaci znovu.",
-					"Indexing Service is not running. Please ensure that Indexing Service is installed on your computer and run this setup again.",
-					"Der Indexdienst ist nicht gestartet. Bitte stellen Sie sicher, dass der Indexdienst auf diesem Computer installiert und gestartet ist. Bitte führen Sie danach das Setup erneut aus.",
-					"La fonction Indexing Service n'est pas active. Veuillez vérifier si la fonction Indexing Service est bien installée dans votre ordinateur et redémarrez ensuite cette installation.",
-					language));
-			}
+			dir = InstallDirectory(dir, language);
+			SqlConnection sqlConn = SqlServer(language);
+			DirectoryEntry rootDir = CheckIIS(1, language);
+			AdminIndexServer idx = CheckIndexingService(language);
 			
 			string name = "NET Pelnerix Intranet"; 
 			string fulltext = Parser.ToASCII(vdir);
 
-			// Create virtual directory
-
 			if (createvdir)
 			{
-				DirectoryEntry entry;
-				DirectoryEntry child;
-				bool exist = false;
-				try
-				{
-					entry = rootDir.Children.Find(vdir, "IIsWebVirtualDir");
-					exist = true;
-				}
-				catch
-				{
-					try
-					{
-						rootDir.RefreshCache();
-						entry = rootDir.Children.Add(vdir, "IIsWebVirtualDir");
-						entry.Properties["Path"].Insert(0, dir);
-						entry.Properties["EnableDirBrowsing"].Insert(0, false);
-						entry.Properties["AppFriendlyName"].Insert(0, vdir);
-						entry.Properties["AccessScript"].Insert(0, true);
-						entry.Properties["AspSessionTimeout"].Insert(0, 60);
-						entry.Invoke("AppCreate", new object[]{true});
-						entry.CommitChanges();
-						rootDir.CommitChanges();
-					}
-					catch
-					{
-					}
-				}
-				if (exist && !repair)
-				{
-					throw new Exception(Dictionary.Get(
-						"Virtuální adresář \"" + vdir + "\" již existuje. Zvolte prosím unikátní alias.",
-						"Virtual directory \"" + vdir + "\" already exists. Please choose unique alias.",
-						"Virtuelles Verzeichnis \"" + vdir + "\" existiert bereits. Wählen Sie bitte einen eindeutigen Alias.",
-						"Le dossier virtuel \"" + vdir + "\" existe déjà. Veuillez choisir un alias unique.",
-						language));
-				}
-				entry = new DirectoryEntry("IIS://localhost/W3SVC/1/Root/" + vdir);
-				try
-				{
-					string [] folders1 = new String[] {"Backup", "bin", "Config", "Files", "Install", "Logs", "Synchro"};
-					foreach(string folder1 in folders1)
-					{
-						child = entry.Children.Add(folder1, "IIsWebDirectory");
-						child.Properties["AccessRead"].Insert(0, false);
-						child.CommitChanges();
-					}
-					string [] folders2 = new String[] {"Temp"};
-					foreach(string folder2 in folders2)
-					{
-						child = entry.Children.Add(folder2, "IIsWebDirectory");
-						child.Properties["AccessWrite"].Insert(0, true);
-						child.CommitChanges();
-					}
-				}
-				catch
-				{}
+				CreateVirtualDirectory(rootDir, 1, dir, vdir, repair, language);
 			}
-
-			// Check Indexing Service
-
-			ICatAdm cat;
-			string newfulltext = fulltext;
-			int n = 0;
-			bool catalogOK = false;
-			while (!catalogOK)
-			{
-				try 
-				{
-					cat = (ICatAdm) idx.GetCatalogByName(newfulltext);
-					newfulltext = fulltext + n;
-					n++;
-				}
-				catch 
-				{
-					catalogOK = true;
-				}
-			}
-
-			// Check Indexing Service status and create catalog
-
-			if (idx.IsRunning()) 
-			{		
-				idx.Stop();
-			}
-			try 
-			{
-				idx.AddCatalog(newfulltext, dir + "\\Files");
-				cat = (ICatAdm) idx.GetCatalogByName(newfulltext);
-				cat.AddScope(dir + "\\Files", false, null, null);
-			}
-			catch
-			{
-				catalogOK = false;
-			}
-			idx.Start();
-			cat = null;
-			idx = null;
-			if (!catalogOK)
-			{
-				throw new Exception(Dictionary.Get(
-					"V adresáři \"" + dir + "\\Files\" byl nalezen aktivní fulltextový katalog. Prosím odstraňte tento katalog ve službě Indexing Service a poté spusťte tuto instalaci znovu.",
-					"An existing fulltext catalog was found in directory \"" + dir + "\\Files\". Please remove this catalog from Indexing Service and run this setup again.",
-					"Es wurde ein bereits vorhandener Voll-Text Katalog im Verzeichnis \"" + dir + "\\Files\" gefunden. Bitte löschen Sie diesen Katalog im Indexdienst und führen Sie danach das Setup erneut aus.",
-					"Un catalogue \"fulltexte\" actif a été trouvé dans le carnet d'adresses \"" + dir + "\\Files\". Veuillez supprimer ce catalogue de l'Indexing Service et redémarrez ensuite cette installation.",
-					language));
-			}
-			
-			// Default language
-
-			TextWriter tw = File.CreateText(dir + "\\Config\\DefaultLanguage.txt");
-			tw.Write(language);
-			tw.Close();
-
-			// Attempt to connect to existing database
-
-			string connectionstring = "";
-			bool ok = false;
-			if (File.Exists(dir + "\\Config\\ConnectionString.txt"))
-			{
-				try
-				{
-					connectionstring = "";
-					StreamReader sr = new StreamReader(dir + "\\Config\\ConnectionString.txt", System.Text.Encoding.Default);
-					connectionstring = sr.ReadToEnd();
-					sr.Close();
-					SqlConnection conn2 = new SqlConnection(connectionstring);
-					conn2.Open();
-					new SqlCommand(
-						"UPDATE [scompanies] SET [fulltext] = " + ParserSql.ToString(newfulltext) +
-						", [name] = " + ParserSql.ToString(name) +
-						", [url] = " + ParserSql.ToString("http://localhost/" + vdir + "/") +
-						" WHERE [id] = 1", conn2).ExecuteNonQuery();
-					conn2.Close();
-					conn2.Dispose();
-					ok = true;
-				}
-				catch
-				{
-				}
-			}
+			string newfulltext = CreateCatalog(idx, dir, fulltext, language);
+			DefaultLanguage(dir, language);
+			bool ok = ExistingDatabase(dir, "http://localhost/" + vdir + "/", name, newfulltext);
 			if (!ok)
 			{
-				// Create database
-
-				string dbname = fulltext;
-				string dbconnectionstring = "server=(local);Trusted_Connection=true;database=";
-				n = 0;
-				bool databaseOK = false;
-				while (!databaseOK)
-				{
-					try
-					{
-						SqlConnection testConn = new SqlConnection(dbconnectionstring + dbname);
-						testConn.Open();
-						testConn.Close();
-						testConn.Dispose();
-						dbname = fulltext + n;
-						n++;
-					}
-					catch
-					{
-						sqlConn.Open();
-						try
-						{
-							new SqlCommand("CREATE DATABASE [" + dbname + "]", sqlConn).ExecuteNonQuery();
-							fulltext = dbname;
-							databaseOK = true;
-						}
-						catch
-						{
-							dbname = fulltext + n;
-							n++;
-						}
-						sqlConn.Close();
-					}
-				}
-
-				// Save connection string and configuration variables
-
-				TextWriter twc = File.CreateText(dir + "\\Config\\ConnectionString.txt");
-				twc.Write(dbconnectionstring + fulltext);
-				twc.Close();
-				twc = File.CreateText(dir + "\\Config\\Fulltext.txt");
-				twc.Write(newfulltext);
-				twc.Close();
-				twc = File.CreateText(dir + "\\Config\\Name.txt");
-				twc.Write(name);
-				twc.Close();
-				twc = File.CreateText(dir + "\\Config\\URL.txt");
-				twc.Write("http://localhost/" + vdir + "/");
-				twc.Close();
+				string dbname = CreateDatabase(sqlConn, dir, "http://localhost/" + vdir + "/", name, fulltext, newfulltext);
 
 				// Import users from Active Directory
 
@@ -298,105 +47,11 @@ namespace Installer
 					ActiveDirectory.Export(dir);
 				}
 
-				// Unzip language package and create database
-
-				string filename = dir + "\\Install\\" + language + ".zip";
-				if (File.Exists(filename))
-				{
-					string dbbak = dir + "\\db.bak";
-					ZipInputStream s = new ZipInputStream(File.OpenRead(filename));
-					ZipEntry zipentry;
-					while((zipentry = s.GetNextEntry()) != null)
-					{
-						if (zipentry.Name != @"" && zipentry.Name != null)
-						{
-							string thefile = dir + "\\" + zipentry.Name.Replace("/", "\\");
-							if (zipentry.IsDirectory)
-							{					
-								Directory.CreateDirectory(thefile);
-							}
-							else
-							{
-								string f = Path.GetDirectoryName(thefile);
-								if (!Directory.Exists(f))
-								{
-									Directory.CreateDirectory(f);
-								}
-								try
-								{
-									FileStream streamWriter = File.Create(thefile);
-									int size = 4096;
-									byte[] data = new byte[4096];
-									while(true)
-									{
-										size = s.Read(data, 0, data.Length);
-										if (size > 0) 
-										{
-											streamWriter.Write(data, 0, size);
-										}
-										else 
-										{
-											break;
-										}
-									}
-									streamWriter.Close();
-								}
-								catch
-								{}
-							}
-						}
-					}
-					s.Close();
-					sqlConn.Open();
-					SqlCommand command = new SqlCommand();
-					command.Connection = sqlConn;
-					DataSet ds = DS("sp_helpdb " + dbname, sqlConn);
-					string filename1 = ds.Tables[1].Rows[0]["filename"].ToString().Trim();
-					string filename2 = ds.Tables[1].Rows[1]["filename"].ToString().Trim();
-					DataTable dt = DT("RESTORE FILELISTONLY FROM DISK = " + ParserSql.ToString(dbbak), sqlConn);
-					string logicalname1 = dt.Rows[0][0].ToString();
-					string logicalname2 = dt.Rows[1][0].ToString();
-					dt = DT("sp_who", sqlConn);
-					for (int i=0; i<dt.Rows.Count; i++)
-					{
-						if (dt.Rows[i]["dbname"].ToString() == dbname)
-						{
-							command.CommandText = "KILL " + dt.Rows[i][0];
-							command.ExecuteNonQuery();
-						}
-					}
-					command.CommandText = "RESTORE DATABASE " + dbname + " FROM DISK = " + ParserSql.ToString(dbbak) + " WITH REPLACE, MOVE " + ParserSql.ToString(logicalname1) + " TO " + ParserSql.ToString(filename1) + ", MOVE " + ParserSql.ToString(logicalname2) + " TO " + ParserSql.ToString(filename2);
-					command.ExecuteNonQuery();
-					command.Dispose();
-					sqlConn.Close();
-					File.Delete(dbbak);
-				}
+				RestoreDatabase(sqlConn, dir, language, dbname);
 			}
 
-	 		// Default User account
-
-			connectionstring = "";
-			sqlConn.Open();
-			string [] accounts = new string [] {"ASPNET", "NETWORK SERVICE", "NETZWERKDIENST"};
-			for (int t = 0; t < accounts.Length; t++)
-			{
-				try
-				{
-					WindowsUser user = new WindowsUser(accounts[t]);
-					SecuredObject so = new SecuredObject(dir, SecuredObjectType.FileObject);
-					so.Permissions.SetAccess(user, AccessRights.FileModify, AceInheritanceFlags.ContainerInherit | AceInheritanceFlags.ObjectInherit);
-					connectionstring = connectionstring + "Directory permissions granted to " + accounts[t] + ".\r\n";
-					SqlUser su = new SqlUser(user.FullName);
-					su.SetAccess(sqlConn);
-					connectionstring = connectionstring + "SQL Server permissions granted to " + accounts[t] + ".\r\n";
-				}
-				catch (Exception e)
-				{
-					connectionstring = connectionstring + accounts[t] + ": " + e.Message + "\r\n";
-				}
-			}
-			sqlConn.Close();
-			tw = File.CreateText(dir + "\\Logs\\Install.log");
+			string connectionstring = Permissions(dir, sqlConn, true);
+			TextWriter tw = File.CreateText(dir + "\\Logs\\Install.log");
 			tw.Write(connectionstring);
 			tw.Close();
 			
@@ -406,99 +61,23 @@ namespace Installer
 			string wdir = System.Environment.ExpandEnvironmentVariables("%windir%");
 			try
 			{
-				ProcessStartInfo psi = new ProcessStartInfo(wdir + "\\Microsoft.NET\\Framework\\v" + ver + "\\aspnet_regiis.exe", "-i");
-				psi.WindowStyle = ProcessWindowStyle.Hidden;
-				Process p = Process.Start(psi);
-				p.WaitForExit();
+				RegisterAspNet(wdir, ver);
 			}
 			catch
 			{
 			}
 			try
 			{
-				Process p = Process.Start("regsvr32", "/s " + wdir + "\\Microsoft.NET\\Framework\\v" + ver + "\\aspnet_isapi.dll");
-				p.WaitForExit();
+				RegisterIsapi(wdir, ver);
 			}
 			catch
 			{
 			}
 
-			// Security settings for Excel and Word
-
-			byte[] security = Convert.FromBase64String(@"AQAUgDAAAABMAAAAAAAAABQAAAACABwAAQAAAAAAFAABAAAAAQEAAAAAAAEAAAAAAQUAAAAAAAUVAAAA0dp0AxbA6jIj91J96wMAAAEFAAAAAAAFFQAAANHadAMWwOoyI/dSfesDAAA=");
-
-			RegistryKey rk;
-			try
-			{
-				using (rk = Registry.ClassesRoot.OpenSubKey(@"AppId\EXCEL.EXE"))
-				{
-					object guid = rk.GetValue("AppId");
-					if (guid != null)
-					{
-						rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\AppId\" + guid, true);
-						rk.SetValue("AccessPermission", security);
-						rk.SetValue("LaunchPermission", security);
-					}
-				}
-			}
-			catch
-			{
-			}
-			try
-			{
-				using (rk = Registry.ClassesRoot.OpenSubKey(@"Word.Document\CLSID"))
-				{
-					object guid = rk.GetValue("");
-					if (guid != null)
-					{
-						rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\AppId\" + guid, true);
-						rk.SetValue("AccessPermission", security);
-						rk.SetValue("LaunchPermission", security);
-					}
-				}
-			}
-			catch
-			{
-			}
-			
-			// Compile web pages
-
+			SecuritySettings();
 			string url = "http://localhost/" + vdir + "/Default.aspx";
-			try
-			{
-				WebRequest wrq = WebRequest.Create(url);
-				wrq.Timeout = Timeout.Infinite;
-				StreamReader sr = new StreamReader(wrq.GetResponse().GetResponseStream());
-				sr.ReadToEnd();
-				sr.Close();
-			}
-			catch
-			{
-			}
-			try
-			{
-				Process.Start("IExplore.exe", url);
-			}
-			catch
-			{
-			}
-
-			// Web shortcuts for Internet Explorer
-
-			string [] dirs = new string [] {Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), Environment.GetFolderPath(Environment.SpecialFolder.Programs) + @"\NET Pelnerix"};
-			for (int t = 0; t < dirs.Length; t++)
-			{
-				if (!Directory.Exists(dirs[t]))
-				{
-					Directory.CreateDirectory(dirs[t]);
-				}
-				tw = File.CreateText(dirs[t] + @"\NET Pelnerix.url");
-				tw.WriteLine("[DEFAULT]");
-				tw.WriteLine("BASEURL=http://localhost/" + vdir + "/Default.aspx");
-				tw.WriteLine("[InternetShortcut]");
-				tw.WriteLine("URL=http://localhost/" + vdir + "/Default.aspx");
-				tw.Close();
-			}
+			CompileWebPages(url);
+			Shortcuts(url);
 		}
 		
 		public static void Uninstall(string dir)

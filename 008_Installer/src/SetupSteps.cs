@@ -29,24 +29,7 @@ namespace Installer
 			bool createvdir, bool repairvdir, bool createcatalog, bool createdb, bool dbpermissions, bool dirpermissions, bool importusers,
 			string ldapserver, string ldapdomain, bool regiis, bool isapi, bool shortcuts, bool last)
 		{
-			// Remove last backslash
-
-			if (dir.EndsWith(@"\"))
-			{
-				dir = dir.Substring(0, dir.Length - 1);
-			}
-
-			// Check existence of Config subdirectory
-
-			if (!Directory.Exists(dir + "\\Config"))
-			{
-				throw new Exception(Dictionary.Get(
-					"Adresář \"" + dir + "\\Config\" nebyl nalezen. Instalace proběhla neúspěšně.",
-					"Directory \"" + dir + "\\Config\" could not be found on your computer. Installation process failed.",
-					"Das Verzeichnis \"" + dir + "\\Config\" konnte auf dem Computer nicht gefunden werden. Die Installation ist fehlerhaft.",
-					"Carnet d'adresses \"" + dir + "\\Config\" introuvable. L'installation a échoué.",
-					language));
-			}
+			dir = InstallDirectory(dir, language);
 
 			string name = "NET Pelnerix Intranet";
 			string fulltext = Parser.ToASCII(vdir);
@@ -59,7 +42,7 @@ namespace Installer
 			{
 				try
 				{
-					CreateVirtualDirectory(site, dir, vdir, repairvdir, language);
+					CreateVirtualDirectory(CheckIIS(site, language), site, dir, vdir, repairvdir, language);
 				}
 				catch (Exception e)
 				{
@@ -71,7 +54,10 @@ namespace Installer
 			{
 				try
 				{
-					newfulltext = CreateCatalog(dir, fulltext, language);
+					newfulltext = CreateCatalog(CheckIndexingService(language), dir, fulltext, language);
+					TextWriter twc = File.CreateText(dir + "\\Config\\Fulltext.txt");
+					twc.Write(newfulltext);
+					twc.Close();
 				}
 				catch (Exception e)
 				{
@@ -79,17 +65,17 @@ namespace Installer
 				}
 			}
 
-			// Default language
-
-			TextWriter tw = File.CreateText(dir + "\\Config\\DefaultLanguage.txt");
-			tw.Write(language);
-			tw.Close();
+			DefaultLanguage(dir, language);
 
 			if (createdb)
 			{
 				try
 				{
-					CreateDatabase(dir, url, language, name, fulltext, newfulltext);
+					SqlConnection sqlConn = SqlServer(language);
+					if (!ExistingDatabase(dir, url, name, newfulltext))
+					{
+						RestoreDatabase(sqlConn, dir, language, CreateDatabase(sqlConn, dir, url, name, fulltext, newfulltext));
+					}
 				}
 				catch (Exception e)
 				{
@@ -111,59 +97,19 @@ namespace Installer
 				}
 			}
 
-			// Default User account
-
-			if (dirpermissions || dbpermissions)
+			if (dirpermissions)
 			{
-				SqlConnection sqlConn = null;
-				if (dbpermissions)
+				log.Append(Permissions(dir, null, true));
+			}
+			if (dbpermissions)
+			{
+				try
 				{
-					try
-					{
-						sqlConn = SqlServer(language);
-						sqlConn.Open();
-					}
-					catch (Exception e)
-					{
-						Failed(log, failed, "Database permissions", e);
-						sqlConn = null;
-					}
+					log.Append(Permissions(dir, SqlServer(language), false));
 				}
-				string [] accounts = new string [] {"ASPNET", "NETWORK SERVICE", "NETZWERKDIENST"};
-				for (int t = 0; t < accounts.Length; t++)
+				catch (Exception e)
 				{
-					if (dirpermissions)
-					{
-						try
-						{
-							WindowsUser user = new WindowsUser(accounts[t]);
-							SecuredObject so = new SecuredObject(dir, SecuredObjectType.FileObject);
-							so.Permissions.SetAccess(user, AccessRights.FileModify, AceInheritanceFlags.ContainerInherit | AceInheritanceFlags.ObjectInherit);
-							log.Append("Directory permissions granted to " + accounts[t] + ".\r\n");
-						}
-						catch (Exception e)
-						{
-							log.Append("Directory permissions, " + accounts[t] + ": " + e.Message + "\r\n");
-						}
-					}
-					if (sqlConn != null)
-					{
-						try
-						{
-							WindowsUser user = new WindowsUser(accounts[t]);
-							SqlUser su = new SqlUser(user.FullName);
-							su.SetAccess(sqlConn);
-							log.Append("SQL Server permissions granted to " + accounts[t] + ".\r\n");
-						}
-						catch (Exception e)
-						{
-							log.Append("SQL Server permissions, " + accounts[t] + ": " + e.Message + "\r\n");
-						}
-					}
-				}
-				if (sqlConn != null)
-				{
-					sqlConn.Close();
+					Failed(log, failed, "Database permissions", e);
 				}
 			}
 
@@ -175,10 +121,7 @@ namespace Installer
 			{
 				try
 				{
-					ProcessStartInfo psi = new ProcessStartInfo(wdir + "\\Microsoft.NET\\Framework\\v" + ver + "\\aspnet_regiis.exe", "-i");
-					psi.WindowStyle = ProcessWindowStyle.Hidden;
-					Process p = Process.Start(psi);
-					p.WaitForExit();
+					RegisterAspNet(wdir, ver);
 				}
 				catch (Exception e)
 				{
@@ -189,8 +132,7 @@ namespace Installer
 			{
 				try
 				{
-					Process p = Process.Start("regsvr32", "/s " + wdir + "\\Microsoft.NET\\Framework\\v" + ver + "\\aspnet_isapi.dll");
-					p.WaitForExit();
+					RegisterIsapi(wdir, ver);
 				}
 				catch (Exception e)
 				{
@@ -198,88 +140,18 @@ namespace Installer
 				}
 			}
 
-			// Security settings for Excel and Word
-
-			byte[] security = Convert.FromBase64String(@"AQAUgDAAAABMAAAAAAAAABQAAAACABwAAQAAAAAAFAABAAAAAQEAAAAAAAEAAAAAAQUAAAAAAAUVAAAA0dp0AxbA6jIj91J96wMAAAEFAAAAAAAFFQAAANHadAMWwOoyI/dSfesDAAA=");
-
-			RegistryKey rk;
-			try
-			{
-				using (rk = Registry.ClassesRoot.OpenSubKey(@"AppId\EXCEL.EXE"))
-				{
-					object guid = rk.GetValue("AppId");
-					if (guid != null)
-					{
-						rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\AppId\" + guid, true);
-						rk.SetValue("AccessPermission", security);
-						rk.SetValue("LaunchPermission", security);
-					}
-				}
-			}
-			catch
-			{
-			}
-			try
-			{
-				using (rk = Registry.ClassesRoot.OpenSubKey(@"Word.Document\CLSID"))
-				{
-					object guid = rk.GetValue("");
-					if (guid != null)
-					{
-						rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\AppId\" + guid, true);
-						rk.SetValue("AccessPermission", security);
-						rk.SetValue("LaunchPermission", security);
-					}
-				}
-			}
-			catch
-			{
-			}
-
-			// Compile web pages
+			SecuritySettings();
 
 			if (createvdir || repairvdir)
 			{
-				try
-				{
-					WebRequest wrq = WebRequest.Create(url + "Default.aspx");
-					wrq.Timeout = Timeout.Infinite;
-					StreamReader sr = new StreamReader(wrq.GetResponse().GetResponseStream());
-					sr.ReadToEnd();
-					sr.Close();
-				}
-				catch
-				{
-				}
-				try
-				{
-					Process.Start("IExplore.exe", url + "Default.aspx");
-				}
-				catch
-				{
-				}
+				CompileWebPages(url + "Default.aspx");
 			}
-
-			// Web shortcuts for Internet Explorer
 
 			if (shortcuts)
 			{
 				try
 				{
-					string [] dirs = new string [] {Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), Environment.GetFolderPath(Environment.SpecialFolder.Programs) + @"\NET Pelnerix"};
-					for (int t = 0; t < dirs.Length; t++)
-					{
-						if (!Directory.Exists(dirs[t]))
-						{
-							Directory.CreateDirectory(dirs[t]);
-						}
-						tw = File.CreateText(dirs[t] + @"\NET Pelnerix.url");
-						tw.WriteLine("[DEFAULT]");
-						tw.WriteLine("BASEURL=" + url + "Default.aspx");
-						tw.WriteLine("[InternetShortcut]");
-						tw.WriteLine("URL=" + url + "Default.aspx");
-						tw.Close();
-					}
+					Shortcuts(url + "Default.aspx");
 				}
 				catch (Exception e)
 				{
@@ -287,7 +159,7 @@ namespace Installer
 				}
 			}
 
-			tw = File.CreateText(dir + "\\Logs\\Install.log");
+			TextWriter tw = File.CreateText(dir + "\\Logs\\Install.log");
 			tw.Write(log.ToString());
 			tw.Close();
 
@@ -347,10 +219,38 @@ namespace Installer
 		}
 
 		/// <summary>
+		/// Install's directory without its last backslash, checked to hold Config.
+		/// </summary>
+		static string InstallDirectory(string dir, string language)
+		{
+			// Remove last backslash
+
+			if (dir.EndsWith(@"\"))
+			{
+				dir = dir.Substring(0, dir.Length - 1);
+			}
+
+			// Check existence of Config subdirectory
+
+			if (!Directory.Exists(dir + "\\Config"))
+			{
+				throw new Exception(Dictionary.Get(
+					"Adresář \"" + dir + "\\Config\" nebyl nalezen. Instalace proběhla neúspěšně.",
+					"Directory \"" + dir + "\\Config\" could not be found on your computer. Installation process failed.",
+					"Das Verzeichnis \"" + dir + "\\Config\" konnte auf dem Computer nicht gefunden werden. Die Installation ist fehlerhaft.",
+					"Carnet d'adresses \"" + dir + "\\Config\" introuvable. L'installation a échoué.",
+					language));
+			}
+			return dir;
+		}
+
+		/// <summary>
 		/// The local SQL Server's master database, checked to be running.
 		/// </summary>
 		static SqlConnection SqlServer(string language)
 		{
+			// Check if SQL Server is running
+
 			SqlConnection sqlConn = new SqlConnection("server=(local);Trusted_Connection=true;database=master");
 			try
 			{
@@ -369,7 +269,10 @@ namespace Installer
 			return sqlConn;
 		}
 
-		static void CreateVirtualDirectory(int site, string dir, string vdir, bool repair, string language)
+		/// <summary>
+		/// The root of web site <paramref name="site"/> in IIS.
+		/// </summary>
+		static DirectoryEntry CheckIIS(int site, string language)
 		{
 			// Check IIS
 
@@ -387,7 +290,32 @@ namespace Installer
 					"Internet Information Server (IIS) n'est pas actif. Veuillez vérifier si le service IIS est bien installé dans votre ordinateur et redémarrez ensuite cette installation.",
 					language));
 			}
+			return rootDir;
+		}
 
+		static AdminIndexServer CheckIndexingService(string language)
+		{
+			// Check Indexing service
+
+			AdminIndexServer idx;
+			try
+			{
+				idx = new AdminIndexServerClass();
+			}
+			catch
+			{
+				throw new Exception(Dictionary.Get(
+					"Služba Indexing Service není spuštěna. Ověřte prosím, zda je služba Indexing Service nainstalována na Vašem počítači a poté spusťte tuto instalaci znovu.",
+					"Indexing Service is not running. Please ensure that Indexing Service is installed on your computer and run this setup again.",
+					"Der Indexdienst ist nicht gestartet. Bitte stellen Sie sicher, dass der Indexdienst auf diesem Computer installiert und gestartet ist. Bitte führen Sie danach das Setup erneut aus.",
+					"La fonction Indexing Service n'est pas active. Veuillez vérifier si la fonction Indexing Service est bien installée dans votre ordinateur et redémarrez ensuite cette installation.",
+					language));
+			}
+			return idx;
+		}
+
+		static void CreateVirtualDirectory(DirectoryEntry rootDir, int site, string dir, string vdir, bool repair, string language)
+		{
 			// Create virtual directory
 
 			DirectoryEntry entry;
@@ -449,27 +377,11 @@ namespace Installer
 		}
 
 		/// <summary>
-		/// Creates the catalog over the Files folder under the first free name and writes the name to
-		/// Config\Fulltext.txt.
+		/// Creates the catalog over the Files folder under the first free name and returns the name.
 		/// </summary>
-		static string CreateCatalog(string dir, string fulltext, string language)
+		static string CreateCatalog(AdminIndexServer idx, string dir, string fulltext, string language)
 		{
-			// Check Indexing service
-
-			AdminIndexServer idx;
-			try
-			{
-				idx = new AdminIndexServerClass();
-			}
-			catch
-			{
-				throw new Exception(Dictionary.Get(
-					"Služba Indexing Service není spuštěna. Ověřte prosím, zda je služba Indexing Service nainstalována na Vašem počítači a poté spusťte tuto instalaci znovu.",
-					"Indexing Service is not running. Please ensure that Indexing Service is installed on your computer and run this setup again.",
-					"Der Indexdienst ist nicht gestartet. Bitte stellen Sie sicher, dass der Indexdienst auf diesem Computer installiert und gestartet ist. Bitte führen Sie danach das Setup erneut aus.",
-					"La fonction Indexing Service n'est pas active. Veuillez vérifier si la fonction Indexing Service est bien installée dans votre ordinateur et redémarrez ensuite cette installation.",
-					language));
-			}
+			// Check Indexing Service
 
 			ICatAdm cat;
 			string newfulltext = fulltext;
@@ -517,20 +429,23 @@ namespace Installer
 					"Un catalogue \"fulltexte\" actif a été trouvé dans le carnet d'adresses \"" + dir + "\\Files\". Veuillez supprimer ce catalogue de l'Indexing Service et redémarrez ensuite cette installation.",
 					language));
 			}
-			TextWriter twc = File.CreateText(dir + "\\Config\\Fulltext.txt");
-			twc.Write(newfulltext);
-			twc.Close();
 			return newfulltext;
 		}
 
-		/// <summary>
-		/// Points an existing database at this installation, or creates the database, writes its
-		/// Config files and restores the language package into it.
-		/// </summary>
-		static void CreateDatabase(string dir, string url, string language, string name, string fulltext, string newfulltext)
+		static void DefaultLanguage(string dir, string language)
 		{
-			SqlConnection sqlConn = SqlServer(language);
+			// Default language
 
+			TextWriter tw = File.CreateText(dir + "\\Config\\DefaultLanguage.txt");
+			tw.Write(language);
+			tw.Close();
+		}
+
+		/// <summary>
+		/// Points the database of Config\ConnectionString.txt at this installation; false where there is none.
+		/// </summary>
+		static bool ExistingDatabase(string dir, string url, string name, string newfulltext)
+		{
 			// Attempt to connect to existing database
 
 			string connectionstring = "";
@@ -545,11 +460,11 @@ namespace Installer
 					sr.Close();
 					SqlConnection conn2 = new SqlConnection(connectionstring);
 					conn2.Open();
-					SqlCommand update = new SqlCommand("UPDATE [scompanies] SET [fulltext] = @fulltext, [name] = @name, [url] = @url WHERE [id] = 1", conn2);
-					update.Parameters.AddWithValue("@fulltext", newfulltext);
-					update.Parameters.AddWithValue("@name", name);
-					update.Parameters.AddWithValue("@url", url);
-					update.ExecuteNonQuery();
+					new SqlCommand(
+						"UPDATE [scompanies] SET [fulltext] = " + ParserSql.ToString(newfulltext) +
+						", [name] = " + ParserSql.ToString(name) +
+						", [url] = " + ParserSql.ToString(url) +
+						" WHERE [id] = 1", conn2).ExecuteNonQuery();
 					conn2.Close();
 					conn2.Dispose();
 					ok = true;
@@ -558,11 +473,14 @@ namespace Installer
 				{
 				}
 			}
-			if (ok)
-			{
-				return;
-			}
+			return ok;
+		}
 
+		/// <summary>
+		/// Creates the database under the first free name, writes its Config files and returns its name.
+		/// </summary>
+		static string CreateDatabase(SqlConnection sqlConn, string dir, string url, string name, string fulltext, string newfulltext)
+		{
 			// Create database
 
 			string dbname = fulltext;
@@ -612,7 +530,11 @@ namespace Installer
 			twc = File.CreateText(dir + "\\Config\\URL.txt");
 			twc.Write(url);
 			twc.Close();
+			return dbname;
+		}
 
+		static void RestoreDatabase(SqlConnection sqlConn, string dir, string language, string dbname)
+		{
 			// Unzip language package and create database
 
 			string filename = dir + "\\Install\\" + language + ".zip";
@@ -665,16 +587,10 @@ namespace Installer
 				sqlConn.Open();
 				SqlCommand command = new SqlCommand();
 				command.Connection = sqlConn;
-				command.Parameters.AddWithValue("@dbname", dbname);
-				command.Parameters.AddWithValue("@disk", dbbak);
-				DataSet ds = new DataSet();
-				command.CommandText = "EXEC sp_helpdb @dbname";
-				new SqlDataAdapter(command).Fill(ds);
+				DataSet ds = DS("sp_helpdb " + dbname, sqlConn);
 				string filename1 = ds.Tables[1].Rows[0]["filename"].ToString().Trim();
 				string filename2 = ds.Tables[1].Rows[1]["filename"].ToString().Trim();
-				DataTable dt = new DataTable();
-				command.CommandText = "RESTORE FILELISTONLY FROM DISK = @disk";
-				new SqlDataAdapter(command).Fill(dt);
+				DataTable dt = DT("RESTORE FILELISTONLY FROM DISK = " + ParserSql.ToString(dbbak), sqlConn);
 				string logicalname1 = dt.Rows[0][0].ToString();
 				string logicalname2 = dt.Rows[1][0].ToString();
 				dt = DT("sp_who", sqlConn);
@@ -686,15 +602,156 @@ namespace Installer
 						command.ExecuteNonQuery();
 					}
 				}
-				command.Parameters.AddWithValue("@logicalname1", logicalname1);
-				command.Parameters.AddWithValue("@filename1", filename1);
-				command.Parameters.AddWithValue("@logicalname2", logicalname2);
-				command.Parameters.AddWithValue("@filename2", filename2);
-				command.CommandText = "RESTORE DATABASE [" + dbname + "] FROM DISK = @disk WITH REPLACE, MOVE @logicalname1 TO @filename1, MOVE @logicalname2 TO @filename2";
+				command.CommandText = "RESTORE DATABASE " + dbname + " FROM DISK = " + ParserSql.ToString(dbbak) + " WITH REPLACE, MOVE " + ParserSql.ToString(logicalname1) + " TO " + ParserSql.ToString(filename1) + ", MOVE " + ParserSql.ToString(logicalname2) + " TO " + ParserSql.ToString(filename2);
 				command.ExecuteNonQuery();
 				command.Dispose();
 				sqlConn.Close();
 				File.Delete(dbbak);
+			}
+		}
+
+		/// <summary>
+		/// Grants the accounts rights on the directory (dirpermissions) and in SQL Server (sqlConn not null); returns the log.
+		/// </summary>
+		static string Permissions(string dir, SqlConnection sqlConn, bool dirpermissions)
+		{
+	 		// Default User account
+
+			string connectionstring = "";
+			if (sqlConn != null)
+			{
+				sqlConn.Open();
+			}
+			string [] accounts = new string [] {"ASPNET", "NETWORK SERVICE", "NETZWERKDIENST"};
+			for (int t = 0; t < accounts.Length; t++)
+			{
+				try
+				{
+					WindowsUser user = new WindowsUser(accounts[t]);
+					if (dirpermissions)
+					{
+						SecuredObject so = new SecuredObject(dir, SecuredObjectType.FileObject);
+						so.Permissions.SetAccess(user, AccessRights.FileModify, AceInheritanceFlags.ContainerInherit | AceInheritanceFlags.ObjectInherit);
+						connectionstring = connectionstring + "Directory permissions granted to " + accounts[t] + ".\r\n";
+					}
+					if (sqlConn != null)
+					{
+						SqlUser su = new SqlUser(user.FullName);
+						su.SetAccess(sqlConn);
+						connectionstring = connectionstring + "SQL Server permissions granted to " + accounts[t] + ".\r\n";
+					}
+				}
+				catch (Exception e)
+				{
+					connectionstring = connectionstring + accounts[t] + ": " + e.Message + "\r\n";
+				}
+			}
+			if (sqlConn != null)
+			{
+				sqlConn.Close();
+			}
+			return connectionstring;
+		}
+
+		static void RegisterAspNet(string wdir, string ver)
+		{
+			ProcessStartInfo psi = new ProcessStartInfo(wdir + "\\Microsoft.NET\\Framework\\v" + ver + "\\aspnet_regiis.exe", "-i");
+			psi.WindowStyle = ProcessWindowStyle.Hidden;
+			Process p = Process.Start(psi);
+			p.WaitForExit();
+		}
+
+		static void RegisterIsapi(string wdir, string ver)
+		{
+			Process p = Process.Start("regsvr32", "/s " + wdir + "\\Microsoft.NET\\Framework\\v" + ver + "\\aspnet_isapi.dll");
+			p.WaitForExit();
+		}
+
+		static void SecuritySettings()
+		{
+			// Security settings for Excel and Word
+
+			byte[] security = Convert.FromBase64String(@"AQAUgDAAAABMAAAAAAAAABQAAAACABwAAQAAAAAAFAABAAAAAQEAAAAAAAEAAAAAAQUAAAAAAAUVAAAA0dp0AxbA6jIj91J96wMAAAEFAAAAAAAFFQAAANHadAMWwOoyI/dSfesDAAA=");
+
+			RegistryKey rk;
+			try
+			{
+				using (rk = Registry.ClassesRoot.OpenSubKey(@"AppId\EXCEL.EXE"))
+				{
+					object guid = rk.GetValue("AppId");
+					if (guid != null)
+					{
+						rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\AppId\" + guid, true);
+						rk.SetValue("AccessPermission", security);
+						rk.SetValue("LaunchPermission", security);
+					}
+				}
+			}
+			catch
+			{
+			}
+			try
+			{
+				using (rk = Registry.ClassesRoot.OpenSubKey(@"Word.Document\CLSID"))
+				{
+					object guid = rk.GetValue("");
+					if (guid != null)
+					{
+						rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\AppId\" + guid, true);
+						rk.SetValue("AccessPermission", security);
+						rk.SetValue("LaunchPermission", security);
+					}
+				}
+			}
+			catch
+			{
+			}
+		}
+
+		/// <summary>
+		/// Requests <paramref name="url"/> (Default.aspx) so that the pages compile, and opens it.
+		/// </summary>
+		static void CompileWebPages(string url)
+		{
+			// Compile web pages
+
+			try
+			{
+				WebRequest wrq = WebRequest.Create(url);
+				wrq.Timeout = Timeout.Infinite;
+				StreamReader sr = new StreamReader(wrq.GetResponse().GetResponseStream());
+				sr.ReadToEnd();
+				sr.Close();
+			}
+			catch
+			{
+			}
+			try
+			{
+				Process.Start("IExplore.exe", url);
+			}
+			catch
+			{
+			}
+		}
+
+		static void Shortcuts(string url)
+		{
+			// Web shortcuts for Internet Explorer
+
+			string [] dirs = new string [] {Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), Environment.GetFolderPath(Environment.SpecialFolder.Programs) + @"\NET Pelnerix"};
+			for (int t = 0; t < dirs.Length; t++)
+			{
+				if (!Directory.Exists(dirs[t]))
+				{
+					Directory.CreateDirectory(dirs[t]);
+				}
+				TextWriter tw = File.CreateText(dirs[t] + @"\NET Pelnerix.url");
+				tw.WriteLine("[DEFAULT]");
+				tw.WriteLine("BASEURL=" + url);
+				tw.WriteLine("[InternetShortcut]");
+				tw.WriteLine("URL=" + url);
+				tw.Close();
 			}
 		}
 	}

@@ -12,6 +12,13 @@ namespace DravaTor
 			StringFormat format;
 			PointF zero;
 
+			public TextAnalyzer()
+			{
+				im = new Bitmap(1, 1);
+				graphics = Graphics.FromImage(im);
+				format = new StringFormat(StringFormat.GenericTypographic);
+			}
+
 			public int Width(string value, Font font)
 			{
 				return graphics.MeasureString(value, font, zero, format).ToSize().Width;
