@@ -22,29 +22,11 @@ namespace Tests
         {
             DbConnection conn = new DbConnection(ConnectionString);
             conn.Open();
-            // What Global.OnStart gives the system creation.
-            HttpContext context = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(new StringWriter()));
-            context.Application["Language"] = "en";
-            context.Application["Version"] = "5.0";
-            context.Application["ConnectionString"] = ConnectionString;
-            HttpContext.Current = context;
             Directory.CreateDirectory(dir + "Config");
             Directory.CreateDirectory(dir + "Backup");
             Directory.CreateDirectory(dir + "Files");
-            DbCommand cmd = new DbCommand(conn);
-            cmd.CommandTimeout = 0;
-            try
-            {
-                typeof(DbForm).Assembly.GetType("DravaTor.C.Update").GetMethod("CreateSystem").Invoke(null, new object[] { dir, "en", cmd });
-            }
-            catch (System.Reflection.TargetInvocationException e)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-            }
-            finally
-            {
-                HttpContext.Current = null;
-            }
+            // The system tables, as the web app's start makes them.
+            SystemTablesTests.Start(SystemTablesTests.WebRoot());
             return conn;
         }
 

@@ -55,6 +55,8 @@ namespace Tests
             Directory.Delete(folder, true);
             foreach (string file in new string[] { "ConnectionString.txt", "DefaultLanguage.txt" })
                 File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", file));
+            // the partial system tables made here would fail the other classes' own set-ups
+            Empty(conn);
             conn.Close();
             conn.Dispose();
         }

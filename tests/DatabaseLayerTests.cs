@@ -144,6 +144,9 @@ namespace Tests
             Assert.Equal(1, Run("UPDATE dialect_t SET lock = 'True' WHERE name = 'a'"));
             Assert.Equal(1, Data.ExecuteScalar2("SELECT COUNT(*) FROM dialect_t WHERE dialect_t.lock = 'True'", conn));
             Assert.True(FailsAsWritten("UPDATE dialect_t SET lock = 'True' WHERE name = 'a'"));
+            // the system column a form gets: ADD SYSTEM is MariaDB's own syntax
+            Run("ALTER TABLE dialect_t ADD system VARCHAR(5)");
+            Assert.True(FailsAsWritten("ALTER TABLE dialect_t ADD system VARCHAR(5)"));
         }
 
         [Fact]

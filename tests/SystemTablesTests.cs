@@ -49,7 +49,7 @@ namespace Tests
         }
 
         // A web root with Global.asax, the Config files Global.OnStart reads and this bin folder.
-        static string WebRoot()
+        internal static string WebRoot()
         {
             string root = Path.Combine(Path.GetTempPath(), "systables-root");
             if (Directory.Exists(root))
@@ -66,7 +66,7 @@ namespace Tests
             return root;
         }
 
-        static void Start(string root)
+        internal static void Start(string root)
         {
             ((WebApp)System.Web.Hosting.ApplicationHost.CreateApplicationHost(typeof(WebApp), "/", root)).Request();
         }

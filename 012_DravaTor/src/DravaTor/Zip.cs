@@ -80,6 +80,14 @@ namespace DravaTor
 		/// </summary>
 		public static ArrayList UnzipDirectory(string zipfile, string dir)
 		{
+			return UnzipDirectory(zipfile, dir, null);
+		}
+
+		/// <summary>
+		/// As UnzipDirectory, only the entry of that name when entryName is not null.
+		/// </summary>
+		public static ArrayList UnzipDirectory(string zipfile, string dir, string entryName)
+		{
 			string root = Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			ArrayList files = new ArrayList();
 			ZipInputStream zip = new ZipInputStream(File.OpenRead(zipfile));
@@ -87,7 +95,7 @@ namespace DravaTor
 			while ((entry = zip.GetNextEntry()) != null)
 			{
 				string path = Path.GetFullPath(root + entry.Name.Replace('/', Path.DirectorySeparatorChar));
-				if (!path.StartsWith(root))
+				if (!path.StartsWith(root) || entryName != null && entry.Name != entryName)
 					continue;
 				if (entry.IsDirectory)
 				{

@@ -446,7 +446,7 @@ namespace DravaTor
 		/// </summary>
 		public static void SetFilter(DataView view, string rowFilter, string sort)
 		{
-			view.RowFilter = rowFilter;
+			view.RowFilter = rowFilter != null && rowFilter.StartsWith(" AND ") ? rowFilter.Substring(5) : rowFilter; // conditions come as " AND " fragments (QueryBuilder.WHERE)
 			view.Sort = sort;
 		}
 		#endregion

@@ -111,7 +111,7 @@ namespace DravaTor
 				"smultiselect andor i, brackets_a i, brackets_b i, columnid i, operator i, query i, type i, user i, userid i, value s",
 				"snewrecord col1 i, col2 i, col3 i, col4 i, columnid i, form i, line i, operator i, value1 t, value2 t, var1 i, var2 i",
 				"sngscript action i, col1 i, col2 i, col3 i, col4 i, col5 i, comment t, email i, exception t, form i, line i, operator1 i, operator2 i, query i, sortid i, type i, validation s50, value1 t, value2 t, value3 t, value4 t, value5 t, var1 i, var2 i, var3 i, var4 i, var5 i, vc i",
-				"sngscript_processing processing b",
+				"sngscript_processing action i, form i, processing b",
 				"sonlineusers activity d, external_license b, id2 i, internal_license b, ip s50, local b, login d, loginname s, session s",
 				"sportlets columnid i, company i, name s, sortid i, user i, userid i, viewfield i",
 				"sportlets_settings refreshinterval i, showimage b, userid i",

@@ -5,7 +5,7 @@ namespace DravaTor
 {
 	/// <summary>
 	/// Turns the SQL Server SQL the code writes into SQL MariaDB runs. Outside string literals:
-	/// [name] becomes `name`; dbo. goes; the identifiers lock, fulltext and rows (reserved words
+	/// [name] becomes `name`; dbo. goes; the identifiers lock, fulltext, rows and system (reserved words
 	/// there) are quoted; Data.TOP's marker becomes a trailing LIMIT; EXTRACT(WEEKDAY FROM x)
 	/// becomes (DAYOFWEEK(x)-1) (0 = Sunday). ALTER TABLE t ALTER COLUMN c T becomes MODIFY c T,
 	/// DROP INDEX t.i becomes DROP INDEX i ON t, and SET IDENTITY_INSERT is dropped (null).
@@ -14,7 +14,7 @@ namespace DravaTor
 	{
 		private static readonly Regex Top = new Regex(@"/\*TOP (\d+)\*/ ?");
 		private static readonly Regex Dbo = new Regex(@"\bdbo\.", RegexOptions.IgnoreCase);
-		private static readonly Regex Reserved = new Regex(@"(?<![\w`@])(lock|fulltext|rows)(?![\w`])");
+		private static readonly Regex Reserved = new Regex(@"(?<![\w`@])(lock|fulltext|rows|system)(?![\w`])");
 		private static readonly Regex Weekday = new Regex(@"\bEXTRACT\s*\(\s*WEEKDAY\s+FROM\s+", RegexOptions.IgnoreCase);
 		private static readonly Regex IdentityInsert = new Regex(@"^\s*SET\s+IDENTITY_INSERT\b", RegexOptions.IgnoreCase);
 		private static readonly Regex AlterColumn = new Regex(@"^(\s*ALTER\s+TABLE\s+\S+\s+)ALTER\s+COLUMN\s+", RegexOptions.IgnoreCase);
