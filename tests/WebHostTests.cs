@@ -74,6 +74,7 @@ namespace Tests
         [Fact]
         public void UnderConstructionFileSendsPagesThereAndItsRemovalBringsThemBack()
         {
+            Assert.Contains("id=\"Login1_bt\"", Get("Portlets.aspx"));
             File.WriteAllText(Path.Combine(Root, "Config/UnderConstruction.txt"), "Back soon");
             Assert.Contains("top.location = 'UnderConstruction.aspx'", Get("Portlets.aspx"));
             Assert.Contains("Back soon", Get("UnderConstruction.aspx"));
