@@ -9,6 +9,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 
 using System.Text;
+using DravaTor.C;
 
 namespace DravaTor
 {

@@ -5,6 +5,7 @@ namespace DravaTor
 	using System.Web.UI;
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
+	using DravaTor.C;
 
 	public partial class ConfirmSMS : System.Web.UI.Page
 	{

@@ -38,11 +38,11 @@ namespace DravaTor
 						" authenticated user " + Page.User.Identity.Name + " * Authentication type " +
 						Page.User.Identity.AuthenticationType);
 			}
-			else if (Security.QueryString != "")
+			else if (C.Security.QueryString != "")
 			{
 				try
 				{
-					string Ident = Security.Decrypt(Security.QueryString, Security.key_Credentials, Security.IV);
+					string Ident = Security.Decrypt(C.Security.QueryString, C.Security.key_Credentials, C.Security.IV);
 					// Ident[0] = username
 					// Ident[1] = password
 					string[] i = Ident.Split('\t');

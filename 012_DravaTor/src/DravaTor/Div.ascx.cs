@@ -70,7 +70,7 @@ namespace DravaTor
 					if (description != null)
 					{
 						sb.Append("<br>");
-						sb.Append(DravaTor.Html.RemoveUnsafeTags(description.InnerText));
+						sb.Append(DravaTor.C.Html.RemoveUnsafeTags(description.InnerText));
 					}
 					sb.Append("</p>");
 				}

@@ -122,8 +122,8 @@ namespace DravaTor
 
 				string fn = "DataSaver.txt";
 				Response.Clear();
-				Response.AppendHeader("Content-Disposition", "attachment; filename=" + Attachment.DownloadFileName(DbName.FileName(fn)));
-				Response.ContentType = Attachment.ContentType(fn);
+				Response.AppendHeader("Content-Disposition", "attachment; filename=" + C.Attachment.DownloadFileName(DbName.FileName(fn)));
+				Response.ContentType = C.Attachment.ContentType(fn);
 				Response.Write(sb.ToString());
 				Response.End();
 			}

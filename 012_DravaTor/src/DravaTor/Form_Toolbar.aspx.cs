@@ -14,6 +14,7 @@ using System.Drawing.Imaging;
 using System.Drawing;
 using C = DravaTor.C;
 using DravaTor.Web;
+using DravaTor.C;
 
 namespace DravaTor
 {

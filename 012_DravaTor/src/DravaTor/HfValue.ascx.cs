@@ -4,6 +4,7 @@ namespace DravaTor
   using System.Web;
   using System.Web.UI;
   using System.Web.UI.WebControls;
+  using DravaTor.C;
 
   public class HfValue : UserControl
   {

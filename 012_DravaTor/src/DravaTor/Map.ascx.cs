@@ -18,6 +18,7 @@ namespace DravaTor
 	using DataSaverSynchro = DravaTor.C.DataSaverSynchro;
 	using StringAnalyzer = DravaTor.C.StringAnalyzer;
 	using DefaultColumns = DravaTor.C.DefaultColumns;
+	using DravaTor.C;
 
 	public class _Map : System.Web.UI.UserControl
 	{

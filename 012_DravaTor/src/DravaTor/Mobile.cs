@@ -174,7 +174,7 @@ internal class MobileNumber {
 		}
 
 		// Send SMS
-		message.Text = DravaTor.Client.JavaScript(DravaTor.Client.Open("ConfirmSMS.aspx?" + DravaTor.Security.Encrypt(from.Name + (char)8 + from.ToString() + (char)8 + recipient.ToString() + (char)8 + tb.Text, DravaTor.C.Security.key_Download, DravaTor.C.Security.IV)));
+		message.Text = DravaTor.C.Client.JavaScript(DravaTor.C.Client.Open("ConfirmSMS.aspx?" + DravaTor.Security.Encrypt(from.Name + (char)8 + from.ToString() + (char)8 + recipient.ToString() + (char)8 + tb.Text, DravaTor.C.Security.key_Download, DravaTor.C.Security.IV)));
 		tb.Text = "";
 	}
 }

@@ -5,6 +5,7 @@ namespace DravaTor
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
 	using System.Text;
+	using DravaTor.C;
 
 	/// <summary>
 	///		Summary description for MultiListBox_RenameItem.

@@ -7,6 +7,7 @@ namespace DravaTor
     using System.Web.UI.HtmlControls;
     using System.Text;
     using Controls = DravaTor.C.Controls;
+    using DravaTor.C;
 
 	/// <summary>
 	/// Mailbox widget. The host calls InitControl before FillControl, because the fields set there

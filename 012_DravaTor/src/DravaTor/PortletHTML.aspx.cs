@@ -7,6 +7,7 @@ namespace DravaTor
     using System.Web.UI.WebControls;
     using System.Web.UI.HtmlControls;
     using Controls = DravaTor.C.Controls;
+    using DravaTor.C;
 
     /// <summary>
     /// Shows configured HTML, or the users-online list when the default text is exactly

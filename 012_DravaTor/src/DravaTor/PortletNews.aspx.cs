@@ -7,6 +7,7 @@ namespace DravaTor
     using System.Web.UI.WebControls;
     using System.Web.UI.HtmlControls;
     using Controls = DravaTor.C.Controls;
+    using DravaTor.C;
 
     /// <summary>
     /// News widget. It renders the items described by the configured default text.

@@ -50,15 +50,15 @@ namespace DravaTor
         void Run(DbConnection conn)
         {
             DataSet ds = new DataSet();
-            ds.ReadXml(Security.QS("temp", Security.key_Print), XmlReadMode.ReadSchema);
+            ds.ReadXml(C.Security.QS("temp", C.Security.key_Print), XmlReadMode.ReadSchema);
 
             string js = null;
             Template.Print
             (
                 Page, ds, null, null, ref js,
-                Parser.ToInt32(Security.QS("viewpage", Security.key_Print)),
-                Parser.ToInt32(Security.QS("form", Security.key_Print)),
-                Parser.ToInt32(Security.QS("id", Security.key_Print)),
+                Parser.ToInt32(C.Security.QS("viewpage", C.Security.key_Print)),
+                Parser.ToInt32(C.Security.QS("form", C.Security.key_Print)),
+                Parser.ToInt32(C.Security.QS("id", C.Security.key_Print)),
                 user, conn
             );
 

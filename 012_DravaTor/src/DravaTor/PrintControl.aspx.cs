@@ -86,7 +86,7 @@ namespace DravaTor
 
             Client.RegisterDateSeparator(Page, user);
 
-            vfi = new ViewFieldInfo(Parser.ToInt32(Security.QS("id", Security.key_Print)), conn);
+            vfi = new ViewFieldInfo(Parser.ToInt32(C.Security.QS("id", C.Security.key_Print)), conn);
 
             Control control = Page.LoadControl("_" + vfi.Type + ".ascx");
             control.ID = "C0";

@@ -222,7 +222,7 @@ namespace DravaTor
 				Convert.ToChar(8) +
 				(tbProductKey.Text == "-" ? "" : tbProductKey.Text)
 			),
-			Security.key_Request, Security.IV);
+			C.Security.key_Request, C.Security.IV);
 
 			DetailTable dt = new DetailTable(user);
 			dt.AddHeader(user.Dictionary[139]);

@@ -49,20 +49,6 @@ namespace DravaTor
 			return Encoding.UTF8.GetString(ms.ToArray());
 		}
 
-		// The names pages outside DravaTor.C use for members of C.Security (which hides these with
-		// its own): the keys as they stand there and its query-string decryption.
-		public static byte[] IV { get { return C.Security.IV; } }
-		public static byte[] key_Credentials { get { return C.Security.key_Credentials; } }
-		public static byte[] key_Password { get { return C.Security.key_Password; } }
-		public static byte[] key_Print { get { return C.Security.key_Print; } }
-		public static byte[] key_Request { get { return C.Security.key_Request; } }
-		public static string QueryString { get { return C.Security.QueryString; } }
-
-		public static string QS(string variable, byte[] key)
-		{
-			return C.Security.QS(variable, key);
-		}
-
 		/// <summary>
 		/// A new random password of 8 letters and digits (the pattern of the resetUserPassword
 		/// script function).

@@ -13,6 +13,7 @@ using DravaTor;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Web.Security;
+using DravaTor.C;
 
 namespace DravaTor
 {

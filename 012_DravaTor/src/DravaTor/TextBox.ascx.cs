@@ -115,7 +115,7 @@ namespace DravaTor
 
 			if (eci.DbName(i) == "password")
 			{
-				if (value.Length != 0) try { value = Security.Decrypt(value, Security.key_Password, Security.IV); } catch { value = ""; } // Bad Security key												
+				if (value.Length != 0) try { value = Security.Decrypt(value, C.Security.key_Password, C.Security.IV); } catch { value = ""; } // Bad Security key												
 
 				if ((eci.ds.FormInfo.DbName == "susers" && (eci.ds.nID(0) != 0 && eci.ds.nID(0) != eci.user.ID)) ||
 					(eci.ds.FormInfo.DbName != "susers" && (eci.ds.Contains("ng_user") && eci.ds.Get("ng_user").ToString() != eci.user.LoginName && eci.ds.Get("ng_user").ToString() != eci.user.ID.ToString())))
@@ -145,7 +145,7 @@ namespace DravaTor
 				if (tb.Enabled && value != "*****")
 				{
 					if (Page is Form) ((Form)Page).ShowPassword = true;
-					return Security.Encrypt(value, Security.key_Password, Security.IV);
+					return Security.Encrypt(value, C.Security.key_Password, C.Security.IV);
 				}
 				else return null;
 			}

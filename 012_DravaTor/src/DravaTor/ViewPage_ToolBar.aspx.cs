@@ -10,6 +10,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Text;
 using DravaTor;
 using C = DravaTor.C;
+using DravaTor.C;
 
 namespace DravaTor
 {

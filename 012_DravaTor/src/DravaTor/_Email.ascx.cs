@@ -8,6 +8,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Drawing.Printing;
+using DravaTor.C;
 
 namespace DravaTor
 {

@@ -151,7 +151,7 @@ namespace DravaTor
 			// A value of 0 means no attachment; the layout below switches on it.
 			int value = GetValue(false);
 			int top_padding;
-			string[] info = Attachment.Info(value, conn);
+			string[] info = C.Attachment.Info(value, conn);
 			tb.Attributes["title"] = info == null ? "" : info[0];
 			tb.Attributes["contentType"] = info == null ? "" : info[1];
 			C.Attachment.FILE(value, l, btEdit, tb, tb2, user, conn);

@@ -49,7 +49,7 @@ namespace DravaTor
 			{
 				StringBuilder sb = new StringBuilder();
 				sb.Append("if (docready) domTT_activate(this, event, 'content', '");
-				sb.Append(DravaTor.Client.Text(value));
+				sb.Append(DravaTor.C.Client.Text(value));
 				sb.Append("', 'styleClass', 'domTT_Classic', 'maxWidth', 400);");
 				return sb.ToString();
 			}
@@ -58,7 +58,7 @@ namespace DravaTor
 			{
 				StringBuilder sb = new StringBuilder();
 				sb.Append("if (docready) domTT_activate(this, event, 'content', this.updateTooltip != null ? this.updateTooltip : '");
-				sb.Append(DravaTor.Client.Text(value));
+				sb.Append(DravaTor.C.Client.Text(value));
 				sb.Append("', 'styleClass', 'domTT_Classic', 'maxWidth', 400, 'closeAction', 'destroy');");
 				return sb.ToString();
 			}
@@ -69,7 +69,7 @@ namespace DravaTor
 				sb.Append("opener.document.getElementById('");
 				sb.Append(id);
 				sb.Append("').updateTooltip = '");
-				sb.Append(DravaTor.Client.Text(value));
+				sb.Append(DravaTor.C.Client.Text(value));
 				sb.Append("';");
 				return sb.ToString();
 			}
@@ -78,9 +78,9 @@ namespace DravaTor
 			{
 				StringBuilder sb = new StringBuilder();
 				sb.Append("if (docready) domTT_activate(this, event, 'caption', '");
-				sb.Append(DravaTor.Client.Text(caption));
+				sb.Append(DravaTor.C.Client.Text(caption));
 				sb.Append("', 'content', '");
-				sb.Append(DravaTor.Client.Text(value));
+				sb.Append(DravaTor.C.Client.Text(value));
 				sb.Append("', 'maxWidth', 700);");
 				return sb.ToString();
 			}

@@ -27,7 +27,7 @@ namespace DravaTor.C
 			StringBuilder sb = new StringBuilder();
 			
 			
-            DravaTor.Client.JavaScript1(sb);
+            DravaTor.C.Client.JavaScript1(sb);
 	
             Controls.ddl_Fill(ddlAppGroups, nAppGroup.ToString(),
                                 dtAppGroups);
@@ -53,7 +53,7 @@ namespace DravaTor.C
             sb.Append(Client.ID(ddlApps));
             sb.Append(");");
             
-            DravaTor.Client.JavaScript2(sb);
+            DravaTor.C.Client.JavaScript2(sb);
         
 			
 			// The script is appended with +=, so anything already in the literal is kept.

@@ -69,7 +69,7 @@ namespace DravaTor.C {
 			sb.Append("\"");
 			string ext = System.IO.Path.GetExtension(filename).ToLower();
 
-			if (DravaTor.Attachment.IsImage(ext) && ext != ".tif" && ext != ".tiff") {
+			if (DravaTor.C.Attachment.IsImage(ext) && ext != ".tif" && ext != ".tiff") {
 				sb.Append(" onclick=\"cancelBubble2(event); ");
 				sb.Append(Client.OpenResizable(ImageUrl(value, filename), 300, 100));
 				sb.Append(" return false;\"");
@@ -85,7 +85,7 @@ namespace DravaTor.C {
 			sb.Append(" title=\"");
 			sb.Append(user.Join("", user.Dictionary[697], "..."));
 			sb.Append("\">");
-			sb.Append(user.Join(" ", filename, size? "(" + Files.Size2(DravaTor.Attachment.FilePath(value, user.Settings.RootPath, conn)) + ")": ""));
+			sb.Append(user.Join(" ", filename, size? "(" + Files.Size2(DravaTor.C.Attachment.FilePath(value, user.Settings.RootPath, conn)) + ")": ""));
 			sb.Append("</a>");
 			return sb.ToString();
 		}
@@ -97,7 +97,7 @@ namespace DravaTor.C {
 			sb.Append("\"");
 			string ext = System.IO.Path.GetExtension(filename).ToLower();
 
-			if (DravaTor.Attachment.IsImage(ext)) {
+			if (DravaTor.C.Attachment.IsImage(ext)) {
 				sb.Append(" onclick=\"cancelBubble2(event); ");
 				sb.Append(Client.OpenResizable(ImageUrl(path, filename, prefix), 300, 100));
 				sb.Append(" return false;\"");
@@ -120,12 +120,12 @@ namespace DravaTor.C {
 
 		public static string FILE(int value, bool size, bool picker, User user, DbConnection conn) {
 			if (value == 0) return NullValue;
-			return (picker? Value(value): "") + FileLink(value, DravaTor.Attachment.FileName(value, conn), size, user, conn);
+			return (picker? Value(value): "") + FileLink(value, DravaTor.C.Attachment.FileName(value, conn), size, user, conn);
 		}
 
 		public static string IMG(int value, bool size, bool picker, string filename, int maxwidth, int maxheight, HtmlTable table, User user, DbConnection conn) {
 			if (value == 0) return NullValue;
-			if (filename == null) filename = DravaTor.Attachment.FileName(value, conn);
+			if (filename == null) filename = DravaTor.C.Attachment.FileName(value, conn);
 			string ext = System.IO.Path.GetExtension(filename).ToLower();
 
 			if (ext == ".tif" || ext == ".tiff") {
@@ -156,10 +156,10 @@ namespace DravaTor.C {
 				l.Text = "";
 				return;
 			}
-			string filename = DravaTor.Attachment.FileName(value, conn);
+			string filename = DravaTor.C.Attachment.FileName(value, conn);
 			l.Text = tb2.Text.Length == 0? Attachment.FileLink(value, filename, true, user, conn): filename;
 			btEdit.Attributes["onclick"] = Edit(value, filename, tb, tb2, user);
-			tb2.Attributes["onchange"] = Client.ID(l) + ".innerHTML = '" + DravaTor.Client.Text(filename) + "'";
+			tb2.Attributes["onchange"] = Client.ID(l) + ".innerHTML = '" + DravaTor.C.Client.Text(filename) + "'";
 		}
 
 		public static void IMG(int value, int maxwidth, int maxheight, Label l, Button btEdit, TextBox tb, TextBox tb2, User user, DbConnection conn) {
@@ -168,10 +168,10 @@ namespace DravaTor.C {
 				l.Text = "";
 				return;
 			}
-			string filename = DravaTor.Attachment.FileName(value, conn);
+			string filename = DravaTor.C.Attachment.FileName(value, conn);
 			l.Text = "<img src=\"" + (tb2.Text.Length == 0? Attachment.Url(value, filename, maxwidth, maxheight) : "Temp/" + tb2.Text) + "\" title=\"" + filename + "\" border=\"0\">";
 			btEdit.Attributes["onclick"] = Edit(value, filename, tb, tb2, user);
-			tb2.Attributes["onchange"] = Client.ID(l) + ".innerHTML = '" + DravaTor.Client.Text("<div style=\"height:16px;padding-top:4px\">" + filename + "</div>") + "'";
+			tb2.Attributes["onchange"] = Client.ID(l) + ".innerHTML = '" + DravaTor.C.Client.Text("<div style=\"height:16px;padding-top:4px\">" + filename + "</div>") + "'";
 		}
 
 		public static void SetValue(int value, TextBox tb, TextBox tb2) {
@@ -188,7 +188,7 @@ namespace DravaTor.C {
 					string temppath = rootpath + @"Temp\" + filename.Replace("/", @"\");
 					if (System.IO.File.Exists(temppath)) {
 						string filepath;
-						if (System.IO.File.GetLastWriteTime(temppath) != System.IO.File.GetLastWriteTime(filepath = DravaTor.Attachment.FilePath(value, rootpath, temppath))) {
+						if (System.IO.File.GetLastWriteTime(temppath) != System.IO.File.GetLastWriteTime(filepath = DravaTor.C.Attachment.FilePath(value, rootpath, temppath))) {
 							System.IO.File.Copy(temppath, filepath, true);
 						}
 					}
@@ -248,7 +248,7 @@ namespace DravaTor.C {
 					string filename = reader["filename"].ToString();
 					string type = reader["type"].ToString();
 					string rootpath = System.Config.RootPath;
-					string path = DravaTor.Attachment.FilePath(value, rootpath, filename);
+					string path = DravaTor.C.Attachment.FilePath(value, rootpath, filename);
 					reader.Close();
 
 					DataSaver saver = new DataSaver("sfiles", 0, cmd);
@@ -256,7 +256,7 @@ namespace DravaTor.C {
 					saver.Add("type", type);
 					value = saver.Execute();
 
-					System.IO.File.Copy(path, DravaTor.Attachment.FilePath(value, rootpath, filename), true);
+					System.IO.File.Copy(path, DravaTor.C.Attachment.FilePath(value, rootpath, filename), true);
 				}
 				else { // just in case of error let's prevent unsaved records
 					reader.Close();					
@@ -289,13 +289,13 @@ namespace DravaTor.C {
 			// create record in sfiles
 			DataSaver saver = new DataSaver("sfiles", 0, cmd);
 			saver.Add("filename", filename);
-			saver.Add("type", DravaTor.Attachment.ContentType(filename));
+			saver.Add("type", DravaTor.C.Attachment.ContentType(filename));
 			int value = saver.Execute();
 
 			cmd.Dispose();
 
 			// path on the file system
-			string path = DravaTor.Attachment.FilePath(value, rootpath, filename);
+			string path = DravaTor.C.Attachment.FilePath(value, rootpath, filename);
 
 			// usual creation
 			string lastWriteTimeBeforePrint = null;
@@ -310,7 +310,7 @@ namespace DravaTor.C {
 						cmd = new DbCommand(conn);
 						saver = new DataSaver("sfiles", value, cmd);
 						saver.Add("filename", filename = filename2);
-						saver.Add("type", DravaTor.Attachment.ContentType(filename));
+						saver.Add("type", DravaTor.C.Attachment.ContentType(filename));
 						saver.Execute();
 						cmd.Dispose();
 					}

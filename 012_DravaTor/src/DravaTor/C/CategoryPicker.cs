@@ -55,7 +55,7 @@ namespace DravaTor.C
         {
             DataTable aAppGroup = AppGroupInfo.Get(user, conn);
             StringBuilder sb = new StringBuilder();
-            DravaTor.Client.JavaScript1(sb);
+            DravaTor.C.Client.JavaScript1(sb);
 
             Controls.ddl_Fill(ddlAppGroups, nAppGroup.ToString(), aAppGroup);
 
@@ -81,7 +81,7 @@ namespace DravaTor.C
             sb.Append(DravaTor.C.Client.ID(ddlCategories));
             sb.Append(");");
 
-            DravaTor.Client.JavaScript2(sb);
+            DravaTor.C.Client.JavaScript2(sb);
             l.Text += sb.ToString();
 
             aAppGroup.Dispose();

@@ -15,7 +15,7 @@ namespace DravaTor.C
         if (!sender)
         {
             html.Append("<a href=\"javascript:\" onclick=\"cancelBubble2(event); ");
-            html.Append(DravaTor.Client.Open(form == 1 ? "RichComment.aspx?id=" + id + "&loginname=" : "RichComment.aspx?id2=" + id));
+            html.Append(DravaTor.C.Client.Open(form == 1 ? "RichComment.aspx?id=" + id + "&loginname=" : "RichComment.aspx?id2=" + id));
             html.Append(" return false;\">");
         }
         if (!denyopen)

@@ -49,19 +49,19 @@ namespace DravaTor.C
 		{
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
-			DravaTor.Client.JavaScript1(sb);
+			DravaTor.C.Client.JavaScript1(sb);
 
 			sb.Append("attachEvent2(window, 'load', function() { ");
 			sb.Append(value);
 			sb.Append(" });");
 
-			DravaTor.Client.JavaScript2(sb);
+			DravaTor.C.Client.JavaScript2(sb);
 
 			return sb.ToString();
 		}
 		public static string Alert(string value, Icon icon)
 		{
-			return "alert2('" + DravaTor.Client.Text(value) + "'" + (icon == Icon.Info ? ", 'info'" : "") + ");";
+			return "alert2('" + DravaTor.C.Client.Text(value) + "'" + (icon == Icon.Info ? ", 'info'" : "") + ");";
 		}
 		public static string Alert(string value)
 		{
@@ -72,7 +72,7 @@ namespace DravaTor.C
 		public enum Icon { Alert, Info }
 		public static void RegisterDateSeparator(System.Web.UI.Page page, User user)
 		{
-			page.RegisterClientScriptBlock("DateSeparator", DravaTor.Client.JavaScript("var dateSeparator = '" + user.DateSeparator + "';"));
+			page.RegisterClientScriptBlock("DateSeparator", DravaTor.C.Client.JavaScript("var dateSeparator = '" + user.DateSeparator + "';"));
 		}
 		public static void Images(System.Text.StringBuilder sb, bool formControls, bool selectedTable, string mbbc, bool exitFormQuestion, User user)
 		{
@@ -99,7 +99,7 @@ namespace DravaTor.C
 			if (exitFormQuestion)
 			{
 				sb.Append(", exitFormQuestion = '");
-				sb.Append(DravaTor.Client.Text(user.Dictionary[327]));
+				sb.Append(DravaTor.C.Client.Text(user.Dictionary[327]));
 				sb.Append("'");
 			}
 			sb.Append(";");
@@ -194,15 +194,15 @@ namespace DravaTor.C
 			if (title.Length == 0) title = "NET Genium";
 			if (value != null && value.Length != 0) title = user.Join(" - ", title, value);
 
-			DravaTor.Client.Try1(sb);
+			DravaTor.C.Client.Try1(sb);
 			sb.Append("parent.document.title = '");
-			sb.Append(DravaTor.Client.Text(title));
+			sb.Append(DravaTor.C.Client.Text(title));
 			sb.Append("';");
-			DravaTor.Client.Try2(sb);
+			DravaTor.C.Client.Try2(sb);
 		}
 		public static void Close(System.Web.HttpResponse response)
 		{
-			response.Write(DravaTor.Client.JavaScript("window.close();"));
+			response.Write(DravaTor.C.Client.JavaScript("window.close();"));
 			response.End();
 		}
 		public static void Close(System.Web.HttpResponse response, string vsname)
@@ -212,46 +212,46 @@ namespace DravaTor.C
 		}
 		public static string ResetTopUnload()
 		{
-			return DravaTor.Client.Try(DomLib.IsGecko ? "top.onunload = function() {};" : "top.document.body.onunload = function() {};");
+			return DravaTor.C.Client.Try(DomLib.IsGecko ? "top.onunload = function() {};" : "top.document.body.onunload = function() {};");
 		}
 		public static void Redirect(System.Web.UI.Page page, string frame, string url)
 		{
-			page.RegisterClientScriptBlock("Redirect" + frame, DravaTor.Client.JavaScript(DravaTor.Client.Try((url != null) ? "parent." + frame + ".location = '" + url + "';" : "parent." + frame + ".location = parent." + frame + ".location;")));
+			page.RegisterClientScriptBlock("Redirect" + frame, DravaTor.C.Client.JavaScript(DravaTor.C.Client.Try((url != null) ? "parent." + frame + ".location = '" + url + "';" : "parent." + frame + ".location = parent." + frame + ".location;")));
 		}
 		public static void Redirect(System.Web.HttpResponse response, string frame, string url)
 		{
-			response.Write(DravaTor.Client.JavaScript(DravaTor.Client.Try((url != null) ? "parent." + frame + ".location = '" + url + "';" : "parent." + frame + ".location = parent." + frame + ".location;")));
+			response.Write(DravaTor.C.Client.JavaScript(DravaTor.C.Client.Try((url != null) ? "parent." + frame + ".location = '" + url + "';" : "parent." + frame + ".location = parent." + frame + ".location;")));
 		}
 		public static void RedirectTop(System.Web.HttpResponse response, string url, bool resetTopUnload)
 		{
-			response.Write(DravaTor.Client.JavaScript((resetTopUnload ? ResetTopUnload() : "") + "top.location = '" + url + "';"));
+			response.Write(DravaTor.C.Client.JavaScript((resetTopUnload ? ResetTopUnload() : "") + "top.location = '" + url + "';"));
 		}
 		public static void RedirectOpener(System.Web.HttpResponse response, string url)
 		{
-			response.Write(DravaTor.Client.JavaScript("opener.location = '" + url + "';"));
+			response.Write(DravaTor.C.Client.JavaScript("opener.location = '" + url + "';"));
 		}
 		public static void RedirectOpener(System.Web.HttpResponse response, string frame, string url)
 		{
-			response.Write(DravaTor.Client.JavaScript("opener.parent." + frame + ".location = '" + url + "';"));
+			response.Write(DravaTor.C.Client.JavaScript("opener.parent." + frame + ".location = '" + url + "';"));
 		}
 		public static void RedirectIfNeeded(System.Web.UI.Page page, string frame, string url)
 		{
-			page.RegisterClientScriptBlock("RedirectIfNeeded" + frame, DravaTor.Client.JavaScript(DravaTor.Client.Try("if (parent." + frame + ".location.toString().indexOf('" + url + "') == -1) parent." + frame + ".location = '" + url + "';", DravaTor.Client.Try("parent." + frame + ".location = '" + url + "';"))));
+			page.RegisterClientScriptBlock("RedirectIfNeeded" + frame, DravaTor.C.Client.JavaScript(DravaTor.C.Client.Try("if (parent." + frame + ".location.toString().indexOf('" + url + "') == -1) parent." + frame + ".location = '" + url + "';", DravaTor.C.Client.Try("parent." + frame + ".location = '" + url + "';"))));
 		}
 		public static void Refresh(System.Web.UI.Page page, string frame)
 		{
-			page.RegisterClientScriptBlock("Refresh" + frame, DravaTor.Client.JavaScript("jsRefresh(parent." + frame + ");"));
+			page.RegisterClientScriptBlock("Refresh" + frame, DravaTor.C.Client.JavaScript("jsRefresh(parent." + frame + ");"));
 		}
 		public static void RefreshOpener(System.Web.UI.Page page, string frame, bool refresh)
 		{
-			page.RegisterClientScriptBlock("RefreshOpener" + frame, DravaTor.Client.JavaScript("jsRefresh(opener" + (frame == null ? "" : ".parent." + frame) + ", " + refresh.ToString().ToLower() + ");"));
+			page.RegisterClientScriptBlock("RefreshOpener" + frame, DravaTor.C.Client.JavaScript("jsRefresh(opener" + (frame == null ? "" : ".parent." + frame) + ", " + refresh.ToString().ToLower() + ");"));
 		}
 		public static void RefreshOpener(System.Web.HttpResponse response, string frame, bool refresh)
 		{
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 		
 			Scripts(sb);
-			DravaTor.Client.JavaScript1(sb);
+			DravaTor.C.Client.JavaScript1(sb);
 			sb.Append("jsRefresh(opener");
 			if (frame != null)
 			{
@@ -261,7 +261,7 @@ namespace DravaTor.C
 			sb.Append(", ");
 			sb.Append(refresh.ToString().ToLower());
 			sb.Append(");");
-			DravaTor.Client.JavaScript2(sb);
+			DravaTor.C.Client.JavaScript2(sb);
 		
 			response.Write(sb.ToString());
 		}
@@ -288,17 +288,17 @@ namespace DravaTor.C
 		public static void ActivateDelete(System.Web.UI.WebControls.ImageButton ib, string item, User user)
 		{
 			ib.Enabled = true;
-			ib.Attributes["onclick"] = "if (this.disabled) return false; if (!confirm2('" + DravaTor.Client.Text(string.Format(user.Dictionary[266], item)) + "', 'delete')) return false;" + ib.Attributes["onclick"];
+			ib.Attributes["onclick"] = "if (this.disabled) return false; if (!confirm2('" + DravaTor.C.Client.Text(string.Format(user.Dictionary[266], item)) + "', 'delete')) return false;" + ib.Attributes["onclick"];
 		}
 		public static void ActivateDelete2(System.Web.UI.WebControls.ImageButton ib, string item, User user)
 		{
 			ib.Enabled = true;
-			ib.Attributes["onclick"] = "if (this.disabled) return false; if (!confirm2('" + DravaTor.Client.Text(string.Format(user.Dictionary[267], item)) + "', 'delete')) return false;" + ib.Attributes["onclick"];
+			ib.Attributes["onclick"] = "if (this.disabled) return false; if (!confirm2('" + DravaTor.C.Client.Text(string.Format(user.Dictionary[267], item)) + "', 'delete')) return false;" + ib.Attributes["onclick"];
 		}
 		public static void ActivateDelete(System.Web.UI.WebControls.Button bt, string item, User user)
 		{
 			bt.Enabled = true;
-			bt.Attributes["onclick"] = "if (this.disabled) return false; if (!confirm2('" + DravaTor.Client.Text(string.Format(user.Dictionary[266], item)) + "', 'delete')) return false;" + bt.Attributes["onclick"];
+			bt.Attributes["onclick"] = "if (this.disabled) return false; if (!confirm2('" + DravaTor.C.Client.Text(string.Format(user.Dictionary[266], item)) + "', 'delete')) return false;" + bt.Attributes["onclick"];
 		}
 		public static void ActivateDelete2(System.Web.UI.WebControls.Button bt, string js, User user)
 		{
@@ -308,7 +308,7 @@ namespace DravaTor.C
 		public static void ActivateDelete_Ctrl(System.Web.UI.WebControls.Button bt, string item, System.Web.UI.HtmlControls.HtmlInputHidden hf, User user)
 		{
 			bt.Enabled = true;
-			bt.Attributes["onclick"] = "if (this.disabled) return false; if (!confirm2('" + DravaTor.Client.Text(string.Format(user.Dictionary[266], item)) + "', 'delete')) return false; " + ID(hf) + ".value = event.ctrlKey;" + bt.Attributes["onclick"];
+			bt.Attributes["onclick"] = "if (this.disabled) return false; if (!confirm2('" + DravaTor.C.Client.Text(string.Format(user.Dictionary[266], item)) + "', 'delete')) return false; " + ID(hf) + ".value = event.ctrlKey;" + bt.Attributes["onclick"];
 		}
 		public static void ActivateClick(Event e, System.Web.UI.WebControls.TextBox tb, string onclick, System.Web.UI.WebControls.Button bt)
 		{
@@ -323,15 +323,15 @@ namespace DravaTor.C
 		}
 		public static void ConfirmClick(System.Web.UI.WebControls.LinkButton lbt, string question, User user)
 		{
-			lbt.Attributes["onclick"] = "var d = this.getAttribute('disabled'); if (d || d == 'disabled') return false; if (!confirm2('" + DravaTor.Client.Text(question) + "')) return false; var lbl = document.createElement('span'); lbl.innerHTML = '" + user.Dictionary[734] + "'; this.parentNode.insertBefore(lbl, this); this.innerHTML = '';" + lbt.Attributes["onclick"];
+			lbt.Attributes["onclick"] = "var d = this.getAttribute('disabled'); if (d || d == 'disabled') return false; if (!confirm2('" + DravaTor.C.Client.Text(question) + "')) return false; var lbl = document.createElement('span'); lbl.innerHTML = '" + user.Dictionary[734] + "'; this.parentNode.insertBefore(lbl, this); this.innerHTML = '';" + lbt.Attributes["onclick"];
 		}
 		public static void ConfirmClick(System.Web.UI.WebControls.ImageButton bt, string question, User user)
 		{
-			bt.Attributes["onclick"] = "var d = this.getAttribute('disabled'); if (d || d == 'disabled') return false; if (!confirm2('" + DravaTor.Client.Text(question) + "')) return false; this.style.display = 'none';" + bt.Attributes["onclick"];
+			bt.Attributes["onclick"] = "var d = this.getAttribute('disabled'); if (d || d == 'disabled') return false; if (!confirm2('" + DravaTor.C.Client.Text(question) + "')) return false; this.style.display = 'none';" + bt.Attributes["onclick"];
 		}
 		public static void ConfirmClick(System.Web.UI.WebControls.ImageButton bt, System.Web.UI.WebControls.Button bt2, string question, User user)
 		{
-			bt.Attributes["onclick"] = "var d = this.getAttribute('disabled'); if (d || d == 'disabled') return false; if (!confirm2('" + DravaTor.Client.Text(question) + "')) return false; this.style.display = 'none'; " + bt.Attributes["onclick"] + DravaTor.C.Client.ClickButton(bt2) + " return false;";
+			bt.Attributes["onclick"] = "var d = this.getAttribute('disabled'); if (d || d == 'disabled') return false; if (!confirm2('" + DravaTor.C.Client.Text(question) + "')) return false; this.style.display = 'none'; " + bt.Attributes["onclick"] + DravaTor.C.Client.ClickButton(bt2) + " return false;";
 		}
 		public static void NextTab(Event e, System.Web.UI.WebControls.TextBox tb, params System.Web.UI.Control[] c2)
 		{
@@ -423,7 +423,7 @@ namespace DravaTor.C
 		{
 			WaitButton_Init(table, nRow + 1, lbl, user);
 
-			Controls.bt_OnClick(bt, bt.Attributes["onclick"] + "if (this.disabled || !confirm2('" + DravaTor.Client.Text(question) + "')) return false; " + ID(table) + ".rows[" + (nRow + 1) + "].style.display = ''; " + ID(table) + ".rows[" + nRow + "].style.display = 'none';");
+			Controls.bt_OnClick(bt, bt.Attributes["onclick"] + "if (this.disabled || !confirm2('" + DravaTor.C.Client.Text(question) + "')) return false; " + ID(table) + ".rows[" + (nRow + 1) + "].style.display = ''; " + ID(table) + ".rows[" + nRow + "].style.display = 'none';");
 		}
 		public static void SetWaitButton(System.Web.UI.HtmlControls.HtmlTable table, int nRow, System.Web.UI.HtmlControls.HtmlInputFile file, System.Web.UI.WebControls.Literal lUpload, System.Web.UI.WebControls.Button btUpload, System.Web.UI.WebControls.Label lbl, User user)
 		{
@@ -528,7 +528,7 @@ namespace DravaTor.C
 				{
 					if (tableToResizeTo != null)
 					{
-						string ressize = DravaTor.Client.Try(DravaTor.C.Client.Resize(tableToResizeTo, true));
+						string ressize = DravaTor.C.Client.Try(DravaTor.C.Client.Resize(tableToResizeTo, true));
 						table.Attributes["onmouseover"] = "mtov(this, '" + ressize + "');";
 						table.Attributes["onmouseout"] = "mtou(this, event, '" + ressize + "');";
 					}

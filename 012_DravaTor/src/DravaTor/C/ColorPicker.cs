@@ -16,12 +16,12 @@ internal class ColorPicker {
         a.Attributes["onclick"] = Client.Open(System.Config.Dots2Root + "ColorPicker.aspx?tb=" + tb.ClientID + "&color=' + " + Client.ID(tb) + ".value + '") + " return false;";
         a.Title = user.Join("", user.Dictionary[149], "...");
         StringBuilder sb = new StringBuilder();
-        DravaTor.Client.JavaScript1(sb);
+        DravaTor.C.Client.JavaScript1(sb);
         sb.Append(Client.ID(tb));
         sb.Append(".style.backgroundColor = Color2Hex(");
         sb.Append(Client.ID(tb));
         sb.Append(".value);");
-        DravaTor.Client.JavaScript2(sb);
+        DravaTor.C.Client.JavaScript2(sb);
         // Appends, so several pickers on one page each add their own startup script to the shared
         // literal.
         l.Text += sb.ToString();

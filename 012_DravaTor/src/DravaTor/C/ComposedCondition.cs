@@ -125,7 +125,7 @@ internal class ComposedCondition {
             Client.ActivateDelete(ib, user.Dictionary[165], user);
             // Each row's select scripts are gathered in the literal and then wrapped as one script
             // block.
-            l.Text                      = DravaTor.Client.JavaScript(l.Text);
+            l.Text                      = DravaTor.C.Client.JavaScript(l.Text);
         }
     }
 

@@ -961,7 +961,7 @@ namespace DravaTor.C
                         if ( id != 0 )
                         {
                             mds.Add("DELETE FROM sfiles WHERE id = " + id.ToString());
-                            mds.AddFileToDelete(DravaTor.Attachment.FilePath(id, global::System.Config.RootPath, conn));
+                            mds.AddFileToDelete(DravaTor.C.Attachment.FilePath(id, global::System.Config.RootPath, conn));
                         }
                     }
 

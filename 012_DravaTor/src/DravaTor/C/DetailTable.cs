@@ -35,7 +35,7 @@ namespace DravaTor.C
 
             // The plain text copy strips tags from the header. The row text below keeps left and
             // right as given.
-            text.Append(DravaTor.Html.RemoveTags(header)); text.Append("\r\n");
+            text.Append(DravaTor.C.Html.RemoveTags(header)); text.Append("\r\n");
         }
 
         public void AddRow()

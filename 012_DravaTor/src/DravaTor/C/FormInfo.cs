@@ -758,11 +758,11 @@ namespace DravaTor.C
                             "SELECT " + row["dbname"] + " FROM " + dbname + "_history WHERE " + row["dbname"] + " > 0", conn);
                         foreach (DataRow r in tb1.Rows)
                         {
-                            ds.AddFileToDelete(DravaTor.Attachment.FilePath((int)r[0], root, conn));
+                            ds.AddFileToDelete(DravaTor.C.Attachment.FilePath((int)r[0], root, conn));
                         }
                         foreach (DataRow r in tb2.Rows)
                         {
-                            ds.AddFileToDelete(DravaTor.Attachment.FilePath((int)r[0], root, conn));
+                            ds.AddFileToDelete(DravaTor.C.Attachment.FilePath((int)r[0], root, conn));
                         }
                         tb1.Dispose(); tb1 = null;
                         tb2.Dispose(); tb2 = null;

@@ -51,14 +51,14 @@ namespace DravaTor.C {
 			ArrayList vtabs = new ArrayList ();
 			string images_i = Config.Dots2Root;
 			StringBuilder sb = new StringBuilder ();
-			DravaTor.Client.JavaScript1 (sb);
+			DravaTor.C.Client.JavaScript1 (sb);
 			sb.Append ("tab_Images('");
 			sb.Append (images_i);
 			sb.Append ("');");
 			sb.Append (" function ht_Click2(i) { return ht_Click(");
-			sb.Append (DravaTor.Client.ID (table));
+			sb.Append (DravaTor.C.Client.ID (table));
 			sb.Append (", i, ");
-			sb.Append (DravaTor.Client.ID (hf));
+			sb.Append (DravaTor.C.Client.ID (hf));
 			sb.Append (", new Array(");
 			bool comma = false;
 			int i;
@@ -69,7 +69,7 @@ namespace DravaTor.C {
 				if (tables[i].Visible && !Parser.ToBool (tables [i].Attributes["HideHeader"])) {
 					vtabs.Add (i);
 					if (comma) sb.Append (", ");
-					sb.Append (DravaTor.Client.ID (tables [i]));
+					sb.Append (DravaTor.C.Client.ID (tables [i]));
 					comma = true;
 				}
 			}
@@ -77,7 +77,7 @@ namespace DravaTor.C {
 			if (buttonTable == null) {
 				sb.Append ("null");
 			} else {
-				sb.Append (DravaTor.Client.ID (buttonTable));
+				sb.Append (DravaTor.C.Client.ID (buttonTable));
 				// Skips the last button cell. The other cells follow their panel's Visible flag,
 				// which assumes buttonTable has no more cells than tables.
 				for (int j = 0; j < buttonTable.Rows[0].Cells.Count - 1; j++) {
@@ -86,17 +86,17 @@ namespace DravaTor.C {
 				}
 			}
 			sb.Append (", ");
-			sb.Append (DravaTor.Client.ID (main));
+			sb.Append (DravaTor.C.Client.ID (main));
 			sb.Append ("); } function ht_Over2(i) { ht_Over(");
-			sb.Append (DravaTor.Client.ID (table));
+			sb.Append (DravaTor.C.Client.ID (table));
 			sb.Append (", i, ");
-			sb.Append (DravaTor.Client.ID (hf));
+			sb.Append (DravaTor.C.Client.ID (hf));
 			sb.Append (", ");
 			sb.Append (vtabs.Count);
 			sb.Append ("); } function ht_Out2(i) { ht_Out(");
-			sb.Append (DravaTor.Client.ID (table));
+			sb.Append (DravaTor.C.Client.ID (table));
 			sb.Append (", i, ");
-			sb.Append (DravaTor.Client.ID (hf));
+			sb.Append (DravaTor.C.Client.ID (hf));
 			sb.Append (", ");
 			sb.Append (vtabs.Count);
 			sb.Append ("); }");
@@ -152,16 +152,16 @@ namespace DravaTor.C {
 			cell.Width = Unit.Percentage (100);
 			table.Rows[1].Cells.Add (cell);
 
-			DravaTor.Client.Try1 (sb);
-			sb.Append (DravaTor.Client.ID (table));
+			DravaTor.C.Client.Try1 (sb);
+			sb.Append (DravaTor.C.Client.ID (table));
 			// Clicks the stored tab, for example hf value 2 gives cells[5]. The call is wrapped in
 			// try so a missing or stale value does not stop the page script.
 			sb.Append (".rows[1].cells[1 + jsN(");
-			sb.Append (DravaTor.Client.ID (hf));
+			sb.Append (DravaTor.C.Client.ID (hf));
 			sb.Append (".value)*2].childNodes[0].childNodes[0]");
 			sb.Append (DomLib.Click);
-			DravaTor.Client.Try2 (sb);
-			DravaTor.Client.JavaScript2 (sb);
+			DravaTor.C.Client.Try2 (sb);
+			DravaTor.C.Client.JavaScript2 (sb);
 			lbl.Text = sb.ToString ();
 			}
 
@@ -178,7 +178,7 @@ namespace DravaTor.C {
 			ArrayList vtabs = new ArrayList ();
 			string images_i = Config.Dots2Root;
 			StringBuilder sb = new StringBuilder ();
-			DravaTor.Client.JavaScript1 (sb);
+			DravaTor.C.Client.JavaScript1 (sb);
 			sb.Append ("tab_Images('");
 			sb.Append (images_i);
 			sb.Append ("');");
@@ -191,28 +191,28 @@ namespace DravaTor.C {
 				sb.Append ("&tab=' + i); ");
 			}
 			sb.Append ("return ht_Click(");
-			sb.Append (DravaTor.Client.ID (table));
+			sb.Append (DravaTor.C.Client.ID (table));
 			sb.Append (", i, ");
-			sb.Append (DravaTor.Client.ID (hf));
+			sb.Append (DravaTor.C.Client.ID (hf));
 			sb.Append (", new Array(");
 			bool comma = false;
 			int i;
 			for (i = 0; i < tables.Length; i++) {
 				vtabs.Add (i);
 				if (comma) sb.Append (", ");
-				sb.Append (DravaTor.Client.ID (tables [i]));
+				sb.Append (DravaTor.C.Client.ID (tables [i]));
 				comma = true;
 			}
 			sb.Append ("), null, null); } function ht_Over2(i) { ht_Over(");
-			sb.Append (DravaTor.Client.ID (table));
+			sb.Append (DravaTor.C.Client.ID (table));
 			sb.Append (", i, ");
-			sb.Append (DravaTor.Client.ID (hf));
+			sb.Append (DravaTor.C.Client.ID (hf));
 			sb.Append (", ");
 			sb.Append (vtabs.Count);
 			sb.Append ("); } function ht_Out2(i) { ht_Out(");
-			sb.Append (DravaTor.Client.ID (table));
+			sb.Append (DravaTor.C.Client.ID (table));
 			sb.Append (", i, ");
-			sb.Append (DravaTor.Client.ID (hf));
+			sb.Append (DravaTor.C.Client.ID (hf));
 			sb.Append (", ");
 			sb.Append (vtabs.Count);
 			sb.Append ("); }");
@@ -263,7 +263,7 @@ namespace DravaTor.C {
 			cell.Width = Unit.Percentage (100);
 			table.Rows[1].Cells.Add (cell);
 
-		DravaTor.Client.JavaScript2 (sb);
+		DravaTor.C.Client.JavaScript2 (sb);
 		jstab.Text = sb.ToString ();
 	}
 
@@ -274,17 +274,17 @@ namespace DravaTor.C {
 		public static void OnLoad (ClientEvents events, Table table, int tab, HtmlInputHidden hf) {
 			if (tab == 0) return;
 			for (int i = 0; i < tab; i++) {
-				events.OnLoad.Append (DravaTor.Client.ID ("divTab_" + i));
+				events.OnLoad.Append (DravaTor.C.Client.ID ("divTab_" + i));
 				events.OnLoad.Append (".style.display = ");
 			}
 			events.OnLoad.Append ("'none';");
-			DravaTor.Client.Try1 (events.OnLoad);
-			events.OnLoad.Append (DravaTor.Client.ID (table));
+			DravaTor.C.Client.Try1 (events.OnLoad);
+			events.OnLoad.Append (DravaTor.C.Client.ID (table));
 			events.OnLoad.Append (".rows[1].cells[1 + jsN(");
-			events.OnLoad.Append (DravaTor.Client.ID (hf));
+			events.OnLoad.Append (DravaTor.C.Client.ID (hf));
 			events.OnLoad.Append (".value)*2].childNodes[0].childNodes[0]");
 			events.OnLoad.Append (DomLib.Click);
-			DravaTor.Client.Try2 (events.OnLoad);
+			DravaTor.C.Client.Try2 (events.OnLoad);
 		}
 	}
 }

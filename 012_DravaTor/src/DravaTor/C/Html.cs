@@ -34,7 +34,7 @@ namespace DravaTor.C
         sb.Append("\" width=\"21\" height=\"17\" style=\"margin-right:4px\" align=\"left\" border=\"0\"><a class=\"la\" href=\"javascript:\" title=\"");
         sb.Append(title);
         sb.Append("\" onclick=\"");
-        DravaTor.Client.Try1(sb);
+        DravaTor.C.Client.Try1(sb);
 
         if (!user.AdministratorRights)
             sb.Append("if (!exitForm()) return false; ");
@@ -45,7 +45,7 @@ namespace DravaTor.C
         sb.Append(".location = '");
         sb.Append(href);
         sb.Append("'; return false;");
-        DravaTor.Client.Try2(sb);
+        DravaTor.C.Client.Try2(sb);
         sb.Append("\">");
         sb.Append(value);
         sb.Append("</a>");
@@ -54,7 +54,7 @@ namespace DravaTor.C
 
     public static string RequiredField(string value)
     {
-        return DravaTor.Html.InNobr("* " + value);
+        return DravaTor.C.Html.InNobr("* " + value);
     }
 
     public static string FormatTitle(User user)
@@ -199,7 +199,7 @@ namespace DravaTor.C
         {
             try
             {
-                DateTime dt = Parser.ToDateTime2(DravaTor.Html.RemoveTags(value));
+                DateTime dt = Parser.ToDateTime2(DravaTor.C.Html.RemoveTags(value));
 
                 switch (format)
                 {
@@ -553,11 +553,11 @@ namespace DravaTor.C
             html = html.Replace("<" + tags[pos] + ">", "ngleft" + tags[pos] + "ngright").Replace("</" + tags[pos] + ">", "ngleft/" + tags[pos] + "ngright");
         }
 
-        html = DravaTor.Html.RemoveTags(html).Replace("ngleft", "<").Replace("ngright", ">");
+        html = DravaTor.C.Html.RemoveTags(html).Replace("ngleft", "<").Replace("ngright", ">");
 
         for (int i = 0; i < tags.Length; i++)
         {
-            string html2 = DravaTor.Html.RemoveTags(html.Replace("<" + tags[i] + ">", "ngleft" + tags[i] + "ngright").Replace("</" + tags[i] + ">", "ngleft/" + tags[i] + "ngright")).Replace("ngleft", "<").Replace("ngright", ">");
+            string html2 = DravaTor.C.Html.RemoveTags(html.Replace("<" + tags[i] + ">", "ngleft" + tags[i] + "ngright").Replace("</" + tags[i] + ">", "ngleft/" + tags[i] + "ngright")).Replace("ngleft", "<").Replace("ngright", ">");
             // Offsets are found per tag on a copy where only that tag survives. Removing the
             // opening tag before searching for the close keeps pos and length in plain-text
             // coordinates. An unclosed tag is dropped without producing an entry.
@@ -573,7 +573,7 @@ namespace DravaTor.C
             }
         }
 
-        return DravaTor.Html.RemoveTags(html);
+        return DravaTor.C.Html.RemoveTags(html);
     }
 
     /// <summary>

@@ -371,7 +371,7 @@ namespace DravaTor.C
           tFiles.Add
           (
             t_sfiles.Rows[i]["id"],
-            DravaTor.Attachment.Add(Import.c(t_sfiles, i, "filename").ToString(), xml + '.' + Parser.ToInt32(Import.c(t_sfiles, i, "id")), dir, cmd)
+            DravaTor.C.Attachment.Add(Import.c(t_sfiles, i, "filename").ToString(), xml + '.' + Parser.ToInt32(Import.c(t_sfiles, i, "id")), dir, cmd)
           );
 
         dbform = dbs.Form("sappgroups");
@@ -1716,7 +1716,7 @@ namespace DravaTor.C
             if(row != null)
               s =
                 s.Substring(0, begin + 14) +
-                Security.Encrypt(DravaTor.Attachment.Add(row["filename"].ToString(), temp + '.' + row["id"], dir, cmd) + ";" + row["filename"], Security.key_File, Security.IV) +
+                Security.Encrypt(DravaTor.C.Attachment.Add(row["filename"].ToString(), temp + '.' + row["id"], dir, cmd) + ";" + row["filename"], Security.key_File, Security.IV) +
                 s.Substring(end);
           }
           catch

@@ -117,7 +117,7 @@ namespace DravaTor.C
     }
     private string PlainText(string value)
     {
-      return System.Web.HttpUtility.HtmlDecode(DravaTor.Html.RemoveTags(value));
+      return System.Web.HttpUtility.HtmlDecode(DravaTor.C.Html.RemoveTags(value));
     }
   }
 }

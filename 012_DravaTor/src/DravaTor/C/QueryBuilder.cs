@@ -1426,7 +1426,7 @@ namespace DravaTor.C
 					all_view.Append(right);
 					// ConditionInWords holds one line per condition, separated by <br>. The
 					// translated AND or OR word is shown at the end of each line.
-					this.ConditionInWords = user.Join("<br>", this.ConditionInWords, DravaTor.Html.InNobr(user.Join(" ", line, leftbracket)));
+					this.ConditionInWords = user.Join("<br>", this.ConditionInWords, DravaTor.C.Html.InNobr(user.Join(" ", line, leftbracket)));
 				}
 			}
 			this.DbCondition = new StringBuilder();
@@ -1499,7 +1499,7 @@ namespace DravaTor.C
 		/// <returns>The string generated.</returns>
 		public static string Title(DataTable conditions, User user, DbConnection conn)
 		{
-			if(conditions.Rows.Count == 0) return DravaTor.Html.InNobr(Parser.ToUpper(user.Dictionary[492], true));
+			if(conditions.Rows.Count == 0) return DravaTor.C.Html.InNobr(Parser.ToUpper(user.Dictionary[492], true));
 			string ret = "";
 			foreach(DataRow row in conditions.Rows)
 			{
@@ -1551,7 +1551,7 @@ namespace DravaTor.C
 				else if(andor == QueryBuilder.OR) leftbracket = user.Dictionary[707];
 				else leftbracket = "";
 
-				ret = user.Join("<br>", ret, DravaTor.Html.InNobr(user.Join(" ", line, leftbracket)));
+				ret = user.Join("<br>", ret, DravaTor.C.Html.InNobr(user.Join(" ", line, leftbracket)));
 			}
 			return ret;
 		}

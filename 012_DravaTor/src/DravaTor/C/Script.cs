@@ -1927,7 +1927,7 @@ namespace DravaTor.C
 								if(obj[1].ToString()==exceptioncolumn.DbName)
 								{
 									StringBuilder sb=new StringBuilder();
-									DravaTor.Client.JavaScript1(sb);
+									DravaTor.C.Client.JavaScript1(sb);
 									sb.Append("denyscroll = true; ");
 									sb.Append(Client.ID(obj[4].ToString()));
 									sb.Append(".scrollIntoView(true);");
@@ -1935,14 +1935,14 @@ namespace DravaTor.C
 									if(exceptioncolumn.Type=="TextBox" || exceptioncolumn.Type=="TextArea")
 									{
 										sb.Append(" attachEvent2(window, 'load', function() { ");
-										DravaTor.Client.Try1(sb);
+										DravaTor.C.Client.Try1(sb);
 										sb.Append(Client.ID(obj[3].ToString()));
 										sb.Append(".focus();");
-										DravaTor.Client.Try2(sb);
+										DravaTor.C.Client.Try2(sb);
 										sb.Append(" });");
 									}
 
-									DravaTor.Client.JavaScript2(sb);
+									DravaTor.C.Client.JavaScript2(sb);
 
 									lErrorMessage.Text+=sb.ToString();
 
@@ -2020,7 +2020,7 @@ namespace DravaTor.C
 						if(lErrorMessage!=null)
 						{
 							lErrorMessage.Text+=
-								DravaTor.Client.JavaScript(Client.Alert(ProcessingError));
+								DravaTor.C.Client.JavaScript(Client.Alert(ProcessingError));
 						}
 
 						throw new Exception(ProcessingError);
@@ -2766,7 +2766,7 @@ namespace DravaTor.C
 				if(lErrorMessage!=null)
 				{
 					lErrorMessage.Text+=
-						DravaTor.Client.JavaScript(Client.Alert(ex.Message));
+						DravaTor.C.Client.JavaScript(Client.Alert(ex.Message));
 				}
 
 				// The processing flag is cleared first, and the message is shown as a client alert

@@ -1993,10 +1993,10 @@ namespace DravaTor.C
 							#endregion
 							#region 1bj. User online Sjsvariable
 							case 35: // usersOnline
-								if (DravaTor.Client.EventTarget == "StringAnalyzer_LogoutUser" && !Sys.Demo)
+								if (DravaTor.C.Client.EventTarget == "StringAnalyzer_LogoutUser" && !Sys.Demo)
 								{
 									DbCommand cmd2 = new DbCommand(conn);
-									LoginManagement.Remove(DravaTor.Client.EventArgument, true, cmd2);
+									LoginManagement.Remove(DravaTor.C.Client.EventArgument, true, cmd2);
 									cmd2.Dispose();
 								}
 

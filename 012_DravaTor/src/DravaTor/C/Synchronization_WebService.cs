@@ -120,7 +120,7 @@ namespace DravaTor.C
 				//attachments part
 				for(int i = 0; i < cpattachment.Rows.Count; i++)
 				{			
-					attachmentids.Add(cpattachment.Rows[i]["id"], DravaTor.Attachment.Add(cpattachment.Rows[i]["filename"].ToString(), ptempxml+"."+cpattachment.Rows[i]["id"], root, cmd));
+					attachmentids.Add(cpattachment.Rows[i]["id"], DravaTor.C.Attachment.Add(cpattachment.Rows[i]["filename"].ToString(), ptempxml+"."+cpattachment.Rows[i]["id"], root, cmd));
 				}
 
 				//columns part

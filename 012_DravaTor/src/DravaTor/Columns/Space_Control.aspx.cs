@@ -1,4 +1,5 @@
 using System;
+using DravaTor.C;
 
 namespace DravaTor.Columns
 {

@@ -55,7 +55,7 @@ namespace DravaTor.Mailbox
                             Email.Attachment attach = m.AttachmentByPart(PP, user.Dictionary[82] + ".zip");
 
                             // write attachment to output
-                            Response.AppendHeader("Content-Disposition", "attachment; filename=" + DravaTor.Attachment.DownloadFileName(DbName.RemoveDiacritics(attach.FileName)));
+                            Response.AppendHeader("Content-Disposition", "attachment; filename=" + DravaTor.C.Attachment.DownloadFileName(DbName.RemoveDiacritics(attach.FileName)));
                             Response.ContentType = attach.ContentType;
                         }
                     }

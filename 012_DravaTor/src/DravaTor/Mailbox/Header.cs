@@ -272,7 +272,7 @@ namespace DravaTor.Mailbox
                         if (attach)
                         {
                             DbCommand cmd = new DbCommand(cn);
-                            attachid = DravaTor.Attachment.Add(msg.Date.ToString("yyyy-MM-dd") + ".eml", temp, user.Settings.RootPath, cmd);
+                            attachid = DravaTor.C.Attachment.Add(msg.Date.ToString("yyyy-MM-dd") + ".eml", temp, user.Settings.RootPath, cmd);
                             cmd.Dispose();
                         }
 

@@ -660,7 +660,7 @@ namespace DravaTor.Mailbox
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			Response.Clear();
-			Response.AppendHeader("Content-Disposition", "attachment; filename=" + DravaTor.Attachment.DownloadFileName(DbName.RemoveDiacritics(user.Dictionary[566]) + ".txt"));
+			Response.AppendHeader("Content-Disposition", "attachment; filename=" + DravaTor.C.Attachment.DownloadFileName(DbName.RemoveDiacritics(user.Dictionary[566]) + ".txt"));
 
 			DravaTor.C.Moduls.Mail mail = new DravaTor.C.Moduls.Mail(int.Parse(Request.QueryString["a"]), null);
 			if (mail.Count != 0)

@@ -8,6 +8,7 @@ using System.Data.OleDb;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
+using DravaTor.C;
 
 namespace DravaTor.ScriptDesigner {
 public class ExpressionBuilder_Page : System.Web.UI.Page {

@@ -34,11 +34,11 @@ namespace DravaTor.Templates
 			try 
 			{
 				DataSet temp = new DataSet();
-				temp.ReadXml( Security.QS( "temp", Security.key_Print ), XmlReadMode.ReadSchema );
+				temp.ReadXml( C.Security.QS( "temp", C.Security.key_Print ), XmlReadMode.ReadSchema );
 
-				int viewpage = Parser.ToInt32( Security.QS( "viewpage", Security.key_Print ) );
-				int form = Parser.ToInt32( Security.QS( "form", Security.key_Print ) );
-				int id = Parser.ToInt32( Security.QS( "id", Security.key_Print ) );
+				int viewpage = Parser.ToInt32( C.Security.QS( "viewpage", C.Security.key_Print ) );
+				int form = Parser.ToInt32( C.Security.QS( "form", C.Security.key_Print ) );
+				int id = Parser.ToInt32( C.Security.QS( "id", C.Security.key_Print ) );
 
 				string TemplateFile = Server.MapPath( temp.Tables[ 0 ].Rows[ 0 ][ "printtemplate" ].ToString() );
 				string TemplateExtension = Path.GetExtension( TemplateFile ).ToLower();

@@ -13,7 +13,7 @@ namespace DravaTor.Web
 
 		public Link(string value)
 		{
-			value = DravaTor.Html.RemoveTags(value).Trim();
+			value = DravaTor.C.Html.RemoveTags(value).Trim();
 			int i = value.IndexOf(' ');
 			url = i == -1 ? value : value.Substring(0, i);
 			text = i == -1 ? value : value.Substring(i + 1).Trim();

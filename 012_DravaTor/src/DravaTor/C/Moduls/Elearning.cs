@@ -1167,7 +1167,7 @@ namespace DravaTor.C.Moduls
 
                               if (System.Web.HttpContext.Current.Application[size] == null)
                               {
-                                 imageSize = DravaTor.Attachment.ImageSize(imgid, Config.RootPath, conn);
+                                 imageSize = DravaTor.C.Attachment.ImageSize(imgid, Config.RootPath, conn);
 
                                  System.Web.HttpContext.Current.Application[size] = imageSize;
                               }
@@ -1259,7 +1259,7 @@ namespace DravaTor.C.Moduls
 
                                  if (System.Web.HttpContext.Current.Application[size3] == null)
                                  {
-                                    imageSize2 = DravaTor.Attachment.ImageSize(post, Config.RootPath, conn);
+                                    imageSize2 = DravaTor.C.Attachment.ImageSize(post, Config.RootPath, conn);
 
                                     System.Web.HttpContext.Current.Application[size3] = imageSize2;
                                  }
@@ -1550,7 +1550,7 @@ namespace DravaTor.C.Moduls
                                  case "Na střed": sb.Append("<div align=\"center\">"); align = true; break;
                               }
 
-                              sb.Append(DravaTor.Attachment.Video(attachmentInfo[0], attachmentInfo[2], row["ng_sirka"], row["ng_vyska"]));
+                              sb.Append(DravaTor.C.Attachment.Video(attachmentInfo[0], attachmentInfo[2], row["ng_sirka"], row["ng_vyska"]));
 
                               if (align)
                               {
@@ -1623,7 +1623,7 @@ namespace DravaTor.C.Moduls
                   int height = Parser.ToInt32(args.Value("height"));
 
                   text = text.Substring(text.IndexOf(':') + 1);
-                  text = DravaTor.Attachment.Video(DravaTor.Html.RemoveTags(text), new DravaTor.Web.Link(text).Href(), (object)(width == 0 ? 100 : width), (object)(height == 0 ? 100 : height));
+                  text = DravaTor.C.Attachment.Video(DravaTor.C.Html.RemoveTags(text), new DravaTor.Web.Link(text).Href(), (object)(width == 0 ? 100 : width), (object)(height == 0 ? 100 : height));
                }
                else
                {
@@ -1684,7 +1684,7 @@ namespace DravaTor.C.Moduls
       {
          if (id == 0) return null;
 
-         string[] info = DravaTor.Attachment.Info(id, conn);
+         string[] info = DravaTor.C.Attachment.Info(id, conn);
 
          if (info == null) return null;
 
@@ -1695,7 +1695,7 @@ namespace DravaTor.C.Moduls
 
          if (!System.IO.File.Exists(path + info[0]))
          {
-            string attachPath = DravaTor.Attachment.FilePath(id, path0, info[0]);
+            string attachPath = DravaTor.C.Attachment.FilePath(id, path0, info[0]);
 
             if (!System.IO.File.Exists(attachPath))
             {
@@ -1713,7 +1713,7 @@ namespace DravaTor.C.Moduls
             }
             catch
             {
-               string[] array = new string[] { info[0], info[1], Config.Dots2Root + DravaTor.Attachment.FileUrl(id, info[0]) };
+               string[] array = new string[] { info[0], info[1], Config.Dots2Root + DravaTor.C.Attachment.FileUrl(id, info[0]) };
                return array;
             }
          }

@@ -212,21 +212,21 @@ namespace DravaTor.C.Moduls {
 		/// </summary>
 		public static string OnKeyDown(bool homepage, string up, string down, string home, string end) {
 			StringBuilder sb = new StringBuilder();
-			DravaTor.Client.JavaScript1(sb);
+			DravaTor.C.Client.JavaScript1(sb);
 			sb.Append("function key(e) { var up = '");
-			sb.Append(DravaTor.Client.Text(up));
+			sb.Append(DravaTor.C.Client.Text(up));
 			sb.Append("', down = '");
-			sb.Append(DravaTor.Client.Text(down));
+			sb.Append(DravaTor.C.Client.Text(down));
 			sb.Append("', home = '");
-			sb.Append(DravaTor.Client.Text(home));
+			sb.Append(DravaTor.C.Client.Text(home));
 			sb.Append("', end = '");
-			sb.Append(DravaTor.Client.Text(end));
+			sb.Append(DravaTor.C.Client.Text(end));
 			sb.Append("', r = true; if (e.keyCode == 33");
 			if (!homepage) sb.Append(" || e.keyCode == 37");
 			sb.Append(") { if (up != '') location = up; r = false; } else if (e.keyCode == 34");
 			if (!homepage) sb.Append(" || e.keyCode == 39");
 			sb.Append(") { if (down != '') location = down; r = false; } else if (e.keyCode == 36) { if (home != '') location = home; r = false; } else if (e.keyCode == 35) { if (end != '') location = end; r = false; } return r; }");
-			DravaTor.Client.JavaScript2(sb);
+			DravaTor.C.Client.JavaScript2(sb);
 			return sb.ToString();
 		}
 	}

@@ -519,7 +519,7 @@ namespace DravaTor.C.Moduls {
                                     int imageId = Parser.ToInt32(data[dbname]);
                                     if (imageId != 0) {
                                         try {
-                                            sheet.Worksheet.Pictures.Add(cell.Row, (int)cell.Column, DravaTor.Attachment.FilePath(imageId, user.Settings.RootPath, conn2));
+                                            sheet.Worksheet.Pictures.Add(cell.Row, (int)cell.Column, DravaTor.C.Attachment.FilePath(imageId, user.Settings.RootPath, conn2));
                                         }
                                         catch {
                                         }
@@ -616,7 +616,7 @@ namespace DravaTor.C.Moduls {
                                     int imageId = Parser.ToInt32(variables[dbname]);
                                     if (imageId != 0) {
                                         try {
-                                            sheet.Worksheet.Pictures.Add(cell.Row, (int)cell.Column, DravaTor.Attachment.FilePath(imageId, user.Settings.RootPath, conn2));
+                                            sheet.Worksheet.Pictures.Add(cell.Row, (int)cell.Column, DravaTor.C.Attachment.FilePath(imageId, user.Settings.RootPath, conn2));
                                         }
                                         catch {
                                         }

@@ -122,11 +122,11 @@ namespace DravaTor.C.Moduls
 						case "Image":
 							i = Parser.ToInt32(val);
 							// An image that cannot be loaded is skipped and the cell stays empty.
-							if (i != 0) try { builder.InsertImage(DravaTor.Attachment.FilePath(i, user.Settings.RootPath, conn)); }
+							if (i != 0) try { builder.InsertImage(DravaTor.C.Attachment.FilePath(i, user.Settings.RootPath, conn)); }
 								catch { }
 							break;
 						case "File":
-							if (Parser.ToInt32(val) != 0) builder.Write(user.Join(" ", user.Dictionary[345], "(" + DravaTor.Attachment.FileName(Parser.ToInt32(val), conn) + ")"));
+							if (Parser.ToInt32(val) != 0) builder.Write(user.Join(" ", user.Dictionary[345], "(" + DravaTor.C.Attachment.FileName(Parser.ToInt32(val), conn) + ")"));
 							break;
 						default:
 							builder.Write(Parser2.FormatValue(val, Parser2.GetInfo(qb.FormInfo, qb, data.Rows[r], column), column, false, null, user, conn));
@@ -187,12 +187,12 @@ namespace DravaTor.C.Moduls
 												break;
 											case "Image":
 												if (Parser.ToInt32(d) == 0) builder.Write("");
-												else try { builder.InsertImage(DravaTor.Attachment.FilePath((int)d, user.Settings.RootPath, conn)); }
+												else try { builder.InsertImage(DravaTor.C.Attachment.FilePath((int)d, user.Settings.RootPath, conn)); }
 													catch { }
 												break;
 											case "File":
 												if (Parser.ToInt32(d) == 0) builder.Write("");
-												else builder.Write(user.Join(" ", user.Dictionary[345], "(" + DravaTor.Attachment.FileName((int)d, conn) + ")"));
+												else builder.Write(user.Join(" ", user.Dictionary[345], "(" + DravaTor.C.Attachment.FileName((int)d, conn) + ")"));
 												break;
 											default:
 												builder.Write(Html.Format(Parser2.FormatValue(d.ToString(), Parser2.GetInfo(fi, qb, data, column), column, false, null, user, conn), f, variables, user));
@@ -270,7 +270,7 @@ namespace DravaTor.C.Moduls
 										Write(field, "");
 										int i = Parser.ToInt32(variables[p]);
 										if (i == 0) break;
-										try { builder.InsertImage(DravaTor.Attachment.FilePath((int)i, user.Settings.RootPath, conn)); }
+										try { builder.InsertImage(DravaTor.C.Attachment.FilePath((int)i, user.Settings.RootPath, conn)); }
 										catch { }
 										break;
 									}
@@ -329,12 +329,12 @@ namespace DravaTor.C.Moduls
 															break;
 														case "Image":
 															if (Parser.ToInt32(d) == 0) builder.Write("");
-															else try { builder.InsertImage(DravaTor.Attachment.FilePath((int)d, user.Settings.RootPath, conn)); }
+															else try { builder.InsertImage(DravaTor.C.Attachment.FilePath((int)d, user.Settings.RootPath, conn)); }
 																catch { }
 															break;
 														case "File":
 															if (Parser.ToInt32(d) == 0) builder.Write("");
-															else builder.Write(user.Join(" ", user.Dictionary[345], "(" + DravaTor.Attachment.FileName((int)d, conn) + ")"));
+															else builder.Write(user.Join(" ", user.Dictionary[345], "(" + DravaTor.C.Attachment.FileName((int)d, conn) + ")"));
 															break;
 														default:
 															builder.Write(Html.Format(Parser2.FormatValue(d.ToString(), Parser2.GetInfo(fi, qb, pc.data.Rows[q], column), column, false, null, user, conn), f, variables, user));

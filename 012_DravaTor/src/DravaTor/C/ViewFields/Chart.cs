@@ -261,7 +261,7 @@ namespace DravaTor.C.ViewFields
 							}
 							else
 							{
-								p.Href = "javascript:ch" + id + "('" + DravaTor.Client.Text( p.AxisLabel ) + "');";
+								p.Href = "javascript:ch" + id + "('" + DravaTor.C.Client.Text( p.AxisLabel ) + "');";
 							}
 						}
 					}

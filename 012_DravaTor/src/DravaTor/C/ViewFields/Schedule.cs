@@ -119,7 +119,7 @@ namespace DravaTor.C.ViewFields
                     else
                     {
                         Sb.Append("jsWait(url, '");
-                        Sb.Append(DravaTor.Client.Text(user.Dictionary[734]));
+                        Sb.Append(DravaTor.C.Client.Text(user.Dictionary[734]));
                         Sb.Append("');");
                     }
                     Sb.Append("\"");
@@ -130,7 +130,7 @@ namespace DravaTor.C.ViewFields
                     Sb.Append(" onmouseover=\"");
                     // Midnight times have " 00:00" removed from the tooltip, so all-day entries
                     // show dates only.
-                    Sb.Append(ToolTip.OnMouseOver_Detail(DravaTor.Html.InNobr((from == to ? user.FormatDateTime(from) : user.FormatDateTime(from) + " - " + user.FormatDateTime(to2)).Replace(" 00:00", "")), D.Text));
+                    Sb.Append(ToolTip.OnMouseOver_Detail(DravaTor.C.Html.InNobr((from == to ? user.FormatDateTime(from) : user.FormatDateTime(from) + " - " + user.FormatDateTime(to2)).Replace(" 00:00", "")), D.Text));
                     Sb.Append("\"");
                 }
 
@@ -260,7 +260,7 @@ namespace DravaTor.C.ViewFields
                     Sb.Append("' + scrollUrl2() + '&vfdate=");
                     Sb.Append(vfid);
                     Sb.Append("', '");
-                    Sb.Append(DravaTor.Client.Text(user.Dictionary[734]));
+                    Sb.Append(DravaTor.C.Client.Text(user.Dictionary[734]));
                     Sb.Append("');\" onmousedown=\"cancelBubble2(event)\">");
                     if (caption.Length == 0)
                         Sb.Append("<div style=\"width:100%;height:" + (DomLib.IsIE ? 12 : 14) + "px;cursor:" + DomLib.Hand + ";\"></div>");
@@ -283,7 +283,7 @@ namespace DravaTor.C.ViewFields
                     // tooltip.
                     if (to.Hour == 0 && to.Minute == 0)
                         to = to.AddDays(-1);
-                    R["mouseover"] = ToolTip.OnMouseOver_Detail(DravaTor.Html.InNobr((from == to ? user.FormatDateTime(from) : user.FormatDateTime(from) + " - " + user.FormatDateTime(to2)).Replace(" 00:00", "")), D.Text);
+                    R["mouseover"] = ToolTip.OnMouseOver_Detail(DravaTor.C.Html.InNobr((from == to ? user.FormatDateTime(from) : user.FormatDateTime(from) + " - " + user.FormatDateTime(to2)).Replace(" 00:00", "")), D.Text);
                 }
 
                 if (alias[3] != null)

@@ -52,7 +52,7 @@ namespace DravaTor.C.ViewFields
 			sb.Append("'; document.title = '");
 			// The browser title has tags stripped, and is prefixed with Sys.Name2 joined by " - "
 			// only when that name is not empty.
-			sb.Append(Client.Text(DravaTor.Html.RemoveTags(
+			sb.Append(Client.Text(DravaTor.C.Html.RemoveTags(
 				Sys.Name2(user) == "" ? value : user.Join(" - ", Sys.Name2(user), value))));
 			sb.Append("';");
 			Client.JavaScript2(sb);
