@@ -58,12 +58,10 @@ namespace DravaTor
 		}
 
 		/// <summary>
-		/// Writes a mobile page rendered into sb. The mobile labels encode the markup the pages put
-		/// into their text (links, line breaks), so it is decoded before it goes out.
+		/// Writes a mobile page rendered into sb as it is (the text the pages encoded stays encoded).
 		/// </summary>
 		public static void RenderMobilePage(HtmlTextWriter output, StringBuilder sb)
 		{
-			sb.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&quot;", "\"").Replace("&amp;", "&");
 			output.Write(sb.ToString());
 		}
 	}

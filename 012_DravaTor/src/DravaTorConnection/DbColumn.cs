@@ -194,7 +194,7 @@ namespace DravaTor
 				maxlength = maxlength2;
 				return;
 			}
-			if (maxlength2 < maxlength)
+			if (maxlength2 < (maxlength == 0 ? 250 : maxlength))
 			{
 				string longest = null;
 				if (MaxDataLength(dbname, formDbname, ref longest, conn) > maxlength2)

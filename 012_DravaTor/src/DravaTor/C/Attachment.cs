@@ -378,12 +378,9 @@ namespace DravaTor.C {
 		/// </summary>
 		public static System.Drawing.Size ImageSize(int value, string rootpath, DbConnection conn) {
 			try {
-				System.IO.FileStream fs = System.IO.File.OpenRead(FilePath(value, rootpath, conn));
-				System.Drawing.Image image = System.Drawing.Image.FromStream(fs);
-				System.Drawing.Size size = image.Size;
-				image.Dispose();
-				fs.Close();
-				return size;
+				using (System.IO.FileStream fs = System.IO.File.OpenRead(FilePath(value, rootpath, conn)))
+				using (System.Drawing.Image image = System.Drawing.Image.FromStream(fs))
+					return image.Size;
 			}
 			catch {
 				return System.Drawing.Size.Empty;

@@ -37,15 +37,15 @@ namespace DravaTor.C
 		private bool Bool(string key) { return Parser.ToBool(state[key]); }
 		private int Int(string key) { return Parser.ToInt32(state[key]); }
 
-		public bool ShowFilters { get { return Bool("ShowFilters"); } set { state["ShowFilters"] = value.ToString(); } }
-		public bool UseFilterAtOnce { get { return Bool("UseFilterAtOnce"); } set { state["UseFilterAtOnce"] = value.ToString(); } }
-		public bool ShowGrid { get { return Bool("ShowGrid"); } set { state["ShowGrid"] = value.ToString(); } }
-		public bool ShowDetails { get { return Bool("ShowDetails"); } set { state["ShowDetails"] = value.ToString(); } }
-		public bool ShowToolTip { get { return Bool("ShowToolTip"); } set { state["ShowToolTip"] = value.ToString(); } }
-		public bool ShowUpperToolbar { get { return Bool("ShowUpperToolbar"); } set { state["ShowUpperToolbar"] = value.ToString(); } }
-		public bool ShowFooter { get { return Bool("ShowFooter"); } set { state["ShowFooter"] = value.ToString(); } }
-		public bool ShowDataSource { get { return Bool("ShowDataSource"); } set { state["ShowDataSource"] = value.ToString(); } }
-		public bool NoData { get { return Bool("NoData"); } set { state["NoData"] = value.ToString(); } }
+		public bool ShowFilters { get { return Bool("sf"); } set { state["sf"] = value.ToString(); } }
+		public bool UseFilterAtOnce { get { return Bool("ufao"); } set { state["ufao"] = value.ToString(); } }
+		public bool ShowGrid { get { return Bool("sg"); } set { state["sg"] = value.ToString(); } }
+		public bool ShowDetails { get { return Bool("sd"); } set { state["sd"] = value.ToString(); } }
+		public bool ShowToolTip { get { return Bool("st"); } set { state["st"] = value.ToString(); } }
+		public bool ShowUpperToolbar { get { return Bool("sut"); } set { state["sut"] = value.ToString(); } }
+		public bool ShowFooter { get { return Bool("sfo"); } set { state["sfo"] = value.ToString(); } }
+		public bool ShowDataSource { get { return Bool("sds"); } set { state["sds"] = value.ToString(); } }
+		public bool NoData { get { return Bool("nd"); } set { state["nd"] = value.ToString(); } }
 
 		/// <summary>
 		/// The id of the user's susers_vf row of the grid.
@@ -55,30 +55,30 @@ namespace DravaTor.C
 		/// <summary>
 		/// The sorting column (scolumns id) and direction (ASC, DESC).
 		/// </summary>
-		public int SortColumn { get { return Int("SortColumn"); } set { state["SortColumn"] = value; } }
+		public int SortColumn { get { return Int("sci"); } set { state["sci"] = value; } }
 		public string SortDirection
 		{
-			get { string s = Parser.ToString(state["SortDirection"]); return s.Length == 0 ? "ASC" : s; }
-			set { state["SortDirection"] = value; }
+			get { string s = Parser.ToString(state["sdir"]); return s.Length == 0 ? "ASC" : s; }
+			set { state["sdir"] = value; }
 		}
 
-		public int TitleColumn { get { return Int("TitleColumn"); } set { state["TitleColumn"] = value; } }
-		public int LeftPadding { get { return Int("LeftPadding"); } set { state["LeftPadding"] = value; } }
+		public int TitleColumn { get { return Int("tci"); } set { state["tci"] = value; } }
+		public int LeftPadding { get { return Int("lp"); } set { state["lp"] = value; } }
 
 		/// <summary>
 		/// The condition of the grid's query, and with the user's conditions the one of the rows
 		/// shown.
 		/// </summary>
-		public string SystemCondition { get { return Parser.ToString(state["SystemCondition"]); } set { state["SystemCondition"] = value; } }
+		public string SystemCondition { get { return Parser.ToString(state["sc"]); } set { state["sc"] = value; } }
 		public string FinalDbCondition { get { return Parser.ToString(state["FinalDbCondition"]); } set { state["FinalDbCondition"] = value; } }
 
 		/// <summary>
 		/// The record shown in the details and the one before it (id and form).
 		/// </summary>
-		public int LastDetail_ID { get { return Int("LastDetail_ID"); } set { state["LastDetail_ID"] = value; } }
-		public int LastDetail_ID2 { get { return Int("LastDetail_ID2"); } set { state["LastDetail_ID2"] = value; } }
-		public int LastDetail_Form { get { return Int("LastDetail_Form"); } set { state["LastDetail_Form"] = value; } }
-		public int LastDetail_Form2 { get { return Int("LastDetail_Form2"); } set { state["LastDetail_Form2"] = value; } }
+		public int LastDetail_ID { get { return Int("ld"); } set { state["ld"] = value; } }
+		public int LastDetail_ID2 { get { return Int("ld2"); } set { state["ld2"] = value; } }
+		public int LastDetail_Form { get { return Int("ldf"); } set { state["ldf"] = value; } }
+		public int LastDetail_Form2 { get { return Int("ldf2"); } set { state["ldf2"] = value; } }
 
 		/// <summary>
 		/// The records just before and after the page shown (0 for none).

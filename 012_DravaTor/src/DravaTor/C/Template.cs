@@ -52,14 +52,7 @@ namespace DravaTor.C
 		public static void InsertVariables(DataSet config, Script script)
 		{
 			DataTable t = config.Tables.Add("variables");
-			DataRow row = t.NewRow();
-			for (int i = 1; i < script.variables.Length; i++)
-			{
-				string name = ScriptVariable.Name(i);
-				t.Columns.Add(name);
-				row[name] = Parser.ToString(script.variables[i].Value);
-			}
-			t.Rows.Add(row);
+			ScriptVariable.CopyToDataTable(script.variables, t, script.user);
 		}
 
 		private static void Add(DataRow row, string key, object value)
