@@ -15,6 +15,7 @@ namespace Tests
         static readonly string Repo = FindRepo();
         static readonly string Root = Path.Combine(Repo, "012_DravaTor/src/DravaTor");
         readonly string url;
+        readonly int port;
 
         static string FindRepo()
         {
@@ -44,7 +45,7 @@ namespace Tests
                 raw.Open();
                 new MySqlConnector.MySqlCommand("CREATE DATABASE IF NOT EXISTS dravator CHARACTER SET utf8mb4", raw).ExecuteNonQuery();
             }
-            int port = 20000 + new Random().Next(20000);
+            port = 20000 + new Random().Next(20000);
             while (!Free(port) || !Free(port + 1000)) port++;
             Host(port.ToString());
             url = "http://127.0.0.1:" + port + "/";
@@ -53,7 +54,7 @@ namespace Tests
         public void Dispose()
         {
             File.Delete(Path.Combine(Root, "Config/UnderConstruction.txt"));
-            Host("stop");
+            Host("stop " + port);
         }
 
         string Get(string page)
