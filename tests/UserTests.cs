@@ -10,21 +10,19 @@ using Xunit;
 namespace Tests
 {
     // C.User's login, logout and rights on the scratch MariaDB of DRAVATOR_TEST_DB (tables made here
-    // when missing), the dictionary and System.Config under a request made here. key_Password is
-    // zeros (DES refuses it): the tests set a key of their own for their run.
+    // when missing), the dictionary and System.Config under a request made here. Passwords are stored
+    // through the code's own encryption (key_Password of C.Security).
     [Collection("Database")]
     public class UserTests : IDisposable
     {
         static readonly string ConnectionString = Environment.GetEnvironmentVariable("DRAVATOR_TEST_DB")
             ?? "Server=127.0.0.1;Database=dravator_test;Uid=dravator;Pwd=dravator;";
 
-        static readonly FieldInfo KeyPassword = typeof(User).Assembly.GetType("DravaTor.C.Security").GetField("key_Password");
-        readonly object zeros = KeyPassword.GetValue(null);
+        static readonly System.Type Keys = typeof(User).Assembly.GetType("DravaTor.C.Security");
         readonly DbConnection conn;
 
         public UserTests()
         {
-            KeyPassword.SetValue(null, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
             Request("http://localhost/Default.aspx", "session-1");
             conn = new DbConnection(ConnectionString);
             conn.Open();
@@ -45,7 +43,6 @@ namespace Tests
         {
             new DbCommand("DELETE FROM sonlineusers", conn).ExecuteNonQuery();
             conn.Close();
-            KeyPassword.SetValue(null, zeros);
             HttpContext.Current = null;
         }
 
@@ -65,9 +62,14 @@ namespace Tests
             DbCommand cmd = new DbCommand("INSERT INTO susers (id, loginname, password, fullname, lng) VALUES (@id, @loginname, @password, @loginname, 'en')", conn);
             cmd.AddParameter("@id", id);
             cmd.AddParameter("@loginname", loginname);
-            cmd.AddParameter("@password", DravaTor.Security.Encrypt(password, (byte[])KeyPassword.GetValue(null)));
+            cmd.AddParameter("@password", DravaTor.Security.Encrypt(password, Key("key_Password"), Key("IV")));
             cmd.ExecuteNonQuery();
             if (group != 0) new DbCommand("INSERT INTO susers_rights (userid, groupid) VALUES (" + id + ", " + group + ")", conn).ExecuteNonQuery();
+        }
+
+        static byte[] Key(string name)
+        {
+            return (byte[])Keys.GetField(name).GetValue(null);
         }
 
         User Anonymous()
@@ -143,6 +145,15 @@ namespace Tests
             User.Logout("session-1", conn);
 
             Assert.Equal(0, Count("SELECT COUNT(*) FROM sonlineusers WHERE session = 'session-1'"));
+        }
+
+        [Fact]
+        public void Security_FileKeyRoundTrip()
+        {
+            string encrypted = DravaTor.Security.Encrypt("0000000042", Key("key_File"), Key("IV"));
+
+            Assert.NotEqual("0000000042", encrypted);
+            Assert.Equal("0000000042", DravaTor.Security.Decrypt(encrypted, Key("key_File"), Key("IV")));
         }
 
         [Fact]

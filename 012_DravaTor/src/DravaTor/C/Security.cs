@@ -15,17 +15,17 @@ namespace DravaTor.C
 		/// <summary>
 		/// Key za Credentials.
 		/// </summary>
-		public static byte [] key_Credentials = {0, 0, 0, 0, 0, 0, 0, 0};
+		public static byte [] key_Credentials = {180, 101, 156, 148, 208, 205, 67, 254};
 
 		/// <summary>
 		/// Key za Download.
 		/// </summary>
-		public static byte [] key_Download = {0, 0, 0, 0, 0, 0, 0, 0};
+		public static byte [] key_Download = {33, 102, 58, 28, 173, 120, 47, 110};
 
 		/// <summary>
 		/// Key za File.
 		/// </summary>
-		public static byte [] key_File = {0, 0, 0, 0, 0, 0, 0, 0};
+		public static byte [] key_File = {146, 238, 118, 26, 147, 226, 152, 244};
 
 		/// <summary>
 		/// Key za Licence.
@@ -50,17 +50,17 @@ namespace DravaTor.C
 		/// <summary>
 		/// Key za OnlineUsers.
 		/// </summary>
-		public static byte[] key_OnlineUsers = {0, 0, 0, 0, 0, 0, 0, 0};
+		public static byte[] key_OnlineUsers = {179, 97, 160, 95, 225, 16, 179, 44};
 
 		/// <summary>
 		/// Key za Password.
 		/// </summary>
-		public static byte [] key_Password = {0, 0, 0, 0, 0, 0, 0, 0};
+		public static byte [] key_Password = {203, 147, 52, 85, 157, 75, 81, 28};
 
 		/// <summary>
 		/// Key za Print.
 		/// </summary>
-		public static byte [] key_Print = {0, 0, 0, 0, 0, 0, 0, 0};
+		public static byte [] key_Print = {38, 83, 237, 115, 13, 217, 24, 126};
 
 		/// <summary>
 		/// Key za Request.
@@ -70,12 +70,12 @@ namespace DravaTor.C
 		/// <summary>
 		/// Key za Signature.
 		/// </summary>
-		public static byte[] key_Signature = {0, 0, 0, 0, 0, 0, 0, 0};
+		public static byte[] key_Signature = {226, 52, 223, 43, 200, 223, 235, 224};
 
 		/// <summary>
 		/// Key za Zip.
 		/// </summary>
-		public static byte [] key_Zip = {0, 0, 0, 0, 0, 0, 0, 0};
+		public static byte [] key_Zip = {53, 144, 21, 238, 167, 171, 6, 232};
 
 		/// <summary>
 		/// QueryString (uri, request).
