@@ -73,6 +73,14 @@ namespace Tests
         }
 
         [Fact]
+        public void ClientScriptsServedFromWebRoot()
+        {
+            Assert.Contains("function jsOpen(", Get("DravaTor.js"));
+            Assert.Contains("function domTT_activate(", Get("domTT.js"));
+            Assert.Contains("var domLib_isIE", Get("domLib.js"));
+        }
+
+        [Fact]
         public void UnderConstructionFileSendsPagesThereAndItsRemovalBringsThemBack()
         {
             Assert.Contains("id=\"Login1_bt\"", Get("Portlets.aspx"));
