@@ -8,8 +8,8 @@ namespace DravaTor
 	/// <summary>
 	/// DES encryption of short texts (passwords, query strings, licence data) with the keys of
 	/// C.Security, which derives from this class. The text is UTF-8, the cipher text Base64, as in
-	/// FinishUpdate's OfficeChart. DES refuses weak keys (all zeros among them): with such a key
-	/// Encrypt and Decrypt throw CryptographicException.
+	/// FinishUpdate's OfficeChart. DES refuses weak keys (all zeros among them, as the licence keys
+	/// are): with such a key Encrypt and Decrypt throw CryptographicException.
 	/// </summary>
 	public class Security
 	{
