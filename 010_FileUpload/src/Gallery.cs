@@ -18,7 +18,7 @@ namespace FileUpload
             string file = "description.txt";
 
             // Only the last folder name is kept; it becomes the description of the ".." row.
-            dir = dir.Substring(dir.LastIndexOf('\\') + 1);
+            dir = dir.Substring(dir.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 
             //read descriptions
             DataTable d = new DataTable();

@@ -415,8 +415,8 @@ namespace FileUpload
         {
             string path = Directory.GetCurrentDirectory();
             if (path.EndsWith("\\")) path = path.Substring(0, path.Length - 1);
-            string new_path = path + "\\" + Path.GetFileNameWithoutExtension(path) + ".zip";
-            path += "\\";
+            string new_path = path + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(path) + ".zip";
+            path += Path.DirectorySeparatorChar;
 
             byte[] buffer = new byte[4096];
             ZipOutputStream stream = new ZipOutputStream(File.Create(new_path));
@@ -453,9 +453,9 @@ namespace FileUpload
             if (!path.ToLower().EndsWith(".zip")) path += ".zip";
             // Build and settings file types are always left out of this archive.
             string dir = Directory.GetCurrentDirectory();
-            if (!dir.EndsWith("\\")) dir += "\\";
+            if (!dir.EndsWith(Path.DirectorySeparatorChar.ToString())) dir += Path.DirectorySeparatorChar;
             path = dir + path;
-            if (dir.EndsWith("bin\\")) dir = dir.Substring(0, dir.Length - 4);
+            if (dir.EndsWith("bin" + Path.DirectorySeparatorChar)) dir = dir.Substring(0, dir.Length - 4);
 
             byte[] buffer = new byte[4096];
             ZipOutputStream stream = new ZipOutputStream(File.Create(path));
@@ -473,7 +473,7 @@ namespace FileUpload
                     {
                         // An exclusion is a path relative to the packed root; one ending in \*.*
                         // drops every file directly in that folder, not in its subfolders.
-                        if ((file.ToLower() == (dir + excludefile).ToLower()) || (excludefile.EndsWith("\\*.*") && (Path.GetDirectoryName(file).ToLower() == Path.GetDirectoryName(dir + excludefile).ToLower())))
+                        if ((file.ToLower() == Path.GetFullPath(dir + excludefile).ToLower()) || (excludefile.EndsWith("\\*.*") && (Path.GetDirectoryName(file).ToLower() == Path.GetDirectoryName(dir + excludefile).ToLower())))
                         {
                             exclude = true;
                             break;
