@@ -11,7 +11,7 @@ using DravaTor.C;
 
 namespace DravaTor
 {
-  [System.Web.Services.WebService(Namespace="http://www.example-vendor.example/webservices/")]
+  [System.Web.Services.WebService(Namespace="http://www.dravator.com/webservices/")]
   public class WebService : System.Web.Services.WebService
   {
     #region Web Service-Designer-generierter Code 

@@ -169,7 +169,7 @@ namespace DravaTor.FileUpload
 		}
 	}
 
-	[WebService(Namespace="http://www.netgenium.com/webservices/")]
+	[WebService(Namespace="http://www.dravator.com/webservices/")]
 	public class WebService : System.Web.Services.WebService
 	{
 		public WebServiceAuthentication Authentication;
