@@ -1,0 +1,30 @@
+<%@ Page Language="C#" Inherits="DravaTor.RichComment" AutoEventWireup="false" %>
+<%@ Register TagPrefix="uc" TagName="RichTextBox" Src="RichTextBox.ascx" %>
+<html>
+<head>
+<title></title>
+<link rel="stylesheet" type="text/css" href="DravaTor.css">
+<script type="text/javascript" src="domLib.js"></script><script type="text/javascript" src="domTT.js"></script><script type="text/javascript" src="DravaTor.js"></script>
+</head>
+<body class="Main" onload="lo();">
+<form runat="server">
+<asp:ValidationSummary id="vs" runat="server" /><asp:Literal id="vsjs" runat="server" />
+<table id="Table1___" runat="server" cellspacing="0" cellpadding="0">
+<tr><td><asp:Literal id="lTitle" runat="server" /></td></tr>
+<tr><td><asp:Table id="HeaderTable" runat="server" CellSpacing="0" CellPadding="0" /></td></tr>
+<tr><td><asp:Literal id="l" runat="server" /><uc:RichTextBox id="rtb" runat="server" /></td></tr>
+<tr>
+<td>
+<table id="ToolbarTable" runat="server">
+<tr><td><asp:Button id="btSave" runat="server" /> <asp:Button id="btHistory" runat="server" /></td></tr>
+<tr><td><asp:Label id="lblWait" runat="server" /></td></tr>
+</table>
+</td>
+</tr>
+</table>
+<input type="hidden" id="hfHeader" runat="server" />
+<asp:Label id="lblHeaderJavaScript" runat="server" />
+<asp:Literal id="lJavaScript" runat="server" />
+</form>
+</body>
+</html>
