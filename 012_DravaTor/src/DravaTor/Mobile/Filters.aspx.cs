@@ -20,7 +20,7 @@ using DravaTor.C;
 
 public class Filters : System.Web.UI.MobileControls.MobilePage
 {
-	protected Form form;
+	protected System.Web.UI.MobileControls.Form form;
 	protected ObjectList list;
 	protected Label space;
 	protected Command bt;
@@ -137,7 +137,7 @@ public class Login : System.Web.UI.MobileControls.MobilePage
 	protected Command btLogin;
 	protected TextBox tbPassword;
 	protected TextBox tbName;
-	protected Form form;
+	protected System.Web.UI.MobileControls.Form form;
 	protected Label lblName;
 	protected Label lblPassword;
 	protected TextView lbl2;
@@ -243,7 +243,7 @@ public class Search : System.Web.UI.MobileControls.MobilePage
 {
 	protected TextBox tb;
 	protected Command bt;
-	protected Form form;
+	protected System.Web.UI.MobileControls.Form form;
 	protected Command btCustomise;
 	protected TextView lbl;
 	private User user;
