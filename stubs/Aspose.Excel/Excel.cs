@@ -182,10 +182,11 @@ namespace Aspose.Excel
 			cells = new Cells(this);
 		}
 
+		/// <summary>The workbook format holds at most 31 characters of a sheet's name: longer names are cut.</summary>
 		public string Name
 		{
 			get { return Sheet.SheetName; }
-			set { Excel.Book.SetSheetName(Excel.Book.GetSheetIndex(Sheet), value); }
+			set { Excel.Book.SetSheetName(Excel.Book.GetSheetIndex(Sheet), value.Length > 31 ? value.Substring(0, 31) : value); }
 		}
 
 		public Cells Cells { get { return cells; } }
