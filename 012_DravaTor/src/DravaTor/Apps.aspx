@@ -52,7 +52,7 @@
 <tr><td><asp:HyperLink id="hlModify" runat="server" NavigateUrl="javascript:" /></td></tr>
 <tr><td><asp:HyperLink id="hlRegister" runat="server" NavigateUrl="javascript:" /></td></tr>
 <tr><td><asp:HyperLink id="hlTools" runat="server" NavigateUrl="Tools.aspx" Target="main" /></td></tr>
-<tr><td><asp:HyperLink id="hlRestart" runat="server" NavigateUrl="Restart.aspx" Target="_top" /></td></tr>
+<tr><td><asp:HyperLink id="hlRestart" runat="server" NavigateUrl="Restart/Default.aspx" Target="_top" /></td></tr>
 </table>
 </td>
 </tr>
