@@ -1,14 +1,14 @@
 namespace DravaTor.C
 {
 	/// <summary>
-	/// sviewpages.type: a page of view fields, a page showing an address (module), a page of one
-	/// record's details, a mail page.
+	/// sviewpages.type, in the order ViewPage_Modify lists them: a page of view fields, a page going
+	/// to an address, a page opening a form's record, a mail page.
 	/// </summary>
 	public enum ViewPageTypes
 	{
 		ListView = 0,
-		View = 1,
-		DetailView = 2,
+		DetailView = 1,
+		View = 2,
 		Mail = 3
 	}
 }
