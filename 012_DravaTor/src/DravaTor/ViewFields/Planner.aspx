@@ -1,0 +1,71 @@
+<%@ Page Language="C#" Inherits="DravaTor.ViewFields.Planner_Control" AutoEventWireup="false" %>
+<%@ Register TagPrefix="uc" TagName="QueryBuilder" Src="../QueryBuilder.ascx" %>
+<%@ Register TagPrefix="uc" TagName="MultiListBox" Src="../MultiListBox.ascx" %>
+<html>
+<head>
+<title></title>
+<link rel="stylesheet" type="text/css" href="../DravaTor.css">
+<script type="text/javascript" src="../domLib.js"></script><script type="text/javascript" src="../domTT.js"></script><script type="text/javascript" src="../DravaTor.js"></script>
+</head>
+<body class="Main">
+<form runat="server">
+<asp:Literal id="lTitle" runat="server" />
+<table id="Table1" runat="server" cellspacing="0" cellpadding="0">
+<tr><td><asp:Table id="HeaderTable" runat="server" CellSpacing="0" CellPadding="0" /></td></tr>
+<tr>
+<td>
+<table id="Table2" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><label id="lblName" runat="server" /></td><td><asp:TextBox id="tbName" runat="server" Width="300" /><asp:RequiredFieldValidator id="rfvName" runat="server" ControlToValidate="tbName" Display="None" /></td></tr>
+<tr><td><label id="lblWidth" runat="server" /></td><td><asp:TextBox id="tbWidth" runat="server" Width="50" /><asp:RangeValidator id="rvWidth" runat="server" ControlToValidate="tbWidth" Type="Integer" MinimumValue="0" MaximumValue="10000" Display="None" /></td></tr>
+<tr><td><label id="lblQuery" runat="server" /></td><td><uc:QueryBuilder id="qb1" runat="server" /><asp:RequiredFieldValidator id="rfvQuery" runat="server" Display="None" /><asp:RangeValidator id="rvQuery" runat="server" Type="Integer" MinimumValue="1" MaximumValue="2147483647" Display="None" /></td></tr>
+<tr><td><label id="lblFromTo" runat="server" /></td><td><asp:DropDownList id="ddlFromTo" runat="server" /></td></tr>
+<tr><td><label id="lblFrom" runat="server" /></td><td><asp:DropDownList id="ddlFrom" runat="server" /><asp:RequiredFieldValidator id="rfvFrom" runat="server" ControlToValidate="ddlFrom" Display="None" /></td></tr>
+<tr><td><label id="lblTo" runat="server" /></td><td><asp:DropDownList id="ddlTo" runat="server" /><asp:RequiredFieldValidator id="rfvTo" runat="server" ControlToValidate="ddlTo" Display="None" /></td></tr>
+<tr><td><label id="lblTitle" runat="server" /></td><td><asp:DropDownList id="ddlTitle" runat="server" /><asp:RequiredFieldValidator id="rfvTitle" runat="server" ControlToValidate="ddlTitle" Display="None" /></td></tr>
+<tr><td><label id="lblResource" runat="server" /></td><td><asp:DropDownList id="ddlResource" runat="server" /></td></tr>
+<tr><td><label id="lblColor" runat="server" /></td><td><asp:TextBox id="tbColor" runat="server" Width="80" /> <a id="cp" runat="server" href="javascript:"><img id="imcp" runat="server" src="~/Images/ColorPicker.gif" alt="..." /></a></td></tr>
+<tr><td><label id="lblOptions1" runat="server" /></td><td><asp:CheckBox id="chbTime" runat="server" /><br><asp:CheckBox id="chbDayPrefix" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbDenyOpen" runat="server" /><br><asp:CheckBox id="chbDenyDragDrop" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbNew" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbRunScript" runat="server" /></td></tr>
+<tr><td></td><td><asp:HyperLink id="hlScript" runat="server" NavigateUrl="javascript:" /> <asp:Literal id="lScript" runat="server" /></td></tr>
+</table>
+<table id="Table3" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><label id="lblResources" runat="server" /></td><td><asp:RadioButtonList id="rblResources" runat="server" /></td></tr>
+<tr><td></td><td><asp:TextBox id="tbResources" runat="server" TextMode="MultiLine" Rows="5" Width="300" /></td></tr>
+<tr><td></td><td><uc:QueryBuilder id="qb2" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbResourceID" runat="server" /></td></tr>
+<tr><td><label id="lblOptions2" runat="server" /></td><td><asp:CheckBox id="chbMultipleAssignment" runat="server" /></td></tr>
+</table>
+<table id="Table4" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><label id="lblColumns1" runat="server" /></td><td><uc:MultiListBox id="mlb1" runat="server" /></td></tr>
+</table>
+<table id="Table5" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><label id="lblColumns2" runat="server" /></td><td><uc:MultiListBox id="mlb2" runat="server" /></td></tr>
+</table>
+<table id="Table6" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><label id="lblRights" runat="server" /></td><td><uc:MultiListBox id="Rights1" runat="server" /></td></tr>
+</table>
+<table id="Table7" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><label id="lblLocation" runat="server" /></td><td><asp:DropDownList id="ddlLocation" runat="server" /></td></tr>
+</table>
+</td>
+</tr>
+<tr>
+<td>
+<table id="ToolbarTable" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><asp:Button id="btSave" runat="server" /> <asp:Button id="btDelete" runat="server" CausesValidation="False" /></td></tr>
+<tr><td><asp:Label id="lblWait" runat="server" /></td></tr>
+</table>
+</td>
+</tr>
+</table>
+<asp:Literal id="l" runat="server" />
+<input type="hidden" id="hfHeader" runat="server" />
+<asp:Label id="lblHeaderJavaScript" runat="server" />
+<asp:ValidationSummary id="vs" runat="server" ShowSummary="False" />
+<asp:Literal id="vsjs" runat="server" />
+<asp:Literal id="lJavaScript" runat="server" />
+</form>
+</body>
+</html>
