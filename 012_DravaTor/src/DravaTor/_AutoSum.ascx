@@ -1,0 +1,14 @@
+<%@ Control Language="C#" Inherits="DravaTor._AutoSum" AutoEventWireup="false" %>
+<asp:Literal id="snap" runat="server" /><table id="Table1" runat="server" cellspacing="0" cellpadding="0">
+<tr><td></td><td><asp:Literal id="f0" runat="server" Text='<div class="f0"></div>' /></td><td><asp:Literal id="f1" runat="server" Text='<div class="f1"></div>' /></td><td><asp:Literal id="f2" runat="server" Text='<div class="f2"></div>' /></td></tr>
+<tr>
+<td style="padding-right: 10px"><a id="a" runat="server" visible="false" href="javascript:">...</a></td>
+<td class="flt"><span id="lbl" runat="server"></span></td>
+<td class="fmt">
+<table id="Table2" runat="server" cellspacing="0" cellpadding="0">
+<tr><td><asp:TextBox id="tb" runat="server" CssClass="tb" /></td><td><asp:Label id="s" runat="server" /></td></tr>
+</table>
+</td>
+<td><asp:Literal id="lHelp" runat="server" /></td>
+</tr>
+</table><asp:Literal id="snap2" runat="server" />
