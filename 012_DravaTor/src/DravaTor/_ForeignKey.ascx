@@ -9,7 +9,7 @@
 <tr>
 <td><asp:TextBox id="tb" runat="server" CssClass="tb" Width="60" /><asp:DropDownList id="ddl" runat="server" CssClass="ddl" /></td>
 <td><asp:Label id="v" runat="server" /></td>
-<td><a id="p" runat="server" visible="false" href="javascript:"><img id="imp" runat="server" visible="false" src="~/Images/Picker.gif" alt="" /></a></td>
+<td><a id="p" runat="server" href="javascript:"><img id="imp" runat="server" src="~/Images/Picker.gif" alt="" /></a></td>
 <td><asp:Button id="bt" runat="server" CssClass="btm4" Visible="false" /></td>
 </tr>
 </table>

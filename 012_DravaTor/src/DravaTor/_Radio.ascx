@@ -8,7 +8,7 @@
 <table id="Table2" runat="server" cellspacing="0" cellpadding="0">
 <tr>
 <td><asp:RadioButtonList id="rbl" runat="server" CssClass="rbl" RepeatLayout="Flow" /></td>
-<td><a id="p" runat="server" visible="false" href="javascript:"><img id="imp" runat="server" visible="false" src="~/Images/Picker.gif" alt="" /></a></td>
+<td><a id="p" runat="server" href="javascript:"><img id="imp" runat="server" src="~/Images/Picker.gif" alt="" /></a></td>
 <td><asp:Button id="bt" runat="server" CssClass="btm4" Visible="false" /></td>
 </tr>
 </table>

@@ -9,7 +9,7 @@
 <table id="Table2" runat="server" cellspacing="0" cellpadding="0">
 <tr>
 <td><uc:RichTextBox id="rtb" runat="server" /><asp:Button id="btComment" runat="server" CssClass="btm0" Visible="false" /></td>
-<td><a id="p" runat="server" visible="false" href="javascript:"><img id="imp" runat="server" visible="false" src="~/Images/Picker.gif" alt="" /></a></td>
+<td><a id="p" runat="server" href="javascript:"><img id="imp" runat="server" src="~/Images/Picker.gif" alt="" /></a></td>
 </tr>
 </table>
 </td>

@@ -9,7 +9,7 @@
 <tr>
 <td><asp:TextBox id="tb" runat="server" TextMode="MultiLine" CssClass="ta" /><input type="hidden" id="hf" runat="server" /><asp:Literal id="lComment" runat="server" Visible="false" Text="<br>" /><asp:Button id="btComment" runat="server" CssClass="btm4" Visible="false" CausesValidation="false" /></td>
 <td><asp:Label id="v" runat="server" /></td>
-<td><a id="p" runat="server" visible="false" href="javascript:"><img id="imp" runat="server" visible="false" src="~/Images/Picker.gif" alt="" /></a></td>
+<td><a id="p" runat="server" href="javascript:"><img id="imp" runat="server" src="~/Images/Picker.gif" alt="" /></a></td>
 <td><asp:Button id="bt" runat="server" CssClass="btm4" Visible="false" /></td>
 </tr>
 </table>

@@ -11,7 +11,7 @@
 <td><asp:Label id="v" runat="server" /><asp:Label id="s" runat="server" /></td>
 <td><a id="dp" runat="server" href="javascript:"><img id="imdp" runat="server" src="~/Images/DatePicker.gif" alt="" /></a></td>
 <td><a id="cp" runat="server" href="javascript:"><img id="imcp" runat="server" src="~/Images/1x1.gif" class="cp2" alt="" /></a></td>
-<td><a id="p" runat="server" visible="false" href="javascript:"><img id="imp" runat="server" visible="false" src="~/Images/Picker.gif" alt="" /></a></td>
+<td><a id="p" runat="server" href="javascript:"><img id="imp" runat="server" src="~/Images/Picker.gif" alt="" /></a></td>
 <td><asp:Button id="bt" runat="server" CssClass="btm4" Visible="false" /></td>
 </tr>
 </table>
