@@ -350,13 +350,13 @@ namespace DravaTor.C
 		/// <summary>
 		/// The header of the grid: each column's name as the link that sorts by it (the sorting
 		/// column marked), its search check box and, with showFilters, its filter filled from the
-		/// rows of the view; with setWidths the widths of the columns. hlSearch opens the search
+		/// rows of the view without the column's own condition (FilterAnalyzer.SetupOrder's order); with setWidths the widths of the columns. hlSearch opens the search
 		/// row of table (row 1), which activateSearch opens at once. The filters' choices are saved
 		/// with cmd on post back.
 		/// </summary>
 		public void SetupHeader(HtmlTable table, DataView dv, string dbCondition, string viewCondition, ColumnInfo sortColumn, string sortDirection, HyperLink hlSearch, HtmlTable pickerTable, TextBox tbSearch, Button btSearch, bool activateSearch, bool showFilters, bool setWidths, bool picker, FilterAnalyzer fa, DbCommand cmd)
 		{
-			for (int i = 0; i < fa.Count; i++)
+			foreach (int i in fa.SetupOrder(dbCondition, viewCondition))
 			{
 				DataRow row = (DataRow)fa.columns[i];
 				string name = user.Translate(row["name2"].ToString().Length != 0 ? row["name2"] : row["name"]);
