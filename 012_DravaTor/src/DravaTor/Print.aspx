@@ -1,0 +1,2 @@
+<%@ Page Language="C#" Inherits="DravaTor.Print" AutoEventWireup="false" %>
+<asp:Literal id="l" runat="server" />
