@@ -42,6 +42,7 @@ namespace DravaTor.C
 			DbConnection conn = new DbConnection(Conn.ConnectionString);
 			conn.Open();
 			Script2.Add(form, action, type, Script2.VariableCount(form, action, conn), ddmi, User.Current, conn);
+			Script.ClearCache(true, conn);
 			conn.Close();
 			conn.Dispose();
 		}

@@ -222,7 +222,7 @@ namespace DravaTor.Script
 					VariableXColumnXValue vcv2 = (VariableXColumnXValue)dg.Items[i].FindControl("vcv2");
 					// One row goes in per grid row, using the form id now shown, so after the form
 					// is changed only the new form's columns are kept.
-					comm.CommandText = "INSERT INTO [snewrecord] ([line], [table], [column], [var1], [var2]"
+					comm.CommandText = "INSERT INTO [snewrecord] ([line], [form], [columnid], [var1], [var2]"
 						+ ", [col1], [col2], [operator], [col3], [col4], [value1], [value2]) VALUES (" 
 						+ Script2.QS + ", " + Parser.ToInt32(FormInfo_ID.Text) + ", " + Parser.ToInt32(tb.Attributes["ColumnID"]) + ", "
                         + vcv1.Variable + ", " + vcv2.Variable + ", " + vcv1.Column + ", " + vcv1.Column2 + ", "
@@ -231,6 +231,7 @@ namespace DravaTor.Script
 					comm.ExecuteNonQuery();
 				}
 				trans.Commit();
+				C.Script.ClearCache(true, conn);
 			}catch(Exception ex)
 			{
 				trans.Rollback(); comm.Dispose(); conn.Close(); conn.Dispose();

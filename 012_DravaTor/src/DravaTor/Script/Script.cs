@@ -226,6 +226,34 @@ namespace DravaTor.Script
                             T26 t26 = (T26)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i));
                             t26.FillControl(script, i, FormInfo.QS);
                             break;
+                        case 27:
+                            T27 t27 = (T27)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i));
+                            t27.FillControl(script, i, FormInfo.QS, vxc, ope1, vcv);
+                            break;
+                        case 28:
+                            T28 t28 = (T28)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i));
+                            t28.FillControl(script, i, FormInfo.QS);
+                            break;
+                        case 29:
+                            T29 t29 = (T29)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i));
+                            t29.FillControl(script, i, FormInfo.QS);
+                            break;
+                        case 30:
+                            T30 t30 = (T30)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i));
+                            t30.FillControl(script, i, FormInfo.QS, vxc, ope1, vcv);
+                            break;
+                        case 31:
+                            T31 t31 = (T31)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i));
+                            t31.FillControl(script, i, FormInfo.QS, vcv);
+                            break;
+                        case 32:
+                            T32 t32 = (T32)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i));
+                            t32.FillControl(script, i, FormInfo.QS, vxc, ope1, vcv);
+                            break;
+                        case 33:
+                            T33 t33 = (T33)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i));
+                            t33.FillControl(script, i, FormInfo.QS);
+                            break;
                     }
                 script.SetupFirst(ToolbarTable, -1, null, null);
 				Scroll.InitScript(hfScrollX, hfScrollY, null, conn.ClientEvents, 0, C.User.Current, conn);
@@ -262,8 +290,16 @@ namespace DravaTor.Script
 					case 24: T24 t24 = (T24)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i)); t24.Save(comm); break;
 					case 25: T25 t25 = (T25)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i)); t25.Save(comm); break;
 					case 26: T26 t26 = (T26)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i)); t26.Save(comm); break;
+					case 27: T27 t27 = (T27)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i)); t27.Save(comm); break;
+					case 28: T28 t28 = (T28)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i)); t28.Save(comm); break;
+					case 29: T29 t29 = (T29)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i)); t29.Save(comm); break;
+					case 30: T30 t30 = (T30)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i)); t30.Save(comm); break;
+					case 31: T31 t31 = (T31)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i)); t31.Save(comm); break;
+					case 32: T32 t32 = (T32)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i)); t32.Save(comm); break;
+					case 33: T33 t33 = (T33)PlaceHolder1.FindControl("T" + script.Type(i) + script.ID(i)); t33.Save(comm); break;
 				}
-				comm.Dispose();			
+				comm.Dispose();
+				C.Script.ClearCache(true, conn);			
 			}
 			lTitle.Text = C.ViewFields.Title.Html(lTitleText.Text, C.User.Current);
 			lHelp.Text = "<nobr>" + Dictionary.Get("Vložte jednotlivé druhy řádků, které budou provedeny skriptem v řadě za sebou",

@@ -1,0 +1,4 @@
+<%@ Control Language="C#" Inherits="DravaTor.ScriptDesigner.T21" AutoEventWireup="false" %>
+<table id="Table1" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><span id="lbl" runat="server"></span></td><td><asp:Label id="lblText" runat="server" /></td><td><select id="ddl" runat="server"></select></td><td><asp:ImageButton id="ibDelete" runat="server" AlternateText="x" /><span style="display:none"><asp:Literal id="lID" runat="server" /></span><asp:Literal id="l" runat="server" /></td></tr>
+</table>

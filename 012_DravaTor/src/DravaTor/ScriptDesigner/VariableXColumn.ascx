@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="DravaTor.ScriptDesigner.VariableXColumn" AutoEventWireup="false" %>
+<select id="ddl" runat="server"></select>
