@@ -193,11 +193,14 @@ namespace DravaTor
 		}
 
 		/// <summary>
-		/// Queues the renaming of the form's table and _history table to newName; dbname becomes
+		/// Queues the renaming of the form's table and _history table to newName (nothing for a new form or
+		/// the same name); dbname becomes
 		/// newName.
 		/// </summary>
 		public static void Rename(int id, ref string dbname, string newName, int indexpid, DbConnection conn, MultipleDataSaver ds)
 		{
+			if (id == 0 || dbname == newName)
+				return;
 			foreach (string suffix in new string[] { "", "_history" })
 				if (conn.Driver == DbDriver.MySQL)
 					ds.Add("RENAME TABLE " + dbname + suffix + " TO " + newName + suffix);
