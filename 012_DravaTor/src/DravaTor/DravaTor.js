@@ -56,6 +56,7 @@ function jsOpen(url, features, p2) { if (features == null) features = 'width = 8
 function jsOpenDialog(url) { if (window.showModalDialog) return window.showModalDialog(url, window, 'dialogWidth: 400px; dialogHeight: 200px; status: no'); jsOpen(url, 'width = 400, height = 200'); return null; }
 function jsResizeWindow(width, height, left, right, top, bottom) { if (window.opener == null && window == top) return; try { window.resizeBy(width + left + right - innerWidth2(), height + top + bottom - innerHeight2()); } catch (e) {} }
 function jsRefresh(w) { if (w == null) w = window; w.location.replace(w.location.href.split('#')[0]); }
+function jsWait(url, text) { if (document.body) document.body.style.cursor = 'wait'; if (text != null) window.status = text; if (url != null) location = url; return false; }
 function jsWait2(url) { if (document.body) document.body.style.cursor = 'wait'; if (url != null) location = url; return true; }
 function loadUrl(url) { var x = window.XMLHttpRequest ? new XMLHttpRequest() : new ActiveXObject('Microsoft.XMLHTTP'); x.open('GET', url, true); x.send(null); return x; }
 function exitForm() { return window.confirmExit == null || confirm2(window.confirmExit); }
