@@ -288,7 +288,7 @@ namespace BRIRENEX.WebPlanner
 				Position p = c < positions.Count ? (Position)positions[c] : null;
 				string onclick = clientEvents.HeaderClick.Length != 0 ? clientEvents.HeaderClick : PostBack("h;" + c);
 				writer.Write("<td align=\"center\" style=\"" + Cell(header.BackColor) + ";" + font + "cursor:pointer\" onclick=\"" + HttpUtility.HtmlAttributeEncode(onclick) + "\">");
-				writer.Write(HttpUtility.HtmlEncode(p == null ? "" : p.Caption));
+				writer.Write(p == null ? "" : p.Caption);
 				writer.Write("</td>");
 			}
 			writer.Write("</tr>");
@@ -307,7 +307,7 @@ namespace BRIRENEX.WebPlanner
 					{
 						writer.Write("<td rowspan=\"" + spans[r, c] + "\" valign=\"top\" style=\"" + Cell(e.Caption.BackColor) + ";" + font + "\" title=\"" + HttpUtility.HtmlAttributeEncode(e.MouseOver == null ? "" : e.MouseOver) + "\">");
 						if (e.Caption.Text.Length != 0)
-							writer.Write("<b>" + HttpUtility.HtmlEncode(e.Caption.Text) + "</b><br>");
+							writer.Write("<b>" + e.Caption.Text + "</b><br>");
 						writer.Write(e.Text);
 						writer.Write("</td>");
 					}
