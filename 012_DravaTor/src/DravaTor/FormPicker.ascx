@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="DravaTor.FormPicker" AutoEventWireup="false" %>
+<asp:DropDownList id="ddlAppGroups" runat="server" CssClass="ddl" /> <asp:DropDownList id="ddlApps" runat="server" CssClass="ddl" /> <asp:DropDownList id="ddlForms" runat="server" CssClass="ddl" /> <asp:ImageButton id="bt" runat="server" ImageUrl="~/Images/Open2.png" CausesValidation="false" /><asp:Literal id="l2" runat="server" Visible="false" /><asp:Literal id="l" runat="server" />
