@@ -1,0 +1,273 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
+using NPOI.HSSF.UserModel;
+using Xunit;
+
+namespace Tests
+{
+    // A view page's grid on the host, as the administrator uses it: a form "Items" (text, number, date and
+    // combo-box columns, table ng_items) with three records and view page 100 with a grid of them, made by
+    // rows in the system tables of the database of Config/ConnectionString.txt before the host starts.
+    public class DataGridHost : IDisposable
+    {
+        public static readonly string Repo = FindRepo();
+        public readonly string Url;
+        readonly int port;
+        readonly bool admin;
+
+        static string FindRepo()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "host/start.sh")))
+                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            return dir;
+        }
+
+        static bool Free(int port)
+        {
+            try { var l = new TcpListener(IPAddress.Loopback, port); l.Start(); l.Stop(); return true; }
+            catch (SocketException) { return false; }
+        }
+
+        static void Host(string arg)
+        {
+            var p = Process.Start(new ProcessStartInfo("bash", "host/start.sh " + arg) { WorkingDirectory = Repo, UseShellExecute = false });
+            p.WaitForExit();
+            Assert.Equal(0, p.ExitCode);
+        }
+
+        static readonly string Connection = File.ReadAllText(Path.Combine(Repo, "012_DravaTor/src/DravaTor/Config/ConnectionString.txt")).Trim();
+
+        public static object Sql(string sql)
+        {
+            using (var conn = new MySqlConnector.MySqlConnection(Connection))
+            {
+                conn.Open();
+                return new MySqlConnector.MySqlCommand(sql, conn).ExecuteScalar();
+            }
+        }
+
+        public DataGridHost()
+        {
+            port = 20000 + new Random().Next(20000);
+            while (!Free(port) || !Free(port + 1000)) port++;
+            Url = "http://127.0.0.1:" + port + "/";
+            var cs = new MySqlConnector.MySqlConnectionStringBuilder(Connection);
+            string database = cs.Database;
+            cs.Database = "";
+            using (var raw = new MySqlConnector.MySqlConnection(cs.ConnectionString))
+            {
+                raw.Open();
+                new MySqlConnector.MySqlCommand("CREATE DATABASE IF NOT EXISTS `" + database + "` CHARACTER SET utf8mb4", raw).ExecuteNonQuery();
+            }
+            // the first request makes the system tables; the host caches them, so it starts again after the rows
+            Host(port.ToString());
+            new WebClient().DownloadString(Url + "Portlets.aspx");
+            Host("stop " + port);
+            Drop();
+            admin = Sql("SELECT COUNT(*) FROM susers_rights WHERE userid = 2 AND groupid = 1").ToString() == "0";
+            if (admin) Sql("INSERT INTO susers_rights (groupid, userid) VALUES (1, 2)");
+            Sql(@"CREATE TABLE ng_items (id int NOT NULL AUTO_INCREMENT PRIMARY KEY, `system` varchar(5), pform int, pid int, userid int, id2 int, pid2 int,
+                  name varchar(250), amount int, date_ datetime, kind varchar(250));
+                CREATE TABLE ng_items_history (id int NOT NULL AUTO_INCREMENT PRIMARY KEY, `date` datetime, userid varchar(250), changedid int, created varchar(10),
+                  deleted varchar(10), pform int, pid int, userid2 int, name varchar(250), amount int, date_ datetime, kind varchar(250));
+                INSERT INTO stables (id, app, dbname, name, sortid, `system`, allowdelete, denyhistory, newrecord, saveonly, useview, indexpid, nrtype, hideback, hidedelete, hidesave)
+                  VALUES (100, 1, 'ng_items', 'Items', 1000, 'False', 'True', 'False', 'False', 'False', 'False', 0, 0, 'False', 'False', 'False');
+                INSERT INTO scolumns (id, form, name, dbname, type, validation, sortid, requiredfield, showfilter, hidden, readonly, editmode, width, values_type, val, excelimport, visible) VALUES
+                  (1001, 100, 'Name', 'name', 'TextBox', 'String', 1, 'True', 'True', 'False', 'False', 'False', '200', NULL, NULL, 'True', 'True'),
+                  (1002, 100, 'Amount', 'amount', 'TextBox', 'Integer', 2, 'False', 'True', 'False', 'False', 'False', '80', NULL, NULL, 'True', 'True'),
+                  (1003, 100, 'Date', 'date_', 'DatePicker', NULL, 3, 'False', 'True', 'False', 'False', 'False', NULL, NULL, NULL, 'True', 'True'),
+                  (1004, 100, 'Kind', 'kind', 'ComboBox', NULL, 4, 'False', 'True', 'False', 'False', 'False', '120', 0, 'Fruit;Vegetable;Grain', 'True', 'True');
+                INSERT INTO squerybuilder (id, form, colorcolumn, colortext, columnid, datecolumn, distinct2, form2, joincolumn, joincolumn2, jointype, jointype2, saveto, sortcolumn, sortdirection, stat)
+                  VALUES (100, 100, 0, 'False', 0, 0, 'False', 0, 0, 0, 'LEFT', 0, 'False', 1001, 'ASC', 'False');
+                INSERT INTO sdefaultcolumns (columnid, query, sortid, type) VALUES (1001, 100, 1, 1), (1002, 100, 2, 1), (1003, 100, 3, 1), (1004, 100, 4, 1);
+                INSERT INTO sviewpages (id, app, name, form, type, sortid, `system`, backviewpage, category) VALUES (100, 1, 'Items', 0, 0, 1000, 'False', 0, 0);
+                INSERT INTO sviewfields (id, viewpage, name, type, query, sortid, `system`, newrecord, showfilters, usefilteratonce, showgrid, showdetails, showtooltip, showfooter, showuppertoolbar, excelimport, multipleassignment, runscript, sheets)
+                  VALUES (100, 100, 'Items', 'DataGrid', 100, 1000, 'False', 'True', 'True', 'False', 'True', 'False', 'False', 'False', 'False', 'True', 'False', 'False', 'False');
+                INSERT INTO sviewpages_rights (groupid, viewpageid) VALUES (2, 100); INSERT INTO sviewfields_rights (groupid, viewfieldid) VALUES (2, 100);
+                INSERT INTO scolumns_rights (groupid, columnid) VALUES (2, 1001), (2, 1002), (2, 1003), (2, 1004); INSERT INTO stables_rights_modify (groupid, form) VALUES (2, 100);
+                INSERT INTO ng_items (`system`, pform, pid, userid, id2, pid2, name, amount, date_, kind) VALUES
+                  ('False', 0, 0, 1, 0, 0, 'Apple', 5, '2026-01-10', 'Fruit'), ('False', 0, 0, 1, 0, 0, 'Carrot', 12, '2026-02-11', 'Vegetable'),
+                  ('False', 0, 0, 1, 0, 0, 'Pear', 7, '2026-03-12', 'Fruit');");
+            Host(port.ToString());
+        }
+
+        void Drop()
+        {
+            Sql(@"DROP TABLE IF EXISTS ng_items; DROP TABLE IF EXISTS ng_items_history;
+                DELETE FROM stables WHERE id = 100; DELETE FROM scolumns WHERE form = 100; DELETE FROM squerybuilder WHERE id = 100;
+                DELETE FROM sdefaultcolumns WHERE query = 100; DELETE FROM sviewpages WHERE id = 100; DELETE FROM sviewfields WHERE viewpage = 100;
+                DELETE FROM susers_vf WHERE query = 100; DELETE FROM susers_vfc WHERE query = 100; DELETE FROM sviewpages_rights WHERE viewpageid = 100;
+                DELETE FROM sviewfields_rights WHERE viewfieldid = 100; DELETE FROM scolumns_rights WHERE columnid BETWEEN 1001 AND 1004;
+                DELETE FROM stables_rights_modify WHERE form = 100;");
+        }
+
+        public void Dispose()
+        {
+            Host("stop " + port);
+            Drop();
+            if (admin) Sql("DELETE FROM susers_rights WHERE userid = 2 AND groupid = 1");
+        }
+    }
+
+    // A browser's side of WebForms pages: the session cookie, the posted fields of a page, its buttons and links.
+    class Browser
+    {
+        readonly CookieContainer cookies = new CookieContainer();
+        readonly string root;
+        public string ContentType;
+
+        public Browser(string root) { this.root = root; }
+
+        public byte[] Send(string page, byte[] body, string contentType)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(root + page);
+            request.CookieContainer = cookies;
+            if (body != null)
+            {
+                request.Method = "POST";
+                request.ContentType = contentType;
+                using (var s = request.GetRequestStream()) s.Write(body, 0, body.Length);
+            }
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var ms = new MemoryStream())
+            {
+                ContentType = response.ContentType;
+                response.GetResponseStream().CopyTo(ms);
+                return ms.ToArray();
+            }
+        }
+
+        public string Get(string page) { return Encoding.UTF8.GetString(Send(page, null, null)); }
+
+        public static Dictionary<string, string> Fields(string html)
+        {
+            var f = new Dictionary<string, string>();
+            foreach (Match m in Regex.Matches(html, "<input([^>]*)>"))
+            {
+                string a = m.Groups[1].Value, type = Attr(a, "type") ?? "text", name = Attr(a, "name");
+                if (name == null || type == "submit" || type == "image" || type == "button" || type == "file") continue;
+                if ((type == "checkbox" || type == "radio") && !a.Contains("checked")) continue;
+                f[name] = Attr(a, "value") ?? "on";
+            }
+            foreach (Match m in Regex.Matches(html, "<select name=\"([^\"]*)\"(.*?)</select>", RegexOptions.Singleline))
+            {
+                Match o = Regex.Match(m.Groups[2].Value, "<option selected=\"selected\" value=\"([^\"]*)\"");
+                if (!o.Success) o = Regex.Match(m.Groups[2].Value, "<option value=\"([^\"]*)\"");
+                if (o.Success) f[HttpUtility.HtmlDecode(m.Groups[1].Value)] = HttpUtility.HtmlDecode(o.Groups[1].Value);
+            }
+            return f;
+        }
+
+        static string Attr(string a, string name)
+        {
+            Match m = Regex.Match(a, "\\b" + name + "=\"([^\"]*)\"");
+            return m.Success ? HttpUtility.HtmlDecode(m.Groups[1].Value) : null;
+        }
+
+        public byte[] PostData(string page, string html, IDictionary<string, string> set)
+        {
+            var f = Fields(html);
+            foreach (var kv in set) f[kv.Key] = kv.Value;
+            var sb = new StringBuilder();
+            foreach (var kv in f) sb.Append(sb.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(kv.Key)).Append('=').Append(HttpUtility.UrlEncode(kv.Value));
+            return Send(page, Encoding.UTF8.GetBytes(sb.ToString()), "application/x-www-form-urlencoded");
+        }
+
+        public string Post(string page, string html, IDictionary<string, string> set)
+        {
+            return Encoding.UTF8.GetString(PostData(page, html, set));
+        }
+
+        public byte[] Upload(string page, string html, string button, string fileField, byte[] file)
+        {
+            var f = Fields(html);
+            f[button] = "x";
+            string b = Guid.NewGuid().ToString("N");
+            var ms = new MemoryStream();
+            Action<string> w = s => { byte[] x = Encoding.UTF8.GetBytes(s); ms.Write(x, 0, x.Length); };
+            foreach (var kv in f) w("--" + b + "\r\nContent-Disposition: form-data; name=\"" + kv.Key + "\"\r\n\r\n" + kv.Value + "\r\n");
+            w("--" + b + "\r\nContent-Disposition: form-data; name=\"" + fileField + "\"; filename=\"Items.xls\"\r\nContent-Type: application/vnd.ms-excel\r\n\r\n");
+            ms.Write(file, 0, file.Length);
+            w("\r\n--" + b + "--\r\n");
+            return Send(page, ms.ToArray(), "multipart/form-data; boundary=" + b);
+        }
+    }
+
+    [Collection("Database")]
+    public class DataGridTests : IClassFixture<DataGridHost>
+    {
+        const string Page = "ViewPage.aspx?viewpage=100";
+        readonly Browser browser;
+
+        public DataGridTests(DataGridHost host)
+        {
+            // the user's grid settings (sorting, filters) are kept between requests: each test starts without them
+            DataGridHost.Sql("DELETE FROM susers_vf WHERE query = 100; DELETE FROM susers_vfc WHERE query = 100;");
+            browser = new Browser(host.Url);
+        }
+
+        static string Grid(string html)
+        {
+            return Regex.Replace(Regex.Replace(html, "<select.*?</select>|<script.*?</script>", "", RegexOptions.Singleline), "<[^>]+>", " ");
+        }
+
+        [Fact]
+        public void FilterOfAColumnListsOnlyTheMatchingRecords()
+        {
+            string html = browser.Get(Page);
+            Assert.Contains("Carrot", Grid(html));
+            string kind = Regex.Match(html, "<select name=\"([^\"]*)\"[^>]*>(?:(?!</select>).)*Vegetable", RegexOptions.Singleline).Groups[1].Value;
+
+            html = browser.Post(Page, html, new Dictionary<string, string> { { kind, "4\bFruit" }, { "C0$btRefresh", "" } });
+            string grid = Grid(html);
+            Assert.Contains("Apple", grid);
+            Assert.Contains("Pear", grid);
+            Assert.DoesNotContain("Carrot", grid);
+        }
+
+        [Fact]
+        public void ColumnHeaderSortsAndASecondClickTurnsTheOrder()
+        {
+            string html = browser.Get(Page);
+            string amount = Regex.Match(html, "__doPostBack\\(&#39;([^&]*)&#39;,&#39;&#39;\\)\"><nobr>Amount").Groups[1].Value;
+            html = browser.Post(Page, html, new Dictionary<string, string> { { "__EVENTTARGET", amount } });
+            Assert.Matches(new Regex("Apple.*Pear.*Carrot", RegexOptions.Singleline), Grid(html));
+            html = browser.Post(Page, html, new Dictionary<string, string> { { "__EVENTTARGET", amount } });
+            Assert.Matches(new Regex("Carrot.*Pear.*Apple", RegexOptions.Singleline), Grid(html));
+        }
+
+        [Fact]
+        public void ExcelExportReadsBackWithTheGridsCellsAndImportsAChangedCell()
+        {
+            string html = browser.Get(Page);
+            string query = HttpUtility.HtmlDecode(Regex.Match(html, "<h4 id=\"C0_h4\" query=\"([^\"]*)\"").Groups[1].Value);
+            string excel = HttpUtility.HtmlDecode(Regex.Match(html, "DataGrid_Excel\\.aspx\\?.*?(?=&#39;)").Value);
+            byte[] xls = browser.PostData(excel, browser.Get(excel), new Dictionary<string, string> { { "HfValue1$hf", query }, { "btOK", "OK" } });
+            Assert.Equal("application/vnd.ms-excel", browser.ContentType);
+            var book = new HSSFWorkbook(new MemoryStream(xls));
+            var sheet = book.GetSheetAt(0);
+            Assert.Equal(new[] { "Name", "Amount", "Date", "Kind" }, new[] { 1, 2, 3, 4 }.Select(c => sheet.GetRow(1).GetCell(c).StringCellValue));
+            Assert.Equal("Apple", sheet.GetRow(2).GetCell(1).StringCellValue);
+            Assert.Equal(5, sheet.GetRow(2).GetCell(2).NumericCellValue);
+            Assert.Equal(new DateTime(2026, 1, 10), sheet.GetRow(2).GetCell(3).DateCellValue);
+            Assert.Equal("Fruit", sheet.GetRow(2).GetCell(4).StringCellValue);
+            Assert.Equal(new[] { "Carrot", "Pear" }, new[] { 3, 4 }.Select(r => sheet.GetRow(r).GetCell(1).StringCellValue));
+
+            sheet.GetRow(3).GetCell(2).SetCellValue(13);
+            var changed = new MemoryStream();
+            book.Write(changed);
+            browser.Upload(excel, browser.Get(excel), "btUpload", "file", changed.ToArray());
+            Assert.Equal("13", DataGridHost.Sql("SELECT amount FROM ng_items WHERE name = 'Carrot'").ToString());
+            Assert.Equal("13", DataGridHost.Sql("SELECT amount FROM ng_items_history WHERE changedid = (SELECT id FROM ng_items WHERE name = 'Carrot') ORDER BY id DESC LIMIT 1").ToString());
+        }
+    }
+}
