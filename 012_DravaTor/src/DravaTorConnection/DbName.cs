@@ -71,13 +71,16 @@ namespace DravaTor
 		}
 
 		/// <summary>
-		/// Whether a column is one of the record's own: id, id2, pid, pid2, pform.
+		/// Whether a column is one of the record's own: id, system, userid (the owner), id2, pid,
+		/// pid2, pform.
 		/// </summary>
 		public static bool System(string column)
 		{
 			switch (column.ToLower())
 			{
 				case "id":
+				case "system":
+				case "userid":
 				case "id2":
 				case "pid":
 				case "pid2":

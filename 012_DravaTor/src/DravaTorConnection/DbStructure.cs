@@ -108,7 +108,7 @@ namespace DravaTor
 				"slinkedcolumns columnid i, link i, linkedcolumn i, linkedcolumn_dbname s",
 				"slinkedservers intraneturl s, language s10, name s, password s, url s",
 				"slinks form i, lform i, lformdbname s, lserver i, sortid i",
-				"smultiselect andor i, brackets_a i, brackets_b i, columnid i, operator i, query i, type i, user i, userid i, value s",
+				"smultiselect andor i, brackets_a i, brackets_b i, columnid i, comparecolumn i, conditioncolumn i, inquery i, operator i, query i, type i, user i, userid i, value s",
 				"snewrecord col1 i, col2 i, col3 i, col4 i, columnid i, form i, line i, operator i, value1 t, value2 t, var1 i, var2 i",
 				"sngscript action i, col1 i, col2 i, col3 i, col4 i, col5 i, comment t, email i, exception t, form i, line i, operator1 i, operator2 i, query i, sortid i, type i, validation s50, value1 t, value2 t, value3 t, value4 t, value5 t, var1 i, var2 i, var3 i, var4 i, var5 i, vc i",
 				"sngscript_processing action i, form i, processing b",

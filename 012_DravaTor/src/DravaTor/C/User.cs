@@ -447,14 +447,15 @@ namespace DravaTor.C
 		#region Texts
 
 		/// <summary>
-		/// The non-empty terms joined by the separator.
+		/// The non-empty terms joined by the separator; a list (the words of a condition) is
+		/// joined as its items.
 		/// </summary>
 		public string Join(string separator, params object[] terms)
 		{
 			StringBuilder sb = new StringBuilder();
 			foreach (object o in terms)
 			{
-				string s = o == null ? "" : o.ToString();
+				string s = o is ICollection ? Join(separator, new ArrayList((ICollection)o).ToArray()) : o == null ? "" : o.ToString();
 				if (s.Length == 0) continue;
 				if (sb.Length != 0) sb.Append(separator);
 				sb.Append(s);
