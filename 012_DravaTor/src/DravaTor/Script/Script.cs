@@ -383,14 +383,14 @@ namespace DravaTor.Script
 		{
 			FormInfo fi = new FormInfo(FormInfo.QS, (DbConnection)null);
 			// Runs the script on the row with id 0; if there is none, an empty row with id, pid
-			// and ptable all 0 stands in, and the other columns stay DBNull.
+			// and pform all 0 stands in, and the other columns stay DBNull.
 			DataTable dt = Data.Get("SELECT * FROM [" + fi.DbName + "] WHERE [id] = 0", Conn.ConnectionString);
             if (dt.Rows.Count == 0) 
             {
                 dt.Rows.Add(dt.NewRow());
                 dt.Rows[0]["id"] = 0;
                 dt.Rows[0]["pid"] = 0;
-                dt.Rows[0]["ptable"] = 0;
+                dt.Rows[0]["pform"] = 0;
             }
 			DbConnection conn = new DbConnection(Conn.ConnectionString); conn.Open();
 			C.Script script = new C.Script(fi.ID, nAction, conn, conn);
