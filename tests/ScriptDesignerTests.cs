@@ -22,8 +22,9 @@ namespace Tests
     {
         static readonly string Repo = FindRepo();
         static readonly string Root = Path.Combine(Repo, "012_DravaTor/src/DravaTor");
-        readonly string url, suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
-        readonly int port;
+        readonly string suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+        string url;
+        int port;
         readonly DbConnection conn;
         CookieContainer cookies = new CookieContainer();
         int orders, log, qty, total, amount;
@@ -50,10 +51,7 @@ namespace Tests
 
         public ScriptDesignerTests()
         {
-            port = 20000 + new Random().Next(20000);
-            while (!Free(port) || !Free(port + 1000)) port++;
-            Host(port.ToString());
-            url = "http://127.0.0.1:" + port + "/";
+            Start();
             Request("Script/Script.aspx?form=0&action=0", null);
             conn = new DbConnection(File.ReadAllText(Path.Combine(Root, "Config/ConnectionString.txt")).Trim());
             conn.Open();
@@ -63,9 +61,18 @@ namespace Tests
             log = Form("ng_orderlog" + suffix, "amount", "note");
             // A new start (the application caches forms and columns), and a new session, of an administrator now.
             Host("stop " + port);
-            Host(port.ToString());
+            Start();
             cookies = new CookieContainer();
             qty = orders * 100 + 1; total = orders * 100 + 2; amount = log * 100 + 1;
+        }
+
+        // A host on free ports (a port just closed stays taken for a while).
+        void Start()
+        {
+            port = 20000 + new Random().Next(20000);
+            while (!Free(port) || !Free(port + 1000)) port++;
+            Host(port.ToString());
+            url = "http://127.0.0.1:" + port + "/";
         }
 
         public void Dispose()
