@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
+using Xunit;
+
+namespace Tests
+{
+    // Administration pages on the host (host/start.sh on a free port, the database of Config/ConnectionString.txt),
+    // with the anonymous user (2) in the administrators' group (1) through a susers_rights row.
+    [Collection("Database")]
+    public class AdministrationTests : IDisposable
+    {
+        static readonly string Root = WebHostTests.Root;
+        readonly string url;
+        readonly int port;
+
+        static object Sql(string sql)
+        {
+            using (var conn = new MySqlConnector.MySqlConnection(File.ReadAllText(Path.Combine(Root, "Config/ConnectionString.txt")).Trim()))
+            {
+                conn.Open();
+                return new MySqlConnector.MySqlCommand(sql, conn).ExecuteScalar();
+            }
+        }
+
+        static void Administrator(bool on)
+        {
+            Sql("DELETE FROM susers_rights WHERE userid = 2 AND groupid = 1");
+            if (on) Sql("INSERT INTO susers_rights (groupid, userid) VALUES (1, 2)");
+        }
+
+        public AdministrationTests()
+        {
+            port = 20000 + new Random().Next(20000);
+            while (!WebHostTests.Free(port) || !WebHostTests.Free(port + 1000)) port++;
+            WebHostTests.Host(port.ToString());
+            url = "http://127.0.0.1:" + port + "/";
+            new Browser(url).Get("Default.aspx");
+            Administrator(true);
+        }
+
+        public void Dispose()
+        {
+            WebHostTests.Host("stop " + port);
+        }
+
+        // A browser session: cookies, and postbacks that send the form's fields back with the given ones.
+        class Browser
+        {
+            readonly CookieContainer cookies = new CookieContainer();
+            readonly string root;
+            public Browser(string root) { this.root = root; }
+
+            string Send(string page, string body)
+            {
+                var req = (HttpWebRequest)WebRequest.Create(root + page);
+                req.CookieContainer = cookies;
+                if (body != null)
+                {
+                    req.Method = "POST";
+                    req.ContentType = "application/x-www-form-urlencoded";
+                    byte[] data = Encoding.UTF8.GetBytes(body);
+                    using (var s = req.GetRequestStream()) s.Write(data, 0, data.Length);
+                }
+                using (var res = req.GetResponse())
+                using (var r = new StreamReader(res.GetResponseStream()))
+                    return r.ReadToEnd();
+            }
+
+            public string Get(string page) { return Send(page, null); }
+
+            public string Post(string page, params string[] fields)
+            {
+                var form = new Dictionary<string, string>();
+                foreach (Match m in Regex.Matches(Get(page), "<input[^>]*type=\"hidden\"[^>]*>"))
+                {
+                    var name = Regex.Match(m.Value, "name=\"([^\"]*)\"");
+                    if (name.Success) form[name.Groups[1].Value] = HttpUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value);
+                }
+                for (int i = 0; i < fields.Length; i += 2) form[fields[i]] = fields[i + 1];
+                var sb = new StringBuilder();
+                foreach (var f in form) sb.Append(HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value) + "&");
+                return Send(page, sb.ToString());
+            }
+        }
+
+        [Fact]
+        public void RightGrantedInAccessRightsIsSavedAndShownAgain()
+        {
+            var b = new Browser(url);
+            Assert.Contains("window.close()", b.Post("AccessRights.aspx", "mlb$tb", "G2[*VS*]U2", "btSave", "Save"));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM susergroups_rights WHERE groupid = 2 AND userid IS NULL")));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM susergroups_rights WHERE userid = 2 AND groupid IS NULL")));
+            Assert.Contains("value=\"G2[*VS*]U2\"", b.Get("AccessRights.aspx"));
+            // The summary lists each group with its members from susers_rights.
+            Assert.Matches("Administrators</td></tr></table></td><td class=td3>[^<]*Anonymous", b.Get("AccessRights_Summary.aspx"));
+
+            Administrator(false);
+            Assert.DoesNotContain("btSave", new Browser(url).Get("AccessRights.aspx"));
+            Assert.Contains("window.close()", new Browser(url).Post("AccessRights.aspx", "mlb$tb", "G1", "btSave", "Save"));
+            Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM susergroups_rights")));
+            Administrator(true);
+        }
+
+        [Fact]
+        public void PortletAddedInPortletsConfigShowsOnlyForItsUser()
+        {
+            var b = new Browser(url);
+            b.Post("Portlets_Config.aspx", "mlb1$tbValues", "11", "mlb1$tbTexts", "Bank holidays", "btSave", "Save");
+            b.Post("Portlets_Config.aspx?user=1", "mlb1$tbValues", "8", "mlb1$tbTexts", "Layout", "btSave", "Save");
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM sportlets WHERE userid = 2 AND viewfield = 11 AND columnid = 1")));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM sportlets WHERE userid = 1 AND viewfield = 8")));
+
+            string home = b.Get("Portlets.aspx?appgroup=" + Sql("SELECT MIN(id) FROM sappgroups"));
+            Assert.Contains("Bank holidays", home);
+            Assert.DoesNotContain("Layout", home);
+
+            // Saving again replaces the user's portlets.
+            b.Post("Portlets_Config.aspx", "mlb1$tbValues", "", "mlb1$tbTexts", "", "btSave", "Save");
+            Assert.Equal(0L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM sportlets WHERE userid = 2")));
+        }
+
+        [Fact]
+        public void RestartTogglesRestartFileForAdministratorsAndForTheRestartPassword()
+        {
+            string file = Path.Combine(Root, "bin/Restart.txt");
+            bool before = File.Exists(file);
+            var b = new Browser(url);
+            Assert.Contains("../Default.aspx", b.Get("Restart/Default.aspx"));
+            Assert.NotEqual(before, File.Exists(file));
+
+            b.Post("Portal_Modify.aspx", "tbRestartPassword", "secret", "btSave", "Save");
+            Administrator(false);
+            try
+            {
+                var user = new Browser(url);
+                Assert.Contains("id=\"lblMessage\">Invalid password.", user.Post("Restart/Default.aspx", "tb", "wrong", "bt", "OK"));
+                Assert.NotEqual(before, File.Exists(file));
+                Assert.Contains("../Default.aspx", user.Post("Restart/Default.aspx", "tb", "secret", "bt", "OK"));
+                Assert.Equal(before, File.Exists(file));
+            }
+            finally { Administrator(true); }
+        }
+
+        [Fact]
+        public void RegisterRefusesEmptyRequiredFieldAndShowsTheUnlicensedState()
+        {
+            var b = new Browser(url);
+            Assert.Contains("Licence request", b.Get("Register.aspx"));
+            Assert.Contains("alert2('Please correct the following:\\r\\nCompany')", b.Post("Register.aspx", "tbCompany", "", "tbEmail", "a@b.example", "btCreateRequest", "x"));
+        }
+    }
+}
