@@ -18,7 +18,7 @@ namespace DravaTor
 			if (!this.Page.IsPostBack)
 			{
 				lbl.Text = C.Dictionary.NotEnoughLicenses(C.User.Current.Language);
-				C.Sys.InformAdministrator(C.Dictionary.NotEnoughLicenses(C.Sys.Language));
+				C.Sys.InformAdministrator(C.Dictionary.NotEnoughLicenses(C.Sys.Language), C.User.Current.Settings);
 			}
 		}
 
