@@ -55,15 +55,14 @@ namespace Tests
             readonly string root;
             public Browser(string root) { this.root = root; }
 
-            string Send(string page, string body)
+            string Send(string page, string type, byte[] data)
             {
                 var req = (HttpWebRequest)WebRequest.Create(root + page);
                 req.CookieContainer = cookies;
-                if (body != null)
+                if (data != null)
                 {
                     req.Method = "POST";
-                    req.ContentType = "application/x-www-form-urlencoded";
-                    byte[] data = Encoding.UTF8.GetBytes(body);
+                    req.ContentType = type;
                     using (var s = req.GetRequestStream()) s.Write(data, 0, data.Length);
                 }
                 using (var res = req.GetResponse())
@@ -71,9 +70,9 @@ namespace Tests
                     return r.ReadToEnd();
             }
 
-            public string Get(string page) { return Send(page, null); }
+            public string Get(string page) { return Send(page, null, null); }
 
-            public string Post(string page, params string[] fields)
+            Dictionary<string, string> Form(string page, string[] fields)
             {
                 var form = new Dictionary<string, string>();
                 foreach (Match m in Regex.Matches(Get(page), "<input[^>]*type=\"hidden\"[^>]*>"))
@@ -82,9 +81,64 @@ namespace Tests
                     if (name.Success) form[name.Groups[1].Value] = HttpUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value);
                 }
                 for (int i = 0; i < fields.Length; i += 2) form[fields[i]] = fields[i + 1];
+                return form;
+            }
+
+            public string Post(string page, params string[] fields)
+            {
                 var sb = new StringBuilder();
-                foreach (var f in form) sb.Append(HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value) + "&");
-                return Send(page, sb.ToString());
+                foreach (var f in Form(page, fields)) sb.Append(HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value) + "&");
+                return Send(page, "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(sb.ToString()));
+            }
+
+            // A multipart post of the form's fields, the given ones and one file.
+            public string Upload(string page, string fileField, string path, params string[] fields)
+            {
+                var body = new MemoryStream();
+                Action<string> write = text => { byte[] b = Encoding.UTF8.GetBytes(text); body.Write(b, 0, b.Length); };
+                foreach (var f in Form(page, fields))
+                    write("--b\r\nContent-Disposition: form-data; name=\"" + f.Key + "\"\r\n\r\n" + f.Value + "\r\n");
+                write("--b\r\nContent-Disposition: form-data; name=\"" + fileField + "\"; filename=\"" + Path.GetFileName(path) + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+                byte[] data = File.ReadAllBytes(path);
+                body.Write(data, 0, data.Length);
+                write("\r\n--b--\r\n");
+                return Send(page, "multipart/form-data; boundary=b", body.ToArray());
+            }
+        }
+
+        [Fact]
+        public void ToolsListsTablesAndDictionaryExportsAndImports()
+        {
+            var b = new Browser(url);
+            Assert.Contains("<option value=\"susergroups_rights\">", b.Get("Tools.aspx"));
+            Assert.Contains("Dictionary (Export)", b.Post("Tools.aspx", "ddl4", "5", "bt4.x", "1", "bt4.y", "1"));
+            Assert.Matches("jsOpen\\('DownloadFile\\.aspx\\?[^']+'\\)", b.Post("ExportDictionary.aspx", "ddl", "en", "lb", "en", "bt.x", "1", "bt.y", "1"));
+
+            // A workbook of the export's form: twelve sheets, the first (application groups) with one translated row.
+            Sql("DELETE FROM sappgroups WHERE id = 900");
+            Sql("INSERT INTO sappgroups (id, company, name, sortid, system) VALUES (900, 1, 'Before', 900, 'False')");
+            var excel = new Aspose.Excel.Excel();
+            for (int i = 1; i < 12; i++) excel.Worksheets.Add();
+            for (int i = 0; i < 12; i++)
+            {
+                excel.Worksheets[i].Cells[0, 0].PutValue("id");
+                if (i <= 6) excel.Worksheets[i].Cells[0, 1].PutValue("en");
+            }
+            excel.Worksheets[0].Cells[1, 0].PutValue("900");
+            excel.Worksheets[0].Cells[1, 1].PutValue("After");
+            string file = Path.GetTempFileName();
+            excel.Save(file);
+            try
+            {
+                Assert.Contains("Invalid file!", b.Upload("ImportDictionary.aspx", "file", Path.Combine(Root, "Config/Version.txt"), "ddl", "en", "btUpload", "x"));
+                Assert.Equal("Before", Sql("SELECT name FROM sappgroups WHERE id = 900"));
+                b.Upload("ImportDictionary.aspx", "file", file, "ddl", "en", "btUpload", "x");
+                Assert.Equal("After", Sql("SELECT name FROM sappgroups WHERE id = 900"));
+            }
+            finally
+            {
+                File.Delete(file);
+                Sql("DELETE FROM sappgroups WHERE id = 900");
             }
         }
 
