@@ -10,7 +10,6 @@
 <body class="Dialog" onload="lo();">
 <form runat="server">
 <input type="hidden" id="hfHeader" runat="server" />
-<asp:Label id="lblHeaderJavaScript" runat="server" />
 <table id="Table1" runat="server" cellspacing="0" cellpadding="0">
 <tr><td><asp:Literal id="lTitle" runat="server" /></td></tr>
 <tr><td><asp:Table id="HeaderTable" runat="server" CellSpacing="0" CellPadding="0" /></td></tr>
@@ -40,6 +39,7 @@
 </td>
 </tr>
 </table>
+<asp:Label id="lblHeaderJavaScript" runat="server" />
 <asp:Literal id="lJavaScript" runat="server" />
 </form>
 </body>

@@ -8,7 +8,6 @@
 <body class="Dialog" onload="lo();">
 <form runat="server">
 <input type="hidden" id="hfHeader" runat="server" />
-<asp:Label id="lblHeaderJavaScript" runat="server" />
 <asp:Literal id="lTitleText" runat="server" Visible="false" />
 <table id="Table1" runat="server" cellspacing="0" cellpadding="0">
 <tr><td><asp:Literal id="lTitle" runat="server" /></td></tr>
@@ -34,6 +33,7 @@
 </td>
 </tr>
 </table>
+<asp:Label id="lblHeaderJavaScript" runat="server" />
 <asp:ValidationSummary id="vs" runat="server" ShowMessageBox="true" ShowSummary="false" />
 <asp:Literal id="vsjs" runat="server" />
 <asp:Literal id="lJavaScript" runat="server" />

@@ -10,7 +10,6 @@
 <body class="Dialog" onload="lo();">
 <form runat="server">
 <input type="hidden" id="hfHeader" runat="server" />
-<asp:Label id="lblHeaderJavaScript" runat="server" />
 <uc:DragDrop id="DragDrop1" runat="server" />
 <asp:Label id="lblMessage" runat="server" />
 <table id="Table1" runat="server" cellspacing="0" cellpadding="0">
@@ -92,6 +91,7 @@
 </td>
 </tr>
 </table>
+<asp:Label id="lblHeaderJavaScript" runat="server" />
 <asp:Literal id="lJavaScript" runat="server" />
 </form>
 </body>

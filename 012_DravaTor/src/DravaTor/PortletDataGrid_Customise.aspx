@@ -9,7 +9,6 @@
 <body class="Dialog" onload="lo();">
 <form runat="server">
 <input type="hidden" id="hfHeader" runat="server" />
-<asp:Label id="lblHeaderJavaScript" runat="server" />
 <asp:Literal id="lTitleText" runat="server" Visible="false" />
 <table id="Table1" runat="server" cellspacing="0" cellpadding="0">
 <tr><td><asp:Literal id="lTitle" runat="server" /></td></tr>
@@ -50,6 +49,7 @@
 </td>
 </tr>
 </table>
+<asp:Label id="lblHeaderJavaScript" runat="server" />
 <asp:Literal id="lJavaScript" runat="server" />
 </form>
 </body>

@@ -8,7 +8,6 @@
 <body class="Dialog" onload="lo();">
 <form runat="server">
 <input type="hidden" id="hfHeader" runat="server" />
-<asp:Label id="lblHeaderJavaScript" runat="server" />
 <asp:Label id="lblMessage" runat="server" />
 <table id="Table1" runat="server" cellspacing="0" cellpadding="0">
 <tr><td><asp:Literal id="lTitle" runat="server" /></td></tr>
@@ -38,6 +37,7 @@
 </td>
 </tr>
 </table>
+<asp:Label id="lblHeaderJavaScript" runat="server" />
 <asp:ValidationSummary id="vs" runat="server" ShowMessageBox="true" ShowSummary="false" />
 <asp:Literal id="vsjs" runat="server" />
 <asp:Literal id="js" runat="server" />
