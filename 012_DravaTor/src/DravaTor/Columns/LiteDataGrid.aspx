@@ -1,0 +1,65 @@
+<%@ Page Language="C#" Inherits="DravaTor.Columns.LiteDataGrid_Control" AutoEventWireup="false" %>
+<%@ Register TagPrefix="uc" TagName="MultiListBox" Src="~/MultiListBox.ascx" %>
+<%@ Register TagPrefix="uc" TagName="QueryBuilder" Src="~/QueryBuilder.ascx" %>
+<%@ Register TagPrefix="uc" TagName="_Rights" Src="~/Columns/_Rights.ascx" %>
+<html>
+<head>
+<title></title>
+<link rel="stylesheet" type="text/css" href="../DravaTor.css">
+<script type="text/javascript" src="../domLib.js"></script><script type="text/javascript" src="../domTT.js"></script><script type="text/javascript" src="../DravaTor.js"></script>
+</head>
+<body onload="lo();">
+<form runat="server">
+<table id="Table1" runat="server" cellspacing="0" cellpadding="0">
+<tr><td><asp:Literal id="lTitle" runat="server" /></td></tr>
+<tr><td><asp:Table id="HeaderTable" runat="server" CellSpacing="0" CellPadding="0" /></td></tr>
+<tr>
+<td>
+<table id="Table2" runat="server">
+<tr><td><label id="lblName" runat="server"></label></td><td><asp:TextBox id="tbName" runat="server" /></td></tr>
+<tr><td><label id="lblWidth" runat="server"></label></td><td><asp:TextBox id="tbWidth" runat="server" /></td></tr>
+<tr><td><label id="lblQuery" runat="server"></label></td><td><uc:QueryBuilder id="QueryBuilder1" runat="server" /></td></tr>
+<tr><td><label id="lblOptions" runat="server"></label></td><td></td></tr>
+<tr><td><label id="lblRpp" runat="server"></label></td><td><asp:DropDownList id="ddlRpp" runat="server" /></td></tr>
+<tr><td><label id="lblColumns" runat="server"></label></td><td><uc:MultiListBox id="GridColumns" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbDenyOpen" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbShowGrid" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbShowFooter" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbReadOnly" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbSnapToPrevious" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbPlainText" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbFillTimeGaps" runat="server" /></td></tr>
+</table>
+<table id="Table3" runat="server">
+</table>
+<uc:_Rights id="Rights1" runat="server" />
+<table id="Table4" runat="server">
+<tr><td></td><td><asp:Button id="btGoType" runat="server" /></td></tr>
+<tr><td></td><td><asp:DropDownList id="ddlNewType" runat="server" /></td></tr>
+<tr><td><label id="lblNewType" runat="server"></label></td><td></td></tr>
+</table>
+</td>
+</tr>
+<tr><td><asp:Label id="lblMessage" runat="server" /></td></tr>
+<tr>
+<td>
+<table id="ToolbarTable" runat="server">
+<tr><td><asp:Button id="btDelete" runat="server" /><asp:Button id="btSave" runat="server" /></td></tr>
+<tr><td><asp:Label id="lblWait" runat="server" /></td></tr>
+</table>
+</td>
+</tr>
+</table>
+<asp:RequiredFieldValidator id="rfvName" runat="server" ControlToValidate="tbName" Display="None" />
+<asp:RangeValidator id="rvWidth" runat="server" ControlToValidate="tbWidth" Display="None" Type="Integer" MinimumValue="0" MaximumValue="100000" />
+<asp:Label id="lblHeaderJavaScript" runat="server" />
+<input type="hidden" id="hfHeader" runat="server" />
+<asp:Literal id="lJavaScript" runat="server" />
+<asp:RequiredFieldValidator id="rfvQuery" runat="server" ControlToValidate="" Display="None" />
+<asp:RangeValidator id="rvQuery" runat="server" ControlToValidate="" Display="None" Type="Integer" MinimumValue="0" MaximumValue="100000" />
+<asp:Literal id="vsjs" runat="server" />
+<asp:ValidationSummary id="vs" runat="server" ShowSummary="False" />
+<asp:RequiredFieldValidator id="rfvRpp" runat="server" ControlToValidate="ddlRpp" Display="None" />
+</form>
+</body>
+</html>
