@@ -17,8 +17,11 @@ fi
 fcgi=$((port + 1000))
 mkdir -p "$root/Logs" "$root/Temp" "$root/Files" "$root/Images/Charts" "$root/Backup" "$root/Synchro"
 export MONO_IOMAP=all
-# mono's server binds without address reuse: wait for the last run's closed connections to clear
-while ss -Htan state time-wait "( sport = :$fcgi )" | grep -q .; do sleep 1; done
+# each host compiles its pages in a temp folder of its own (another host's stop clears the shared one)
+export TMPDIR=/tmp/dravator-$port-tmp
+mkdir -p "$TMPDIR"
+# mono's server binds without address reuse: wait (a minute at most) for the last run's closed connections to clear
+for i in $(seq 1 60); do ss -Htan state time-wait "( sport = :$fcgi )" | grep -q . || break; sleep 1; done
 nohup fastcgi-mono-server4 /applications=/:"$root/" /socket=tcp:127.0.0.1:$fcgi > /tmp/dravator-$port-fastcgi.log 2>&1 &
 for i in $(seq 1 100); do ss -Hltn "( sport = :$fcgi )" | grep -q . && break; sleep 0.2; done
 sed -e "s|WEBROOT|$root|; s|FCGIPORT|$fcgi|; s|PORT|$port|" -e "s|/tmp/dravator-|/tmp/dravator-$port-|" "$here/nginx.conf" > /tmp/dravator-$port-nginx.conf

@@ -72,6 +72,10 @@ namespace Tests
             Host(port.ToString());
             new WebClient().DownloadString(Url + "Portlets.aspx");
             Host("stop " + port);
+            // a stopped host's port stays in TIME_WAIT: the second start takes the next free one
+            port++;
+            while (!Free(port) || !Free(port + 1000)) port++;
+            Url = "http://127.0.0.1:" + port + "/";
             Drop();
             admin = Sql("SELECT COUNT(*) FROM susers_rights WHERE userid = 2 AND groupid = 1").ToString() == "0";
             if (admin) Sql("INSERT INTO susers_rights (groupid, userid) VALUES (1, 2)");

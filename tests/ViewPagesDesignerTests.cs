@@ -40,6 +40,8 @@ namespace Tests
                 NewForm();
                 // the application keeps the forms it has read: a new start reads the form made above
                 Host("stop " + Port);
+                Port++; // a stopped host's port stays in TIME_WAIT: the next free one
+                while (!Free(Port) || !Free(Port + 1000)) Port++;
                 Host(Port.ToString());
             }
 
