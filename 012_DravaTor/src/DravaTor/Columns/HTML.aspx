@@ -20,9 +20,7 @@
 </table>
 <uc:_Rights id="Rights1" runat="server" />
 <table id="Table3" runat="server">
-<tr><td></td><td><asp:Button id="btGoType" runat="server" /></td></tr>
-<tr><td></td><td><asp:DropDownList id="ddlNewType" runat="server" /></td></tr>
-<tr><td><label id="lblNewType" runat="server"></label></td><td></td></tr>
+<tr><td><label id="lblNewType" runat="server"></label></td><td><asp:DropDownList id="ddlNewType" runat="server" /><asp:Button id="btGoType" runat="server" /></td></tr>
 </table>
 </td>
 </tr>

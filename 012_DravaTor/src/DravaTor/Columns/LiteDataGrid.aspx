@@ -17,26 +17,22 @@
 <td>
 <table id="Table2" runat="server">
 <tr><td><label id="lblName" runat="server"></label></td><td><asp:TextBox id="tbName" runat="server" /></td></tr>
-<tr><td><label id="lblWidth" runat="server"></label></td><td><asp:TextBox id="tbWidth" runat="server" /></td></tr>
+<tr><td><label id="lblWidth" runat="server"></label></td><td><asp:TextBox id="tbWidth" runat="server" /> <asp:CheckBox id="chbSnapToPrevious" runat="server" /></td></tr>
 <tr><td><label id="lblQuery" runat="server"></label></td><td><uc:QueryBuilder id="QueryBuilder1" runat="server" /></td></tr>
-<tr><td><label id="lblOptions" runat="server"></label></td><td></td></tr>
 <tr><td><label id="lblRpp" runat="server"></label></td><td><asp:DropDownList id="ddlRpp" runat="server" /></td></tr>
-<tr><td><label id="lblColumns" runat="server"></label></td><td><uc:MultiListBox id="GridColumns" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbDenyOpen" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbShowGrid" runat="server" /></td></tr>
+<tr><td><label id="lblOptions" runat="server"></label></td><td><asp:CheckBox id="chbShowGrid" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbFillTimeGaps" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbShowFooter" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbReadOnly" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbSnapToPrevious" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbDenyOpen" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbPlainText" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbFillTimeGaps" runat="server" /></td></tr>
 </table>
 <table id="Table3" runat="server">
+<tr><td><label id="lblColumns" runat="server"></label></td><td><uc:MultiListBox id="GridColumns" runat="server" /></td></tr>
 </table>
 <uc:_Rights id="Rights1" runat="server" />
 <table id="Table4" runat="server">
-<tr><td></td><td><asp:Button id="btGoType" runat="server" /></td></tr>
-<tr><td></td><td><asp:DropDownList id="ddlNewType" runat="server" /></td></tr>
-<tr><td><label id="lblNewType" runat="server"></label></td><td></td></tr>
+<tr><td><label id="lblNewType" runat="server"></label></td><td><asp:DropDownList id="ddlNewType" runat="server" /><asp:Button id="btGoType" runat="server" /></td></tr>
 </table>
 </td>
 </tr>

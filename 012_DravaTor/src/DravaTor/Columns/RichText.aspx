@@ -17,9 +17,7 @@
 <uc:RichTextBox id="rtb" runat="server" />
 <uc:_Rights id="Rights1" runat="server" />
 <table id="Table2___" runat="server">
-<tr><td></td><td><asp:Button id="btGoType" runat="server" /></td></tr>
-<tr><td></td><td><asp:DropDownList id="ddlNewType" runat="server" /></td></tr>
-<tr><td><label id="lblNewType" runat="server"></label></td><td></td></tr>
+<tr><td><label id="lblNewType" runat="server"></label></td><td><asp:DropDownList id="ddlNewType" runat="server" /><asp:Button id="btGoType" runat="server" /></td></tr>
 </table>
 <table id="Table1___" runat="server"><tr><td></td></tr></table>
 </td>

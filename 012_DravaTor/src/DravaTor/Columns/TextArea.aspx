@@ -19,29 +19,25 @@
 <tr>
 <td>
 <table id="Table2" runat="server">
-<tr><td><label id="lblName" runat="server"></label></td><td><asp:TextBox id="tbName" runat="server" /> <asp:Literal id="lName" runat="server" /> <asp:TextBox id="tbName2" runat="server" /></td></tr>
-<tr><td><label id="lblWidth" runat="server"></label></td><td><asp:TextBox id="tbWidth" runat="server" /> <asp:TextBox id="tbWidth2" runat="server" /></td></tr>
+<tr><td><label id="lblName" runat="server"></label></td><td><asp:TextBox id="tbName" runat="server" /><asp:TextBox id="tbName2" runat="server" /> <asp:Literal id="lName" runat="server" /></td></tr>
+<tr><td><label id="lblWidth" runat="server"></label></td><td><asp:TextBox id="tbWidth" runat="server" /><asp:TextBox id="tbWidth2" runat="server" /> <asp:CheckBox id="chbSnapToPrevious" runat="server" /></td></tr>
 <tr><td><label id="lblRows" runat="server"></label></td><td><asp:TextBox id="tbRows" runat="server" /></td></tr>
-<tr><td><label id="lblOptions" runat="server"></label></td><td></td></tr>
-<tr><td><label id="lblAuthor" runat="server"></label></td><td><asp:RadioButtonList id="rblAuthor" runat="server" /></td></tr>
-<tr><td><label id="lblSortOrder" runat="server"></label></td><td><asp:RadioButtonList id="rblSortOrder" runat="server" /></td></tr>
-<tr><td><label id="lblButton" runat="server"></label></td><td><asp:RadioButtonList id="rblButton" runat="server" /></td></tr>
+<tr><td><label id="lblOptions" runat="server"></label></td><td><asp:CheckBox id="chbRequiredField" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbReadOnly" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbHidden" runat="server" /></td></tr>
+<tr><td colspan="2"><asp:Label id="lblComment" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbComment" runat="server" /></td></tr>
+<tr><td><label id="lblAuthor" runat="server"></label></td><td><asp:RadioButtonList id="rblAuthor" runat="server" RepeatDirection="Horizontal" /></td></tr>
+<tr><td><label id="lblSortOrder" runat="server"></label></td><td><asp:RadioButtonList id="rblSortOrder" runat="server" RepeatDirection="Horizontal" /></td></tr>
+<tr><td><label id="lblButton" runat="server"></label></td><td><asp:RadioButtonList id="rblButton" runat="server" RepeatDirection="Horizontal" /></td></tr>
 <tr><td></td><td><asp:Literal id="lComment" runat="server" /></td></tr>
 <tr><td></td><td><asp:TextBox id="tbText" runat="server" /></td></tr>
-<tr><td><asp:Label id="lblComment" runat="server" /></td><td></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbComment" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbHidden" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbRequiredField" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbReadOnly" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbSnapToPrevious" runat="server" /></td></tr>
 </table>
 <table id="Table3" runat="server">
-<tr><td><label id="lblOptions2" runat="server"></label></td><td></td></tr>
 <tr><td><label id="lblDefault" runat="server"></label></td><td><asp:DropDownList id="ddlDefault_Type" runat="server" /> <asp:Literal id="lDefault" runat="server" /></td></tr>
-<tr><td></td><td><asp:TextBox id="tbDefault" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbDefault_UseEver" runat="server" /></td></tr>
-<tr><td></td><td><asp:Literal id="lDefault2" runat="server" /></td></tr>
+<tr><td></td><td><asp:TextBox id="tbDefault" runat="server" /> <asp:Literal id="lDefault2" runat="server" /></td></tr>
 <tr><td></td><td><uc:QueryBuilder id="QueryBuilder1" runat="server" /></td></tr>
+<tr><td><label id="lblOptions2" runat="server"></label></td><td><asp:CheckBox id="chbDefault_UseEver" runat="server" /></td></tr>
 </table>
 <uc:Events id="Events1" runat="server" />
 <uc:_Button_Control id="Button1" runat="server" />

@@ -15,16 +15,14 @@
 <tr>
 <td>
 <table id="Table2" runat="server">
-<tr><td><label id="lblText" runat="server"></label></td><td><asp:RadioButtonList id="rbl" runat="server" /> <asp:RadioButtonList id="rblStyle" runat="server" /></td></tr>
-<tr><td><label id="lblStyle" runat="server"></label></td><td></td></tr>
-<tr><td></td><td><uc:QueryBuilder id="QueryBuilder1" runat="server" /></td></tr>
+<tr><td><label id="lblText" runat="server"></label></td><td><asp:RadioButtonList id="rbl" runat="server" RepeatDirection="Horizontal" /></td></tr>
 <tr><td></td><td><asp:TextBox id="tb" runat="server" /></td></tr>
+<tr><td></td><td><uc:QueryBuilder id="QueryBuilder1" runat="server" /></td></tr>
+<tr><td><label id="lblStyle" runat="server"></label></td><td><asp:RadioButtonList id="rblStyle" runat="server" /></td></tr>
 </table>
 <uc:_Rights id="Rights1" runat="server" />
 <table id="Table3" runat="server">
-<tr><td></td><td><asp:Button id="btGoType" runat="server" /></td></tr>
-<tr><td></td><td><asp:DropDownList id="ddlNewType" runat="server" /></td></tr>
-<tr><td><label id="lblNewType" runat="server"></label></td><td></td></tr>
+<tr><td><label id="lblNewType" runat="server"></label></td><td><asp:DropDownList id="ddlNewType" runat="server" /><asp:Button id="btGoType" runat="server" /></td></tr>
 </table>
 </td>
 </tr>
