@@ -17,16 +17,10 @@
 <tr><td colspan="2"><asp:Label id="lblLocation" runat="server" /></td></tr>
 <tr><td><label id="lblApp" runat="server"></label></td><td><asp:DropDownList id="ddlAppGroup" runat="server" /><asp:DropDownList id="ddlApp" runat="server" /></td></tr>
 <tr><td><label id="lblName" runat="server"></label></td><td><asp:TextBox id="tbName" runat="server" /></td></tr>
-<tr><td><label id="lblOptions1" runat="server"></label></td><td><asp:CheckBox id="chbDenyHistory" runat="server" /><br><asp:CheckBox id="chbDisableJavaScript" runat="server" /></td></tr>
+<tr><td><label id="lblOptions1" runat="server"></label></td><td><asp:CheckBox id="chbDisableJavaScript" runat="server" /></td></tr>
 </table>
 <table id="Table3" runat="server">
-<tr><td colspan="2"><asp:Label id="lblIdentifier" runat="server" /></td></tr>
-<tr><td><label id="lblIdentifier2" runat="server"></label></td><td><asp:TextBox id="tbIdentifier" runat="server" /><asp:Button id="bt" runat="server" Enabled="false" /></td></tr>
-<tr><td><label id="lblRepair" runat="server"></label></td><td><asp:Button id="bt2" runat="server" /> <asp:Literal id="l" runat="server" /></td></tr>
-<tr><td colspan="2"><asp:Label id="lblIndex" runat="server" /></td></tr>
-<tr><td><label id="lblIndex2" runat="server"></label></td><td><asp:DropDownList id="ddlIndex" runat="server" /></td></tr>
-<tr><td colspan="2"><asp:Label id="lblView" runat="server" /></td></tr>
-<tr><td><label id="lblOptions2" runat="server"></label></td><td><asp:CheckBox id="chbView" runat="server" /><br><asp:Literal id="lView" runat="server" /></td></tr>
+<tr><td><label id="lblOptions2" runat="server"></label></td><td><asp:CheckBox id="chbDenyHistory" runat="server" /></td></tr>
 </table>
 <table id="Table4" runat="server">
 <tr><td><label id="lblOwnerRight" runat="server"></label></td><td><uc:MultiListBox id="mlb" runat="server" /></td></tr>
@@ -36,6 +30,13 @@
 </table>
 <table id="Table6" runat="server">
 <tr><td><label id="lblOptions3" runat="server"></label></td><td><asp:CheckBox id="chbRR" runat="server" /><br><asp:CheckBox id="chbAR" runat="server" /><br><asp:CheckBox id="chbRR2" runat="server" /></td></tr>
+<tr><td colspan="2"><asp:Label id="lblIdentifier" runat="server" /></td></tr>
+<tr><td><label id="lblIdentifier2" runat="server"></label></td><td><asp:TextBox id="tbIdentifier" runat="server" /><asp:Button id="bt" runat="server" Enabled="false" /></td></tr>
+<tr><td><label id="lblRepair" runat="server"></label></td><td><asp:Button id="bt2" runat="server" /> <asp:Literal id="l" runat="server" /></td></tr>
+<tr><td colspan="2"><asp:Label id="lblIndex" runat="server" /></td></tr>
+<tr><td><label id="lblIndex2" runat="server"></label></td><td><asp:DropDownList id="ddlIndex" runat="server" /></td></tr>
+<tr><td colspan="2"><asp:Label id="lblView" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbView" runat="server" /><br><asp:Literal id="lView" runat="server" /></td></tr>
 </table>
 </td>
 </tr>
