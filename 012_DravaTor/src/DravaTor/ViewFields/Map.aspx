@@ -1,0 +1,54 @@
+<%@ Page Language="C#" Inherits="DravaTor.ViewFields.Map" AutoEventWireup="false" %>
+<%@ Register TagPrefix="uc" TagName="MultiListBox" Src="../MultiListBox.ascx" %>
+<%@ Register TagPrefix="uc" TagName="QueryBuilder" Src="../QueryBuilder.ascx" %>
+<html>
+<head>
+<title></title>
+<link rel="stylesheet" type="text/css" href="../DravaTor.css">
+<script type="text/javascript" src="../domLib.js"></script><script type="text/javascript" src="../domTT.js"></script><script type="text/javascript" src="../DravaTor.js"></script>
+</head>
+<body class="Main">
+<form runat="server">
+<asp:Literal id="lTitle" runat="server" />
+<table id="Table1" runat="server" cellspacing="0" cellpadding="0">
+<tr><td><asp:Table id="HeaderTable" runat="server" CellSpacing="0" CellPadding="0" /></td></tr>
+<tr>
+<td>
+<table id="Table2" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><label id="lblName" runat="server" /></td><td><asp:TextBox id="tbName" runat="server" Width="300" /> <asp:RequiredFieldValidator id="rfvName" runat="server" ControlToValidate="tbName" Display="None" /></td></tr>
+<tr><td><label id="lblQuery" runat="server" /></td><td><uc:QueryBuilder id="qb1" runat="server" /> <asp:RequiredFieldValidator id="rfvQuery" runat="server" Display="None" /> <asp:RangeValidator id="rvQuery" runat="server" Type="Integer" MinimumValue="1" MaximumValue="2147483647" Display="None" /></td></tr>
+<tr><td><label id="lblWidth" runat="server" /></td><td><asp:TextBox id="tbWidth" runat="server" Width="50" /> <asp:RangeValidator id="rvWidth" runat="server" ControlToValidate="tbWidth" Type="Integer" MinimumValue="0" MaximumValue="10000" Display="None" /></td></tr>
+<tr><td><label id="lblHeight" runat="server" /></td><td><asp:TextBox id="tbHeight" runat="server" Width="50" /> <asp:RangeValidator id="rvHeight" runat="server" ControlToValidate="tbHeight" Type="Integer" MinimumValue="0" MaximumValue="10000" Display="None" /></td></tr>
+<tr><td></td><td><asp:DropDownList id="ddlLatitude" runat="server" /> <asp:RequiredFieldValidator id="rfvLatitude" runat="server" ControlToValidate="ddlLatitude" Display="None" /> <asp:DropDownList id="ddlLongitude" runat="server" /> <asp:RequiredFieldValidator id="rfvLongitude" runat="server" ControlToValidate="ddlLongitude" Display="None" /> <asp:DropDownList id="ddlZoom" runat="server" /></td></tr>
+<tr><td><label id="lblLine" runat="server" /></td><td><asp:DropDownList id="ddlLine" runat="server" /></td></tr>
+<tr><td><label id="lblMarker" runat="server" /></td><td><asp:DropDownList id="ddlMarker" runat="server" /></td></tr>
+<tr><td><label id="lblOptions1" runat="server" /></td><td><asp:CheckBox id="chbDenyOpen" runat="server" /></td></tr>
+</table>
+<table id="Table4" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><label id="lblColumns1" runat="server" /></td><td><uc:MultiListBox id="mlb1" runat="server" /></td></tr>
+</table>
+<table id="Table6" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><label id="lblRights" runat="server" /></td><td><uc:MultiListBox id="Rights1" runat="server" /></td></tr>
+</table>
+<table id="Table7" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><label id="lblLocation" runat="server" /></td><td><asp:DropDownList id="ddlLocation" runat="server" /></td></tr>
+</table>
+</td>
+</tr>
+<tr>
+<td>
+<table id="ToolbarTable" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><asp:Button id="btSave" runat="server" /> <asp:Button id="btDelete" runat="server" CausesValidation="False" /></td></tr>
+<tr><td><asp:Label id="lblWait" runat="server" /></td></tr>
+</table>
+</td>
+</tr>
+</table>
+<input type="hidden" id="hfHeader" runat="server" />
+<asp:Label id="lblHeaderJavaScript" runat="server" />
+<asp:ValidationSummary id="vs" runat="server" ShowSummary="False" />
+<asp:Literal id="vsjs" runat="server" />
+<asp:Literal id="lJavaScript" runat="server" />
+</form>
+</body>
+</html>
