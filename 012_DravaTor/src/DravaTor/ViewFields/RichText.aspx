@@ -1,0 +1,47 @@
+<%@ Page Language="C#" Inherits="DravaTor.ViewFields.RichText_Control" AutoEventWireup="false" %>
+<%@ Register TagPrefix="uc" TagName="MultiListBox" Src="../MultiListBox.ascx" %>
+<%@ Register TagPrefix="uc" TagName="RichTextBox" Src="../RichTextBox.ascx" %>
+<html>
+<head>
+<title></title>
+<link rel="stylesheet" type="text/css" href="../DravaTor.css">
+<script type="text/javascript" src="../domLib.js"></script><script type="text/javascript" src="../domTT.js"></script><script type="text/javascript" src="../DravaTor.js"></script>
+</head>
+<body class="Main">
+<form runat="server">
+<asp:Literal id="lTitle" runat="server" />
+<table id="Table1___" runat="server" cellspacing="0" cellpadding="0">
+<tr><td><asp:Table id="HeaderTable" runat="server" CellSpacing="0" CellPadding="0" /></td></tr>
+<tr>
+<td>
+<uc:RichTextBox id="rtb" runat="server" /><asp:RequiredFieldValidator id="rfvText" runat="server" Display="None" />
+<table id="Table2___" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><label id="lblOptions" runat="server" /></td><td><asp:CheckBox id="chbPortlet" runat="server" /></td></tr>
+</table>
+<table id="Table3___" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><label id="lblRights" runat="server" /></td><td><uc:MultiListBox id="Rights1" runat="server" /></td></tr>
+</table>
+<table id="Table4___" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><label id="lblLocation" runat="server" /></td><td><asp:DropDownList id="ddlLocation" runat="server" /></td></tr>
+<tr><td><label id="lblNewType" runat="server" /></td><td><asp:DropDownList id="ddlNewType" runat="server" /> <asp:Button id="btGoType" runat="server" CausesValidation="False" /></td></tr>
+</table>
+</td>
+</tr>
+<tr>
+<td>
+<table id="ToolbarTable" runat="server" cellspacing="0" cellpadding="2">
+<tr><td><asp:Button id="btSave" runat="server" /> <asp:Button id="btDelete" runat="server" CausesValidation="False" /></td></tr>
+<tr><td><asp:Label id="lblWait" runat="server" /></td></tr>
+</table>
+</td>
+</tr>
+</table>
+<asp:Label id="lblMessage" runat="server" />
+<input type="hidden" id="hfHeader" runat="server" />
+<asp:Label id="lblHeaderJavaScript" runat="server" />
+<asp:ValidationSummary id="vs" runat="server" ShowSummary="False" />
+<asp:Literal id="vsjs" runat="server" />
+<asp:Literal id="lJavaScript" runat="server" />
+</form>
+</body>
+</html>
