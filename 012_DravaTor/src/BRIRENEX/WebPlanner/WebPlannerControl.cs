@@ -298,7 +298,7 @@ namespace BRIRENEX.WebPlanner
 			{
 				TimeStrings t = mode.GetTimeStrings(r, 0, display, sideBar);
 				writer.Write("<tr style=\"height:" + display.RowHeight + "px\"><td style=\"" + Cell(sideBar.BackColor) + ";" + font + "cursor:pointer\" onclick=\"" + HttpUtility.HtmlAttributeEncode(PostBack("s;" + r)) + "\">");
-				writer.Write(HttpUtility.HtmlEncode(t == null ? "" : (t.Line1 + (t.Line2 == null ? "" : " " + t.Line2))));
+				writer.Write(t == null ? "" : t.Line1 + (t.Line2 == null ? "" : " " + t.Line2) + t.Line3);
 				writer.Write("</td>");
 				for (int c = 0; c < columns; c++)
 				{
