@@ -13,6 +13,7 @@
 </head>
 <body class="Main">
 <form runat="server">
+<asp:Literal id="braA" runat="server" /><asp:Literal id="c" runat="server" /><asp:Literal id="ope" runat="server" /><asp:Literal id="c2" runat="server" /><asp:Literal id="braB" runat="server" /><asp:Literal id="ao" runat="server" /><asp:Literal id="t" runat="server" /><asp:Literal id="a" runat="server" />
 <asp:Literal id="lTitle" runat="server" />
 <table id="Table1" runat="server" cellspacing="0" cellpadding="0">
 <tr><td><asp:Table id="HeaderTable" runat="server" CellSpacing="0" CellPadding="0" /></td></tr>
@@ -110,7 +111,7 @@
 <uc:DragDrop id="DragDrop1" runat="server" />
 <uc:HfTable id="hfJoins" runat="server" />
 <asp:DropDownList id="cddl" runat="server" style="display:none" />
-<asp:Literal id="braA" runat="server" /><asp:Literal id="c" runat="server" /><asp:Literal id="ope" runat="server" /><asp:Literal id="c2" runat="server" /><asp:Literal id="braB" runat="server" /><asp:Literal id="ao" runat="server" /><asp:Literal id="t" runat="server" /><asp:Literal id="a" runat="server" /><asp:Literal id="lColumns" runat="server" /><asp:Literal id="ddjs" runat="server" />
+<asp:Literal id="lColumns" runat="server" /><asp:Literal id="ddjs" runat="server" />
 <input type="hidden" id="hfHeader" runat="server" />
 <asp:Label id="lblHeaderJavaScript" runat="server" />
 <asp:ValidationSummary id="vs" runat="server" ShowSummary="False" />
