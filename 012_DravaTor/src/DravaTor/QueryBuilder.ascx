@@ -3,6 +3,6 @@
 <tr>
 <td><img id="im" runat="server" src="~/Images/QueryBuilder.gif" alt="" /></td>
 <td><div id="div" runat="server"><asp:HyperLink id="hl" runat="server" NavigateUrl="javascript:" /></div></td>
-<td><asp:TextBox id="tb" runat="server" style="display:none" /><asp:Button id="bt" runat="server" style="display:none" /></td>
+<td><asp:TextBox id="tb" runat="server" style="display:none" /><asp:Button id="bt" runat="server" CausesValidation="false" style="display:none" /></td>
 </tr>
 </table>
