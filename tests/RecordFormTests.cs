@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
+using MySqlConnector;
+using Xunit;
+
+namespace Tests
+{
+    // The record form (Form.aspx) on the host, as a browser posts it: a form of system-table rows
+    // (a required text, a number, a date and a combo box) over a table of its own, in the database of
+    // Config/ConnectionString.txt, with an administrator session (a susers_rights row putting the
+    // anonymous user 2 into group 1, taken out again after). The host starts on a free port; it runs
+    // once first when the system tables are still missing, so the form's rows are there before the
+    // app reads them.
+    [Collection("Database")]
+    public class RecordFormTests : IDisposable
+    {
+        const int FormId = 9100;
+        static readonly string Repo = WebHostTests.Repo;
+        static readonly string ConnectionString = File.ReadAllText(Path.Combine(Repo, "012_DravaTor/src/DravaTor/Config/ConnectionString.txt")).Trim();
+        readonly CookieContainer cookies = new CookieContainer();
+        readonly int port;
+        readonly bool administrator;
+
+        static object Scalar(string sql)
+        {
+            using (var conn = new MySqlConnection(ConnectionString))
+            {
+                conn.Open();
+                return new MySqlCommand(sql, conn).ExecuteScalar();
+            }
+        }
+
+        static void Execute(params string[] sqls)
+        {
+            using (var conn = new MySqlConnection(ConnectionString))
+            {
+                conn.Open();
+                foreach (string sql in sqls)
+                    new MySqlCommand(sql, conn).ExecuteNonQuery();
+            }
+        }
+
+        public RecordFormTests()
+        {
+            port = 20000 + new Random().Next(20000);
+            while (!WebHostTests.Free(port) || !WebHostTests.Free(port + 1000)) port++;
+            if (Convert.ToInt32(Scalar("SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = 'scolumns'")) == 0)
+            {
+                WebHostTests.Host(port.ToString());
+                Get("Default.aspx");
+                WebHostTests.Host("stop " + port);
+            }
+            administrator = Convert.ToInt32(Scalar("SELECT COUNT(*) FROM susers_rights WHERE userid = 2 AND groupid = 1")) == 0;
+            if (administrator) Execute("INSERT INTO susers_rights (userid, groupid) VALUES (2, 1)");
+            const string data = "name varchar(50), amount int, date1 datetime, kind varchar(50)";
+            Execute("DELETE FROM stables WHERE id = " + FormId, "DELETE FROM scolumns WHERE form = " + FormId,
+                "INSERT INTO stables (id, name, dbname, app, system, sortid, allowdelete, denyhistory, hideback, hidedelete, hidesave, javascript, javascript_back, javascript_delete, newrecord, nrtext, nrtype, saveonly, useview, indexpid, disablejavascript, denyonafterdelete, denyonafterload, denyonaftersave, denyonbeforedelete, denyonbeforeopen, denyonbeforesave)"
+                + " VALUES (" + FormId + ", 'Contacts', 'recordformtest', 1, 'False', 1000, 'False', 'False', 'False', 'False', 'False', '', '', '', 'False', '', 0, 'False', 'False', 0, 'False', 'False', 'False', 'False', 'False', 'False', 'False')",
+                "INSERT INTO scolumns (form, name, dbname, type, sortid, validation, requiredfield, maxlength, width, visible, hidden, readonly, system, values_type, val, def, default_type, alignment, snaptoprevious, editmode) VALUES"
+                + " (" + FormId + ", 'Name', 'name', 'TextBox', 1, 'String', 'True', 50, 200, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
+                + " (" + FormId + ", 'Amount', 'amount', 'TextBox', 2, 'Integer', 'False', 10, 80, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
+                + " (" + FormId + ", 'Date', 'date1', 'TextBox', 3, 'Date', 'False', 10, 80, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
+                + " (" + FormId + ", 'Kind', 'kind', 'ComboBox', 4, NULL, 'False', 50, 120, 'True', 'False', 'False', 'False', 0, 'Customer;Supplier', '', 0, 0, 'False', 'False')",
+                "DROP TABLE IF EXISTS recordformtest", "DROP TABLE IF EXISTS recordformtest_history",
+                "CREATE TABLE recordformtest (id int NOT NULL AUTO_INCREMENT PRIMARY KEY, `system` varchar(5), pform int, pid int, userid int, id2 int, pid2 int, " + data + ")",
+                "CREATE TABLE recordformtest_history (id int NOT NULL AUTO_INCREMENT PRIMARY KEY, `date` datetime, userid varchar(250), changedid int, created varchar(10), deleted varchar(10), pform int, pid int, userid2 int, " + data + ")");
+            WebHostTests.Host(port.ToString());
+        }
+
+        public void Dispose()
+        {
+            WebHostTests.Host("stop " + port);
+            if (administrator) Execute("DELETE FROM susers_rights WHERE userid = 2 AND groupid = 1");
+        }
+
+        string Send(string page, string form)
+        {
+            var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + port + "/" + page);
+            request.CookieContainer = cookies;
+            request.UserAgent = "Mozilla/5.0 (X11; Linux x86_64; rv:109.0) Gecko/20100101 Firefox/115.0";
+            if (form != null)
+            {
+                byte[] body = Encoding.UTF8.GetBytes(form);
+                request.Method = "POST";
+                request.ContentType = "application/x-www-form-urlencoded";
+                using (Stream s = request.GetRequestStream()) s.Write(body, 0, body.Length);
+            }
+            using (var response = request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                return reader.ReadToEnd();
+        }
+
+        string Get(string page) { return Send(page, null); }
+
+        // Posts the page back as a browser does: its hidden and text fields, the selected option of each
+        // list, the given values, and the clicked button.
+        string Post(string page, string html, string button, IDictionary<string, string> values)
+        {
+            var fields = new Dictionary<string, string>();
+            foreach (Match m in Regex.Matches(html, "<input [^>]*?name=\"([^\"]+)\"[^>]*>"))
+                if (!Regex.IsMatch(m.Value, "type=\"(submit|image|checkbox|radio)\""))
+                    fields[HttpUtility.HtmlDecode(m.Groups[1].Value)] = HttpUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value);
+            foreach (Match m in Regex.Matches(html, "<select name=\"([^\"]+)\".*?</select>", RegexOptions.Singleline))
+                fields[HttpUtility.HtmlDecode(m.Groups[1].Value)] = HttpUtility.HtmlDecode(Regex.Match(m.Value, "<option selected=\"selected\" value=\"([^\"]*)\"").Groups[1].Value);
+            foreach (var v in values) fields[v.Key] = v.Value;
+            fields[button] = "x";
+            var form = new StringBuilder();
+            foreach (var f in fields) form.Append(form.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(f.Key)).Append('=').Append(HttpUtility.UrlEncode(f.Value));
+            return Send(page, form.ToString());
+        }
+
+        static Dictionary<string, string> Values(string name, string amount)
+        {
+            return new Dictionary<string, string> { { "C0$tb", name }, { "C1$tb", amount }, { "C2$tb", "14.12.2026" }, { "C3$cb$ddl", "Supplier" } };
+        }
+
+        [Fact]
+        public void SavingARecordWritesItsRowAndItsHistoryRowAndAnEditAddsOne()
+        {
+            string page = "Form.aspx?form=" + FormId;
+            Post(page, Get(page), "btSave", Values("Alice", "42"));
+            Assert.Equal("Alice|42|2026-12-14|Supplier|1", Scalar("SELECT CONCAT_WS('|', name, amount, DATE(date1), kind, (SELECT COUNT(*) FROM recordformtest_history WHERE changedid = recordformtest.id AND created = 'x' AND amount = 42)) FROM recordformtest"));
+
+            page += "&id=" + Scalar("SELECT id FROM recordformtest");
+            Post(page, Get(page), "btSave", new Dictionary<string, string> { { "C1$tb", "43" } });
+            Assert.Equal("43|2", Scalar("SELECT CONCAT_WS('|', amount, (SELECT COUNT(*) FROM recordformtest_history)) FROM recordformtest"));
+            Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM recordformtest_history WHERE amount = 43 AND name IS NULL"));
+        }
+
+        [Fact]
+        public void AnEmptyRequiredFieldIsRefusedWithItsMessageAndNothingIsSaved()
+        {
+            string page = "Form.aspx?form=" + FormId;
+            string answer = Post(page, Get(page), "btSave", Values("", "7"));
+            Assert.Matches("alert2\\('[^']*\\\\r\\\\nName'\\)", answer);
+            Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM recordformtest"));
+            Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM recordformtest_history"));
+        }
+    }
+}
