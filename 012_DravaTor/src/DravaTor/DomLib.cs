@@ -48,13 +48,13 @@ namespace DravaTor
 		public static string Click { get { return IsIE ? ".click();" : ".onclick();"; } }
 
 		/// <summary>
-		/// Browser detection for a page: the browsers with client validation are rendered as
-		/// uplevel, so the validators write their client script for them too.
+		/// Browser detection for a page. The runtime itself renders the validators uplevel, with
+		/// their client script, for the browsers with client validation (it reads the user agent);
+		/// a client target such as "uplevel" would stand in for the user agent there and turn the
+		/// script off, so the page keeps its own.
 		/// </summary>
 		public static void Setup(System.Web.UI.Page page)
 		{
-			if (ClientValidation && !IsIE)
-				page.ClientTarget = "uplevel";
 		}
 
 		/// <summary>
