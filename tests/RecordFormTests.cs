@@ -133,10 +133,11 @@ namespace Tests
         }
 
         [Fact]
-        public void AnEmptyRequiredFieldIsRefusedWithItsMessageAndNothingIsSaved()
+        public void AnEmptyRequiredFieldIsRefusedWithItsMessageInTheBrowserAndOnTheServerAndNothingIsSaved()
         {
-            string page = "Form.aspx?form=" + FormId;
-            string answer = Post(page, Get(page), "btSave", Values("", "7"));
+            string page = "Form.aspx?form=" + FormId, form = Get(page);
+            Assert.Contains("Page_Validators =  new Array(document.getElementById ('C0_", form);
+            string answer = Post(page, form, "btSave", Values("", "7"));
             Assert.Matches("alert2\\('[^']*\\\\r\\\\nName'\\)", answer);
             Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM recordformtest"));
             Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM recordformtest_history"));
