@@ -454,7 +454,8 @@ namespace DravaTor.C
 			StringBuilder sb = new StringBuilder();
 			foreach (object o in terms)
 			{
-				string s = o == null ? "" : o.ToString();
+				// A list (the words of a title) is joined item by item.
+				string s = o is System.Collections.ICollection ? Join(separator, new System.Collections.ArrayList((System.Collections.ICollection)o).ToArray()) : o == null ? "" : o.ToString();
 				if (s.Length == 0) continue;
 				if (sb.Length != 0) sb.Append(separator);
 				sb.Append(s);
