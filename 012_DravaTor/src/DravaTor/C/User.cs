@@ -454,8 +454,7 @@ namespace DravaTor.C
 			StringBuilder sb = new StringBuilder();
 			foreach (object o in terms)
 			{
-				// A list (the words of a title) is joined item by item.
-				string s = o is System.Collections.ICollection ? Join(separator, new System.Collections.ArrayList((System.Collections.ICollection)o).ToArray()) : o == null ? "" : o.ToString();
+				string s = o == null ? "" : o.ToString();
 				if (s.Length == 0) continue;
 				if (sb.Length != 0) sb.Append(separator);
 				sb.Append(s);
