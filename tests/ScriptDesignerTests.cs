@@ -7,16 +7,15 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web;
 using DravaTor;
 using Xunit;
-using C = DravaTor.C;
 
 namespace Tests
 {
     // The script designer (Script/Script.aspx, its step controls and the NewRecord pop-up) on a host of its own
     // (host/start.sh on a free port, the database of Config/ConnectionString.txt), with the anonymous user in the
-    // administrators' group and two forms made from rows: orders (qty, total) and orderlog (amount, note).
+    // administrators' group and two forms made from rows: orders (qty, total) and orderlog (amount, note); records
+    // are saved through the form's page, Form.aspx.
     [Collection("Database")]
     public class ScriptDesignerTests : IDisposable
     {
@@ -77,7 +76,6 @@ namespace Tests
 
         public void Dispose()
         {
-            HttpContext.Current = null;
             Sql("DELETE FROM sngscript WHERE form = " + orders);
             Sql("DELETE FROM snewrecord WHERE form = " + log);
             Sql("DELETE FROM scolumns WHERE form IN (" + orders + ", " + log + ")");
@@ -113,6 +111,7 @@ namespace Tests
         {
             var request = (HttpWebRequest)WebRequest.Create(url + page);
             request.CookieContainer = cookies;
+            request.UserAgent = "Mozilla/5.0 (X11; Linux x86_64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/120.0 Safari/537.36";
             if (previous != null)
             {
                 var form = new NameValueCollection();
@@ -147,30 +146,11 @@ namespace Tests
                 t + "$vcv2$vxc$ddl", "0", t + "$vcv2$tb", value, "btSave", "Save");
         }
 
-        // Saves a new record of the orders form the way the form's save does: the before-save script, then the record
-        // with it (in a request context of this process, as the application's settings live there).
-        int SaveOrder(int quantity)
+        // Saves a new record of the orders form through its page (Form.aspx, quantity in its first column's box).
+        string SaveOrder(int quantity)
         {
-            HttpContext.Current = new HttpContext(new HttpRequest("", url + "Form.aspx", "form=" + orders), new HttpResponse(new StringWriter()));
-            HttpContext.Current.Application.Clear(); // no forms cached by an earlier test
-            C.User user = new C.User(0, C.Settings.Get(conn), true, conn);
-            C.DataSaverSynchro ds = new C.DataSaverSynchro(orders, 0, user, conn);
-            ds.Set("qty", quantity);
-            C.Script s = new C.Script(orders, C.Script.OnBeforeSave, false, null, user, conn, conn);
-            DbCommand dbc = new DbCommand(conn);
-            dbc.Transaction = conn.BeginTransaction();
-            try
-            {
-                s.Execute(ds, dbc, null, null, null);
-                int id = ds.Save(false, s, dbc, conn);
-                dbc.Transaction.Commit();
-                return id;
-            }
-            catch
-            {
-                dbc.Transaction.Rollback();
-                throw;
-            }
+            string page = "Form.aspx?form=" + orders;
+            return Request(page, Request(page, null), "C0$tb", quantity.ToString(), "btSave", "Save");
         }
 
         [Fact]
@@ -186,9 +166,9 @@ namespace Tests
             Assert.Contains("window.close()", Request(popup, page, "dg$ctl03$vcv1$vxc$ddl", "C" + total, "dg$ctl04$vcv1$vxc$ddl", "0", "dg$ctl04$vcv1$tb", "from script", "btSave", "Save"));
             Assert.Contains(t14 + "_hl", Request(designer, null));
 
-            int id = SaveOrder(7);
+            SaveOrder(7);
 
-            Assert.Equal(14, Data.ExecuteScalar2("SELECT total FROM ng_orders" + suffix + " WHERE id = " + id, conn));
+            Assert.Equal(14, Data.ExecuteScalar2("SELECT total FROM ng_orders" + suffix + " WHERE qty = 7", conn));
             Assert.Equal(14, Data.ExecuteScalar2("SELECT amount FROM ng_orderlog" + suffix + " WHERE note = 'from script'", conn));
         }
 
@@ -199,7 +179,7 @@ namespace Tests
             SetColumn(designer, AddLine(designer, 1), total, qty, 4, "0");
 
             Assert.Contains("divide by zero", Request(designer, Request(designer, null), "btRun", "Run"));
-            Assert.Throws<DivideByZeroException>(() => SaveOrder(7));
+            Assert.Contains("alert2('Attempted to divide by zero.')", SaveOrder(7));
             Assert.Equal(0, Data.ExecuteScalar2("SELECT COUNT(*) FROM ng_orders" + suffix, conn));
             Assert.Equal(0, Data.ExecuteScalar2("SELECT COUNT(*) FROM sngscript_processing WHERE form = " + orders + " AND processing = 'True'", conn));
         }
