@@ -16,7 +16,7 @@
 <asp:Literal id="braA" runat="server" /><asp:Literal id="cl" runat="server" /><asp:Literal id="ope" runat="server" /><asp:Literal id="cr" runat="server" /><asp:Literal id="braB" runat="server" /><asp:Literal id="ao" runat="server" />
 <table id="Table1" runat="server" cellspacing="0" cellpadding="0">
 <tr><td><asp:Literal id="lTitle" runat="server" /></td></tr>
-<tr><td><asp:Table id="HeaderTable" runat="server" CellSpacing="0" CellPadding="0" /><input type="hidden" id="hfHeader" runat="server" /><asp:Label id="lblHeaderJavaScript" runat="server" /></td></tr>
+<tr><td><asp:Table id="HeaderTable" runat="server" CellSpacing="0" CellPadding="0" /><input type="hidden" id="hfHeader" runat="server" /></td></tr>
 <tr>
 <td>
 <table id="Table2" runat="server">
@@ -48,6 +48,7 @@
 </td>
 </tr>
 </table>
+<asp:Label id="lblHeaderJavaScript" runat="server" />
 <asp:Literal id="lJavaScript" runat="server" />
 </form>
 </body>

@@ -14,7 +14,7 @@
 <asp:Literal id="ec" runat="server" /><asp:Literal id="ope1" runat="server" /><asp:Literal id="ope2" runat="server" /><asp:Literal id="ln" runat="server" /><asp:Literal id="v" runat="server" /><asp:Literal id="val" runat="server" /><asp:Literal id="vxc" runat="server" /><asp:Literal id="vcv" runat="server" />
 <table id="Table1" runat="server" cellspacing="0" cellpadding="0">
 <tr><td><asp:Literal id="lTitle" runat="server" /></td></tr>
-<tr><td><asp:Table id="HeaderTable" runat="server" CellSpacing="0" CellPadding="0" /><input type="hidden" id="hfHeader" runat="server" /><asp:Label id="lblHeaderJavaScript" runat="server" /></td></tr>
+<tr><td><asp:Table id="HeaderTable" runat="server" CellSpacing="0" CellPadding="0" /><input type="hidden" id="hfHeader" runat="server" /></td></tr>
 <tr>
 <td>
 <table id="Table2" runat="server" cellspacing="0" cellpadding="0">
@@ -48,6 +48,7 @@
 </td>
 </tr>
 </table>
+<asp:Label id="lblHeaderJavaScript" runat="server" />
 <asp:Literal id="lJavaScript" runat="server" />
 </form>
 </body>

@@ -12,7 +12,7 @@
 <asp:Literal id="v" runat="server" />
 <table id="Table1" runat="server" cellspacing="0" cellpadding="0">
 <tr><td><asp:Literal id="lTitle" runat="server" /></td></tr>
-<tr><td><asp:Table id="HeaderTable" runat="server" CellSpacing="0" CellPadding="0" /><input type="hidden" id="hfHeader" runat="server" /><asp:Label id="lblHeaderJavaScript" runat="server" /></td></tr>
+<tr><td><asp:Table id="HeaderTable" runat="server" CellSpacing="0" CellPadding="0" /><input type="hidden" id="hfHeader" runat="server" /></td></tr>
 <tr>
 <td>
 <table id="Table2" runat="server">
@@ -41,6 +41,7 @@
 </td>
 </tr>
 </table>
+<asp:Label id="lblHeaderJavaScript" runat="server" />
 <asp:Literal id="lJavaScript" runat="server" />
 </form>
 </body>
