@@ -27,6 +27,7 @@ namespace Tests
         readonly DbConnection conn;
         CookieContainer cookies = new CookieContainer();
         int orders, log, qty, total, amount;
+        bool admin;
 
         static string FindRepo()
         {
@@ -54,7 +55,7 @@ namespace Tests
             Request("Script/Script.aspx?form=0&action=0", null);
             conn = new DbConnection(File.ReadAllText(Path.Combine(Root, "Config/ConnectionString.txt")).Trim());
             conn.Open();
-            if (Data.ExecuteScalar2("SELECT COUNT(*) FROM susers_rights WHERE userid = 2 AND groupid = 1", conn) == 0)
+            if (admin = Data.ExecuteScalar2("SELECT COUNT(*) FROM susers_rights WHERE userid = 2 AND groupid = 1", conn) == 0)
                 Sql("INSERT INTO susers_rights (groupid, userid) VALUES (1, 2)");
             orders = Form("ng_orders" + suffix, "qty", "total");
             log = Form("ng_orderlog" + suffix, "amount", "note");
@@ -76,7 +77,9 @@ namespace Tests
 
         public void Dispose()
         {
+            if (admin) Sql("DELETE FROM susers_rights WHERE userid = 2 AND groupid = 1");
             Sql("DELETE FROM sngscript WHERE form = " + orders);
+            Sql("DELETE FROM sngscript_processing WHERE form = " + orders);
             Sql("DELETE FROM snewrecord WHERE form = " + log);
             Sql("DELETE FROM scolumns WHERE form IN (" + orders + ", " + log + ")");
             Sql("DELETE FROM stables WHERE id IN (" + orders + ", " + log + ")");
