@@ -68,7 +68,7 @@
 </asp:DataGrid>
 </td>
 </tr>
-<tr><td><label id="lbl2" runat="server"></label><input type="file" id="file" runat="server" /> <asp:Literal id="lUpload" runat="server" /></td></tr>
+<tr><td><table id="Table9" runat="server" cellspacing="0" cellpadding="0"><tr><td><label id="lbl2" runat="server"></label><input type="file" id="file" runat="server" /> <asp:Literal id="lUpload" runat="server" /></td></tr></table></td></tr>
 </table>
 <table id="Table6" runat="server" cellspacing="0" cellpadding="2">
 <tr><td valign="top"><label id="lblNavigator" runat="server"></label></td><td><asp:RadioButtonList id="rblNavigator" runat="server" /></td><td><asp:Literal id="lNavigator" runat="server" /></td></tr>
