@@ -38,13 +38,18 @@ namespace Tests
             Assert.Equal(0, p.ExitCode);
         }
 
-        public WebHostTests()
+        internal static void CreateDatabase()
         {
             using (var raw = new MySqlConnector.MySqlConnection("Server=127.0.0.1;Uid=dravator;Pwd=dravator;"))
             {
                 raw.Open();
                 new MySqlConnector.MySqlCommand("CREATE DATABASE IF NOT EXISTS dravator CHARACTER SET utf8mb4", raw).ExecuteNonQuery();
             }
+        }
+
+        public WebHostTests()
+        {
+            CreateDatabase();
             port = 20000 + new Random().Next(20000);
             while (!Free(port) || !Free(port + 1000)) port++;
             Host(port.ToString());
