@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="DravaTor.ImportXml" AutoEventWireup="false" %>
