@@ -92,13 +92,18 @@ namespace Tests
                 INSERT INTO sviewpages (id, app, name, form, type, sortid, `system`, backviewpage, category) VALUES (100, 1, 'Items', 0, 0, 1000, 'False', 0, 0);
                 INSERT INTO sviewfields (id, viewpage, name, type, query, sortid, `system`, newrecord, showfilters, usefilteratonce, showgrid, showdetails, showtooltip, showfooter, showuppertoolbar, excelimport, multipleassignment, runscript, sheets)
                   VALUES (100, 100, 'Items', 'DataGrid', 100, 1000, 'False', 'True', 'True', 'False', 'True', 'False', 'False', 'False', 'False', 'True', 'False', 'False', 'False');
-                INSERT INTO sviewpages_rights (groupid, viewpageid) VALUES (2, 100); INSERT INTO sviewfields_rights (groupid, viewfieldid) VALUES (2, 100);
+                INSERT INTO sviewfields (id, viewpage, name, type, texttype, printtemplate, sortid, `system`, runscript, sheets, pdf, copyrows, alternatecolor, byvalues)
+                  VALUES (101, 100, 'Print', 'Button', 2, 'DataGridTests.html', 1001, 'False', 'False', 'False', 'False', 'False', 'False', 'False');
+                INSERT INTO sviewpages_rights (groupid, viewpageid) VALUES (2, 100); INSERT INTO sviewfields_rights (groupid, viewfieldid) VALUES (2, 100), (2, 101);
                 INSERT INTO scolumns_rights (groupid, columnid) VALUES (2, 1001), (2, 1002), (2, 1003), (2, 1004); INSERT INTO stables_rights_modify (groupid, form) VALUES (2, 100);
                 INSERT INTO ng_items (`system`, pform, pid, userid, id2, pid2, name, amount, date_, kind) VALUES
                   ('False', 0, 0, 1, 0, 0, 'Apple', 5, '2026-01-10', 'Fruit'), ('False', 0, 0, 1, 0, 0, 'Carrot', 12, '2026-02-11', 'Vegetable'),
                   ('False', 0, 0, 1, 0, 0, 'Pear', 7, '2026-03-12', 'Fruit');");
+            File.WriteAllText(Template, "<html><body><table><tr><td>#datagrid1#.#name#</td><td>#datagrid1#.#amount#</td></tr></table></body></html>");
             Host(port.ToString());
         }
+
+        static readonly string Template = Path.Combine(Repo, "012_DravaTor/src/DravaTor/Templates/DataGridTests.html");
 
         void Drop()
         {
@@ -106,7 +111,7 @@ namespace Tests
                 DELETE FROM stables WHERE id = 100; DELETE FROM scolumns WHERE form = 100; DELETE FROM squerybuilder WHERE id = 100;
                 DELETE FROM sdefaultcolumns WHERE query = 100; DELETE FROM sviewpages WHERE id = 100; DELETE FROM sviewfields WHERE viewpage = 100;
                 DELETE FROM susers_vf WHERE query = 100; DELETE FROM susers_vfc WHERE query = 100; DELETE FROM sviewpages_rights WHERE viewpageid = 100;
-                DELETE FROM sviewfields_rights WHERE viewfieldid = 100; DELETE FROM scolumns_rights WHERE columnid BETWEEN 1001 AND 1004;
+                DELETE FROM sviewfields_rights WHERE viewfieldid IN (100, 101); DELETE FROM scolumns_rights WHERE columnid BETWEEN 1001 AND 1004;
                 DELETE FROM stables_rights_modify WHERE form = 100;");
         }
 
@@ -114,6 +119,7 @@ namespace Tests
         {
             Host("stop " + port);
             Drop();
+            File.Delete(Template);
             if (admin) Sql("DELETE FROM susers_rights WHERE userid = 2 AND groupid = 1");
         }
     }
@@ -243,6 +249,16 @@ namespace Tests
             Assert.Matches(new Regex("Apple.*Pear.*Carrot", RegexOptions.Singleline), Grid(html));
             html = browser.Post(Page, html, new Dictionary<string, string> { { "__EVENTTARGET", amount } });
             Assert.Matches(new Regex("Carrot.*Pear.*Apple", RegexOptions.Singleline), Grid(html));
+        }
+
+        [Fact]
+        public void PrintButtonFillsTheTemplateWithTheGridsRows()
+        {
+            string html = browser.Get(Page);
+            string print = Regex.Match(html, "<input type=\"submit\" name=\"([^\"]*)\" value=\"Print\"").Groups[1].Value;
+            html = browser.Post(Page, html, new Dictionary<string, string> { { print, "Print" } });
+            string url = HttpUtility.HtmlDecode(Regex.Match(html, "href=\"(Print\\.aspx\\?[^\"]*)\"").Groups[1].Value);
+            Assert.Contains("<tr><td>Apple</td><td>5</td></tr><tr><td>Carrot</td><td>12</td></tr><tr><td>Pear</td><td>7</td></tr>", browser.Get(url));
         }
 
         [Fact]
