@@ -1,15 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using NPOI.HSSF.UserModel;
 using Xunit;
+using static Tests.WebHostTests;
 
 namespace Tests
 {
@@ -18,31 +17,9 @@ namespace Tests
     // rows in the system tables of the database of Config/ConnectionString.txt before the host starts.
     public class DataGridHost : IDisposable
     {
-        public static readonly string Repo = FindRepo();
         public readonly string Url;
         readonly int port;
         readonly bool admin;
-
-        static string FindRepo()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "host/start.sh")))
-                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-            return dir;
-        }
-
-        static bool Free(int port)
-        {
-            try { var l = new TcpListener(IPAddress.Loopback, port); l.Start(); l.Stop(); return true; }
-            catch (SocketException) { return false; }
-        }
-
-        static void Host(string arg)
-        {
-            var p = Process.Start(new ProcessStartInfo("bash", "host/start.sh " + arg) { WorkingDirectory = Repo, UseShellExecute = false });
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
-        }
 
         static readonly string Connection = File.ReadAllText(Path.Combine(Repo, "012_DravaTor/src/DravaTor/Config/ConnectionString.txt")).Trim();
 
@@ -72,6 +49,10 @@ namespace Tests
             Host(port.ToString());
             new WebClient().DownloadString(Url + "Portlets.aspx");
             Host("stop " + port);
+            // a stopped host's port stays in TIME_WAIT: the second start takes the next free one
+            port++;
+            while (!Free(port) || !Free(port + 1000)) port++;
+            Url = "http://127.0.0.1:" + port + "/";
             Drop();
             admin = Sql("SELECT COUNT(*) FROM susers_rights WHERE userid = 2 AND groupid = 1").ToString() == "0";
             if (admin) Sql("INSERT INTO susers_rights (groupid, userid) VALUES (1, 2)");

@@ -12,8 +12,8 @@ namespace Tests
     [Collection("Database")]
     public class WebHostTests : IDisposable
     {
-        static readonly string Repo = FindRepo();
-        static readonly string Root = Path.Combine(Repo, "012_DravaTor/src/DravaTor");
+        internal static readonly string Repo = FindRepo();
+        internal static readonly string Root = Path.Combine(Repo, "012_DravaTor/src/DravaTor");
         readonly string url;
         readonly int port;
 
@@ -25,13 +25,13 @@ namespace Tests
             return dir;
         }
 
-        static bool Free(int port)
+        internal static bool Free(int port)
         {
             try { var l = new TcpListener(IPAddress.Loopback, port); l.Start(); l.Stop(); return true; }
             catch (SocketException) { return false; }
         }
 
-        static void Host(string arg)
+        internal static void Host(string arg)
         {
             var p = Process.Start(new ProcessStartInfo("bash", "host/start.sh " + arg) { WorkingDirectory = Repo, UseShellExecute = false });
             p.WaitForExit();
