@@ -89,8 +89,8 @@ namespace Tests
         void Drop()
         {
             Sql(@"DROP TABLE IF EXISTS ng_items; DROP TABLE IF EXISTS ng_items_history;
-                DELETE FROM stables WHERE id = 100; DELETE FROM scolumns WHERE form = 100; DELETE FROM squerybuilder WHERE id = 100;
-                DELETE FROM sdefaultcolumns WHERE query = 100; DELETE FROM sviewpages WHERE id = 100; DELETE FROM sviewfields WHERE viewpage = 100;
+                DELETE FROM stables WHERE id = 100; DELETE FROM scolumns WHERE form = 100 OR id BETWEEN 1001 AND 1004; DELETE FROM squerybuilder WHERE id = 100;
+                DELETE FROM sdefaultcolumns WHERE query = 100; DELETE FROM sviewpages WHERE id = 100; DELETE FROM sviewfields WHERE viewpage = 100 OR id IN (100, 101);
                 DELETE FROM susers_vf WHERE query = 100; DELETE FROM susers_vfc WHERE query = 100; DELETE FROM sviewpages_rights WHERE viewpageid = 100;
                 DELETE FROM sviewfields_rights WHERE viewfieldid IN (100, 101); DELETE FROM scolumns_rights WHERE columnid BETWEEN 1001 AND 1004;
                 DELETE FROM stables_rights_modify WHERE form = 100;");
