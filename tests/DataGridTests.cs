@@ -91,7 +91,7 @@ namespace Tests
             Sql(@"DROP TABLE IF EXISTS ng_items; DROP TABLE IF EXISTS ng_items_history;
                 DELETE FROM stables WHERE id = 100; DELETE FROM scolumns WHERE form = 100 OR id BETWEEN 1001 AND 1004; DELETE FROM squerybuilder WHERE id = 100;
                 DELETE FROM sdefaultcolumns WHERE query = 100; DELETE FROM sviewpages WHERE id = 100; DELETE FROM sviewfields WHERE viewpage = 100 OR id IN (100, 101);
-                DELETE FROM susers_vf WHERE query = 100; DELETE FROM susers_vfc WHERE query = 100; DELETE FROM sviewpages_rights WHERE viewpageid = 100;
+                DELETE FROM susers_vf WHERE query = 100; DELETE FROM susers_vfc WHERE query = 100; DELETE FROM smultiselect WHERE query = 100; DELETE FROM sviewpages_rights WHERE viewpageid = 100;
                 DELETE FROM sviewfields_rights WHERE viewfieldid IN (100, 101); DELETE FROM scolumns_rights WHERE columnid BETWEEN 1001 AND 1004;
                 DELETE FROM stables_rights_modify WHERE form = 100;");
         }
@@ -143,7 +143,7 @@ namespace Tests
                 string a = m.Groups[1].Value, type = Attr(a, "type") ?? "text", name = Attr(a, "name");
                 if (name == null || type == "submit" || type == "image" || type == "button" || type == "file") continue;
                 if ((type == "checkbox" || type == "radio") && !a.Contains("checked")) continue;
-                f[name] = Attr(a, "value") ?? "on";
+                f[name] = Attr(a, "value") ?? (type == "checkbox" || type == "radio" ? "on" : "");
             }
             foreach (Match m in Regex.Matches(html, "<select name=\"([^\"]*)\"(.*?)</select>", RegexOptions.Singleline))
             {
