@@ -16,8 +16,8 @@
 <td>
 <table id="Table2" runat="server">
 <tr><td><label id="lblType" runat="server"></label></td><td><asp:RadioButtonList id="rbl" runat="server" CssClass="rbl" onclick="lo();" /></td></tr>
-<tr><td><label id="lblSelect" runat="server"></label></td><td></td></tr>
-<tr><td></td><td><input type="file" id="file" runat="server" /><asp:Literal id="lUpload" runat="server" /><asp:Button id="btUpload" runat="server" CssClass="btm4" /></td></tr>
+<tr><td colspan="2"></td></tr>
+<tr><td><label id="lblSelect" runat="server"></label></td><td><input type="file" id="file" runat="server" /><asp:Literal id="lUpload" runat="server" /><asp:Button id="btUpload" runat="server" CssClass="btm4" /></td></tr>
 <tr><td></td><td><asp:Label id="lblWaitFile" runat="server" /></td></tr>
 <tr><td><label id="lblOptions" runat="server"></label></td><td><asp:CheckBox id="chbAllColumns" runat="server" CssClass="chb" /></td></tr>
 </table>
