@@ -21,7 +21,8 @@ namespace DravaTor.C
 		public enum FlushType { Text }
 
 		/// <summary>
-		/// The names of the template files, sorted.
+		/// The names of the template files, sorted (the folder's own pages, Default.aspx and
+		/// Print.aspx with their code, are no templates).
 		/// </summary>
 		public static ArrayList Get()
 		{
@@ -29,7 +30,8 @@ namespace DravaTor.C
 			string dir = System.Config.RootPath + "Templates\\";
 			if (Directory.Exists(dir))
 				foreach (string file in Directory.GetFiles(dir))
-					list.Add(Path.GetFileName(file));
+					if (!file.EndsWith(".aspx") && !file.EndsWith(".aspx.cs"))
+						list.Add(Path.GetFileName(file));
 			list.Sort(StringComparer.OrdinalIgnoreCase);
 			return list;
 		}
