@@ -1,15 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using NPOI.HSSF.UserModel;
 using Xunit;
+using static Tests.WebHostTests;
 
 namespace Tests
 {
@@ -18,31 +17,9 @@ namespace Tests
     // rows in the system tables of the database of Config/ConnectionString.txt before the host starts.
     public class DataGridHost : IDisposable
     {
-        public static readonly string Repo = FindRepo();
         public readonly string Url;
         readonly int port;
         readonly bool admin;
-
-        static string FindRepo()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "host/start.sh")))
-                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-            return dir;
-        }
-
-        static bool Free(int port)
-        {
-            try { var l = new TcpListener(IPAddress.Loopback, port); l.Start(); l.Stop(); return true; }
-            catch (SocketException) { return false; }
-        }
-
-        static void Host(string arg)
-        {
-            var p = Process.Start(new ProcessStartInfo("bash", "host/start.sh " + arg) { WorkingDirectory = Repo, UseShellExecute = false });
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
-        }
 
         static readonly string Connection = File.ReadAllText(Path.Combine(Repo, "012_DravaTor/src/DravaTor/Config/ConnectionString.txt")).Trim();
 
@@ -96,21 +73,26 @@ namespace Tests
                 INSERT INTO sviewpages (id, app, name, form, type, sortid, `system`, backviewpage, category) VALUES (100, 1, 'Items', 0, 0, 1000, 'False', 0, 0);
                 INSERT INTO sviewfields (id, viewpage, name, type, query, sortid, `system`, newrecord, showfilters, usefilteratonce, showgrid, showdetails, showtooltip, showfooter, showuppertoolbar, excelimport, multipleassignment, runscript, sheets)
                   VALUES (100, 100, 'Items', 'DataGrid', 100, 1000, 'False', 'True', 'True', 'False', 'True', 'False', 'False', 'False', 'False', 'True', 'False', 'False', 'False');
-                INSERT INTO sviewpages_rights (groupid, viewpageid) VALUES (2, 100); INSERT INTO sviewfields_rights (groupid, viewfieldid) VALUES (2, 100);
+                INSERT INTO sviewfields (id, viewpage, name, type, texttype, printtemplate, sortid, `system`, runscript, sheets, pdf, copyrows, alternatecolor, byvalues)
+                  VALUES (101, 100, 'Print', 'Button', 2, 'DataGridTests.html', 1001, 'False', 'False', 'False', 'False', 'False', 'False', 'False');
+                INSERT INTO sviewpages_rights (groupid, viewpageid) VALUES (2, 100); INSERT INTO sviewfields_rights (groupid, viewfieldid) VALUES (2, 100), (2, 101);
                 INSERT INTO scolumns_rights (groupid, columnid) VALUES (2, 1001), (2, 1002), (2, 1003), (2, 1004); INSERT INTO stables_rights_modify (groupid, form) VALUES (2, 100);
                 INSERT INTO ng_items (`system`, pform, pid, userid, id2, pid2, name, amount, date_, kind) VALUES
                   ('False', 0, 0, 1, 0, 0, 'Apple', 5, '2026-01-10', 'Fruit'), ('False', 0, 0, 1, 0, 0, 'Carrot', 12, '2026-02-11', 'Vegetable'),
                   ('False', 0, 0, 1, 0, 0, 'Pear', 7, '2026-03-12', 'Fruit');");
+            File.WriteAllText(Template, "<html><body><table><tr><td>#datagrid1#.#name#</td><td>#datagrid1#.#amount#</td></tr></table></body></html>");
             Host(port.ToString());
         }
+
+        static readonly string Template = Path.Combine(Repo, "012_DravaTor/src/DravaTor/Templates/DataGridTests.html");
 
         void Drop()
         {
             Sql(@"DROP TABLE IF EXISTS ng_items; DROP TABLE IF EXISTS ng_items_history;
-                DELETE FROM stables WHERE id = 100; DELETE FROM scolumns WHERE form = 100; DELETE FROM squerybuilder WHERE id = 100;
-                DELETE FROM sdefaultcolumns WHERE query = 100; DELETE FROM sviewpages WHERE id = 100; DELETE FROM sviewfields WHERE viewpage = 100;
-                DELETE FROM susers_vf WHERE query = 100; DELETE FROM susers_vfc WHERE query = 100; DELETE FROM sviewpages_rights WHERE viewpageid = 100;
-                DELETE FROM sviewfields_rights WHERE viewfieldid = 100; DELETE FROM scolumns_rights WHERE columnid BETWEEN 1001 AND 1004;
+                DELETE FROM stables WHERE id = 100; DELETE FROM scolumns WHERE form = 100 OR id BETWEEN 1001 AND 1004; DELETE FROM squerybuilder WHERE id = 100;
+                DELETE FROM sdefaultcolumns WHERE query = 100; DELETE FROM sviewpages WHERE id = 100; DELETE FROM sviewfields WHERE viewpage = 100 OR id IN (100, 101);
+                DELETE FROM susers_vf WHERE query = 100; DELETE FROM susers_vfc WHERE query = 100; DELETE FROM smultiselect WHERE query = 100; DELETE FROM sviewpages_rights WHERE viewpageid = 100;
+                DELETE FROM sviewfields_rights WHERE viewfieldid IN (100, 101); DELETE FROM scolumns_rights WHERE columnid BETWEEN 1001 AND 1004;
                 DELETE FROM stables_rights_modify WHERE form = 100;");
         }
 
@@ -118,6 +100,7 @@ namespace Tests
         {
             Host("stop " + port);
             Drop();
+            File.Delete(Template);
             if (admin) Sql("DELETE FROM susers_rights WHERE userid = 2 AND groupid = 1");
         }
     }
@@ -160,7 +143,7 @@ namespace Tests
                 string a = m.Groups[1].Value, type = Attr(a, "type") ?? "text", name = Attr(a, "name");
                 if (name == null || type == "submit" || type == "image" || type == "button" || type == "file") continue;
                 if ((type == "checkbox" || type == "radio") && !a.Contains("checked")) continue;
-                f[name] = Attr(a, "value") ?? "on";
+                f[name] = Attr(a, "value") ?? (type == "checkbox" || type == "radio" ? "on" : "");
             }
             foreach (Match m in Regex.Matches(html, "<select name=\"([^\"]*)\"(.*?)</select>", RegexOptions.Singleline))
             {
@@ -247,6 +230,16 @@ namespace Tests
             Assert.Matches(new Regex("Apple.*Pear.*Carrot", RegexOptions.Singleline), Grid(html));
             html = browser.Post(Page, html, new Dictionary<string, string> { { "__EVENTTARGET", amount } });
             Assert.Matches(new Regex("Carrot.*Pear.*Apple", RegexOptions.Singleline), Grid(html));
+        }
+
+        [Fact]
+        public void PrintButtonFillsTheTemplateWithTheGridsRows()
+        {
+            string html = browser.Get(Page);
+            string print = Regex.Match(html, "<input type=\"submit\" name=\"([^\"]*)\" value=\"Print\"").Groups[1].Value;
+            html = browser.Post(Page, html, new Dictionary<string, string> { { print, "Print" } });
+            string url = HttpUtility.HtmlDecode(Regex.Match(html, "href=\"(Print\\.aspx\\?[^\"]*)\"").Groups[1].Value);
+            Assert.Contains("<tr><td>Apple</td><td>5</td></tr><tr><td>Carrot</td><td>12</td></tr><tr><td>Pear</td><td>7</td></tr>", browser.Get(url));
         }
 
         [Fact]
