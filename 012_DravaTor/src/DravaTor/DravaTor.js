@@ -125,7 +125,7 @@ function ddl_SelectValue(ddl, value) { for (var i = 0; i < ddl.options.length; i
 function ddl_SelectText(ddl, text) { for (var i = 0; i < ddl.options.length; i++) if (innerText2(ddl.options[i]) == text) { ddl.selectedIndex = i; return true; } return false; }
 function ddl_AddOption(ddl, index) { var o = document.createElement('option'); ddl.insertBefore(o, index < ddl.options.length ? ddl.options[index] : null); return o; }
 function ddl_Copy(from, to) { var v = to.options.length == 0 && to.getAttribute('sv') != null ? to.getAttribute('sv') : ddl_SelectedItem_Value(to); to.options.length = 0; for (var i = 0; i < from.options.length; i++) { var o = ddl_AddOption(to, i); o.value = from.options[i].value; innerText2(o, innerText2(from.options[i])); } ddl_SelectValue(to, v); }
-function ddl_Copy2(items, to) { to.options.length = 0; for (var i = 0; i + 1 < items.length; i += 2) { var o = ddl_AddOption(to, to.options.length); innerText2(o, items[i]); o.value = items[i + 1]; } var v = to.getAttribute('sv'); if (v != null) ddl_SelectValue(to, v); }
+function ddl_Copy2(items, to) { if (to == null) return; to.options.length = 0; for (var i = 0; i + 1 < items.length; i += 2) { var o = ddl_AddOption(to, to.options.length); innerText2(o, items[i]); o.value = items[i + 1]; } var v = to.getAttribute('sv'); if (v != null) ddl_SelectValue(to, v); }
 function ddl_Init(ddl) { ddl.initialized = true; }
 function ddl_MinSize(ddl) { ddl.style.width = ''; }
 function ddl_KeyPress(ddl, e) { e = e || window.event; if (e.keyCode == 13) { fireEvent2(ddl, 'change'); return false; } return true; }
