@@ -95,4 +95,24 @@ public class OutsideLibrariesTests : IDisposable
 			Assert.Equal(320, image.Width);
 		}
 	}
+
+	[Fact]
+	public void ChartTakesDateColumnsAsTheStartAndEndOfEachBar()
+	{
+		DataTable table = new DataTable();
+		table.Columns.Add("task");
+		table.Columns.Add("start", typeof(DateTime));
+		table.Columns.Add("end", typeof(DateTime));
+		table.Rows.Add("Build", new DateTime(2026, 3, 2), new DateTime(2026, 3, 9));
+		Dundas.Charting.WebControl.Chart chart = new Dundas.Charting.WebControl.Chart();
+		chart.ImageUrl = root + "ChartPic_#SEQ(300,3)";
+
+		int bar = 0, colorIndex = 0, count = 0;
+		Dundas.Charting.WebControl.Series series = DravaTor.C.ViewFields.Chart.CreateSerie("task", new[] { "7" }, "Plan", new System.Drawing.Font("Arial", 8), true, false, false, false, ref bar);
+		series.YValueType = Dundas.Charting.WebControl.ChartValueTypes.Date;
+		DravaTor.C.ViewFields.Chart.InsertSeries(1, chart, series, table.DefaultView, "task", "start", "end", null, ref colorIndex, null, ref count, null);
+
+		Assert.Equal(new[] { new DateTime(2026, 3, 2).ToOADate(), new DateTime(2026, 3, 9).ToOADate() }, chart.Series[0].Points[0].YValues);
+		Assert.True(File.Exists(chart.GetCurrentImageUrl()));
+	}
 }

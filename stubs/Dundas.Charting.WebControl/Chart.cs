@@ -60,7 +60,7 @@ namespace Dundas.Charting.WebControl
 		}
 
 		/// <summary>One point for each item, its x value (or axis label, for text) from xField and
-		/// its y values from the comma-separated yFields.</summary>
+		/// its y values from the comma-separated yFields (dates as OLE Automation days).</summary>
 		public void DataBindXY(IEnumerable xValue, string xField, IEnumerable yValue, string yFields)
 		{
 			list.Clear();
@@ -75,7 +75,7 @@ namespace Dundas.Charting.WebControl
 				for (int f = 0; f < fields.Length; f++)
 				{
 					object v = DataBinder.Eval(item, fields[f].Trim());
-					p.YValues[f] = v == null || v is DBNull ? 0 : Convert.ToDouble(v);
+					p.YValues[f] = v == null || v is DBNull ? 0 : v is DateTime ? ((DateTime)v).ToOADate() : Convert.ToDouble(v);
 				}
 				p.XValue = i + 1;
 				if (xField != null && i < xs.Count)
@@ -319,12 +319,12 @@ namespace Dundas.Charting.WebControl
 			pane.Legend.Position = legend.Docking == LegendDocking.Top ? LegendPos.Top : legend.Docking == LegendDocking.Bottom ? LegendPos.Bottom : legend.Docking == LegendDocking.Left ? LegendPos.Left : LegendPos.Right;
 
 			string[] labels = null;
-			bool horizontal = false;
+			bool horizontal = false, dates = false;
 			int colorIndex = 0;
 			foreach (Series s in series)
 			{
 				if (!s.Enabled) continue;
-				double[] xs = new double[s.Points.Count], ys = new double[s.Points.Count];
+				double[] xs = new double[s.Points.Count], ys = new double[s.Points.Count], ends = new double[s.Points.Count];
 				string[] texts = new string[s.Points.Count];
 				bool text = false;
 				for (int i = 0; i < xs.Length; i++)
@@ -332,12 +332,14 @@ namespace Dundas.Charting.WebControl
 					DataPoint p = s.Points[i];
 					xs[i] = p.XValue;
 					ys[i] = p.YValues.Length != 0 ? p.YValues[0] : 0;
+					ends[i] = p.YValues.Length > 1 ? p.YValues[1] : ys[i];
 					texts[i] = p.AxisLabel ?? "";
 					if (texts[i].Length != 0) text = true;
 				}
 				if (text && labels == null) labels = texts;
 				string legendText = s.LegendText ?? s.Name ?? "";
 				Color color = s.Color.IsEmpty ? PaletteColor(colorIndex++) : s.Color;
+				dates |= s.YValueType == ChartValueTypes.Date || s.YValueType == ChartValueTypes.DateTime;
 				switch (s.Type)
 				{
 					case SeriesChartType.Pie:
@@ -353,12 +355,15 @@ namespace Dundas.Charting.WebControl
 					case SeriesChartType.Bar:
 					case SeriesChartType.StackedBar:
 						horizontal = true;
-						pane.AddBar(legendText, ys, xs, color);
+						// two y values per point: a bar from the first to the second (a range)
+						if (s.YValuesPerPoint == 2) pane.AddHiLowBar(legendText, ends, xs, ys, color);
+						else pane.AddBar(legendText, ys, xs, color);
 						if (s.Type == SeriesChartType.StackedBar) pane.BarSettings.Type = BarType.Stack;
 						break;
 					case SeriesChartType.Column:
 					case SeriesChartType.StackedColumn:
-						pane.AddBar(legendText, xs, ys, color);
+						if (s.YValuesPerPoint == 2) pane.AddHiLowBar(legendText, xs, ends, ys, color);
+						else pane.AddBar(legendText, xs, ys, color);
 						if (s.Type == SeriesChartType.StackedColumn) pane.BarSettings.Type = BarType.Stack;
 						break;
 					default:
@@ -375,6 +380,7 @@ namespace Dundas.Charting.WebControl
 				}
 			}
 			if (horizontal) pane.BarSettings.Base = BarBase.Y;
+			if (dates) (horizontal ? (ZedGraph.Axis)pane.XAxis : pane.YAxis).Type = AxisType.Date;
 			if (labels != null)
 			{
 				ZedGraph.Axis axis = horizontal ? (ZedGraph.Axis)pane.YAxis : pane.XAxis;
