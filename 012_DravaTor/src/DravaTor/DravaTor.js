@@ -127,7 +127,7 @@ function ddl_AddOption(ddl, index) { var o = document.createElement('option'); d
 function ddl_Copy(from, to) { var v = to.options.length == 0 && to.getAttribute('sv') != null ? to.getAttribute('sv') : ddl_SelectedItem_Value(to); to.options.length = 0; for (var i = 0; i < from.options.length; i++) { var o = ddl_AddOption(to, i); o.value = from.options[i].value; innerText2(o, innerText2(from.options[i])); } ddl_SelectValue(to, v); }
 function ddl_Copy2(items, to) { if (to == null) return; to.options.length = 0; for (var i = 0; i + 1 < items.length; i += 2) { var o = ddl_AddOption(to, to.options.length); innerText2(o, items[i]); o.value = items[i + 1]; } var v = to.getAttribute('sv'); if (v != null) ddl_SelectValue(to, v); }
 function ddl_Init(ddl) { ddl.initialized = true; }
-function ddl_MinSize(ddl) { ddl.style.width = ''; }
+function ddl_MinSize(ddl) { if (ddl != null) ddl.style.width = ''; }
 function ddl_KeyPress(ddl, e) { e = e || window.event; if (e.keyCode == 13) { fireEvent2(ddl, 'change'); return false; } return true; }
 function ddl_Fill(ddl, ids, names, keep) { var v = ddl_SelectedItem_Value(ddl); ddl.options.length = 0; if (ids != null && ids != '') { ids = ids.split(';'); names = names.split(';'); for (var i = 0; i < ids.length; i++) { var o = ddl_AddOption(ddl, ddl.options.length); o.value = ids[i]; innerText2(o, names[i]); } } if (!ddl_SelectValue(ddl, v) && ddl.options.length != 0 && !ddl.multiple) ddl.selectedIndex = 0; }
 function ddl_Filter(parent, child, keys, ids, names) { var v = ddl_SelectedItem_Value(parent); for (var i = 0; i < keys.length; i++) if (keys[i] == v) { ddl_Fill(child, ids[i], names[i]); return; } ddl_Fill(child, null, null); }
