@@ -75,7 +75,11 @@ namespace Tests
                   VALUES (100, 100, 'Items', 'DataGrid', 100, 1000, 'False', 'True', 'True', 'False', 'True', 'False', 'False', 'False', 'False', 'True', 'False', 'False', 'False');
                 INSERT INTO sviewfields (id, viewpage, name, type, texttype, printtemplate, sortid, `system`, runscript, sheets, pdf, copyrows, alternatecolor, byvalues)
                   VALUES (101, 100, 'Print', 'Button', 2, 'DataGridTests.html', 1001, 'False', 'False', 'False', 'False', 'False', 'False', 'False');
-                INSERT INTO sviewpages_rights (groupid, viewpageid) VALUES (2, 100); INSERT INTO sviewfields_rights (groupid, viewfieldid) VALUES (2, 100), (2, 101);
+                INSERT INTO sviewpages (id, app, name, form, type, sortid, `system`, backviewpage, category) VALUES (101, 1, 'Items and history', 0, 0, 1001, 'False', 0, 0);
+                INSERT INTO sviewfields (id, viewpage, name, type, query, sortid, `system`, newrecord, showfilters, usefilteratonce, showgrid, showdetails, showtooltip, showfooter, showuppertoolbar, excelimport, multipleassignment, runscript, sheets)
+                  VALUES (102, 101, 'Items', 'DataGrid', 100, 1000, 'False', 'False', 'True', 'False', 'True', 'False', 'False', 'False', 'False', 'False', 'False', 'False', 'False'),
+                  (103, 101, 'History', 'History', 100, 1001, 'False', 'False', 'True', 'False', 'True', 'False', 'False', 'False', 'False', 'False', 'False', 'False', 'False');
+                INSERT INTO sviewpages_rights (groupid, viewpageid) VALUES (2, 100), (2, 101); INSERT INTO sviewfields_rights (groupid, viewfieldid) VALUES (2, 100), (2, 101), (2, 102), (2, 103);
                 INSERT INTO scolumns_rights (groupid, columnid) VALUES (2, 1001), (2, 1002), (2, 1003), (2, 1004); INSERT INTO stables_rights_modify (groupid, form) VALUES (2, 100);
                 INSERT INTO ng_items (`system`, pform, pid, userid, id2, pid2, name, amount, date_, kind) VALUES
                   ('False', 0, 0, 1, 0, 0, 'Apple', 5, '2026-01-10', 'Fruit'), ('False', 0, 0, 1, 0, 0, 'Carrot', 12, '2026-02-11', 'Vegetable'),
@@ -90,9 +94,9 @@ namespace Tests
         {
             Sql(@"DROP TABLE IF EXISTS ng_items; DROP TABLE IF EXISTS ng_items_history;
                 DELETE FROM stables WHERE id = 100; DELETE FROM scolumns WHERE form = 100 OR id BETWEEN 1001 AND 1004; DELETE FROM squerybuilder WHERE id = 100;
-                DELETE FROM sdefaultcolumns WHERE query = 100; DELETE FROM sviewpages WHERE id = 100; DELETE FROM sviewfields WHERE viewpage = 100 OR id IN (100, 101);
-                DELETE FROM susers_vf WHERE query = 100; DELETE FROM susers_vfc WHERE query = 100; DELETE FROM smultiselect WHERE query = 100; DELETE FROM sviewpages_rights WHERE viewpageid = 100;
-                DELETE FROM sviewfields_rights WHERE viewfieldid IN (100, 101); DELETE FROM scolumns_rights WHERE columnid BETWEEN 1001 AND 1004;
+                DELETE FROM sdefaultcolumns WHERE query = 100; DELETE FROM sviewpages WHERE id IN (100, 101); DELETE FROM sviewfields WHERE viewpage IN (100, 101) OR id BETWEEN 100 AND 103;
+                DELETE FROM susers_vf WHERE query = 100; DELETE FROM susers_vfc WHERE query = 100; DELETE FROM smultiselect WHERE query = 100; DELETE FROM sviewpages_rights WHERE viewpageid IN (100, 101);
+                DELETE FROM sviewfields_rights WHERE viewfieldid BETWEEN 100 AND 103; DELETE FROM scolumns_rights WHERE columnid BETWEEN 1001 AND 1004;
                 DELETE FROM stables_rights_modify WHERE form = 100;");
         }
 
@@ -230,6 +234,16 @@ namespace Tests
             Assert.Matches(new Regex("Apple.*Pear.*Carrot", RegexOptions.Singleline), Grid(html));
             html = browser.Post(Page, html, new Dictionary<string, string> { { "__EVENTTARGET", amount } });
             Assert.Matches(new Regex("Carrot.*Pear.*Apple", RegexOptions.Singleline), Grid(html));
+        }
+
+        [Fact]
+        public void HistoryPartOnTheGridsQueryLeavesTheGridsColumnsAlone()
+        {
+            // the second request reads the user's saved columns, which the grid and the history part share
+            browser.Get("ViewPage.aspx?viewpage=101");
+            string grid = Grid(browser.Get("ViewPage.aspx?viewpage=101"));
+            Assert.DoesNotContain("Unknown column", grid);
+            Assert.Contains("Carrot", grid);
         }
 
         [Fact]

@@ -1265,6 +1265,8 @@ namespace DravaTor.C
 				vfcs = new ArrayList();
 			else
 			{
+				// The rows are shared with the other view fields of the query: they are edited as copies.
+				vfcs = Data.ArrayList(Data.DataTable(vfcs));
 				DefaultColumns.RemoveInvalidColumns(vfcs, qb, null, conn);
 
 				// History grids get the history pseudo columns at the front, in the order
