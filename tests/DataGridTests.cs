@@ -247,6 +247,29 @@ namespace Tests
         }
 
         [Fact]
+        public void ImportOfAnExcelFileAddsItsRowsWithTheirHistory()
+        {
+            var book = new HSSFWorkbook();
+            var sheet = book.CreateSheet("Sheet1");
+            sheet.CreateRow(0).CreateCell(0).SetCellValue("Name");
+            sheet.GetRow(0).CreateCell(1).SetCellValue("Amount");
+            sheet.CreateRow(1).CreateCell(0).SetCellValue("Plum");
+            sheet.GetRow(1).CreateCell(1).SetCellValue(3);
+            var file = new MemoryStream();
+            book.Write(file);
+            const string import = "DataGrid_Import.aspx?qid=100&pform=0&pid=0";
+            try
+            {
+                string html = Encoding.UTF8.GetString(browser.Upload(import, browser.Get(import), "btUpload", "file", file.ToArray()));
+                html = browser.Post(import, html, new Dictionary<string, string> { { "btNext", "Next" } });
+                browser.Post(import, html, new Dictionary<string, string> { { "btNext", "Import" } });
+                Assert.Equal("3", DataGridHost.Sql("SELECT amount FROM ng_items WHERE name = 'Plum'").ToString());
+                Assert.Equal("3", DataGridHost.Sql("SELECT amount FROM ng_items_history WHERE changedid = (SELECT id FROM ng_items WHERE name = 'Plum')").ToString());
+            }
+            finally { DataGridHost.Sql("DELETE FROM ng_items WHERE name = 'Plum'"); }
+        }
+
+        [Fact]
         public void PrintButtonFillsTheTemplateWithTheGridsRows()
         {
             string html = browser.Get(Page);

@@ -205,13 +205,14 @@ namespace DravaTor.C
 		/// Whether any column of newdata's first row differs from history's.
 		/// </summary>
 		/// <summary>
-		/// The key and system columns a history row never logs (as WriteSaveHistory leaves them out).
+		/// The key and system columns a history row never logs (as WriteSaveHistory leaves them out; a
+		/// history table has no id2 and pid2, and its userid holds the login name).
 		/// </summary>
 		public static bool SystemColumn(string dbname)
 		{
 			switch (dbname)
 			{
-				case "id": case "system": case "locked": case "ptable": case "pid": case "user":
+				case "id": case "system": case "locked": case "ptable": case "pid": case "user": case "id2": case "pid2": case "userid":
 					return true;
 			}
 			return false;
