@@ -12,11 +12,12 @@ namespace DravaTor.C
 	public class Validation
 	{
 		/// <summary>
-		/// The summary's header, and client script only where the browser runs it.
+		/// The summary's header in a message box, and client script only where the browser runs it.
 		/// </summary>
 		public static void Setup(ValidationSummary vs, User user)
 		{
 			vs.HeaderText = user.Dictionary[62];
+			vs.ShowMessageBox = true;
 			vs.EnableClientScript = DomLib.ClientValidation;
 		}
 
