@@ -35,7 +35,7 @@
 <td></td></tr>
 </table>
 <div id="div_ph2" runat="server"><asp:Literal id="lThemes" runat="server" /><asp:PlaceHolder id="ph2" runat="server" /></div>
-<asp:TextBox id="tb" runat="server" Visible="false" /><asp:RequiredFieldValidator id="rfv" runat="server" ControlToValidate="tb" Visible="false" />
+<asp:TextBox id="tb" runat="server" style="display:none" /><asp:RequiredFieldValidator id="rfv" runat="server" ControlToValidate="tb" Enabled="false" />
 <asp:Button id="btSaveForm" runat="server" CssClass="h" /><asp:Button id="btUpdate" runat="server" CssClass="h" CausesValidation="false" /><asp:Button id="btUpdate2" runat="server" CssClass="h" CausesValidation="false" />
 <asp:Literal id="jssubmit" runat="server" /><asp:Literal id="onerror" runat="server" /><asp:Literal id="js" runat="server" /><asp:Literal id="js2" runat="server" />
 </form>
