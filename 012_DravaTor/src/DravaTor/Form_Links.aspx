@@ -17,7 +17,7 @@
 <td>
 <table id="Table2" runat="server">
 <tr><td><label id="lblServer" runat="server"></label></td><td><asp:DropDownList id="ddlServer" runat="server" /> <asp:ImageButton id="bt" runat="server" ImageUrl="~/Images/Go.gif" AlternateText="&gt;" CausesValidation="false" /></td></tr>
-<tr><td><label id="lblForm" runat="server"></label></td><td><uc:FormPicker id="fp" runat="server" /><asp:Literal id="l" runat="server" /></td></tr>
+<tr><td><label id="lblForm" runat="server"></label></td><td><asp:Literal id="l" runat="server" /><uc:FormPicker id="fp" runat="server" /></td></tr>
 <tr><td><label id="lblCondition" runat="server"></label></td><td><uc:ExpressionBuilder id="eb" runat="server" /><uc:HfTable id="hftable" runat="server" /></td></tr>
 <tr>
 <td><label id="lblColumns" runat="server"></label></td>
