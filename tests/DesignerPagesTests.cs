@@ -20,6 +20,7 @@ namespace Tests
         readonly string url;
         readonly int port;
         readonly CookieContainer cookies = new CookieContainer();
+        string agent;
         readonly string name = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         static string FindRepo()
@@ -75,6 +76,7 @@ namespace Tests
         {
             var request = (HttpWebRequest)WebRequest.Create(url + page);
             request.CookieContainer = cookies;
+            request.UserAgent = agent;
             if (body != null)
             {
                 request.Method = "POST";
@@ -157,6 +159,17 @@ namespace Tests
             Assert.Contains("alert2('Please correct the following:\\r\\nName')", page);
             Assert.DoesNotContain("window.close()", page);
             Assert.Equal(count, Scalar("SELECT COUNT(*) FROM sapps"));
+        }
+
+        // In a browser that validates on the client the refusal shows as a message box, and a form without
+        // columns still gets the validation script (without it the form sends the user back to the header).
+        [Fact]
+        public void BrowserGetsTheRefusalMessageAndTheValidationScriptOfAFormWithoutColumns()
+        {
+            int form = NewForm();
+            agent = "Mozilla/5.0 (X11; Linux x86_64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/120.0 Safari/537.36";
+            Assert.Contains("vs.showmessagebox = \"True\"", Encoding.UTF8.GetString(Send("App_Modify.aspx?appgroup=1", null)));
+            Assert.Contains("var Page_Validators", Encoding.UTF8.GetString(Send("Form.aspx?form=" + form, null)));
         }
 
         [Fact]
