@@ -193,7 +193,9 @@ namespace Tests
             try
             {
                 var user = new Browser(url);
-                Assert.Contains("id=\"lblMessage\">Invalid password.", user.Post("Restart/Default.aspx", "tb", "wrong", "bt", "OK"));
+                string page = user.Post("Restart/Default.aspx", "tb", "wrong", "bt", "OK");
+                Assert.Contains("id=\"lblMessage\">Invalid password.", page);
+                Assert.Contains("setTimeout(&#39;el(\\&#39;bt\\&#39;).disabled", page);
                 Assert.NotEqual(before, File.Exists(file));
                 Assert.Contains("../Default.aspx", user.Post("Restart/Default.aspx", "tb", "secret", "bt", "OK"));
                 Assert.Equal(before, File.Exists(file));

@@ -49,5 +49,14 @@ namespace Tests
                 " jsApp = ['4', '9']; jsTablesID = ['5', '6;7']; jsTablesName = ['F', 'G;H']; var apps = list(), forms = list();" +
                 " jsFilterApps_FormPicker(list('2'), apps, forms, null); [apps, forms].map(function(l) { return l.options.map(function(o) { return o.value + ':' + o.innerText; }).join(','); }).join(' ')"));
         }
+
+        [Fact]
+        public void UserGroupLists_ShowGroupsInBoldWithoutTheirTags()
+        {
+            // MultiListBox of AccessRights: Rights.GroupsUsers marks groups "<b>name</b>" in the hidden list
+            Assert.Equal("Users:bold Anonymous:", Node("document.createElement = function() { return { style: {}, textContent: '' }; }; function sel(o) { return { options: o, insertBefore: function(x) { this.options.push(x); } }; }" +
+                " var lb1 = sel([]), lb2 = sel([]); lb_Items_Load(lb1, '', lb2, '', { value: 'U2' }, sel([{ value: 'G2', textContent: '<b>Users</b>' }, { value: 'U2', textContent: 'Anonymous' }]), false, false);" +
+                " [lb1, lb2].map(function(l) { return l.options.map(function(o) { return o.textContent + ':' + (o.style.fontWeight || ''); }).join(','); }).join(' ')"));
+        }
     }
 }

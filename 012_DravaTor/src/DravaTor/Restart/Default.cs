@@ -37,7 +37,7 @@ namespace DravaTor.Restart
 			lHelp.Text = user.Dictionary[1001] /* Pôvodné heslo back officu. */ + Client.JavaScript(Client.Focus(tb));
 
 			Client.ActivateClick(Client.Event.Set, tb, null, bt);
-			bt.Attributes["onclick"] = "this.value = '" + user.Dictionary[734] /* Čakajte... */ + "'; this.style.width = '140px'; setTimeout('" + Client.ID(bt) + ".disabled = true;', 200);";
+			bt.Attributes["onclick"] = "this.value = '" + user.Dictionary[734] /* Čakajte... */ + "'; this.style.width = '140px'; setTimeout('" + Client.ID(bt, true) + ".disabled = true;', 200);";
 
 			DomLib.Setup(this.Page);
 		}
