@@ -51,12 +51,14 @@ namespace Tests
         }
 
         [Fact]
-        public void UserGroupLists_ShowGroupsInBoldWithoutTheirTags()
+        public void UserGroupLists_ShowGroupsInBoldAndKeepTheSelectionInTheValueBox()
         {
-            // MultiListBox of AccessRights: Rights.GroupsUsers marks groups "<b>name</b>" in the hidden list
-            Assert.Equal("Users:bold Anonymous:", Node("document.createElement = function() { return { style: {}, textContent: '' }; }; function sel(o) { return { options: o, insertBefore: function(x) { this.options.push(x); } }; }" +
-                " var lb1 = sel([]), lb2 = sel([]); lb_Items_Load(lb1, '', lb2, '', { value: 'U2' }, sel([{ value: 'G2', textContent: '<b>Users</b>' }, { value: 'U2', textContent: 'Anonymous' }]), false, false);" +
-                " [lb1, lb2].map(function(l) { return l.options.map(function(o) { return o.textContent + ':' + (o.style.fontWeight || ''); }).join(','); }).join(' ')"));
+            // MultiListBox: Rights.GroupsUsers marks groups "<b>name</b>" in the hidden list; the value box holds the
+            // selection "[*VS*]"-joined (MultiListBox.ValueSeparator); with DenyMove (SortOrder) there is no first list
+            Assert.Equal("Users:bold U3:,Anonymous: U3[*VS*]U2 2", Node("document.createElement = function() { return { style: {}, textContent: '' }; }; function sel(o) { return { options: o, insertBefore: function(x) { this.options.push(x); } }; }" +
+                " var lb1 = sel([]), lb2 = sel([]), all = sel([{ value: 'G2', textContent: '<b>Users</b>' }, { value: 'U2', textContent: 'Anonymous' }]), tb = { value: 'U3[*VS*]U2' };" +
+                " lb_Items_Load(lb1, '', lb2, '', tb, all, true, false); var s = [lb1, lb2].map(function(l) { return l.options.map(function(o) { return o.textContent + ':' + (o.style.fontWeight || ''); }).join(','); }).join(' ');" +
+                " lb_Items_Load(null, null, lb2, null, tb, all, true, false); s + ' ' + lb_Items_JoinValues(lb2) + ' ' + lb2.options.length"));
         }
     }
 }
