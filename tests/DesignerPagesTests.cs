@@ -15,7 +15,7 @@ namespace Tests
     [Collection("Database")]
     public class DesignerPagesTests : IDisposable
     {
-        static readonly string Repo = FindRepo();
+        static readonly string Repo = WebHostTests.Repo;
         static readonly string Root = Path.Combine(Repo, "012_DravaTor/src/DravaTor");
         readonly string url;
         readonly int port;
@@ -23,32 +23,11 @@ namespace Tests
         string agent;
         readonly string name = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        static string FindRepo()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "host/start.sh")))
-                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-            return dir;
-        }
-
-        static bool Free(int port)
-        {
-            try { var l = new TcpListener(IPAddress.Loopback, port); l.Start(); l.Stop(); return true; }
-            catch (SocketException) { return false; }
-        }
-
-        static void Host(string arg)
-        {
-            var p = Process.Start(new ProcessStartInfo("bash", "host/start.sh " + arg) { WorkingDirectory = Repo, UseShellExecute = false });
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
-        }
-
         public DesignerPagesTests()
         {
             port = 20000 + new Random().Next(20000);
-            while (!Free(port) || !Free(port + 1000)) port++;
-            Host(port.ToString());
+            while (!WebHostTests.Free(port) || !WebHostTests.Free(port + 1000)) port++;
+            WebHostTests.Host(port.ToString());
             url = "http://127.0.0.1:" + port + "/";
             Send("Portlets.aspx", null);
             if (Convert.ToInt32(Scalar("SELECT COUNT(*) FROM susers_rights WHERE userid = 2 AND groupid = 1")) == 0)
@@ -57,7 +36,7 @@ namespace Tests
 
         public void Dispose()
         {
-            Host("stop " + port);
+            WebHostTests.Host("stop " + port);
         }
 
         static object Scalar(string sql, params object[] values)

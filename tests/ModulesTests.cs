@@ -16,37 +16,16 @@ namespace Tests
     [Collection("Database")]
     public class ModulesTests : IDisposable
     {
-        static readonly string Repo = FindRepo();
+        static readonly string Repo = WebHostTests.Repo;
         readonly string url;
         readonly int port;
         readonly DbConnection conn;
 
-        static string FindRepo()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "host/start.sh")))
-                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-            return dir;
-        }
-
-        static bool Free(int port)
-        {
-            try { var l = new TcpListener(IPAddress.Loopback, port); l.Start(); l.Stop(); return true; }
-            catch (SocketException) { return false; }
-        }
-
-        static void Host(string arg)
-        {
-            var p = Process.Start(new ProcessStartInfo("bash", "host/start.sh " + arg) { WorkingDirectory = Repo, UseShellExecute = false });
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
-        }
-
         public ModulesTests()
         {
             port = 20000 + new Random().Next(20000);
-            while (!Free(port) || !Free(port + 1000)) port++;
-            Host(port.ToString());
+            while (!WebHostTests.Free(port) || !WebHostTests.Free(port + 1000)) port++;
+            WebHostTests.Host(port.ToString());
             url = "http://127.0.0.1:" + port + "/";
             new Session(url).Get("Portlets.aspx"); // the first request makes the system tables
             conn = new DbConnection(File.ReadAllText(Path.Combine(Repo, "012_DravaTor/src/DravaTor/Config/ConnectionString.txt")).Trim());
@@ -63,7 +42,7 @@ namespace Tests
             Sql("DELETE FROM sonlineusers WHERE id2 >= 1000");
             Sql("DELETE FROM susers WHERE id >= 1000");
             conn.Close();
-            Host("stop " + port);
+            WebHostTests.Host("stop " + port);
         }
 
         void Sql(string sql)

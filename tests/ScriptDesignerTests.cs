@@ -19,7 +19,7 @@ namespace Tests
     [Collection("Database")]
     public class ScriptDesignerTests : IDisposable
     {
-        static readonly string Repo = FindRepo();
+        static readonly string Repo = WebHostTests.Repo;
         static readonly string Root = Path.Combine(Repo, "012_DravaTor/src/DravaTor");
         readonly string suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
         string url;
@@ -28,20 +28,6 @@ namespace Tests
         CookieContainer cookies = new CookieContainer();
         int orders, log, qty, total, amount;
         bool admin;
-
-        static string FindRepo()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "host/start.sh")))
-                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-            return dir;
-        }
-
-        static bool Free(int port)
-        {
-            try { var l = new TcpListener(IPAddress.Loopback, port); l.Start(); l.Stop(); return true; }
-            catch (SocketException) { return false; }
-        }
 
         static void Host(string arg)
         {
@@ -70,7 +56,7 @@ namespace Tests
         void Start()
         {
             port = 20000 + new Random().Next(20000);
-            while (!Free(port) || !Free(port + 1000)) port++;
+            while (!WebHostTests.Free(port) || !WebHostTests.Free(port + 1000)) port++;
             Host(port.ToString());
             url = "http://127.0.0.1:" + port + "/";
         }

@@ -16,7 +16,7 @@ namespace Tests
     [Collection("Database")]
     public class ViewPagesDesignerTests : IClassFixture<ViewPagesDesignerTests.Site>
     {
-        static readonly string Repo = FindRepo();
+        static readonly string Repo = WebHostTests.Repo;
         static readonly string Root = Path.Combine(Repo, "012_DravaTor/src/DravaTor");
         readonly CookieContainer cookies = new CookieContainer();
         readonly string name, url;
@@ -32,22 +32,22 @@ namespace Tests
             public Site()
             {
                 Port = 20000 + new Random().Next(20000);
-                while (!Free(Port) || !Free(Port + 1000)) Port++;
-                Host(Port.ToString());
+                while (!WebHostTests.Free(Port) || !WebHostTests.Free(Port + 1000)) Port++;
+                WebHostTests.Host(Port.ToString());
                 new WebClient().DownloadString("http://127.0.0.1:" + Port + "/Portlets.aspx");
                 if (Convert.ToInt32(Sql("SELECT COUNT(*) FROM susers_rights WHERE userid = 2 AND groupid = 1")) == 0)
                     Sql("INSERT INTO susers_rights (groupid, userid) VALUES (1, 2)");
                 NewForm();
                 // the application keeps the forms it has read: a new start reads the form made above
-                Host("stop " + Port);
+                WebHostTests.Host("stop " + Port);
                 Port++; // a stopped host's port stays in TIME_WAIT: the next free one
-                while (!Free(Port) || !Free(Port + 1000)) Port++;
-                Host(Port.ToString());
+                while (!WebHostTests.Free(Port) || !WebHostTests.Free(Port + 1000)) Port++;
+                WebHostTests.Host(Port.ToString());
             }
 
             public void Dispose()
             {
-                Host("stop " + Port);
+                WebHostTests.Host("stop " + Port);
                 Sql("DROP TABLE IF EXISTS " + Name);
             }
 
@@ -79,27 +79,6 @@ namespace Tests
             task = Column("name");
             date = Column("date_");
             resource = Column("resource");
-        }
-
-        static string FindRepo()
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "host/start.sh")))
-                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-            return dir;
-        }
-
-        static bool Free(int port)
-        {
-            try { var l = new TcpListener(IPAddress.Loopback, port); l.Start(); l.Stop(); return true; }
-            catch (SocketException) { return false; }
-        }
-
-        static void Host(string arg)
-        {
-            var p = Process.Start(new ProcessStartInfo("bash", "host/start.sh " + arg) { WorkingDirectory = Repo, UseShellExecute = false });
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
         }
 
         static object Sql(string sql, params object[] values)
