@@ -35,7 +35,6 @@ namespace Tests
 
         public AdministrationTests()
         {
-            WebHostTests.CreateDatabase();
             port = 20000 + new Random().Next(20000);
             while (!WebHostTests.Free(port) || !WebHostTests.Free(port + 1000)) port++;
             WebHostTests.Host(port.ToString());

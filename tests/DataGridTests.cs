@@ -37,14 +37,6 @@ namespace Tests
             port = 20000 + new Random().Next(20000);
             while (!Free(port) || !Free(port + 1000)) port++;
             Url = "http://127.0.0.1:" + port + "/";
-            var cs = new MySqlConnector.MySqlConnectionStringBuilder(Connection);
-            string database = cs.Database;
-            cs.Database = "";
-            using (var raw = new MySqlConnector.MySqlConnection(cs.ConnectionString))
-            {
-                raw.Open();
-                new MySqlConnector.MySqlCommand("CREATE DATABASE IF NOT EXISTS `" + database + "` CHARACTER SET utf8mb4", raw).ExecuteNonQuery();
-            }
             // the first request makes the system tables; the host caches them, so it starts again after the rows
             Host(port.ToString());
             new WebClient().DownloadString(Url + "Portlets.aspx");

@@ -29,7 +29,7 @@ namespace Tests
             while (!WebHostTests.Free(port) || !WebHostTests.Free(port + 1000)) port++;
             WebHostTests.Host(port.ToString());
             url = "http://127.0.0.1:" + port + "/";
-            Send("Portlets.aspx", null);
+            new WebClient().DownloadString(url + "Portlets.aspx"); // the first request makes the system tables, in a session of its own
             if (Convert.ToInt32(Scalar("SELECT COUNT(*) FROM susers_rights WHERE userid = 2 AND groupid = 1")) == 0)
                 Scalar("INSERT INTO susers_rights (groupid, userid) VALUES (1, 2)");
         }

@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using DravaTor;
 using Xunit;
@@ -16,19 +14,6 @@ namespace Tests
     public class MailboxTests
     {
         const string Maildir = "/var/lib/dravator-mail/mailtest/";
-
-        static bool Free(int port)
-        {
-            try { var l = new TcpListener(IPAddress.Loopback, port); l.Start(); l.Stop(); return true; }
-            catch (SocketException) { return false; }
-        }
-
-        static void Host(string repo, string arg)
-        {
-            var p = Process.Start(new ProcessStartInfo("bash", "host/start.sh " + arg) { WorkingDirectory = repo, UseShellExecute = false });
-            p.WaitForExit();
-            Assert.Equal(0, p.ExitCode);
-        }
 
         static string Get(string url, CookieContainer cookies, out string disposition)
         {
@@ -45,20 +30,18 @@ namespace Tests
         [Fact]
         public void AttachmentLinkOfAMessageOpensItsFile()
         {
-            string repo = AppDomain.CurrentDomain.BaseDirectory, disposition;
-            while (!File.Exists(Path.Combine(repo, "host/start.sh")))
-                repo = Path.GetDirectoryName(repo.TrimEnd('/'));
+            string repo = WebHostTests.Repo, disposition;
             int port = 20000 + new Random().Next(20000);
-            while (!Free(port) || !Free(port + 1000)) port++;
-            Host(repo, port.ToString());
+            while (!WebHostTests.Free(port) || !WebHostTests.Free(port + 1000)) port++;
+            WebHostTests.Host(port.ToString());
             string url = "http://127.0.0.1:" + port + "/";
             var cookies = new CookieContainer();
             var conn = new DbConnection(File.ReadAllText(Path.Combine(repo, "012_DravaTor/src/DravaTor/Config/ConnectionString.txt")).Trim());
+            conn.Open();
+            new DbCommand("CREATE TABLE IF NOT EXISTS ng_mailaccount (id INT AUTO_INCREMENT PRIMARY KEY, ng_user VARCHAR(50), name VARCHAR(100), email VARCHAR(100), mailserver VARCHAR(100), account VARCHAR(100), password VARCHAR(100), mobile VARCHAR(50))", conn).ExecuteNonQuery();
             try
             {
                 Get(url + "Portlets.aspx", cookies, out disposition); // the first request makes the system tables
-                conn.Open();
-                new DbCommand("CREATE TABLE IF NOT EXISTS ng_mailaccount (id INT AUTO_INCREMENT PRIMARY KEY, ng_user VARCHAR(50), name VARCHAR(100), email VARCHAR(100), mailserver VARCHAR(100), account VARCHAR(100), password VARCHAR(100), mobile VARCHAR(50))", conn).ExecuteNonQuery();
                 var cmd = new DbCommand("INSERT INTO ng_mailaccount (ng_user, name, email, mailserver, account, password) VALUES ('Anonymous', 'ut_mail', 'mailtest@localhost', '127.0.0.1', 'mailtest', @password)", conn);
                 byte[] key = (byte[])typeof(DravaTor.C.User).Assembly.GetType("DravaTor.C.Security").GetField("key_Password").GetValue(null);
                 cmd.AddParameter("@password", DravaTor.Security.Encrypt("mailtest", key));
@@ -84,7 +67,7 @@ namespace Tests
             {
                 new DbCommand("DELETE FROM ng_mailaccount WHERE name = 'ut_mail'", conn).ExecuteNonQuery();
                 conn.Close();
-                Host(repo, "stop " + port);
+                WebHostTests.Host("stop " + port);
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -7,8 +8,24 @@ using Xunit;
 
 namespace Tests
 {
+    // The tests of the web database, one at a time, after the database is made (whichever test runs first).
+    [CollectionDefinition("Database")]
+    public class DatabaseCollection : ICollectionFixture<WebDatabase> { }
+
+    public class WebDatabase : IDisposable
+    {
+        public WebDatabase() { WebHostTests.CreateDatabase(); }
+
+        // a test whose constructor failed never reached its Dispose: the host it started is stopped here
+        public void Dispose()
+        {
+            foreach (string port in WebHostTests.Started.ToArray())
+                WebHostTests.Host("stop " + port);
+        }
+    }
+
     // The web app on its host: host/start.sh (fastcgi-mono-server4 behind nginx on 127.0.0.1) on a free port,
-    // database `dravator` of Config/ConnectionString.txt (made here when missing; the first start makes its tables).
+    // database of Config/ConnectionString.txt (made by WebDatabase; the first start makes its tables).
     [Collection("Database")]
     public class WebHostTests : IDisposable
     {
@@ -31,25 +48,32 @@ namespace Tests
             catch (SocketException) { return false; }
         }
 
+        internal static readonly List<string> Started = new List<string>();
+
         internal static void Host(string arg)
         {
             var p = Process.Start(new ProcessStartInfo("bash", "host/start.sh " + arg) { WorkingDirectory = Repo, UseShellExecute = false });
             p.WaitForExit();
             Assert.Equal(0, p.ExitCode);
+            if (arg.StartsWith("stop ")) Started.Remove(arg.Substring(5)); else Started.Add(arg);
         }
 
+        // The database of Config/ConnectionString.txt, made when missing: the host waits a minute for a missing
+        // database at its start, longer than nginx waits for the first answer.
         internal static void CreateDatabase()
         {
-            using (var raw = new MySqlConnector.MySqlConnection("Server=127.0.0.1;Uid=dravator;Pwd=dravator;"))
+            var cs = new MySqlConnector.MySqlConnectionStringBuilder(File.ReadAllText(Path.Combine(Root, "Config/ConnectionString.txt")).Trim());
+            string database = cs.Database;
+            cs.Database = "";
+            using (var raw = new MySqlConnector.MySqlConnection(cs.ConnectionString))
             {
                 raw.Open();
-                new MySqlConnector.MySqlCommand("CREATE DATABASE IF NOT EXISTS dravator CHARACTER SET utf8mb4", raw).ExecuteNonQuery();
+                new MySqlConnector.MySqlCommand("CREATE DATABASE IF NOT EXISTS `" + database + "` CHARACTER SET utf8mb4", raw).ExecuteNonQuery();
             }
         }
 
         public WebHostTests()
         {
-            CreateDatabase();
             port = 20000 + new Random().Next(20000);
             while (!Free(port) || !Free(port + 1000)) port++;
             Host(port.ToString());
