@@ -1,5 +1,5 @@
 // DravaTor.js: the client functions that the pages and the scripts emitted by the C# code call.
-var docready = false, denyscroll = false, menuId = null;
+var docready = false, denyscroll = false, menuId = null, searchActivated = false;
 
 // --- elements, events, sizes ---
 function el(id) { return typeof(id) == 'string' ? document.getElementById(id) : id; }
@@ -101,7 +101,7 @@ function qb_ParentRow(o, n) { return jsParentRow(o, n); }
 function chb_Display(cb, rows) { var t = jsParentRow(cb, 1), show = cb.checked; if (t == null) return; t = t.parentNode; var i = t.rows ? jsN(jsParentRow(cb, 1).rowIndex) + 1 : 0; for (var k = 0; k < (rows || 0) && t.rows && i + k < t.rows.length; k++) t.rows[i + k].style.display = jsDisplay(show); }
 
 // --- tabs ---
-function ht_Click(table, i, hf, tables, buttonTable, main) { hf.value = i; for (var k = 0; k < tables.length; k++) if (tables[k] != null) tables[k].style.display = jsDisplay(k == i); var cells = table.rows[1].cells; for (var k = 1; k < cells.length; k += 2) cells[k].className = (k - 1) / 2 == i ? 'TabOn' : 'TabOff'; if (docready && window.lo) setTimeout('lo();', 1); return false; }
+function ht_Click(table, i, hf, tables, buttonTable, main) { hf.value = i; for (var k = 0; k < tables.length; k++) if (tables[k] != null) tables[k].style.display = jsDisplay(k == i); if (buttonTable != null) for (var k = 0; k < buttonTable.rows[0].cells.length - 1; k++) buttonTable.rows[0].cells[k].style.display = jsDisplay(k == i); var cells = table.rows[1].cells; for (var k = 1; k < cells.length; k += 2) cells[k].className = (k - 1) / 2 == i ? 'TabOn' : 'TabOff'; if (docready && window.lo) setTimeout('lo();', 1); return false; }
 function ht_Over(table, i, hf, count) { if (jsN(hf.value) != i) table.rows[1].cells[1 + i * 2].className = 'TabOver'; }
 function ht_Out(table, i, hf, count) { if (jsN(hf.value) != i) table.rows[1].cells[1 + i * 2].className = 'TabOff'; }
 

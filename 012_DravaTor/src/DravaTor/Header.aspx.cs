@@ -256,9 +256,10 @@ namespace DravaTor
       // Session data is written only for IDs above 2, so both IDs 1 and 2 are excluded.
       if (user.ID > 2)
       { // In NT, only those sessions that have logged in successfully would have valid sessions on the webserver.
-        sb.Append("document.body.setAttribute('userSession', '");
-        sb.Append(C.Client.Text(C.Security.Encrypt(Session.SessionID, C.Security.key_Licence, C.Security.IV)));
-        sb.Append("'); document.body.setAttribute('userName', '");
+        // Without a working licence key (DES refuses the zeros) no userSession is written.
+        try { sb.Append("document.body.setAttribute('userSession', '" + C.Client.Text(C.Security.Encrypt(Session.SessionID, C.Security.key_Licence, C.Security.IV)) + "'); "); }
+        catch { }
+        sb.Append("document.body.setAttribute('userName', '");
         sb.Append(C.Client.Text(user.Name));
         sb.Append("'); ");
       }
