@@ -8,7 +8,7 @@
 </tr>
 </table>
 </td></tr>
-<tr><td><iframe id="lbl" runat="server" class="rtb" frameborder="0"></iframe><asp:TextBox id="ta" runat="server" TextMode="MultiLine" CssClass="ta" style="display:none" /><asp:TextBox id="tb" runat="server" TextMode="MultiLine" style="display:none" /><asp:RequiredFieldValidator id="rfv" runat="server" ControlToValidate="tb" Display="None" Enabled="false" Visible="false" /></td></tr>
+<tr><td><iframe id="lbl" runat="server" class="rtb" frameborder="0"></iframe><asp:TextBox id="ta" runat="server" TextMode="MultiLine" CssClass="ta" style="display:none;" /><asp:TextBox id="tb" runat="server" TextMode="MultiLine" style="display:none" /><asp:RequiredFieldValidator id="rfv" runat="server" ControlToValidate="tb" Display="None" Enabled="false" Visible="false" /></td></tr>
 </table>
 <table id="Table3" runat="server" cellspacing="0" cellpadding="0" width="100%">
 <tr><td><asp:CheckBox id="chb" runat="server" CssClass="chb" /></td><td align="right"><input type="button" id="bt" runat="server" class="btm0" /></td></tr>
