@@ -51,6 +51,17 @@ namespace Tests
         }
 
         [Fact]
+        public void GridsWithSearch_LoadScriptFocusesTheFirstSearchBoxAndGoesOn()
+        {
+            // ViewPage's load handler with two grids whose "Activate search" is on (DataGrid.ascx.cs), then dg_Load
+            Assert.Equal("s1 loaded", Node("var focused = [], loaded = false; els.hfTab = { value: '0' }; els.s1 = { focus: function() { focused.push('s1'); } }; els.s2 = { focus: function() { focused.push('s2'); } };" +
+                " dg_Load = function() { loaded = true; };" +
+                " if (!searchActivated && jsN(el('hfTab').value) == 0) { searchActivated = true; try { el('s1').focus(); } catch (e) { } }" +
+                " if (!searchActivated && jsN(el('hfTab').value) == 0) { searchActivated = true; try { el('s2').focus(); } catch (e) { } }dg_Load('C0', 33);" +
+                " focused.join(',') + (loaded ? ' loaded' : '')"));
+        }
+
+        [Fact]
         public void UserGroupLists_ShowGroupsInBoldAndKeepTheSelectionInTheValueBox()
         {
             // MultiListBox: Rights.GroupsUsers marks groups "<b>name</b>" in the hidden list; the value box holds the

@@ -142,5 +142,17 @@ namespace Tests
             Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM recordformtest"));
             Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM recordformtest_history"));
         }
+
+        [Fact]
+        public void AUserMadeInTheUsersFormLogsInThroughTheLoginBoxAndTheHeaderShowsTheirName()
+        {
+            Execute("DELETE FROM susers WHERE loginname = 'ut_header'");
+            Post("Form.aspx?form=1", Get("Form.aspx?form=1"), "btSave", new Dictionary<string, string> { { "C1$tb", "Ann Header" }, { "C2$tb", "Header" }, { "C3$tb", "Ann" }, { "C6$tb", "ut_header" }, { "C7$tb", "secret" } });
+            Post("Portlets.aspx", Get("Portlets.aspx"), "Login1$bt", new Dictionary<string, string> { { "Login1$cb$tb", "ut_header" }, { "Login1$tb", "secret" } });
+            string header = Get("Header.aspx");
+            Execute("DELETE FROM sonlineusers WHERE loginname = 'ut_header'", "DELETE FROM susers WHERE loginname = 'ut_header'");
+            Assert.Contains("Ann Header", header);
+            Assert.Contains(">Log out</a>", header);
+        }
     }
 }
