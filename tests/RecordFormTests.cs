@@ -11,11 +11,11 @@ using Xunit;
 namespace Tests
 {
     // The record form (Form.aspx) on the host, as a browser posts it: a form of system-table rows
-    // (a required text, a number, a date and a combo box) over a table of its own, in the database of
-    // Config/ConnectionString.txt, with an administrator session (a susers_rights row putting the
-    // anonymous user 2 into group 1, taken out again after). The host starts on a free port; it runs
-    // once first when the system tables are still missing, so the form's rows are there before the
-    // app reads them.
+    // (a required text, a number, a date, a combo box, a multi-line text and a decimal number) over a
+    // table of its own, in the database of Config/ConnectionString.txt, with an administrator session
+    // (a susers_rights row putting the anonymous user 2 into group 1, taken out again after). The host
+    // starts on a free port; it runs once first when the system tables are still missing, so the form's
+    // rows are there before the app reads them.
     [Collection("Database")]
     public class RecordFormTests : IDisposable
     {
@@ -57,15 +57,17 @@ namespace Tests
             }
             administrator = Convert.ToInt32(Scalar("SELECT COUNT(*) FROM susers_rights WHERE userid = 2 AND groupid = 1")) == 0;
             if (administrator) Execute("INSERT INTO susers_rights (userid, groupid) VALUES (2, 1)");
-            const string data = "name varchar(50), amount int, date1 datetime, kind varchar(50)";
+            const string data = "name varchar(50), amount int, date1 datetime, kind varchar(50), note longtext, price double";
             Execute("DELETE FROM stables WHERE id = " + FormId, "DELETE FROM scolumns WHERE form = " + FormId,
                 "INSERT INTO stables (id, name, dbname, app, system, sortid, allowdelete, denyhistory, hideback, hidedelete, hidesave, javascript, javascript_back, javascript_delete, newrecord, nrtext, nrtype, saveonly, useview, indexpid, disablejavascript, denyonafterdelete, denyonafterload, denyonaftersave, denyonbeforedelete, denyonbeforeopen, denyonbeforesave)"
                 + " VALUES (" + FormId + ", 'Contacts', 'recordformtest', 1, 'False', 1000, 'False', 'False', 'False', 'False', 'False', '', '', '', 'False', '', 0, 'False', 'False', 0, 'False', 'False', 'False', 'False', 'False', 'False', 'False')",
-                "INSERT INTO scolumns (form, name, dbname, type, sortid, validation, requiredfield, maxlength, width, visible, hidden, readonly, system, values_type, val, def, default_type, alignment, snaptoprevious, editmode) VALUES"
-                + " (" + FormId + ", 'Name', 'name', 'TextBox', 1, 'String', 'True', 50, 200, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
-                + " (" + FormId + ", 'Amount', 'amount', 'TextBox', 2, 'Integer', 'False', 10, 80, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
-                + " (" + FormId + ", 'Date', 'date1', 'TextBox', 3, 'Date', 'False', 10, 80, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
-                + " (" + FormId + ", 'Kind', 'kind', 'ComboBox', 4, NULL, 'False', 50, 120, 'True', 'False', 'False', 'False', 0, 'Customer;Supplier', '', 0, 0, 'False', 'False')",
+                "INSERT INTO scolumns (form, name, dbname, type, sortid, validation, requiredfield, maxlength, width, `rows`, visible, hidden, readonly, system, values_type, val, def, default_type, alignment, snaptoprevious, editmode) VALUES"
+                + " (" + FormId + ", 'Name', 'name', 'TextBox', 1, 'String', 'True', 50, 200, 1, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
+                + " (" + FormId + ", 'Amount', 'amount', 'TextBox', 2, 'Integer', 'False', 10, 80, 1, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
+                + " (" + FormId + ", 'Date', 'date1', 'TextBox', 3, 'Date', 'False', 10, 80, 1, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
+                + " (" + FormId + ", 'Kind', 'kind', 'ComboBox', 4, NULL, 'False', 50, 120, 1, 'True', 'False', 'False', 'False', 0, 'Customer;Supplier', '', 0, 0, 'False', 'False'),"
+                + " (" + FormId + ", 'Note', 'note', 'TextArea', 5, NULL, 'False', NULL, 300, 5, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
+                + " (" + FormId + ", 'Price', 'price', 'TextBox', 6, 'Double', 'False', 20, 80, 1, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False')",
                 "DROP TABLE IF EXISTS recordformtest", "DROP TABLE IF EXISTS recordformtest_history",
                 "CREATE TABLE recordformtest (id int NOT NULL AUTO_INCREMENT PRIMARY KEY, `system` varchar(5), pform int, pid int, userid int, id2 int, pid2 int, " + data + ")",
                 "CREATE TABLE recordformtest_history (id int NOT NULL AUTO_INCREMENT PRIMARY KEY, `date` datetime, userid varchar(250), changedid int, created varchar(10), deleted varchar(10), pform int, pid int, userid2 int, " + data + ")");
@@ -97,14 +99,16 @@ namespace Tests
 
         string Get(string page) { return Send(page, null); }
 
-        // Posts the page back as a browser does: its hidden and text fields, the selected option of each
-        // list, the given values, and the clicked button.
+        // Posts the page back as a browser does: its hidden and text fields, its text areas (without the
+        // leading newline), the selected option of each list, the given values, and the clicked button.
         string Post(string page, string html, string button, IDictionary<string, string> values)
         {
             var fields = new Dictionary<string, string>();
             foreach (Match m in Regex.Matches(html, "<input [^>]*?name=\"([^\"]+)\"[^>]*>"))
                 if (!Regex.IsMatch(m.Value, "type=\"(submit|image|checkbox|radio)\""))
                     fields[HttpUtility.HtmlDecode(m.Groups[1].Value)] = HttpUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value);
+            foreach (Match m in Regex.Matches(html, "<textarea [^>]*?name=\"([^\"]+)\"[^>]*>\r?\n?(.*?)</textarea>", RegexOptions.Singleline))
+                fields[HttpUtility.HtmlDecode(m.Groups[1].Value)] = HttpUtility.HtmlDecode(m.Groups[2].Value);
             foreach (Match m in Regex.Matches(html, "<select name=\"([^\"]+)\".*?</select>", RegexOptions.Singleline))
                 fields[HttpUtility.HtmlDecode(m.Groups[1].Value)] = HttpUtility.HtmlDecode(Regex.Match(m.Value, "<option selected=\"selected\" value=\"([^\"]*)\"").Groups[1].Value);
             foreach (var v in values) fields[v.Key] = v.Value;
@@ -141,6 +145,38 @@ namespace Tests
             Assert.Matches("alert2\\('[^']*\\\\r\\\\nName'\\)", answer);
             Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM recordformtest"));
             Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM recordformtest_history"));
+        }
+
+        [Fact]
+        public void AMultiLineValuePostedBackUnchangedIsStoredUnchanged()
+        {
+            string page = "Form.aspx?form=" + FormId;
+            var values = Values("Alice", "42");
+            values["C4$tb"] = "one\r\ntwo";
+            Post(page, Get(page), "btSave", values);
+            page += "&id=" + Scalar("SELECT id FROM recordformtest");
+            Post(page, Get(page), "btSave", new Dictionary<string, string>());
+            Assert.Equal("one\r\ntwo", Scalar("SELECT note FROM recordformtest"));
+        }
+
+        // The page's validation script (Mono's, with what the page adds to it) run by node on 12,5 and abc.
+        [Fact]
+        public void TheDecimalColumnTakesACommaInTheBrowsersValidationAndOnTheServer()
+        {
+            string page = "Form.aspx?form=" + FormId, form = Get(page);
+            string script = "var window = globalThis;\n" + Get(Regex.Match(form, "src=\"/(WebResource.axd[^\"]+)\"").Groups[1].Value.Replace("&amp;", "&"))
+                + "\nWebFormValidation_Initialize(window);\n" + Regex.Match(form, "^.*ToDouble.*$", RegexOptions.Multiline).Value
+                + "\nconsole.log(Convert('12,5', 'Double', {}) + ' ' + Convert('abc', 'Double', {}));";
+            var node = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("node") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false });
+            node.StandardInput.Write(script);
+            node.StandardInput.Close();
+            Assert.Equal("12.5 null", node.StandardOutput.ReadToEnd().Trim());
+
+            var values = Values("Alice", "42");
+            values["C5$tb"] = "12,5";
+            Post(page, form, "btSave", values);
+            Assert.Equal(12.5, Scalar("SELECT price FROM recordformtest"));
+            Assert.Contains("value=\"12,5\"", Get(page + "&id=" + Scalar("SELECT id FROM recordformtest")));
         }
     }
 }

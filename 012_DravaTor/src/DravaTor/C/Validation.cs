@@ -89,10 +89,13 @@ namespace DravaTor.C
 		}
 
 		/// <summary>
-		/// A number in the current culture, or empty.
+		/// A number in the current culture, or empty. Mono's validation script reads it with a point
+		/// only: the page gets a ToDouble that takes the culture's decimal separator instead.
 		/// </summary>
 		public static CompareValidator Double(TextBox tb, string message)
 		{
+			string point = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+			if (point != ".") tb.Page.ClientScript.RegisterStartupScript(typeof(Validation), "ToDouble", "if (window.ToDouble) { var toDouble = ToDouble; ToDouble = function (s, v) { return toDouble(s.replace('.', 'x').replace('" + point + "', '.'), v); }; }", true);
 			return DataType(tb, ValidationDataType.Double, message);
 		}
 
