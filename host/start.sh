@@ -15,7 +15,7 @@ if [ "$port" = stop ]; then
     exit 0
 fi
 fcgi=$((port + 1000))
-mkdir -p "$root/Logs" "$root/Temp" "$root/Files" "$root/Images/Charts" "$root/Backup" "$root/Synchro"
+mkdir -p "$root/Logs" "$root/Temp" "$root/Files" "$root/Images/Charts" "$root/Backup" "$root/Synchro/Temp" "$root/Synchro/Import"
 export MONO_IOMAP=all
 # each host compiles its pages in a temp folder of its own (another host's stop clears the shared one)
 export TMPDIR=/tmp/dravator-$port-tmp

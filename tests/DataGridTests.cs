@@ -247,6 +247,24 @@ namespace Tests
         }
 
         [Fact]
+        public void RestoreOfADeletedRecordFromItsHistoryBringsItBackUnderItsId()
+        {
+            // a deleted record: no row, its history row marked deleted
+            DataGridHost.Sql("INSERT INTO ng_items_history (`date`, userid, changedid, created, deleted, pform, pid, userid2, name, amount) VALUES (NOW(), 'Administrator', 90, 'x', 'x', 0, 0, 1, 'Quince', 9)");
+            try
+            {
+                // as in the test above, the second request has the user's saved columns (a postback after the first one fails in the grid's view state)
+                browser.Get("ViewPage.aspx?viewpage=101");
+                string html = browser.Get("ViewPage.aspx?viewpage=101");
+                Match restore = Regex.Match(html, "el\\('(\\w+)_hfRestore'\\)\\.value = (\\d+)");
+                string part = restore.Groups[1].Value;
+                browser.Post("ViewPage.aspx?viewpage=101", html, new Dictionary<string, string> { { part + "$hfRestore", restore.Groups[2].Value }, { part + "$btRestore", "" } });
+                Assert.Equal("Quince|9", DataGridHost.Sql("SELECT CONCAT_WS('|', name, amount) FROM ng_items WHERE id = 90"));
+            }
+            finally { DataGridHost.Sql("DELETE FROM ng_items WHERE id = 90; DELETE FROM ng_items_history WHERE changedid = 90"); }
+        }
+
+        [Fact]
         public void ImportOfAnExcelFileAddsItsRowsWithTheirHistory()
         {
             var book = new HSSFWorkbook();

@@ -11,7 +11,8 @@ using Xunit;
 namespace Tests
 {
     // The record form (Form.aspx) on the host, as a browser posts it: a form of system-table rows
-    // (a required text, a number, a date and a combo box) over a table of its own, in the database of
+    // (a required text, a number, a date and a combo box) over a table of its own, and a second form
+    // with its text and number for a linked server to synchronise into, in the database of
     // Config/ConnectionString.txt, with an administrator session (a susers_rights row putting the
     // anonymous user 2 into group 1, taken out again after). The host starts on a free port; it runs
     // once first when the system tables are still missing, so the form's rows are there before the
@@ -58,17 +59,21 @@ namespace Tests
             administrator = Convert.ToInt32(Scalar("SELECT COUNT(*) FROM susers_rights WHERE userid = 2 AND groupid = 1")) == 0;
             if (administrator) Execute("INSERT INTO susers_rights (userid, groupid) VALUES (2, 1)");
             const string data = "name varchar(50), amount int, date1 datetime, kind varchar(50)";
-            Execute("DELETE FROM stables WHERE id = " + FormId, "DELETE FROM scolumns WHERE form = " + FormId,
+            const string form = ", 1, 'False', 1000, 'False', 'False', 'False', 'False', 'False', '', '', '', 'False', '', 0, 'False', 'False', 0, 'False', 'False', 'False', 'False', 'False', 'False', 'False')";
+            const string columns = "form, name, dbname, type, sortid, validation, requiredfield, maxlength, width, visible, hidden, readonly, system, values_type, val, def, default_type, alignment, snaptoprevious, editmode";
+            Execute("DELETE FROM stables WHERE id IN (" + FormId + ", " + (FormId + 1) + ")", "DELETE FROM scolumns WHERE form IN (" + FormId + ", " + (FormId + 1) + ")",
                 "INSERT INTO stables (id, name, dbname, app, system, sortid, allowdelete, denyhistory, hideback, hidedelete, hidesave, javascript, javascript_back, javascript_delete, newrecord, nrtext, nrtype, saveonly, useview, indexpid, disablejavascript, denyonafterdelete, denyonafterload, denyonaftersave, denyonbeforedelete, denyonbeforeopen, denyonbeforesave)"
-                + " VALUES (" + FormId + ", 'Contacts', 'recordformtest', 1, 'False', 1000, 'False', 'False', 'False', 'False', 'False', '', '', '', 'False', '', 0, 'False', 'False', 0, 'False', 'False', 'False', 'False', 'False', 'False', 'False')",
-                "INSERT INTO scolumns (form, name, dbname, type, sortid, validation, requiredfield, maxlength, width, visible, hidden, readonly, system, values_type, val, def, default_type, alignment, snaptoprevious, editmode) VALUES"
+                + " VALUES (" + FormId + ", 'Contacts', 'recordformtest'" + form + ", (" + (FormId + 1) + ", 'Remote contacts', 'recordformtest2'" + form,
+                "INSERT INTO scolumns (" + columns + ") VALUES"
                 + " (" + FormId + ", 'Name', 'name', 'TextBox', 1, 'String', 'True', 50, 200, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
                 + " (" + FormId + ", 'Amount', 'amount', 'TextBox', 2, 'Integer', 'False', 10, 80, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
                 + " (" + FormId + ", 'Date', 'date1', 'TextBox', 3, 'Date', 'False', 10, 80, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
                 + " (" + FormId + ", 'Kind', 'kind', 'ComboBox', 4, NULL, 'False', 50, 120, 'True', 'False', 'False', 'False', 0, 'Customer;Supplier', '', 0, 0, 'False', 'False')",
-                "DROP TABLE IF EXISTS recordformtest", "DROP TABLE IF EXISTS recordformtest_history",
-                "CREATE TABLE recordformtest (id int NOT NULL AUTO_INCREMENT PRIMARY KEY, `system` varchar(5), pform int, pid int, userid int, id2 int, pid2 int, " + data + ")",
-                "CREATE TABLE recordformtest_history (id int NOT NULL AUTO_INCREMENT PRIMARY KEY, `date` datetime, userid varchar(250), changedid int, created varchar(10), deleted varchar(10), pform int, pid int, userid2 int, " + data + ")");
+                "INSERT INTO scolumns (" + columns + ") SELECT " + (FormId + 1) + columns.Substring(4) + " FROM scolumns WHERE form = " + FormId + " AND sortid < 3");
+            foreach (string table in new[] { "recordformtest", "recordformtest2" })
+                Execute("DROP TABLE IF EXISTS " + table, "DROP TABLE IF EXISTS " + table + "_history",
+                    "CREATE TABLE " + table + " (id int NOT NULL AUTO_INCREMENT PRIMARY KEY, `system` varchar(5), pform int, pid int, userid int, id2 int, pid2 int, " + data + ")",
+                    "CREATE TABLE " + table + "_history (id int NOT NULL AUTO_INCREMENT PRIMARY KEY, `date` datetime, userid varchar(250), changedid int, created varchar(10), deleted varchar(10), pform int, pid int, userid2 int, " + data + ")");
             WebHostTests.Host(port.ToString());
         }
 
@@ -130,6 +135,38 @@ namespace Tests
             Post(page, Get(page), "btSave", new Dictionary<string, string> { { "C1$tb", "43" } });
             Assert.Equal("43|2", Scalar("SELECT CONCAT_WS('|', amount, (SELECT COUNT(*) FROM recordformtest_history)) FROM recordformtest"));
             Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM recordformtest_history WHERE amount = 43 AND name IS NULL"));
+        }
+
+        [Fact]
+        public void ARecordSavedOnALinkedFormReachesTheRemoteFormAndItsEditFollows()
+        {
+            // the host is its own linked server; the synchronisation password is stored as Portal_Modify stores it
+            byte[] key = (byte[])typeof(DravaTor.C.User).Assembly.GetType("DravaTor.C.Security").GetField("key_Password").GetValue(null);
+            string password = DravaTor.Security.Encrypt("synchro", key), url = "http://127.0.0.1:" + port + "/";
+            object old = Scalar("SELECT synchropassword FROM scompanies WHERE id = 1");
+            // an empty queue, and its lock free (a host stopped while its queue waited after an error keeps it)
+            Execute("UPDATE scompanies SET synchropassword = '" + password + "' WHERE id = 1", "DELETE FROM ssynchronization", "UPDATE stables_lock SET `lock` = 'False' WHERE id = -1",
+                "DELETE FROM slinkedservers WHERE id = " + FormId, "DELETE FROM slinks WHERE id = " + FormId, "DELETE FROM slinkedcolumns WHERE link = " + FormId,
+                "INSERT INTO slinkedservers (id, name, url, intraneturl, password, language) VALUES (" + FormId + ", 'Self', '" + url + "', '" + url + "', '" + password + "', 'en')",
+                "INSERT INTO slinks (id, form, lform, lformdbname, lserver, sortid) VALUES (" + FormId + ", " + FormId + ", " + (FormId + 1) + ", 'recordformtest2', " + FormId + ", 1000)",
+                "INSERT INTO slinkedcolumns (columnid, link, linkedcolumn, linkedcolumn_dbname) SELECT a.id, " + FormId + ", b.id, b.dbname FROM scolumns a JOIN scolumns b ON b.form = " + (FormId + 1) + " AND b.dbname = a.dbname WHERE a.form = " + FormId);
+            try
+            {
+                string page = "Form.aspx?form=" + FormId;
+                foreach (string amount in new[] { "42", "43" })
+                {
+                    Post(page, Get(page), "btSave", Values("Alice", amount));
+                    for (int i = 0; i < 60 && Convert.ToInt32(Scalar("SELECT COUNT(*) FROM ssynchronization")) != 0; i++) System.Threading.Thread.Sleep(1000);
+                    Assert.Equal("Alice|" + amount, Scalar("SELECT CONCAT_WS('|', name, amount) FROM recordformtest2 WHERE id = (SELECT id FROM recordformtest)"));
+                    page = "Form.aspx?form=" + FormId + "&id=" + Scalar("SELECT id FROM recordformtest");
+                }
+                Assert.Equal(0L, Scalar("SELECT COUNT(*) FROM ssynchronization"));
+            }
+            finally
+            {
+                Execute("UPDATE scompanies SET synchropassword = " + (old is string ? "'" + old + "'" : "NULL") + " WHERE id = 1", "DELETE FROM ssynchronization", "DELETE FROM slinkedservers WHERE id = " + FormId,
+                    "DELETE FROM slinks WHERE id = " + FormId, "DELETE FROM slinkedcolumns WHERE link = " + FormId);
+            }
         }
 
         [Fact]

@@ -20,11 +20,9 @@ namespace DravaTor.C
 
         // command
         private SqlCommand cmd;
-        // The DbCommand forms: dbcmd null opens a connection of its own; insertWithThisId makes a
-        // row with nID (and the values) instead of updating it.
+        // The DbCommand forms: dbcmd null opens a connection of its own.
         private bool db;
         private DbCommand dbcmd;
-        private bool insertWithThisId;
         /// <summary>
         /// Counts the values added so far. At most 100 fit into the fixed arrays, and a 101st Add
         /// throws.
@@ -54,9 +52,11 @@ namespace DravaTor.C
             this.db = true;
         }
 
+        /// <summary>
+        /// As the form above: a row missing under nID is made with it, then updated.
+        /// </summary>
         public DataSaver(string formdbname, int nID, bool insertWithThisId, DbCommand cmd) : this(formdbname, nID, cmd)
         {
-            this.insertWithThisId = insertWithThisId && nID != 0;
         }
 
         public DataSaver(string formdbname, int nID, DbCommand cmd, string dbname, object o) : this(formdbname, nID, cmd)
@@ -272,7 +272,7 @@ namespace DravaTor.C
 
                 // As Execute above: the row is made with its id first when it is missing, so the
                 // UPDATE below has something to change.
-                if (this.nID != 0 && !insertWithThisId)
+                if (this.nID != 0)
                 {
                     command.SetIdentity(this.formdbname, true);
                     try
@@ -300,13 +300,6 @@ namespace DravaTor.C
                     {
                         command.CommandText = "INSERT INTO " + table + " (" + names + ") VALUES (" + values + "); SELECT @@IDENTITY";
                         this.nID = Parser.ToInt32(command.ExecuteScalar());
-                    }
-                    else if (insertWithThisId)
-                    {
-                        command.SetIdentity(this.formdbname, true);
-                        command.CommandText = "INSERT INTO " + table + " (" + Name("id", driver) + ", " + names + ") VALUES (" + this.nID + ", " + values + ")";
-                        command.ExecuteNonQuery();
-                        command.SetIdentity(this.formdbname, false);
                     }
                     else
                     {
