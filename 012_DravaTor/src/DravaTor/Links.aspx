@@ -14,12 +14,12 @@
 <table id="Table1" runat="server" cellspacing="0" cellpadding="0" width="100%">
 <tr>
 <td>
-<div id="div0" runat="server">
 <table id="Table2" runat="server" cellspacing="0" cellpadding="0" width="100%">
 <tr><td class="MenuTitleTD"><asp:Literal id="lLinks" runat="server" /></td></tr>
 <tr>
 <td>
-<div id="div" runat="server" style="display:none">
+<div id="div0" runat="server">
+<div id="div" runat="server">
 <asp:HyperLink id="hlNew" runat="server" NavigateUrl="javascript:" Text="+" />
 <asp:HyperLink id="hlSortOrder" runat="server" NavigateUrl="javascript:" Text="^v" />
 <asp:ImageButton id="btSynchronize" runat="server" ImageUrl="Images/Synchronize.gif" AlternateText="&lt;&gt;" />
@@ -29,16 +29,16 @@
 <asp:TemplateColumn><ItemTemplate><table id="t" runat="server" url='<%# DataBinder.Eval(Container.DataItem, "id") %>' cellspacing="0" cellpadding="0"><tr><td><asp:HyperLink id="hl" runat="server" Text='<%# DataBinder.Eval(Container.DataItem, "name") %>' /></td></tr></table></ItemTemplate></asp:TemplateColumn>
 </Columns>
 </asp:DataGrid>
+</div>
 </td>
 </tr>
 </table>
-</div>
-<div id="div02" runat="server">
 <table cellspacing="0" cellpadding="0" width="100%">
 <tr><td class="MenuTitleTD"><asp:Literal id="lServers" runat="server" /></td></tr>
 <tr>
 <td>
-<div id="div2" runat="server" style="display:none">
+<div id="div02" runat="server">
+<div id="div2" runat="server">
 <asp:HyperLink id="hlNew2" runat="server" NavigateUrl="javascript:" Text="+" />
 </div>
 <table id="Table3" runat="server" cellspacing="0" cellpadding="0" width="100%">
@@ -52,10 +52,10 @@
 </td>
 </tr>
 </table>
+</div>
 </td>
 </tr>
 </table>
-</div>
 </td>
 </tr>
 </table>
