@@ -245,8 +245,6 @@ namespace Tests
             DataGridHost.Sql("INSERT INTO ng_items_history (`date`, userid, changedid, created, deleted, pform, pid, userid2, name, amount) VALUES (NOW(), 'Administrator', 90, 'x', 'x', 0, 0, 1, 'Quince', 9)");
             try
             {
-                // as in the test above, the second request has the user's saved columns (a postback after the first one fails in the grid's view state)
-                browser.Get("ViewPage.aspx?viewpage=101");
                 string html = browser.Get("ViewPage.aspx?viewpage=101");
                 Match restore = Regex.Match(html, "el\\('(\\w+)_hfRestore'\\)\\.value = (\\d+)");
                 string part = restore.Groups[1].Value;

@@ -1303,17 +1303,8 @@ namespace DravaTor.C
 
 				if(vfcs.Count==0)
 				{
-					DbCommand cmd = new DbCommand(conn);
-					for(int i=0; i<defaultColumns.Count; i++)
-					{
-						// New entries get sortid 1, 2, 3 … in default order, are not searchable,
-						// and are not history entries (history = 0).
-						cmd.CommandText = "INSERT INTO susers_vfc (userid, query, history, sortid, type, columnid, search) VALUES (" + user.ID + ", " + qb.ID + ", 0, " + (i+1) + ", " + type + ", " + defaultColumns[i] + ", 'False')";
-						cmd.ExecuteNonQuery();
-					}
-					cmd.Dispose();
-					// The re-read goes through the database variant, so the cache passed in is not
-					// updated.
+					// The database variant saves the defaults only while the database has none: the cache
+					// passed in is not updated, so another view field of the query may have saved them.
 					vfcs = Data.ArrayList(Columns(qb, type, specialColumns, allColumns, allowEmpty, user, conn));
 				}
 				else if(allColumns && vfcs.Count<defaultColumns.Count)
