@@ -190,10 +190,12 @@ namespace Tests
             Execute("DELETE FROM susers WHERE loginname = 'ut_header'");
             Post("Form.aspx?form=1", Get("Form.aspx?form=1"), "btSave", new Dictionary<string, string> { { "C1$tb", "Ann Header" }, { "C2$tb", "Header" }, { "C3$tb", "Ann" }, { "C6$tb", "ut_header" }, { "C7$tb", "secret" } });
             Post("Portlets.aspx", Get("Portlets.aspx"), "Login1$bt", new Dictionary<string, string> { { "Login1$cb$tb", "ut_header" }, { "Login1$tb", "secret" } });
-            string header = Get("Header.aspx");
+            string header = Get("Header.aspx"), account = Get("Logout_.aspx");
             Execute("DELETE FROM sonlineusers WHERE loginname = 'ut_header'", "DELETE FROM susers WHERE loginname = 'ut_header'");
             Assert.Contains("Ann Header", header);
             Assert.Contains(">Log out</a>", header);
+            // the header's Log out opens the account tabs General, Change password, Options: each panel and button in its tab's place
+            Assert.Matches("id=\"Table2\"[\\s\\S]*id=\"cb_tb\"[\\s\\S]*id=\"Table3\"[\\s\\S]*id=\"tbActual\"[\\s\\S]*id=\"Table4\"[\\s\\S]*id=\"chbClearList\"[\\s\\S]*name=\"btLogin\"[\\s\\S]*name=\"btSave\"[\\s\\S]*name=\"btLogout\"", account);
         }
 
         [Fact]
