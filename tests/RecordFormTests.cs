@@ -147,9 +147,10 @@ namespace Tests
             // the host is its own linked server; the synchronisation password is stored as Portal_Modify stores it
             byte[] key = (byte[])typeof(DravaTor.C.User).Assembly.GetType("DravaTor.C.Security").GetField("key_Password").GetValue(null);
             string password = DravaTor.Security.Encrypt("synchro", key), url = "http://127.0.0.1:" + port + "/";
-            object old = Scalar("SELECT synchropassword FROM scompanies WHERE id = 1");
-            // an empty queue, and its lock free (a host stopped while its queue waited after an error keeps it)
-            Execute("UPDATE scompanies SET synchropassword = '" + password + "' WHERE id = 1", "DELETE FROM ssynchronization", "UPDATE stables_lock SET `lock` = 'False' WHERE id = -1",
+            object oldSynchro = Scalar("SELECT synchro FROM scompanies WHERE id = 1"), old = Scalar("SELECT synchropassword FROM scompanies WHERE id = 1");
+            // synchronisation on (a Portal_Modify save of another test may have turned it off), an empty queue,
+            // and its lock free (a host stopped while its queue waited after an error keeps it)
+            Execute("UPDATE scompanies SET synchro = 'True', synchropassword = '" + password + "' WHERE id = 1", "DELETE FROM ssynchronization", "UPDATE stables_lock SET `lock` = 'False' WHERE id = -1",
                 "DELETE FROM slinkedservers WHERE id = " + FormId, "DELETE FROM slinks WHERE id = " + FormId, "DELETE FROM slinkedcolumns WHERE link = " + FormId,
                 "INSERT INTO slinkedservers (id, name, url, intraneturl, password, language) VALUES (" + FormId + ", 'Self', '" + url + "', '" + url + "', '" + password + "', 'en')",
                 "INSERT INTO slinks (id, form, lform, lformdbname, lserver, sortid) VALUES (" + FormId + ", " + FormId + ", " + (FormId + 1) + ", 'recordformtest2', " + FormId + ", 1000)",
@@ -168,7 +169,7 @@ namespace Tests
             }
             finally
             {
-                Execute("UPDATE scompanies SET synchropassword = " + (old is string ? "'" + old + "'" : "NULL") + " WHERE id = 1", "DELETE FROM ssynchronization", "DELETE FROM slinkedservers WHERE id = " + FormId,
+                Execute("UPDATE scompanies SET synchro = " + (oldSynchro is string ? "'" + oldSynchro + "'" : "NULL") + ", synchropassword = " + (old is string ? "'" + old + "'" : "NULL") + " WHERE id = 1", "DELETE FROM ssynchronization", "DELETE FROM slinkedservers WHERE id = " + FormId,
                     "DELETE FROM slinks WHERE id = " + FormId, "DELETE FROM slinkedcolumns WHERE link = " + FormId);
             }
         }
