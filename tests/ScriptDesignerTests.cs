@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using DravaTor;
@@ -29,12 +27,6 @@ namespace Tests
         int orders, log, qty, total, amount;
         bool admin;
 
-        static void Host(string arg)
-        {
-            var p = Process.Start(new ProcessStartInfo("bash", "host/start.sh " + arg) { WorkingDirectory = Repo, UseShellExecute = false });
-            p.WaitForExit();
-        }
-
         public ScriptDesignerTests()
         {
             Start();
@@ -46,7 +38,7 @@ namespace Tests
             orders = Form("ng_orders" + suffix, "qty", "total");
             log = Form("ng_orderlog" + suffix, "amount", "note");
             // A new start (the application caches forms and columns), and a new session, of an administrator now.
-            Host("stop " + port);
+            WebHostTests.Host("stop " + port);
             Start();
             cookies = new CookieContainer();
             qty = orders * 100 + 1; total = orders * 100 + 2; amount = log * 100 + 1;
@@ -57,7 +49,7 @@ namespace Tests
         {
             port = 20000 + new Random().Next(20000);
             while (!WebHostTests.Free(port) || !WebHostTests.Free(port + 1000)) port++;
-            Host(port.ToString());
+            WebHostTests.Host(port.ToString());
             url = "http://127.0.0.1:" + port + "/";
         }
 
@@ -72,7 +64,7 @@ namespace Tests
             Sql("DROP TABLE IF EXISTS ng_orders" + suffix);
             Sql("DROP TABLE IF EXISTS ng_orderlog" + suffix);
             conn.Close();
-            Host("stop " + port);
+            WebHostTests.Host("stop " + port);
         }
 
         void Sql(string sql)
