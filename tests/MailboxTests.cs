@@ -43,7 +43,7 @@ namespace Tests
             {
                 Get(url + "Portlets.aspx", cookies, out disposition); // the first request makes the system tables
                 var cmd = new DbCommand("INSERT INTO ng_mailaccount (ng_user, name, email, mailserver, account, password) VALUES ('Anonymous', 'ut_mail', 'mailtest@localhost', '127.0.0.1', 'mailtest', @password)", conn);
-                byte[] key = (byte[])typeof(DravaTor.C.User).Assembly.GetType("DravaTor.C.Security").GetField("key_Password").GetValue(null);
+                byte[] key = UserTests.Key("key_Password");
                 cmd.AddParameter("@password", DravaTor.Security.Encrypt("mailtest", key));
                 cmd.ExecuteNonQuery();
                 int account = new DbCommand("SELECT MAX(id) FROM ng_mailaccount WHERE name = 'ut_mail'", conn).ExecuteScalar2();

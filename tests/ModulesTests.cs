@@ -52,7 +52,7 @@ namespace Tests
 
         void AddUser(int id, string loginname, string password)
         {
-            byte[] key = (byte[])typeof(DravaTor.C.User).Assembly.GetType("DravaTor.C.Security").GetField("key_Password").GetValue(null);
+            byte[] key = UserTests.Key("key_Password");
             DbCommand cmd = new DbCommand("INSERT INTO susers (id, system, loginname, fullname, password, lng) VALUES (@id, 'False', @loginname, @loginname, @password, 'en')", conn);
             cmd.AddParameter("@id", id);
             cmd.AddParameter("@loginname", loginname);

@@ -145,7 +145,7 @@ namespace Tests
         public void ARecordSavedOnALinkedFormReachesTheRemoteFormAndItsEditFollows()
         {
             // the host is its own linked server; the synchronisation password is stored as Portal_Modify stores it
-            byte[] key = (byte[])typeof(DravaTor.C.User).Assembly.GetType("DravaTor.C.Security").GetField("key_Password").GetValue(null);
+            byte[] key = UserTests.Key("key_Password");
             string password = DravaTor.Security.Encrypt("synchro", key), url = "http://127.0.0.1:" + port + "/";
             object oldSynchro = Scalar("SELECT synchro FROM scompanies WHERE id = 1"), old = Scalar("SELECT synchropassword FROM scompanies WHERE id = 1");
             // synchronisation on (a Portal_Modify save of another test may have turned it off), an empty queue,

@@ -67,7 +67,7 @@ namespace Tests
             if (group != 0) new DbCommand("INSERT INTO susers_rights (userid, groupid) VALUES (" + id + ", " + group + ")", conn).ExecuteNonQuery();
         }
 
-        static byte[] Key(string name)
+        internal static byte[] Key(string name)
         {
             return (byte[])Keys.GetField(name).GetValue(null);
         }
