@@ -26,6 +26,8 @@ namespace Tests
         readonly CookieContainer cookies = new CookieContainer();
         readonly int port;
         readonly bool administrator;
+        // as a browser: the form is posted in the charset of the page it came from (ISO-8859-1 without one)
+        Encoding charset = Encoding.UTF8;
 
         static object Scalar(string sql)
         {
@@ -97,8 +99,8 @@ namespace Tests
                 request.ContentType = "application/x-www-form-urlencoded";
                 using (Stream s = request.GetRequestStream()) s.Write(body, 0, body.Length);
             }
-            using (var response = request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream()))
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream(), charset = Encoding.GetEncoding(response.CharacterSet)))
                 return reader.ReadToEnd();
         }
 
@@ -119,7 +121,7 @@ namespace Tests
             foreach (var v in values) fields[v.Key] = v.Value;
             fields[button] = "x";
             var form = new StringBuilder();
-            foreach (var f in fields) form.Append(form.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(f.Key)).Append('=').Append(HttpUtility.UrlEncode(f.Value));
+            foreach (var f in fields) form.Append(form.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(f.Key)).Append('=').Append(HttpUtility.UrlEncode(f.Value, charset));
             return Send(page, form.ToString());
         }
 
@@ -209,6 +211,15 @@ namespace Tests
             page += "&id=" + Scalar("SELECT id FROM recordformtest");
             Post(page, Get(page), "btSave", new Dictionary<string, string>());
             Assert.Equal("one\r\ntwo", Scalar("SELECT note FROM recordformtest"));
+        }
+
+        [Fact]
+        public void NonAsciiTextIsStoredAndShownBackUnchanged()
+        {
+            string page = "Form.aspx?form=" + FormId;
+            Post(page, Get(page), "btSave", Values("Müller café ▲", "42"));
+            Assert.Equal("Müller café ▲", Scalar("SELECT name FROM recordformtest"));
+            Assert.Contains("value=\"Müller café ▲\"", Get(page + "&id=" + Scalar("SELECT id FROM recordformtest")));
         }
 
         // The page's validation script (Mono's, with what the page adds to it) run by node on 12,5 and abc.
