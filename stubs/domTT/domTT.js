@@ -1,8 +1,10 @@
 // Stand-in for the domTT tooltip library (not served by any registry here): only the calls the
 // web app makes. domTT_activate(owner, event, name, value, ...) shows a plain tooltip near the
-// mouse with the options 'caption', 'content', 'styleClass', 'maxWidth', 'type' ('sticky' or
-// 'velcro' keep it until domTT_deactivate) and 'closeAction' ('destroy' removes it); it returns
-// the tooltip's id.
+// mouse (in the owner's form, so buttons of an element shown in it post back) with the options
+// 'caption', 'content' (text or an element, shown inside the tip), 'x' and
+// 'y' (where to put it) or 'offsetX' and 'offsetY' (from the mouse), 'styleClass', 'maxWidth',
+// 'type' ('sticky' or 'velcro' keep it until domTT_deactivate) and 'closeAction' ('destroy'
+// removes it); it returns the tooltip's id.
 var domTT_tips = {}, domTT_count = 0;
 function domTT_activate(owner, e, name, value) {
 	e = e || window.event;
@@ -16,14 +18,20 @@ function domTT_activate(owner, e, name, value) {
 		tip.id = id;
 		tip.style.position = 'absolute';
 		tip.style.zIndex = 10000;
-		document.body.appendChild(tip);
+		for (var form = owner; form != null && form.tagName != 'FORM'; form = form.parentNode) ;
+		(form || document.body).appendChild(tip);
 	}
 	tip.className = options.styleClass || 'domTT_Classic';
 	if (options.maxWidth) tip.style.maxWidth = options.maxWidth + 'px';
-	tip.innerHTML = (options.caption ? '<div class="caption">' + options.caption + '</div>' : '') + (options.content || '');
+	var content = options.content, caption = options.caption ? '<div class="caption">' + options.caption + '</div>' : '';
+	if (content != null && content.nodeType == 1) {
+		if (content.parentNode != tip) { tip.innerHTML = caption; tip.appendChild(content); }
+		content.style.display = '';
+	}
+	else tip.innerHTML = caption + (content || '');
 	var x = e.pageX != null ? e.pageX : e.clientX + document.body.scrollLeft, y = e.pageY != null ? e.pageY : e.clientY + document.body.scrollTop;
-	tip.style.left = (x + 12) + 'px';
-	tip.style.top = (y + 12) + 'px';
+	tip.style.left = (options.x != null ? options.x : x + (options.offsetX != null ? options.offsetX : 12)) + 'px';
+	tip.style.top = (options.y != null ? options.y : y + (options.offsetY != null ? options.offsetY : 12)) + 'px';
 	tip.style.display = '';
 	domTT_tips[id] = options;
 	if (options.type != 'sticky' && options.type != 'velcro' && owner.addEventListener && !owner.domTT_out) {
