@@ -71,5 +71,36 @@ namespace Tests
                 " lb_Items_Load(lb1, '', lb2, '', tb, all, true, false); var s = [lb1, lb2].map(function(l) { return l.options.map(function(o) { return o.textContent + ':' + (o.style.fontWeight || ''); }).join(','); }).join(' ');" +
                 " lb_Items_Load(null, null, lb2, null, tb, all, true, false); s + ' ' + lb_Items_JoinValues(lb2) + ' ' + lb2.options.length"));
         }
+
+        [Fact]
+        public void DatePickersHiddenBoxChange_SetsTheListsAndTheTimeToThePickedDate()
+        {
+            // DatePicker.cs: the picker popup writes the hidden box and fires its onchange, dp_SelectDate(this, <time box id>, <day list>, <month list>, <year box>)
+            Assert.Equal("17.12.2026 10:30 days:31", Node("function list(n) { var l = { options: [], selectedIndex: 0, insertBefore: function(o) { this.options.push(o); } }; for (var i = 0; i <= n; i++) l.options.push({ value: String(i) }); return l; }" +
+                " document.createElement = function() { return {}; }; els.d_d = list(30); els.d_m = list(12); els.d_cb_tb = { value: '2025' }; els.d_tbTime = { value: '00:00' }; var tb = { value: '17.12.2026 10:30' };" +
+                " (function() { dp_SelectDate(this, 'd_tbTime', 'd_d', 'd_m', 'd_cb_tb'); }).call(tb);" +
+                " ddl_SelectedItem_Value(els.d_d) + '.' + ddl_SelectedItem_Value(els.d_m) + '.' + els.d_cb_tb.value + ' ' + els.d_tbTime.value + ' days:' + (els.d_d.options.length - 1)"));
+        }
+
+        [Fact]
+        public void RichTextBoxTimer_CopiesTheEditorIntoItsTextBox()
+        {
+            // RichTextBox.ascx.cs's timer (other browsers than IE): setInterval(function() { var rtb = el('<frame>'); if (!el('<check box>').checked) rtb_Update(rtb); }, 1000)
+            Assert.Equal("<p>Hello</p>", Node("els.rtb_lbl = { id: 'rtb_lbl', contentWindow: { document: { body: { innerHTML: '<p>Hello</p>' } } } }; els.rtb_tb = { value: '' }; els.rtb_chb = { checked: false };" +
+                " var rtb = el('rtb_lbl'); if (!el('rtb_chb').checked) rtb_Update(rtb); els.rtb_tb.value"));
+        }
+
+        [Fact]
+        public void HeadersChatPoll_ShowsTheMessageAndOpensTheReplyWindow()
+        {
+            // Header.aspx.cs's poll for a remote user, Chat.aspx's answer, then the reply window's chat_MarkAsRead(opener's lblChat, <sender>)
+            Assert.Equal("Chat.aspx|Message from alice (Alice Smith)|RichComment.aspx?id=3&loginname=alice&fullname=Alice%20Smith&reply=1|none",
+                Node("var urls = []; window.XMLHttpRequest = XMLHttpRequest = function() { this.open = function(m, url) { urls.push(url); }; this.send = function() { this.readyState = 4; this.status = 200;" +
+                " this.responseText = '<html><body>3[*9*]alice[*9*]Alice Smith<p><b><nobr>Message from alice (Alice Smith) 10:07</nobr></b></p>Lunch?</body></html>'; this.onreadystatechange(); }; };" +
+                " document.createElement = function() { return { style: {}, textContent: '' }; }; setInterval = function(f) { f(); };" +
+                " els.lblChat = { childNodes: [], style: {}, appendChild: function(o) { this.childNodes.push(o); }, removeChild: function(o) { this.childNodes.splice(this.childNodes.indexOf(o), 1); } };" +
+                " chat_Title = 'Message from @'; setInterval(function() { loadUrl('Chat.aspx', 'chat_Init'); }, 10000); var link = els.lblChat.childNodes[0]; link.onclick();" +
+                " chat_MarkAsRead(els.lblChat, 3); [urls[0], link.textContent, opened[0], els.lblChat.style.display].join('|')"));
+        }
     }
 }

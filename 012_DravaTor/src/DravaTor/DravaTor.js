@@ -48,7 +48,7 @@ function jsMeasureWorkDays(from, to) {
 }
 function dp_InArray(a, d) { for (var i = 0; i < a.length; i++) { var d2 = Str2Date(a[i]); if (d2 != null && d2.getTime() == d.getTime()) return true; } return false; }
 function dp_FillDays(ddlDay, day, month, year) { ddlDay = el(ddlDay); if (day == null) day = jsN(ddl_SelectedItem_Value(ddlDay)); var n = new Date(year, jsN(month), 0).getDate(); if (jsN(month) == 0) n = 31; while (ddlDay.options.length > n + 1) ddlDay.options[ddlDay.options.length - 1] = null; while (ddlDay.options.length < n + 1) { var o = ddl_AddOption(ddlDay, ddlDay.options.length); o.value = o.text = ddlDay.options.length - 1; } if (day > n) day = n; ddl_SelectValue(ddlDay, String(day)); }
-function dp_SelectDate(ddlDay, ddlMonth, cbYear, date) { if (date == null) return; cbYear.value = date.getFullYear(); ddl_SelectValue(ddlMonth, String(date.getMonth() + 1)); dp_FillDays(ddlDay, date.getDate(), date.getMonth() + 1, date.getFullYear()); }
+function dp_SelectDate(tb, tbTime, ddlDay, ddlMonth, cbYear) { var s = el(tb).value, date = Str2Date(s), time = /(\d+):(\d+)/.exec(s); if (date == null) return; el(cbYear).value = date.getFullYear(); ddl_SelectValue(el(ddlMonth), String(date.getMonth() + 1)); dp_FillDays(ddlDay, date.getDate(), date.getMonth() + 1, date.getFullYear()); if (tbTime != null && time != null) el(tbTime).value = ZInt(time[1]) + ':' + ZInt(time[2]); }
 function dp_Change(tb, tbTime, ddlDay, ddlMonth, cbYear) { tb = el(tb); var d = el(ddlDay), m = el(ddlMonth), y = el(cbYear); if (d == null || m == null || y == null) return; var day = jsN(ddl_SelectedItem_Value(d)), month = jsN(ddl_SelectedItem_Value(m)), year = Math.round(jsNumber(y.value)); tb.value = day == 0 || month == 0 ? '' : day + '.' + month + '.' + (year < 1900 ? new Date().getFullYear() : year); }
 
 // --- windows ---
@@ -58,14 +58,22 @@ function jsResizeWindow(width, height, left, right, top, bottom) { if (window.op
 function jsRefresh(w) { if (w == null) w = window; w.location.replace(w.location.href.split('#')[0]); }
 function jsWait(url, text) { if (document.body) document.body.style.cursor = 'wait'; if (text != null) window.status = text; if (url != null) location = url; return false; }
 function jsWait2(url) { if (document.body) document.body.style.cursor = 'wait'; if (url != null) location = url; return true; }
-function loadUrl(url) { var x = window.XMLHttpRequest ? new XMLHttpRequest() : new ActiveXObject('Microsoft.XMLHTTP'); x.open('GET', url, true); x.send(null); return x; }
+function loadUrl(url, callback) { var x = window.XMLHttpRequest ? new XMLHttpRequest() : new ActiveXObject('Microsoft.XMLHTTP'), args = Array.prototype.slice.call(arguments, 2); if (callback != null) x.onreadystatechange = function() { if (x.readyState == 4 && x.status == 200) eval(callback).apply(null, [x.responseText].concat(args)); }; x.open('GET', url, true); x.send(null); return x; }
 function exitForm() { return window.confirmExit == null || confirm2(window.confirmExit); }
 function alert2(msg, type) { alert(msg); }
 function confirm2(msg) { return confirm(msg); }
 function copyToClipboard(s, msg) { if (window.clipboardData) window.clipboardData.setData('Text', s); else if (navigator.clipboard) navigator.clipboard.writeText(s); else prompt(msg, s); }
 function map_Open(o, address, e) { cancelBubble2(e); jsOpen('http://maps.google.cz/maps?q=' + urlEncode(address)); }
 function ic_Open(o, ic, dic, e) { cancelBubble2(e); jsOpen('http://wwwinfo.mfcr.cz/cgi-bin/ares/ares_es.cgi?ico=' + urlEncode(ic.replace(/\s/g, '')) + '&xml=1'); }
-function chat_MarkAsRead(lbl, n) { if (lbl != null) { innerText2(lbl, n == null || n == 0 ? '' : n); lbl.style.display = jsDisplay(n != null && n != 0); } }
+function chat_Init(s) {
+	var a = String(s).replace(/<\/?(html|body)>/gi, '').split('[*9*]'), lbl = el('lblChat'); if (a.length < 3 || lbl == null) return;
+	var id = jsN(a[0]), i = a[2].indexOf('<p>'), fullName = a[2].substring(0, i), o = document.createElement('a');
+	chat_MarkAsRead(lbl, id); o.chat = id; o.href = 'javascript:'; o.className = 'l'; o.title = a[2].substring(i).replace(/<[^>]*>/g, ' ').replace(/\s+/g, ' ');
+	innerText2(o, chat_Title.replace('@', fullName == a[1] ? fullName : a[1] + ' (' + fullName + ')'));
+	o.onclick = function() { jsOpen('RichComment.aspx?id=' + id + '&loginname=' + urlEncode(a[1]) + '&fullname=' + urlEncode(fullName) + '&reply=1'); return false; };
+	lbl.appendChild(o); lbl.style.display = '';
+}
+function chat_MarkAsRead(lbl, id) { if (lbl == null) return; for (var i = lbl.childNodes.length - 1; i >= 0; i--) if (lbl.childNodes[i].chat == id) lbl.removeChild(lbl.childNodes[i]); lbl.style.display = jsDisplay(lbl.childNodes.length != 0); }
 
 // --- images ---
 function newImage(src) { var im = new Image(); im.src = src; return im; }
@@ -169,4 +177,4 @@ function control_GetValue(o) { if (o == null) return ''; if (o.type == 'checkbox
 function control_SetValue(o, value) { if (o == null) return; if (o.type == 'checkbox') o.checked = value; else if (o.tagName == 'SELECT') ddl_SelectValue(o, value); else o.value = value; fireEvent2(o, 'change'); }
 function rtb_Insert(rtb, html) { rtb = el(rtb); var w = rtb.contentWindow; if (w != null) { w.focus(); w.document.execCommand('insertHTML', false, html); } else rtb.innerHTML += html; rtb.Update = true; }
 function rtb_KeyDown(id, e) { el(id).Update = true; return true; }
-function rtb_Update(rtb) { if (rtb.Update && rtb.tb != null && rtb.contentWindow != null) { rtb.tb.value = rtb.contentWindow.document.body.innerHTML; rtb.Update = false; } }
+function rtb_Update(rtb) { var tb = el(rtb.id.replace(/lbl$/, 'tb')); if (tb != null && rtb.contentWindow != null) { tb.value = rtb.contentWindow.document.body.innerHTML; rtb.Update = false; } }
