@@ -15,7 +15,7 @@
 <td>
 <table id="Table2" runat="server" cellspacing="0" cellpadding="2">
 <tr><td><label id="lblName" runat="server" /></td><td><asp:TextBox id="tbName" runat="server" Width="300" MaxLength="250" /><asp:RequiredFieldValidator id="rfvName" runat="server" ControlToValidate="tbName" Display="None" /></td></tr>
-<tr><td><label id="lblType" runat="server" /></td><td><asp:RadioButtonList id="rbl" runat="server" /></td></tr>
+<tr><td><label id="lblType" runat="server" /></td><td><asp:RadioButtonList id="rbl" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:Label id="lblInfo" runat="server" /></td></tr>
 <tr><td><label id="lblUrl" runat="server" /></td><td><asp:TextBox id="tbUrl" runat="server" Width="300" /></td></tr>
 <tr><td><label id="lblForm" runat="server" /></td><td><asp:DropDownList id="ddlForm" runat="server" /></td></tr>

@@ -17,9 +17,9 @@
 <tr><td><label id="lblOnBeforeOpen" runat="server"></label></td><td><asp:HyperLink id="hlOnBeforeOpen" runat="server" NavigateUrl="javascript:" /> <asp:Literal id="lOnBeforeOpen" runat="server" /> <asp:CheckBox id="chbDenyOnBeforeOpen" runat="server" /></td></tr>
 <tr><td><label id="lblOnAfterOpen" runat="server"></label></td><td><asp:HyperLink id="hlOnAfterOpen" runat="server" NavigateUrl="javascript:" /> <asp:Literal id="lOnAfterOpen" runat="server" /> <asp:CheckBox id="chbDenyOnAfterOpen" runat="server" /></td></tr>
 <tr><td><label id="lblOptions" runat="server"></label></td><td><asp:CheckBox id="chbSaveAndContinueEditing" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbSaveAndNew" runat="server" /> <asp:Literal id="lSaveAndNew" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbSaveAndNew" runat="server" onclick="lo();" /> <asp:Literal id="lSaveAndNew" runat="server" /></td></tr>
 <tr><td></td><td></td></tr>
-<tr><td><label id="lblButton" runat="server"></label></td><td><asp:RadioButtonList id="rblButton" runat="server" /></td></tr>
+<tr><td><label id="lblButton" runat="server"></label></td><td><asp:RadioButtonList id="rblButton" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:TextBox id="tbButton" runat="server" /></td></tr>
 </table>
 <table id="Table3" runat="server">

@@ -22,21 +22,21 @@
 <tr><td><label id="lblOptions1" runat="server"></label></td><td><asp:CheckBox id="chbHidden" runat="server" /></td></tr>
 </table>
 <table id="Table3" runat="server">
-<tr><td><label id="lblOnClick" runat="server"></label></td><td><asp:RadioButtonList id="rblOnClickType" runat="server" /></td></tr>
+<tr><td><label id="lblOnClick" runat="server"></label></td><td><asp:RadioButtonList id="rblOnClickType" runat="server" onclick="lo();" /></td></tr>
 <tr><td><label id="lblJavaScript" runat="server"></label></td><td><uc:ComboBox id="cbOnClick" runat="server" /> <asp:Literal id="lJavaScript" runat="server" /><asp:Literal id="lJs" runat="server" /></td></tr>
-<tr><td></td><td><asp:RadioButtonList id="rblAction" runat="server" /></td></tr>
+<tr><td></td><td><asp:RadioButtonList id="rblAction" runat="server" onclick="lo();" /></td></tr>
 <tr><td><label id="lblForm" runat="server"></label></td><td><asp:DropDownList id="ddlAppGroup" runat="server" /><asp:DropDownList id="ddlApp" runat="server" /><uc:FormPicker id="f" runat="server" /></td></tr>
 <tr><td><label id="lblViewPage" runat="server"></label></td><td><asp:DropDownList id="ddlViewPage" runat="server" /> <asp:Literal id="lViewPage" runat="server" /></td></tr>
-<tr><td><label id="lblTemplate" runat="server"></label></td><td><asp:DropDownList id="ddlTemplate" runat="server" /></td></tr>
+<tr><td><label id="lblTemplate" runat="server"></label></td><td><asp:DropDownList id="ddlTemplate" runat="server" onchange="lo();" /></td></tr>
 <tr><td><label id="lblSheet" runat="server"></label></td><td><asp:DropDownList id="ddlSheet" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbSheets" runat="server" /> <asp:Literal id="lSheets" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbSheets" runat="server" onclick="lo();" /> <asp:Literal id="lSheets" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbSave" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbSave2" runat="server" /></td></tr>
-<tr><td><label id="lblOptions2" runat="server"></label></td><td><asp:CheckBox id="chbRunScript" runat="server" /></td></tr>
+<tr><td><label id="lblOptions2" runat="server"></label></td><td><asp:CheckBox id="chbRunScript" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:HyperLink id="hlScript" runat="server" NavigateUrl="javascript:" /> <asp:Literal id="lScript" runat="server" /></td></tr>
 <tr><td></td><td></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbPdf" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbAlternateColor" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbAlternateColor" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbByValues" runat="server" /></td></tr>
 <tr><td><label id="lblRows" runat="server"></label></td><td><asp:RadioButtonList id="rblCopyRows" runat="server" /></td></tr>

@@ -23,13 +23,13 @@
 <tr><td><label id="lblValue" runat="server"></label></td><td><asp:TextBox id="tbValue" runat="server" /> <asp:Literal id="lValue" runat="server" /></td></tr>
 <tr><td><label id="lblWidth" runat="server"></label></td><td><asp:TextBox id="tbWidth" runat="server" /><asp:TextBox id="tbWidth2" runat="server" /> <asp:CheckBox id="chbSnapToPrevious" runat="server" /></td></tr>
 <tr><td><label id="lblMaxLength" runat="server"></label></td><td><asp:TextBox id="tbMaxLength" runat="server" /> <asp:Label id="lblLetters" runat="server" /> <asp:Literal id="lMaxLength" runat="server" /></td></tr>
-<tr><td><label id="lblOptions1" runat="server"></label></td><td><asp:CheckBox id="chbReadOnly" runat="server" /></td></tr>
+<tr><td><label id="lblOptions1" runat="server"></label></td><td><asp:CheckBox id="chbReadOnly" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbHidden" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbShowCheckBoxInDataGrid" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbShowCheckBoxInDataGrid" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbAllowChanges" runat="server" /></td></tr>
 </table>
 <table id="Table3" runat="server">
-<tr><td><label id="lblDefault" runat="server"></label></td><td><asp:DropDownList id="ddlDefault_Type" runat="server" /></td></tr>
+<tr><td><label id="lblDefault" runat="server"></label></td><td><asp:DropDownList id="ddlDefault_Type" runat="server" onchange="lo();" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbChecked" runat="server" /></td></tr>
 <tr><td></td><td><uc:QueryBuilder id="QueryBuilder1" runat="server" /></td></tr>
 <tr><td><label id="lblOptions2" runat="server"></label></td><td><asp:CheckBox id="chbDefault_UseEver" runat="server" /></td></tr>

@@ -27,7 +27,7 @@
 <tr><td></td><td><asp:CheckBox id="chbFillTimeGaps" runat="server" /></td></tr>
 </table>
 <table id="Table3" runat="server">
-<tr><td><label id="lblOptions1" runat="server"></label></td><td><asp:CheckBox id="chbShowFilters" runat="server" /></td></tr>
+<tr><td><label id="lblOptions1" runat="server"></label></td><td><asp:CheckBox id="chbShowFilters" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbRefreshFilter" runat="server" /> <asp:Literal id="lRefreshFilter" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbActivateSearch" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbShowToolTip" runat="server" /></td></tr>

@@ -20,14 +20,14 @@
 <table id="Table2" runat="server">
 <tr><td><label id="lblName" runat="server"></label></td><td><asp:TextBox id="tbName" runat="server" /><asp:TextBox id="tbName2" runat="server" /> <asp:Literal id="lName" runat="server" /></td></tr>
 <tr><td><label id="lblWidth" runat="server"></label></td><td><asp:TextBox id="tbWidth" runat="server" /><asp:TextBox id="tbWidth2" runat="server" /> <asp:CheckBox id="chbSnapToPrevious" runat="server" /></td></tr>
-<tr><td><label id="lblOptions1" runat="server"></label></td><td><asp:CheckBox id="chbTime" runat="server" /></td></tr>
+<tr><td><label id="lblOptions1" runat="server"></label></td><td><asp:CheckBox id="chbTime" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbActivateTime" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbButtonNow" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbDayPrefix" runat="server" /> <asp:Literal id="lDayPrefix" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbWeek" runat="server" /> <asp:Literal id="lWeek" runat="server" /></td></tr>
 </table>
 <table id="Table3" runat="server">
-<tr><td><label id="lblDefault" runat="server"></label></td><td><asp:DropDownList id="ddlDefault_Type" runat="server" /> <asp:Literal id="lDefault" runat="server" /></td></tr>
+<tr><td><label id="lblDefault" runat="server"></label></td><td><asp:DropDownList id="ddlDefault_Type" runat="server" onchange="lo();" /> <asp:Literal id="lDefault" runat="server" /></td></tr>
 <tr><td></td><td><asp:TextBox id="tbDefault" runat="server" /></td></tr>
 <tr><td></td><td><uc:QueryBuilder id="QueryBuilder1" runat="server" /></td></tr>
 <tr><td><label id="lblOptions2" runat="server"></label></td><td><asp:CheckBox id="chbDefault_UseEver" runat="server" /></td></tr>

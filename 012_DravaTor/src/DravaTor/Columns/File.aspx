@@ -28,9 +28,9 @@
 <table id="Table4" runat="server">
 <tr><td><label id="lblOptions2" runat="server"></label></td><td><asp:CheckBox id="chbPdf" runat="server" /></td></tr>
 <tr><td><label id="lblRows" runat="server"></label></td><td><asp:RadioButtonList id="rblCopyRows" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbRunScript" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbRunScript" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:HyperLink id="hlScript" runat="server" NavigateUrl="javascript:" /> <asp:Literal id="lScript" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbAlternateColor" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbAlternateColor" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbByValues" runat="server" /></td></tr>
 </table>
 <uc:Help id="Help1" runat="server" />

@@ -20,7 +20,7 @@
 <td>
 <table id="Table2" runat="server">
 <tr><td><label id="lblName" runat="server"></label></td><td><asp:TextBox id="tbName" runat="server" /><asp:TextBox id="tbName2" runat="server" /> <asp:Literal id="lName" runat="server" /></td></tr>
-<tr><td><label id="lblWidth" runat="server"></label></td><td><asp:TextBox id="tbWidth" runat="server" /><asp:TextBox id="tbWidth2" runat="server" /> <asp:CheckBox id="chbSnapToPrevious" runat="server" /></td></tr>
+<tr><td><label id="lblWidth" runat="server"></label></td><td><asp:TextBox id="tbWidth" runat="server" onchange="lo();" /><asp:TextBox id="tbWidth2" runat="server" /> <asp:CheckBox id="chbSnapToPrevious" runat="server" /></td></tr>
 <tr><td><label id="lblOptions1" runat="server"></label></td><td><asp:CheckBox id="chbRequiredField" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbHidden" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbAllowChanges" runat="server" /></td></tr>
@@ -30,7 +30,7 @@
 <tr><td><label id="lblValues" runat="server"></label></td><td><uc:QueryBuilder id="QueryBuilder1" runat="server" /> <asp:Literal id="lSearch" runat="server" /></td></tr>
 <tr><td><label id="lblColumns1" runat="server"></label></td><td><uc:MultiListBox id="GridColumns" runat="server" /></td></tr>
 <tr><td></td><td></td></tr>
-<tr><td><label id="lblDefault" runat="server"></label></td><td><asp:RadioButtonList id="rblDefault" runat="server" RepeatDirection="Horizontal" /> <asp:Literal id="lDefault" runat="server" /></td></tr>
+<tr><td><label id="lblDefault" runat="server"></label></td><td><asp:RadioButtonList id="rblDefault" runat="server" onclick="lo();" RepeatDirection="Horizontal" /> <asp:Literal id="lDefault" runat="server" /></td></tr>
 <tr><td></td><td><asp:TextBox id="tbDefault" runat="server" /></td></tr>
 <tr><td></td><td><uc:QueryBuilder id="QueryBuilder2" runat="server" /></td></tr>
 <tr><td><label id="lblOptions2" runat="server"></label></td><td><asp:CheckBox id="chbDefault_UseEver" runat="server" /></td></tr>

@@ -23,19 +23,19 @@
 <tr><td><label id="lblOptions2" runat="server"></label></td><td></td></tr>
 </table>
 <table id="Table3" runat="server">
-<tr><td><label id="lblInForm" runat="server"></label></td><td><asp:RadioButtonList id="rblDefault1" runat="server" RepeatDirection="Horizontal" /></td></tr>
+<tr><td><label id="lblInForm" runat="server"></label></td><td><asp:RadioButtonList id="rblDefault1" runat="server" onclick="lo();" RepeatDirection="Horizontal" /></td></tr>
 <tr><td><label id="lblMaxWidth1" runat="server"></label></td><td><asp:TextBox id="tbMaxWidth1" runat="server" /></td></tr>
 <tr><td><label id="lblMaxHeight1" runat="server"></label></td><td><asp:TextBox id="tbMaxHeight1" runat="server" /></td></tr>
 <tr><td></td><td></td></tr>
 </table>
 <table id="Table4" runat="server">
-<tr><td><label id="lblInDataGrid" runat="server"></label></td><td><asp:RadioButtonList id="rblDefault2" runat="server" RepeatDirection="Horizontal" /></td></tr>
+<tr><td><label id="lblInDataGrid" runat="server"></label></td><td><asp:RadioButtonList id="rblDefault2" runat="server" onclick="lo();" RepeatDirection="Horizontal" /></td></tr>
 <tr><td><label id="lblMaxWidth2" runat="server"></label></td><td><asp:TextBox id="tbMaxWidth2" runat="server" /></td></tr>
 <tr><td><label id="lblMaxHeight2" runat="server"></label></td><td><asp:TextBox id="tbMaxHeight2" runat="server" /></td></tr>
 <tr><td></td><td></td></tr>
 </table>
 <table id="Table5" runat="server">
-<tr><td><label id="lblInDetails" runat="server"></label></td><td><asp:RadioButtonList id="rblDefault3" runat="server" RepeatDirection="Horizontal" /></td></tr>
+<tr><td><label id="lblInDetails" runat="server"></label></td><td><asp:RadioButtonList id="rblDefault3" runat="server" onclick="lo();" RepeatDirection="Horizontal" /></td></tr>
 <tr><td><label id="lblMaxWidth3" runat="server"></label></td><td><asp:TextBox id="tbMaxWidth3" runat="server" /></td></tr>
 <tr><td><label id="lblMaxHeight3" runat="server"></label></td><td><asp:TextBox id="tbMaxHeight3" runat="server" /></td></tr>
 <tr><td></td><td></td></tr>

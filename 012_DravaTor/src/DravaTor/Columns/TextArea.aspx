@@ -26,15 +26,15 @@
 <tr><td></td><td><asp:CheckBox id="chbReadOnly" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbHidden" runat="server" /></td></tr>
 <tr><td colspan="2"><asp:Label id="lblComment" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbComment" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbComment" runat="server" onclick="lo();" /></td></tr>
 <tr><td><label id="lblAuthor" runat="server"></label></td><td><asp:RadioButtonList id="rblAuthor" runat="server" RepeatDirection="Horizontal" /></td></tr>
 <tr><td><label id="lblSortOrder" runat="server"></label></td><td><asp:RadioButtonList id="rblSortOrder" runat="server" RepeatDirection="Horizontal" /></td></tr>
-<tr><td><label id="lblButton" runat="server"></label></td><td><asp:RadioButtonList id="rblButton" runat="server" RepeatDirection="Horizontal" /></td></tr>
+<tr><td><label id="lblButton" runat="server"></label></td><td><asp:RadioButtonList id="rblButton" runat="server" onclick="lo();" RepeatDirection="Horizontal" /></td></tr>
 <tr><td></td><td><asp:Literal id="lComment" runat="server" /></td></tr>
 <tr><td></td><td><asp:TextBox id="tbText" runat="server" /></td></tr>
 </table>
 <table id="Table3" runat="server">
-<tr><td><label id="lblDefault" runat="server"></label></td><td><asp:DropDownList id="ddlDefault_Type" runat="server" /> <asp:Literal id="lDefault" runat="server" /></td></tr>
+<tr><td><label id="lblDefault" runat="server"></label></td><td><asp:DropDownList id="ddlDefault_Type" runat="server" onchange="lo();" /> <asp:Literal id="lDefault" runat="server" /></td></tr>
 <tr><td></td><td><asp:TextBox id="tbDefault" runat="server" /> <asp:Literal id="lDefault2" runat="server" /></td></tr>
 <tr><td></td><td><uc:QueryBuilder id="QueryBuilder1" runat="server" /></td></tr>
 <tr><td><label id="lblOptions2" runat="server"></label></td><td><asp:CheckBox id="chbDefault_UseEver" runat="server" /></td></tr>

@@ -20,13 +20,13 @@
 <td>
 <table id="Table2" runat="server">
 <tr><td><label id="lblName" runat="server"></label></td><td><asp:TextBox id="tbName" runat="server" /><asp:TextBox id="tbName2" runat="server" /> <asp:Literal id="lName" runat="server" /></td></tr>
-<tr><td><label id="lblValidation" runat="server"></label></td><td><asp:DropDownList id="ddlValidation" runat="server" /> <asp:Literal id="lValidation" runat="server" /></td></tr>
+<tr><td><label id="lblValidation" runat="server"></label></td><td><asp:DropDownList id="ddlValidation" runat="server" onchange="lo();" /> <asp:Literal id="lValidation" runat="server" /></td></tr>
 <tr><td><label id="lblSymbol" runat="server"></label></td><td><asp:TextBox id="tbSymbol" runat="server" /></td></tr>
 <tr><td><label id="lblWidth" runat="server"></label></td><td><asp:TextBox id="tbWidth" runat="server" /><asp:TextBox id="tbWidth2" runat="server" /><asp:TextBox id="tbWidth3" runat="server" /> <asp:CheckBox id="chbSnapToPrevious" runat="server" /></td></tr>
 <tr><td><label id="lblMaxLength" runat="server"></label></td><td><asp:TextBox id="tbMaxLength" runat="server" /> <asp:Label id="lblLetters" runat="server" /> <asp:Literal id="lMaxLength" runat="server" /></td></tr>
 <tr><td><label id="lblAlignment" runat="server"></label></td><td><asp:DropDownList id="ddlAlignment" runat="server" /> <asp:Literal id="lAlignment" runat="server" /></td></tr>
-<tr><td><label id="lblOptions1" runat="server"></label></td><td><asp:CheckBox id="chbRequiredField" runat="server" /><br><asp:CheckBox id="chbReadOnly" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbHidden" runat="server" /></td></tr>
+<tr><td><label id="lblOptions1" runat="server"></label></td><td><asp:CheckBox id="chbRequiredField" runat="server" /><br><asp:CheckBox id="chbReadOnly" runat="server" onclick="lo();" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbHidden" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbHideFooter" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbSortOrder" runat="server" /> <asp:Literal id="lSortOrder" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbColorPicker" runat="server" /></td></tr>
@@ -36,10 +36,10 @@
 <tr><td></td><td><asp:CheckBox id="chbAllowChanges" runat="server" /></td></tr>
 </table>
 <table id="Table3" runat="server">
-<tr><td><label id="lblDefault" runat="server"></label></td><td><asp:DropDownList id="ddlDefault_Type" runat="server" /> <asp:Literal id="lDefault" runat="server" /></td></tr>
+<tr><td><label id="lblDefault" runat="server"></label></td><td><asp:DropDownList id="ddlDefault_Type" runat="server" onchange="lo();" /> <asp:Literal id="lDefault" runat="server" /></td></tr>
 <tr><td></td><td><asp:TextBox id="tbDefault" runat="server" /> <asp:Literal id="lDefault2" runat="server" /></td></tr>
 <tr><td></td><td><uc:QueryBuilder id="QueryBuilder1" runat="server" /> <asp:Literal id="l" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbExtendedMAX1" runat="server" /><br><asp:DropDownList id="ddlExtendedMAX1" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbExtendedMAX1" runat="server" onclick="lo();" /><br><asp:DropDownList id="ddlExtendedMAX1" runat="server" /></td></tr>
 <tr><td><label id="lblMinIndex" runat="server"></label></td><td><asp:TextBox id="tbMinIndex" runat="server" /> <asp:Literal id="lMinIndex" runat="server" /></td></tr>
 <tr><td><label id="lblOptions2" runat="server"></label></td><td><asp:CheckBox id="chbDefault_UseEver" runat="server" /></td></tr>
 </table>

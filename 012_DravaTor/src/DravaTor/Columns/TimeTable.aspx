@@ -18,7 +18,7 @@
 <table id="Table2" runat="server">
 <tr><td><label id="lblName" runat="server"></label></td><td><asp:TextBox id="tbName" runat="server" /></td></tr>
 <tr><td><label id="lblQuery" runat="server"></label></td><td><uc:QueryBuilder id="QueryBuilder1" runat="server" /></td></tr>
-<tr><td><label id="lblType" runat="server"></label></td><td><asp:DropDownList id="ddlType" runat="server" /></td></tr>
+<tr><td><label id="lblType" runat="server"></label></td><td><asp:DropDownList id="ddlType" runat="server" onchange="lo();" /></td></tr>
 <tr><td><label id="lblDefault" runat="server"></label></td><td><asp:DropDownList id="ddlDefault" runat="server" /></td></tr>
 <tr><td><label id="lblFromTo" runat="server"></label></td><td><asp:DropDownList id="ddlFromTo" runat="server" /></td></tr>
 <tr><td><label id="lblFrom" runat="server"></label></td><td><asp:DropDownList id="ddlFrom" runat="server" /></td></tr>

@@ -15,7 +15,7 @@
 <tr>
 <td>
 <table id="Table2" runat="server">
-<tr><td><label id="lblText" runat="server"></label></td><td><asp:RadioButtonList id="rbl" runat="server" RepeatDirection="Horizontal" /></td></tr>
+<tr><td><label id="lblText" runat="server"></label></td><td><asp:RadioButtonList id="rbl" runat="server" onclick="lo();" RepeatDirection="Horizontal" /></td></tr>
 <tr><td></td><td><asp:TextBox id="tb" runat="server" /></td></tr>
 <tr><td></td><td><uc:QueryBuilder id="QueryBuilder1" runat="server" /></td></tr>
 <tr><td><label id="lblStyle" runat="server"></label></td><td><asp:RadioButtonList id="rblStyle" runat="server" /></td></tr>

@@ -20,18 +20,18 @@
 <tr><td><label id="lblWidth" runat="server" /></td><td><asp:TextBox id="tbWidth" runat="server" Width="50" /> <asp:RangeValidator id="rvWidth" runat="server" ControlToValidate="tbWidth" Type="Integer" MinimumValue="0" MaximumValue="10000" Display="None" /></td></tr>
 </table>
 <table id="Table3" runat="server" cellspacing="0" cellpadding="2">
-<tr><td><label id="lblOnClick" runat="server" /></td><td><asp:RadioButtonList id="rblOnClickType" runat="server" /></td></tr>
+<tr><td><label id="lblOnClick" runat="server" /></td><td><asp:RadioButtonList id="rblOnClickType" runat="server" onclick="lo();" /></td></tr>
 <tr><td><label id="lblJavaScript" runat="server" /></td><td><uc:ComboBox id="cbOnClick" runat="server" /></td></tr>
 <tr><td><label id="lblForm" runat="server" /></td><td><uc:FormPicker id="fp" runat="server" /></td></tr>
 <tr><td><label id="lblViewPage" runat="server" /></td><td><asp:DropDownList id="ddlAppGroup" runat="server" /> <asp:DropDownList id="ddlApp" runat="server" /> <asp:DropDownList id="ddlViewPage" runat="server" /> <asp:Literal id="lViewPage" runat="server" /></td></tr>
 <tr><td></td><td><asp:Literal id="lJs" runat="server" /></td></tr>
-<tr><td><label id="lblTemplate" runat="server" /></td><td><asp:DropDownList id="ddlTemplate" runat="server" /></td></tr>
+<tr><td><label id="lblTemplate" runat="server" /></td><td><asp:DropDownList id="ddlTemplate" runat="server" onchange="lo();" /></td></tr>
 <tr><td><label id="lblSheet" runat="server" /></td><td><asp:DropDownList id="ddlSheet" runat="server" /></td></tr>
 <tr><td><label id="lblRows" runat="server" /></td><td><asp:RadioButtonList id="rblCopyRows" runat="server" /></td></tr>
-<tr><td><label id="lblOptions1" runat="server" /></td><td><asp:CheckBox id="chbRunScript" runat="server" /></td></tr>
+<tr><td><label id="lblOptions1" runat="server" /></td><td><asp:CheckBox id="chbRunScript" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbHidden" runat="server" /></td></tr>
 <tr><td></td><td><asp:HyperLink id="hlScript" runat="server" NavigateUrl="javascript:" /> <asp:Literal id="lScript" runat="server" /></td></tr>
-<tr><td><label id="lblOptions2" runat="server" /></td><td><asp:CheckBox id="chbAlternateColor" runat="server" /></td></tr>
+<tr><td><label id="lblOptions2" runat="server" /></td><td><asp:CheckBox id="chbAlternateColor" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbByValues" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbSheets" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbPdf" runat="server" /></td></tr>

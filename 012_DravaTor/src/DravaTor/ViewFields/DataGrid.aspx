@@ -26,7 +26,7 @@
 <tr><td></td><td><asp:CheckBox id="chbFillTimeGaps" runat="server" /></td></tr>
 </table>
 <table id="Table3" runat="server" cellspacing="0" cellpadding="2">
-<tr><td><label id="lblOptions1" runat="server" /></td><td><asp:CheckBox id="chbShowFilters" runat="server" /></td></tr>
+<tr><td><label id="lblOptions1" runat="server" /></td><td><asp:CheckBox id="chbShowFilters" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbRefreshFilter" runat="server" /> <asp:Literal id="lRefreshFilter" runat="server" /></td></tr>
 </table>
 <table id="Table4" runat="server" cellspacing="0" cellpadding="2">

@@ -25,7 +25,7 @@
 <tr><td><label id="lblDetails" runat="server" /></td><td><asp:DropDownList id="ddlDetails" runat="server" /></td></tr>
 </table>
 <table id="Table3" runat="server" cellspacing="0" cellpadding="2">
-<tr><td><label id="lblType" runat="server" /></td><td><asp:RadioButtonList id="rbl" runat="server" /></td></tr>
+<tr><td><label id="lblType" runat="server" /></td><td><asp:RadioButtonList id="rbl" runat="server" onclick="lo();" /></td></tr>
 <tr><td><label id="lblQuery2" runat="server" /></td><td><uc:QueryBuilder id="qb2" runat="server" /></td></tr>
 <tr><td><label id="lblName" runat="server" /></td><td><asp:DropDownList id="ddlName" runat="server" /></td></tr>
 <tr><td><label id="lblEmail" runat="server" /></td><td><asp:DropDownList id="ddlEmail" runat="server" /></td></tr>

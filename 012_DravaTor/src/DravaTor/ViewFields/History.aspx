@@ -20,7 +20,7 @@
 <tr><td><label id="lblQuery" runat="server" /></td><td><uc:QueryBuilder id="QueryBuilder1" runat="server" /> <asp:RequiredFieldValidator id="rfvQuery" runat="server" Display="None" /> <asp:RangeValidator id="rvQuery" runat="server" Type="Integer" MinimumValue="1" MaximumValue="2147483647" Display="None" /></td></tr>
 </table>
 <table id="Table3" runat="server" cellspacing="0" cellpadding="2">
-<tr><td><label id="lblOptions1" runat="server" /></td><td><asp:CheckBox id="chbShowFilters" runat="server" /></td></tr>
+<tr><td><label id="lblOptions1" runat="server" /></td><td><asp:CheckBox id="chbShowFilters" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbRefreshFilter" runat="server" /> <asp:Literal id="lRefreshFilter" runat="server" /></td></tr>
 </table>
 <table id="Table4" runat="server" cellspacing="0" cellpadding="2">

@@ -26,12 +26,12 @@
 <tr><td><label id="lblColor" runat="server" /></td><td><asp:TextBox id="tbColor" runat="server" Width="80" /> <a id="cp" runat="server" href="javascript:"><img id="imcp" runat="server" src="~/Images/ColorPicker.gif" alt="..." /></a></td></tr>
 <tr><td><label id="lblOptions1" runat="server" /></td><td><asp:CheckBox id="chbTime" runat="server" /><br><asp:CheckBox id="chbDayPrefix" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbDenyOpen" runat="server" /><br><asp:CheckBox id="chbDenyDragDrop" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbNew" runat="server" /></td></tr>
-<tr><td></td><td><asp:CheckBox id="chbRunScript" runat="server" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbNew" runat="server" onclick="lo();" /></td></tr>
+<tr><td></td><td><asp:CheckBox id="chbRunScript" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:HyperLink id="hlScript" runat="server" NavigateUrl="javascript:" /> <asp:Literal id="lScript" runat="server" /></td></tr>
 </table>
 <table id="Table3" runat="server" cellspacing="0" cellpadding="2">
-<tr><td><label id="lblResources" runat="server" /></td><td><asp:RadioButtonList id="rblResources" runat="server" /></td></tr>
+<tr><td><label id="lblResources" runat="server" /></td><td><asp:RadioButtonList id="rblResources" runat="server" onclick="lo();" /></td></tr>
 <tr><td></td><td><asp:TextBox id="tbResources" runat="server" TextMode="MultiLine" Rows="5" Width="300" /></td></tr>
 <tr><td></td><td><uc:QueryBuilder id="qb2" runat="server" /></td></tr>
 <tr><td></td><td><asp:CheckBox id="chbResourceID" runat="server" /></td></tr>

@@ -15,7 +15,7 @@
 <tr>
 <td>
 <table id="Table2" runat="server" cellspacing="0" cellpadding="2">
-<tr><td></td><td><asp:RadioButtonList id="rbl" runat="server" /></td></tr>
+<tr><td></td><td><asp:RadioButtonList id="rbl" runat="server" onclick="lo();" /></td></tr>
 <tr><td><label id="lblText" runat="server" /></td><td><asp:TextBox id="tb" runat="server" Width="300" /></td></tr>
 <tr><td></td><td><uc:QueryBuilder id="QueryBuilder1" runat="server" /></td></tr>
 <tr><td><label id="lblStyle" runat="server" /></td><td><asp:RadioButtonList id="rblStyle" runat="server" /></td></tr>
