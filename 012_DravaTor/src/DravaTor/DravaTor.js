@@ -78,7 +78,7 @@ function chat_MarkAsRead(lbl, id) { if (lbl == null) return; for (var i = lbl.ch
 // --- images ---
 function newImage(src) { var im = new Image(); im.src = src; return im; }
 function imsrc(o, im) { if (im != null) o.src = im.src; }
-function form_Images(dots, formControls) { window.im41 = newImage(dots + 'Images/DatePicker.gif'); window.im42 = newImage(dots + 'Images/DatePicker_Over.gif'); window.im43 = newImage(dots + 'Images/DatePicker_Down.gif'); }
+function form_Images(dots, formControls) { window.imPlus = newImage(dots + 'Images/Plus.gif'); window.im41 = newImage(dots + 'Images/DatePicker.gif'); window.im42 = newImage(dots + 'Images/DatePicker_Over.gif'); window.im43 = newImage(dots + 'Images/DatePicker_Down.gif'); }
 function rtb_Images(dots) { window.rtbImages = dots + 'Images/RichTextBox/'; }
 function hsb_Images(root) { window.hsbImages = root + 'Images/'; }
 function tab_Images(path) { window.tabImages = path; }
