@@ -204,7 +204,22 @@ namespace Tests
             Assert.Contains("window.close()", NewViewField("Planner", viewPage, "qb1", query, "ddlFrom", date, "ddlTo", date, "ddlTitle", task,
                 "ddlResource", resource, "rblResources", 0, "tbResources", "Room A;Room B"));
 
-            string html = Get("ViewPage.aspx?viewpage=" + viewPage);
+            string page = "ViewPage.aspx?viewpage=" + viewPage, html = Get(page);
+            List<List<string>> rows = PlannerRows(html);
+            int column = rows[0].IndexOf("Room B");
+            List<string> beta = rows.Find(r => r.Contains("Beta"));
+            Assert.Equal(DateTime.Today.AddDays(1).ToString("dd.MM."), beta[0]);
+            Assert.Equal(column, beta.IndexOf("Beta"));
+
+            // After a postback of its "+ 3 Weeks" list (through its refresh button): two weeks back and three ahead.
+            rows = PlannerRows(Post(page, html, "C0$next", 21, "C0$btRefresh", "x"));
+            Assert.Equal(1 + 35, rows.Count);
+            Assert.Contains(rows, r => r.IndexOf("Beta") == column);
+        }
+
+        // The planner's rows (the header, then one a day), each as its cells' text.
+        static List<List<string>> PlannerRows(string html)
+        {
             string planner = html.Substring(html.IndexOf("_p\" cellspacing"));
             var rows = new List<List<string>>();
             foreach (Match tr in Regex.Matches(planner.Substring(0, planner.IndexOf("</table>")), "<tr.*?</tr>", RegexOptions.Singleline))
@@ -214,10 +229,7 @@ namespace Tests
                     cells.Add(Regex.Replace(td.Groups[1].Value, "<[^>]+>", "").Trim());
                 rows.Add(cells);
             }
-            int column = rows[0].IndexOf("Room B");
-            List<string> beta = rows.Find(r => r.Contains("Beta"));
-            Assert.Equal(DateTime.Today.AddDays(1).ToString("dd.MM."), beta[0]);
-            Assert.Equal(column, beta.IndexOf("Beta"));
+            return rows;
         }
     }
 }

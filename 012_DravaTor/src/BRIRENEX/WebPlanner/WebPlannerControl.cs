@@ -228,6 +228,62 @@ namespace BRIRENEX.WebPlanner
 		}
 		#endregion
 
+		#region View state
+		/// <summary>
+		/// What the callers set on the first load is kept across postbacks: the controller (by its
+		/// ID in the naming container), the day mapping, the columns and resources, the colours and
+		/// fonts read by the rendering, the alert, the header click and the items.
+		/// </summary>
+		protected override object SaveViewState()
+		{
+			ArrayList r = new ArrayList(), e = new ArrayList();
+			foreach (Resource x in resources)
+				r.Add(new Pair(x.ResourceID, x.Name));
+			foreach (PlannerEvent x in items)
+				e.Add(new object[] { x.Key, x.ResourceID, x.PlannerStartTime, x.PlannerEndTime, x.Text, x.MouseOver, x.Caption.Text, x.Caption.BackColor, x.Position, x.FixedTime });
+			return new object[] { base.SaveViewState(), controller == null ? null : ((Control)controller).ID, mode.DayMapping, positions.Count, positionsPerGroup, r, e, topLeftCell,
+				header.BackColor, header.LineColor, sideBar.BackColor, sideBar.Font.Name, sideBar.Font.Size, sideBar.DateTimeFormat, sideBar.Width, alerts.ConfirmNewMessage, clientEvents.HeaderClick };
+		}
+
+		protected override void LoadViewState(object savedState)
+		{
+			object[] s = (object[])savedState;
+			base.LoadViewState(s[0]);
+			foreach (Pair x in (ArrayList)s[5])
+				resources.Add(new Resource((int)x.First, (string)x.Second));
+			if (s[1] != null)
+				Controller = (IController)NamingContainer.FindControl((string)s[1]);
+			mode.DayMapping = (DayMapType)s[2];
+			positions.SetCount((int)s[3]);
+			positionsPerGroup = (int)s[4];
+			foreach (object[] x in (ArrayList)s[6])
+			{
+				PlannerEvent e = new PlannerEvent();
+				e.Key = (string)x[0];
+				e.ResourceID = e.ResourceID2 = (int)x[1];
+				e.StartTime = (DateTime)x[2];
+				e.EndTime = (DateTime)x[3];
+				e.Text = (string)x[4];
+				e.MouseOver = (string)x[5];
+				e.Caption.Text = (string)x[6];
+				e.Caption.BackColor = (System.Drawing.Color)x[7];
+				e.Position = (int)x[8];
+				e.FixedTime = e.FixedSize = e.FixedPosition = (bool)x[9];
+				items.Add(e);
+			}
+			topLeftCell = (string)s[7];
+			header.BackColor = (System.Drawing.Color)s[8];
+			header.LineColor = (System.Drawing.Color)s[9];
+			sideBar.BackColor = (System.Drawing.Color)s[10];
+			sideBar.Font.Name = (string)s[11];
+			sideBar.Font.Size = (FontUnit)s[12];
+			sideBar.DateTimeFormat = (string)s[13];
+			sideBar.Width = (int)s[14];
+			alerts.ConfirmNewMessage = (string)s[15];
+			clientEvents.HeaderClick = (string)s[16];
+		}
+		#endregion
+
 		#region Render
 		protected override void AddAttributesToRender(HtmlTextWriter writer)
 		{
