@@ -143,6 +143,9 @@ namespace Tests
             string t14 = AddLine(designer, 14);
             string popup = "Script/NewRecord.aspx?line=" + t14.Substring(3) + "&form=" + orders;
             string page = Request(popup, Request(popup, null), "ddlTables", log.ToString(), "btGoTable", ">");
+            // After ">" one script block fills the grid's lists from the hidden lists, which hold their items once.
+            Assert.Contains("<script type=\"text/javascript\">ddl_Copy(", page);
+            Assert.Equal(5, Regex.Matches(Regex.Match(page, "<select name=\"o\".*?</select>", RegexOptions.Singleline).Value, "<option").Count);
             // Rows of the grid: (PID), (PForm), amount, note.
             Assert.Contains("window.close()", Request(popup, page, "dg$ctl03$vcv1$vxc$ddl", "C" + total, "dg$ctl04$vcv1$vxc$ddl", "0", "dg$ctl04$vcv1$tb", "from script", "btSave", "Save"));
             Assert.Contains(t14 + "_hl", Request(designer, null));

@@ -9,7 +9,7 @@
 </head>
 <body>
 <form runat="server">
-<span style="display:none"><asp:Literal id="FormInfo_ID" runat="server" /><asp:DropDownList id="vc" runat="server" /><asp:DropDownList id="o" runat="server" /></span>
+<span style="display:none"><asp:Literal id="FormInfo_ID" runat="server" /><asp:DropDownList id="vc" runat="server" EnableViewState="false" /><asp:DropDownList id="o" runat="server" EnableViewState="false" /></span>
 <table id="Table1" runat="server" cellspacing="0" cellpadding="0">
 <tr><td><asp:Literal id="lTitle" runat="server" /></td></tr>
 <tr><td><asp:Table id="HeaderTable" runat="server" CellSpacing="0" CellPadding="0" /><input type="hidden" id="hfHeader" runat="server" /></td></tr>
@@ -29,7 +29,7 @@
 <asp:TemplateColumn><ItemTemplate><uc:VariableXColumnXValue id="vcv2" runat="server" /></ItemTemplate></asp:TemplateColumn>
 </Columns>
 </asp:DataGrid>
-<asp:Literal id="s3" runat="server" /><asp:Literal id="l2" runat="server" />
+<asp:Literal id="s3" runat="server" /><asp:Literal id="l2" runat="server" EnableViewState="false" />
 </td>
 </tr>
 </table>
