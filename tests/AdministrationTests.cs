@@ -164,7 +164,8 @@ namespace Tests
         public void PortletAddedInPortletsConfigShowsOnlyForItsUser()
         {
             var b = new Browser(url);
-            b.Post("Portlets_Config.aspx", "mlb1$tbValues", "11", "mlb1$tbTexts", "Bank holidays", "btSave", "Save");
+            // The option the script put in the selected list stays selected after a rename or a move (the list is empty on the server).
+            b.Post("Portlets_Config.aspx", "mlb1$tbValues", "11", "mlb1$tbTexts", "Bank holidays", "mlb1$ListBox2", "11", "btSave", "Save");
             b.Post("Portlets_Config.aspx?user=1", "mlb1$tbValues", "8", "mlb1$tbTexts", "Layout", "btSave", "Save");
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM sportlets WHERE userid = 2 AND viewfield = 11 AND columnid = 1")));
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM sportlets WHERE userid = 1 AND viewfield = 8")));
