@@ -212,12 +212,17 @@ namespace Tests
             Assert.Equal(column, beta.IndexOf("Beta"));
 
             // After a postback of its "+ 3 Weeks" list (through its refresh button): two weeks back and three ahead.
-            rows = PlannerRows(Post(page, html, "C0$next", 21, "C0$btRefresh", "x"));
+            rows = PlannerRows(html = Post(page, html, "C0$next", 21, "C0$btRefresh", "x"));
             Assert.Equal(1 + 35, rows.Count);
+            Assert.Contains(rows, r => r.IndexOf("Beta") == column);
+
+            // The day view of today, then its Next: tomorrow's record in its resource's column.
+            rows = PlannerRows(Post(page, Post(page, html, "__EVENTTARGET", "C0$lbtType1"), "__EVENTTARGET", "C0$lbtNext"));
+            Assert.Equal(column, rows[0].IndexOf("Room B"));
             Assert.Contains(rows, r => r.IndexOf("Beta") == column);
         }
 
-        // The planner's rows (the header, then one a day), each as its cells' text.
+        // The planner's rows (the header, then one a day, or in the day view one a time cell), each as its cells' text.
         static List<List<string>> PlannerRows(string html)
         {
             string planner = html.Substring(html.IndexOf("_p\" cellspacing"));

@@ -28,5 +28,5 @@
 </td>
 </tr>
 </table>
-<div style="display:none"><asp:Label id="lblResource" runat="server" /><asp:Literal id="lFilters" runat="server" /><asp:Button id="btRefresh" runat="server" /><wp:DayController id="dc" runat="server" /><wp:DayPeriodController id="dpc" runat="server" /></div>
+<div style="display:none"><asp:Label id="lblResource" runat="server" /><asp:Literal id="lFilters" runat="server" /><asp:Button id="btRefresh" runat="server" /><wp:DayController id="dc" runat="server" DayMapping="MultiResource" /><wp:DayPeriodController id="dpc" runat="server" /></div>
 <asp:Literal id="lJavaScript" runat="server" />

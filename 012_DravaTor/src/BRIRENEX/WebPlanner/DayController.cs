@@ -41,6 +41,15 @@ namespace BRIRENEX.WebPlanner
 		private TimeSpan _startTime;
 
 		/// <summary>
+		/// Initializes a new instance of the DayController class.
+		/// </summary>
+		public DayController()
+		{
+			_dayIncrement = 1;
+			_numberOfDays = 7;
+		}
+
+		/// <summary>
 		/// Gets or sets the end time of the active time zone. Expressed in hours and minutes (24 hour clock).
 		/// </summary>
 		/// <value>A TimeSpan value representing the end time of the active time zone.</value>
