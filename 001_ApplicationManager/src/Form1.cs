@@ -218,7 +218,7 @@ namespace ApplicationManager
 			// width.
 			int pos = 9;
 
-			appgroups = DravaTor.Data.Get("SELECT * FROM sappgroups WHERE company = 1 ORDER BY sortid, id", conn);
+			appgroups = DravaTor.Data.Get("SELECT * FROM sappgroups WHERE company = " + company + " ORDER BY sortid, id", conn);
 			DravaTor.C.Dictionary.TranslateNames(appgroups, dictionary.Language);
 			apps = DravaTor.Data.Get("SELECT * FROM sapps ORDER BY sortid, id", conn);
 			DravaTor.C.Dictionary.TranslateNames(apps, dictionary.Language);
