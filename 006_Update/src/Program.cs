@@ -84,6 +84,7 @@ namespace Update
                                 if (!File.Exists(ngdir + filename))
                                 {
                                     // Download file
+                                    FileStream outstream = null;
                                     try
                                     {
                                         WebRequest req =
@@ -91,7 +92,7 @@ namespace Update
                                         WebResponse response = req.GetResponse();
                                         long filetotalsize = response.ContentLength;
                                         byte[] buffer = new byte[4096];
-                                        FileStream outstream =
+                                        outstream =
                                             new FileStream(ngdir + filename, FileMode.OpenOrCreate, FileAccess.Write);
                                         Stream instream = response.GetResponseStream();
                                         int bytesRead;
@@ -113,6 +114,11 @@ namespace Update
                                     catch
                                     {
                                         // No internet
+                                        if (outstream != null)
+                                        {
+                                            outstream.Close();
+                                            Files.Delete(ngdir + filename);
+                                        }
                                     }
                                 }
                                 if (File.Exists(ngdir + filename))
