@@ -10,7 +10,7 @@ namespace Installer
 			string nt = "";
 			for (int i = 0; i < text.Length; i++)
 			{
-				byte b = Convert.ToByte(text[i]);
+				int b = text[i];
 				if ((b >= 97 && b <= 122))
 				{
 					nt = nt + text[i];
