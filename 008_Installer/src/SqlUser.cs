@@ -24,6 +24,8 @@ namespace Installer
 			}
 			catch
 			{
+				command.Dispose();
+				throw;
 			}
 			command.Dispose();
 		}
