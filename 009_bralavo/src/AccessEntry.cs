@@ -118,12 +118,27 @@ namespace bralavo {
 
         internal unsafe AccessEntry(Win32._EXPLICIT_ACCESS_A* pAce) {
             this.m_rights = (AccessRights)pAce->grfAccessPermissions;
-            // The native inheritance and access-mode fields are wider than a byte and are cut to
-            // their low byte here, so only values up to 0xff survive.
+            // The native inheritance field is wider than a byte and is cut to its low byte here,
+            // so only values up to 0xff survive.
             this.m_inheritance = (AceInheritanceFlags)(Byte)pAce->grfInheritance;
-            this.m_type = (AceType)(Byte)pAce->grfAccessMode;
+            this.m_type = AceTypeFromAccessMode((int)pAce->grfAccessMode);
             // Here the trustee name field holds a SID pointer, not a name string.
             this.m_trustee = new WindowsUser((Win32._SID*)pAce->Trustee.ptstrName);
+        }
+
+        private static AceType AceTypeFromAccessMode(int mode) {
+            switch (mode) {
+                case 1: // GRANT_ACCESS
+                case 2: // SET_ACCESS
+                    return AceType.AccessAllowed;
+                case 3: // DENY_ACCESS
+                    return AceType.AccessDenied;
+                case 5: // SET_AUDIT_SUCCESS
+                case 6: // SET_AUDIT_FAILURE
+                    return AceType.SystemAudit;
+                default:
+                    return AceType.Undefined;
+            }
         }
 
         /// <summary>
