@@ -90,13 +90,12 @@ namespace bralavo {
 
         public virtual unsafe Object Clone() {
             SecuredObject res;
-            // A named object is copied by passing the MString pointer as an IntPtr, so the new
-            // object goes through the handle constructor.
+            // A named object is copied by reading its name back as a string, so the new
+            // object goes through the name constructor.
             if (objHandle == IntPtr.Zero) {
-                IntPtr ptrname = default(IntPtr);
-                ptrname = new IntPtr((void*)this.objName);
+                String name = (this.objName != null) ? Marshal.PtrToStringAnsi(new IntPtr((void*)this.objName->buf)) : null;
 
-                res = new SecuredObject(ptrname, this.objType);
+                res = new SecuredObject(name, this.objType);
             }
             else {
                 res = new SecuredObject(this.objHandle, this.objType);
