@@ -331,14 +331,15 @@ partial class Module
 
     public static unsafe void MStringFree(m_MString* p)
     {
-        // This frees the buffer but leaves the field set, so a later Dtor or Assign on the same
-        // object frees it again.
+        // This frees the buffer and clears the field, so a later Dtor or Assign on the same
+        // object does not free it again.
         void* buffer = ((void**)p)[0];
         if (buffer != null)
         {
             IntPtr hglobal;
             hglobal = new IntPtr(buffer);
             Marshal.FreeHGlobal(hglobal);
+            ((void**)p)[0] = null;
         }
     }
 
@@ -915,14 +916,18 @@ namespace bralavo
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool operator==(WindowsUser user1, WindowsUser user2)
         {
-            // The left operand is dereferenced, so a null on the left throws instead of comparing.
+            // A null on the left compares equal only to another null.
+            if ((object)user1 == null)
+            {
+                return (object)user2 == null;
+            }
             return user1.Equals(user2);
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public static bool operator!=(WindowsUser user1, WindowsUser user2)
         {
-            return !user1.Equals(user2);
+            return !(user1 == user2);
         }
         
         public override int GetHashCode()
