@@ -142,17 +142,17 @@ namespace FileUpload
             int height = width * im.Height / im.Width;
             if (height == 0) height = 1;
             // Width 120 uses the built-in thumbnail; other widths redraw with bicubic
-            // interpolation onto a 24-bit bitmap keeping the source DPI.
+            // interpolation onto a 32-bit bitmap with alpha keeping the source DPI.
             if (width == 120)
             {
                 return im.GetThumbnailImage(width, height, new System.Drawing.Image.GetThumbnailImageAbort(ThumbnailCallback), IntPtr.Zero);
             }
             else
             {
-                Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+                Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb);
                 bitmap.SetResolution(im.HorizontalResolution, im.VerticalResolution);
                 Graphics graphics = Graphics.FromImage(bitmap);
-                graphics.Clear(Color.Red);
+                graphics.Clear(Color.Transparent);
                 graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
                 graphics.DrawImage(im, new Rectangle(0, 0, bitmap.Width, bitmap.Height), new Rectangle(0, 0, im.Width, im.Height), GraphicsUnit.Pixel);
                 graphics.Dispose();
