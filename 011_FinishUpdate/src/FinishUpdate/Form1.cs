@@ -54,11 +54,13 @@ namespace FinishUpdate
 
 			// Up to ten copy attempts one second apart, waiting roughly ten seconds for the target
 			// file to be released.
+			bool copied=false;
 			for( int i=0 ; i<10 ; i++ )
 			{
 				try
 				{
 					File.Copy(newpath,path,true);
+					copied=true;
 				}
 				catch
 				{
@@ -68,7 +70,8 @@ namespace FinishUpdate
 				break;
 			}
 
-			File.Delete(newpath);
+			if( copied )
+				File.Delete(newpath);
 		}
 
 		/// <summary>
