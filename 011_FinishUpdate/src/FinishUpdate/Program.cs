@@ -112,6 +112,7 @@ namespace FinishUpdate {
 					System.IO.File.Copy(tmp, path, true);
 				}
 				catch {
+					if (i == 9) return;
 					Thread.Sleep(1000);
 					continue;
 				}
