@@ -242,8 +242,8 @@ namespace BRIRENEX.WebPlanner
                                 for (intPositionCorrected = item.Position; intPositionCorrected >= intResources;
                                     intPositionCorrected = intPositionCorrected - intResources)
                                 { }
-                                // The remainder is added to the day of the month and used directly
-                                // as the day number, not through AddDays.
+                                // The remainder is added to the day of the month, and the date is
+                                // then reached through AddDays.
                                 intResourceOffset = mode.CurrentDate.Day + intPositionCorrected;
                             }
                             else
@@ -251,8 +251,7 @@ namespace BRIRENEX.WebPlanner
                                 intResourceOffset = item.Position + mode.CurrentDate.Day;
                             }
 
-                            dtFirstDay = new DateTime(mode.CurrentDate.Year, mode.CurrentDate.Month,
-                                intResourceOffset);
+                            dtFirstDay = mode.CurrentDate.AddDays(intResourceOffset - mode.CurrentDate.Day);
                             break;
                     }
                 }
@@ -923,8 +922,8 @@ namespace BRIRENEX.WebPlanner
 
             // The end is rebuilt from cells rather than EndPrecision: with StartPosition 16,
             // EndCell 4, EndOffset 0 and TimeUnit 30 it is 600, that is 10:00. The display Offset
-            // is not added here.
-            int intPrecision = (display.StartPosition*display.TimeUnit) +
+            // is added as well.
+            int intPrecision = (display.StartPosition*display.TimeUnit) + display.Offset +
                                ((item.EndCell + item.EndOffset)*display.TimeUnit);
             intRelativeDayNr = 0;
 
