@@ -75,9 +75,9 @@ namespace BRIRENEX.WebPlanner
 		}
 
 		/// <summary>
-		/// Restores the state written by GetObjectData. The collections are taken as stored and no
-		/// insert or remove handlers are attached here, so changes to restored groups do not raise
-		/// GroupsChanged or OnHeaderChanged, and the owner stays null until SetOwner.
+		/// Restores the state written by GetObjectData. The collections are taken as stored and
+		/// their insert and remove handlers are attached here, so changes to restored groups raise
+		/// GroupsChanged and OnHeaderChanged; the owner stays null until SetOwner.
 		/// </summary>
 		protected PlannerHeader(SerializationInfo info, StreamingContext context)
 		{
@@ -101,6 +101,10 @@ namespace BRIRENEX.WebPlanner
 			BRIRENEX.WebPlanner.FontSerializer.Deserialize(info, this._subGroupStyle, "SubGroupFont");
 			this._groups = (HeaderGroupCollection) info.GetValue("Groups", typeof(HeaderGroupCollection));
 			this._subgroups = (HeaderGroupCollection) info.GetValue("SubGroups", typeof(HeaderGroupCollection));
+			this._groups.OnInserted += new CollectionChangeEventHandler(this.GroupsChanged);
+			this._groups.OnRemoved += new CollectionChangeEventHandler(this.GroupsChanged);
+			this._subgroups.OnInserted += new CollectionChangeEventHandler(this.GroupsChanged);
+			this._subgroups.OnRemoved += new CollectionChangeEventHandler(this.GroupsChanged);
 		}
 
 		public event HeaderChangeEventHandler OnHeaderChanged 
