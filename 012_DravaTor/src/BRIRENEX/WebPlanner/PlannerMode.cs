@@ -415,6 +415,8 @@ namespace BRIRENEX.WebPlanner
 			{
 				System.ComponentModel.TypeConverter converter = System.ComponentModel.TypeDescriptor.GetConverter(typeof(EDArrayList));
 				EDArrayList arrTemp = (EDArrayList) converter.ConvertFromInvariantString(null, value);
+				this.Clear();
+				this.AddRange(arrTemp);
 				return;
 			}
 		}
