@@ -11,8 +11,8 @@ using System.Web.UI.WebControls;
 
 namespace BRIRENEX.WebPlanner {
 	/// <summary>
-	/// Pairs with Color.Name: a stored "0" comes back as Color.Empty, and any other text goes
-	/// through Color.FromName.
+	/// Pairs with Color.Name: a stored "0" comes back as Color.Empty, a hex ARGB text that is not
+	/// a known color name goes through Color.FromArgb, and any other text goes through Color.FromName.
 	/// </summary>
 	internal class ColorSerializer {
 		private ColorSerializer() { }
@@ -22,7 +22,12 @@ namespace BRIRENEX.WebPlanner {
 				return Color.Empty;
 			}
 			else {
-				return Color.FromName(color);
+				Color named = Color.FromName(color);
+				int argb;
+				if (!named.IsKnownColor && int.TryParse(color, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out argb)) {
+					return Color.FromArgb(argb);
+				}
+				return named;
 			}
 		}
 
