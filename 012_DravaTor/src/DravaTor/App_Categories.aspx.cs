@@ -217,8 +217,11 @@ namespace DravaTor {
 					this.Table2.Visible = false;
 			} else {
 				// For non-administrators, an inactive app other than the current one is hidden
-				// entirely; AppTable must not be null here.
-				if (!vp.Active && C.QS.App!=app) AppTable.Visible = vp.Visible = dg.Visible = false;
+				// entirely; AppTable may be null here.
+				if (!vp.Active && C.QS.App!=app) {
+					vp.Visible = dg.Visible = false;
+					if (AppTable!=null) AppTable.Visible = false;
+				}
 				this.Table1.Visible = this.Table3.Visible = this.div.Visible=false;
 				this.Table2.Style["padding-left"] = "0px";
 
