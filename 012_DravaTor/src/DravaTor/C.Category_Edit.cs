@@ -114,9 +114,9 @@ namespace DravaTor
 			
 			cmd.Dispose();
 			
-			// The category is reloaded by the query string ID to reach its application and group
+			// The category is reloaded by its saved ID to reach its application and group
 			// for the redirect.
-			category = new C.CategoryInfo(categoryID, conn);
+			category = new C.CategoryInfo(category.ID, conn);
 
 			// The opener is sent to the view pages of the category's application, with the
 			// category selected.
