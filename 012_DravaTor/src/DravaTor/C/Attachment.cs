@@ -147,7 +147,7 @@ namespace DravaTor.C {
 		}
 
 		static string Edit(int value, string filename, TextBox tb, TextBox tb2, User user) {
-			return "loadUrl('" + System.Config.Dots2Root + "FileLock.aspx?id=" + Convert.ToString(value) + "', 'file_Edit', '" + System.Config.Dots2Root + Attachment.FileUrl(value, filename) + (tb.Attributes["ov"] == tb.Text? "copy=" + Convert.ToString(value): "") + "tb=" + tb.ClientID + "temp=' + replaceAll(encodeURI(" + Client.ID(tb2) + ".value), '+', '%2B')); return false;";
+			return "loadUrl('" + System.Config.Dots2Root + "FileLock.aspx?id=" + Convert.ToString(value) + "', 'file_Edit', '" + System.Config.Dots2Root + Attachment.FileUrl(value, filename) + (tb.Attributes["ov"] == tb.Text? "&copy=" + Convert.ToString(value): "") + "&tb=" + tb.ClientID + "&temp=' + replaceAll(encodeURI(" + Client.ID(tb2) + ".value), '+', '%2B')); return false;";
 		}
 
 		public static void FILE(int value, Label l, Button btEdit, TextBox tb, TextBox tb2, User user, DbConnection conn) {
