@@ -39,12 +39,15 @@ namespace DravaTor.C
 	        
             private void RebuildRights_Execute()
             {
+                DbCommand cmd = null;
+                try
+                {
                 conn.Open();
                 // The returned text is appended to every query below, limiting the cleanup to the
                 // rows the Rights helper selects for this user.
                 string qu = Rights.IncludeUser_ExcludeAdmins(user, conn); 
 
-                DbCommand cmd = new DbCommand(conn);
+                cmd = new DbCommand(conn);
                 // The view must exist before the queries below, which join against
                 // scolumns_rights_view.
                 Rights.CreateView("column", cmd);
@@ -77,10 +80,17 @@ namespace DravaTor.C
                     cmd.ExecuteNonQuery();
                 }
 
-                cmd.Dispose();
-
-                conn.Close();
-                conn.Dispose();
+                }
+                catch (Exception)
+                {
+                    // The worker reports nothing back to callers.
+                }
+                finally
+                {
+                    if (cmd != null) cmd.Dispose();
+                    conn.Close();
+                    conn.Dispose();
+                }
             }
             
     #endregion
