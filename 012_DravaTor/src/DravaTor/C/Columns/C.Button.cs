@@ -311,7 +311,7 @@ namespace DravaTor.C.Columns {
     }
 
     /// <summary>
-    /// Builds a row without the pdf, sheets, excelimport and readonly values that Save writes.
+    /// Builds a row with the values that Save writes, including pdf, sheets, excelimport and readonly.
     /// </summary>
     public DataRow Row(DataTable columns) {
       DataRow row=columns.NewRow();
@@ -336,6 +336,10 @@ namespace DravaTor.C.Columns {
       row["sheet"]=sheet;
       row["alternatecolor"]=alternateColor.ToString();
       row["byvalues"]=byValues.ToString();
+      row["sheets"]=sheets.ToString();
+      row["pdf"]=pdf.ToString();
+      row["excelimport"]=email.ToString();
+      row["readonly"]=openform.ToString();
       row["snaptoprevious"]=snaptoprevious.ToString();
       row["help_type"]=helpType;
       row["help_text"]=helpText;
