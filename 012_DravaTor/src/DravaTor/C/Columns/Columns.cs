@@ -279,6 +279,7 @@ namespace DravaTor.C.Columns
             row["maxlength"] = maxLength;
             row["checked"] = bChecked.ToString();
             row["readonly"] = readOnly.ToString();
+            row["hidden"] = hidden.ToString();
             row["editmode"] = showCheckBoxInDataGrid.ToString();
             row["allowchanges"] = allowChanges.ToString();
             row["snaptoprevious"] = snaptoprevious.ToString();
