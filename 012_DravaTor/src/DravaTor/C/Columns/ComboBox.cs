@@ -275,6 +275,8 @@ namespace DravaTor.C.Columns
 			// dbname is copied as it is and may be null for a column that has never been saved.
 			// Save generates the name in that case.
 			r["dbname"] = dbname;
+			r["indexcolumn"] = index.ToString();
+			r["indexcolumns"] = indexcolumns;
 			r["values_type"] = valuesType;
 			r["val"] = values;
 			r["valuesquery"] = valuesQuery;
