@@ -895,7 +895,13 @@ namespace DravaTor.C
 					return EC(new CAddNode(op, T()));
 				case Token.Sub:
 					token = NextToken();
-					return EC(new CSubNode(op, E()));
+					// A minus right after the operator negates the next term, so "5 - -3" gives 8.
+					if (token == Token.Sub)
+					{
+						token = NextToken();
+						return EC(new CSubNode(op, new CUMinNode(T())));
+					}
+					return EC(new CSubNode(op, T()));
 				default:
 					return op;
 			}
