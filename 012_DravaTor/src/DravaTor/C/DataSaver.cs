@@ -181,6 +181,9 @@ namespace DravaTor.C
                 cmd.Connection = conn;
             }
 
+            try
+            {
+
             // The row is inserted with the given id first so that the UPDATE below has something
             // to change. If the row already exists, the insert error is swallowed.
             if (this.nID != 0)
@@ -233,13 +236,18 @@ namespace DravaTor.C
             }
 
             cmd.Parameters.Clear();
+            }
+            finally
+            {
             // Only a connection opened here is closed; a command passed in by the caller is left
             // for it to manage.
             if (conn != null)
             {
                 cmd.Dispose();
+                cmd = null;
                 conn.Close();
                 conn.Dispose();
+            }
             }
 
             return this.nID;
