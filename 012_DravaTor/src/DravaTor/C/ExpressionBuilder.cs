@@ -81,7 +81,7 @@ internal class ExpressionBuilder
         expr.Append (QueryBuilder.LeftParenthesis (Parser.ToInt32 (expression["brackets_a"])));
 
         opValue = Parser.ToInt32 (expression["operator"]);
-        if (opValue == 2 || opValue == 4) // NOT_EQUAL, NOT_LIKE
+        if (opValue == 2 || opValue == 4 || opValue == 14) // NOT_EQUAL, NOT_LIKE, NOT_IN
           expr.Append ("NOT ");
 
         var1 = Parser.ToInt32 (expression["var1"]);
