@@ -1237,7 +1237,7 @@ namespace DravaTor.C.Moduls
 
                                  string size2 = "mistoInfo_" + post;
 
-                                 if (System.Web.HttpContext.Current.Application[size2] == null)
+                                 if (exportDirs != null || System.Web.HttpContext.Current.Application[size2] == null)
                                  {
                                     imageInfo2 = Info(post, root, exportDirs, conn);
 
@@ -1246,7 +1246,10 @@ namespace DravaTor.C.Moduls
                                        continue;
                                     }
 
-                                    System.Web.HttpContext.Current.Application[size2] = imageInfo2;
+                                    if (exportDirs == null)
+                                    {
+                                       System.Web.HttpContext.Current.Application[size2] = imageInfo2;
+                                    }
                                  }
                                  else
                                  {
