@@ -136,7 +136,7 @@ namespace DravaTor.C.Moduls {
 			Bitmap im2 = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 			im2.SetResolution(im.HorizontalResolution, im.VerticalResolution);
 			Graphics g2 = Graphics.FromImage(im2);
-			g2.Clear(System.Drawing.Color.Red);
+			g2.Clear(System.Drawing.Color.White);
 			g2.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 			g2.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
 			g2.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
@@ -158,7 +158,7 @@ namespace DravaTor.C.Moduls {
 			Bitmap im2 = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 			im2.SetResolution(im.HorizontalResolution, im.VerticalResolution);
 			Graphics g2 = Graphics.FromImage(im2);
-			g2.Clear(System.Drawing.Color.Red);
+			g2.Clear(System.Drawing.Color.White);
 			g2.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 			g2.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
 			g2.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
