@@ -248,8 +248,8 @@ namespace DravaTor.C.Moduls
                 showEventButton.Form = formId;
                 showEventButton.Save(cmd);
                 //--------------------------------------------------------------------------
-                CreateHolidays(Sys.Language, cmd);
                 mds.Execute(cmd);
+                CreateHolidays(Sys.Language, cmd);
             }
         }
 
@@ -347,9 +347,9 @@ namespace DravaTor.C.Moduls
                 de.Append("03.10."); de.Append(d); de.Append(";Tag der Deutschen Einheit\r\n");
                 de.Append("31.10."); de.Append(d); de.Append(";Reformationstag\r\n");
                 de.Append("01.11."); de.Append(d); de.Append(";Allerheiligen\r\n");
-                // Buß- und Bettag is the Wednesday on or before 23 November. For example, in 2016
-                // the 23rd was itself a Wednesday.
-                System.DateTime time = new System.DateTime(d, 11, 23);
+                // Buß- und Bettag is the last Wednesday before 23 November. For example, in 2016
+                // the 23rd was itself a Wednesday, so the day falls on the 16th.
+                System.DateTime time = new System.DateTime(d, 11, 22);
                 while (time.DayOfWeek != System.DayOfWeek.Wednesday)
                     time = time.AddDays(-1);
                 de.Append(user.FormatDate(time)); de.Append(";Buß- und Bettag\r\n");
