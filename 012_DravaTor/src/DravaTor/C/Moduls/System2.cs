@@ -41,7 +41,7 @@ namespace DravaTor.C.Moduls
 			if (formUsers == 0)
 			{
 				// Column DDL from every ColumnInfo.Create call is gathered here and executed
-				// together after both the users and synchro blocks.
+				// before the default users and groups are inserted.
 				if (mdsColumnInfo == null) { mdsColumnInfo = new MultipleDataSaver(); }
 
 				// The first app group takes a localised name, so quotes are doubled to keep the
@@ -324,6 +324,8 @@ namespace DravaTor.C.Moduls
 				space.Save(cmd);
 
 				//Insert Users
+				mdsColumnInfo.Execute(cmd);
+				mdsColumnInfo = null;
 				CreateUsers(dictionary.Language, cmd);
 
 				CreateUserGroups(cmd);
