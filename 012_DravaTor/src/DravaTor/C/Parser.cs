@@ -233,6 +233,11 @@ namespace DravaTor.C
 			bool MinusSign = text.StartsWith("-");
 			if (MinusSign) text = text.Substring(1);
 			string[] p = text.Split(nds);
+			if (p.Length == 2 && p[1].Length > 2 && Math.Round(ToDouble("0," + p[1]), 2) >= 1)
+			{
+				p[0] = IncrementDigits(p[0]);
+				p[1] = "00";
+			}
 			text = "";
 			for (int i = 0; i < p[0].Length; i++)
 			{
@@ -252,6 +257,17 @@ namespace DravaTor.C
 			if (MinusSign) text = "- " + text;
 			if (html) return "<nobr>" + text + "</nobr>";
 			return text;
+		}
+
+		private static string IncrementDigits(string digits)
+		{
+			char[] c = digits.ToCharArray();
+			for (int i = c.Length - 1; i >= 0; i--)
+			{
+				if (c[i] < '9') { c[i]++; return new string(c); }
+				c[i] = '0';
+			}
+			return "1" + new string(c);
 		}
 	
 		#endregion
