@@ -126,9 +126,9 @@ namespace DravaTor.C
 		/// <param name="cmd">DbCommand</param>
 		public static void SaveUserSettings(int userid, int refreshInterval, bool showImage, User user, DbCommand cmd)
 		{
-			// The row is looked up by user.ID but saved with userid. An id of 0, meaning no row
+			// The row is looked up and saved by userid. An id of 0, meaning no row
 			// yet, makes the DataSaver insert.
-			int id = Data.ExecuteScalar2("SELECT id FROM sportlets_settings WHERE userid = " + user.ID, cmd.Connection);
+			int id = Data.ExecuteScalar2("SELECT id FROM sportlets_settings WHERE userid = " + userid, cmd.Connection);
 			DataSaver ds = new DataSaver("sportlets_settings", id, cmd);
 			ds.Add("userid", userid);
 			ds.Add("refreshinterval", refreshInterval);
