@@ -503,7 +503,7 @@ namespace DravaTor
 
                 // The date condition is added before the query text is built; moving it after line
                 // 473 would drop the range from both queries.
-                qb.IncludeDateCondition(columns1, this.d1.Value, this.d2.Value);
+                qb.IncludeDateCondition(columns1, this.d1.Value, this.d2.Value.AddDays(1));
             }
 
 			// The stored Query includes the user condition; the fetched data below does not, and

@@ -1964,7 +1964,7 @@ namespace DravaTor.C
 			// Keeps records with a start date that overlap [date1, date2]. Without an end, the
 			// start must lie within the range. With an end, the span must overlap it. The end
 			// bound is exclusive.
-			this.DbCondition.Append(" AND " + dbname[0] + " IS NOT NULL AND (({1} IS NULL AND NOT ({0} < {2} OR {0} > {3})) OR (NOT {1} IS NULL AND NOT ({1} < {2} OR {0} >= {3})))".Replace("{0}", dbname[0]).Replace("{1}", dbname[1]).Replace("{2}", ParserSql.ToDateTime(date1.Date, user.Settings.DateFormat, conn.Driver)).Replace("{3}", ParserSql.ToDateTime(date2.Date, user.Settings.DateFormat, conn.Driver)));
+			this.DbCondition.Append(" AND " + dbname[0] + " IS NOT NULL AND (({1} IS NULL AND NOT ({0} < {2} OR {0} >= {3})) OR (NOT {1} IS NULL AND NOT ({1} < {2} OR {0} >= {3})))".Replace("{0}", dbname[0]).Replace("{1}", dbname[1]).Replace("{2}", ParserSql.ToDateTime(date1.Date, user.Settings.DateFormat, conn.Driver)).Replace("{3}", ParserSql.ToDateTime(date2.Date, user.Settings.DateFormat, conn.Driver)));
 		}
 		/// <summary>
 		/// Used to exclude records from the query based on the value of a user-defined filter.
@@ -3686,7 +3686,7 @@ namespace DravaTor.C
 			{
 				// On some drivers the day key comes back as a string. It is replaced by a DateTime
 				// column under the same alias, so the gap filling can cast and add days.
-				if(data.Columns[0].DataType == typeof(string))
+				if(data.Columns[this.dk.Alias].DataType == typeof(string))
 				{
 					data.Columns.Add(this.dk.Alias + "x", typeof(DateTime));
 					foreach(DataRow row in data.Rows)
