@@ -257,16 +257,16 @@ namespace DravaTor.C
                         return "COUNT(*)";
 
                     case 3:
-                        return ("SUM(dbo.Varchar2Int([" + column["dbname_"] + "]) / 60)");
+                        return ("SUM(dbo.Varchar2Int([" + column["dbname_"] + "]) / 60.0)");
 
                     case 4:
-                        return ("AVG(dbo.Varchar2Int([" + column["dbname_"] + "]) / 60)");
+                        return ("AVG(dbo.Varchar2Int([" + column["dbname_"] + "]) / 60.0)");
 
                     case 5:
-                        return ("MAX(dbo.Varchar2Int([" + column["dbname_"] + "]) / 60)");
+                        return ("MAX(dbo.Varchar2Int([" + column["dbname_"] + "]) / 60.0)");
 
                     case 6:
-                        return ("MIN(dbo.Varchar2Int([" + column["dbname_"] + "]) / 60)");
+                        return ("MIN(dbo.Varchar2Int([" + column["dbname_"] + "]) / 60.0)");
                 }
                 return "COUNT(*)";
             }
@@ -296,21 +296,21 @@ namespace DravaTor.C
         }
 
         /// <summary>
-        /// Joins the year and week number as text and casts to int. Week 5 of 2024 gives 20245 and
+        /// Combines the year and week number as year * 100 + week. Week 5 of 2024 gives 202405 and
         /// week 12 gives 202412, so the year is always the first four digits and the rest is the
         /// period. KeyData2 depends on that split.
         /// </summary>
         private string WeekColumn()
         {
-            return ("CAST(CAST(YEAR([" + kc2.DbName + "]) AS varchar) + CAST(DATEPART(wk, [" + kc2.DbName + "]) AS varchar) AS int)");
+            return ("(YEAR([" + kc2.DbName + "]) * 100 + DATEPART(wk, [" + kc2.DbName + "]))");
         }
 
         /// <summary>
-        /// Same layout as WeekColumn with the month: March 2024 gives 20243.
+        /// Same layout as WeekColumn with the month: March 2024 gives 202403.
         /// </summary>
         private string MonthColumn()
         {
-            return ("CAST(CAST(YEAR([" + kc2.DbName + "]) AS varchar) + CAST(MONTH([" + kc2.DbName + "]) AS varchar) AS int)");
+            return ("(YEAR([" + kc2.DbName + "]) * 100 + MONTH([" + kc2.DbName + "]))");
         }
 
         private string YearColumn()
@@ -428,7 +428,7 @@ namespace DravaTor.C
                             int num3 = Parser.ToInt32(num.ToString().Substring(0, 4));
                             int num4 = Parser.ToInt32(num.ToString().Substring(4));
                             // Week 53 (0x35) rolls over to week 1 of the next year, and month 12
-                            // rolls over to month 1. For example, 202412 becomes 20251.
+                            // rolls over to month 1. For example, 202412 becomes 202501.
                             if (((kc2type == 8) && (num4 == 0x35)) || ((kc2type == 9) && (num4 == 12)))
                             {
                                 num3++;
@@ -438,9 +438,9 @@ namespace DravaTor.C
                             {
                                 num4++;
                             }
-                            // The next value is rebuilt from year + formatted period and parsed
-                            // back to int. Years and periods are simply incremented.
-                            num = Parser.ToInt32(num3.ToString() + Parser.FormatInt32(num4));
+                            // The next value is rebuilt as year * 100 + period. Years and
+                            // periods are simply incremented.
+                            num = (num3 * 100) + num4;
                             continue;
                         }
                         // Years, type 10, step by one.
@@ -459,12 +459,12 @@ namespace DravaTor.C
                 else if ((kc2type == 8) || (kc2type == 9))
                 {
                     // The label is shown as period / year, for example "3 / 2024", and n is
-                    // rebuilt from the same parts.
+                    // the combined year and period value.
                     string str = table.Rows[i][0].ToString().Substring(0, 4);
-                    string str2 = Parser.FormatInt32(table.Rows[i][0].ToString().Substring(4));
+                    string str2 = Parser.FormatInt32(Parser.ToInt32(table.Rows[i][0].ToString().Substring(4)));
                     table.Rows[i]["x"] = str2 + " / " + str;
                     table.Rows[i]["y"] = 0;
-                    table.Rows[i]["n"] = Parser.ToInt32(str + str2);
+                    table.Rows[i]["n"] = Parser.ToInt32(table.Rows[i][0]);
                 }
                 else if (kc2type == 10)
                 {
