@@ -85,7 +85,7 @@ namespace DravaTor.C
                     for (int j = 0; j < userdv.Count; j++)
                     {
                         if (j != 0) sb.Append(", ");
-                        sb.Append(userdv[j]["loginname"]);
+                        sb.Append(HttpUtility.HtmlEncode(Convert.ToString(userdv[j]["loginname"])));
                     }
 
                 tr2(sb);
