@@ -705,7 +705,7 @@ namespace DravaTor.C
 					if(values1[0]==null && values2[0]==null) return false;
 					if(values1[0]==null || values2[0]==null) return true;
 				}
-				if(ope==(int)OperatorsOnlyForIntegers.Bigger || ope==(int)OperatorsOnlyForIntegers.SmallerOrEqual)
+				if(ope==(int)OperatorsOnlyForIntegers.Bigger || ope==(int)OperatorsOnlyForIntegers.Smaller)
 				{
 					if(values1[0]==null || values2[0]==null) return false;
 				}
