@@ -138,7 +138,7 @@ namespace DravaTor.C
         else if(search[i] == '"') ch = !ch;
         else search2 += search[i];
       }
-      string[] searchArray = search2.Split(' ');
+      string[] searchArray = search2.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
       for(int i=0; i<searchArray.Length; i++)
       {
         searchArray[i] = searchArray[i].Replace(ch8, ' ');
@@ -189,7 +189,7 @@ namespace DravaTor.C
         }
       }
       if(sqlWhere != "") return " AND (" + sqlWhere + ")";
-      else if(search != "") return " AND 0=1";
+      else if(search.Trim() != "") return " AND 0=1";
       else return "";
     }
 
