@@ -216,7 +216,7 @@ namespace DravaTor.C
 										comm.ExecuteNonQuery();
 										LogToFile("ID " + dinfo.ID(0) + ": " + "Final ID = " + finalid);
 									}
-									comm.CommandText = "UPDATE ssynchronization SET finalid = " + finalid + " WHERE groupid = " + dinfo.GroupID;
+									comm.CommandText = "UPDATE ssynchronization SET currentid = " + finalid + ", finalid = " + finalid + " WHERE groupid = " + dinfo.GroupID;
 									comm.ExecuteNonQuery();
 									comm.Transaction.Commit();
 									LogToFile("ID " + dinfo.ID(0) + ": " + "Reserving final ID on local OK");
