@@ -415,19 +415,19 @@ namespace DravaTor.C
 			if(form == 0)
 				return 0;
 
-			DataView squerybuilder_columns = ds.Tables["squerybuilder_columns"].DefaultView;
+			DataView squerybuilder_columns = new DataView(ds.Tables["squerybuilder_columns"]);
 			squerybuilder_columns.RowFilter = "query = "+id;
 
-			DataView squerybuilder_conditions = ds.Tables["squerybuilder_conditions"].DefaultView;
+			DataView squerybuilder_conditions = new DataView(ds.Tables["squerybuilder_conditions"]);
 			DbForm squerybuilder_conditions_struct = dbs.Form("squerybuilder_conditions");
 
-			DataView squerybuilder_joins = ds.Tables["squerybuilder_joins"].DefaultView;
+			DataView squerybuilder_joins = new DataView(ds.Tables["squerybuilder_joins"]);
 			squerybuilder_joins.RowFilter = "query = "+id;
 
-			DataView squerybuilder_headers = ds.Tables["squerybuilder_headers"].DefaultView;
+			DataView squerybuilder_headers = new DataView(ds.Tables["squerybuilder_headers"]);
 			squerybuilder_headers.RowFilter = "query = "+id;
 
-			DataView squerybuilder_colors = ds.Tables["squerybuilder_colors"].DefaultView;
+			DataView squerybuilder_colors = new DataView(ds.Tables["squerybuilder_colors"]);
 			squerybuilder_colors.RowFilter = "query = "+id;
 
 			DataSaver data;
