@@ -152,7 +152,13 @@ namespace DravaTor.C
 		/// request, or on any failure, the loopback address is returned.
 		/// </summary>
 		public static string IPAddress { get { if (HttpContext.Current == null) return "127.0.0.1"; try { string ret = HttpContext.Current.Request.UserHostAddress; if (ret.EndsWith("%10")) ret = ret.Substring(0, ret.Length - 3); return ret; } catch { return "127.0.0.1"; } } }
-		public static bool LocalIPAddress { get { string a = IPAddress; return a.StartsWith("10") || a.StartsWith("192") || a.StartsWith("172") || a.StartsWith("127"); } }
+		public static bool LocalIPAddress { get { string a = IPAddress; return a.StartsWith("10.") || a.StartsWith("192.168.") || IsPrivate172(a) || a.StartsWith("127."); } }
+		private static bool IsPrivate172(string a)
+		{
+			string[] p = a.Split('.');
+			int b;
+			return p.Length == 4 && p[0] == "172" && int.TryParse(p[1], out b) && b >= 16 && b <= 31;
+		}
 
 		/// <summary>
 		/// Collects distinct, non-empty values in the session under "ngef.aspx"; duplicates are
