@@ -392,26 +392,32 @@ namespace DravaTor.C
                     }
                     catch { }
                 }
-                // The try wraps the whole loop, so the first ALTER that fails (for example on a
-                // column that already exists) skips all remaining tables.
+                // Each ALTER runs in its own try, so one that fails (for example on a column that
+                // already exists) does not skip the other columns or tables.
                 if (ver <= 4.297)
                 {
                     DataTable dt = Data.Get("SELECT dbname FROM stables", cmd.Connection);
-                    try
+                    foreach (DataRow dr in dt.Rows)
                     {
-                        foreach (DataRow dr in dt.Rows)
+                        try
                         {
                             cmd.CommandText = "ALTER TABLE " + dr[0] + "_history ADD " + DbColumn.Definition("pform", "int", null, cmd.Connection);
                             cmd.ExecuteNonQuery();
-
+                        }
+                        catch { }
+                        try
+                        {
                             cmd.CommandText = "ALTER TABLE " + dr[0] + "_history ADD " + DbColumn.Definition("pid", "int", null, cmd.Connection);
                             cmd.ExecuteNonQuery();
-
+                        }
+                        catch { }
+                        try
+                        {
                             cmd.CommandText = "ALTER TABLE " + dr[0] + "_history ADD " + DbColumn.Definition("userid2", "int", null, cmd.Connection);
                             cmd.ExecuteNonQuery();
                         }
+                        catch { }
                     }
-                    catch { }
                     dt.Dispose();
                     dt = null;
                 }
