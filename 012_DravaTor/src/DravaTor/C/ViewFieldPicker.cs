@@ -69,7 +69,7 @@ namespace DravaTor.C
 						// Names are joined with ";" and sit inside a double-quoted script string,
 						// so semicolons are dropped and double quotes become single quotes; "A;B
 						// \"x\"" is emitted as AB 'x'.
-						sbViewPageName.Append(vpname.ToString().Replace(";", "").Replace("\"", "'"));
+						sbViewPageName.Append(JsText(vpname.ToString().Replace(";", "").Replace("\"", "'")));
 					}
 					viewpages.Dispose(); viewpages = null;
 				}
@@ -80,6 +80,10 @@ namespace DravaTor.C
 				categories.Dispose(); categories = null;
 			}
 			return dt;
+		}
+		private static string JsText(string s)
+		{
+			return s.Replace("\\", "\\\\").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\u2028", "\\u2028").Replace("\u2029", "\\u2029").Replace("</", "<\\/");
 		}
 		private static DataTable ViewFields(DataTable viewpages, StringBuilder sb, bool translate, User user, DbConnection conn)
 		{
@@ -113,7 +117,7 @@ namespace DravaTor.C
 
 						if (sbViewFieldID.Length > 0) { sbViewFieldID.Append(";"); sbViewFieldName.Append(";"); }
 						sbViewFieldID.Append(viewfield["id"]);
-						sbViewFieldName.Append(vfname.Replace(";", "").Replace("\"", "'"));
+						sbViewFieldName.Append(JsText(vfname.Replace(";", "").Replace("\"", "'")));
 					}
 				}
 				// Each page index i lines up across jsViewPage, jsViewFieldsID and

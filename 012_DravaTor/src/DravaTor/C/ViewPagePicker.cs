@@ -105,7 +105,7 @@ namespace DravaTor.C
 
 						if (sbViewPageID.Length > 0) { sbViewPageID.Append(";"); sbViewPageName.Append(";"); }
 						sbViewPageID.Append(viewpage["id"]);
-						sbViewPageName.Append(vpname.ToString().Replace(";", "").Replace("\"", "'"));
+						sbViewPageName.Append(HttpUtility.JavaScriptStringEncode(vpname.ToString().Replace(";", "").Replace("\"", "'")));
 					}
 					viewpages.Dispose(); viewpages = null;
 				}
