@@ -507,11 +507,15 @@ namespace DravaTor.C.ViewFields
 								// valid index count
 								int NotHiddenCount = 0;
 								// An out-of-range y index falls back to the first value column.
-								DataRow key0 = ( idx < qs.VirtualColumns.Rows.Count ) ? qs.VirtualColumns.Rows[ idx ] : qs.VirtualColumns.Rows[ 0 ];
+								DataRow key0 = qs.VirtualColumns.Rows[ 0 ];
 								foreach( DataRow vr in qs.VirtualColumns.Rows )
 								{
 									if( !qs.HideColumn( vr ) )
+									{
+										if( NotHiddenCount == idx )
+											key0 = vr;
 										NotHiddenCount++;
+									}
 								}
 								// end of valid index count
 
