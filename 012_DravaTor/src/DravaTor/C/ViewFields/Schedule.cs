@@ -138,7 +138,7 @@ namespace DravaTor.C.ViewFields
             }
 
             // Highlights entries whose date range includes today. The text is put in bold.
-            bool highlight = highlightToday && from.Date <= DateTime.Today && to.Date >= DateTime.Today;
+            bool highlight = highlightToday && from.Date <= DateTime.Today && to > DateTime.Today;
             bool printed = false;
             bool lastnumber = false;
 
