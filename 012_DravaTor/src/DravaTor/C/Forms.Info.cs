@@ -793,8 +793,11 @@ namespace DravaTor.C
 
 		private void RebuildRights_Execute()
 		{
+			DbCommand dbc = null;
+			try
+			{
 			conn.Open();
-			DbCommand dbc = new DbCommand(conn);
+			dbc = new DbCommand(conn);
 			Rights.CreateView("viewfield", dbc);
 			// Dashboard items with no matching row in the rights view are those the user may no
 			// longer see.
@@ -803,9 +806,18 @@ namespace DravaTor.C
 				dbc.CommandText = "DELETE FROM sportlets WHERE id = " + id;
 				dbc.ExecuteNonQuery();
 			}
-			dbc.Dispose();
+			}
+			catch
+			{
+				// a failed cleanup run is dropped so that it does not end the process
+			}
+			finally
+			{
+			if (dbc != null)
+				dbc.Dispose();
 			conn.Close();
 			conn.Dispose();
+			}
 		}
 	}
 }

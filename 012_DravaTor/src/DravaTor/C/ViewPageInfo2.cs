@@ -41,9 +41,12 @@ namespace DravaTor.C
 		
 		private void RebuildRights_Execute()
 		{
+			DbCommand cmd = null;
+			try
+			{
 			conn.Open();
 		
-			DbCommand cmd = new DbCommand(conn);
+			cmd = new DbCommand(conn);
 					
 			//view
 			Rights.CreateView("viewpage", cmd);
@@ -58,12 +61,21 @@ namespace DravaTor.C
 				cmd.ExecuteNonQuery();
 			}
 		
-			cmd.Dispose();
+			}
+			catch
+			{
+				// a failed cleanup run is dropped so that it does not end the process
+			}
+			finally
+			{
+			if (cmd != null)
+				cmd.Dispose();
 				
 
 
 			conn.Close();
 			conn.Dispose();
+			}
 		}
 
 
