@@ -51,6 +51,11 @@ namespace DravaTor.C
 			{
 				if (theEntry.Name != "" && theEntry.Name != null && IsInFolder(zipUri, zipUri + theEntry.Name))
 				{
+					if (theEntry.IsDirectory)
+					{
+						Directory.CreateDirectory(Path.GetFullPath(zipUri + theEntry.Name));
+						continue;
+					}
 					string strSubject = "";
 					while (File.Exists(zipUri + strSubject + theEntry.Name))
 						strSubject += "_";
@@ -58,6 +63,7 @@ namespace DravaTor.C
 					if (strSubject.Length > strCopy.Length)
 						strCopy = strSubject;
 
+					Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(zipUri + strSubject + theEntry.Name)));
 					FileStream streamWriter = File.Create(zipUri + strSubject + theEntry.Name);
 				
 					byte[] data = new byte[4096];
@@ -85,6 +91,7 @@ namespace DravaTor.C
 			for (int i = 0; i < ar.Length; i++)
 			{
 				//preluhavat nazvy
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(zipUri + strCopy + ar[i])));
 				if (arCopy[i].ToString() != strCopy)
 					File.Move(zipUri + arCopy[i] + ar[i], zipUri + strCopy + ar[i]);
     			ar[i] = zipUri + strCopy + ar[i];
