@@ -50,11 +50,12 @@ namespace DravaTor.Columns
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			// Non-administrators get the close response here, but the rest of Page_Load still runs
+			// Non-administrators get the close response here, and the rest of Page_Load is skipped
 			// after this call.
 			if (!user.AdministratorRights)
 			{
 				Client.Close(Response);
+				return;
 			}
 
 			if (!Page.IsPostBack)
