@@ -243,7 +243,7 @@ namespace DravaTor
 
         private void btSaveToAllUsers_Click(object sender, System.EventArgs e)
         {
-            if (!DravaTor.C.Sys.WebDemo)
+            if (!DravaTor.C.Sys.WebDemo && DravaTor.C.User.Current.Administrator)
             {
                 this.Save(true);
                 Client.RefreshOpener(null);

@@ -176,7 +176,7 @@ namespace DravaTor
 		private void btSave2_Click(object sender, System.EventArgs e)
 		{
 			// In demo mode nothing is saved but the popup still closes.
-			if(!Sys.Demo)
+			if(!Sys.Demo && (user.AdministratorRights || user.LikeAdministrator))
 			{
 				Save(mlbu.Selected, true);
 				Client.RefreshOpener(Response, null);

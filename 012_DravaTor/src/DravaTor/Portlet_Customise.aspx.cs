@@ -277,7 +277,7 @@ namespace DravaTor
 		}
 		private void btSave2_Click(object sender, System.EventArgs e)
 		{
-			if(!Sys.Demo)
+			if(!Sys.Demo && (user.AdministratorRights || user.LikeAdministrator))
 			{
 				Save(mlbu.Selected, true);
 				Client.RefreshOpener(Response, null);
