@@ -449,8 +449,8 @@ namespace DravaTor
 
 			C.DataGrid_Control.SaveLastDetail(a.LastDetail_ID = ID, a.FormInfo_ID, a.LastDetail_ID2 = Parser.ToInt32(a.Items_ID(n - 1)), a.FormInfo_ID , a.Users_vf_ID, conn);
 
-			imPrev.Enabled = n != 0 || Parser.ToInt32(a.PrevItem_ID) != 0;
-			imNext.Enabled = n != dg.Items.Count - 1 || Parser.ToInt32(a.NextItem_ID) != 0;
+			imPrev_Upper.Enabled = imPrev.Enabled = n != 0 || Parser.ToInt32(a.PrevItem_ID) != 0;
+			imNext_Upper.Enabled = imNext.Enabled = n != dg.Items.Count - 1 || Parser.ToInt32(a.NextItem_ID) != 0;
 
 			for (int i = 0; i < dg.Items.Count; i++)
 				if (i == n)
@@ -686,7 +686,7 @@ namespace DravaTor
 
 			C.DataGrid_Control a = Settings;
 			ColumnInfo ColumnInfo = new ColumnInfo(Parser.ToInt32(this.hfCCh_ID.Value), true, conn);
-			if (ColumnInfo.ID != 0)
+			if (ColumnInfo.ID != 0 && AllowAssign(a, ColumnInfo.ID, conn))
 			{
 				object col_Value = hfCCh_Value.Value;
 				if (col_Value.ToString() == "")
@@ -705,6 +705,18 @@ namespace DravaTor
 
 			SynchroThread st = new SynchroThread(Conn.ConnectionString, User.Current);
 			st.Start();
+		}
+
+		private bool AllowAssign(C.DataGrid_Control a, int columnID, SqlConnection conn)
+		{
+			if (a.History != 0 || a.HistoryMode)
+				return false;
+			DataTable GridColumns = ColumnInfo2.GridColumns(new C.QueryBuilder(a.Query, a.HistoryMode, conn), true, User.Current, conn);
+			foreach (DataRow r in GridColumns.Rows)
+				if ((int)r["columnid"] == columnID && (int)r["id"] != 0
+				 && ColumnInfo2.AllowMultipleAssignment(Parser.ToBool(r["multipleassignment"]), Parser.ToBool(r["readonly"]), Parser.ToBool(r["hidden"])))
+					return true;
+			return false;
 		}
 
 		protected System.Web.UI.WebControls.Label lblQuery;

@@ -163,10 +163,10 @@ namespace DravaTor
                 Settings.LastDetail_Form2 = Parser.ToInt32(Settings.Items_Form(n - 1)), Settings.Users_vf_ID, conn);
             // Prev stays enabled on the first row of the page when there is a previous item, which
             // lives on an earlier page.
-            imPrev.Enabled = n != 0 || Parser.ToInt32(Settings.PrevItem_ID) != 0;
+            imPrev_Upper.Enabled = imPrev.Enabled = n != 0 || Parser.ToInt32(Settings.PrevItem_ID) != 0;
             // Next stays enabled on the last row of the page when there is a next item, which
             // lives on a later page.
-            imNext.Enabled = n != dg.Items.Count - 1 || Parser.ToInt32(Settings.NextItem_ID) != 0;
+            imNext_Upper.Enabled = imNext.Enabled = n != dg.Items.Count - 1 || Parser.ToInt32(Settings.NextItem_ID) != 0;
             string title = "", details = "";
             for (int i = 0; i < dg.Items.Count; i++)
             {
