@@ -218,6 +218,7 @@ namespace DravaTor
 				{
 					Client.Error(Page, x.Message, lblMessage);
 				}
+				Excel.Dispose();
 				Conn.Close();
 				Conn.Dispose();
 				Manager.Close();
