@@ -287,6 +287,10 @@ namespace DravaTor
 				foreach (DataRow dc in columns.Rows)
 				{
 					string name = dc["dbname"].ToString();
+					if (name.Length == 0)
+					{
+						continue;
+					}
 					string attachmentColumn = null;
 					if (NgType.IsAttachment(dc["type"].ToString()))
 					{
