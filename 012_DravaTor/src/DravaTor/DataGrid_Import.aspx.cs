@@ -58,9 +58,10 @@ namespace DravaTor {
             ds.Dispose(); ds = null;
           } catch {
             XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
             doc.Load(path);
             ArrayList levels = new ArrayList();
-            XmlStructure(doc.ChildNodes[1], new DataTable(), levels);
+            XmlStructure(doc.DocumentElement, new DataTable(), levels);
             foreach (string level in levels) a.Rows.Add(new object[] { level });
           }
           return a;
@@ -98,11 +99,12 @@ namespace DravaTor {
             return ds.Tables[dbname];
           } catch {
             XmlDocument d = new XmlDocument();
+            d.XmlResolver = null;
             d.Load(path);
             DataTable dataTable = new DataTable();
             ArrayList levels = new ArrayList();
-            XmlStructure(d.ChildNodes[1], dataTable, levels);
-            XmlData(d.ChildNodes[1], dataTable, new ArrayList(), dbname);
+            XmlStructure(d.DocumentElement, dataTable, levels);
+            XmlData(d.DocumentElement, dataTable, new ArrayList(), dbname);
             bool need = false;
             foreach (string level in levels)
               if (level == dbname) need = true;
@@ -147,7 +149,7 @@ namespace DravaTor {
     }
     private static void XmlStructure(XmlNode node, DataTable data, ArrayList levels) {
       if (!levels.Contains(node.Name)) levels.Add(node.Name);
-      foreach (XmlAttribute a in node.Attributes) {
+      if (node.Attributes != null) foreach (XmlAttribute a in node.Attributes) {
         string name = node.Name + "." + a.Name;
         if (!data.Columns.Contains(name)) data.Columns.Add(name);
       }
@@ -155,7 +157,7 @@ namespace DravaTor {
     }
     private static void XmlData(XmlNode node, DataTable data, ArrayList attributes, string level) {
       ArrayList atts = (ArrayList)attributes.Clone();
-      foreach (XmlAttribute a in node.Attributes) atts.Add(new object[] { node.Name + "." + a.Name, a.Value });
+      if (node.Attributes != null) foreach (XmlAttribute a in node.Attributes) atts.Add(new object[] { node.Name + "." + a.Name, a.Value });
       if (node.Name == level) {
         DataRow row = data.NewRow();
         foreach (object[] a in atts) row[a[0].ToString()] = a[1];
