@@ -459,10 +459,12 @@ namespace DravaTor
                                         Value = Value.Replace("<nobr><span style=\"visibility: hidden\">-</span>", "");
                                         break;
                                     case "eMail":
-                                        Value = Value.Split('"')[3].Split(':')[1];
+                                        if (Value.Split('"').Length > 3 && Value.Split('"')[3].IndexOf(':') >= 0)
+                                            Value = Value.Split('"')[3].Split(':')[1];
                                         break;
                                     case "URL":
-                                        Value = Value.Split('"')[3];
+                                        if (Value.Split('"').Length > 3)
+                                            Value = Value.Split('"')[3];
                                         break;
                                 }
                             break;
