@@ -212,7 +212,7 @@ namespace DravaTor
 			lJavaScript.Text += Client.JavaScript( ddlMonth.Attributes[ "onchange" ] = cb.OnChange =
 					"dp_FillDays(document.forms[0]." + ddlDay.ClientID + ", " +
 					"ddl_SelectedItem_Value(document.forms[0]." + ddlMonth.ClientID + "), " +
-					"jsNumber(document.forms[0]." + ddlMonth.ClientID + ".value));" );
+					"jsNumber(document.forms[0]." + cb.ClientID + ".value));" );
 
 			string str = "var year = Math.round(jsNumber(document.forms[0]." + cb.ClientID + ".value)); if (year < 1900) year = new Date().getFullYear(); document.forms[0]." + tb.ClientID + ".value = " +
 				"ZInt(ddl_SelectedItem_Value(document.forms[0]." + ddlDay.ClientID + ")) + '.' + ZInt(ddl_SelectedItem_Value(document.forms[0]." + ddlMonth.ClientID + ")) + '.' + year";
