@@ -115,7 +115,7 @@ namespace DravaTor
 				}
 
 				evt.OnLoad.Append("main.location = 'Form.aspx?");
-				evt.OnLoad.Append(Request.QueryString);
+				evt.OnLoad.Append(Request.QueryString.ToString().Replace("\\", "%5C").Replace("'", "%27").Replace("<", "%3C"));
 				evt.OnLoad.Append("&refresh=';");
 				evt.Register(l);
 
