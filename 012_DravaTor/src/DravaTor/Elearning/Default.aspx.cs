@@ -302,7 +302,7 @@ public class Default : Page
                     l.Append("</td></tr>");
                 }
             }
-            if (pages.Count != 0 || questions != null && questions.Count != 0)
+            if (btCourse.Enabled && (pages.Count != 0 || questions != null && questions.Count != 0))
             {
                 // btCourse.Visible works as a flag here: the start button targets the first lesson
                 // that has content and is not changed by later lessons.
