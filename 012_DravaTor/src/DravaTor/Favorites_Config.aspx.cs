@@ -214,7 +214,7 @@ namespace DravaTor
 			{
 				int userId = Parser.ToInt32(Request.QueryString["user"]);
 
-				if(userId == 0) {userId = user.ID;}
+				if(userId == 0 || !(user.AdministratorRights || user.LikeAdministrator)) {userId = user.ID;}
 
 				ArrayList list = new ArrayList(); list.Add(userId);
 				Save(list, false, Type.Replace);
