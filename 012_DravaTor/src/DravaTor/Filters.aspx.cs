@@ -89,7 +89,7 @@ public class Filters : System.Web.UI.Page
 				else {
 					string s = "";
 					foreach (System.Web.UI.WebControls.ListItem li in ddl.Items) if (li.Text.Length > s.Length) s = li.Text;
-					sb.Append(s);
+					sb.Append(System.Web.HttpUtility.HtmlEncode(s));
 					sb.Append("\r\n");
 					foreach (System.Web.UI.WebControls.ListItem li in ddl.Items) {
 						sb.Append("<OPTION value=\"");
@@ -97,7 +97,7 @@ public class Filters : System.Web.UI.Page
 						sb.Append("\"");
 						if (li.Selected) sb.Append(" selected=\"selected\"");
 						sb.Append(">");
-						sb.Append(li.Text);
+						sb.Append(System.Web.HttpUtility.HtmlEncode(li.Text));
 						sb.Append("</OPTION>");
 					}
 					sb.Append("</SELECT>");
@@ -170,7 +170,7 @@ public class Filters : System.Web.UI.Page
 					else {
 						string s = "";
 						foreach (System.Web.UI.WebControls.ListItem li in ddl.Items) if (li.Text.Length > s.Length) s = li.Text;
-						sb.Append(s);
+						sb.Append(System.Web.HttpUtility.HtmlEncode(s));
 						sb.Append("\r\n");
 						foreach (System.Web.UI.WebControls.ListItem li in ddl.Items) {
 							sb.Append("<OPTION value=\"");
@@ -178,7 +178,7 @@ public class Filters : System.Web.UI.Page
 							sb.Append("\"");
 							if (li.Selected) sb.Append(" selected=\"selected\"");
 							sb.Append(">");
-							sb.Append(li.Text);
+							sb.Append(System.Web.HttpUtility.HtmlEncode(li.Text));
 							sb.Append("</OPTION>");
 						}
 						sb.Append("</SELECT>");
