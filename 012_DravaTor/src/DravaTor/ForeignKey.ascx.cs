@@ -445,7 +445,8 @@ namespace DravaTor
 				if(value == null || value.Length == 0 || value == "0") {
 					if(eci.RequiredField(i)) {
 						if(ddl.Items.Count > 0) {
-							eci.ds.Set(eci.DbName(i), Parser.ToInt32(value = ddl.Items[0].Value));
+							value = ddl.Items[0].Value;
+							if(eci.ds != null) eci.ds.Set(eci.DbName(i), Parser.ToInt32(value));
 						}
 					}
 				}
