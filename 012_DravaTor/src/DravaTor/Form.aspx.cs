@@ -464,13 +464,13 @@ namespace DravaTor
 					s.Append("Page_ValidationActive = false;");
 					if (IsPicker && (Parser.ToString(Request.QueryString["path"]).Length == 0)) {
 						s.Append(" jsWait('Picker.aspx?picker=");
-						s.Append(Request.QueryString["picker"]);
+						s.Append(Client.Text(HttpUtility.UrlEncode(Parser.ToString(Request.QueryString["picker"]))));
 						s.Append("&id3=");
-						s.Append(Request.QueryString["id3"]);
+						s.Append(Client.Text(HttpUtility.UrlEncode(Parser.ToString(Request.QueryString["id3"]))));
 						s.Append("&pid3=");
-						s.Append(Request.QueryString["pid3"]);
+						s.Append(Client.Text(HttpUtility.UrlEncode(Parser.ToString(Request.QueryString["pid3"]))));
 						s.Append("&search=");
-						s.Append(HttpUtility.UrlEncode(Request.QueryString["search"]));
+						s.Append(Client.Text(HttpUtility.UrlEncode(Parser.ToString(Request.QueryString["search"]))));
 						s.Append("', '");
 						s.Append(Client.Text(user.Dictionary[734]));
 						s.Append("'); return false;");
@@ -481,9 +481,9 @@ namespace DravaTor
 						string path = FormPath.Back(out n1, out n2, conn);
 						if ((n1 != 0) || (n2 != 0)) {
 							s.Append(" if (docerror) return jsWait('");
-							s.Append(FormPath.Url(n1, n2));
+							s.Append(Client.Text(FormPath.Url(n1, n2)));
 							s.Append("&path=");
-							s.Append(path);
+							s.Append(Client.Text(path));
 							s.Append("', '");
 							s.Append(Client.Text(user.Dictionary[734]));
 							s.Append("');");
