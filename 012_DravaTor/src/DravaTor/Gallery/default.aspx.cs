@@ -173,7 +173,7 @@ namespace DravaTor.Gallery
 			System.Text.StringBuilder text = new System.Text.StringBuilder();
 			string path = C.Moduls.Gallery.Dir('&'), href;
 			string identifier = Config.UrlIdentifier;
-			string sy = Config.QueryString("sy");
+			string sy = Parser.ToInt32(Config.QueryString("sy")).ToString();
 
 			// navigation file[0]..file[j-1] file[j] file[j+1]..file[n-1]
 			text.Append("<table cellspacing=1 cellpadding=4 align=center><tr>");
@@ -212,7 +212,7 @@ namespace DravaTor.Gallery
 			text.Append("<table cellspacing=1 cellpadding=4 align=center style=\"margin-top:5px\">");
 			
 			text.Append("<tr class=tr0>");
-			text.Append("<td class=td0 style=\"width: 100%\">" + user.Join(" ", name, "(" + user.Join(" ", user.Dictionary[438], j + 1, user.Dictionary[1073], files.Count) + ")") + "</td>");
+			text.Append("<td class=td0 style=\"width: 100%\">" + user.Join(" ", HttpUtility.HtmlEncode(name), "(" + user.Join(" ", user.Dictionary[438], j + 1, user.Dictionary[1073], files.Count) + ")") + "</td>");
 			text.Append("</tr>");
 			
 			text.Append("<tr class=tr1>");
