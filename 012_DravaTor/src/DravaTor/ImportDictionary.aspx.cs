@@ -94,6 +94,7 @@ namespace DravaTor
 						throw new Exception("Invalid count of worksheets.");
 					}
 					string[] tables = new string[] {"sappgroups", "sapps", "scategories", "sviewpages", "sviewfields", "stables", "scolumns", "squerybuilder_conditions", "squerybuilder_columns", "squerybuilder_headers", "sngscript", "sexpressionbuilder"};
+					DataTable[] parsed = new DataTable[tables.Length];
 					for (int j = 0; j < excel.Worksheets.Count; j ++)
 					{
 						DataTable table = new DataTable(tables[j]);
@@ -139,6 +140,11 @@ namespace DravaTor
 								}
 							}
 						}
+						parsed[j] = table;
+					}
+					for (int j = 0; j < excel.Worksheets.Count; j ++)
+					{
+						DataTable table = parsed[j];
 						DataRow info = null;
 						foreach (DataRow row in table.Rows)
 						{
