@@ -65,7 +65,10 @@ namespace DravaTor.Mailbox
 
                     // schreiben der in eine datei gepufferte anhangsdatei in den ausgabestream
                     if (tmp != null)
+                    {
+                        stream.Close();
                         Response.WriteFile(tmp);
+                    }
                 }
                 a.Dispose();
                 a = null;
