@@ -189,9 +189,9 @@ namespace DravaTor.Mailbox
 			btn.Name = user.Dictionary[91];
 			btn.Width = "85";
 			if (Request.QueryString["a"] != null && Request.QueryString["m"] != null)
-				btn.OnClick = "jsWait('Message.aspx?appgroup=" + QS.AppGroup + "&viewpage=" + QS.ViewPage + "&query=" + QS.Query + "&a=" + Request.QueryString["a"] + "&m=" + Request.QueryString["m"] + "');";
+				btn.OnClick = "jsWait('Message.aspx?appgroup=" + QS.AppGroup + "&viewpage=" + QS.ViewPage + "&query=" + QS.Query + "&a=" + Parser.ToInt32(Request.QueryString["a"]) + "&m=" + Parser.ToInt32(Request.QueryString["m"]) + "');";
 			else if (Request.QueryString["url"] != null)
-				btn.OnClick = "jsWait('" + Request.QueryString["url"] + "');";
+				btn.OnClick = "jsWait('" + JsEscape(Request.QueryString["url"]) + "');";
 			else if (QS.AppGroup != 0)
 				btn.OnClick = "jsWait('../Portlets.aspx?appgroup=" + QS.AppGroup + "');";
 			else if (QS.ViewPage != 0)
@@ -472,6 +472,31 @@ namespace DravaTor.Mailbox
 			return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
 		}
 
+		private static string JsEscape(string s)
+		{
+			StringBuilder sb = new StringBuilder();
+			foreach (char c in s)
+				if (c == '\'' || c == '"' || c == '\\' || c == '<' || c == '>' || c == '&' || c < ' ' || c == '\u2028' || c == '\u2029')
+					sb.Append("\\u").Append(((int)c).ToString("x4"));
+				else
+					sb.Append(c);
+			return sb.ToString();
+		}
+
+		private static bool IsLocalUrl(string url)
+		{
+			foreach (char c in url)
+				if (c <= ' ')
+					return false;
+			if (url.StartsWith("//") || url.StartsWith("/\\") || url.StartsWith("\\"))
+				return false;
+			int colon = url.IndexOf(':');
+			if (colon == -1)
+				return true;
+			int end = url.IndexOfAny(new char[] { '/', '?', '#' });
+			return end != -1 && end < colon;
+		}
+
 		private void NewMessage_PreRender(object sender, EventArgs e)
 		{
 			Page.RegisterClientScriptBlock("Page Processing Time", "<!-- Page Processing Time = " + user.FormatTimeSpan(DateTime.Now - t0) + " -->");
@@ -610,7 +635,7 @@ namespace DravaTor.Mailbox
 
 				NewMessage_Unload(sender, e);
 
-				if (Request.QueryString["url"] != null)
+				if (Request.QueryString["url"] != null && IsLocalUrl(Request.QueryString["url"]))
 					Response.Redirect(Request.QueryString["url"]);
 
 				if (QS.AppGroup != 0)
