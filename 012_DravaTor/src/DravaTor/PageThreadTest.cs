@@ -79,6 +79,8 @@ namespace DravaTor
         #region Execute
         private void Execute()
         {
+            try
+            {
             if (conn != null) conn.Open();
             System.Threading.Thread.Sleep(5000);
             if (conn != null)
@@ -91,10 +93,18 @@ namespace DravaTor
             }
             else Log(index + ";" + DateTime.Now);
             System.Threading.Thread.Sleep(5000);
-            if (conn != null)
+            }
+            catch (Exception ex)
             {
-                conn.Close();
-                conn.Dispose();
+                Log(index + ";" + DateTime.Now + ";" + ex.Message);
+            }
+            finally
+            {
+                if (conn != null)
+                {
+                    conn.Close();
+                    conn.Dispose();
+                }
             }
         }
         #endregion
