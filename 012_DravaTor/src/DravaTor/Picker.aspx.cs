@@ -859,7 +859,7 @@ namespace DravaTor
 						ColumnInfo ci = new ColumnInfo(Parser.ToInt32(pi[0]), false, conn);
 						if (ci.ID != 0 && ci.DbName == info["dbname_"].ToString())
 						{
-							val = pi[1];
+							val = Client.Text(pi[1]);
 							break;
 						}
 					}	
