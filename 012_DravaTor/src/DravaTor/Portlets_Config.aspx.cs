@@ -251,7 +251,7 @@ namespace DravaTor
             if (!Sys.Demo)
             {
                 int userid = Parser.ToInt32(Request.QueryString["user"]);
-                if (userid == 0) userid = user.ID;
+                if (userid == 0 || !(user.AdministratorRights || user.LikeAdministrator)) userid = user.ID;
 
                 ArrayList items = new ArrayList();
                 items.Add(userid);
