@@ -26,7 +26,7 @@ namespace DravaTor.Script
 				tb.Style["display"] = DravaTor.C.Controls.Display(false);
 			}
 
-			lbl.Text = tb.Text;
+			lbl.Text = System.Web.HttpUtility.HtmlEncode(tb.Text);
 		}
 
 		public int Width
@@ -56,7 +56,7 @@ namespace DravaTor.Script
 				if (value == "")
 					value = "...";
 
-				tb.Text = lbl.Text = value;
+				tb.Text = value; lbl.Text = System.Web.HttpUtility.HtmlEncode(value);
 			}
 		}
 
