@@ -126,7 +126,7 @@ namespace DravaTor.Script
                 dtC.Rows.InsertAt(nr2, 0);
             }
 			VariableXColumnXValue.FillTemplate2(vc, true, FormInfo.QS, query.FormInfo.ID, nr.VariableCount, C.User.Current, conn);
-            for (int i = 0; i < 5; i++) o.Items.Add(Operator.li_Operator(i));
+            o.Items.Clear(); for (int i = 0; i < 5; i++) o.Items.Add(Operator.li_Operator(i));
 
             dg.DataSource = dtC;
             dg.DataBind();
