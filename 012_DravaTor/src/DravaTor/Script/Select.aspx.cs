@@ -121,6 +121,7 @@ namespace DravaTor.Script
 			}
 			
 			C.Script2.FillVariable2(v);
+			o.Items.Clear();
 			for (int i = 0; i < 5; i++)
 				o.Items.Add(Operator.li_Operator(i));
 			VariableXColumnXValue.FillTemplate2(c, false, FormInfo.QS, qb.FormInfo.ID, conn);
@@ -174,6 +175,7 @@ namespace DravaTor.Script
 
 		private void btSave_Click(object sender, System.EventArgs e)
 		{
+			if (!C.User.Current.Administrator) return;
 			if (Sys.WebDemo) { Client.CloseWindow(); return; }
 			SqlConnection conn = new SqlConnection(Conn.ConnectionString);
 			conn.Open();
