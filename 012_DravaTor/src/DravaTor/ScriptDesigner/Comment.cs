@@ -16,7 +16,7 @@ public class Comment : System.Web.UI.UserControl {
             tb.Attributes["onblur"] = "if (this.skipBlur == null) { this.style.display = 'none'; var div = " + C.Client.ID(div) + "; div.innerHTML = this.value; div.style.display = ''; }";
             C.Controls.SetDisplay(tb.Style, false);
         }
-        div.InnerHtml = tb.Text;
+        div.InnerHtml = HttpUtility.HtmlEncode(tb.Text);
     }
 
     public int Width {
@@ -37,7 +37,8 @@ public class Comment : System.Web.UI.UserControl {
             return tb.Text;
         }
         set {
-            div.InnerHtml = tb.Text = value == "" ? "..." : value;
+            tb.Text = value == "" ? "..." : value;
+            div.InnerHtml = HttpUtility.HtmlEncode(tb.Text);
         }
     }
 
