@@ -106,6 +106,8 @@ namespace DravaTor
 		#region Format
 		private void btSave_Click(object sender, System.EventArgs e)
 		{
+			if (!DravaTor.C.User.Current.Administrator) return;
+
 			if (Sys.WebDemo) 
 			{
 				Client.CloseWindow();
