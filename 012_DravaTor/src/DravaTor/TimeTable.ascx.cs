@@ -579,8 +579,8 @@ namespace DravaTor
 				header.Append("</tr>");
 
 				// Week (hourly) mode anchors on the Monday of the first visible record's date;
-				// with no records it uses today itself, which need not be a Monday.
-				DateTime monday = dv.Count == 0 ? DateTime.Today : Parser.Monday((DateTime)dv[0][columns2[0]]);
+				// with no records it uses the Monday of the current week.
+				DateTime monday = dv.Count == 0 ? Parser.Monday(DateTime.Today) : Parser.Monday((DateTime)dv[0][columns2[0]]);
 				// Only Monday to Friday are drawn, unless some record starts on the Saturday or
 				// Sunday of that week; then all seven days are shown.
 				int rows = 5;
