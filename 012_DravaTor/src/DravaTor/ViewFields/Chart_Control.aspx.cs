@@ -481,6 +481,7 @@ namespace DravaTor.ViewFields {
             dt.Rows[0]["id"] = dt2.Rows[0]["id"] = 0;
             C.Controls.ddl_Fill(ddlX, "", dt);
             C.Controls.ddl_Fill(ddlY1, "", dt2);
+            C.Controls.ddl_Fill(ddlY2, "", dt2);
             // ctype 0 is X, 1 is the first Y and 2 is the second Y, the same type values that Save
             // writes to sdefaultcolumns.
             foreach (DataRow row in dt3.Rows)
@@ -492,8 +493,7 @@ namespace DravaTor.ViewFields {
                         C.Controls.ddl_SelectValue(ddlY1, row["columnid"].ToString());
                         break;
                     case 2:
-                        // ddlY2 is never filled here, so this selection works only on items it
-                        // already has.
+                        // ddlY2 is filled from the same non-string columns as ddlY1.
                         C.Controls.ddl_SelectValue(ddlY2, row["columnid"].ToString());
                         break;
                 }
