@@ -81,9 +81,10 @@ namespace DravaTor.ViewFields
 
     private void Page_Load(object sender, System.EventArgs e)
     {
-      // Non-administrators get a close response, but the rest of Page_Load still runs after it.
+      // Non-administrators get a close response and the rest of Page_Load is skipped.
       if (!user.AdministratorRights) {
         DravaTor.C.Client.Close(Response);
+        return;
       }
 
       // new entry
