@@ -208,9 +208,9 @@ namespace DravaTor.ViewFields
                 try
                 {
                     // The item is saved first so that Convert works on the current values.
-                    // Conversion uses C.QS.ID, so for an unsaved item (ID 0) it receives 0.
-                    Save();
-                    C.ViewFieldInfo.Convert(C.QS.ID, ddlNewType.SelectedValue);
+                    // Conversion uses the ID returned by Save, which is the new ID for an unsaved item.
+                    int id = Save();
+                    C.ViewFieldInfo.Convert(id, ddlNewType.SelectedValue);
                     C.Client.RefreshOpener(Response, "main");
                 }
                 catch (Exception ex)
