@@ -46,9 +46,12 @@ namespace DravaTor.ViewFields
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-            // Non-administrators get a close response, but the rest of Page_Load still runs after
-            // this call.
-            if (!user.AdministratorRights) C.Client.Close(Response);
+            // Non-administrators get a close response, and the rest of Page_Load is skipped.
+            if (!user.AdministratorRights)
+            {
+                C.Client.Close(Response);
+                return;
+            }
 			
 			if (!Page.IsPostBack)
 			{
