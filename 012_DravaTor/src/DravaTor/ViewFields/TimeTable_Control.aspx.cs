@@ -398,10 +398,13 @@ namespace DravaTor.ViewFields
             {
                 id = info.Save(cmd);
 
-                // Every default column of this query is deleted and then written again from the
-                // form. This happens inside the transaction, so if an insert fails the old set is
-                // restored.
-                cmd.CommandText = "DELETE FROM sdefaultcolumns WHERE query = " + query;
+                // Every time-table default column of this query is deleted and then written again
+                // from the form. This happens inside the transaction, so if an insert fails the old
+                // set is restored.
+                cmd.CommandText = "DELETE FROM sdefaultcolumns WHERE query = " + query + " AND type IN (" +
+                                  (int)DefaultColumns.Types.TimeTableFromTo + ", " + (int)DefaultColumns.Types.TimeTableFrom + ", " +
+                                  (int)DefaultColumns.Types.TimeTableTo + ", " + (int)DefaultColumns.Types.TimeTableTop + ", " +
+                                  (int)DefaultColumns.Types.TimeTableColumns + ", " + (int)DefaultColumns.Types.TimeTableResources + ")";
 
                 cmd.ExecuteNonQuery();
 
