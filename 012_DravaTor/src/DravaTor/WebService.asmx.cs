@@ -151,10 +151,16 @@ namespace DravaTor
         if (sn != "localhost" && sn != "127.0.0.1") { conn.Close(); conn.Dispose(); throw new Exception("Reserving ID in progress..."); }
       }
 
-      int result = Data.ExecuteScalar2("SELECT MAX(id) FROM " + dbname, conn);
-
-      if (!already_locked) locked.Unlock();
-      conn.Close(); conn.Dispose();
+      int result;
+      try
+      {
+        result = Data.ExecuteScalar2("SELECT MAX(id) FROM " + dbname, conn);
+      }
+      finally
+      {
+        if (!already_locked) locked.Unlock();
+        conn.Close(); conn.Dispose();
+      }
       return result;
     }
 
