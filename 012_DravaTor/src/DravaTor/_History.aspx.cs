@@ -126,7 +126,7 @@ using DravaTor.C;
          qb = new C.QueryBuilder(0, true, null, eci.user, eci.conn, false);
          // history is assigned here and stays nonzero for the rest of the request; that value
          // switches the whole control into history mode.
-         qb.FormInfo = new FormInfo(history = eci.Form(i), conn);
+         qb.FormInfo = new FormInfo(history = eci.Form(i), eci.conn);
          // History rows are read from a table whose name is the form's table name with "_history"
          // appended.
          qb.FormInfo.DbName = qb.FormInfo.DbName + "_history";
