@@ -556,14 +556,15 @@ namespace DravaTor
                 width = 500;
             }
 
+			int w = width;
 			if (lblResource.Text.Length == 0)
 			{
 				// Without a pinned resource, the width is multiplied by the zoom factor (1 to 10).
 				// For example, 500 at 300% gives 1500 px, and the planner gets 1546 px with the 46
 				// px side bar.
-				width *= Parser.ToInt32(rpp.SelectedValue);
+				w *= Parser.ToInt32(rpp.SelectedValue);
 			}
-			p.Width = Unit.Pixel(width + 46);
+			p.Width = Unit.Pixel(w + 46);
 
 
 
@@ -710,8 +711,8 @@ namespace DravaTor
                                         break;
 
                                     case "Date":
-                                        s4[0] += ParserSql.ToDateTime((DateTime)resources.Rows[index]["value"], user.Settings.DateFormat, conn.Driver);
-                                        s4[1] += ParserSql.ToDateTime((DateTime)resources.Rows[index]["value"], null, DbDriver.Access);
+                                        s4[0] += ParserSql.ToDateTime(System.Convert.ToDateTime(resources.Rows[index]["value"]), user.Settings.DateFormat, conn.Driver);
+                                        s4[1] += ParserSql.ToDateTime(System.Convert.ToDateTime(resources.Rows[index]["value"]), null, DbDriver.Access);
                                         break;
                                 }
                             }
