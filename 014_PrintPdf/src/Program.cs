@@ -124,8 +124,12 @@ namespace PrintPdf
 
             if (OutputFileName != null)
             {
-                // The program blocks until the viewer opened for the PDF exits.
-                Process.Start(new ProcessStartInfo(OutputFileName)).WaitForExit();
+                // When a new viewer process is started for the PDF, the program blocks until it exits.
+                Process Viewer = Process.Start(new ProcessStartInfo(OutputFileName));
+                if (Viewer != null)
+                {
+                    Viewer.WaitForExit();
+                }
             }
         }
     }
