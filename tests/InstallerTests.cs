@@ -20,9 +20,9 @@ namespace Tests
             Directory.Delete(dir, true);
         }
 
-        void Install(bool createdb)
+        void Install(bool createdb, string vdir = "Intranet")
         {
-            Installer.Setup.Install(false, 1, "localhost", "Default Web Site", "Intranet", dir, "de",
+            Installer.Setup.Install(false, 1, "localhost", "Default Web Site", vdir, dir, "de",
                 false, false, false, createdb, false, false, false, "", "", false, false, false, false);
         }
 
@@ -38,6 +38,14 @@ namespace Tests
             Assert.Equal("de", Read("Config/DefaultLanguage.txt"));
             Assert.Equal(new[] { "DefaultLanguage.txt" }, Array.ConvertAll(Directory.GetFiles(Path.Combine(dir, "Config")), Path.GetFileName));
             Assert.Equal("", Read("Logs/Install.log"));
+        }
+
+        [Fact]
+        public void InstallTakesAVirtualDirectoryWithLettersOutsideTheAccentMap()
+        {
+            // The catalog name is made of the alias's Latin letters; Polish and Cyrillic ones are left out.
+            Install(false, "Łódź-Интранет");
+            Assert.Equal("de", Read("Config/DefaultLanguage.txt"));
         }
 
         [Fact]
