@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -59,6 +61,25 @@ namespace Tests
         {
             Run("/G");
             Assert.Equal(new string[] { "..", "Holiday" }, File.ReadAllLines("description.txt")[0].Split('|').Select(f => f.Trim()).ToArray());
+        }
+
+        [Fact]
+        public void GalleryReduceKeepsTheTransparentAreasOfAWidePng()
+        {
+            // Left half transparent, right half blue.
+            using (Bitmap image = new Bitmap(1000, 100, PixelFormat.Format32bppArgb))
+            {
+                using (Graphics graphics = Graphics.FromImage(image))
+                    graphics.FillRectangle(Brushes.Blue, 500, 0, 500, 100);
+                image.Save(Path.Combine(folder, "wide.png"), ImageFormat.Png);
+            }
+            Run("/G", "/R");
+            using (Bitmap image = new Bitmap(Path.Combine(folder, "wide.png")))
+            {
+                Assert.Equal(750, image.Width);
+                Assert.Equal(0, image.GetPixel(100, 50).A);
+                Assert.Equal(Color.Blue.ToArgb(), image.GetPixel(650, 50).ToArgb());
+            }
         }
     }
 }
