@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using Xunit;
 
 namespace Tests
@@ -44,6 +45,20 @@ namespace Tests
             Assert.True(process.WaitForExit(60000));
 
             Assert.Contains("timeout=\"30\"", File.ReadAllText(Path.Combine(root, "Web.config")));
+        }
+
+        [Fact]
+        public void FinishUpdateKeepsTheNewFileWhileTheOldOneStaysLocked()
+        {
+            string path = Path.Combine(root, "Update.exe");
+            File.WriteAllText(path, "running updater");
+            File.WriteAllText(Path.Combine(root, "Update.new"), "new updater");
+            // The old updater still runs and holds its file for all of the program's tries.
+            using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None))
+                typeof(FinishUpdate.OfficeChart).Assembly.GetType("FinishUpdate.Program")
+                    .GetMethod("UpdateFile", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { path });
+
+            Assert.Equal("new updater", File.ReadAllText(Path.Combine(root, "Update.new")));
         }
     }
 }
