@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    // View pages, the query builder and the grid, calendar and planner view fields, designed through their pages on
+    // View pages, the query builder and the grid, calendar, planner and chart view fields, designed through their pages on
     // the host (host/start.sh on a free port, database of Config/ConnectionString.txt) as an administrator (user 2 in
     // group 1 through a susers_rights row), on a form of task, date and resource columns whose rows the test inserts.
     [Collection("Database")]
@@ -220,6 +220,33 @@ namespace Tests
             rows = PlannerRows(Post(page, Post(page, html, "__EVENTTARGET", "C0$lbtType1"), "__EVENTTARGET", "C0$lbtNext"));
             Assert.Equal(column, rows[0].IndexOf("Room B"));
             Assert.Contains(rows, r => r.IndexOf("Beta") == column);
+        }
+
+        [Fact]
+        public void PlannerKeepsItsZoomOverARefreshAndPinsADateResource()
+        {
+            int viewPage = NewViewPage();
+            int query = NewQuery("Planner", new object[0]);
+            Assert.Contains("window.close()", NewViewField("Planner", viewPage, "qb1", query, "ddlFrom", date, "ddlTo", date, "ddlTitle", task,
+                "ddlResource", date, "rblResources", 0, "tbResources", "2030-01-01;2030-01-02"));
+
+            // 200% of the 500 px field and the 46 px side bar, after a refresh that updates the planner twice.
+            string page = "ViewPage.aspx?viewpage=" + viewPage;
+            string html = Post(page, Get(page), "C0$rpp", 2, "C0$btRefresh", "x");
+            Assert.Contains("id=\"C0_p\" cellspacing=\"0\" cellpadding=\"0\" style=\"width:1046px;", html);
+
+            // A click on the first date resource's header pins it: the planner shows that column alone.
+            List<List<string>> rows = PlannerRows(Post(page, html, "__EVENTTARGET", "C0$p", "__EVENTARGUMENT", "h;0"));
+            Assert.Equal(new[] { "", "2030-01-01 (active)" }, rows[0]);
+        }
+
+        [Fact]
+        public void ChartFieldKeepsTheSecondYColumnOfItsSeries()
+        {
+            int viewPage = NewViewPage();
+            int query = NewQuery("Chart", new object[0]);
+            Assert.Contains("window.close()", NewViewField("Chart", viewPage, "QueryBuilder1", query, "ddlX1", task, "ddlY1", date, "ddlY1_2", date));
+            Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM sdefaultcolumns WHERE query = @p0 AND type = 2 AND columnid = @p1", query, date)));
         }
 
         // The planner's rows (the header, then one a day, or in the day view one a time cell), each as its cells' text.
