@@ -157,6 +157,17 @@ namespace Tests
         }
 
         [Fact]
+        public void ATypedFormulaOfSubtractionsAndAdditionsIsReckonedFromLeftToRight()
+        {
+            string designer = "Script/Script.aspx?form=" + orders + "&action=0";
+            SetColumn(designer, AddLine(designer, 1), total, qty, 1, "10-4+2");
+
+            SaveOrder(7);
+
+            Assert.Equal(15, Data.ExecuteScalar2("SELECT total FROM ng_orders" + suffix + " WHERE qty = 7", conn));
+        }
+
+        [Fact]
         public void DivisionByZeroEndsInScriptErrorHandlingAndSavesNothing()
         {
             string designer = "Script/Script.aspx?form=" + orders + "&action=0";
