@@ -168,6 +168,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ExceptionIfSmallerThanStopsASmallValueButNotAnEmptyOne()
+        {
+            string designer = "Script/Script.aspx?form=" + orders + "&action=0", t = AddLine(designer, 2);
+            Request(designer, Request(designer, null), t + "$vxc$ddl", "C" + qty, t + "$ope1", "7", t + "$vcv$vxc$ddl", "0", t + "$vcv$tb", "5",
+                t + "$tb", "Too few", "btSave", "Save");
+
+            Assert.Contains("alert2('Too few')", SaveOrder(3));
+            string page = "Form.aspx?form=" + orders;
+            Assert.DoesNotContain("Too few", Request(page, Request(page, null), "C0$tb", "", "btSave", "Save"));
+            Assert.Equal(1, Data.ExecuteScalar2("SELECT COUNT(*) FROM ng_orders" + suffix + " WHERE qty IS NULL", conn));
+            Assert.Equal(0, Data.ExecuteScalar2("SELECT COUNT(*) FROM ng_orders" + suffix + " WHERE qty = 3", conn));
+        }
+
+        [Fact]
         public void DivisionByZeroEndsInScriptErrorHandlingAndSavesNothing()
         {
             string designer = "Script/Script.aspx?form=" + orders + "&action=0";
