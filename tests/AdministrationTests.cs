@@ -165,10 +165,14 @@ namespace Tests
         {
             var b = new Browser(url);
             // The option the script put in the selected list stays selected after a rename or a move (the list is empty on the server).
-            b.Post("Portlets_Config.aspx", "mlb1$tbValues", "11", "mlb1$tbTexts", "Bank holidays", "mlb1$ListBox2", "11", "btSave", "Save");
-            b.Post("Portlets_Config.aspx?user=1", "mlb1$tbValues", "8", "mlb1$tbTexts", "Layout", "btSave", "Save");
+            Sql("DELETE FROM sportlets_settings WHERE userid IN (1, 2)");
+            b.Post("Portlets_Config.aspx", "mlb1$tbValues", "11", "mlb1$tbTexts", "Bank holidays", "mlb1$ListBox2", "11", "ddlInterval", "60", "btSave", "Save");
+            b.Post("Portlets_Config.aspx?user=1", "mlb1$tbValues", "8", "mlb1$tbTexts", "Layout", "ddlInterval", "600", "btSave", "Save");
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM sportlets WHERE userid = 2 AND viewfield = 11 AND columnid = 1")));
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM sportlets WHERE userid = 1 AND viewfield = 8")));
+            // Each user keeps the refresh interval saved for them.
+            Assert.Equal("60", Sql("SELECT GROUP_CONCAT(refreshinterval) FROM sportlets_settings WHERE userid = 2"));
+            Assert.Equal("600", Sql("SELECT GROUP_CONCAT(refreshinterval) FROM sportlets_settings WHERE userid = 1"));
 
             string home = b.Get("Portlets.aspx?appgroup=" + Sql("SELECT MIN(id) FROM sappgroups"));
             Assert.Contains("Bank holidays", home);
