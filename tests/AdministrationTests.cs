@@ -122,7 +122,7 @@ namespace Tests
             for (int i = 0; i < 12; i++)
             {
                 excel.Worksheets[i].Cells[0, 0].PutValue("id");
-                if (i <= 6) excel.Worksheets[i].Cells[0, 1].PutValue("en");
+                if (i <= 6 && i != 2) excel.Worksheets[i].Cells[0, 1].PutValue("en");
             }
             excel.Worksheets[0].Cells[1, 0].PutValue("900");
             excel.Worksheets[0].Cells[1, 1].PutValue("After");
@@ -132,6 +132,11 @@ namespace Tests
             {
                 Assert.Contains("Invalid file!", b.Upload("ImportDictionary.aspx", "file", Path.Combine(Root, "Config/Version.txt"), "ddl", "en", "btUpload", "x"));
                 Assert.Equal("Before", Sql("SELECT name FROM sappgroups WHERE id = 900"));
+                // The third sheet (categories) has no column of the default language: no sheet is imported.
+                Assert.Contains("scategories", b.Upload("ImportDictionary.aspx", "file", file, "ddl", "en", "btUpload", "x"));
+                Assert.Equal("Before", Sql("SELECT name FROM sappgroups WHERE id = 900"));
+                excel.Worksheets[2].Cells[0, 1].PutValue("en");
+                excel.Save(file);
                 b.Upload("ImportDictionary.aspx", "file", file, "ddl", "en", "btUpload", "x");
                 Assert.Equal("After", Sql("SELECT name FROM sappgroups WHERE id = 900"));
             }
