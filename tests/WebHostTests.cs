@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests
@@ -117,6 +120,26 @@ namespace Tests
             Assert.Contains("top.location = 'UnderConstruction.aspx'", Get("Portlets.aspx"));
             Assert.Contains("Back soon", Get("UnderConstruction.aspx"));
             File.Delete(Path.Combine(Root, "Config/UnderConstruction.txt"));
+            Assert.Contains("id=\"Login1_bt\"", Get("Portlets.aspx"));
+        }
+
+        // The thread test's SQL threads open a SQL Server connection, which fails here (no SQL Server): each thread
+        // logs the error and the host goes on answering.
+        [Fact]
+        public void ThreadTestWithoutSqlServerLogsTheErrorAndTheHostGoesOn()
+        {
+            string log = Path.Combine(Root, "Logs/SQLTest.csv");
+            File.Delete(log);
+            using (var web = new WebClient())
+            {
+                string form = web.DownloadString(url + "PageThreadTest.aspx");
+                string viewState = Regex.Match(form, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value;
+                var fields = new NameValueCollection { { "__VIEWSTATE", viewState }, { "tb", "1" }, { "chb", "on" }, { "bt", "Run" } };
+                Assert.Contains("<span id=\"lbl\">OK</span>", Encoding.UTF8.GetString(web.UploadValues(url + "PageThreadTest.aspx", fields)));
+            }
+            for (int i = 0; i < 60 && !File.Exists(log); i++) System.Threading.Thread.Sleep(1000);
+            System.Threading.Thread.Sleep(1000);
+            Assert.StartsWith("0;", File.ReadAllText(log));
             Assert.Contains("id=\"Login1_bt\"", Get("Portlets.aspx"));
         }
     }
