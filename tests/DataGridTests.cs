@@ -170,7 +170,7 @@ namespace Tests
             return Encoding.UTF8.GetString(PostData(page, html, set));
         }
 
-        public byte[] Upload(string page, string html, string button, string fileField, byte[] file)
+        public byte[] Upload(string page, string html, string button, string fileField, byte[] file, string fileName = "Items.xls")
         {
             var f = Fields(html);
             f[button] = "x";
@@ -178,7 +178,7 @@ namespace Tests
             var ms = new MemoryStream();
             Action<string> w = s => { byte[] x = Encoding.UTF8.GetBytes(s); ms.Write(x, 0, x.Length); };
             foreach (var kv in f) w("--" + b + "\r\nContent-Disposition: form-data; name=\"" + kv.Key + "\"\r\n\r\n" + kv.Value + "\r\n");
-            w("--" + b + "\r\nContent-Disposition: form-data; name=\"" + fileField + "\"; filename=\"Items.xls\"\r\nContent-Type: application/vnd.ms-excel\r\n\r\n");
+            w("--" + b + "\r\nContent-Disposition: form-data; name=\"" + fileField + "\"; filename=\"" + fileName + "\"\r\nContent-Type: application/vnd.ms-excel\r\n\r\n");
             ms.Write(file, 0, file.Length);
             w("\r\n--" + b + "--\r\n");
             return Send(page, ms.ToArray(), "multipart/form-data; boundary=" + b);
@@ -275,6 +275,24 @@ namespace Tests
                 Assert.Equal("3", DataGridHost.Sql("SELECT amount FROM ng_items_history WHERE changedid = (SELECT id FROM ng_items WHERE name = 'Plum')").ToString());
             }
             finally { DataGridHost.Sql("DELETE FROM ng_items WHERE name = 'Plum'"); }
+        }
+
+        [Fact]
+        public void ImportOfAnXmlFileThatADataSetCannotReadAddsItsRows()
+        {
+            // no XML declaration, and an element with text beside the attribute of the same name: the page reads it node by node
+            byte[] file = Encoding.UTF8.GetBytes("<items><item name=\"Fig\" amount=\"4\"><name>Fig</name></item></items>");
+            const string import = "DataGrid_Import.aspx?qid=100&pform=0&pid=0";
+            try
+            {
+                string html = Encoding.UTF8.GetString(browser.Upload(import, browser.Get(import), "btUpload", "file", file, "Items.xml"));
+                html = browser.Post(import, html, new Dictionary<string, string> { { "ddlTable", "item" }, { "btNext", "Next" } });
+                // the lists beside the form's columns, after (ID), (ID2), (PID), (PID2) and (PForm): Name, then Amount
+                var lists = Regex.Matches(html, "<select name=\"([^\"]*\\$ddl)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
+                browser.Post(import, html, new Dictionary<string, string> { { lists[5], "item.name" }, { lists[6], "item.amount" }, { "btNext", "Import" } });
+                Assert.Equal("4", Convert.ToString(DataGridHost.Sql("SELECT amount FROM ng_items WHERE name = 'Fig'")));
+            }
+            finally { DataGridHost.Sql("DELETE FROM ng_items WHERE name = 'Fig'"); }
         }
 
         [Fact]
