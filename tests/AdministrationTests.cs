@@ -122,7 +122,7 @@ namespace Tests
             for (int i = 0; i < 12; i++)
             {
                 excel.Worksheets[i].Cells[0, 0].PutValue("id");
-                if (i <= 6) excel.Worksheets[i].Cells[0, 1].PutValue("en");
+                if (i <= 6 && i != 2) excel.Worksheets[i].Cells[0, 1].PutValue("en");
             }
             excel.Worksheets[0].Cells[1, 0].PutValue("900");
             excel.Worksheets[0].Cells[1, 1].PutValue("After");
@@ -132,6 +132,11 @@ namespace Tests
             {
                 Assert.Contains("Invalid file!", b.Upload("ImportDictionary.aspx", "file", Path.Combine(Root, "Config/Version.txt"), "ddl", "en", "btUpload", "x"));
                 Assert.Equal("Before", Sql("SELECT name FROM sappgroups WHERE id = 900"));
+                // The third sheet (categories) has no column of the default language: no sheet is imported.
+                Assert.Contains("scategories", b.Upload("ImportDictionary.aspx", "file", file, "ddl", "en", "btUpload", "x"));
+                Assert.Equal("Before", Sql("SELECT name FROM sappgroups WHERE id = 900"));
+                excel.Worksheets[2].Cells[0, 1].PutValue("en");
+                excel.Save(file);
                 b.Upload("ImportDictionary.aspx", "file", file, "ddl", "en", "btUpload", "x");
                 Assert.Equal("After", Sql("SELECT name FROM sappgroups WHERE id = 900"));
             }
@@ -165,10 +170,14 @@ namespace Tests
         {
             var b = new Browser(url);
             // The option the script put in the selected list stays selected after a rename or a move (the list is empty on the server).
-            b.Post("Portlets_Config.aspx", "mlb1$tbValues", "11", "mlb1$tbTexts", "Bank holidays", "mlb1$ListBox2", "11", "btSave", "Save");
-            b.Post("Portlets_Config.aspx?user=1", "mlb1$tbValues", "8", "mlb1$tbTexts", "Layout", "btSave", "Save");
+            Sql("DELETE FROM sportlets_settings WHERE userid IN (1, 2)");
+            b.Post("Portlets_Config.aspx", "mlb1$tbValues", "11", "mlb1$tbTexts", "Bank holidays", "mlb1$ListBox2", "11", "ddlInterval", "60", "btSave", "Save");
+            b.Post("Portlets_Config.aspx?user=1", "mlb1$tbValues", "8", "mlb1$tbTexts", "Layout", "ddlInterval", "600", "btSave", "Save");
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM sportlets WHERE userid = 2 AND viewfield = 11 AND columnid = 1")));
             Assert.Equal(1L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM sportlets WHERE userid = 1 AND viewfield = 8")));
+            // Each user keeps the refresh interval saved for them.
+            Assert.Equal("60", Sql("SELECT GROUP_CONCAT(refreshinterval) FROM sportlets_settings WHERE userid = 2"));
+            Assert.Equal("600", Sql("SELECT GROUP_CONCAT(refreshinterval) FROM sportlets_settings WHERE userid = 1"));
 
             string home = b.Get("Portlets.aspx?appgroup=" + Sql("SELECT MIN(id) FROM sappgroups"));
             Assert.Contains("Bank holidays", home);

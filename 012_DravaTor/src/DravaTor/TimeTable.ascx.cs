@@ -503,7 +503,7 @@ namespace DravaTor
 
                 // The date condition is added before the query text is built; moving it after line
                 // 473 would drop the range from both queries.
-                qb.IncludeDateCondition(columns1, this.d1.Value, this.d2.Value);
+                qb.IncludeDateCondition(columns1, this.d1.Value, this.d2.Value.AddDays(1));
             }
 
 			// The stored Query includes the user condition; the fetched data below does not, and
@@ -579,8 +579,8 @@ namespace DravaTor
 				header.Append("</tr>");
 
 				// Week (hourly) mode anchors on the Monday of the first visible record's date;
-				// with no records it uses today itself, which need not be a Monday.
-				DateTime monday = dv.Count == 0 ? DateTime.Today : Parser.Monday((DateTime)dv[0][columns2[0]]);
+				// with no records it uses the Monday of the current week.
+				DateTime monday = dv.Count == 0 ? Parser.Monday(DateTime.Today) : Parser.Monday((DateTime)dv[0][columns2[0]]);
 				// Only Monday to Friday are drawn, unless some record starts on the Saturday or
 				// Sunday of that week; then all seven days are shown.
 				int rows = 5;
