@@ -354,9 +354,9 @@ namespace BRIRENEX.WebPlanner
 		/// <returns>A unique object name.</returns>
 		public string GetUniqueName()
 		{
-			// Despite its name, NotUnique becomes true once a candidate name differs from every
-			// element's Name, and that ends the loop.
-			bool NotUnique = false;
+			// Unique becomes true once a candidate name differs from every element's Name, and
+			// that ends the loop.
+			bool Unique = false;
 			int Index = 0;
 			string result = null;
 			
@@ -373,19 +373,19 @@ namespace BRIRENEX.WebPlanner
 
 				// Candidates run BaseName1, BaseName2 and so on, and the first one unused is
 				// returned. If "Item1" and "Item2" are taken, the result is "Item3".
-				while (!NotUnique)
+				while (!Unique)
 				{
 					Index += 1;
 					result = BaseName + Index.ToString();
-					NotUnique = true;
+					Unique = true;
 					foreach (object value in this)
 					{
 						// A cast failure here means the Name property is not a string.
 						string currentValue = (string)propInfo.GetValue(value, null);
 						// The comparison is case-sensitive under the current culture, so "item1"
 						// does not block "Item1".
-						NotUnique = (String.Compare(currentValue, result) != 0);
-						if (!NotUnique)
+						Unique = (String.Compare(currentValue, result) != 0);
+						if (!Unique)
 							break;
 					}
 				}
