@@ -1079,10 +1079,10 @@ namespace BRIRENEX.WebPlanner
             {
                 if (item.PlannerStartTime.Date == new DateTime(0))
                 {
-                    DateTime dtPeriodEnd = mode.PeriodStartDate.Date;
+                    DateTime dtPeriodStart = mode.PeriodStartDate.Date;
                     // Start day is the period start plus BeginCell, minus the days hidden before
                     // the period.
-                    result = dtPeriodEnd.AddDays(-item.BeginOffset + item.BeginCell);
+                    result = dtPeriodStart.AddDays(-item.BeginOffset + item.BeginCell);
                     result = new DateTime(result.Year, result.Month, result.Day,
                         item.PlannerStartTime.Hour, item.PlannerStartTime.Minute, 0, 0);
                 }
