@@ -1271,9 +1271,9 @@ namespace BRIRENEX.WebPlanner
 
         public override int UpdateItemEndOffset(WebPlanner planner, PlannerEvent item, int itemEnd, int itemPos)
         {
-            DateTime dtBegindDay = planner.Mode.PeriodStartDate;
+            DateTime dtBeginDay = planner.Mode.PeriodStartDate;
             DateTime dtEndDay = planner.Mode.PeriodEndDate;
-            TimeSpan ts = dtEndDay.Date.Subtract(dtBegindDay.Date);
+            TimeSpan ts = dtEndDay.Date.Subtract(dtBeginDay.Date);
             // The last day cell has index ts.Days, so ends past it are clamped to ts.Days + 1 and
             // the rest goes into EndOffset. With a 7-day period (ts.Days 6), an itemEnd of 9 gives
             // an EndOffset of 2 and an end of 7.
