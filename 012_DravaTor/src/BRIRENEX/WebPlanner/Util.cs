@@ -194,9 +194,9 @@ namespace BRIRENEX.WebPlanner {
 			style.Font.Overline = info.GetBoolean(name + "Overline");
 			UnitType unitType = (UnitType)info.GetInt32(name + "UnitType");
 			double unitValue = info.GetDouble(name + "UnitValue");
-			FontSize fontType = (FontSize)info.GetUInt32(name + "SizeType");
+			FontSize sizeType = (FontSize)info.GetUInt32(name + "SizeType");
 			// Only an AsUnit size uses the stored unit; named sizes ignore the unit keys.
-			if (fontType.Equals(FontSize.AsUnit)) {
+			if (sizeType.Equals(FontSize.AsUnit)) {
 				style.Font.Size = new FontUnit(new Unit(unitValue, unitType));
 			}
 			else {
