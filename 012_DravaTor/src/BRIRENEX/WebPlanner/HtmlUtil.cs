@@ -10,8 +10,8 @@ namespace BRIRENEX.WebPlanner {
 	{
 		private HtmlUtil() {}
 
-		public static string ColorToStyle(Color color1) {
-			return " background-color:" + RGBtoHex(color1) + "; ";
+		public static string ColorToStyle(Color color) {
+			return " background-color:" + RGBtoHex(color) + "; ";
 		}
 
 		public static string HtmlAdapt(string value) {
