@@ -101,8 +101,8 @@ namespace BRIRENEX.WebPlanner {
 
 			// A month outside 1..12 throws IndexOutOfRangeException, so clamp it with LimitMonth
 			// first.
-			if (day > daysInMonth[(int)(month - 1)]) {
-				newDay = (int)daysInMonth[(int)(month - 1)];
+			if (day > daysInMonth[month - 1]) {
+				newDay = daysInMonth[month - 1];
 			}
 
 			// Only year % 4 is tested, so 1900 keeps 29 February here even though DateTime will

@@ -84,7 +84,7 @@ namespace BRIRENEX.WebPlanner
 			_inHeader = info.GetBoolean("InHeader");
 			_beginCell = info.GetInt32("BeginCell");
 			_endCell = info.GetInt32("EndCell");
-			_key = (string)info.GetString("Key");
+			_key = info.GetString("Key");
 			_position = info.GetInt32("Position");
 			_plannerEndTime = info.GetDateTime("PlannerEndTime");
 			_plannerStartTime = info.GetDateTime("PlannerStartTime");
