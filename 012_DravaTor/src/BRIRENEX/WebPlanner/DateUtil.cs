@@ -142,18 +142,15 @@ namespace BRIRENEX.WebPlanner {
             int min = int.Parse(s.Substring(11, 2));
             int sec = int.Parse(s.Substring(13, 2));
 
-            DateTime dt= new DateTime(year, month, day, hour, min,sec);
-
-            return dt;
+            return new DateTime(year, month, day, hour, min,sec);
         }
 
         public static string DateTimeToIso(DateTime dt)
         {
             // The year is not zero-padded, so a year below 1000 gives a string that IsoToDateTime
             // cannot read back.
-            string s = dt.Year.ToString() + IntToZStr(dt.Month,2) + IntToZStr(dt.Day,2) +
+            return dt.Year.ToString() + IntToZStr(dt.Month,2) + IntToZStr(dt.Day,2) +
                 'T' + IntToZStr(dt.Hour,2) + IntToZStr(dt.Minute,2) + IntToZStr(dt.Second,2);
-            return s;
         }
 
         private static string IntToZStr(int i, int l)

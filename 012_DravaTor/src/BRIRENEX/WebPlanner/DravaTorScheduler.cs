@@ -1103,16 +1103,14 @@ namespace BRIRENEX.WebPlanner
         {
             // Minus 1 because EndCell is one past the last day of the event.
             double days = item.EndCell + item.EndOffset - 1;
-            string result = DateUtil.GetShortDateString(mode.PeriodStartDate.AddDays(days), mode.DateTimeFormat);
-            return result;
+            return DateUtil.GetShortDateString(mode.PeriodStartDate.AddDays(days), mode.DateTimeFormat);
         }
 
         public override string GetItemStartTimeString(PlannerEvent item, PlannerMode mode, PlannerDisplay display)
         {
             DateTime dtDate = mode.PeriodStartDate;
             dtDate = dtDate.AddDays(item.BeginCell - item.BeginOffset);
-            string result = dtDate.ToShortDateString();
-            return result;
+            return dtDate.ToShortDateString();
         }
 
         public override TimeStrings GetTimeStrings(int index, int position, PlannerMode mode, PlannerDisplay display,

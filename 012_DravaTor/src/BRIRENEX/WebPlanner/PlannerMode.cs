@@ -47,8 +47,7 @@ namespace BRIRENEX.WebPlanner
 			_periodStartDate = _currentDate;
 			// The default period covers one day. For example, if it is now 10 May 15:30, the start
 			// is 10 May 00:00 and the end is 11 May 00:00.
-			DateTime tempDt = DateTime.Now.AddDays(1);
-			_periodEndDate = tempDt.Date;
+			_periodEndDate = DateTime.Now.AddDays(1).Date;
 
 			// This throws ArgumentException if DefaultPlannerTypeName is not among the types
 			// registered in the static constructor.
@@ -434,9 +433,7 @@ namespace BRIRENEX.WebPlanner
 			System.ComponentModel.TypeConverter converter = System.ComponentModel.TypeDescriptor.GetConverter(typeof(EDArrayList));
 			// This uses the type converter registered for EDArrayList, with invariant culture, so
 			// the text does not depend on the server's culture.
-			string aString = converter.ConvertToInvariantString(this);
-
-			return aString;
+			return converter.ConvertToInvariantString(this);
 		}
 	} 
 
