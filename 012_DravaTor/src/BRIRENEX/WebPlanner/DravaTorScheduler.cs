@@ -197,9 +197,9 @@ namespace BRIRENEX.WebPlanner
                 // Precision can run past 1440 for events that end on a later day; whole days are
                 // split off and added back after the date is built. For example 1500 gives one
                 // extra day and 60 minutes, which is 01:00.
-                while (intMinutePart >= 1440)
+                while (intMinutePart >= DateUtil.MinutesInaDay)
                 {
-                    intMinutePart -= 1440;
+                    intMinutePart -= DateUtil.MinutesInaDay;
                     intRelativeDayNr++;
                 }
 
@@ -274,9 +274,9 @@ namespace BRIRENEX.WebPlanner
 
                 intMinutePart = item.BeginPrecision;
 
-                while (intMinutePart >= 1440)
+                while (intMinutePart >= DateUtil.MinutesInaDay)
                 {
-                    intMinutePart -= 1440;
+                    intMinutePart -= DateUtil.MinutesInaDay;
                     intRelativeDayNr++;
                 }
 
@@ -605,7 +605,7 @@ namespace BRIRENEX.WebPlanner
                     // header placement is on.
                     if (ts.TotalDays > 1)
                     {
-                        dayAddition = ((int) ts.TotalDays)*1440;
+                        dayAddition = ((int) ts.TotalDays)*DateUtil.MinutesInaDay;
                         if (item.AutoHeaderPositioning)
                         {
                             item.InHeader = true;
@@ -619,11 +619,11 @@ namespace BRIRENEX.WebPlanner
                         if ((ts.TotalDays == 1) && (timeValue.Date.Hour == 0) && (timeValue.Date.Minute == 0) &&
                             (timeValue.Date.Second == 0))
                         {
-                            dayAddition = 1440;
+                            dayAddition = DateUtil.MinutesInaDay;
                         }
                         else
                         {
-                            dayAddition = ((int) ts.TotalDays)*1440;
+                            dayAddition = ((int) ts.TotalDays)*DateUtil.MinutesInaDay;
                             if (item.AutoHeaderPositioning)
                             {
                                 item.InHeader = true;
@@ -636,7 +636,7 @@ namespace BRIRENEX.WebPlanner
                 {
                     TimeSpan ts = timeValue.Date.Subtract(item.PlannerStartTime.Date);
 
-                    dayAddition = -((int) ts.TotalDays)*1440;
+                    dayAddition = -((int) ts.TotalDays)*DateUtil.MinutesInaDay;
                     if (item.AutoHeaderPositioning)
                     {
                         item.InHeader = true;
@@ -652,8 +652,8 @@ namespace BRIRENEX.WebPlanner
                 // 01:00 becomes 1380 to 1500.
                 if (item.EndPrecision < item.BeginPrecision)
                 {
-                    item.EndPrecision = item.EndPrecision + 1440;
-                    intNewPrecision = intNewPrecision + 1440;
+                    item.EndPrecision = item.EndPrecision + DateUtil.MinutesInaDay;
+                    intNewPrecision = intNewPrecision + DateUtil.MinutesInaDay;
                 }
 
                 // Past the last visible minute, the overflow is counted in cells, rounded to the
@@ -666,7 +666,7 @@ namespace BRIRENEX.WebPlanner
                     // The event moves to the header when it falls wholly outside the visible hours
                     // or runs past midnight.
                     if (item.BeginPrecision > disp.EndPrecision || item.EndPrecision < disp.StartPrecision ||
-                        intNewPrecision > 1440)
+                        intNewPrecision > DateUtil.MinutesInaDay)
                     {
                         item.InHeader = true;
                     }
@@ -822,7 +822,7 @@ namespace BRIRENEX.WebPlanner
             {
                 // A drawn end reaching 1440 minutes or more crosses midnight, so the event moves
                 // to the header.
-                if ((itemEnd + display.StartPosition)*display.TimeUnit >= 1440)
+                if ((itemEnd + display.StartPosition)*display.TimeUnit >= DateUtil.MinutesInaDay)
                 {
                     item.InHeader = true;
                 }
@@ -886,9 +886,9 @@ namespace BRIRENEX.WebPlanner
             int intMinutePart = item.BeginPrecision;
             int intRelativeDayNr = 0;
 
-            while (intMinutePart >= 1440)
+            while (intMinutePart >= DateUtil.MinutesInaDay)
             {
-                intMinutePart -= 1440;
+                intMinutePart -= DateUtil.MinutesInaDay;
                 intRelativeDayNr++;
             }
 
@@ -927,9 +927,9 @@ namespace BRIRENEX.WebPlanner
                                ((item.EndCell + item.EndOffset)*display.TimeUnit);
             intRelativeDayNr = 0;
 
-            while (intPrecision >= 1440)
+            while (intPrecision >= DateUtil.MinutesInaDay)
             {
-                intPrecision -= 1440;
+                intPrecision -= DateUtil.MinutesInaDay;
                 intRelativeDayNr++;
             }
 

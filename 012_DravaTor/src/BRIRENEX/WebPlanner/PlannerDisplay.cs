@@ -345,17 +345,17 @@ namespace BRIRENEX.WebPlanner
 					case 0:
 						break;
 					default:
-						if (d > 1440)
+						if (d > DateUtil.MinutesInaDay)
 						{
 							// For example, 2880 % 1440 = 0 is accepted, while 2000 % 1440 = 560 is
 							// rejected.
-							d = d % 1440;
+							d = d % DateUtil.MinutesInaDay;
 						}
 						else
 						{
 							// For example, 1440 % 45 = 0 is accepted, while 1440 % 7 = 5 is
 							// rejected.
-							d = 1440 % d;
+							d = DateUtil.MinutesInaDay % d;
 						}
 						break;
 				}

@@ -20,7 +20,7 @@ namespace BRIRENEX.WebPlanner {
 			// When the end position falls on midnight it is read as 1440, the end of the day, so
 			// that it maps past the last cell and not to cell 0.
 			if(time.Hours == 0 && time.Minutes == 0 && EndPosition != false)
-				minutes = 1440;
+				minutes = DateUtil.MinutesInaDay;
 			else
 				minutes = time.Hours * 60 + time.Minutes;
 
@@ -171,7 +171,7 @@ namespace BRIRENEX.WebPlanner {
 		public static int TimeSpanToCell(WebPlanner planner, TimeSpan time, bool EndPosition)  {
 			int minutes = 0;
 			if(time.Hours == 0 && time.Minutes == 0 && EndPosition != false)
-				minutes = 1440;
+				minutes = DateUtil.MinutesInaDay;
 			else
 				minutes = time.Hours * 60 + time.Minutes;
 
