@@ -72,7 +72,7 @@ namespace BRIRENEX.WebPlanner {
 			// Takes the defaults from the current thread culture when constructed, so the
 			// DefaultValue attributes below match only English cultures.
 			DateTimeFormatInfo info = DateTimeFormatInfo.CurrentInfo;
-			_days = new string[7];
+			_days = new string[DateUtil.DaysPerWeek];
 			_days[0] = info.AbbreviatedDayNames[0];
 			_days[1] = info.AbbreviatedDayNames[1];
 			_days[2] = info.AbbreviatedDayNames[2];
@@ -88,7 +88,7 @@ namespace BRIRENEX.WebPlanner {
 		/// </summary>
 		public DayNames(string[] dayNames) 
 	        : this() {
-			for (int i = 0; i < 7; i++) {
+			for (int i = 0; i < DateUtil.DaysPerWeek; i++) {
 				if (i < dayNames.Length) {
 					_days[i] = dayNames[i];
 				}

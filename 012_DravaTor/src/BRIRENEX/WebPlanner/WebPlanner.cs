@@ -29,7 +29,7 @@ namespace BRIRENEX.WebPlanner
 		/// </summary>
 		public InactiveDays()
 		{
-			this._days = new bool[7];
+			this._days = new bool[DateUtil.DaysPerWeek];
 			_days[0] = true;
 			_days[6] = true;
 		}
@@ -43,7 +43,7 @@ namespace BRIRENEX.WebPlanner
 		{
 			// The loop is fixed at 7 rather than dayFlags.Length so that _days always keeps its
 			// seven entries.
-			for (int i = 0; i < 7; i++)
+			for (int i = 0; i < DateUtil.DaysPerWeek; i++)
 			{
 				if (i < dayFlags.Length)
 				{
