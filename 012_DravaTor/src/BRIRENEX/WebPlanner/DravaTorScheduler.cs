@@ -83,10 +83,10 @@ namespace BRIRENEX.WebPlanner
             PlannerDisplay display = planner.Display;
             PlannerMode mode = planner.Mode;
 
-            // The 24 * 60 keeps the argument positive when BeginOffset reaches back past midnight;
+            // Adding MinutesInaDay keeps the argument positive when BeginOffset reaches back past midnight;
             // with BeginPrecision 60, BeginOffset 4 and TimeUnit 30 it is 60 - 120 + 1440 = 1380.
             string sBeginTime = DateUtil.GetTimeString(
-                plannerEvent.BeginPrecision - (plannerEvent.BeginOffset * display.TimeUnit) + 24 * 60,
+                plannerEvent.BeginPrecision - (plannerEvent.BeginOffset * display.TimeUnit) + DateUtil.MinutesInaDay,
                 display.HourFormat);
             string sEndTime = DateUtil.GetTimeString(plannerEvent.EndPrecision, display.HourFormat);
             int intHourPart;
