@@ -338,7 +338,7 @@ namespace Update
 				bytesSize = ReceiveStream.Read(buffer, 0, buffer.Length);      
 				if (bytesSize<=0) break;
 				fs.Write (buffer, 0, bytesSize);
-				receivedBytes += (int) bytesSize;        
+				receivedBytes += bytesSize;        
 				lblBytesReceived_.Text=FileSize(receivedBytes)+" ("+Math.Round((receivedBytes/filesize)*100)+"%)"; 
 				panel.Width=(int)((receivedBytes/filesize)*360);
 				gb.Refresh();
@@ -412,8 +412,8 @@ namespace Update
 		private string FileSize(double n)
 		{
 			if (n<1024) return n+" b";
-			if (n>=1024 & n<1048576) return Math.Round((double)n/1024,2)+" kB";
-			if (n>=1048576) return Math.Round((double)n/1048576,2)+" MB";
+			if (n>=1024 & n<1048576) return Math.Round(n/1024,2)+" kB";
+			if (n>=1048576) return Math.Round(n/1048576,2)+" MB";
 			return "";
 		}
 	
