@@ -121,7 +121,7 @@ namespace bralavo {
             // The native inheritance field is wider than a byte and is cut to its low byte here,
             // so only values up to 0xff survive.
             this.m_inheritance = (AceInheritanceFlags)(Byte)pAce->grfInheritance;
-            this.m_type = AceTypeFromAccessMode((int)pAce->grfAccessMode);
+            this.m_type = AceTypeFromAccessMode(pAce->grfAccessMode);
             // Here the trustee name field holds a SID pointer, not a name string.
             this.m_trustee = new WindowsUser((Win32._SID*)pAce->Trustee.ptstrName);
         }
@@ -148,9 +148,9 @@ namespace bralavo {
         internal unsafe bool Equals(Win32._ACCESS_ALLOWED_ACE* ace) {
             // All four parts must match: mask, flags byte, type byte and SID; EqualSid returns
             // nonzero when the SIDs are equal.
-            return ((uint)ace->Mask == (uint)this.m_rights &&
-                (Byte)ace->Header.AceFlags == (Byte)this.m_inheritance &&
-                (Byte)ace->Header.AceType == (Byte)this.m_type &&
+            return (ace->Mask == (uint)this.m_rights &&
+                ace->Header.AceFlags == (Byte)this.m_inheritance &&
+                ace->Header.AceType == (Byte)this.m_type &&
                 0 != bralavo.Module.EqualSid((void*)this.m_trustee.m_pSid, (void*)(&ace->SidStart)));
         }
 

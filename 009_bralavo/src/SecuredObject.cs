@@ -43,7 +43,7 @@ namespace bralavo {
                 ret = Module.SetNamedSecurityInfoA((sbyte*)objName->buf, type, secInfo, pOwner, pGroup, pDacl, pSacl);
             }
             else {
-                ret = Module.SetSecurityInfo(((IntPtr)objHandle).ToPointer(), type, secInfo, pOwner, pGroup, pDacl, pSacl);
+                ret = Module.SetSecurityInfo(objHandle.ToPointer(), type, secInfo, pOwner, pGroup, pDacl, pSacl);
             }
             if (0u != ret) {
                 throw new Win32Exception((int)ret);

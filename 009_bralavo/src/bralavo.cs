@@ -910,7 +910,7 @@ namespace bralavo
             }
             // EqualSid returns nonzero for equal SIDs; equality here means the same SID, not the
             // same cached names.
-            return (int) Module.EqualSid(this.m_pSid, ((WindowsUser)value).m_pSid) == 1;
+            return Module.EqualSid(this.m_pSid, ((WindowsUser)value).m_pSid) == 1;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
