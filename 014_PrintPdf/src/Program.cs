@@ -56,7 +56,7 @@ namespace PrintPdf
             User User = new User(0, Settings, true, Connection);
 
             // Set culture
-            System.Threading.Thread.CurrentThread.CurrentCulture = (System.Globalization.CultureInfo)Parser.DateCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = Parser.DateCulture;
 
             try
             {

@@ -67,7 +67,7 @@ namespace RunScript
       C.User u = new C.User(0, settings, true, db);
 
       // Datovy format
-      Thread.CurrentThread.CurrentCulture = (CultureInfo)C.Parser.DateCulture;
+      Thread.CurrentThread.CurrentCulture = C.Parser.DateCulture;
 
       // Registrace uzivatele
       db.Register(null, null, null, null, u);
