@@ -83,7 +83,7 @@ namespace SqlBackup {
 
 				DbStructure s = new DbStructure(DbStructure.A(), cn);
 
-				DataView view = new DataView((DataTable)cn.Tables(true));
+				DataView view = new DataView(cn.Tables(true));
 				view.Sort = "name";
 				dbs = new System.Collections.ArrayList();
 				foreach (DataRowView rv in view) {

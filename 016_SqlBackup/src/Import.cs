@@ -79,7 +79,7 @@ namespace SqlBackup {
       int potd = 0;
       try { potd = int.Parse(Console.ReadLine()); } catch {}
       // A failed parse leaves potd at 0, so non-numeric input is treated as no selection.
-      if (((int)potd < 1) || ((int)potd > zipdir.Count)) {
+      if ((potd < 1) || (potd > zipdir.Count)) {
         Program.Error("No file selected.");
         return;
       }
@@ -500,7 +500,7 @@ namespace SqlBackup {
         try {
           DataSaver _saver = new DataSaver(dbname, 0, cmd);
           _saver.Add("id", row["id"]);
-          _saver.Add((DataRow)row);
+          _saver.Add(row);
           _saver.Execute();
           // The counter measures consecutive failures only; any successful row resets it to 0.
           errorcount = 0;

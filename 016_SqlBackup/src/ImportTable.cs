@@ -146,7 +146,7 @@ namespace SqlBackup
                     // Every table must have an "id" column castable to int; a row without one
                     // fails here and is logged as a row error.
                     DataSaver ds = new DataSaver(dbname, (int)row["id"], true, cmd);
-                    ds.Add((System.Data.DataRow)row);
+                    ds.Add(row);
                     ds.Execute();
                 }
                 catch (Exception ex)
