@@ -454,7 +454,7 @@ namespace ApplicationManager
 				box.Image = img;
 				box.Location = new Point(lbl.Location.X - 19, lbl.Location.Y + 1);
 				box.Size = img.Size;
-				box.Anchor = ((AnchorStyles)(AnchorStyles.Bottom));
+				box.Anchor = AnchorStyles.Bottom;
 
 				((Panel)lbl.Parent).Controls.Add(box);
 			}
