@@ -14,8 +14,7 @@ namespace DravaTor
 		public Time(object o)
 		{
 			// Splitting "8:30" gives parts "8" and "30".
-			string [] s = Parser.ToString(o).Split(':');
-			this.s = s;
+			this.s = Parser.ToString(o).Split(':');
 		}
 
 		private string[] s;
