@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Threading;
 
 using DravaTor;
-using DravaTor;
 using NG = DravaTor;
 using C = DravaTor.C;
 
