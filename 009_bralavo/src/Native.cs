@@ -16,27 +16,27 @@ namespace bralavo {
     }
 
     /// <summary>A SID in LocalAlloc memory (Module.SidPtr*).</summary>
-    internal unsafe struct a {
+    internal unsafe struct TSidPtr {
         public Win32._SID* p;
     }
 
     /// <summary>An ANSI string in LocalAlloc memory (Module.StringPtr*).</summary>
-    internal unsafe struct b {
+    internal unsafe struct TStringPtr {
         public sbyte* p;
     }
 
     /// <summary>An ACL in LocalAlloc memory (Module.AclPtr*).</summary>
-    internal unsafe struct c {
+    internal unsafe struct TAclPtr {
         public Win32._ACL* p;
     }
 
     /// <summary>A TOKEN_USER in LocalAlloc memory (Module.TokenUserPtr*).</summary>
-    internal unsafe struct d {
+    internal unsafe struct TTokenUserPtr {
         public Win32._TOKEN_USER* p;
     }
 
     /// <summary>A security descriptor in LocalAlloc memory (Module.SecurityDescriptorPtr*).</summary>
-    internal unsafe struct e {
+    internal unsafe struct TSecurityDescriptorPtr {
         public Win32._SECURITY_DESCRIPTOR* p;
     }
 

@@ -10,7 +10,7 @@ namespace bralavo {
         internal unsafe void Load(void* token) {
             uint length = 0;
             Module.GetTokenInformation(token, 1, null, 0, &length);
-            d tokenUser;
+            TTokenUserPtr tokenUser;
             Module.TokenUserPtrCtor(&tokenUser, (int)length);
             try {
                 if (Module.GetTokenInformation(token, 1, Module.TokenUserPtrToVoid(&tokenUser), length, &length) == 0) {
@@ -34,8 +34,8 @@ namespace bralavo {
                 uint sidLength = 0, domainLength = 0;
                 int use;
                 Module.LookupAccountNameA(Module.MStringGetBuffer(&sys), Module.MStringGetBuffer(&name), null, &sidLength, null, &domainLength, &use);
-                a sid;
-                b domain;
+                TSidPtr sid;
+                TStringPtr domain;
                 Module.SidPtrCtor(&sid, (int)sidLength);
                 Module.StringPtrCtor(&domain, (int)domainLength);
                 try {
@@ -83,7 +83,7 @@ namespace bralavo {
 
         internal unsafe void Load(Win32._SID_IDENTIFIER_AUTHORITY* sidIdentifierAuthority, int[] subAuthorities) {
             byte count = (byte)subAuthorities.Length;
-            a sid;
+            TSidPtr sid;
             Module.SidPtrCtor(&sid, (int)Module.GetSidLengthRequired(count));
             Module.InitializeSid(Module.SidPtrToVoid(&sid), sidIdentifierAuthority, count);
             for (int i = 0; i < count; i++) {
@@ -102,7 +102,7 @@ namespace bralavo {
                 uint nameLength = 0, domainLength = 0;
                 int use;
                 Module.LookupAccountSidA(Module.MStringGetBuffer(&sys), m_pSid, null, &nameLength, null, &domainLength, &use);
-                b name, domain;
+                TStringPtr name, domain;
                 Module.StringPtrCtor(&name, (int)nameLength);
                 Module.StringPtrCtor(&domain, (int)domainLength);
                 try {

@@ -5,11 +5,11 @@ using System.Security;
 using System.Text;
 using m_MString = bralavo.MString;
 using m_CAccessToken = bralavo.CAccessToken;
-using m_TSidPtr = bralavo.a;
-using m_TStringPtr = bralavo.b;
-using m_TAclPtr = bralavo.c;
-using m_TTokenUserPtr = bralavo.d;
-using m_TSecurityDescriptorPtr = bralavo.e;
+using m_TSidPtr = bralavo.TSidPtr;
+using m_TStringPtr = bralavo.TStringPtr;
+using m_TAclPtr = bralavo.TAclPtr;
+using m_TTokenUserPtr = bralavo.TTokenUserPtr;
+using m_TSecurityDescriptorPtr = bralavo.TSecurityDescriptorPtr;
 
 namespace bralavo {
 partial class Module
