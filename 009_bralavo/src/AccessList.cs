@@ -43,7 +43,7 @@ namespace bralavo {
             if (m_pAcl != null) {
                 bralavo.Module.LocalFree((void*)(m_pAcl));
             }
-            m_pAcl = bralavo.Module.am(pAcl);
+            m_pAcl = bralavo.Module.DuplicateAcl(pAcl);
             CheckInheritance();
         }
 

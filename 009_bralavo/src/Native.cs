@@ -50,7 +50,7 @@ namespace bralavo {
         /// <summary>
         /// Copies an ACL into LocalAlloc memory that the caller frees with LocalFree; null gives null.
         /// </summary>
-        public static unsafe Win32._ACL* am(Win32._ACL* pAcl) {
+        public static unsafe Win32._ACL* DuplicateAcl(Win32._ACL* pAcl) {
             if (pAcl == null) {
                 return null;
             }
@@ -62,7 +62,7 @@ namespace bralavo {
         /// <summary>
         /// Copies a SID into LocalAlloc memory that the caller frees with LocalFree; null gives null.
         /// </summary>
-        public static unsafe Win32._SID* ak(Win32._SID* pSid) {
+        public static unsafe Win32._SID* DuplicateSid(Win32._SID* pSid) {
             if (pSid == null) {
                 return null;
             }

@@ -10,7 +10,7 @@ namespace bralavo {
 
         /// <summary>
         /// The copy is built from the same native list; Assign in the constructor copies it through
-        /// am.
+        /// DuplicateAcl.
         /// </summary>
         public override unsafe object Clone() {
             return new bralavo.PermissionsList(this.m_pAcl);

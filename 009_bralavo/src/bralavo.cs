@@ -818,8 +818,8 @@ namespace bralavo
         [return: MarshalAs(UnmanagedType.U1)]
         internal unsafe bool Copy(Win32._SID* pSid)
         {
-            // Module.ak produces the SID this object owns; Clear releases it with LocalFree.
-            m_pSid = Module.ak(pSid);
+            // Module.DuplicateSid produces the SID this object owns; Clear releases it with LocalFree.
+            m_pSid = Module.DuplicateSid(pSid);
             // Returns false when no SID was produced, leaving the object without a user, so the
             // name properties then throw NotSupportedException.
             return m_pSid != null;
