@@ -31,15 +31,15 @@ namespace Update
                 // Temp files
                 ArrayList temp = new ArrayList();
 
-                string ngdir = Config.AppSettings("dir");
-                if (ngdir == null)
+                string packageDir = Config.AppSettings("dir");
+                if (packageDir == null)
                 {
-                    ngdir = AppDomain.CurrentDomain.BaseDirectory;
+                    packageDir = AppDomain.CurrentDomain.BaseDirectory;
                 }
                 else
                 {
-                    if (!ngdir.EndsWith("\\")) ngdir += "\\";
-                    if (!Directory.Exists(ngdir))
+                    if (!packageDir.EndsWith("\\")) packageDir += "\\";
+                    if (!Directory.Exists(packageDir))
                     {
                         return;
                     }
@@ -75,13 +75,13 @@ namespace Update
                             // --------------
                             // Up to date?
                             // --------------
-                            if (!Common.UpToDate(dir, ngdir, tester, x))
+                            if (!Common.UpToDate(dir, packageDir, tester, x))
                             {
                                 // -------------
                                 // netgenium.zip
                                 // -------------
                                 string filename = Common.FileName("netgenium", tester, x, ".zip");
-                                if (!File.Exists(ngdir + filename))
+                                if (!File.Exists(packageDir + filename))
                                 {
                                     // Download file
                                     FileStream outstream = null;
@@ -93,7 +93,7 @@ namespace Update
                                         long filetotalsize = response.ContentLength;
                                         byte[] buffer = new byte[4096];
                                         outstream =
-                                            new FileStream(ngdir + filename, FileMode.OpenOrCreate, FileAccess.Write);
+                                            new FileStream(packageDir + filename, FileMode.OpenOrCreate, FileAccess.Write);
                                         Stream instream = response.GetResponseStream();
                                         int bytesRead;
                                         do
@@ -106,9 +106,9 @@ namespace Update
                                         instream.Close();
                                         outstream.Close();
                                         response.Close();
-                                        if (!temp.Contains(ngdir + filename))
+                                        if (!temp.Contains(packageDir + filename))
                                         {
-                                            temp.Add(ngdir + filename);
+                                            temp.Add(packageDir + filename);
                                         }
                                     }
                                     catch
@@ -117,15 +117,15 @@ namespace Update
                                         if (outstream != null)
                                         {
                                             outstream.Close();
-                                            Files.Delete(ngdir + filename);
+                                            Files.Delete(packageDir + filename);
                                         }
                                     }
                                 }
-                                if (File.Exists(ngdir + filename))
+                                if (File.Exists(packageDir + filename))
                                 {
                                     // Extract
                                     Common.Extract(
-                                        ngdir + filename,
+                                        packageDir + filename,
                                         dir,
                                         true,
                                         filename,
