@@ -102,12 +102,12 @@ namespace FinishUpdate
 
 			//***************************************************
 			//			Kontrola parametrů
-			bool bjmp=false;
+			bool job=false;
 			string url="";
 			for( i2=0 ; i2<args.Length ; i2++ )
 			{
 				if( args[i2].ToLower()=="/j" || args[i2].ToLower()=="-j" )
-					bjmp=true;
+					job=true;
 				// The address list is the argument after the switch; a later /url overrides an
 				// earlier one.
 				if( ( args[i2].ToLower()=="/url" || args[i2].ToLower()=="-url" ) && i2+1<args.Length )
@@ -116,7 +116,7 @@ namespace FinishUpdate
 
 			//***************************************************
 			//			Zobrazení zprávy o dokončení
-			if( !bjmp )
+			if( !job )
 				MessageBox.Show(
 					Dictionary.Get("Aktualizace byla úspěšně dokončena.",
 					"Update finished successfully.",

@@ -12,12 +12,12 @@ namespace FinishUpdate {
 		/// </summary>
 		[STAThread]
 		static void Main(string[] args) {
-			bool js = false, v2 = true;
+			bool job = false, v2 = true;
 			string url = "";
 			for (int i = 0; i < args.Length; i++) {
 				string c = args[i].ToLower();
 				if (c == "/j" || c == "-j") 
-					js = true;
+					job = true;
 				else if (c == "/nb" || c == "-nb") 
 					v2 = false;
 				else if (c == "/url" || c == "-url") {
@@ -60,7 +60,7 @@ namespace FinishUpdate {
 			
 			IIS.UpdateWebConfig(dir);
 
-			if (!js) {
+			if (!job) {
 				string language;
 				if ((language = ReadFile(dir + "Config\\DefaultLanguage.txt")) != null) {
 					switch (language) {
