@@ -46,14 +46,14 @@ namespace Setup
 		{
 			InitializeComponent();
 			Icon = new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream("Setup.NETGenium.ico"));
-			string FileName = Directory.GetCurrentDirectory();
+			string InstallDir = Directory.GetCurrentDirectory();
 			// When started from a "\bin" subfolder, the install directory is its parent:
 			// "C:\App\bin" becomes "C:\App" by dropping the last four characters.
-			if ( FileName.ToLower().EndsWith("\\bin") )
+			if ( InstallDir.ToLower().EndsWith("\\bin") )
 			{
-				FileName = FileName.Substring(0, FileName.Length-4);
+				InstallDir = InstallDir.Substring(0, InstallDir.Length-4);
 			}
-			dir.Text = FileName;
+			dir.Text = InstallDir;
             servers = DravaTor.IIS.IIsWebServers();
             foreach(DataRow server in servers.Rows)
             {
@@ -70,11 +70,11 @@ namespace Setup
             lng.Text = lng.Items[0].ToString();
             // A stored default language overrides the first entry only on an exact, case-sensitive
             // match of the whole file text. Any read failure keeps the first language.
-            if ( File.Exists(FileName + "\\Config\\DefaultLanguage.txt") )
+            if ( File.Exists(InstallDir + "\\Config\\DefaultLanguage.txt") )
             {
                 try
                 {
-					StreamReader Reader = new StreamReader(FileName+"\\Config\\DefaultLanguage.txt", Encoding.Default);
+					StreamReader Reader = new StreamReader(InstallDir+"\\Config\\DefaultLanguage.txt", Encoding.Default);
 					string LanguageName = Reader.ReadToEnd();
 					Reader.Close();
                     for(int i=0; i<languages.Length; i++)
