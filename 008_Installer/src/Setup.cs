@@ -50,9 +50,9 @@ namespace Installer
 				RestoreDatabase(sqlConn, dir, language, dbname);
 			}
 
-			string connectionstring = Permissions(dir, sqlConn, true);
+			string log = Permissions(dir, sqlConn, true);
 			TextWriter tw = File.CreateText(dir + "\\Logs\\Install.log");
-			tw.Write(connectionstring);
+			tw.Write(log);
 			tw.Close();
 			
 			// Configure ASP.NET for IIS

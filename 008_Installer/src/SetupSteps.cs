@@ -617,7 +617,7 @@ namespace Installer
 		{
 	 		// Default User account
 
-			string connectionstring = "";
+			string log = "";
 			if (sqlConn != null)
 			{
 				sqlConn.Open();
@@ -632,25 +632,25 @@ namespace Installer
 					{
 						SecuredObject so = new SecuredObject(dir, SecuredObjectType.FileObject);
 						so.Permissions.SetAccess(user, AccessRights.FileModify, AceInheritanceFlags.ContainerInherit | AceInheritanceFlags.ObjectInherit);
-						connectionstring = connectionstring + "Directory permissions granted to " + accounts[t] + ".\r\n";
+						log = log + "Directory permissions granted to " + accounts[t] + ".\r\n";
 					}
 					if (sqlConn != null)
 					{
 						SqlUser su = new SqlUser(user.FullName);
 						su.SetAccess(sqlConn);
-						connectionstring = connectionstring + "SQL Server permissions granted to " + accounts[t] + ".\r\n";
+						log = log + "SQL Server permissions granted to " + accounts[t] + ".\r\n";
 					}
 				}
 				catch (Exception e)
 				{
-					connectionstring = connectionstring + accounts[t] + ": " + e.Message + "\r\n";
+					log = log + accounts[t] + ": " + e.Message + "\r\n";
 				}
 			}
 			if (sqlConn != null)
 			{
 				sqlConn.Close();
 			}
-			return connectionstring;
+			return log;
 		}
 
 		static void RegisterAspNet(string wdir, string ver)
