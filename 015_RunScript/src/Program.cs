@@ -27,17 +27,17 @@ namespace RunScript
       }
 
       // Priprava promennych
-      string connectionString = System.Config.RootPath + @"Config\ConnectionString.txt";
+      string connectionStringFileName = System.Config.RootPath + @"Config\ConnectionString.txt";
 
       // Kontrola
-      if (!File.Exists(connectionString))
+      if (!File.Exists(connectionStringFileName))
       {
-        System.Console.WriteLine("The system cannot find the file '" + connectionString + "'!");
+        System.Console.WriteLine("The system cannot find the file '" + connectionStringFileName + "'!");
         return;
       }
 
       // Priprava connectionString
-      DbConnection db = new DbConnection(C.Files.Read(connectionString));
+      DbConnection db = new DbConnection(C.Files.Read(connectionStringFileName));
 
       // Any failure to open the database ends the program with a message instead of an unhandled
       // exception.
