@@ -160,41 +160,41 @@ namespace SqlBackup
                         for (int i = 0; i < values.Count; i++)
                             Console.WriteLine("  " + (i < 9 ? " " : "") + (i + 1) + ") " + values[i]);
 
-                        string[] firebirdAsai = null;
-                        string[] firebirdDsai = null;
+                        string[] firebirdC = null;
+                        string[] firebirdD = null;
 
                         try
                         {
                             // A missing folder throws; that is swallowed and the folder is treated
                             // as holding no Firebird files.
-                            firebirdAsai = Directory.GetFiles(@"C:\Firebird", "*.fdb");
+                            firebirdC = Directory.GetFiles(@"C:\Firebird", "*.fdb");
                         }
                         catch
                         {
                         }
                         try
                         {
-                            firebirdDsai = Directory.GetFiles(@"D:\Firebird", "*.fdb");
+                            firebirdD = Directory.GetFiles(@"D:\Firebird", "*.fdb");
                         }
                         catch
                         {
                         }
 
-                        if ((firebirdAsai != null && firebirdAsai.Length > 0) || (firebirdDsai != null && firebirdDsai.Length > 0))
+                        if ((firebirdC != null && firebirdC.Length > 0) || (firebirdD != null && firebirdD.Length > 0))
                         {
                             Console.WriteLine();
                             Console.WriteLine("Firebird:");
                             Console.WriteLine();
-                            if (firebirdAsai != null)
-                                foreach (string v in firebirdAsai)
+                            if (firebirdC != null)
+                                foreach (string v in firebirdC)
                                 {
                                     // Firebird entries continue the numbering after the SQL Server
                                     // list, so one index picks from both.
                                     Console.WriteLine("  " + (values.Count < 9 ? " " : "") + (values.Count + 1) + ") " + v);
                                     values.Add(v);
                                 }
-                            if (firebirdDsai != null)
-                                foreach (string v in firebirdDsai)
+                            if (firebirdD != null)
+                                foreach (string v in firebirdD)
                                 {
                                     Console.WriteLine("  " + (values.Count < 9 ? " " : "") + (values.Count + 1) + ") " + v);
                                     values.Add(v);
