@@ -141,7 +141,7 @@ namespace SqlBackup {
         Console.WriteLine("Please wait...");
         conn.Open();
         DbStructure db_new = new DbStructure(DbStructure.A(), conn);
-        DbStructure astructureb = new DbStructure(DbStructure.B(), conn);
+        DbStructure structureB = new DbStructure(DbStructure.B(), conn);
         DbCommand cmd = new DbCommand(conn);
 
         try {
@@ -287,7 +287,7 @@ namespace SqlBackup {
             tableindex++;
             logger.WriteLine("CREATE TABLE " + row["dbname"] + " OK");
           }
-          foreach (DbForm form in astructureb.Forms)
+          foreach (DbForm form in structureB.Forms)
             form.CreateColumns("B", cmd);
 
           foreach (DbForm form in db_new.Forms) {
