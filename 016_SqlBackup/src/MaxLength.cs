@@ -76,9 +76,9 @@ namespace SqlBackup {
                                     maxlength = 250;
                             }
 
-                            // foo stays true when the automatic resize throws. That sends the
+                            // failed stays true when the automatic resize throws. That sends the
                             // column to the interactive prompt.
-                            Boolean foo = true;
+                            Boolean failed = true;
 
                             try {
                                 MultipleDataSaver dsg = new MultipleDataSaver();
@@ -90,15 +90,15 @@ namespace SqlBackup {
                                 Console.WriteLine(user.Translate(dr["name"]) + "." + user.Translate(drS["name"]) + " OK (" + maxlength + ")");
 
                                 // success
-                                foo = false;
+                                failed = false;
                             }
                             catch {
                                 // failed
-                                foo = true;
+                                failed = true;
                             }
 
                             // last chance, show message and ask user
-                            if (foo) {
+                            if (failed) {
                                 Console.WriteLine();
                                 Console.WriteLine(user.Translate(dr["name"]) + "." + user.Translate(drS["name"]) + " (" + dr["dbname"] + "." + drS["dbname"] + ")");
 
