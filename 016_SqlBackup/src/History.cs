@@ -23,10 +23,10 @@ namespace SqlBackup
             string rootpath = Directory.GetCurrentDirectory() + "\\";
             if (rootpath.ToLower().EndsWith("\\backup\\"))
                 rootpath = rootpath.Substring(0, rootpath.Length - 7);
-            string conn = rootpath + "Config\\ConnectionString.txt";
-            if (!File.Exists(conn))
+            string connectionStringFile = rootpath + "Config\\ConnectionString.txt";
+            if (!File.Exists(connectionStringFile))
             {
-                Program.Error("The system cannot find the file '" + conn + "'.");
+                Program.Error("The system cannot find the file '" + connectionStringFile + "'.");
                 return;
             }
 
@@ -35,7 +35,7 @@ namespace SqlBackup
             DravaTor.C.User user = new DravaTor.C.User();
             user.Language = "en";
 
-            DbConnection dnconn = new DbConnection(Files.Read(conn));
+            DbConnection dnconn = new DbConnection(Files.Read(connectionStringFile));
             dnconn.Open();
             DbCommand cmd = new DbCommand(dnconn);
 

@@ -16,7 +16,7 @@ namespace SqlBackup
             DataSet ds = new DataSet();
 
             string rootpath;
-            string conn;
+            string connectionStringFile;
             DbConnection dnconn;
             string dbname = null;
 
@@ -34,13 +34,13 @@ namespace SqlBackup
             // Config is looked up one level higher, e.g. "D:\App\Backup\" becomes "D:\App\".
             if (rootpath.ToLower().EndsWith("\\backup\\"))
                 rootpath = rootpath.Substring(0, rootpath.Length - 7);
-            conn = rootpath + "Config\\ConnectionString.txt";
-            if (!File.Exists(conn))
+            connectionStringFile = rootpath + "Config\\ConnectionString.txt";
+            if (!File.Exists(connectionStringFile))
             {
-                Program.Error("The system cannot find the file '" + conn + "'.");
+                Program.Error("The system cannot find the file '" + connectionStringFile + "'.");
                 return;
             }
-            dnconn = new DbConnection(Files.Read(conn));
+            dnconn = new DbConnection(Files.Read(connectionStringFile));
             if (dnconn.Driver == DbDriver.Firebird)
                 dbname = Path.GetFileNameWithoutExtension(dnconn.Database);
             else
