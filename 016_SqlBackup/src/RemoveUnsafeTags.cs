@@ -60,7 +60,7 @@ namespace SqlBackup {
 					// The row is logged before the cleanup, so the log keeps the unsafe original
 					// text.
 					foreach (DataRow row in t.Rows) {
-						LogError(table["dbname"].ToString(), row, ref logEmptyLine);
+						LogRecord(table["dbname"].ToString(), row, ref logEmptyLine);
 						DataSaver saver = new DataSaver(table["dbname"].ToString(), (int)row["id"], cmd);
 						// Every selected column passes through Html.RemoveUnsafeTags and is
 						// written back, including columns that did not match.
@@ -71,7 +71,7 @@ namespace SqlBackup {
 					t = Data.Get_Infinite("SELECT id, " + fields + " FROM " + table["dbname"] + "_history WHERE " + where, cn);
 					countAffectedRecords[1] = t.Rows.Count;
 					foreach (DataRow row in t.Rows) {
-						LogError(table["dbname"].ToString() + "_history", row, ref logEmptyLine);
+						LogRecord(table["dbname"].ToString() + "_history", row, ref logEmptyLine);
 						DataSaver saver = new DataSaver(table["dbname"].ToString() + "_history", (int)row["id"], cmd);
 						for (int a = 1; a < t.Columns.Count; a++) saver.Add(t.Columns[a].ColumnName, Html.RemoveUnsafeTags(row[a].ToString()));
 						if (!saver.Empty) saver.Execute();
@@ -92,7 +92,7 @@ namespace SqlBackup {
 			Console.ReadLine();
 		}
 
-		private static void LogError(string dbname, DataRow row, ref bool separator) {
+		private static void LogRecord(string dbname, DataRow row, ref bool separator) {
 			StringBuilder sb = new StringBuilder();
 			if (separator) {
 				for(int a = 0; a < 3; a++) sb.Append("\r\n");

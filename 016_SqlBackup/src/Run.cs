@@ -78,7 +78,7 @@ namespace SqlBackup {
         /// Appends one record's column value to SysReplace.log. The shared flag puts blank lines
         /// before every entry except the first.
         /// </summary>
-        static void LogError(String dbname, String column, DataRow row, ref Boolean separator) {
+        static void LogField(String dbname, String column, DataRow row, ref Boolean separator) {
             StringBuilder sb = new StringBuilder();
 
             if (separator) {

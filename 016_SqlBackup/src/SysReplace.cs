@@ -67,7 +67,7 @@ namespace SqlBackup {
 							saver.Add(data.Columns[a].ColumnName, value.Replace(oldValue, newValue));
 							// Each field is logged only after it has been queued, and the log
 							// holds the row's old value.
-							LogError(form.Name, data.Columns[a].ColumnName, row, ref logEmptyLine);
+							LogField(form.Name, data.Columns[a].ColumnName, row, ref logEmptyLine);
 						}
 					}
 					// A row is written only when at least one of its fields changed.
@@ -102,7 +102,7 @@ namespace SqlBackup {
 							string value = row[a].ToString();
 							if (value.IndexOf(oldValue) != -1) {
 								saver.Add(d.Columns[a].ColumnName, value.Replace(oldValue, newValue));
-								LogError(table["dbname"].ToString(), d.Columns[a].ColumnName, row, ref logEmptyLine);
+								LogField(table["dbname"].ToString(), d.Columns[a].ColumnName, row, ref logEmptyLine);
 							}
 						}
 						if (!saver.Empty) saver.Execute();
@@ -118,7 +118,7 @@ namespace SqlBackup {
 						string value = row[a].ToString();
 						if (value.IndexOf(oldValue) != -1) {
 							saver.Add(d.Columns[a].ColumnName, value.Replace(oldValue, newValue));
-							LogError(table["dbname"].ToString() + "_history", d.Columns[a].ColumnName, row, ref logEmptyLine);
+							LogField(table["dbname"].ToString() + "_history", d.Columns[a].ColumnName, row, ref logEmptyLine);
 						}
 					}
 					if (!saver.Empty) saver.Execute();
@@ -136,7 +136,7 @@ namespace SqlBackup {
 			Files.WriteLine("SysReplace.log", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " OK");
 		}
 
-		private static void LogError(string dbname, string column, DataRow row, ref bool separator) {
+		private static void LogField(string dbname, string column, DataRow row, ref bool separator) {
 			StringBuilder sb = new StringBuilder();
 			// Three line breaks separate each entry from the previous one; there are none before
 			// the first entry.
