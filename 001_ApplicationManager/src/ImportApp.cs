@@ -43,11 +43,11 @@ namespace ApplicationManager
 			lblOptions.Text = f.dictionary[385];
 
 			// To show the name of selected application
-			string lblApp = f.dictionary[434];
+			string ownerText = f.dictionary[434];
 			// Text over 38 characters becomes its first 35 plus "...", so 38 is the longest
 			// result; a 40-character text becomes 38.
-			if(lblApp.Length > 38) lblApp = f.user.Join("", lblApp.Substring(0,35), "...");
-			chbOwner.Text = lblApp;
+			if(ownerText.Length > 38) ownerText = f.user.Join("", ownerText.Substring(0,35), "...");
+			chbOwner.Text = ownerText;
 
 			// To show the checkbox for history of the application
 			chbHistory.Text = f.dictionary[444];
