@@ -11,7 +11,7 @@ namespace DravaTor.C {
 		public const string NullValue = "<span id=0></span>";
 
 		public static void Unlock(string loginname, DbCommand cmd) {
-			cmd.CommandText = "DELETE FROM sfiles_lock WHERE loginname = " + ParserSql.ToString((object)loginname, cmd.Driver);
+			cmd.CommandText = "DELETE FROM sfiles_lock WHERE loginname = " + ParserSql.ToString(loginname, cmd.Driver);
 			cmd.ExecuteNonQuery();
 		}
 
@@ -180,7 +180,7 @@ namespace DravaTor.C {
 		}
 
 		public static int GetValue(TextBox tb, TextBox tb2, bool onsave, User user) {
-			int value = Parser.ToInt32((object)user.RemoveUnsafeTags(tb.Text));
+			int value = Parser.ToInt32(user.RemoveUnsafeTags(tb.Text));
 			string filename = user.RemoveUnsafeTags(tb2.Text);
 
 			if (value != 0 && filename.Length != 0) {

@@ -116,11 +116,11 @@ namespace DravaTor.C
 		}
 		public static string ClickButton(System.Web.UI.WebControls.Button value)
 		{
-			return ClickButton(((System.Web.UI.Control)value).ClientID);
+			return ClickButton(value.ClientID);
 		}
 		public static string ClickButton(System.Web.UI.WebControls.ImageButton value)
 		{
-			return ClickButton(((System.Web.UI.Control)value).ClientID);
+			return ClickButton(value.ClientID);
 		}
 		public static string ClickButton(string clientID)
 		{
@@ -132,7 +132,7 @@ namespace DravaTor.C
 		}
 		public static string ClickHtml(System.Web.UI.HtmlControls.HtmlTable value)
 		{
-			return ID(((System.Web.UI.Control)value).ClientID) + DomLib.Click;
+			return ID(value.ClientID) + DomLib.Click;
 		}
 		public static void Error(System.Web.UI.Page page, string message, string onclickmessage, System.Web.UI.WebControls.Label lbl)
 		{

@@ -986,7 +986,7 @@ namespace DravaTor.C
 				int[] style = (int[])styles[i];
 				// Style entries hold kind, zero-based start and length, while Characters is
 				// one-based. Example: {0, 4, 3} bolds characters 5 to 7.
-				chars = (Characters)range.get_Characters(style[1] + 1, style[2]);
+				chars = range.get_Characters(style[1] + 1, style[2]);
 				
 				switch(style[0])
 				{

@@ -168,7 +168,7 @@ internal class ExpressionBuilder
               switch (dbType)
               { 
                 case "String": 
-                  expr.Append (ParserSql.ToString ((object) constVal, opValue, col1.Type, col1.DbName, conn2.Driver));
+                  expr.Append (ParserSql.ToString (constVal, opValue, col1.Type, col1.DbName, conn2.Driver));
                   break;
                 case "Integer":
                   try

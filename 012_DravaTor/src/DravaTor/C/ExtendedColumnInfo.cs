@@ -55,7 +55,7 @@ namespace DravaTor.C {
 			this.form = form;
 			this.conn = conn;
 			this.user = user;
-			columns = ColumnInfo.Get(form, onlyDB, includeInvisible, useRights, ListOfControls, (global::DravaTor.C.User)user, conn);
+			columns = ColumnInfo.Get(form, onlyDB, includeInvisible, useRights, ListOfControls, user, conn);
 			this.ListOfControls = Rights.Ids(columns, "id");
 			Init(analyzeLayout);
 			

@@ -425,7 +425,7 @@ namespace DravaTor.C
 					{
 						if(al2 == null || al2.Contains(dr["id"].ToString()))
 						{
-							if(Rights.HasRights("sviewfields_rights", "viewfieldid", (int)dr["id"], (DravaTor.C.User)user, conn))
+							if(Rights.HasRights("sviewfields_rights", "viewfieldid", (int)dr["id"], user, conn))
 							{
 								dt.Rows.Add(dr.ItemArray);
 							}

@@ -176,7 +176,7 @@ namespace DravaTor.C
         cmd.CommandText = "DELETE FROM sonlineusers WHERE id = " + r["id"];
         cmd.ExecuteNonQuery();
 
-        Attachment.Unlock(((object)r["loginname"]).ToString(), cmd);
+        Attachment.Unlock(r["loginname"].ToString(), cmd);
 
         if (log) Log.WriteToLogsDirectory("System", "User " + r["loginname"] + " (SessionID " + session + ") was logged out by Administrator");
       }
