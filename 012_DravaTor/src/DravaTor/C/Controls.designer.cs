@@ -361,30 +361,24 @@ namespace DravaTor.C
         /// <param name="filterSequences">Should be set as true if pressed key matches at least one item in the list</param>
         public static void ddl_Init(DropDownList ddl, bool filterSequences)
         {
-            AttributeCollection attributes;
             if (DomLib.IsIE)
             {
-                attributes = ddl.Attributes;
-                attributes["onactivate"] += "ddl_Init(this);";
+                ddl.Attributes["onactivate"] += "ddl_Init(this);";
                 if (filterSequences || DomLib.IsIE56)
                 {
-                    attributes = ddl.Attributes;
-                    attributes["onkeypress"] += "return ddl_KeyPress(this, event);";
+                    ddl.Attributes["onkeypress"] += "return ddl_KeyPress(this, event);";
                 }
             }
             else
             {
-                attributes = ddl.Attributes;
-                attributes["onfocus"] += "ddl_Init(this);";
+                ddl.Attributes["onfocus"] += "ddl_Init(this);";
                 if (filterSequences)
                 {
                     if (DomLib.IsGecko)
                     {
-                        attributes = ddl.Attributes;
-                        attributes["onkeypress"] += "this.keyCode = event.which;";
+                        ddl.Attributes["onkeypress"] += "this.keyCode = event.which;";
                     }
-                    attributes = ddl.Attributes;
-                    attributes["onkeyup"] += "return ddl_KeyPress(this, event);";
+                    ddl.Attributes["onkeyup"] += "return ddl_KeyPress(this, event);";
                 }
             }
             ddl.Attributes["onmousedown"] = "cancelBubble2(event);";
@@ -406,30 +400,24 @@ namespace DravaTor.C
         /// <param name="filterSequences">Should be set as true if pressed key matches at least one item in the list</param>
         public static void ddl_Init(HtmlSelect ddl, bool filterSequences)
         {
-            AttributeCollection attributes;
             if (DomLib.IsIE)
             {
-                attributes = ddl.Attributes;
-                attributes["onactivate"] += "ddl_Init(this);";
+                ddl.Attributes["onactivate"] += "ddl_Init(this);";
                 if (filterSequences || DomLib.IsIE56)
                 {
-                    attributes = ddl.Attributes;
-                    attributes["onkeypress"] += "return ddl_KeyPress(this, event);";
+                    ddl.Attributes["onkeypress"] += "return ddl_KeyPress(this, event);";
                 }
             }
             else
             {
-                attributes = ddl.Attributes;
-                attributes["onfocus"] += "ddl_Init(this);";
+                ddl.Attributes["onfocus"] += "ddl_Init(this);";
                 if (filterSequences)
                 {
                     if (DomLib.IsGecko)
                     {
-                        attributes = ddl.Attributes;
-                        attributes["onkeypress"] += "this.keyCode = event.which;";
+                        ddl.Attributes["onkeypress"] += "this.keyCode = event.which;";
                     }
-                    attributes = ddl.Attributes;
-                    attributes["onkeyup"] += "return ddl_KeyPress(this, event);";
+                    ddl.Attributes["onkeyup"] += "return ddl_KeyPress(this, event);";
                 }
             }
             ddl.Attributes["onmousedown"] = "cancelBubble2(event);";
@@ -456,10 +444,8 @@ namespace DravaTor.C
                 events.Filters.Add(ddl.ClientID);
             if (Parser.ToString(ddl.Attributes["onchange"]).IndexOf("ddl_MinSize") == -1)
             {
-                AttributeCollection attributes = ddl.Attributes;
-                attributes["onchange"] += "ddl_MinSize(this);";
-                attributes = ddl.Attributes;
-                attributes["onblur"] += "ddl_MinSize(this);";
+                ddl.Attributes["onchange"] += "ddl_MinSize(this);";
+                ddl.Attributes["onblur"] += "ddl_MinSize(this);";
             }
         }
 
@@ -547,9 +533,8 @@ namespace DravaTor.C
         /// <returns>The value as string</returns>
         public static string ddl_SelectValue(HtmlSelect ddl, object value, Literal template, Literal l)
         {
-            Literal l1 = l;
-            string s = (l1.Text);
-            l1.Text = s + ("ddl_Copy2(ddlt_" + template.ClientID + ", " + Client.ID(ddl) + ");");
+            string s = (l.Text);
+            l.Text = s + ("ddl_Copy2(ddlt_" + template.ClientID + ", " + Client.ID(ddl) + ");");
             ddl.Attributes["sv"] = s = value.ToString();
             return s;
         }

@@ -54,8 +54,7 @@ namespace DravaTor.C
 			// Scripts belonging to a view field are stored with action = -(viewfield id + 10), so
 			// the field ids are turned into that negative form to find them; e.g. field 5 gives
 			// action -15.
-			DataTable dtScript_prev = Data.Get("SELECT * FROM sngscript WHERE " + Export.c("action", Export.ids(Data.Get("SELECT -(id + 10) AS id FROM sviewfields WHERE viewpage = " + id + " ORDER BY id", dbconn), "id")) + " ORDER BY id", dbconn);
-			DataTable dtScript = dtScript_prev;
+			DataTable dtScript = Data.Get("SELECT * FROM sngscript WHERE " + Export.c("action", Export.ids(Data.Get("SELECT -(id + 10) AS id FROM sviewfields WHERE viewpage = " + id + " ORDER BY id", dbconn), "id")) + " ORDER BY id", dbconn);
 			string script_ids = Export.ids(dtScript, "id");
 			string script_ids_emails = Export.ids(dtScript, "email");
 			DataTable dtExpressionBuilder = Data.Get("SELECT * FROM sexpressionbuilder WHERE " + Export.c("line", script_ids) + " ORDER BY id", dbconn);

@@ -29,15 +29,14 @@ namespace DravaTor.C
 				foreach (string dbname in dbnames)
 				{
 					string v = row[dbname].ToString();
-					string v0 = v;
 
 					// Empty values and "0" are skipped, so unset ids never enter the list, e.g.
 					// rows 5, 0, 7 give "5,7".
-					if (v.Length != 0 && v0 != "0")
+					if (v.Length != 0 && v != "0")
 					{
 						if (sb.Length != 0) sb.Append(",");
 
-						sb.Append(v0);
+						sb.Append(v);
 					}
 				}
 			}
