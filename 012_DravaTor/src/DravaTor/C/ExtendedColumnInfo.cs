@@ -1498,7 +1498,7 @@ namespace DravaTor.C {
 		/// <summary>
 		/// Renders help text or query help into l. Snapped user-mode rows get a spacer instead.
 		/// </summary>
-		public void SetupHelp(int i, Literal l, bool foo, Literal f2, bool hidden) {
+		public void SetupHelp(int i, Literal l, bool fillEmpty, Literal f2, bool hidden) {
 			if (hidden) return;
 			if (HideHelp(i)) {
 				if (f2 != null) f2.Text = "<div class=\"fx\"></div>";
@@ -1670,7 +1670,7 @@ namespace DravaTor.C {
 			}
 			// Puts a placeholder in an empty help cell so the row keeps its height, unless the
 			// next control snaps onto this one.
-			if (foo && l.Text.Length == 0 && !SnapToPrevious_NextControl(i)) l.Text = "&nbsp;";
+			if (fillEmpty && l.Text.Length == 0 && !SnapToPrevious_NextControl(i)) l.Text = "&nbsp;";
 		}
 
 		/// <summary>
