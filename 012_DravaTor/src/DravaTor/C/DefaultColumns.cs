@@ -192,26 +192,26 @@ namespace DravaTor.C
         }
 
         /// <summary>
-        /// Despite the name, this returns true when the row should be removed. That is the case
-        /// when the column id is 1 or 2, or when its form is neither the query's form nor a joined
-        /// form.
+        /// True when the row should be removed: its column is neither column 1 or 2 nor of the
+        /// query's form or a joined form, or a user who is not an administrator has no rights to it
+        /// (column 1 needs none).
         /// </summary>
         private static bool InvalidColumn(DataRow row, QueryBuilder qb, User user, DbConnection conn)
         {
-            bool invalid = false;
+            bool valid = false;
 
             int id = (int)row["columnid"];
             if (id == 1 || id == 2) {
-                invalid = true;
+                valid = true;
             } else {
                 int form = (int)row["form"];
                 if (form == qb.FormInfo.ID) {
-                    invalid = true;
+                    valid = true;
                 } else {
                     if (qb.Joins != null) {
                         foreach (DataRow row2 in qb.Joins) {
                             if (form == (int)row2["form"]) {
-                                invalid = true;
+                                valid = true;
                                 break;
                             }
                         }
@@ -220,12 +220,11 @@ namespace DravaTor.C
             }
 
             //administrators have all columns
-            if (invalid && user != null && !user.AdministratorRights && id != 1) {
-                invalid = Rights.HasRights("scolumns_rights", "columnid", id, user, conn);
+            if (valid && user != null && !user.AdministratorRights && id != 1) {
+                valid = Rights.HasRights("scolumns_rights", "columnid", id, user, conn);
             }
 
-            //valid = !invalid
-            return !invalid;
+            return !valid;
         }
     }
 }
