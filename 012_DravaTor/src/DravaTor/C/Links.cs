@@ -25,8 +25,8 @@ namespace DravaTor.C
 
     public static DataTable Get(int form, DbConnection conn)
     {
-      bool flag = conn == null;
-      if (flag)
+      bool useLocalConn = conn == null;
+      if (useLocalConn)
       {
         conn = new DbConnection(Conn.ConnectionString);
         conn.Open();
@@ -40,7 +40,7 @@ namespace DravaTor.C
         "WHERE slinks.form = " + form + " ORDER BY slinks.sortid, slinks.id";
       DataTable dt = Data.Get(sql, conn);
 
-      if (flag)
+      if (useLocalConn)
       {
         conn.Close();
         conn.Dispose();
