@@ -605,12 +605,12 @@ namespace DravaTor.C
 
             if(sqt != "" && DbType.GetType(type, value) == "String" && !NgType.IsBlob(type))
             {
-              int realDBN2 = Parser.ToInt32(Import.c(t_scolumns, i, "form"));
+              int realFormID = Parser.ToInt32(Import.c(t_scolumns, i, "form"));
 
               string realDBName = null;
 
               foreach(DataRow dr in t_stables.Rows)
-                if((int) dr["id"] == realDBN2)
+                if((int) dr["id"] == realFormID)
                 {
                   realDBName = dr["dbname"].ToString();
                   break;
