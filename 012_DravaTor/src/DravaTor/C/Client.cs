@@ -528,9 +528,9 @@ namespace DravaTor.C
 				{
 					if (tableToResizeTo != null)
 					{
-						string ressize = DravaTor.C.Client.Try(DravaTor.C.Client.Resize(tableToResizeTo, true));
-						table.Attributes["onmouseover"] = "mtov(this, '" + ressize + "');";
-						table.Attributes["onmouseout"] = "mtou(this, event, '" + ressize + "');";
+						string resize = DravaTor.C.Client.Try(DravaTor.C.Client.Resize(tableToResizeTo, true));
+						table.Attributes["onmouseover"] = "mtov(this, '" + resize + "');";
+						table.Attributes["onmouseout"] = "mtou(this, event, '" + resize + "');";
 					}
 					else
 					{
