@@ -80,22 +80,22 @@ namespace DravaTor.C
             int n = s.IndexOf(',');
             if (n != -1)
               s = s.Substring(0, n);
-            int Size = CSS.FontSize2(CSS.FontSize(conn));
-            regular = new Font(s, Size, GraphicsUnit.Pixel);
-            bold = new Font(s, Size, FontStyle.Bold, GraphicsUnit.Pixel);
+            int fontSize = CSS.FontSize2(CSS.FontSize(conn));
+            regular = new Font(s, fontSize, GraphicsUnit.Pixel);
+            bold = new Font(s, fontSize, FontStyle.Bold, GraphicsUnit.Pixel);
           }
 
           // Label width is the bold text width plus 14 and 4 pixels of padding; a 60 px wide name
           // gives 78.
-          int Label = 14 + ta.Width(Name(i), bold) + 4;
-          if (Label > max[0])
-            max[0] = Label;
+          int labelWidth = 14 + ta.Width(Name(i), bold) + 4;
+          if (labelWidth > max[0])
+            max[0] = labelWidth;
 
           // The symbol is measured with a leading space; a 100 px field with a symbol measuring 12
           // px gives 112, while an empty symbol adds nothing.
-          int Control = Width(i) + (Symbol(i).Length == 0 ? 0 : ta.Width(" " + Symbol(i), regular));
-          if (Control > max[1])
-            max[1] = Control;
+          int controlWidth = Width(i) + (Symbol(i).Length == 0 ? 0 : ta.Width(" " + Symbol(i), regular));
+          if (controlWidth > max[1])
+            max[1] = controlWidth;
         }
     }
     /// <summary>
