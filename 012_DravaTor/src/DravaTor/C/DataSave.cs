@@ -243,22 +243,22 @@ namespace DravaTor.C
 		internal FormInfo FormInfo;
 
 		/// <summary>
-		/// Na kter√©m z√°znamu nastala zmƒõna, vzhledem k 
+		/// Na kterém záznamu nastala změna, vzhledem k 
 		/// </summary>
 		internal int BeforeID = 0;
 		/// <summary>
-		/// Uchov√°v√° u≈æivatele, kter√Ω prov√°d√≠ zmƒõnu
+		/// Uchovává uživatele, který provádí změnu
 		/// </summary>
 		internal User user;
 
 		/// <summary>
-		/// Hlavn√≠ data t√©to ud√°losti zkop√≠rov√°na.
-		/// Po ulo≈æen√≠ je novƒõ vytvo≈ôen√° ID zkop√≠rov√°na do n
+		/// Hlavní data této události zkopírována.
+		/// Po uložení je nově vytvořená ID zkopírována do n
 		/// </summary>
 		internal System.Data.DataTable history, newdata;
 
 		/// <summary>
-		/// Kdo m√° ud√°lost synchronizovat, dr≈æ√≠ ID z√°znam≈Ø, kter√Ω mus√≠ b√Ωt vytvo≈ôen stejn√Ω z√°znam
+		/// Kdo má událost synchronizovat, drží ID záznamů, který musí být vytvořen stejný záznam
 		/// </summary>
 		internal System.Data.DataTable links2;
 		internal System.Collections.ArrayList links;
