@@ -202,9 +202,6 @@ namespace DravaTor.C
 	public class History
 	{
 		/// <summary>
-		/// Whether any column of newdata's first row differs from history's.
-		/// </summary>
-		/// <summary>
 		/// The key and system columns a history row never logs (as WriteSaveHistory leaves them out; a
 		/// history table has no id2 and pid2, and its userid holds the login name).
 		/// </summary>
@@ -226,6 +223,9 @@ namespace DravaTor.C
 			history.Add(dbname, value);
 		}
 
+		/// <summary>
+		/// Whether any column of newdata's first row differs from history's.
+		/// </summary>
 		public static bool Change(System.Data.DataTable history, System.Data.DataTable newdata)
 		{
 			foreach (System.Data.DataColumn column in newdata.Columns)
