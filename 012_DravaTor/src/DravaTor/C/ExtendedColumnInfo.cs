@@ -1417,7 +1417,7 @@ namespace DravaTor.C {
 				if (i >= 0 && OpenTab && !ValidSnap(i) && Type(i) != "History")
 					foreach (HtmlTableRow tr in table1.Rows) tr.Cells[0].Attributes["class"] = "ft";
 			} else {
-				if (i < 0) DragDrop.Setup(table1, -1, conn.ClientEvents);
+				if (i < 0) DragDrop.Setup(table1, DragDrop.LastID, conn.ClientEvents);
 				else {
 					DragDrop.Setup(table1, ID(i), conn.ClientEvents);
 					if (DragDrop.ActiveItem == ID(i)) DragDrop.SelectItem(table1, conn.ClientEvents);

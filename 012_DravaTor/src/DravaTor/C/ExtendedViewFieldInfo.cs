@@ -590,7 +590,7 @@ namespace DravaTor.C
           table2.Attributes["onmousedown"] = "cancelBubble2(event);";
 
         if (i == -1)
-          DragDrop.Setup(table1, -1, conn.ClientEvents);
+          DragDrop.Setup(table1, DragDrop.LastID, conn.ClientEvents);
         else
         {
           DragDrop.Setup(table1, ID(i), conn.ClientEvents);
