@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Collections;
 using DravaTor;
-using DravaTor;
 
 namespace DravaTor.C
 {

@@ -8,7 +8,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.MobileControls;
 using System.Web.UI.WebControls;
 using DravaTor;
-using DravaTor;
 
 namespace DravaTor.C {
 
