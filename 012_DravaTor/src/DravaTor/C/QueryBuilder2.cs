@@ -570,7 +570,7 @@ namespace DravaTor.C
                             {
                                 num += Parser.Time2Int(view[i][column["dbname_"].ToString()]);
                             }
-                            return ((!timeInMinutes) ? Math.Round((double)(num / 60.0), 2) : num);
+                            return ((!timeInMinutes) ? Math.Round(num / 60.0, 2) : num);
                         }
                     case 4:
                         {
@@ -580,7 +580,7 @@ namespace DravaTor.C
                                 num2 += Parser.Time2Int(view[j][column["dbname_"].ToString()]);
                             }
                             // AVG divides by view.Count, so callers must pass a non-empty view.
-                            return ((!timeInMinutes) ? Math.Round((double)((num2 / 60.0) / ((double)view.Count)), 2) : Math.Round((double)(num2 / ((double)view.Count)), 2));
+                            return ((!timeInMinutes) ? Math.Round((num2 / 60.0) / ((double)view.Count), 2) : Math.Round(num2 / ((double)view.Count), 2));
                         }
                     case 5:
                         {
@@ -601,7 +601,7 @@ namespace DravaTor.C
                                 }
                                 num4++;
                             }
-                            return ((!timeInMinutes) ? Math.Round((double)(num3 / 60.0), 2) : num3);
+                            return ((!timeInMinutes) ? Math.Round(num3 / 60.0, 2) : num3);
                         }
                     case 6:
                         if (view.Count == 0)
@@ -619,7 +619,7 @@ namespace DravaTor.C
                             }
                             num6++;
                         }
-                        return ((!timeInMinutes) ? Math.Round((double)(num3 / 60.0), 2) : num3);
+                        return ((!timeInMinutes) ? Math.Round(num3 / 60.0, 2) : num3);
                 }
                 // Unknown type codes give DBNull, which shows as an empty cell.
                 return System.DBNull.Value;
@@ -645,7 +645,7 @@ namespace DravaTor.C
                         {
                             num8 += Parser.ToDouble(view[m][column["dbname_"].ToString()]);
                         }
-                        return Math.Round((double)(num8 / ((double)view.Count)), 2);
+                        return Math.Round(num8 / ((double)view.Count), 2);
                     }
                 case 5:
                     {
@@ -713,7 +713,7 @@ namespace DravaTor.C
                         {
                             num2 += Parser.ToDouble(view[j][index]);
                         }
-                        return Math.Round((double)(num2 / ((double)view.Count)), 2);
+                        return Math.Round(num2 / ((double)view.Count), 2);
                     }
             }
             return System.DBNull.Value;

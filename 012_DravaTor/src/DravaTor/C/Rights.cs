@@ -232,7 +232,7 @@ namespace DravaTor.C
 
 				foreach (System.Data.DataRowView item in cache)
 				{
-					if (HasRights(dbname + "_rights", name + "id", (int) item["id"], (DravaTor.C.User) user, conn) == true)
+					if (HasRights(dbname + "_rights", name + "id", (int) item["id"], user, conn) == true)
 					{
 						// A list of all ids begins with a comma, as in ",4,9", which ToArray
 						// expects; firstOnly gives just "4".
@@ -386,7 +386,7 @@ namespace DravaTor.C
 			{
 				foreach (string item in removerights) if (result.Contains(item) == true) result.Remove(item);
 			}
-			return (System.Collections.ArrayList) result;
+			return result;
 		}
 
 		// create data table with groups

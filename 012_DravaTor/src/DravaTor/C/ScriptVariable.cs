@@ -68,7 +68,7 @@ namespace DravaTor.C
             // gets null instead of per-row values.
             if (mlb_SimpleArray && ci.Type == "MultiListBox")
             {
-                this.Value = Parser.ToArray(value, (string)ci.Alias, (string)ci.Type);
+                this.Value = Parser.ToArray(value, ci.Alias, ci.Type);
                 return null;
             }
             else

@@ -20,9 +20,9 @@ namespace DravaTor.C
                 if (dr.Read())
                 {
                     // When no row exists, x, y and tab keep their query-string values.
-                    x = ((dr["scrollx"] as object) as object).ToString();
-                    y = ((dr["scrolly"] as object) as object).ToString();
-                    tab = ((dr["tab"] as object) as object).ToString();
+                    x = dr["scrollx"].ToString();
+                    y = dr["scrolly"].ToString();
+                    tab = dr["tab"].ToString();
                 }
                 dr.Close();
                 dc.Dispose();
@@ -84,10 +84,10 @@ namespace DravaTor.C
 
             if (dr.Read())
             {
-                id = (int)((dr["id"] as object) as object);
-                update_x = (x != Parser.ToInt32((dr["scrollx"] as object) as object));
-                update_y = (y != Parser.ToInt32((dr["scrolly"] as object) as object));
-                update_tab = (tab != Parser.ToInt32((dr["tab"] as object) as object));
+                id = (int)dr["id"];
+                update_x = (x != Parser.ToInt32(dr["scrollx"]));
+                update_y = (y != Parser.ToInt32(dr["scrolly"]));
+                update_tab = (tab != Parser.ToInt32(dr["tab"]));
                 // The reader is closed before the DataSaver reuses the same command object.
                 dr.Close();
                 if (update_x || update_y || update_tab)
@@ -128,8 +128,8 @@ namespace DravaTor.C
 
             if (dr.Read())
             {
-                id = (int)((dr["id"] as object) as object);
-                update_tab = (tab != Parser.ToInt32((dr["tab"] as object) as object));
+                id = (int)dr["id"];
+                update_tab = (tab != Parser.ToInt32(dr["tab"]));
                 dr.Close();
                 if (update_tab)
                 {
@@ -162,10 +162,10 @@ namespace DravaTor.C
 
             if (dr.Read())
             {
-                id = (int)((dr["id"] as object) as object);
-                update_x = (x != Parser.ToInt32((dr["scrollx"] as object) as object));
-                update_y = (y != Parser.ToInt32((dr["scrolly"] as object) as object));
-                update_tab = (tab != Parser.ToInt32((dr["tab"] as object) as object));
+                id = (int)dr["id"];
+                update_x = (x != Parser.ToInt32(dr["scrollx"]));
+                update_y = (y != Parser.ToInt32(dr["scrolly"]));
+                update_tab = (tab != Parser.ToInt32(dr["tab"]));
                 dr.Close();
                 if (update_x || update_y || update_tab)
                 {

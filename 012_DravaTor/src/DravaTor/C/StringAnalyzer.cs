@@ -339,13 +339,13 @@ namespace DravaTor.C
                                     object[] a = script.variables[i4].Values(true);
                                     multiplierString = a.Length == 0 ? "" : a[0] is DateTime ? Parser.FormatDateTime(a[0], user) : Parser.ToString(a[0]);
                                     if (translateVariables && multiplierString.Length != 0)
-                                        multiplierString = (string)user.Translate(multiplierString);
+                                        multiplierString = user.Translate(multiplierString);
                                     break;
                                 case "last":
                                     object[] b = script.variables[i4].Values(true);
                                     multiplierString = (b.Length == 0) ? "" : (b[b.Length - 1] is DateTime ? Parser.FormatDateTime(b[b.Length - 1], user) : Parser.ToString(b[b.Length - 1]));
                                     if (translateVariables && multiplierString.Length != 0)
-                                        multiplierString = (string)user.Translate(multiplierString);
+                                        multiplierString = user.Translate(multiplierString);
                                     break;
                             }
 
@@ -1104,7 +1104,7 @@ namespace DravaTor.C
                             break;
                         case 53: // protectScript(intFormId, intId, strErrorMessage)
                             if (arguments.Count != 3 || script == null || !script.IsComment || script.Test || !Script.GetProcessing(Parser.ToInt32(arguments[0]), Parser.ToInt32(arguments[1]), conn)) break;
-                            script.ProcessingError = (string)user.Translate(arguments[2]);
+                            script.ProcessingError = user.Translate(arguments[2]);
                             break;
                         case 54: // requestForm(input)
                             if (arguments.Count != 1 || conn.Page == null) break;
@@ -2125,7 +2125,7 @@ namespace DravaTor.C
                                 if (!translateVariables || multiplierString.Length == 0)
                                     break;
 
-                                multiplierString = (string)user.Translate(multiplierString);
+                                multiplierString = user.Translate(multiplierString);
                                 break;
                             }
                         }

@@ -270,7 +270,7 @@ namespace DravaTor.C.Moduls
 										Write(field, "");
 										int i = Parser.ToInt32(variables[p]);
 										if (i == 0) break;
-										try { builder.InsertImage(DravaTor.C.Attachment.FilePath((int)i, user.Settings.RootPath, conn)); }
+										try { builder.InsertImage(DravaTor.C.Attachment.FilePath(i, user.Settings.RootPath, conn)); }
 										catch { }
 										break;
 									}
