@@ -107,7 +107,7 @@ namespace DravaTor.Columns
                 rblOnClickType.Items[0].Selected = true;
                 rblOnClickType.Items.Add(new System.Web.UI.WebControls.ListItem(user.Dictionary[699], ((int)C.Columns.Button.JavaScriptType.NewForm).ToString()));
                 rblOnClickType.Items.Add(new System.Web.UI.WebControls.ListItem(user.Dictionary[703], ((int)C.Columns.Button.JavaScriptType.Url).ToString()));
-                rblOnClickType.Items.Add(new System.Web.UI.WebControls.ListItem(user.Dictionary[755], ((int)C.Columns.Button.JavaScriptType.PrintTeplate).ToString()));
+                rblOnClickType.Items.Add(new System.Web.UI.WebControls.ListItem(user.Dictionary[755], ((int)C.Columns.Button.JavaScriptType.PrintTemplate).ToString()));
                 rblOnClickType.Items.Add(new System.Web.UI.WebControls.ListItem(user.Dictionary[834], ((int)C.Columns.Button.JavaScriptType.Script).ToString()));
                 // Sheet value "0" is the first, neutral entry. It is what c.Sheet selects when no
                 // sheet is set.
@@ -362,7 +362,7 @@ namespace DravaTor.Columns
             c.GotoViewPage = Parser.ToInt32(ddlViewPage.SelectedValue);
             // The template is stored only for the print-template type. Other types save an empty
             // string, so a template left selected in a hidden row is dropped.
-            c.PrintTemplate = type == (int)C.Columns.Button.JavaScriptType.PrintTeplate ? ddlTemplate.SelectedValue : "";
+            c.PrintTemplate = type == (int)C.Columns.Button.JavaScriptType.PrintTemplate ? ddlTemplate.SelectedValue : "";
             c.Sheet = Parser.ToInt32(ddlSheet.SelectedValue);
             
             c.Width = tbWidth.Text;

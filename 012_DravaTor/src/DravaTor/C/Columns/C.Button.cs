@@ -25,7 +25,7 @@ namespace DravaTor.C.Columns {
       Undefined=Type_JavaScript,
       NewForm=Type_Form,
       Url=Type_ViewPage,
-      PrintTeplate=Type_PrintTemplate,
+      PrintTemplate=Type_PrintTemplate,
       Script=Type_Script
     }
 
