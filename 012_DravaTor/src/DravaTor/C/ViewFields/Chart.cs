@@ -704,10 +704,10 @@ namespace DravaTor.C.ViewFields
 								string xdbname = null;
 								string ydbname1 = null;
 								string ydbname2 = null;
-								string xype = null;
+								string xtype = null;
 								string y1type = null;
 								string y2type = null;
-								string xalias = null;
+								string xcolumntype = null;
 								DataTable dt = DefaultColumns.Get( qs , user , conn );
 
 								foreach( DataRow dr in dt.Rows )
@@ -722,8 +722,8 @@ namespace DravaTor.C.ViewFields
 									{
 										case cX:
 											qs.Include( dbname2 , xdbname = dr[ "alias" ].ToString() );
-											xype = type;
-											xalias = dr[ "type" ].ToString();
+											xtype = type;
+											xcolumntype = dr[ "type" ].ToString();
 											break;
 										case cY1:
 											if( type != "String" )
@@ -821,21 +821,21 @@ namespace DravaTor.C.ViewFields
 								{
 									// Unless automatic x is on, dates are turned into formatted
 									// text in a new column "x", so each date becomes a category.
-									if( xype == "Date" && xauto == false )
+									if( xtype == "Date" && xauto == false )
 									{
 										view.Table.Columns.Add( "x" );
 										foreach( DataRowView dv in view )
 											dv[ "x" ] = Parser2.FormatDate( dv[ xdbname ] , false , user );
 										xdbname = "x";
-										xype = "String";
+										xtype = "String";
 									}
 
-									if( xalias == "ComboBox" || xalias == "ListBox" || xalias == "Radio" || xalias == "CheckBox" )// translating dictionary
+									if( xcolumntype == "ComboBox" || xcolumntype == "ListBox" || xcolumntype == "Radio" || xcolumntype == "CheckBox" )// translating dictionary
 									{
 										foreach( DataRowView dv in view )
 											dv[ xdbname ] = user.Translate( dv[ xdbname ] );
 									}
-									if( e3d && xype != "String" )
+									if( e3d && xtype != "String" )
 										view.Sort = xdbname;// sorting for 3d
 								}
 								Dundas.Charting.WebControl.Series cs = CreateSerie( xdbname , sy , ( perspective == 9 || perspective == 10 ) ? null : legend , font , showlegend , showlabels , false , border3d , ref bar );
@@ -844,7 +844,7 @@ namespace DravaTor.C.ViewFields
 								if( xdbname != null )
 								{
 									object nullvalue = DBNull.Value;
-									switch( xype )
+									switch( xtype )
 									{
 										case "Integer":
 											cs.XValueType = ChartValueTypes.Int;
