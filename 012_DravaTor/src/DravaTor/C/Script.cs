@@ -1552,7 +1552,7 @@ namespace DravaTor.C
 			// Save scripts queue the mail in semails and hold it in ds.emails so it can go out
 			// with the save. After-save mails also record the saved row. Other events send
 			// immediately.
-			if(action==0 || action==-1) //OnBeforeSave || OnAfterSave 
+			if(action==OnBeforeSave || action==OnAfterSave)
 			{
 				DataSaver ds1=new DataSaver("semails", 0, cmd);
 				ds1.Add("emailbuilder", mb.ID);
@@ -1565,7 +1565,7 @@ namespace DravaTor.C
 				ds1.Add("footer", footer);
 				ds1.Add("link", mb.Link.ToString());
 				ds1.Add("priority", mb.Priority);
-				if(action==-1)
+				if(action==OnAfterSave)
 				{
 					ds1.Add("dbname", ds.FormInfo.DbName); 
 					ds1.Add("row", ds.nID(0)); 

@@ -82,27 +82,27 @@ namespace DravaTor.C
 				}
 				return user.Translate(viewFieldInfo.Name);
 			}
-			if (action == -3)
+			if (action == Script.OnAfterOpen)
 			{
 				text = "OnAfterOpen";
 			}
-			else if (action == 0)
+			else if (action == Script.OnBeforeSave)
 			{
 				text = "OnBeforeSave";
 			}
-			else if (action == -1)
+			else if (action == Script.OnAfterSave)
 			{
 				text = "OnAfterSave";
 			}
-			else if (action == -4)
+			else if (action == Script.OnBeforeOpen)
 			{
 				text = "OnBeforeOpen";
 			}
-			else if (action == -2)
+			else if (action == Script.OnBeforeDelete)
 			{
 				text = "OnBeforeDelete";
 			}
-			else if (action == -5)
+			else if (action == Script.OnAfterDelete)
 			{
 				text = "OnAfterDelete";
 			}
@@ -473,7 +473,7 @@ namespace DravaTor.C
 			// Types 24 to 26 are offered only for the actions -1, -4 and -5. Otherwise the counter
 			// still advances by three, so later entries keep the same numbers. For example, type
 			// 14 is always numbered 24.
-			if (action == -1 || action == -4 || action == -5)
+			if (action == Script.OnAfterSave || action == Script.OnBeforeOpen || action == Script.OnAfterDelete)
 			{
 				ddl.Items.Add(new ListItem("", "-1"));
 				ddl.Items.Add(new ListItem(num++ + ". " + user.Dictionary[770], "24"));
