@@ -415,10 +415,10 @@ namespace DravaTor {
 						if (index > 0 && eci.Type(index - 1) == "ForeignKey" && eci.Width(index - 1) == 0
 							|| index > 1 && eci.Type(index - 2) == "ForeignKey" && eci.Width(index - 2) == 0 && eci.Type(index - 1) == "Button")
 						{
-							C.Columns.HTML.Control_1(sb, eci, true);
-							C.Columns.HTML.Control_2_1(sb, eci);
+							C.Columns.HTML.BeginTable(sb, eci, true);
+							C.Columns.HTML.BeginLabel(sb, eci);
 							sb.Append("&nbsp;");
-							C.Columns.HTML.Control_2_2(sb, true, true);
+							C.Columns.HTML.BeginValue(sb, true, true);
 							for (int j = 0; j < dv.Count; j++)
 							{
 								if (j != 0) sb.Append("<div style=\"width:1px;height:4px\"></div>");
@@ -453,10 +453,10 @@ namespace DravaTor {
 									sb.Append("</a>");
 								}
 							}
-							C.Columns.HTML.Control_2_3(sb, eci);
+							C.Columns.HTML.BeginHelp(sb, eci);
 							sb.Append("&nbsp;");
-							C.Columns.HTML.Control_2_4(sb);
-							C.Columns.HTML.Control_3(sb);
+							C.Columns.HTML.EndRow(sb);
+							C.Columns.HTML.EndTable(sb);
 						}
 						else
 						{
@@ -469,27 +469,27 @@ namespace DravaTor {
 
 							for (int j = 0; j < dv.Count; j++)
 							{
-								C.Columns.HTML.Control_1(sb, eci, skipFirstTr);
+								C.Columns.HTML.BeginTable(sb, eci, skipFirstTr);
 								bool OpenRecord = !denyopen;
 								if (j != 0)
 								{
-									C.Columns.HTML.Control_2_1(sb, eci);
+									C.Columns.HTML.BeginLabel(sb, eci);
 									sb.Append("&nbsp;");
 
-									C.Columns.HTML.Control_2_2(sb, true, false);
+									C.Columns.HTML.BeginValue(sb, true, false);
 									sb.Append("&nbsp;");
 
-									C.Columns.HTML.Control_2_3(sb, eci);
+									C.Columns.HTML.BeginHelp(sb, eci);
 									sb.Append("&nbsp;");
 
-									C.Columns.HTML.Control_2_4(sb);
+									C.Columns.HTML.EndRow(sb);
 								}
 								for (int k = 0; k < dtDefaultColumns.Rows.Count; k++)
 								{
 
-									C.Columns.HTML.Control_2_1(sb, eci);
+									C.Columns.HTML.BeginLabel(sb, eci);
 									sb.Append(Html.InNobr(dtDefaultColumns.Rows[k]["name"].ToString()));
-									C.Columns.HTML.Control_2_2(sb, true, j == dv.Count - 1 && k == dtDefaultColumns.Rows.Count - 1);
+									C.Columns.HTML.BeginValue(sb, true, j == dv.Count - 1 && k == dtDefaultColumns.Rows.Count - 1);
 
 									string value = Parser2.FormatValue(Parser2.ValueStyle.Grid, qb, dv[j].Row, dtDefaultColumns.Rows[k], user, conn);
 									if (qb.FulltextWords != null)
@@ -517,11 +517,11 @@ namespace DravaTor {
 										OpenRecord = false;
 									}
 
-									C.Columns.HTML.Control_2_3(sb, eci);
+									C.Columns.HTML.BeginHelp(sb, eci);
 									sb.Append("&nbsp;");
-									C.Columns.HTML.Control_2_4(sb);
+									C.Columns.HTML.EndRow(sb);
 								}
-								C.Columns.HTML.Control_3(sb);
+								C.Columns.HTML.EndTable(sb);
 							}
 						}
 					}

@@ -14,7 +14,7 @@ namespace DravaTor.C.Columns
 		/// Opens the row table and its sizing row. Each call moves CTIndex on, so table ids are
 		/// CT1, CT2 and so on in call order.
 		/// </summary>
-		public static void Control_1(StringBuilder sb, ExtendedColumnInfo eci, bool extend)
+		public static void BeginTable(StringBuilder sb, ExtendedColumnInfo eci, bool extend)
 		{
 			eci.CTIndex++;
 			if (extend)
@@ -36,7 +36,7 @@ namespace DravaTor.C.Columns
 				sb.Append(" class=\"fr\"");
 			sb.Append("><img src=\"Images/1x1.gif\" width=\"1\" height=\"1\"></td></tr>");
 		}
-		public static void Control_2_1(StringBuilder sb, ExtendedColumnInfo eci)
+		public static void BeginLabel(StringBuilder sb, ExtendedColumnInfo eci)
 		{
 			sb.Append("<tr><td");
 			if (eci.OpenTab)
@@ -49,7 +49,7 @@ namespace DravaTor.C.Columns
 				sb.Append("<img src=\"Images/1x1.gif\" width=\"13\" height=\"12\">");
 			sb.Append("</td><td class=\"flt\"><label>");
 		}
-		public static void Control_2_2(StringBuilder sb, bool margintop, bool marginbottom)
+		public static void BeginValue(StringBuilder sb, bool margintop, bool marginbottom)
 		{
 			sb.Append("</label></td><td style=\"padding-left: 4px;");
 			if (margintop)
@@ -58,18 +58,18 @@ namespace DravaTor.C.Columns
 				sb.Append("padding-bottom: 4px;");
 			sb.Append("\" vAlign=\"top\">");
 		}
-		public static void Control_2_3(StringBuilder sb, ExtendedColumnInfo eci)
+		public static void BeginHelp(StringBuilder sb, ExtendedColumnInfo eci)
 		{
 			sb.Append("</td><td");
 			if (eci.InfoColumn)
 				sb.Append(" class=\"fr\"");
 			sb.Append(" style=\"padding-right: 4px; padding-left: 4px; padding-top: 4px; font-style: italic;\" vAlign=\"top\" width=\"100%\">");
 		}
-		public static void Control_2_4(StringBuilder sb)
+		public static void EndRow(StringBuilder sb)
 		{
 			sb.Append("</td></tr>");
 		}
-		public static void Control_3(StringBuilder sb)
+		public static void EndTable(StringBuilder sb)
 		{
 			sb.Append("</table>");
 		}
@@ -80,12 +80,12 @@ namespace DravaTor.C.Columns
 		public static string Control(object left, object middle, object right, ExtendedColumnInfo eci)
 		{
 			StringBuilder sb = new StringBuilder();
-			Control_1(sb, eci, true);
-			Control_2_1(sb, eci);
+			BeginTable(sb, eci, true);
+			BeginLabel(sb, eci);
 			sb.Append(eci.user.Translate(left));
-			Control_2_2(sb, false, false);
+			BeginValue(sb, false, false);
 			sb.Append(middle);
-			Control_2_3(sb, eci);
+			BeginHelp(sb, eci);
 			string s = eci.user.Translate(right.ToString());
 			// One final period is dropped only when it is the only period in the text, and not
 			// after "apod." or "atd." So "Enter name." becomes "Enter name", but "e.g. name." is
@@ -108,8 +108,8 @@ namespace DravaTor.C.Columns
 				eci.control_index++;
 			}
 			sb.Append(s);
-			Control_2_4(sb);
-			Control_3(sb);
+			EndRow(sb);
+			EndTable(sb);
 			return sb.ToString();
 		}
 		private int id;
