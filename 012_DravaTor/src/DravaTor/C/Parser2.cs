@@ -206,7 +206,7 @@ namespace DravaTor.C
 		}
 
 
-		private static Hashtable _cg = null;
+		private static Hashtable typeCases = null;
 
 		private static bool IsLinkScheme(string url)
 		{
@@ -221,7 +221,7 @@ namespace DravaTor.C
 
 		public static string FormatValue(ValueStyle style, string value, int form, int id, int owner, int columnid, string name, string dbname, string type, string validation, string symbol, bool readOnly, bool hidden, bool dayPrefix, bool time, bool weekNumber, bool editmode, string def, bool visible, bool allowModify, bool html, bool picker, bool history, bool created, bool mail, TreePickerInfo tpi, bool allowChanges, User user, DbConnection conn)
 		{
-			if (_cg == null)
+			if (typeCases == null)
 			{
 				Hashtable dir = new Hashtable(26, 0.5f);
 				dir.Add("TextBox", 0);
@@ -237,12 +237,12 @@ namespace DravaTor.C
 				dir.Add("DatePicker", 10);
 				dir.Add("AutoSum", 11);
 				dir.Add("ForeignKey", 12);
-				_cg = dir;
+				typeCases = dir;
 			}
 
 			if (!visible && !user.AdministratorRights && owner != 0 && owner != user.ID && !allowModify) return "";
 
-			object kind = type == null ? null : _cg[type];
+			object kind = type == null ? null : typeCases[type];
 			if (kind != null)
 			switch ((int)kind)
 			{
