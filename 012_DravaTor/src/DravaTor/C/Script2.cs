@@ -417,16 +417,14 @@ namespace DravaTor.C
 						num3,
 						" ORDER BY sortid, id"
 					}), conn);
-					bool flag2 = num4 != 0;
-					if (flag2)
+					if (num4 != 0)
 					{
 						Script2.Delete(num4, null, conn);
 					}
 					else
 					{
 						num4 = Data.ExecuteScalar2("SELECT id FROM sngscript WHERE " + text + " AND type = 22 ORDER BY sortid DESC", conn);
-						bool flag3 = num4 != 0;
-						if (flag3)
+						if (num4 != 0)
 						{
 							Script2.Delete(num4, null, conn);
 						}

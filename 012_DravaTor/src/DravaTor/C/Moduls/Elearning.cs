@@ -1716,8 +1716,7 @@ namespace DravaTor.C.Moduls
             }
             catch
             {
-               string[] array = new string[] { info[0], info[1], Config.Dots2Root + DravaTor.C.Attachment.FileUrl(id, info[0]) };
-               return array;
+               return new string[] { info[0], info[1], Config.Dots2Root + DravaTor.C.Attachment.FileUrl(id, info[0]) };
             }
          }
 
