@@ -317,14 +317,14 @@ namespace DravaTor.C
 				dataSaver.Add("exception", user.Dictionary[325]);
 			}
 			dataSaver.Add("vc", variableCount);
-			int num = dataSaver.Execute();
+			int id = dataSaver.Execute();
 			Script script = new Script(C.QS.Form, action, false, null, user, conn, conn);
-			DragDrop.Save(num.ToString(), ddmi, "sngscript", script.Commands, true, conn);
+			DragDrop.Save(id.ToString(), ddmi, "sngscript", script.Commands, true, conn);
 			script.Dispose();
 			script = null;
 			// The line shift starts one below the stored sort id. For example, a sort id of 5
 			// makes every line numbered 4 or higher in this form and action go up by one.
-			int num2 = Data.ExecuteScalar2("SELECT sortid FROM sngscript WHERE id = " + num, conn);
+			int sortid = Data.ExecuteScalar2("SELECT sortid FROM sngscript WHERE id = " + id, conn);
 			dbCommand.CommandText = string.Concat(new object[]
 			{
 				"UPDATE sngscript SET line = line + 1 WHERE form = ",
@@ -332,7 +332,7 @@ namespace DravaTor.C
 				" AND action = ",
 				action,
 				" AND line >= ",
-				num2 - 1
+				sortid - 1
 			});
 			dbCommand.ExecuteNonQuery();
 			dbCommand.Dispose();
@@ -352,8 +352,8 @@ namespace DravaTor.C
 		/// </summary>
 		public static void Delete(int id, MultipleDataSaver ds, DbConnection conn)
 		{
-			bool flag = ds == null;
-			if (flag)
+			bool ownBatch = ds == null;
+			if (ownBatch)
 			{
 				ds = new MultipleDataSaver();
 			}
@@ -366,40 +366,40 @@ namespace DravaTor.C
 			}
 			// Every renumbering is limited to lines with the same form and action as the deleted
 			// line.
-			string text = "form = " + dbRow["form"] + " AND action = " + dbRow["action"];
+			string condition = "form = " + dbRow["form"] + " AND action = " + dbRow["action"];
 			ds.Add("DELETE FROM sngscript WHERE id = " + id);
 			ds.Add("DELETE FROM sexpressionbuilder WHERE line = " + id);
 			ds.Add("DELETE FROM sselect WHERE line = " + id);
 			ds.Add("DELETE FROM snewrecord WHERE line = " + id);
-			int num = Parser.ToInt32(dbRow["query"]);
-			if (num != 0)
+			int query = Parser.ToInt32(dbRow["query"]);
+			if (query != 0)
 			{
-				QueryBuilder.Delete(num, ds, conn);
+				QueryBuilder.Delete(query, ds, conn);
 			}
-			int num2 = Parser.ToInt32(dbRow["email"]);
-			if (num2 != 0)
+			int email = Parser.ToInt32(dbRow["email"]);
+			if (email != 0)
 			{
-				ds.Add("DELETE FROM semailbuilder WHERE id = " + num2);
-				ds.Add("DELETE FROM semailcolumns WHERE email = " + num2);
+				ds.Add("DELETE FROM semailbuilder WHERE id = " + email);
+				ds.Add("DELETE FROM semailcolumns WHERE email = " + email);
 			}
 			// This mirrors Add. With sort id 5, sort ids 6 and 7 become 5 and 6, and lines 4 and
 			// higher drop by one.
-			int num3 = Parser.ToInt32(dbRow["sortid"]);
+			int sortid = Parser.ToInt32(dbRow["sortid"]);
 			ds.Add(string.Concat(new object[]
 			{
 				"UPDATE sngscript SET sortid = sortid - 1 WHERE ",
-				text,
+				condition,
 				" AND sortid > ",
-				num3
+				sortid
 			}));
 			ds.Add(string.Concat(new object[]
 			{
 				"UPDATE sngscript SET line = line - 1 WHERE ",
-				text,
+				condition,
 				" AND line >= ",
-				num3 - 1
+				sortid - 1
 			}));
-			if (flag)
+			if (ownBatch)
 			{
 				ds.Execute(conn);
 				// The partner is looked up after the batch has run. The renumbering has already
@@ -409,24 +409,24 @@ namespace DravaTor.C
 				// executes its own batch.
 				if (Parser.ToInt32(dbRow["type"]) == 21)
 				{
-					int num4 = Data.ExecuteScalar2(string.Concat(new object[]
+					int partner = Data.ExecuteScalar2(string.Concat(new object[]
 					{
 						"SELECT id FROM sngscript WHERE ",
-						text,
+						condition,
 						" AND type = 22 AND sortid >= ",
-						num3,
+						sortid,
 						" ORDER BY sortid, id"
 					}), conn);
-					if (num4 != 0)
+					if (partner != 0)
 					{
-						Script2.Delete(num4, null, conn);
+						Script2.Delete(partner, null, conn);
 					}
 					else
 					{
-						num4 = Data.ExecuteScalar2("SELECT id FROM sngscript WHERE " + text + " AND type = 22 ORDER BY sortid DESC", conn);
-						if (num4 != 0)
+						partner = Data.ExecuteScalar2("SELECT id FROM sngscript WHERE " + condition + " AND type = 22 ORDER BY sortid DESC", conn);
+						if (partner != 0)
 						{
-							Script2.Delete(num4, null, conn);
+							Script2.Delete(partner, null, conn);
 						}
 					}
 				}
