@@ -2005,33 +2005,33 @@ namespace DravaTor.C
 								dt3.Columns.Add("logout");
 								foreach (DataRow dr in dt3.Rows)
 								{
-									bool flag = dr["session"].ToString() == HttpContext.Current.Session.SessionID;
+									bool ownSession = dr["session"].ToString() == HttpContext.Current.Session.SessionID;
 
 									line = new StringBuilder();
 									line.Append("<nobr>");
-									if (!flag)
+									if (!ownSession)
 									{
-										string text = dr["loginname"].ToString();
-										if (text.StartsWith("<nobr>") && text.EndsWith("</nobr>"))
-											text = text.Substring(6, text.Length - 13);
+										string loginName = dr["loginname"].ToString();
+										if (loginName.StartsWith("<nobr>") && loginName.EndsWith("</nobr>"))
+											loginName = loginName.Substring(6, loginName.Length - 13);
 
-										string text2 = dr["fullname"].ToString();
-										if (text2.StartsWith("<nobr>") && text2.EndsWith("</nobr>"))
-											text2 = text2.Substring(6, text2.Length - 13);
-										if (text2.Length == 0 || text2 == "&nbsp;")
-											text2 = text;
+										string fullName = dr["fullname"].ToString();
+										if (fullName.StartsWith("<nobr>") && fullName.EndsWith("</nobr>"))
+											fullName = fullName.Substring(6, fullName.Length - 13);
+										if (fullName.Length == 0 || fullName == "&nbsp;")
+											fullName = loginName;
 
 										line.Append("<a href=\"javascript:\" onclick=\"");
-										line.Append(Client.Open("RichComment.aspx?id=" + dr["id"] + "&loginname=" + HttpUtility.UrlEncode(text) + "&fullname=" + HttpUtility.UrlEncode(text2)));
+										line.Append(Client.Open("RichComment.aspx?id=" + dr["id"] + "&loginname=" + HttpUtility.UrlEncode(loginName) + "&fullname=" + HttpUtility.UrlEncode(fullName)));
 										line.Append(" return false;\">");
 									}
 									line.Append("<img src=\"Images/Message.gif\" width=\"16\" height=\"16\" border=\"0\" title=\"");
 									line.Append(user.Join("", user.Dictionary[1116], "..."));
 									line.Append("\" style=\"margin-top:1px;");
-									if (flag)
+									if (ownSession)
 										line.Append((DomLib.IsIE ? "filter:alpha(opacity=20);" : "opacity:0.2;"));
 									line.Append("\">");
-									if (!flag)
+									if (!ownSession)
 										line.Append("</a>");
 									line.Append("&nbsp;<a href=\"javascript:\" onclick=\"var o = window.open('Chat.aspx?u1=");
 									line.Append(user.ID);
@@ -2044,7 +2044,7 @@ namespace DravaTor.C
 									dr["message"] = line.ToString();
 
 									line = new StringBuilder();
-									if (!flag)
+									if (!ownSession)
 									{
 										line.Append("<a href=\"javascript:\" onclick=\"if (confirm2('");
 										line.Append(Client.Text(user.Dictionary[549]));
@@ -2055,10 +2055,10 @@ namespace DravaTor.C
 									line.Append("<img src=\"Images/Delete.gif\" width=\"14\" height=\"18\" border=\"0\" title=\"");
 									line.Append(user.Dictionary[550]);
 									line.Append("\" style=\"margin-top:1px;");
-									if (flag)
+									if (ownSession)
 										line.Append((DomLib.IsIE ? "filter:alpha(opacity=20);" : "opacity:0.2;"));
 									line.Append("\">");
-									if (!flag)
+									if (!ownSession)
 										line.Append("</a>");
 									dr["logout"] = line.ToString();
 								}
