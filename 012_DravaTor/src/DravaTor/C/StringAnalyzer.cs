@@ -1341,7 +1341,7 @@ namespace DravaTor.C
                                         dt3.Rows[0][arguments[i4 - 1].ToString()] = arguments[i4];
                             }
 
-                            ArrayList array4 = new ArrayList();
+                            ArrayList attachments = new ArrayList();
                             i3 = Parser.ToInt32(arguments[7]);
                             if (i3 != 0)
                             {
@@ -1349,14 +1349,14 @@ namespace DravaTor.C
                                 string path2 = Attachment.FilePath(i3, user.Settings.RootPath, path);
                                 if (System.IO.File.Exists(path2))
                                 {
-                                    array4.Add(Temp.CreateTempDirectory(true) + path);
-                                    System.IO.File.Copy(path2, array4[0].ToString(), true);
+                                    attachments.Add(Temp.CreateTempDirectory(true) + path);
+                                    System.IO.File.Copy(path2, attachments[0].ToString(), true);
                                 }
                             }
 
                             try
                             {
-                                Moduls.Mail.Send(arguments[0].ToString(), arguments[1].ToString(), arguments[2].ToString(), arguments[3].ToString(), arguments[4].ToString(), arguments[5].ToString(), arguments[6].ToString(), 3, array4, Parser.ToBool(arguments[8]), dt3, user, conn);
+                                Moduls.Mail.Send(arguments[0].ToString(), arguments[1].ToString(), arguments[2].ToString(), arguments[3].ToString(), arguments[4].ToString(), arguments[5].ToString(), arguments[6].ToString(), 3, attachments, Parser.ToBool(arguments[8]), dt3, user, conn);
                             }
                             catch { }
                             if (dt3 != null)
