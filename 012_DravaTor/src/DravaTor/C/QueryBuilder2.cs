@@ -205,8 +205,7 @@ namespace DravaTor.C
 
         public static string TypeName(int type)
         {
-            int num = type;
-            switch (num)
+            switch (type)
             {
                 case 1:
                     return Dictionary.Get("Klíč", "Key", "Schlüssel", "Clé");
