@@ -1828,7 +1828,7 @@ namespace DravaTor.C
 					// Columns that a synchronization link touches are numbered from 1000000000
 					// upward. Otherwise the evaluated minindex acts as a floor. A minindex that
 					// cannot be evaluated is ignored.
-					if(r<1000000000) r=1000000000;
+					if(r<Synchronization.MinIndex) r=Synchronization.MinIndex;
 				}
 				else
 				{
