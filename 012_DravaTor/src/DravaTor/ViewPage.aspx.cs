@@ -405,9 +405,9 @@ public class ViewPage : System.Web.UI.Page
 
 	internal void Update(bool beforePrint)
 	{
-		// The type-name map is built once and kept in g.ed; its numbers must match the g.eNDes
+		// The type-name map is built once and kept in NameMaps.ViewFieldTypes; its numbers must match the NameMaps.ViewFieldType
 		// values used in the switch below.
-		if (g.ed == null)
+		if (NameMaps.ViewFieldTypes == null)
 		{
 			Hashtable h = new Hashtable(32, 0.5F); 
 			h.Add("TextBox", 0);
@@ -426,7 +426,7 @@ public class ViewPage : System.Web.UI.Page
 			h.Add("Tree", 13);
 			h.Add("HTML", 14);
 			h.Add("JavaScript", 15);
-			g.ed = h;
+			NameMaps.ViewFieldTypes = h;
 		}
 
 		conn.Register(null, null, Page, lblErrorMessage, user);
@@ -436,33 +436,33 @@ public class ViewPage : System.Web.UI.Page
 			string type = evi.Type(i);
 			// Parts with no type or a type missing from the map are skipped rather than cast.
 			if (type == null) continue;
-			object ed = g.ed[type];
+			object ed = NameMaps.ViewFieldTypes[type];
 			if (ed == null) continue;
 			switch ((int)ed)
 			{
-				case (int)g.eNDes.TextBox: ((_TextBox)c).Update(evi, i); break;
-				case (int)g.eNDes.Title: ((_Title)c).Update(evi, i); break;
-				case (int)g.eNDes.Tab: ((_Tab)c).Update(evi, i); break;
-				case (int)g.eNDes.RichText: ((_RichText)c).Update(evi, i); break;
-				case (int)g.eNDes.History: ((_History)c).Update(evi); break;
-				case (int)g.eNDes.DataGrid:
+				case (int)NameMaps.ViewFieldType.TextBox: ((_TextBox)c).Update(evi, i); break;
+				case (int)NameMaps.ViewFieldType.Title: ((_Title)c).Update(evi, i); break;
+				case (int)NameMaps.ViewFieldType.Tab: ((_Tab)c).Update(evi, i); break;
+				case (int)NameMaps.ViewFieldType.RichText: ((_RichText)c).Update(evi, i); break;
+				case (int)NameMaps.ViewFieldType.History: ((_History)c).Update(evi); break;
+				case (int)NameMaps.ViewFieldType.DataGrid:
 					if (c is _DataGrid)
 						((_DataGrid)c).Update(evi, i);
 					else
 						((_DataGrid2)c).Update(evi, beforePrint);
 					break;
-				case (int)g.eNDes.LiteDataGrid:
+				case (int)NameMaps.ViewFieldType.LiteDataGrid:
 					((_LiteDataGrid)c).Update(evi, i, beforePrint);
 					break;
-				case (int)g.eNDes.DataSet: ((_DataSet)c).Update(evi); break;
-				case (int)g.eNDes.Calendar: ((_Calendar)c).Update(evi, i); break;
-				case (int)g.eNDes.TimeTable: ((_TimeTable)c).Update(evi); break;
-				case (int)g.eNDes.Planner: ((_Planner)c).Update(evi); break;
-				case (int)g.eNDes.Chart: ((_Chart)c).Update(false); break;
-				case (int)g.eNDes.Map: ((_Map)c).Update(evi); break;
-				case (int)g.eNDes.Tree: ((_Tree)c).Update(evi, false); break;
-				case (int)g.eNDes.HTML: if (c is _HTML) ((_HTML)c).Update(evi, i); else if (c is _SMS) ((_SMS)c).Update(); break;
-				case (int)g.eNDes.JavaScript: ((_JavaScript)c).Update(evi, i); break;
+				case (int)NameMaps.ViewFieldType.DataSet: ((_DataSet)c).Update(evi); break;
+				case (int)NameMaps.ViewFieldType.Calendar: ((_Calendar)c).Update(evi, i); break;
+				case (int)NameMaps.ViewFieldType.TimeTable: ((_TimeTable)c).Update(evi); break;
+				case (int)NameMaps.ViewFieldType.Planner: ((_Planner)c).Update(evi); break;
+				case (int)NameMaps.ViewFieldType.Chart: ((_Chart)c).Update(false); break;
+				case (int)NameMaps.ViewFieldType.Map: ((_Map)c).Update(evi); break;
+				case (int)NameMaps.ViewFieldType.Tree: ((_Tree)c).Update(evi, false); break;
+				case (int)NameMaps.ViewFieldType.HTML: if (c is _HTML) ((_HTML)c).Update(evi, i); else if (c is _SMS) ((_SMS)c).Update(); break;
+				case (int)NameMaps.ViewFieldType.JavaScript: ((_JavaScript)c).Update(evi, i); break;
 			}
 		}
 	}

@@ -137,12 +137,12 @@ namespace DravaTor
 
 		#region internal void FillControl(ExtendedViewFieldInfo evi, int i)
 		/// <summary>
-		/// g.dn is built once, on first use, and shared from then on; it maps palette names to the
+		/// NameMaps.ChartPalettes is built once, on first use, and shared from then on; it maps palette names to the
 		/// switch cases below.
 		/// </summary>
 		internal void FillControl(ExtendedViewFieldInfo evi, int i)
 		{
-			if (g.dn == null)
+			if (NameMaps.ChartPalettes == null)
 			{
 				Hashtable h = new Hashtable(24, 0.5F);
 				h.Add("Berry", 0);
@@ -157,7 +157,7 @@ namespace DravaTor
 				h.Add("Pastel", 9);
 				h.Add("SeaGreen", 10);
 				h.Add("SemiTransparent", 11);
-				g.dn = h;
+				NameMaps.ChartPalettes = h;
 			}
 
 			// SETUP
@@ -190,7 +190,7 @@ namespace DravaTor
 			#region --- Palette
 			string s = evi.Palette(i);
 			// Unknown or missing palette names leave the chart's palette unchanged.
-			object o = s != null ? g.dn[s] : null;
+			object o = s != null ? NameMaps.ChartPalettes[s] : null;
 			if (o != null)
 			{
 				switch ((int)o)

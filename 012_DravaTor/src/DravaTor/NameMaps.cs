@@ -4,17 +4,17 @@ namespace DravaTor
 {
 	/// <summary>
 	/// Name maps the pages build on first use and share from then on: ViewPage.Update's view-field
-	/// type names (numbered as eNDes) and _Chart's palette names.
+	/// type names (numbered as ViewFieldType) and _Chart's palette names.
 	/// </summary>
-	internal class g
+	internal class NameMaps
 	{
-		internal static Hashtable ed;
-		internal static Hashtable dn;
+		internal static Hashtable ViewFieldTypes;
+		internal static Hashtable ChartPalettes;
 
 		/// <summary>
 		/// The view-field types in the numbering of ViewPage.Update's map.
 		/// </summary>
-		internal enum eNDes
+		internal enum ViewFieldType
 		{
 			TextBox,
 			Title,
