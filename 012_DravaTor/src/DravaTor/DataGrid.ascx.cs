@@ -978,7 +978,7 @@ namespace DravaTor
 				{
 					for (int i = 0; i < fa.Count; i++)
 					{					
-						C.DataGrid_Control.FindLiteral(i+1, false, dg).Text = (string) C.DataGrid_Control.CalculateFooter(dv, (DataRow) GridColumns[i], user); 
+						C.DataGrid_Control.FindLiteral(i+1, false, dg).Text = C.DataGrid_Control.CalculateFooter(dv, (DataRow) GridColumns[i], user); 
 					}
 				}
 				else

@@ -49,7 +49,7 @@ namespace DravaTor
 
 				lb.Rows = lb.Items.Count;
 
-				C.Controls.ddl_SelectValue(ddl, (string)C.Sys.Language);
+				C.Controls.ddl_SelectValue(ddl, C.Sys.Language);
 			}
 
 
@@ -396,13 +396,13 @@ namespace DravaTor
 
 		private void Set(DataRow row, string field, string postfix, ArrayList languages)
 		{
-			string text = DravaTorDictionary.Translate(row[field].ToString(), (string)ddl.SelectedValue);
+			string text = DravaTorDictionary.Translate(row[field].ToString(), ddl.SelectedValue);
 
 			foreach(string s in languages)
 			{
-				string text2 = DravaTorDictionary.Translate(row[field].ToString(), (string)s);
+				string text2 = DravaTorDictionary.Translate(row[field].ToString(), s);
 
-				if(s == (string)ddl.SelectedValue || text2 != text)
+				if(s == ddl.SelectedValue || text2 != text)
 				{
 					row[s + postfix] = text2;
 				}

@@ -178,9 +178,9 @@ namespace DravaTor
 			}
 
 			if(width == 0) {
-				tb.TabIndex = (short)(eci.TabIndex++);
+				tb.TabIndex = eci.TabIndex++;
 			} else {
-				ddl.TabIndex = (short)(eci.TabIndex++);
+				ddl.TabIndex = eci.TabIndex++;
 				ddl.Width = width;
 			}
 
