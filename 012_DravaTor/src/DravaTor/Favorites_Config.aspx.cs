@@ -163,7 +163,7 @@ namespace DravaTor
 
 			DataTable dt = mlb.Selected;
 			int activePortal = C.Sys.ActivePortal;
-			int diff = (int)type == (int)Type.Replace ? 0 : 1000;
+			int diff = type == Type.Replace ? 0 : 1000;
 
 			DbCommand command = new DbCommand(conn);
 			try
@@ -172,9 +172,9 @@ namespace DravaTor
 				{
 					if(userId == 0) {continue;}
 
-					if((int)type == (int)Type.Replace || type == Type.Add)
+					if(type == Type.Replace || type == Type.Add)
 					{
-						if((int)type == (int)Type.Replace)
+						if(type == Type.Replace)
 						{
 							command.CommandText = "DELETE FROM sfavorites WHERE userid = " + userId;
 							command.ExecuteNonQuery();
