@@ -59,7 +59,7 @@ public class AppGroup_Import : System.Web.UI.Page
 
 	// The 5 is passed along with the upload controls.
 	Client.SetWaitButton(Table2, 5, file, lUpload, btUpload, lblWait, user);
-	C.Controls.bt_OnClick(btUpload, ((WebControl)btUpload).Attributes["onclick"] + Client.Resize(Table1));
+	C.Controls.bt_OnClick(btUpload, btUpload.Attributes["onclick"] + Client.Resize(Table1));
     // Sets the form to multipart encoding so the uploaded file is posted.
     foreach (Control c in Page.Controls)
 	 if (c is HtmlForm)

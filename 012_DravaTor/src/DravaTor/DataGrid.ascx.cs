@@ -870,7 +870,7 @@ namespace DravaTor
 					{
 						for (int ii = 0; ii < fa.Count; ii++)
 						{
-							((TableRow) dg.Items[i]).Cells[ii+1].Style["font-weight"] = "bold";
+							dg.Items[i].Cells[ii+1].Style["font-weight"] = "bold";
 						}
 					}
 					else if (color != "N")
@@ -880,7 +880,7 @@ namespace DravaTor
 							color = color.Substring(1);
 							for (int ii = 0; ii < fa.Count; ii++)
 							{
-								((TableRow) dg.Items[i]).Cells[ii+1].Style["font-weight"] = "bold";
+								dg.Items[i].Cells[ii+1].Style["font-weight"] = "bold";
 							}
 						}
 						
@@ -891,7 +891,7 @@ namespace DravaTor
 						{
 							for (int ii = 0; ii < fa.Count; ii++)
 							{
-								((TableRow) dg.Items[i]).Cells[ii+1].Style["color"] = color;
+								dg.Items[i].Cells[ii+1].Style["color"] = color;
 							}	
 						}
 					}
@@ -915,27 +915,27 @@ namespace DravaTor
 
 				for (int ii = 0; ii < fa.Count; ii++)
 				{
-					((TableRow) dg.Items[i]).Cells[ii+1].Text  = Parser2.FormatValue(dv[i2+i], (DataRow) GridColumns[ii], noWidth, false, false, false, user, conn);
+					dg.Items[i].Cells[ii+1].Text  = Parser2.FormatValue(dv[i2+i], (DataRow) GridColumns[ii], noWidth, false, false, false, user, conn);
 					if (qb.FulltextWords != null)
 					{
-						((TableRow) dg.Items[i]).Cells[ii+1].Text = SearchAnalyzer.FulltextResult(((TableRow) dg.Items[i]).Cells[ii+1].Text, qb.FulltextWords);
+						dg.Items[i].Cells[ii+1].Text = SearchAnalyzer.FulltextResult(dg.Items[i].Cells[ii+1].Text, qb.FulltextWords);
                     }
 				}
 
 				if (dgc.ShowDetails)
 				{
-					((TableRow) dg.Items[i]).Attributes["onclick"] = Client.ID(hfDetail) + ".value = '" + i + "'; " + Client.ClickButton(btDetail);
-					((TableRow) dg.Items[i]).Style["cursor"] = DomLib.Hand;
+					dg.Items[i].Attributes["onclick"] = Client.ID(hfDetail) + ".value = '" + i + "'; " + Client.ClickButton(btDetail);
+					dg.Items[i].Style["cursor"] = DomLib.Hand;
 				}			
 				prevID = id;
 
 				if (dgc.ShowToolTip)
 				{
-					((TableRow) dg.Items[i]).Cells[0].Attributes["onmouseover"] = "gfc_ov(this, event);";
+					dg.Items[i].Cells[0].Attributes["onmouseover"] = "gfc_ov(this, event);";
 					Details details = new Details(qb, dv[i2+i].Row, titleColumn, DetailColumns, false, false, true, null, user, conn);
 					if (details.Text.Length != 0)
 					{
-						((TableRow) dg.Items[i]).Attributes["onmouseover"] = ToolTip.OnMouseOver_Detail(details.Title, details.Text);
+						dg.Items[i].Attributes["onmouseover"] = ToolTip.OnMouseOver_Detail(details.Title, details.Text);
 					}
 				}
 			}

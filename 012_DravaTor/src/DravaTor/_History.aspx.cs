@@ -661,7 +661,7 @@ using DravaTor.C;
                // any other value means bold plus the color that follows.
                if (color == "B") {
                   for (int j = 0; j < filter.Count; j++) {
-                     ((TableRow) dg.Items[i]).Cells[j + 1].Style["font-weight"] = "bold";
+                     dg.Items[i].Cells[j + 1].Style["font-weight"] = "bold";
                   }
                }
                else if (color != "N") {
@@ -669,7 +669,7 @@ using DravaTor.C;
                      color = color.Substring(1);
 
                      for (int j = 0; j < filter.Count; j++) {
-                        ((TableRow) dg.Items[i]).Cells[j + 1].Style["font-weight"] = "bold";
+                        dg.Items[i].Cells[j + 1].Style["font-weight"] = "bold";
                      }
                   }
 
@@ -679,23 +679,23 @@ using DravaTor.C;
 
                   if (qb.ColorText) {
                      for (int j = 0; j < filter.Count; j++) {
-                        ((TableRow) dg.Items[i]).Cells[j + 1].Style["color"] = color;
+                        dg.Items[i].Cells[j + 1].Style["color"] = color;
                      }
                   }
                }
             }
 
             for (int j = 0; j < filter.Count; j++) {
-               ((TableRow) dg.Items[i]).Cells[j + 1].Text = Parser2.FormatValue(view[InnerIndex + i], (DataRow) GridColumns[j], unitWidth, false, true, Bcreated, user, conn);
+               dg.Items[i].Cells[j + 1].Text = Parser2.FormatValue(view[InnerIndex + i], (DataRow) GridColumns[j], unitWidth, false, true, Bcreated, user, conn);
 
                if (user.AdministratorRights) {
                   // The restore link is placed on the sixth grid column (j == 5), so the column
                   // order of the grid is part of this rule.
                   if (Bdeleted && j == 5) {
-                     ((TableRow) dg.Items[i]).Cells[j + 1].Text =
+                     dg.Items[i].Cells[j + 1].Text =
                         "<a class=\"lf\" href=\"javascript:\" title=\"" + user.Dictionary[1149] + "\"" +
                         " onclick=\"cancelBubble2(event); if (confirm2('" + Client.Text(user.Dictionary[1150]) + "')) { " + C.Client.ID(hfRestore) + ".value = " + id + "; " + C.Client.ClickButton(btRestore) + " } return false;\">" +
-                        ((TableRow) dg.Items[i]).Cells[j + 1].Text +
+                        dg.Items[i].Cells[j + 1].Text +
                         "</a>";
                   }
                }
@@ -709,7 +709,7 @@ using DravaTor.C;
             }
 
             if (settings.ShowToolTip) {
-               ((TableRow) dg.Items[i]).Cells[0].Attributes["onmouseover"] = "gfc_ov(this, event);";
+               dg.Items[i].Cells[0].Attributes["onmouseover"] = "gfc_ov(this, event);";
                Details DetailsTip = new Details(qb, view[InnerIndex + i].Row, titleClm, DetailColumns, true, Bcreated, true, null, user, conn);
                if (DetailsTip.Text.Length != 0) {
                   dg.Items[i].Attributes["onmouseover"] = ToolTip.OnMouseOver_Detail(DetailsTip.Title, DetailsTip.Text);
@@ -847,10 +847,10 @@ using DravaTor.C;
          imnr.Enabled = n != dg.Items.Count - 1 || settings.NextItem_ID != 0;
          for (int i = 0; i < dg.Items.Count; i++) {
             if (i == n) {
-               ((TableRow) dg.Items[i]).BackColor = Color.FromArgb(192, 192, 192);
+               dg.Items[i].BackColor = Color.FromArgb(192, 192, 192);
             }
             else {
-               ((TableRow) dg.Items[i]).BackColor = i % 2 == 0 ? settings.ItemColor : settings.AlternatingItemColor;
+               dg.Items[i].BackColor = i % 2 == 0 ? settings.ItemColor : settings.AlternatingItemColor;
             }
          }
 

@@ -186,7 +186,7 @@ namespace DravaTor {
 
 		internal void FillControl(ExtendedColumnInfo eci, int i)
 		{
-			((HtmlControl)Table1.Rows[1].Cells[2]).Style["padding-left"] = "4px";
+			Table1.Rows[1].Cells[2].Style["padding-left"] = "4px";
 			eci.SetupFirst(Table1, this.a, this.lbl, i);
 
 			if (eci.Width(i) != 0)
