@@ -75,8 +75,7 @@ namespace DravaTor
 
 	/// <summary>
 	/// Names of some dictionary indices. The numbers are those the newer pages use for the same
-	/// texts (ScriptDesigner/MailBuilder.cs, ScriptDesigner/MailBuilder_Page, ConfirmNewFile);
-	/// the names left at 0 have no such counterpart in the sources.
+	/// texts (ScriptDesigner/MailBuilder.cs, ScriptDesigner/MailBuilder_Page, ConfirmNewFile).
 	/// </summary>
 	public enum Dictionaries
 	{
