@@ -248,7 +248,7 @@ namespace DravaTor
 			DataSaverSynchro dataSaver = new DataSaverSynchro(form_ci.Form, Parser.ToInt32(Request.QueryString["id3"]), user, conn);
 			if (dataSaver.nID(0) == 0)
 			{
-				dataSaver.Set("pid", (int) Parser.ToInt32(Request.QueryString["pid3"]));
+				dataSaver.Set("pid", Parser.ToInt32(Request.QueryString["pid3"]));
 			}
 			Assignments asg = new Assignments(form_ci.ID, dataSaver, user, conn);
 

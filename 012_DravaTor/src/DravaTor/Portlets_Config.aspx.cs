@@ -269,7 +269,7 @@ namespace DravaTor
         {
             if (!Sys.Demo)
             {
-                Save((ArrayList)mlbu.Selected, true, (Type)rbl.SelectedIndex);
+                Save(mlbu.Selected, true, (Type)rbl.SelectedIndex);
 
                 Client.RefreshOpener(Response, null);
                 Client.RefreshOpener(Response, "main");
