@@ -355,10 +355,10 @@ public class ViewPage : System.Web.UI.Page
 		// and sends the header frame back to the login header.
 		if (!Page.IsPostBack)
 		{
-			bool _ok = false;
+			bool failed = false;
 			try { C.LoginManagement.ImpersonateSession(Page, conn); }
-			catch { _ok = true; }
-			if (_ok)
+			catch { failed = true; }
+			if (failed)
 			{
 				Session.Abandon();
 				Redirect("header", "Header.aspx");
