@@ -276,23 +276,23 @@ namespace DravaTor
 			foreach (DataRow row in all.Rows)
 			{
 				int ctype = Parser.ToInt32(row["ctype"]);
-				if (ctype == 0) // X
+				if (ctype == C.ViewFields.Map.ColumnLongitude) // X
 				{
 					qb.Include(cols[0] = row["dbname2"].ToString(), titles[0] = row["alias"].ToString());
 				}
-				else if (ctype == 1) // Y
+				else if (ctype == C.ViewFields.Map.ColumnLatitude) // Y
 				{
 					qb.Include(cols[1] = row["dbname2"].ToString(), titles[1] = row["alias"].ToString());
 				}
-				else if (ctype == 4) // Ikona
+				else if (ctype == C.ViewFields.Map.ColumnMarker) // Ikona
 				{
 					qb.Include(cols[2] = row["dbname2"].ToString(), titles[2] = row["alias"].ToString());
 				}
-				else if (ctype == 3) // Tooltip
+				else if (ctype == C.ViewFields.Map.ColumnLine) // Tooltip
 				{
 					qb.Include(cols[3] = row["dbname2"].ToString(), titles[3] = row["alias"].ToString());
 				}
-				else if (ctype == 2) // bod
+				else if (ctype == C.ViewFields.Map.ColumnText) // bod
 				{
 					cols2.Add(row);
 					qb.Include(row);
