@@ -243,10 +243,10 @@ internal class MailBuilder {
 		string color = null;
 		// Set to false as soon as one recipient has no known language. The remaining collections
 		// are then skipped and languages stays empty.
-		bool foo = true;
-		if (foo) AnalyzeLanguages(message.To, emails, languages, ref foo, conn);
-		if (foo) AnalyzeLanguages(message.Cc, emails, languages, ref foo, conn);
-		if (foo) AnalyzeLanguages(message.Bcc, emails, languages, ref foo, conn);
+		bool languagesKnown = true;
+		if (languagesKnown) AnalyzeLanguages(message.To, emails, languages, ref languagesKnown, conn);
+		if (languagesKnown) AnalyzeLanguages(message.Cc, emails, languages, ref languagesKnown, conn);
+		if (languagesKnown) AnalyzeLanguages(message.Bcc, emails, languages, ref languagesKnown, conn);
 
 		// Switch user language to preffered recipient language
 		string lang = user.Language;
@@ -442,9 +442,9 @@ internal class MailBuilder {
 
 	/// <summary>
 	/// Collects distinct addresses that contain '@'. An address with no user, a user with an empty
-	/// language, or a failed query clears the languages and sets foo to false.
+	/// language, or a failed query clears the languages and sets languagesKnown to false.
 	/// </summary>
-	static void AnalyzeLanguages(Independentsoft.Email.MailboxCollection mbc, ArrayList emails, ArrayList languages, ref bool foo, DbConnection conn) {
+	static void AnalyzeLanguages(Independentsoft.Email.MailboxCollection mbc, ArrayList emails, ArrayList languages, ref bool languagesKnown, DbConnection conn) {
 		for (int i=0; i < mbc.Count; i++) {
 			string s = mbc[i].EmailAddress.ToLower();
 			if (s.Length != 0 && s.IndexOf('@') != -1 && !emails.Contains(s)) {
@@ -455,7 +455,7 @@ internal class MailBuilder {
 						s = row[0].ToString();
 						if (s.Length == 0) {
 							languages.Clear();
-							foo = false;
+							languagesKnown = false;
 							break;
 						}
 						else if (!languages.Contains(s)) {
@@ -464,13 +464,13 @@ internal class MailBuilder {
 					}
 					else {
 						languages.Clear();
-						foo = false;
+						languagesKnown = false;
 						break;
 					}
 				}
 				catch {
 					languages.Clear();
-					foo = false;
+					languagesKnown = false;
 					break;
 				}
 			}
@@ -484,9 +484,9 @@ internal class MailBuilder {
 		string url = user.Settings.Url;
 		// An external function may override the base URL. Its answer is used only when it starts
 		// with "OK" and a CRLF, and the rest of the text becomes the URL.
-		string foo = ExternalFunctions.ngef("DravaTor.Url", new string[] {url}, false, null, conn);
-		if (foo.StartsWith("OK\r\n")) {
-			url = foo.Substring(4);
+		string answer = ExternalFunctions.ngef("DravaTor.Url", new string[] {url}, false, null, conn);
+		if (answer.StartsWith("OK\r\n")) {
+			url = answer.Substring(4);
 		}
 
 		// Split by ;
