@@ -133,7 +133,7 @@ namespace DravaTor
 				selectedID2 = 0;
 				showDetailsForSelectedItem = false;
 
-				bool xcv = false;
+				bool openTree = false;
 				hash = Data.Hashtable(view);
 				hash2 = Data.Hashtable(view, "pid", true);
 				this.search = Data.Hashtable(search);
@@ -186,19 +186,19 @@ namespace DravaTor
 					}
 				}
 
-				return Get(rows, true, ref xcv, type, false, onclick, System.Config.Dots2Root, trobjects);
+				return Get(rows, true, ref openTree, type, false, onclick, System.Config.Dots2Root, trobjects);
 			}
 
 			string Get(ArrayList rows, bool top, ref bool openTree, int type, bool unroll, string onclick, string root, StringBuilder trobjects)
 			{
 				StringBuilder sb = new StringBuilder();
-				string bl = null;
+				string cellWidth = null;
 
 				if (!vertical)
 				{
 					sb.Append("<table cellSpacing=\"0\" cellPadding=\"0\" border=\"0\" width=\"100%\" style=\"margin-top:4px\"><tr>");
 					double d = Math.Round(100.0 / rows.Count);
-					bl = d.ToString() + "%";
+					cellWidth = d.ToString() + "%";
 				}
 
 				openTree = false;
@@ -207,7 +207,7 @@ namespace DravaTor
 					if (!vertical)
 					{
 						sb.Append("<td align=\"center\" valign=\"top\" width=\"");
-						sb.Append(bl);
+						sb.Append(cellWidth);
 						sb.Append("\">");
 
 						if (!top)
@@ -268,7 +268,7 @@ namespace DravaTor
 
 					DataRow row = (DataRow)rows[i];
 					int id = (int)row["id"];
-					bool xcv = false;
+					bool openChildren = false;
 
 					if (id == selectedID)
 					{
@@ -312,15 +312,15 @@ namespace DravaTor
 						if (unroll || (type != 1 && type != 3 || parents.Contains(id)))
 						{
 							ids.Add(id);
-							children_html = Get(children, false, ref xcv, type, unroll, onclick, root, trobjects);
-							if (xcv)
+							children_html = Get(children, false, ref openChildren, type, unroll, onclick, root, trobjects);
+							if (openChildren)
 							{
 								openTree = true;
 							}
 						}
 					}
 
-					GetNode(sb, children == null ? 0 : xcv ? 2 : 1, row, top, id == selectedID, type, unroll, onclick, root, trobjects);
+					GetNode(sb, children == null ? 0 : openChildren ? 2 : 1, row, top, id == selectedID, type, unroll, onclick, root, trobjects);
 					sb.Append(children_html);
 
 					if (id == selectedID)
