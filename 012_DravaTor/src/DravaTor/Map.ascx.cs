@@ -472,24 +472,24 @@ namespace DravaTor
 					// tooltipsAL keeps the order in which groups first appear, because a
 					// Hashtable's enumeration order does not follow insertion order.
 					object o = item[titles[3]] == System.DBNull.Value ? 0 : item[titles[3]];
-					object oo = tooltips[o];
-					if (oo == null)
+					object groupRows = tooltips[o];
+					if (groupRows == null)
 					{
-						ArrayList qq = new ArrayList();
-						qq.Add(item.Row);
-						tooltips.Add(o, qq);
+						ArrayList newGroup = new ArrayList();
+						newGroup.Add(item.Row);
+						tooltips.Add(o, newGroup);
 						tooltipsAL.Add(o);
 					}
 					else
 					{
-						((ArrayList)oo).Add(item.Row);
+						((ArrayList)groupRows).Add(item.Row);
 					}
 				}
 				foreach (object o in tooltipsAL)
 				{
 					sb.Append("var points = [];");
 
-					Color cc = Color.Red;
+					Color lineColor = Color.Red;
 
 					int j = 0;
 					foreach (DataRow row in (ArrayList)tooltips[o])
@@ -523,7 +523,7 @@ namespace DravaTor
 						if (qb.ColorColumnInfo.ID != 0)
 						{
 							Color c = Parser.ToColor(row[qb.ColorColumnInfo.Alias]);
-							if (c != Color.Transparent) cc = c;
+							if (c != Color.Transparent) lineColor = c;
 						}
 
 						j++;
@@ -533,7 +533,7 @@ namespace DravaTor
 					// colour found in the group, and red if there is none.
 					if (j > 1)
 					{
-						sb.Append("var lineFeature = new OpenLayers.Feature.Vector(new OpenLayers.Geometry.LineString(points), null, { strokeColor: '" + Parser.ToString(cc) + "', strokeWidth: 2, strokeDashstyle: 'solid', pointRadius: 6, pointerEvents: 'visiblePainted' }); layerLines.addFeatures([lineFeature]);");
+						sb.Append("var lineFeature = new OpenLayers.Feature.Vector(new OpenLayers.Geometry.LineString(points), null, { strokeColor: '" + Parser.ToString(lineColor) + "', strokeWidth: 2, strokeDashstyle: 'solid', pointRadius: 6, pointerEvents: 'visiblePainted' }); layerLines.addFeatures([lineFeature]);");
 					}
 				}
 			}
