@@ -557,11 +557,11 @@ namespace DravaTor
 				down.Attributes["onclick"] = "return " + Table1.ClientID + "_do();";
 				down.Title = user.Dictionary[593];
 
-				bool b1 = DomLib.IsIE || DomLib.IsSafari;
-				string a1 = lb2.Attributes[b1 ? "onkeydown" : "onkeyup"];
-				lb2.Attributes[b1 ? "onkeydown" : "onkeyup"] = a1 + "if (event.keyCode == 33) return " + Table1.ClientID + "_up(); if (event.keyCode == 34) return " + Table1.ClientID + "_do();";
+				bool keyDown = DomLib.IsIE || DomLib.IsSafari;
+				string a1 = lb2.Attributes[keyDown ? "onkeydown" : "onkeyup"];
+				lb2.Attributes[keyDown ? "onkeydown" : "onkeyup"] = a1 + "if (event.keyCode == 33) return " + Table1.ClientID + "_up(); if (event.keyCode == 34) return " + Table1.ClientID + "_do();";
 
-				if (!b1)
+				if (!keyDown)
 					lb2.Attributes["onkeypress"] += "if (this.sI != null) return false; this.sI = this.selectedIndex;";
 			}
 

@@ -184,13 +184,13 @@ namespace DravaTor
             down.Attributes["onclick"] = "lb_Items_MoveDown(" + C.Client.ID(ListBox2) + "); " + C.Client.ID(tbValues) + ".value = lb_Items_JoinValues(" + C.Client.ID(ListBox2) + "); " + C.Client.ID(tbTexts) + ".value = lb_Items_JoinTexts(" + C.Client.ID(ListBox2) + "); return false;";
             down.Title = user.Dictionary[593];
 
-            bool a = DomLib.IsIE || DomLib.IsSafari;
+            bool keyDown = DomLib.IsIE || DomLib.IsSafari;
             // Page Up (33) and Page Down (34) call the up and down handlers. The handler goes on
             // keydown when IsIE or IsSafari is true and on keyup otherwise.
-            ListBox2.Attributes[a ? "onkeydown" : "onkeyup"] = "if (event.keyCode == 33) {" + up.Attributes["onclick"] + "} if (event.keyCode == 34) {" + down.Attributes["onclick"] + "}";
+            ListBox2.Attributes[keyDown ? "onkeydown" : "onkeyup"] = "if (event.keyCode == 33) {" + up.Attributes["onclick"] + "} if (event.keyCode == 34) {" + down.Attributes["onclick"] + "}";
             // Outside IE and Safari, keypress returns false while this.sI is set. The first
             // keypress stores selectedIndex in sI.
-            if (!a) ListBox2.Attributes["onkeypress"] = "if (this.sI != null) return false; this.sI = this.selectedIndex;";
+            if (!keyDown) ListBox2.Attributes["onkeypress"] = "if (this.sI != null) return false; this.sI = this.selectedIndex;";
         }
 
         public HtmlTable Table { get { return Table1; } }

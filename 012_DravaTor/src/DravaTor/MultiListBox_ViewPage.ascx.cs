@@ -112,9 +112,9 @@ namespace DravaTor
                 down.Attributes["onclick"] = "lb_Items_MoveDown(" + C.Client.ID(ListBox2) + "); " + update + "return false;";
                 down.Title = user.Dictionary[593];
 
-                bool a = DomLib.IsIE || DomLib.IsSafari;
-                ListBox2.Attributes[a ? "onkeydown" : "onkeyup"] = "if (event.keyCode == 33) {" + up.Attributes["onclick"] + "} if (event.keyCode == 34) {" + down.Attributes["onclick"] + "}";
-                if (!a) ListBox2.Attributes["onkeypress"] = "if (this.sI != null) return false; this.sI = this.selectedIndex;";
+                bool keyDown = DomLib.IsIE || DomLib.IsSafari;
+                ListBox2.Attributes[keyDown ? "onkeydown" : "onkeyup"] = "if (event.keyCode == 33) {" + up.Attributes["onclick"] + "} if (event.keyCode == 34) {" + down.Attributes["onclick"] + "}";
+                if (!keyDown) ListBox2.Attributes["onkeypress"] = "if (this.sI != null) return false; this.sI = this.selectedIndex;";
 
                 // Inserts a separator at the selected position, or at the end when nothing is
                 // selected, then writes the hidden strings again.
