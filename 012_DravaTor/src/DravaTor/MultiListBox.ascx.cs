@@ -558,8 +558,7 @@ namespace DravaTor
 				down.Title = user.Dictionary[593];
 
 				bool keyDown = DomLib.IsIE || DomLib.IsSafari;
-				string a1 = lb2.Attributes[keyDown ? "onkeydown" : "onkeyup"];
-				lb2.Attributes[keyDown ? "onkeydown" : "onkeyup"] = a1 + "if (event.keyCode == 33) return " + Table1.ClientID + "_up(); if (event.keyCode == 34) return " + Table1.ClientID + "_do();";
+				lb2.Attributes[keyDown ? "onkeydown" : "onkeyup"] += "if (event.keyCode == 33) return " + Table1.ClientID + "_up(); if (event.keyCode == 34) return " + Table1.ClientID + "_do();";
 
 				if (!keyDown)
 					lb2.Attributes["onkeypress"] += "if (this.sI != null) return false; this.sI = this.selectedIndex;";
