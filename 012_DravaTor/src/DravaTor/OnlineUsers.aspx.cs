@@ -149,7 +149,7 @@ namespace DravaTor
                     "loginname LIKE " + ParserSql.ToString(Request.QueryString["search"], true, true, DbDriver.SqlServer) + " OR fullname LIKE " + ParserSql.ToString(Request.QueryString["search"], true, true, DbDriver.SqlServer),
                     "", DataViewRowState.CurrentRows);
 
-                bool l2 = false;
+                bool alternate = false;
                 // c counts the header columns, so the "no users" row can span exactly the right
                 // width (5 to 8 columns).
                 int c = 0;
@@ -190,35 +190,35 @@ namespace DravaTor
                         bool me = (row["session"].ToString() == Session.SessionID);
                         sb.Append("<tr>");
 
-                        sb.Append("<td align=center class=ouc"); sb.Append(l2 ? "2" : ""); sb.Append("><nobr>");
+                        sb.Append("<td align=center class=ouc"); sb.Append(alternate ? "2" : ""); sb.Append("><nobr>");
                         sb.Append(HtmlCell(row["loginname"]));
                         if (user.AdministratorRights) ToolTip.HelpIcon(sb, "SessionID " + row["session"], "help", null);
                         sb.Append("</nobr></td>");
 
-                        sb.Append("<td align=center class=ouc"); sb.Append(l2 ? "2" : ""); sb.Append("><nobr>");
+                        sb.Append("<td align=center class=ouc"); sb.Append(alternate ? "2" : ""); sb.Append("><nobr>");
                         sb.Append(HtmlCell(row["fullname"]));
                         sb.Append("</nobr></td>");
 
-                        sb.Append("<td align=center class=ouc"); sb.Append(l2 ? "2" : ""); sb.Append("><nobr>");
+                        sb.Append("<td align=center class=ouc"); sb.Append(alternate ? "2" : ""); sb.Append("><nobr>");
                         sb.Append(HtmlCell(row["ip"]));
                         sb.Append("</nobr></td>");
 
-                        sb.Append("<td align=center class=ouc"); sb.Append(l2 ? "2" : ""); sb.Append("><nobr>");
+                        sb.Append("<td align=center class=ouc"); sb.Append(alternate ? "2" : ""); sb.Append("><nobr>");
                         sb.Append(HtmlCell(row["login"]));
                         sb.Append("</nobr></td>");
 
-                        sb.Append("<td align=center class=ouc"); sb.Append(l2 ? "2" : ""); sb.Append("><nobr>");
+                        sb.Append("<td align=center class=ouc"); sb.Append(alternate ? "2" : ""); sb.Append("><nobr>");
                         sb.Append(HtmlCell(row["activity"]));
                         sb.Append("</nobr></td>");
 
                         if (user.AdministratorRights)
                         {
-                            sb.Append("<td align=center class=ouc"); sb.Append(l2 ? "2" : ""); sb.Append("><nobr>"); 
+                            sb.Append("<td align=center class=ouc"); sb.Append(alternate ? "2" : ""); sb.Append("><nobr>"); 
                             sb.Append(HtmlCell(row["license"]));
                             sb.Append("</nobr></td>");
                         }
 
-                        sb.Append("<td align=center class=ouc"); sb.Append(l2 ? "2" : ""); sb.Append("><nobr>");
+                        sb.Append("<td align=center class=ouc"); sb.Append(alternate ? "2" : ""); sb.Append("><nobr>");
                         if (!me)
                         {
                             string fn = row["fullname"].ToString();
@@ -260,7 +260,7 @@ namespace DravaTor
 
                         if (user.AdministratorRights)
                         {
-                            sb.Append("<td align=center class=ouc"); sb.Append(l2 ? "2" : ""); sb.Append(">");
+                            sb.Append("<td align=center class=ouc"); sb.Append(alternate ? "2" : ""); sb.Append(">");
                             if (!me)
                             {
                                 sb.Append("<a href=\"javascript:\" onclick=\"if (confirm2('");
@@ -288,7 +288,7 @@ namespace DravaTor
                         sb.Append("</tr>");
 
                         // Alternates the row styles between ouc and ouc2.
-                        l2 = !l2;
+                        alternate = !alternate;
                     }
                 }
                 sb.Append("</table>");
