@@ -48,12 +48,12 @@ namespace DravaTor
         #region Run
         private void bt_Click(object sender, EventArgs e)
         {
-            string dir = global::System.Config.RootPath + @"Logs\SQLTest.csv";
-            if (System.IO.File.Exists(dir)) System.IO.File.Delete(dir);
+            string path = global::System.Config.RootPath + @"Logs\SQLTest.csv";
+            if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
             int pocet = Parser.ToInt32(tb.Text);
             for (int i = 0; i < pocet; i++)
             {
-                TestThread tt = new TestThread(i, chb.Checked ? Conn.ConnectionString : null, dir);
+                TestThread tt = new TestThread(i, chb.Checked ? Conn.ConnectionString : null, path);
                 tt.Start();
             }
             Table2.Visible = false;
