@@ -253,7 +253,7 @@ namespace DravaTor
 			Assignments asg = new Assignments(form_ci.ID, dataSaver, user, conn);
 
 			// Apriori showing
-			bool activateansd = false;
+			bool dependsOnForm = false;
 
 			if (asg.QueryBuilder.Conditions != null)
 				foreach (DataRow info in asg.QueryBuilder.Conditions)
@@ -261,24 +261,24 @@ namespace DravaTor
 					ColumnInfo ci2 = new ColumnInfo(Parser.ToInt32(info["comparecolumn"]), false, conn);
 					if (ci2.ID != 0 && ci2.FormInfo.ID == form_ci.FormInfo.ID) 
 					{
-						activateansd = true;
+						dependsOnForm = true;
 						break;
 					}
 					foreach (DataColumn c in dataSaver.newdata.Columns)
 					{
 						if (info["value"].ToString().ToLower().IndexOf("#" + c.ColumnName.ToLower() + "#") != -1) 
 						{
-							activateansd = true;
+							dependsOnForm = true;
 							break;
 						}
 					}
-					if (activateansd) break;
+					if (dependsOnForm) break;
 				}
 			
 			bool waitForPostBack = false;
 
 			// Conditions depending on the context form
-			if (activateansd)
+			if (dependsOnForm)
 			{
 				if (!this.Page.IsPostBack)
 				{
@@ -348,7 +348,7 @@ namespace DravaTor
 				// Init grid
 				SortColumn = asg.QueryBuilder.SortColumnInfo.ID;
 				SortDirection = asg.QueryBuilder.SortDirection;
-				SystemCondition = (activateansd ? "" : asg.QueryBuilder.DbCondition.ToString());
+				SystemCondition = (dependsOnForm ? "" : asg.QueryBuilder.DbCondition.ToString());
 				ShowFilters = true;
 				
 				DravaTor.C.Client.InitMenuTable(MenuTable, PickerTable, true, conn);
