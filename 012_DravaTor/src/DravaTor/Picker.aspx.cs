@@ -953,16 +953,16 @@ namespace DravaTor
 												val1.Append(Parser2.FormatValue(Parser2.ValueStyle.Detail, table.Rows[0][qb.ColumnInfo.Alias].ToString(), i0.Form, i0.ID, i0.Owner, qb.ColumnInfo.ID, user.Translate(qb.ColumnInfo.Name), qb.ColumnInfo.DbName, qb.ColumnInfo.Type, qb.ColumnInfo.Validation, qb.ColumnInfo.Symbol, qb.ColumnInfo.ReadOnly, qb.ColumnInfo.Hidden, qb.ColumnInfo.DayPrefix, qb.ColumnInfo.Time, qb.ColumnInfo.WeekNumber, qb.ColumnInfo.EditMode, qb.ColumnInfo.Default, qb.ColumnInfo.Visible, i0.AllowModify, true, false, false, false, false, (TreePickerInfo) null, qb.ColumnInfo.AllowChanges, user, conn));
 												if (table1.Rows.Count != 0)
 												{
-													bool ci = qb.ColumnInfo.DbType == "Integer", cd = qb.ColumnInfo.DbType == "Double" || qb.ColumnInfo.Type == "AutoSum";
+													bool previousInteger = qb.ColumnInfo.DbType == "Integer", previousDouble = qb.ColumnInfo.DbType == "Double" || qb.ColumnInfo.Type == "AutoSum";
 													foreach (DataRow info2 in table1.Rows)
 													{
 														string val2 = Parser2.FormatValue(Parser2.ValueStyle.Detail, qb, table.Rows[0], info2, user, conn);
 														if (val2.Length != 0 && val2 != "<span id=0></span>") 
 														{
-															val1.Append(ci ? " - " : (cd && val2.Length == 3 && (val2 == "CZK" || val2 == "EUR" || val2 == "USD") ? " " : "<br>"));
+															val1.Append(previousInteger ? " - " : (previousDouble && val2.Length == 3 && (val2 == "CZK" || val2 == "EUR" || val2 == "USD") ? " " : "<br>"));
 															val1.Append(val2);
-															ci = false;
-															cd = DbType.GetType(info2["type"].ToString(), info2["validation"].ToString()) == "Double" || info2["type"].ToString() == "AutoSum"; 
+															previousInteger = false;
+															previousDouble = DbType.GetType(info2["type"].ToString(), info2["validation"].ToString()) == "Double" || info2["type"].ToString() == "AutoSum"; 
 														}
 													}
 												}
