@@ -193,18 +193,18 @@ namespace DravaTor
 			int[] ids2 = new int[dt.Rows.Count];
 			for (int i = 0; i < ids.Length; i++)
 			{
-				int ccc = (int)dt.Rows[i]["id"];
+				int columnID = (int)dt.Rows[i]["id"];
 				// On a postback the mapping is read from the grid before it is rebound below, so
 				// the user's current choices survive a query change. Any nonzero mapping turns off
 				// matching by name for every row.
-				int a = !IsPostBack ? ans.GetC2(ccc) : Parser.ToInt32(((DropDownList)dg.Items[i].FindControl("ddl")).SelectedValue);
+				int a = !IsPostBack ? ans.GetC2(columnID) : Parser.ToInt32(((DropDownList)dg.Items[i].FindControl("ddl")).SelectedValue);
 				if (a != 0) search = false;
 				ids[i] = a;
 				// Without a postback the hide/search mode comes from the saved assignment: hide
 				// wins over search, giving 1 for hide, 2 for search, 0 for neither. On a postback
 				// it is read back from the grid row at the same index, so the grid rows must still
 				// be in the same order as dt.
-				ids2[i] = !IsPostBack ? ans.GetHide(ccc) ? 1 : ans.GetSearch(ccc) ? 2 : 0 : Parser.ToInt32(((DropDownList)dg.Items[i].FindControl("ddl2")).SelectedValue);
+				ids2[i] = !IsPostBack ? ans.GetHide(columnID) ? 1 : ans.GetSearch(columnID) ? 2 : 0 : Parser.ToInt32(((DropDownList)dg.Items[i].FindControl("ddl2")).SelectedValue);
 			}
 
 			ArrayList selectedIDs = new ArrayList();
