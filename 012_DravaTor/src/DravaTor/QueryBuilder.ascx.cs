@@ -198,9 +198,9 @@ namespace DravaTor
             }
             else
             {
-                bool og = conn == null;
+                bool mustClose = conn == null;
 
-                if (og)
+                if (mustClose)
                 {
                     conn = new DbConnection(Conn.ConnectionString);
                     conn.Open();
@@ -216,7 +216,7 @@ namespace DravaTor
                 qb.Dispose();
                 qb = null;
 
-                if (og)
+                if (mustClose)
                 {
                     conn.Close();
                     conn.Dispose();
