@@ -366,7 +366,7 @@ namespace DravaTor
 			// column for the single record instead of one row per record.
 			if (dg.PageSize == 1 && dv.Count != 0) {
 				int id = Parser.ToInt32(dv[i]["id"]);
-				bool product = false, bold = false;
+				bool swatch = false, bold = false;
 				string color = null;
 				// A colour value of "B" means bold with no swatch, "N" means neither, and any
 				// other value is a colour, optionally prefixed with "B" to make it bold as well.
@@ -379,7 +379,7 @@ namespace DravaTor
 							bold = true;
 						}
 						color = Parser.ToString(Parser.ToColor(color));
-						product = true;
+						swatch = true;
 					}
 				}
 				dg.Visible = false;
@@ -392,7 +392,7 @@ namespace DravaTor
 				for (j = 0; j < dg2.Items.Count; j++) {
 					column = (System.Data.DataRow)this.PortletColumns[j];
 					if (j == 0) {
-						if (product) {
+						if (swatch) {
 							Literal div = (Literal)dg2.Items[j].FindControl("div");
 							div.Text = "<td class=gfc2><div class=gd style=\"background-color:" + color + "\">&nbsp;</div></td>";
 						}
@@ -407,7 +407,7 @@ namespace DravaTor
 
 					if (bold) dg2.Items[j].Cells[1].Style["font-weight"] = dg2.Items[j].Cells[2].Style["font-weight"] = "bold";
 					// Same color for both columns
-					if (product && qb.ColorText) dg2.Items[j].Cells[1].Style["color"] = dg2.Items[j].Cells[2].Style["color"] = color;
+					if (swatch && qb.ColorText) dg2.Items[j].Cells[1].Style["color"] = dg2.Items[j].Cells[2].Style["color"] = color;
 
 					HtmlAnchor a = (HtmlAnchor)dg2.Items[j].FindControl("a");
 					// Only the first detail row carries the open link, so the record is opened
@@ -432,11 +432,11 @@ namespace DravaTor
 					if (d.Text.Length != 0) dg2.Attributes["onmouseover"] = ToolTip.OnMouseOver_Detail(d.Title, d.Text);
 				}
 				dg2.Columns[dg2.Columns.Count - 1].ItemStyle.Width = System.Web.UI.WebControls.Unit.Percentage(100);
-				dg2.Columns[0].ItemStyle.Width = System.Web.UI.WebControls.Unit.Pixel(product ? 46 : 28);
+				dg2.Columns[0].ItemStyle.Width = System.Web.UI.WebControls.Unit.Pixel(swatch ? 46 : 28);
 			} else {
 				dg.Visible = true;
 				dg2.Visible = false;
-				bool both = false;
+				bool swatch = false;
 				for (j = 0; j < dg.Items.Count; j++) {
 					// dv[i + j] is the record shown in grid item j of the current page.
 					int id = Parser.ToInt32(dv[i + j]["id"]);
@@ -462,9 +462,9 @@ namespace DravaTor
 									dg.Items[j].Cells[k + 1].Style["color"] = color;
 								}
 							}
-							// both records that at least one row has a colour swatch, which widens
+							// swatch records that at least one row has a colour swatch, which widens
 							// the marker column from 28 to 46 pixels.
-							both = true;
+							swatch = true;
 						}
 					}
 					if (user.ID != 2) {
@@ -535,8 +535,8 @@ namespace DravaTor
 				}
 				// The marker column is hidden only when it would be empty: no swatches, no chat
 				// controls, no open link, and no data column besides it.
-				if (both || (user.ID != 2 && (qb.FormInfo.ID == 1 || qb.FormInfo.ID == 2)) || (!vfi.DenyOpen || dg.Columns.Count != 2)) {
-					dg.Columns[0].ItemStyle.Width = System.Web.UI.WebControls.Unit.Pixel(both ? 46 : 28);
+				if (swatch || (user.ID != 2 && (qb.FormInfo.ID == 1 || qb.FormInfo.ID == 2)) || (!vfi.DenyOpen || dg.Columns.Count != 2)) {
+					dg.Columns[0].ItemStyle.Width = System.Web.UI.WebControls.Unit.Pixel(swatch ? 46 : 28);
 				} else {
 					dg.Columns[0].Visible = false;
 				}
