@@ -185,7 +185,7 @@ namespace DravaTor
         {
             // When customization is denied, only the settings row is written and saved column
             // lists stay untouched.
-            bool demo = QS.DenyCustomization;
+            bool denyCustomization = QS.DenyCustomization;
             DbConnection conn = new DbConnection(Conn.ConnectionString);
             conn.Open();
             if(rebuildRights)
@@ -215,7 +215,7 @@ namespace DravaTor
                 ds0.Add("recordsperpage", Parser.ToInt32(ddlRpp.SelectedValue));
                 ds0.Add("showtooltip", chbShowToolTip.Checked.ToString());
 
-                if(demo)
+                if(denyCustomization)
                 {
                     ds0.Execute();
                 }
