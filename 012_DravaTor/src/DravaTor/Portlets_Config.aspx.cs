@@ -170,7 +170,7 @@ namespace DravaTor
             DataView dv2 = mlb2.Selected;
             DataView dv3 = mlb3.Selected;
 
-            int App = Sys.ActivePortal;
+            int portal = Sys.ActivePortal;
             int c0 = type == Type.Replace ? 0 : 1000;
             
 
@@ -189,15 +189,15 @@ namespace DravaTor
 
                         foreach (DataRowView drv in dv1)
                         {
-                            C.Portlets.Add(userid, App, 1, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
+                            C.Portlets.Add(userid, portal, 1, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
                         }
                         foreach (DataRowView drv in dv2)
                         {
-                            C.Portlets.Add(userid, App, 2, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
+                            C.Portlets.Add(userid, portal, 2, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
                         }
                         foreach (DataRowView drv in dv3)
                         {
-                            C.Portlets.Add(userid, App, 3, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
+                            C.Portlets.Add(userid, portal, 3, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
                         }
                     }
                     else if (type == Type.Remove)
