@@ -171,7 +171,7 @@ namespace DravaTor
             DataView dv3 = mlb3.Selected;
 
             int portal = Sys.ActivePortal;
-            int c0 = type == Type.Replace ? 0 : 1000;
+            int sortOffset = type == Type.Replace ? 0 : 1000;
             
 
             DbCommand cmd = new DbCommand(conn);
@@ -189,15 +189,15 @@ namespace DravaTor
 
                         foreach (DataRowView drv in dv1)
                         {
-                            C.Portlets.Add(userid, portal, 1, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
+                            C.Portlets.Add(userid, portal, 1, sortOffset + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
                         }
                         foreach (DataRowView drv in dv2)
                         {
-                            C.Portlets.Add(userid, portal, 2, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
+                            C.Portlets.Add(userid, portal, 2, sortOffset + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
                         }
                         foreach (DataRowView drv in dv3)
                         {
-                            C.Portlets.Add(userid, portal, 3, c0 + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
+                            C.Portlets.Add(userid, portal, 3, sortOffset + ((int)drv["sortid"]), (int)drv["viewfield"], drv["name"].ToString(), cmd);
                         }
                     }
                     else if (type == Type.Remove)
