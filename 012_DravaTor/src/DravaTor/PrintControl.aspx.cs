@@ -47,7 +47,7 @@ namespace DravaTor
             DomLib.Setup(Page);
         }
         
-        private void ViewPage_Unload(object sender, System.EventArgs e)
+        private void PrintControl_Unload(object sender, System.EventArgs e)
         {
             if (users_vf_table != null)
             {
@@ -111,7 +111,7 @@ namespace DravaTor
                     break;
             }
             
-            Unload += new EventHandler(ViewPage_Unload);
+            Unload += new EventHandler(PrintControl_Unload);
         }
         private void InitializeComponent()
         {
