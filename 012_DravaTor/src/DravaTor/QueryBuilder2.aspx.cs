@@ -205,14 +205,14 @@ namespace DravaTor
                 C.Client.ActivateDelete(btDeleteQuery, user.Dictionary[759], user);
                 // The help text shows three groups, A, B and C, and the format for giving each one
                 // a width, such as "3@A;2@B;1@C".
-                string ajs = "<table cellSpacing=0 cellPadding=2 width=230 border=1 style=\"margin-bottom: 10px; font-size: 11px; font-family: Tahoma,Helvetica,Arial\"><tr><td align=center colSpan=3><b>A</b></td><td align=center colSpan=2><b>B</b></td><td align=center><b>C</b></td></tr><tr><td align=center>...</td><td align=center>...</td><td align=center>...</td><td align=center>...</td><td align=center>...</td><td align=center>...</td></tr></table>" + user.Join(": ", user.Dictionary[405], "<B>3@A;2@B;1@C</B>");
+                string helpHtml = "<table cellSpacing=0 cellPadding=2 width=230 border=1 style=\"margin-bottom: 10px; font-size: 11px; font-family: Tahoma,Helvetica,Arial\"><tr><td align=center colSpan=3><b>A</b></td><td align=center colSpan=2><b>B</b></td><td align=center><b>C</b></td></tr><tr><td align=center>...</td><td align=center>...</td><td align=center>...</td><td align=center>...</td><td align=center>...</td><td align=center>...</td></tr></table>" + user.Join(": ", user.Dictionary[405], "<B>3@A;2@B;1@C</B>");
                 // Internet Explorer gets a plain alert. Other browsers get a hover tooltip plus a
                 // sticky, draggable one on click.
-                if(DomLib.IsIE) btHelp.Attributes["onclick"] = C.Client.Alert(ajs, C.Client.Icon.Info);
+                if(DomLib.IsIE) btHelp.Attributes["onclick"] = C.Client.Alert(helpHtml, C.Client.Icon.Info);
                 else
                 {
-                    btHelp.Attributes["onmouseover"] = "domTT_activate(this, event, 'caption', '" + Client.Text(user.Dictionary[323]) + "', 'content', '" + Client.Text(ajs) + "');";
-                    btHelp.Attributes["onclick"] = "domTT_activate(this, event, 'caption', '" + Client.Text(user.Dictionary[323]) + "', 'content', '" + Client.Text(ajs) + "', 'type', 'sticky', 'closeLink', '[X]', 'draggable', true);";
+                    btHelp.Attributes["onmouseover"] = "domTT_activate(this, event, 'caption', '" + Client.Text(user.Dictionary[323]) + "', 'content', '" + Client.Text(helpHtml) + "');";
+                    btHelp.Attributes["onclick"] = "domTT_activate(this, event, 'caption', '" + Client.Text(user.Dictionary[323]) + "', 'content', '" + Client.Text(helpHtml) + "', 'type', 'sticky', 'closeLink', '[X]', 'draggable', true);";
                 }
 
                 DragDrop1.InsertNewLineButton = btCondition;
