@@ -926,7 +926,7 @@ namespace DravaTor
             // has to handle. That covers aggregate mode with virtual columns, the set of joined
             // forms, chart keys against type 1 columns, and the date key against a period column.
             // It is also true when a date key exists but no period column is set.
-            bool mapObjective = !(
+            bool settingsChanged = !(
                 (!UQB.Statistics || (chbAggregateQuery.Checked && virtualColumns.Rows.Count != 0)) &&
                 (UQB.Statistics || !chbAggregateQuery.Checked || virtualColumns.Rows.Count == 0) &&
                 (
@@ -952,7 +952,7 @@ namespace DravaTor
             // title is refreshed.
             if(Request.QueryString["tb"] != null && (
                 q != QS.Query ||
-                mapObjective
+                settingsChanged
             ))
             {
                 StringBuilder sb = new StringBuilder();
