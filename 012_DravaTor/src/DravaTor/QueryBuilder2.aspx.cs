@@ -990,20 +990,20 @@ namespace DravaTor
             // that have virtual columns.
             if(UQB.ID != 0)
             {
-                bool f = UQB.From != tbFrom.Text;
-                bool s = !(chbAggregateQuery.Checked && virtualColumns.Rows.Count != 0) && (UQB.SortColumnInfo.ID != sortColumn || UQB.SortDirection != ddlSortDirection.SelectedValue);
-                if(f || s)
+                bool fromChanged = UQB.From != tbFrom.Text;
+                bool sortChanged = !(chbAggregateQuery.Checked && virtualColumns.Rows.Count != 0) && (UQB.SortColumnInfo.ID != sortColumn || UQB.SortDirection != ddlSortDirection.SelectedValue);
+                if(fromChanged || sortChanged)
                 {
                     conn = new DbConnection(Conn.ConnectionString);
                     conn.Open();
-                    if(f)
+                    if(fromChanged)
                     {
                         // q is the ID returned by Save.
                         DbCommand cmd = new DbCommand(@"UPDATE susers_vf SET fromdate = NULL WHERE query = " + q, conn);
                         cmd.ExecuteNonQuery();
                         cmd.Dispose();
                     }
-                    if(s)
+                    if(sortChanged)
                     {
                         DbCommand cmd = new DbCommand(@"UPDATE susers_vf SET sortcolumn = "
                             + sortColumn + ", sortdirection = "
