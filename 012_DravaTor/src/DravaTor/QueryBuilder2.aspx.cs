@@ -287,7 +287,7 @@ namespace DravaTor
                 // filled below, because those lists include columns of the joined forms.
                 joins = SaveGrid_Joins(dg2);
                 // The sort and date selections are read before their lists are refilled below,
-                // then selected again at lines 272 and 273.
+                // then selected again after the refill.
                 sortColumn = Parser.ToInt32(ddlSortColumn.SelectedValue);
                 dateColumn = Parser.ToInt32(ddlDateColumn.SelectedValue);
                 // Selecting the posted value again keeps the user's choice after the control's
