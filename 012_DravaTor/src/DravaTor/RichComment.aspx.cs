@@ -123,7 +123,7 @@ namespace DravaTor
 				sb.Append(rtb.ClientFocus(true));
 				Client.Images_RichTextBox(sb);
 
-				sb.Append("function foo(m) { if (m.indexOf('target=') == -1) return m.substr(0, 2) + ' target=\"_blank\"' + m.substr(2); return m; } function insertComment() { if ("); sb.Append(Client.ID(rtb.TextBox)); sb.Append(".value == '') return; ");
+				sb.Append("function targetBlank(m) { if (m.indexOf('target=') == -1) return m.substr(0, 2) + ' target=\"_blank\"' + m.substr(2); return m; } function insertComment() { if ("); sb.Append(Client.ID(rtb.TextBox)); sb.Append(".value == '') return; ");
 
 				Client.Try1(sb);
 				sb.Append("var tb = opener.document.getElementById('"); sb.Append(JavaScriptString(tb)); sb.Append("'); ");
@@ -133,7 +133,7 @@ namespace DravaTor
 					sb.Append(Client.Text(author));
 					sb.Append(", ' + Now() + '</B></P>' + ");
 					sb.Append(Client.ID(rtb.TextBox));
-					sb.Append(".value.replace(/<a .+?>/gi, function(m) { return foo(m); }); ");
+					sb.Append(".value.replace(/<a .+?>/gi, function(m) { return targetBlank(m); }); ");
 				}
 				else
 				{
@@ -141,7 +141,7 @@ namespace DravaTor
 					sb.Append(Client.Text(author));
 					sb.Append(", ' + Now() + '</B></P>' + ");
 					sb.Append(Client.ID(rtb.TextBox));
-					sb.Append(".value.replace(/<a .+?>/gi, function(m) { return foo(m); }) + (tb.value == '' ? '' : '<P>&nbsp;</P>' + tb.value); ");
+					sb.Append(".value.replace(/<a .+?>/gi, function(m) { return targetBlank(m); }) + (tb.value == '' ? '' : '<P>&nbsp;</P>' + tb.value); ");
 				}
 				sb.Append("fireEvent2(tb, 'change'); window.close();");
 				Client.Try2(sb);
