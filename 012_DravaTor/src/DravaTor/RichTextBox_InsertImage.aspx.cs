@@ -61,14 +61,14 @@ namespace DravaTor
 			DravaTor.C.Controls.Fill(lblSelect, user.Dictionary[853], file);
 	
 			{
-				System.Text.StringBuilder j = new System.Text.StringBuilder();
+				System.Text.StringBuilder sb = new System.Text.StringBuilder();
 		
-				Client.JavaScript1(j);
-				j.Append("function lo() { docready = true; ");
-				j.Append(DravaTor.C.Client.Resize(Table1, false));
-				j.Append(" }");
-				Client.JavaScript2(j);
-				lJavaScript.Text = j.ToString();
+				Client.JavaScript1(sb);
+				sb.Append("function lo() { docready = true; ");
+				sb.Append(DravaTor.C.Client.Resize(Table1, false));
+				sb.Append(" }");
+				Client.JavaScript2(sb);
+				lJavaScript.Text = sb.ToString();
 			}
 			DomLib.Setup(this.Page);
 		}
@@ -106,23 +106,23 @@ namespace DravaTor
 				conn.Open();
 				string filename = System.IO.Path.GetFileName(file.PostedFile.FileName);
 				int id = DravaTor.C.Attachment.Add(file, System.Config.RootPath, conn);
-				System.Text.StringBuilder s = new System.Text.StringBuilder();
-				DravaTor.C.Client.Scripts(s);
-				Client.JavaScript1(s);
-				Client.Try1(s);
+				System.Text.StringBuilder sb = new System.Text.StringBuilder();
+				DravaTor.C.Client.Scripts(sb);
+				Client.JavaScript1(sb);
+				Client.Try1(sb);
 				// Query-string values go into single-quoted script literals, so they are escaped
 				// first; only the attachment URL is appended without escaping.
-				s.Append("var rtb = opener.document.getElementById('");
-	    		s.Append(JsStringContent(Request.QueryString["lbl"]));
-				s.Append("'); rtb.contentWindow.focus(); rtb.contentWindow.document.execCommand('insertimage', false, '");
-	    		s.Append(JsStringContent(Request.QueryString["rpp"]));
-				s.Append(DravaTor.C.Attachment.Url(id, filename));
+				sb.Append("var rtb = opener.document.getElementById('");
+	    		sb.Append(JsStringContent(Request.QueryString["lbl"]));
+				sb.Append("'); rtb.contentWindow.focus(); rtb.contentWindow.document.execCommand('insertimage', false, '");
+	    		sb.Append(JsStringContent(Request.QueryString["rpp"]));
+				sb.Append(DravaTor.C.Attachment.Url(id, filename));
 				// The blur is raised so the opener's editor registers the inserted image as a
 				// change.
-				s.Append("'); fireEvent2(rtb, 'blur');");
-				Client.Try2(s);
-				Client.JavaScript2(s);
-	    		Response.Write(s);
+				sb.Append("'); fireEvent2(rtb, 'blur');");
+				Client.Try2(sb);
+				Client.JavaScript2(sb);
+	    		Response.Write(sb);
 				conn.Close();
 				conn.Dispose();
 				// The script is written before closing, so the image is inserted into the opener
