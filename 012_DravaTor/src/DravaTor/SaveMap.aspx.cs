@@ -26,12 +26,12 @@ namespace DravaTor
 				if (user.ID == Data.ExecuteScalar2("SELECT userid FROM susers_vf WHERE id = " + i, conn))
 				{
 					DbCommand cmd = new DbCommand(conn);
-					DataSaver s = new DataSaver("susers_vf", i, cmd);
+					DataSaver ds = new DataSaver("susers_vf", i, cmd);
 					// The zoom is kept in currentpageindex and "lon;lat" in search, reusing the
 					// row's existing columns.
-					s.Add("currentpageindex", Parser.ToInt32(Request.QueryString["zoom"]));
-					s.Add("search", Request.QueryString["lon"] + ";" + Request.QueryString["lat"]);
-					s.Execute();
+					ds.Add("currentpageindex", Parser.ToInt32(Request.QueryString["zoom"]));
+					ds.Add("search", Request.QueryString["lon"] + ";" + Request.QueryString["lat"]);
+					ds.Execute();
 					cmd.Dispose();
 				}
 				conn.Close();
