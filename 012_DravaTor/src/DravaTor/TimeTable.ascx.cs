@@ -408,7 +408,7 @@ namespace DravaTor
 			header = new StringBuilder();
 			columns = new StringBuilder();
 
-			int property = 0;
+			int colspan = 0;
             this.count = 0;
 
             if (qb.ColorColumnInfo.ID != 0)
@@ -631,17 +631,17 @@ namespace DravaTor
 					time1 = new DateTime(monday2.Year, monday2.Month, monday2.Day, hour1, 0, 0);
 					time2 = time1.AddMinutes(15);
 
-					this.Column_0(header, flush, ref property, i, day, rows);
+					this.Column_0(header, flush, ref colspan, i, day, rows);
 
 					DateTime previous = time1;
 					for (int j = 0; j < hours2; j++)
 					{
-						this.Column_1(header, time1, time2, all, items, flush, ref property, i, "", "", j, rows, koef, previous);
+						this.Column_1(header, time1, time2, all, items, flush, ref colspan, i, "", "", j, rows, koef, previous);
 						previous = time1;
 						time1 = time1.AddMinutes(15);
 						time2 = time2.AddMinutes(15);
 					}
-					this.Flush(header, flush, ref property, i, "", "", hours2 - 1, rows, true, koef, previous);
+					this.Flush(header, flush, ref colspan, i, "", "", hours2 - 1, rows, true, koef, previous);
 					header.Append("</tr>");
 				}
 
@@ -877,12 +877,12 @@ namespace DravaTor
 								break;
 						}
 
-						this.Column_0(header, flush, ref property, k, value, l);
+						this.Column_0(header, flush, ref colspan, k, value, l);
 
 						DateTime previous = time1;
 						for (int j = 0; j < cells; j++)
 						{
-							this.Column_1(header, time1, time2, all, items, flush, ref property, k, value, value2, j, l, step, previous);
+							this.Column_1(header, time1, time2, all, items, flush, ref colspan, k, value, value2, j, l, step, previous);
 							previous = time1;
 							switch (type)
 							{
@@ -904,7 +904,7 @@ namespace DravaTor
 									break;
 							}
 						}
-						this.Flush(header, flush, ref property, k, value, value2, cells - 1, l, true, step, previous);
+						this.Flush(header, flush, ref colspan, k, value, value2, cells - 1, l, true, step, previous);
 						header.Append("</tr>");
 					}
 				}
