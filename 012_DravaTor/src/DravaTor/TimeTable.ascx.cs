@@ -1306,8 +1306,8 @@ namespace DravaTor
                 int nrow = 0;
 				foreach (object value3 in flush)
 				{
-					bool row = value3 is DataRow;
-					if (row)
+					bool isRow = value3 is DataRow;
+					if (isRow)
 						count++;
 
 					date1 = minDate;
@@ -1437,7 +1437,7 @@ namespace DravaTor
 						sb.Append("clear: left;");
 					}
 					
-					if (row && ((DataRow)value3)["color"].ToString() != "#ffffff")
+					if (isRow && ((DataRow)value3)["color"].ToString() != "#ffffff")
 					{
 						sb.Append("background-color: ");
 						sb.Append(((DataRow)value3)["color"]);
@@ -1459,10 +1459,10 @@ namespace DravaTor
 					sb.Append("width: ");
 					sb.Append(width);
 					sb.Append("px; border-top: ");
-					sb.Append(nrow != 0 ? "#848a94" : (row && ((DataRow)value3)["color"].ToString() != "#ffffff" ? ((DataRow)value3)["color"] : (color == null ? "#ffffff" : color)));
+					sb.Append(nrow != 0 ? "#848a94" : (isRow && ((DataRow)value3)["color"].ToString() != "#ffffff" ? ((DataRow)value3)["color"] : (color == null ? "#ffffff" : color)));
 					sb.Append(" 1px solid;");
 
-					bool newrecord = (this.newrecord && flush.Count == 1 && !row);
+					bool newrecord = (this.newrecord && flush.Count == 1 && !isRow);
 					if (newrecord)
 					{
 						sb.Append("cursor:");
@@ -1490,7 +1490,7 @@ namespace DravaTor
 
 					sb.Append(">");
 
-					if (row)
+					if (isRow)
 						sb.Append(((DataRow)value3)["text"]);
 
 					sb.Append("</div>");
