@@ -653,12 +653,12 @@ namespace DravaTor
 			}
 			else if (type == 8)
 			{
-				// t is true only on the interactive page. The report window gets no delete column.
-				bool t = Request.QueryString["type"] == null;
+				// interactive is false in the report window, which gets no delete column.
+				bool interactive = Request.QueryString["type"] == null;
 
 				DataTable dt = conn.Tables(false);
 				dt.Columns.Add("n", typeof(int));
-				if (t)
+				if (interactive)
 					dt.Columns.Add("delete");
 				foreach (DataRow dr in dt.Rows)
 				{
@@ -676,7 +676,7 @@ namespace DravaTor
 					{
 					}
 
-					if (t)
+					if (interactive)
 					{
 						if (n0)
 						{
@@ -765,7 +765,7 @@ namespace DravaTor
 
 				// Rows are sorted by row count, largest first.
 				DataView view = new DataView(dt, "n IS NOT NULL", "n DESC", DataViewRowState.Added | DataViewRowState.CurrentRows | DataViewRowState.ModifiedCurrent);
-				if (t)
+				if (interactive)
 					l.Text = user.FormatDataView2(view, user.Dictionary[1111], null, false, true, new C.Moduls.CSS(false, conn), "name!TABLE", "n!COUNT(*)", "delete!&nbsp;");
 				else
 					l.Text = user.FormatDataView2(view, user.Dictionary[1111], null, false, true, new C.Moduls.CSS(false, conn), "name!TABLE", "n!COUNT(*)");
