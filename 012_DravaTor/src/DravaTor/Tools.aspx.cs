@@ -664,12 +664,12 @@ namespace DravaTor
 				{
 					// If COUNT fails, n stays null and the row is dropped by the "n IS NOT NULL"
 					// filter below. A count of 0 keeps the row but shows no delete links.
-					bool n0 = true;
+					bool hasRows = true;
 					try
 					{
 						int n = Data.ExecuteScalar2_Infinite("SELECT COUNT(*) FROM " + dr[0], conn);
 						if (n == 0)
-							n0 = false;
+							hasRows = false;
 						dr["n"] = n;
 					}
 					catch
@@ -678,7 +678,7 @@ namespace DravaTor
 
 					if (interactive)
 					{
-						if (n0)
+						if (hasRows)
 						{
 							// These tables get two links: lb1 deletes everything and lb2 deletes
 							// entries older than 6 months. The names must match the lists in
