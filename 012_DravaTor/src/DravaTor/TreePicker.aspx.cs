@@ -194,14 +194,14 @@ void Page_Load(object sender, EventArgs e) {
 }
 
 /// <summary>
-/// Returns x, which starts at 0 and is set to the text type of the chosen Tree field. It stays 0
-/// when no field is found or the query fails before that. Page_Load emits the value to the client
-/// as l.al.
+/// Returns the alignment of the chosen Tree field, stored as its text type. It stays 0 when no
+/// field is found or the query fails before that. Page_Load emits the value to the client as
+/// l.al.
 /// </summary>
 int FillControl(bool onload) {
 
 	int ret = -1;
-	int x = 0;
+	int alignment = 0;
 
 	bool tb = (Request.QueryString["tb"] != null);
 
@@ -275,7 +275,7 @@ int FillControl(bool onload) {
 
 	if (ret != -1) {
 
-		x = evfi.TextType(ret);
+		alignment = evfi.TextType(ret);
 
 		C.QueryBuilder qb = new C.QueryBuilder (evfi.Query(ret), user, conn, new bool[] {true});
 
@@ -351,7 +351,7 @@ int FillControl(bool onload) {
 			l.Text = e.Message;
 			hf.Value = hf2.Value = "";
 
-			return x;
+			return alignment;
 		}
 
 		if (qb.Distinct) C.DataSaverSynchro.DistinctEntries(dt2);
@@ -442,7 +442,7 @@ int FillControl(bool onload) {
 	// analyzer.
 	firstCall = false;
 
-	return x;
+	return alignment;
 }
 
 void FillDetail(int id, C.QueryBuilder qb, ArrayList DetailColumns) {
