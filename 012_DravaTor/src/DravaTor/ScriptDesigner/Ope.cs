@@ -9,7 +9,7 @@ namespace DravaTor.ScriptDesigner
 	/// </summary>
 	internal enum Ope
 	{
-		Between = Operator.IsDefined,
-		isBetween = Operator.IsNotDefined
+		IsDefined = Operator.IsDefined,
+		IsNotDefined = Operator.IsNotDefined
 	}
 }

@@ -56,9 +56,9 @@ namespace DravaTor.ScriptDesigner
                 DravaTor.C.Controls.ddl_SelectValue(ddl, DravaTor.C.Controls.ddl_SelectedValue(ddl));
             }
             int ope = Parser.ToInt32(DravaTor.C.Controls.ddl_SelectedValue(ope1));
-            // Cell 3 is hidden for Between and isBetween and shown for every other operator; the
+            // Cell 3 is hidden for IsDefined and IsNotDefined and shown for every other operator; the
             // client script set in FillControl keeps this in step when the operator changes.
-            Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(ope != (int)Ope.Between && ope != (int)Ope.isBetween);
+            Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(ope != (int)Ope.IsDefined && ope != (int)Ope.IsNotDefined);
 		}
 
         internal void FillControl(C.Script script, int i, Literal ddlVXC, Literal ddlOperator1, Literal ddlVCV, Literal ddlColumn)
@@ -68,7 +68,7 @@ namespace DravaTor.ScriptDesigner
             DravaTor.C.Controls.ddl_Init(ope1);
             DravaTor.C.Controls.ddl_SelectValue(ope1, script.Operator1(i).ToString(), ddlOperator1, l);
             // The client rule shows cell 3 only while selectedIndex is below 10, so the operator
-            // list order must keep the Between entries at index 10 or later.
+            // list order must keep the IsDefined and IsNotDefined entries at index 10 or later.
             ope1.Attributes["onchange"] += Client.ID(Table1) + ".rows[0].cells[3].style.visibility = jsVisibility(this.selectedIndex < 10);";
             vcv.FillControl(script.Var2(i), script.Col2(i), 0, script.Value2(i), null, ddlVCV, l);
             tb.Text = script.Exception(i);

@@ -51,8 +51,8 @@ namespace DravaTor.ScriptDesigner
                 DravaTor.C.Controls.ddl_SelectValue(ope1, DravaTor.C.Controls.ddl_SelectedValue(ope1));
             }
             int ope = Parser.ToInt32(DravaTor.C.Controls.ddl_SelectedValue(ope1));
-            // Cell 3 is hidden for Between and isBetween only.
-            Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(ope != (int)Ope.Between && ope != (int)Ope.isBetween);
+            // Cell 3 is hidden for IsDefined and IsNotDefined only.
+            Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(ope != (int)Ope.IsDefined && ope != (int)Ope.IsNotDefined);
             lblText.Text = user.Dictionary[770];
 		}
 
