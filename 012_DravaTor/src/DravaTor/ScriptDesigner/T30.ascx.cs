@@ -38,7 +38,7 @@ namespace DravaTor.ScriptDesigner
 
             // Operators 9 and 10 take no compared value, so the cell holding it is hidden for
             // them.
-            Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(i != 9 && i != 10);
+            Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(i != Operator.IsDefined && i != Operator.IsNotDefined);
         }
 
         internal void FillControl(DravaTor.C.Script script, int i, int form, Literal ddlVXC, Literal ddlOperator1, Literal ddlVCV)

@@ -33,7 +33,7 @@ namespace DravaTor.ScriptDesigner
             int i = Parser.ToInt32(DravaTor.C.Controls.ddl_SelectedValue(ope1));
 
             // Operators 9 and 10 take no comparison value, so that cell is hidden.
-            Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(i != 9 && i != 10);
+            Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(i != Operator.IsDefined && i != Operator.IsNotDefined);
         }
 
         internal void FillControl(DravaTor.C.Script script, int i, int form, Literal ddlVXC, Literal ddlOperator1, Literal ddlVCV)

@@ -38,7 +38,7 @@ namespace DravaTor.ScriptDesigner
             int j = Parser.ToInt32(DravaTor.C.Controls.ddl_SelectedValue(ope2));
 
             // Operators 9 and 10 need no comparison value, so cell 3 is hidden for them.
-            Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(i != 9 && i != 10);
+            Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(i != Operator.IsDefined && i != Operator.IsNotDefined);
             // Operator2 value 0 means no second part, so cell 9 with its value is hidden.
             Table1.Rows[0].Cells[9].Style["visibility"] = DravaTor.C.Controls.Visibility(j != 0);
         }

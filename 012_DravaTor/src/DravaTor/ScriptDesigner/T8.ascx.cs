@@ -31,7 +31,7 @@ namespace DravaTor.ScriptDesigner
 
 			int i = Parser.ToInt32(DravaTor.C.Controls.ddl_SelectedValue(ope1));
  
-			Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(i != 9 && i != 10);
+			Table1.Rows[0].Cells[3].Style["visibility"] = DravaTor.C.Controls.Visibility(i != Operator.IsDefined && i != Operator.IsNotDefined);
 			lLine.Text = user.Dictionary[388];
 		}
 
