@@ -56,9 +56,8 @@ namespace DravaTor.ScriptDesigner
 			C.Controls.ddl_Init(ope2);
 			C.Controls.ddl_SelectValue(ope2, script.Operator2(i).ToString(), ddlOperator2, l);
 			
-			System.Web.UI.AttributeCollection ope3attributes		= ope2.Attributes;
 			// The handler is appended with +=, so any onchange text already on the list is kept.
-			ope3attributes["onchange"]				+= C.Client.ID(Table1) + ".rows[0].cells[7].style.display = jsDisplay(this.selectedIndex != 0);";
+			ope2.Attributes["onchange"]				+= C.Client.ID(Table1) + ".rows[0].cells[7].style.display = jsDisplay(this.selectedIndex != 0);";
 
 			vcv2.FillControl(script.Var4(i), script.Col4(i), 0, script.Value4(i), null, ddlVCV, l);
 

@@ -48,10 +48,9 @@ namespace DravaTor.ScriptDesigner
 			C.Controls.ddl_Init(ope1);
 			C.Controls.ddl_SelectValue(ope1, script.Operator1(i).ToString(), ddlOperator1, l);
 			
-			System.Web.UI.AttributeCollection ope1attributes		= ope1.Attributes;
 			// The client rule tests selectedIndex against 10, an index rather than the value
 			// tested on the server; the two agree only while the list order keeps them in step.
-			ope1attributes["onchange"]				+= C.Client.ID(Table1) + ".rows[0].cells[3].style.visibility = jsVisibility(this.selectedIndex < 10);";
+			ope1.Attributes["onchange"]				+= C.Client.ID(Table1) + ".rows[0].cells[3].style.visibility = jsVisibility(this.selectedIndex < 10);";
 			
 			vcv1.FillControl(script.Var2(i), script.Col2(i), 0, script.Value2(i), null, ddlVCV, l);
 
