@@ -582,7 +582,7 @@ namespace DravaTor.Elearning
 					string log = DravaTor.C.Moduls.Elearning.FinishTest(test, boolCorrect.ToString(), boolWrong.ToString(), boolResult.ToString(), user, conn);
 
 					// vpto
-					string vpto = ExternalFunctions.ngef("DravaTor.Elearning.Test.OK", new string[] { ((object)test["id"]).ToString(), boolCorrect.ToString(), boolWrong.ToString(), boolResult.ToString() }, false, null, conn);
+					string vpto = ExternalFunctions.ngef("DravaTor.Elearning.Test.OK", new string[] { test["id"].ToString(), boolCorrect.ToString(), boolWrong.ToString(), boolResult.ToString() }, false, null, conn);
 					if (vpto.StartsWith("OK\r\n"))
 					{
 						vsjs.Text = vpto.Substring(4);
@@ -682,7 +682,7 @@ namespace DravaTor.Elearning
 					string log = DravaTor.C.Moduls.Elearning.FinishTest(test, boolCorrect.ToString(), boolWrong.ToString(), boolResult.ToString(), user, conn);
 
 					// vpto
-					string vpto = ExternalFunctions.ngef("DravaTor.Elearning.Test.ERROR", new string[] { ((object)test["id"]).ToString(), boolCorrect.ToString(), boolWrong.ToString(), boolResult.ToString() }, false, null, conn);
+					string vpto = ExternalFunctions.ngef("DravaTor.Elearning.Test.ERROR", new string[] { test["id"].ToString(), boolCorrect.ToString(), boolWrong.ToString(), boolResult.ToString() }, false, null, conn);
 					if (vpto.StartsWith("OK\r\n"))
 					{
 						vsjs.Text = vpto.Substring(4);

@@ -51,7 +51,7 @@ namespace DravaTor.Mobile
 					conn.Close();
 					conn.Dispose();
 
-					RedirectToMobilePage("../Mailbox/Mobile/Default.aspx?" + C.Mobile.Base + "&vp=" + (object)C.Mobile.ViewPage);
+					RedirectToMobilePage("../Mailbox/Mobile/Default.aspx?" + C.Mobile.Base + "&vp=" + C.Mobile.ViewPage);
 				}
 
 				if (u.StartsWith("mailbox/newmessage.aspx"))
@@ -59,7 +59,7 @@ namespace DravaTor.Mobile
 					conn.Close();
 					conn.Dispose();
 
-					RedirectToMobilePage("../Mailbox/Mobile/NewMessage.aspx?" + C.Mobile.Base + "&vp=" + (object)C.Mobile.ViewPage);
+					RedirectToMobilePage("../Mailbox/Mobile/NewMessage.aspx?" + C.Mobile.Base + "&vp=" + C.Mobile.ViewPage);
 				}
 			}
 
@@ -82,7 +82,7 @@ namespace DravaTor.Mobile
 					conn.Close();
 					conn.Dispose();
 
-					RedirectToMobilePage("../Mailbox/Mobile/Default.aspx?" + C.Mobile.Base + "&vp=" + (object)C.Mobile.ViewPage);
+					RedirectToMobilePage("../Mailbox/Mobile/Default.aspx?" + C.Mobile.Base + "&vp=" + C.Mobile.ViewPage);
 				}
 			}
 

@@ -39,7 +39,7 @@ namespace DravaTor.ScriptDesigner
 			int opeValue			= Parser.ToInt32(C.Controls.ddl_SelectedValue(ope2));
 			// Cell 7 shows only when the operator list is not on value 0, and the onchange script
 			// added in FillControl repeats this test on the client.
-			C.Controls.SetDisplay(( (HtmlControl) Table1.Rows[0].Cells[7]).Style, !(opeValue == 0));
+			C.Controls.SetDisplay(Table1.Rows[0].Cells[7].Style, !(opeValue == 0));
 		}
 
 		internal void FillControl(DravaTor.C.Script script, int i, int form, System.Web.UI.WebControls.Literal ddlVariable, System.Web.UI.WebControls.Literal ddlVXC, System.Web.UI.WebControls.Literal ddlVCV, System.Web.UI.WebControls.Literal ddlOperator2)

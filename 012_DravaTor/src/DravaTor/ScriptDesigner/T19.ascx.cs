@@ -36,7 +36,7 @@ namespace DravaTor.ScriptDesigner
 			}
 
 			int opeValue			= Parser.ToInt32(C.Controls.ddl_SelectedValue(ope1));
-			((HtmlControl) Table1.Rows[0].Cells[3]).Style["visibility"] = C.Controls.Visibility(opeValue != Operator.IsDefined && opeValue != Operator.IsNotDefined);
+			Table1.Rows[0].Cells[3].Style["visibility"] = C.Controls.Visibility(opeValue != Operator.IsDefined && opeValue != Operator.IsNotDefined);
 		}
 
 		internal void FillControl(DravaTor.C.Script script, int i, int form, System.Web.UI.WebControls.Literal ddlVXC, System.Web.UI.WebControls.Literal ddlOperator1, System.Web.UI.WebControls.Literal ddlVCV)

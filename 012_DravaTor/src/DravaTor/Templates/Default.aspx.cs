@@ -106,9 +106,9 @@ namespace DravaTor.Templates
 					for (int i = 0; i < list.Count; i++) 
 					{
 						if (i == 0) {((Literal) dg.Items[i].FindControl("l")).Text = "<img src=../Images/1x1.gif width=120 height=1></td></tr><tr><td class=fl align=right style=\"padding-left: 10px; padding-right: 4px\">";}
-						else {((TableRow) dg.Items[i]).Cells[0].Attributes["style"] = "padding-left: 10px; padding-right: 4px";}
+						else {dg.Items[i].Cells[0].Attributes["style"] = "padding-left: 10px; padding-right: 4px";}
 
-						((TableRow) dg.Items[i]).Cells[2].Attributes["style"] = "padding-left: 4px; padding-right: 10px; width: 100%";
+						dg.Items[i].Cells[2].Attributes["style"] = "padding-left: 4px; padding-right: 10px; width: 100%";
 					}
 
 					l.Text = Client.JavaScript(DravaTor.C.Client.ID(im) + ".width = " + DravaTor.C.Client.ID(dg) + ".rows[0].cells[0].offsetWidth; " + DravaTor.C.Client.ID(im2) + ".width = " + DravaTor.C.Client.ID(dg) + ".rows[1].cells[1].offsetWidth;");

@@ -289,7 +289,7 @@ namespace DravaTor.ViewFields
 				id = vf.Save(cmd);
 
 				// The query value is read as a number and used as the key for both column tables.
-				int query = Parser.ToInt32((object) QueryBuilder1.Query);
+				int query = Parser.ToInt32(QueryBuilder1.Query);
 
 				// The default columns and this user's columns for the query are first removed and
 				// then rebuilt from the selection, all inside the same transaction.
