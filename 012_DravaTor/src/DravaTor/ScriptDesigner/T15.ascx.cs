@@ -70,16 +70,16 @@ namespace DravaTor.ScriptDesigner
 
 		public void Save(DbCommand cmd)
 		{
-			string colid			= C.Controls.ddl_SelectedValue(ddl);
+			string variable			= C.Controls.ddl_SelectedValue(ddl);
 			// The leading V is removed before parsing; an empty selection is left as it is.
-			if(colid.Length > 0)
+			if(variable.Length > 0)
 			{
-				colid = colid.Substring(1);
+				variable = variable.Substring(1);
 			}
 
 			DataSaver ds			= new DataSaver("sngscript", Parser.ToInt32(lID.Text), cmd);
 			// Example: selected value "V12" is stored as 12 in var1.
-			ds.Add("var1",			Parser.ToInt32(colid));
+			ds.Add("var1",			Parser.ToInt32(variable));
 			ds.Execute();
 		}
 
