@@ -96,11 +96,11 @@ namespace DravaTor.ScriptDesigner
             if (!user.AdministratorRights) Client.Close(Response);
             DbConnection conn = new DbConnection(Conn.ConnectionString);
             conn.Open();
-            int scriptId = QS.Form;
+            int form = QS.Form;
             int variables = Script2.VariableCount(QS.Line, conn);
             // This runs on every request, postbacks included, before the save and delete handlers
             // read the vcv controls.
-            C.ExpressionBuilder.FillVariableXColumn(c, scriptId, true, variables, user, conn);
+            C.ExpressionBuilder.FillVariableXColumn(c, form, true, variables, user, conn);
             if (!Page.IsPostBack)
             {
                 // Each display text is paired with a stored priority value. The list order is 1,
@@ -127,11 +127,11 @@ namespace DravaTor.ScriptDesigner
                 // above.
                 DravaTor.C.Controls.ddl_SelectValue(ddlPriority, mb.Priority.ToString());
                 tbHeader.Text = mb.Header;
-                // A zero script id means there are no record fields to offer, so the column picker
+                // A zero form id means there are no record fields to offer, so the column picker
                 // is not filled.
-                if (scriptId != 0)
+                if (form != 0)
                 {
-                    DataTable available = ColumnInfo.Get(scriptId, true, true, true, user, conn);
+                    DataTable available = ColumnInfo.Get(form, true, true, true, user, conn);
                     DataTable selected = ColumnInfo.MailColumns(mb.ID, null, user, conn);
                     mlb.SetAvailable(available);
                     // The internal id and a blank entry are added to the available list before
@@ -155,10 +155,10 @@ namespace DravaTor.ScriptDesigner
             DravaTor.C.Controls.Fill(lblCc, user.Dictionary[133], null);
             DravaTor.C.Controls.Fill(lblSubject, user.Dictionary[936], null);
             DravaTor.C.Controls.Fill(lblPriority, user.Dictionary[757], null);
-            // The header label and the visible rows depend on the script id. With no script, the
+            // The header label and the visible rows depend on the form id. With no form, the
             // column and footer rows of Table3 (rows 1 to 6) are hidden and the header box gets
             // twice the rows.
-            if (scriptId != 0)
+            if (form != 0)
             {
                 DravaTor.C.Controls.Fill(lblHeader, user.Dictionary[570], tbHeader);
                 DravaTor.C.Controls.Fill(lblColumns, user.Dictionary[155], mlb);
