@@ -565,23 +565,23 @@ namespace DravaTor.ViewFields {
             t.Query2 = QueryBuilder3.Query;
             t.Query3 = QueryBuilder4.Query;
 
-            string xx = Convert.ToChar(09).ToString();
+            string tab = Convert.ToChar(09).ToString();
             // Field order must match the reader in Page_Load: type, legend, labels, cylinder,
             // bubble style, axes, swap, label position, font size, inverted legend flag, fill time
             // gaps. Series 2 to 4 write empty strings in the chart-wide slots so that every record
             // keeps eleven positions, e.g. "5\tSales\t\tFalse\t..." for series 2.
             t.Default = 
-                ddlType1.SelectedValue + xx + tbLegend1.Text + xx + chbShowLabels.Checked + xx + chbCylinder1.Checked + xx + ddlBubbleType1.SelectedValue + xx 
-                + chbShowAxes.Checked + xx + chbSwap1.Checked + xx + ddlLabelPosition1.SelectedValue + xx 
-                + ddlSize1.SelectedValue + xx + !chbShowLegend.Checked + xx + chbFillTimeGaps1.Checked + Convert.ToChar(8) + 
-                ddlType2.SelectedValue + xx + tbLegend2.Text + xx + "" + xx + chbCylinder2.Checked + xx + ddlBubbleType2.SelectedValue + xx 
-                + "" + xx + chbSwap2.Checked + xx + ddlLabelPosition2.SelectedValue + xx 
-                +  "" +  xx + "" + xx
-                + chbFillTimeGaps2.Checked + Convert.ToChar(8) + ddlType3.SelectedValue + xx + tbLegend3.Text + xx + "" + xx + chbCylinder3.Checked + xx + ddlBubbleType3.SelectedValue + xx 
-                + "" + xx + chbSwap3.Checked + xx + ddlLabelPosition3.SelectedValue + xx 
-                + "" + xx + "" + xx + chbFillTimeGaps3.Checked + Convert.ToChar(8) + ddlType4.SelectedValue + xx + tbLegend4.Text + xx + "" + xx 
-                + chbCylinder4.Checked + xx + ddlBubbleType4.SelectedValue + xx + "" + xx + chbSwap4.Checked + xx 
-                + ddlLabelPosition4.SelectedValue + xx + "" + xx + "" + xx + chbFillTimeGaps4.Checked;
+                ddlType1.SelectedValue + tab + tbLegend1.Text + tab + chbShowLabels.Checked + tab + chbCylinder1.Checked + tab + ddlBubbleType1.SelectedValue + tab 
+                + chbShowAxes.Checked + tab + chbSwap1.Checked + tab + ddlLabelPosition1.SelectedValue + tab 
+                + ddlSize1.SelectedValue + tab + !chbShowLegend.Checked + tab + chbFillTimeGaps1.Checked + Convert.ToChar(8) + 
+                ddlType2.SelectedValue + tab + tbLegend2.Text + tab + "" + tab + chbCylinder2.Checked + tab + ddlBubbleType2.SelectedValue + tab 
+                + "" + tab + chbSwap2.Checked + tab + ddlLabelPosition2.SelectedValue + tab 
+                +  "" +  tab + "" + tab
+                + chbFillTimeGaps2.Checked + Convert.ToChar(8) + ddlType3.SelectedValue + tab + tbLegend3.Text + tab + "" + tab + chbCylinder3.Checked + tab + ddlBubbleType3.SelectedValue + tab 
+                + "" + tab + chbSwap3.Checked + tab + ddlLabelPosition3.SelectedValue + tab 
+                + "" + tab + "" + tab + chbFillTimeGaps3.Checked + Convert.ToChar(8) + ddlType4.SelectedValue + tab + tbLegend4.Text + tab + "" + tab 
+                + chbCylinder4.Checked + tab + ddlBubbleType4.SelectedValue + tab + "" + tab + chbSwap4.Checked + tab 
+                + ddlLabelPosition4.SelectedValue + tab + "" + tab + "" + tab + chbFillTimeGaps4.Checked;
             t.Enable3D = chb3D.Checked;
             t.RightAngleAxes = chbRightAngleAxes.Checked;
             t.Perspective = Parser.ToInt32(ddlPerspective.SelectedValue);
