@@ -298,27 +298,27 @@ namespace DravaTor.ViewFields
 				cmd.CommandText = "DELETE FROM susers_vfc WHERE userid = " + user.ID + " AND query = " + queryId;
 				cmd.ExecuteNonQuery();
 
-				ArrayList columms = GridColumns.Selected;
-				for (int i = 0; i < columms.Count; i++)
+				ArrayList columns = GridColumns.Selected;
+				for (int i = 0; i < columns.Count; i++)
 				{
 					cmd.CommandText = "INSERT INTO sdefaultcolumns (query, sortid, type, columnid) VALUES (" +
-						queryId + ", " + (i + 1) + ", 1, " + columms[i] + ")";
+						queryId + ", " + (i + 1) + ", 1, " + columns[i] + ")";
 					cmd.ExecuteNonQuery();
 
 					cmd.CommandText = "INSERT INTO susers_vfc (userid, query, history, sortid, type, columnid, search) VALUES (" +
-						user.ID + ", " + queryId + ", 0, " + (i + 1) + ", 1, " + columms[i] + ", 'True')";
+						user.ID + ", " + queryId + ", 0, " + (i + 1) + ", 1, " + columns[i] + ", 'True')";
 					cmd.ExecuteNonQuery();
 				}
 
-				columms = DetailColumns.Selected;
-				for (int i = 0; i < columms.Count; i++)
+				columns = DetailColumns.Selected;
+				for (int i = 0; i < columns.Count; i++)
 				{
 					cmd.CommandText = "INSERT INTO sdefaultcolumns (query, sortid, type, columnid) VALUES (" +
-						queryId + ", " + (i + 1) + ", 2, " + columms[i] + ")";
+						queryId + ", " + (i + 1) + ", 2, " + columns[i] + ")";
 					cmd.ExecuteNonQuery();
 
 					cmd.CommandText = "INSERT INTO susers_vfc (userid, query, history, sortid, type, columnid) VALUES (" +
-						user.ID + ", " + queryId + ", 0, " + (i + 1) + ", 2, " + columms[i] + ")";
+						user.ID + ", " + queryId + ", 0, " + (i + 1) + ", 2, " + columns[i] + ")";
 					cmd.ExecuteNonQuery();
 				}
 
