@@ -246,13 +246,13 @@ namespace DravaTor.Columns
         // failure leaves the old set intact.
         command.CommandText = "DELETE FROM sdefaultcolumns WHERE query = " + queryId;
         command.ExecuteNonQuery();
-        System.Collections.ArrayList arluIDs = GridColumns.Selected;
-        for (int i = 0; i < arluIDs.Count; i++)
+        System.Collections.ArrayList columns = GridColumns.Selected;
+        for (int i = 0; i < columns.Count; i++)
         {
           // Sort ids run from 1 in selection order; with three selected columns they get 1, 2 and
           // 3. Type is written as 1, the same type that LoadColumns passes to C.DefaultColumns.Get
           // when it reads them back.
-          command.CommandText = "INSERT INTO sdefaultcolumns (query, sortid, type, columnid) VALUES (" + queryId + ", " + (i + 1) + ", 1, " + Parser.ToInt32(arluIDs[i]) + ")";
+          command.CommandText = "INSERT INTO sdefaultcolumns (query, sortid, type, columnid) VALUES (" + queryId + ", " + (i + 1) + ", 1, " + Parser.ToInt32(columns[i]) + ")";
           command.ExecuteNonQuery();
         }
         //---------------------------------------------------------------------
