@@ -88,56 +88,56 @@ namespace DravaTor.Columns
 
 				chbDefault_UseEver.Text	= user.Dictionary[1014];
 
-				DravaTor.C.Columns.CheckBox ccc = new DravaTor.C.Columns.CheckBox(QS.ID, user.Dictionary, db);
+				DravaTor.C.Columns.CheckBox column = new DravaTor.C.Columns.CheckBox(QS.ID, user.Dictionary, db);
 				// Delete is activated only for a column that already exists and is not a system
 				// column.
-				if (ccc.ID != 0 && !ccc.System)
+				if (column.ID != 0 && !column.System)
 				{
 					DravaTor.C.Client.ActivateDelete_Ctrl(btDelete, user.Dictionary[177], hf, user);
 				}
-				tbName.Text				 = ccc.Name;
-				tbName2.Text			   = ccc.Name2;
-				tbValue.Text			   = ccc.Value;
-				tbWidth2.Text			   = ccc.Width2;
-				tbMaxLength.Text			= ccc.MaxLength.ToString();
-				ColumnInfo.FillMaxLength(tbMaxLength, lMaxLength, rvMaxLength, fi, ccc.DbName, "CheckBox", null, ccc.MaxLength, user, db);
-				chbChecked.Checked			= ccc.Checked;
-				chbReadOnly.Checked		   = ccc.ReadOnly;
-				chbHidden.Checked			 = ccc.Hidden;
-				chbShowCheckBoxInDataGrid.Checked			 = ccc.ShowCheckBoxInDataGrid;
-				chbAllowChanges.Checked	   = ccc.AllowChanges;
-				chbSnapToPrevious.Checked	 = ccc.SnapToPrevious;
+				tbName.Text				 = column.Name;
+				tbName2.Text			   = column.Name2;
+				tbValue.Text			   = column.Value;
+				tbWidth2.Text			   = column.Width2;
+				tbMaxLength.Text			= column.MaxLength.ToString();
+				ColumnInfo.FillMaxLength(tbMaxLength, lMaxLength, rvMaxLength, fi, column.DbName, "CheckBox", null, column.MaxLength, user, db);
+				chbChecked.Checked			= column.Checked;
+				chbReadOnly.Checked		   = column.ReadOnly;
+				chbHidden.Checked			 = column.Hidden;
+				chbShowCheckBoxInDataGrid.Checked			 = column.ShowCheckBoxInDataGrid;
+				chbAllowChanges.Checked	   = column.AllowChanges;
+				chbSnapToPrevious.Checked	 = column.SnapToPrevious;
 
-				DravaTor.C.Controls.ddl_SelectValue(ddlDefault_Type, ccc.DefaultType.ToString());
-				QueryBuilder1.Query		   = ccc.Query;
-				chbDefault_UseEver.Checked	= ccc.UseEver;
+				DravaTor.C.Controls.ddl_SelectValue(ddlDefault_Type, column.DefaultType.ToString());
+				QueryBuilder1.Query		   = column.Query;
+				chbDefault_UseEver.Checked	= column.UseEver;
 
-				Events1.OnClick			 = ccc.OnClick;
+				Events1.OnClick			 = column.OnClick;
 
-				Help1.Type				  = ccc.HelpType;
-				Help1.Text				  = ccc.HelpText;
-				Help1.QueryBuilder.Query	= ccc.HelpQuery;
+				Help1.Type				  = column.HelpType;
+				Help1.Text				  = column.HelpText;
+				Help1.QueryBuilder.Query	= column.HelpQuery;
 
-				Button1.FillControl(QS.Form, ccc.ID, db);
-				Button1.Title			   = ccc.ButtonTitle;
-				Button1.OnClick			 = ccc.ButtonOnClick;
-				Button1.Width			   = ccc.ButtonWidth;
+				Button1.FillControl(QS.Form, column.ID, db);
+				Button1.Title			   = column.ButtonTitle;
+				Button1.OnClick			 = column.ButtonOnClick;
+				Button1.Width			   = column.ButtonWidth;
 
-				Filter1.Show				= ccc.ShowFilter;
-				Filter1.QueryBuilder.Query  = ccc.FilterQuery;
-				Filter1.MultipleAssignment  = ccc.MultipleAssignment;
-				Filter1.RecordsPerPage	   = ccc.FilterRpp;
+				Filter1.Show				= column.ShowFilter;
+				Filter1.QueryBuilder.Query  = column.FilterQuery;
+				Filter1.MultipleAssignment  = column.MultipleAssignment;
+				Filter1.RecordsPerPage	   = column.FilterRpp;
 
 				// A new column (id 0) takes the form's rights as its default selection, and an
 				// existing one shows its own.
-				Rights1.Selected			= ccc.ID == 0 ? FormInfo.LoadRights(QS.Form, db) : ccc.Rights;
-				Rights1.VisibleValue		= ccc.Visible;
+				Rights1.Selected			= column.ID == 0 ? FormInfo.LoadRights(QS.Form, db) : column.Rights;
+				Rights1.VisibleValue		= column.Visible;
 
-				tbIdentifier.Text				   = "#" + ccc.DbName + "#";
+				tbIdentifier.Text				   = "#" + column.DbName + "#";
 				tbIdentifier2.Text				  = "#" + fi.DbName + "#." + tbIdentifier.Text;
 
-				chbIndex.Checked				= ccc.Index;
-				tbIndex.Text					= ccc.IndexColumns;
+				chbIndex.Checked				= column.Index;
+				tbIndex.Text					= column.IndexColumns;
 
 				QueryBuilder1.FillControl_Form("CheckBox", fi.ID, db);
 				Events1.Fill("CheckBox", db);
@@ -146,16 +146,16 @@ namespace DravaTor.Columns
 				Rights1.FillControl("CheckBox", db);
 
 				ColumnInfo.FillAdministration(chbSystemControl, btIdentifier, user, db);
-				ColumnInfo.FillAdministration(ccc.ID, ccc.System, "CheckBox", null, lblNewType, ddlNewType, btGoType, ToolbarTable, 0, lblWait, user);
+				ColumnInfo.FillAdministration(column.ID, column.System, "CheckBox", null, lblNewType, ddlNewType, btGoType, ToolbarTable, 0, lblWait, user);
 
 				db.Close();
 				db.Dispose();
 
 				// The assignment is intended here: the picker link is shown only for a saved
 				// column, and it needs that id to open the picker config.
-				if (ap.Visible		 = (ccc.ID != 0))
+				if (ap.Visible		 = (column.ID != 0))
 				{
-					ap.Attributes["onclick"] = DravaTor.C.Client.Open("../Picker_Config.aspx?id=" + ccc.ID, DravaTor.C.Client.OpenParameter_Scrollbars) + " return false;";
+					ap.Attributes["onclick"] = DravaTor.C.Client.Open("../Picker_Config.aspx?id=" + column.ID, DravaTor.C.Client.OpenParameter_Scrollbars) + " return false;";
 				}
 				else
 				{
@@ -262,58 +262,58 @@ namespace DravaTor.Columns
 			DbConnection db = new DbConnection(Conn.ConnectionString);
 			db.Open();
 
-			DravaTor.C.Columns.CheckBox ccc			  = new DravaTor.C.Columns.CheckBox(id, user.Dictionary, db);
+			DravaTor.C.Columns.CheckBox column			  = new DravaTor.C.Columns.CheckBox(id, user.Dictionary, db);
 
 			if (id == 0)
 			{
-				ccc.Form				= QS.Form;
+				column.Form				= QS.Form;
 			}
 
-			ccc.Name					= tbName.Text;
-			ccc.Name2				   = tbName2.Text;
-			ccc.Value				   = tbValue.Text;
+			column.Name					= tbName.Text;
+			column.Name2				   = tbName2.Text;
+			column.Value				   = tbValue.Text;
 
-			ccc.Width2				  = tbWidth2.Text;
-			ccc.MaxLength			   = Parser.ToInt32(tbMaxLength.Text);
-			ccc.Checked				 = chbChecked.Checked;
-			ccc.ReadOnly				= chbReadOnly.Checked;
-			ccc.Hidden				  = chbHidden.Checked;
-			ccc.ShowCheckBoxInDataGrid  = chbShowCheckBoxInDataGrid.Checked;
-			ccc.AllowChanges			= chbAllowChanges.Checked;
-			ccc.SnapToPrevious		  = chbSnapToPrevious.Checked;
+			column.Width2				  = tbWidth2.Text;
+			column.MaxLength			   = Parser.ToInt32(tbMaxLength.Text);
+			column.Checked				 = chbChecked.Checked;
+			column.ReadOnly				= chbReadOnly.Checked;
+			column.Hidden				  = chbHidden.Checked;
+			column.ShowCheckBoxInDataGrid  = chbShowCheckBoxInDataGrid.Checked;
+			column.AllowChanges			= chbAllowChanges.Checked;
+			column.SnapToPrevious		  = chbSnapToPrevious.Checked;
 
-			ccc.DefaultType			 = Parser.ToInt32(ddlDefault_Type.SelectedValue);
-			ccc.Query				   = QueryBuilder1.Query;
-			ccc.UseEver				 = chbDefault_UseEver.Checked;
+			column.DefaultType			 = Parser.ToInt32(ddlDefault_Type.SelectedValue);
+			column.Query				   = QueryBuilder1.Query;
+			column.UseEver				 = chbDefault_UseEver.Checked;
 
-			ccc.OnClick				 = Events1.OnClick;
+			column.OnClick				 = Events1.OnClick;
 
-			ccc.HelpType				= Help1.Type;
-			ccc.HelpText				= Help1.Text;
-			ccc.HelpQuery			   = Help1.QueryBuilder.Query;
+			column.HelpType				= Help1.Type;
+			column.HelpText				= Help1.Text;
+			column.HelpQuery			   = Help1.QueryBuilder.Query;
 
-			ccc.ButtonTitle			 = Button1.Title;
-			ccc.ButtonOnClick		   = Button1.OnClick;
-			ccc.ButtonWidth			 = Button1.Width;
+			column.ButtonTitle			 = Button1.Title;
+			column.ButtonOnClick		   = Button1.OnClick;
+			column.ButtonWidth			 = Button1.Width;
 
-			ccc.ShowFilter			  = Filter1.Show;
-			ccc.FilterQuery			 = Filter1.QueryBuilder.Query;
-			ccc.MultipleAssignment	  = Filter1.MultipleAssignment;
-			ccc.FilterRpp			   = Filter1.RecordsPerPage;
+			column.ShowFilter			  = Filter1.Show;
+			column.FilterQuery			 = Filter1.QueryBuilder.Query;
+			column.MultipleAssignment	  = Filter1.MultipleAssignment;
+			column.FilterRpp			   = Filter1.RecordsPerPage;
 
-			ccc.SystemName				 = chbSystemControl.Checked;
+			column.SystemName				 = chbSystemControl.Checked;
 			// The identifier is shown wrapped in '#' marks, as in "#Name#", so the marks are
 			// removed before it is stored as the database name.
-			ccc.NewDbName			   = tbIdentifier.Text.Replace("#", "");
+			column.NewDbName			   = tbIdentifier.Text.Replace("#", "");
 
-			ccc.Index				   = chbIndex.Checked;
-			ccc.IndexColumns			= tbIndex.Text;
+			column.Index				   = chbIndex.Checked;
+			column.IndexColumns			= tbIndex.Text;
 
 			// The old rights are kept before being overwritten so that, after saving, the rights
 			// rebuild runs only when the set of ids has actually changed.
-			ArrayList oldR			  = ccc.Rights;
-			ccc.Rights				  = Rights1.Selected;
-			ccc.Visible				 = Rights1.VisibleValue;
+			ArrayList oldR			  = column.Rights;
+			column.Rights				  = Rights1.Selected;
+			column.Visible				 = Rights1.VisibleValue;
 
 			DbCommand cmd			   = new DbCommand(db);
 			// The column save runs in one transaction; caches are cleared only after the commit,
@@ -321,7 +321,7 @@ namespace DravaTor.Columns
 			cmd.Transaction = db.BeginTransaction();
 			try
 			{
-				id						  = ccc.Save(user.Language, cmd);
+				id						  = column.Save(user.Language, cmd);
 				cmd.Transaction.Commit();
 				ColumnInfo.ClearCache(true, db);
 				DravaTor.C.QueryBuilder.ClearCache(true, db);
@@ -343,7 +343,7 @@ namespace DravaTor.Columns
 				C.DragDrop.SaveNewColumn(id, user, db);
 			} else
 			{
-				if (Rights.Ids(oldR) != Rights.Ids(ccc.Rights))
+				if (Rights.Ids(oldR) != Rights.Ids(column.Rights))
 				{
 					new ColumnInfo2().RebuildRights();
 				}
