@@ -116,14 +116,14 @@ namespace DravaTor.Script
             // "(PForm)" above it, giving the order -2, -1, then the real columns.
             if (dtC.Rows.Count != 0)
             {
-                DataRow nr2 = dtC.NewRow();
-                nr2["id"] = -2;
-                nr2["name"] = "(PForm)";
-                dtC.Rows.InsertAt(nr2, 0);
-                nr2 = dtC.NewRow();
-                nr2["id"] = -1;
-                nr2["name"] = "(PID)";
-                dtC.Rows.InsertAt(nr2, 0);
+                DataRow dr = dtC.NewRow();
+                dr["id"] = -2;
+                dr["name"] = "(PForm)";
+                dtC.Rows.InsertAt(dr, 0);
+                dr = dtC.NewRow();
+                dr["id"] = -1;
+                dr["name"] = "(PID)";
+                dtC.Rows.InsertAt(dr, 0);
             }
 			VariableXColumnXValue.FillTemplate2(vc, true, FormInfo.QS, query.FormInfo.ID, nr.VariableCount, C.User.Current, conn);
             o.Items.Clear(); for (int i = 0; i < 5; i++) o.Items.Add(Operator.li_Operator(i));
