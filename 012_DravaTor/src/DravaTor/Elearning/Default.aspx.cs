@@ -129,12 +129,10 @@ public class Default : Page
         // Pages sit one folder below the site root, while the export writes Images next to the
         // output.
         string prefix = export ? "" : "../";
-        User _USER = user;
-        string s1 = user.Dictionary[1054];
         string amp;
         string s2;
         int i;
-        amp = _USER.Format(s1, data.Rows[0]["ng_kurz"]);
+        amp = user.Format(user.Dictionary[1054], data.Rows[0]["ng_kurz"]);
         StringBuilder course_d = new StringBuilder();
         StringBuilder l = new StringBuilder();
         StringBuilder js = new StringBuilder();
