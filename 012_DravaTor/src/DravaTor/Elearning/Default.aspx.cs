@@ -129,10 +129,10 @@ public class Default : Page
         // Pages sit one folder below the site root, while the export writes Images next to the
         // output.
         string prefix = export ? "" : "../";
-        string amp;
+        string title;
         string s2;
         int i;
-        amp = user.Format(user.Dictionary[1054], data.Rows[0]["ng_kurz"]);
+        title = user.Format(user.Dictionary[1054], data.Rows[0]["ng_kurz"]);
         StringBuilder course_d = new StringBuilder();
         StringBuilder l = new StringBuilder();
         StringBuilder js = new StringBuilder();
@@ -352,7 +352,7 @@ public class Default : Page
             btBack.Text = user.Join(" ", user.Dictionary[95], user.Dictionary[600]);
             btBack.Attributes["onclick"] = "return jsWait('../" + (appgroup != 0 ? "Portlets.aspx?appgroup=" + appgroup : "ViewPage.aspx?viewpage=" + viewpage) + "');";
         }
-        content.Text = Elearning.Content1(style, "E-Learning", amp, 0) + course_d.ToString() + Elearning.Content2(style, prefix);
+        content.Text = Elearning.Content1(style, "E-Learning", title, 0) + course_d.ToString() + Elearning.Content2(style, prefix);
         string[] myLessons = new string[] { "MyCourses", "RunCourse" };
         // Style 0 draws image links in the footer that copy the back and start buttons' click
         // handlers and titles, then hides those buttons; other styles hide the footer and keep the
