@@ -81,9 +81,9 @@ namespace DravaTor.Mailbox.Mobile
 		protected override void Render(HtmlTextWriter output)
 		{
 			StringBuilder sb = new StringBuilder();
-			MobileTextWriter texWriter = (MobileTextWriter)base.Adapter.CreateTextWriter(new System.IO.StringWriter(sb));
+			MobileTextWriter textWriter = (MobileTextWriter)base.Adapter.CreateTextWriter(new System.IO.StringWriter(sb));
 
-			base.Render(texWriter);
+			base.Render(textWriter);
 
 			DomLib.RenderMobilePage(output, sb);
 		}
