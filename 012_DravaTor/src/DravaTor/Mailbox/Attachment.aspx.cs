@@ -12,7 +12,7 @@ namespace DravaTor.Mailbox
         private void Page_Load(object sender, System.EventArgs e)
         {
             // parameter holen
-            int Attachment_ID = Parser.ToInt32(DravaTor.C.Security.QS("a", DravaTor.C.Security.key_File));
+            int account = Parser.ToInt32(DravaTor.C.Security.QS("a", DravaTor.C.Security.key_File));
             int MSID = Parser.ToInt32(DravaTor.C.Security.QS("m", DravaTor.C.Security.key_File));
             int PP = Parser.ToInt32(DravaTor.C.Security.QS("p", DravaTor.C.Security.key_File));
             string cID = DravaTor.C.Security.QS("cid", DravaTor.C.Security.key_File);
@@ -21,7 +21,7 @@ namespace DravaTor.Mailbox
             try
             {
                 // nachschlagen auf serverdaten
-                DravaTor.C.Moduls.Mail a = new DravaTor.C.Moduls.Mail(Attachment_ID, null);
+                DravaTor.C.Moduls.Mail a = new DravaTor.C.Moduls.Mail(account, null);
                 if (a.Count != 0)
                 {
                     // security
