@@ -14,7 +14,7 @@ namespace DravaTor.Mailbox
             // parameter holen
             int account = Parser.ToInt32(DravaTor.C.Security.QS("a", DravaTor.C.Security.key_File));
             int MSID = Parser.ToInt32(DravaTor.C.Security.QS("m", DravaTor.C.Security.key_File));
-            int PP = Parser.ToInt32(DravaTor.C.Security.QS("p", DravaTor.C.Security.key_File));
+            int part = Parser.ToInt32(DravaTor.C.Security.QS("p", DravaTor.C.Security.key_File));
             string cID = DravaTor.C.Security.QS("cid", DravaTor.C.Security.key_File);
 
             Response.Clear();
@@ -51,8 +51,8 @@ namespace DravaTor.Mailbox
                         else
                         {
                             // sucht zuerst die ganze nachricht dann den anhang in der nachricht
-                            Email.Message m = pop3.ReadMessage(MSID, stream != null ? stream : Response.OutputStream, PP);
-                            Email.Attachment attach = m.AttachmentByPart(PP, user.Dictionary[82] + ".zip");
+                            Email.Message m = pop3.ReadMessage(MSID, stream != null ? stream : Response.OutputStream, part);
+                            Email.Attachment attach = m.AttachmentByPart(part, user.Dictionary[82] + ".zip");
 
                             // write attachment to output
                             Response.AppendHeader("Content-Disposition", "attachment; filename=" + DravaTor.C.Attachment.DownloadFileName(DbName.RemoveDiacritics(attach.FileName)));
