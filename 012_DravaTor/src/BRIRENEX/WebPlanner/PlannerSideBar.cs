@@ -243,8 +243,8 @@ namespace BRIRENEX.WebPlanner {
 
 		void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context) {
 			info.AddValue("Alignment", _alignment, typeof(WebPlannerAlignment));
-			// Colours are stored by Name and rebuilt with Color.FromName; an unnamed ARGB colour's
-			// Name is its hex value, which FromName does not parse back.
+			// Colours are stored by Name and rebuilt by ColorSerializer; an unnamed ARGB colour's
+			// Name is its hex value, which ColorSerializer reads back through Color.FromArgb.
 			info.AddValue("BackColor", _backColor.Name);
 			info.AddValue("BackColorTo", _backColorTo.Name);
 			info.AddValue("DateTimeFormat", _dateTimeFormat);
