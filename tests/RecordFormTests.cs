@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     // The record form (Form.aspx) on the host, as a browser posts it: a form of system-table rows
-    // (a required text, a number, a date, a combo box, a multi-line text and a decimal number) over a
+    // (a required text, a number, a date, a combo box, a multi-line text, a decimal number and a file) over a
     // table of its own, and a second form with its text and number for a linked server to synchronise
     // into, in the database of Config/ConnectionString.txt, with an administrator session (a
     // susers_rights row putting the anonymous user 2 into group 1, taken out again after). The host
@@ -60,7 +60,7 @@ namespace Tests
             }
             administrator = Convert.ToInt32(Scalar("SELECT COUNT(*) FROM susers_rights WHERE userid = 2 AND groupid = 1")) == 0;
             if (administrator) Execute("INSERT INTO susers_rights (userid, groupid) VALUES (2, 1)");
-            const string data = "name varchar(50), amount int, date1 datetime, kind varchar(50), note longtext, price double";
+            const string data = "name varchar(50), amount int, date1 datetime, kind varchar(50), note longtext, price double, file1 int";
             const string form = ", 1, 'False', 1000, 'False', 'False', 'False', 'False', 'False', '', '', '', 'False', '', 0, 'False', 'False', 0, 'False', 'False', 'False', 'False', 'False', 'False', 'False')";
             const string columns = "form, name, dbname, type, sortid, validation, requiredfield, maxlength, width, `rows`, visible, hidden, readonly, system, values_type, val, def, default_type, alignment, snaptoprevious, editmode";
             Execute("DELETE FROM stables WHERE id IN (" + FormId + ", " + (FormId + 1) + ")", "DELETE FROM scolumns WHERE form IN (" + FormId + ", " + (FormId + 1) + ")",
@@ -72,7 +72,8 @@ namespace Tests
                 + " (" + FormId + ", 'Date', 'date1', 'TextBox', 3, 'Date', 'False', 10, 80, 1, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
                 + " (" + FormId + ", 'Kind', 'kind', 'ComboBox', 4, NULL, 'False', 50, 120, 1, 'True', 'False', 'False', 'False', 0, 'Customer;Supplier', '', 0, 0, 'False', 'False'),"
                 + " (" + FormId + ", 'Note', 'note', 'TextArea', 5, NULL, 'False', NULL, 300, 5, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
-                + " (" + FormId + ", 'Price', 'price', 'TextBox', 6, 'Double', 'False', 20, 80, 1, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False')",
+                + " (" + FormId + ", 'Price', 'price', 'TextBox', 6, 'Double', 'False', 20, 80, 1, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False'),"
+                + " (" + FormId + ", 'File', 'file1', 'File', 7, NULL, 'False', NULL, NULL, 1, 'True', 'False', 'False', 'False', NULL, NULL, '', 0, 0, 'False', 'False')",
                 "INSERT INTO scolumns (" + columns + ") SELECT " + (FormId + 1) + columns.Substring(4) + " FROM scolumns WHERE form = " + FormId + " AND sortid < 3");
             foreach (string table in new[] { "recordformtest", "recordformtest2" })
                 Execute("DROP TABLE IF EXISTS " + table, "DROP TABLE IF EXISTS " + table + "_history",
@@ -220,6 +221,34 @@ namespace Tests
             Post(page, Get(page), "btSave", Values("Müller café ▲", "42"));
             Assert.Equal("Müller café ▲", Scalar("SELECT name FROM recordformtest"));
             Assert.Contains("value=\"Müller café ▲\"", Get(page + "&id=" + Scalar("SELECT id FROM recordformtest")));
+        }
+
+        // An attachment's file edited in the Temp folder (its name posted in the control's second box) replaces
+        // the stored file; a name that leads out of the Temp folder is passed over.
+        [Fact]
+        public void AnEditedFileIsTakenFromTheTempFolderAndFromNoFolderBesideIt()
+        {
+            string root = Path.Combine(Repo, "012_DravaTor/src/DravaTor/"), page = "Form.aspx?form=" + FormId;
+            string id = Scalar("INSERT INTO sfiles (filename, type) VALUES ('note.txt', 'text/plain'); SELECT LAST_INSERT_ID()").ToString();
+            string stored = root + "Files/" + id + ".txt", beside = root + "Templates/RecordFormTests.txt";
+            Directory.CreateDirectory(root + "Temp/recordformtests");
+            File.WriteAllText(stored, "stored");
+            File.WriteAllText(beside, "beside");
+            File.WriteAllText(root + "Temp/recordformtests/note.txt", "edited");
+            try
+            {
+                Post(page, Get(page), "btSave", new Dictionary<string, string> { { "C0$tb", "Alice" }, { "C6$tb", id }, { "C6$tb2", "../Templates/RecordFormTests.txt" } });
+                Assert.Equal("stored", File.ReadAllText(stored));
+                Post(page, Get(page), "btSave", new Dictionary<string, string> { { "C0$tb", "Bob" }, { "C6$tb", id }, { "C6$tb2", "recordformtests/note.txt" } });
+                Assert.Equal("edited", File.ReadAllText(stored));
+            }
+            finally
+            {
+                Execute("DELETE FROM sfiles WHERE id = " + id);
+                File.Delete(stored);
+                File.Delete(beside);
+                Directory.Delete(root + "Temp/recordformtests", true);
+            }
         }
 
         // The page's validation script (Mono's, with what the page adds to it) run by node on 12,5 and abc.

@@ -186,7 +186,7 @@ namespace DravaTor.C {
 			if (value != 0 && filename.Length != 0) {
 					string rootpath = System.Config.RootPath;
 					string temppath = rootpath + @"Temp\" + filename.Replace("/", @"\");
-					if (System.IO.File.Exists(temppath)) {
+					if (System.IO.File.Exists(temppath) && Inside(temppath, rootpath + @"Temp\")) {
 						string filepath;
 						if (System.IO.File.GetLastWriteTime(temppath) != System.IO.File.GetLastWriteTime(filepath = DravaTor.C.Attachment.FilePath(value, rootpath, temppath))) {
 							System.IO.File.Copy(temppath, filepath, true);
@@ -336,6 +336,13 @@ namespace DravaTor.C {
 
 		public static string FilePath(int value, string rootpath, DbConnection conn) {
 			return FilePath(value, rootpath, FileName(value, conn));
+		}
+
+		/// <summary>
+		/// Whether path, with any ".." resolved, lies inside folder (given with its trailing separator).
+		/// </summary>
+		public static bool Inside(string path, string folder) {
+			return System.IO.Path.GetFullPath(path).StartsWith(System.IO.Path.GetFullPath(folder), StringComparison.OrdinalIgnoreCase);
 		}
 
 		/// <summary>
