@@ -49,16 +49,17 @@ namespace Tests
             admin = Sql("SELECT COUNT(*) FROM susers_rights WHERE userid = 2 AND groupid = 1").ToString() == "0";
             if (admin) Sql("INSERT INTO susers_rights (groupid, userid) VALUES (1, 2)");
             Sql(@"CREATE TABLE ng_items (id int NOT NULL AUTO_INCREMENT PRIMARY KEY, `system` varchar(5), pform int, pid int, userid int, id2 int, pid2 int,
-                  name varchar(250), amount int, date_ datetime, kind varchar(250));
+                  name varchar(250), amount int, date_ datetime, kind varchar(250), file1 int);
                 CREATE TABLE ng_items_history (id int NOT NULL AUTO_INCREMENT PRIMARY KEY, `date` datetime, userid varchar(250), changedid int, created varchar(10),
-                  deleted varchar(10), pform int, pid int, userid2 int, name varchar(250), amount int, date_ datetime, kind varchar(250));
+                  deleted varchar(10), pform int, pid int, userid2 int, name varchar(250), amount int, date_ datetime, kind varchar(250), file1 int);
                 INSERT INTO stables (id, app, dbname, name, sortid, `system`, allowdelete, denyhistory, newrecord, saveonly, useview, indexpid, nrtype, hideback, hidedelete, hidesave)
                   VALUES (100, 1, 'ng_items', 'Items', 1000, 'False', 'True', 'False', 'False', 'False', 'False', 0, 0, 'False', 'False', 'False');
                 INSERT INTO scolumns (id, form, name, dbname, type, validation, sortid, requiredfield, showfilter, hidden, readonly, editmode, width, values_type, val, excelimport, visible) VALUES
                   (1001, 100, 'Name', 'name', 'TextBox', 'String', 1, 'True', 'True', 'False', 'False', 'False', '200', NULL, NULL, 'True', 'True'),
                   (1002, 100, 'Amount', 'amount', 'TextBox', 'Integer', 2, 'False', 'True', 'False', 'False', 'False', '80', NULL, NULL, 'True', 'True'),
                   (1003, 100, 'Date', 'date_', 'DatePicker', NULL, 3, 'False', 'True', 'False', 'False', 'False', NULL, NULL, NULL, 'True', 'True'),
-                  (1004, 100, 'Kind', 'kind', 'ComboBox', NULL, 4, 'False', 'True', 'False', 'False', 'False', '120', 0, 'Fruit;Vegetable;Grain', 'True', 'True');
+                  (1004, 100, 'Kind', 'kind', 'ComboBox', NULL, 4, 'False', 'True', 'False', 'False', 'False', '120', 0, 'Fruit;Vegetable;Grain', 'True', 'True'),
+                  (1005, 100, 'File', 'file1', 'File', NULL, 5, 'False', 'False', 'False', 'False', 'False', NULL, NULL, NULL, 'True', 'True');
                 INSERT INTO squerybuilder (id, form, colorcolumn, colortext, columnid, datecolumn, distinct2, form2, joincolumn, joincolumn2, jointype, jointype2, saveto, sortcolumn, sortdirection, stat)
                   VALUES (100, 100, 0, 'False', 0, 0, 'False', 0, 0, 0, 'LEFT', 0, 'False', 1001, 'ASC', 'False');
                 INSERT INTO sdefaultcolumns (columnid, query, sortid, type) VALUES (1001, 100, 1, 1), (1002, 100, 2, 1), (1003, 100, 3, 1), (1004, 100, 4, 1);
@@ -72,7 +73,7 @@ namespace Tests
                   VALUES (102, 101, 'Items', 'DataGrid', 100, 1000, 'False', 'False', 'True', 'False', 'True', 'False', 'False', 'False', 'False', 'False', 'False', 'False', 'False'),
                   (103, 101, 'History', 'History', 100, 1001, 'False', 'False', 'True', 'False', 'True', 'False', 'False', 'False', 'False', 'False', 'False', 'False', 'False');
                 INSERT INTO sviewpages_rights (groupid, viewpageid) VALUES (2, 100), (2, 101); INSERT INTO sviewfields_rights (groupid, viewfieldid) VALUES (2, 100), (2, 101), (2, 102), (2, 103);
-                INSERT INTO scolumns_rights (groupid, columnid) VALUES (2, 1001), (2, 1002), (2, 1003), (2, 1004); INSERT INTO stables_rights_modify (groupid, form) VALUES (2, 100);
+                INSERT INTO scolumns_rights (groupid, columnid) VALUES (2, 1001), (2, 1002), (2, 1003), (2, 1004), (2, 1005); INSERT INTO stables_rights_modify (groupid, form) VALUES (2, 100);
                 INSERT INTO ng_items (`system`, pform, pid, userid, id2, pid2, name, amount, date_, kind) VALUES
                   ('False', 0, 0, 1, 0, 0, 'Apple', 5, '2026-01-10', 'Fruit'), ('False', 0, 0, 1, 0, 0, 'Carrot', 12, '2026-02-11', 'Vegetable'),
                   ('False', 0, 0, 1, 0, 0, 'Pear', 7, '2026-03-12', 'Fruit');");
@@ -85,10 +86,10 @@ namespace Tests
         void Drop()
         {
             Sql(@"DROP TABLE IF EXISTS ng_items; DROP TABLE IF EXISTS ng_items_history;
-                DELETE FROM stables WHERE id = 100; DELETE FROM scolumns WHERE form = 100 OR id BETWEEN 1001 AND 1004; DELETE FROM squerybuilder WHERE id = 100;
+                DELETE FROM stables WHERE id = 100; DELETE FROM scolumns WHERE form = 100 OR id BETWEEN 1001 AND 1005; DELETE FROM squerybuilder WHERE id = 100;
                 DELETE FROM sdefaultcolumns WHERE query = 100; DELETE FROM sviewpages WHERE id IN (100, 101); DELETE FROM sviewfields WHERE viewpage IN (100, 101) OR id BETWEEN 100 AND 103;
                 DELETE FROM susers_vf WHERE query = 100; DELETE FROM susers_vfc WHERE query = 100; DELETE FROM smultiselect WHERE query = 100; DELETE FROM sviewpages_rights WHERE viewpageid IN (100, 101);
-                DELETE FROM sviewfields_rights WHERE viewfieldid BETWEEN 100 AND 103; DELETE FROM scolumns_rights WHERE columnid BETWEEN 1001 AND 1004;
+                DELETE FROM sviewfields_rights WHERE viewfieldid BETWEEN 100 AND 103; DELETE FROM scolumns_rights WHERE columnid BETWEEN 1001 AND 1005;
                 DELETE FROM stables_rights_modify WHERE form = 100;");
         }
 
@@ -293,6 +294,45 @@ namespace Tests
                 Assert.Equal("4", Convert.ToString(DataGridHost.Sql("SELECT amount FROM ng_items WHERE name = 'Fig'")));
             }
             finally { DataGridHost.Sql("DELETE FROM ng_items WHERE name = 'Fig'"); }
+        }
+
+        // An attachment cell holds a stored file's path and name, as the XML export writes them: the file is stored
+        // again for the imported row. A path outside the Files folder is passed over.
+        [Theory]
+        [InlineData("Items.xml")]
+        public void ImportTakesAnAttachmentFromTheFilesFolderAndFromNoOtherFolder(string name)
+        {
+            string id = DataGridHost.Sql("INSERT INTO sfiles (filename, type) VALUES ('note.txt', 'text/plain'); SELECT LAST_INSERT_ID()").ToString();
+            string stored = Root + "/Files/" + id + ".txt", beside = Root + "/Templates/DataGridTests.txt";
+            File.WriteAllText(stored, "stored");
+            File.WriteAllText(beside, "beside");
+            string[,] rows = { { "Name", "File" }, { "Quince", stored + "\tnote.txt" }, { "Medlar", beside + "\tnote.txt" } };
+            byte[] file = Encoding.UTF8.GetBytes("<items><item><Name>Quince</Name><File>" + rows[1, 1] + "</File></item><item><Name>Medlar</Name><File>" + rows[2, 1] + "</File></item></items>");
+            if (name.EndsWith(".xls"))
+            {
+                var book = new HSSFWorkbook();
+                var sheet = book.CreateSheet("Sheet1");
+                for (int r = 0; r < 3; r++) for (int c = 0; c < 2; c++) (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(rows[r, c]);
+                var ms = new MemoryStream();
+                book.Write(ms);
+                file = ms.ToArray();
+            }
+            const string import = "DataGrid_Import.aspx?qid=100&pform=0&pid=0";
+            try
+            {
+                string html = Encoding.UTF8.GetString(browser.Upload(import, browser.Get(import), "btUpload", "file", file, name));
+                html = browser.Post(import, html, new Dictionary<string, string> { { "btNext", "Next" } });
+                browser.Post(import, html, new Dictionary<string, string> { { "btNext", "Import" } });
+                object copy = DataGridHost.Sql("SELECT file1 FROM ng_items WHERE name = 'Quince'");
+                Assert.Equal("stored", File.ReadAllText(Root + "/Files/" + copy + ".txt"));
+                Assert.Equal(DBNull.Value, DataGridHost.Sql("SELECT file1 FROM ng_items WHERE name = 'Medlar'"));
+            }
+            finally
+            {
+                for (int i = int.Parse(id), n = Convert.ToInt32(DataGridHost.Sql("SELECT MAX(id) FROM sfiles")); i <= n; i++) File.Delete(Root + "/Files/" + i + ".txt");
+                File.Delete(beside);
+                DataGridHost.Sql("DELETE FROM sfiles WHERE id >= " + id + "; DELETE FROM ng_items WHERE name IN ('Quince', 'Medlar')");
+            }
         }
 
         [Fact]
