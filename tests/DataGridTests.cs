@@ -300,6 +300,7 @@ namespace Tests
         // again for the imported row. A path outside the Files folder is passed over.
         [Theory]
         [InlineData("Items.xml")]
+        [InlineData("Items.xls")]
         public void ImportTakesAnAttachmentFromTheFilesFolderAndFromNoOtherFolder(string name)
         {
             string id = DataGridHost.Sql("INSERT INTO sfiles (filename, type) VALUES ('note.txt', 'text/plain'); SELECT LAST_INSERT_ID()").ToString();

@@ -423,9 +423,9 @@ namespace DravaTor {
                     int pos = v.IndexOf('\t');
                     if (pos != -1) {
                       string p = v.Substring(0, pos);
-                      if (File.Exists(p)) saver.Add(cols[i], Attachment.Add(v.Substring(pos + 1), p, rootPath, cmd));
+                      if (File.Exists(p) && Attachment.Inside(p, rootPath + @"Files\")) saver.Add(cols[i], Attachment.Add(v.Substring(pos + 1), p, rootPath, cmd));
                     }
-                    else if (File.Exists(v)) saver.Add(cols[i], Attachment.Add(v, rootPath, cmd));
+                    else if (File.Exists(v) && Attachment.Inside(v, rootPath + @"Files\")) saver.Add(cols[i], Attachment.Add(v, rootPath, cmd));
                     else saver.Add(cols[i], Parser.ToInt32(v));
                   }
                   else if (type[i] == "TextArea") saver.Add(cols[i], v.Replace("\n", "\r\n"));
