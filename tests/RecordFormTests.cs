@@ -251,6 +251,33 @@ namespace Tests
             }
         }
 
+        // A new file made from a template (its name posted after a tab in the control's second box) starts as a
+        // copy of the template; a name that leads out of the Templates folder gives an empty file.
+        [Fact]
+        public void ANewFileIsCopiedFromTheTemplatesFolderAndFromNoFolderBesideIt()
+        {
+            string root = Path.Combine(Repo, "012_DravaTor/src/DravaTor/"), page = "Form.aspx?form=" + FormId;
+            File.WriteAllText(root + "Templates/RecordFormTests.txt", "template");
+            File.WriteAllText(root + "Temp/RecordFormTests.txt", "beside");
+            object last = Scalar("SELECT COALESCE(MAX(id), 0) FROM sfiles");
+            var files = new List<string>();
+            try
+            {
+                foreach (string name in new[] { "RecordFormTests.txt", "../Temp/RecordFormTests.txt" })
+                {
+                    Post(page, Get(page), "C6$btNew", new Dictionary<string, string> { { "C6$tb2", "\t" + name } });
+                    files.Add(root + "Files/" + Scalar("SELECT MAX(id) FROM sfiles") + ".txt");
+                }
+                Assert.Equal(new[] { "template", "" }, files.ConvertAll(File.ReadAllText));
+            }
+            finally
+            {
+                files.AddRange(new[] { root + "Templates/RecordFormTests.txt", root + "Temp/RecordFormTests.txt" });
+                files.ForEach(File.Delete);
+                Execute("DELETE FROM sfiles WHERE id > " + last);
+            }
+        }
+
         // The page's validation script (Mono's, with what the page adds to it) run by node on 12,5 and abc.
         [Fact]
         public void TheDecimalColumnTakesACommaInTheBrowsersValidationAndOnTheServer()

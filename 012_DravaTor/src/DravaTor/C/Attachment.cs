@@ -279,7 +279,7 @@ namespace DravaTor.C {
 					ds.Tables[0].Rows[0]["name"] = System.IO.Path.GetFileNameWithoutExtension(filename);
 					ds.Tables[0].Rows[0]["template"] = filename;
 				}
-				if (System.IO.File.Exists(rootpath + @"Templates\" + filename)) {
+				if (System.IO.File.Exists(rootpath + @"Templates\" + filename) && Inside(rootpath + @"Templates\" + filename, rootpath + @"Templates\")) {
 					hastemplate = true;
 				}
 			}
