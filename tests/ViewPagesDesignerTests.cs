@@ -241,6 +241,21 @@ namespace Tests
         }
 
         [Fact]
+        public void DateRangePlannerRebuildsAnEventsEndOnItsOwnDay()
+        {
+            var planner = new BRIRENEX.WebPlanner.WebPlanner();
+            planner.Mode.PlannerType = BRIRENEX.WebPlanner.PlannerType.DayPeriod;
+            planner.Mode.PeriodStartDate = new DateTime(2030, 1, 1);
+            planner.Mode.PeriodEndDate = new DateTime(2030, 1, 7);
+            var type = new BRIRENEX.WebPlanner.PlannerTypeDayPeriod();
+            var item = new BRIRENEX.WebPlanner.PlannerEvent(planner);
+            DateTime end = new DateTime(2030, 1, 3, 10, 0, 0);
+            type.SetEventTime(planner, item, BRIRENEX.WebPlanner.TimeBoundaries.End, end);
+            type.UpdateItemTimes(planner.Mode, planner.Display, item);
+            Assert.Equal(end, item.PlannerEndTime);
+        }
+
+        [Fact]
         public void ChartFieldKeepsTheSecondYColumnOfItsSeries()
         {
             int viewPage = NewViewPage();

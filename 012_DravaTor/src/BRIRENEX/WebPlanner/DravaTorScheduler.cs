@@ -1297,9 +1297,10 @@ namespace BRIRENEX.WebPlanner
 
             DateTime dtBeginDay = mode.PeriodStartDate;
             DateTime dtBeginDate = dtBeginDay.AddDays(-item.BeginOffset + item.BeginCell);
-            // EndCell is already one past the last day, so the end date needs no minus 1 here.
-            // Both times keep their hour and minute, and seconds are dropped.
-            DateTime dtEndDate = dtBeginDay.AddDays(item.EndCell + item.EndOffset);
+            // EndCell is one past the last day, so an end with a time of day falls on the day
+            // before it, while a midnight end is that day's start. Both times keep their hour and
+            // minute, and seconds are dropped.
+            DateTime dtEndDate = dtBeginDay.AddDays(item.EndCell + item.EndOffset - (item.PlannerEndTime.TimeOfDay.Ticks > 0 ? 1 : 0));
             DateTime dtCurrentBeginTime = item.PlannerStartTime;
             DateTime dtCurrentEndTime = item.PlannerEndTime;
             item.PlannerStartTime = new DateTime(dtBeginDate.Year, dtBeginDate.Month, dtBeginDate.Day,
