@@ -249,10 +249,13 @@ namespace Tests
             planner.Mode.PeriodEndDate = new DateTime(2030, 1, 7);
             var type = new BRIRENEX.WebPlanner.PlannerTypeDayPeriod();
             var item = new BRIRENEX.WebPlanner.PlannerEvent(planner);
-            DateTime end = new DateTime(2030, 1, 3, 10, 0, 0);
-            type.SetEventTime(planner, item, BRIRENEX.WebPlanner.TimeBoundaries.End, end);
-            type.UpdateItemTimes(planner.Mode, planner.Display, item);
-            Assert.Equal(end, item.PlannerEndTime);
+            // within the period, and three days past its end
+            foreach (DateTime end in new[] { new DateTime(2030, 1, 3, 10, 0, 0), new DateTime(2030, 1, 10, 10, 0, 0) })
+            {
+                type.SetEventTime(planner, item, BRIRENEX.WebPlanner.TimeBoundaries.End, end);
+                type.UpdateItemTimes(planner.Mode, planner.Display, item);
+                Assert.Equal(end, item.PlannerEndTime);
+            }
         }
 
         [Fact]

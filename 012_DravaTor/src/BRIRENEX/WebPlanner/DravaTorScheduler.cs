@@ -1213,10 +1213,11 @@ namespace BRIRENEX.WebPlanner
                 TimeSpan ts = timeValue.Date.Date.Subtract(periodEnd.Date.Date);
 
                 // Days past the period end go into EndOffset, minus 1 because the period's last
-                // day is itself a cell: ending 3 days after the period end gives an offset of 2.
+                // day is itself a cell, plus the day an end with a time of day fills: ending at
+                // midnight 3 days after the period end gives an offset of 2.
                 if (DateTime.Compare(timeValue.Date.Date, periodEnd.Date.Date) > 0)
                 {
-                    item.EndOffset = ts.Days - 1;
+                    item.EndOffset = ts.Days - 1 + extraDay;
                 }
 
                 // With overflow, the end cell is pinned to one past the period's last day.
