@@ -106,7 +106,7 @@ namespace Tests
     {
         readonly CookieContainer cookies = new CookieContainer();
         readonly string root;
-        public string ContentType;
+        public string ContentType, UserAgent;
 
         public Browser(string root) { this.root = root; }
 
@@ -114,6 +114,7 @@ namespace Tests
         {
             var request = (HttpWebRequest)WebRequest.Create(root + page);
             request.CookieContainer = cookies;
+            request.UserAgent = UserAgent;
             if (body != null)
             {
                 request.Method = "POST";
@@ -215,6 +216,22 @@ namespace Tests
             Assert.Contains("Apple", grid);
             Assert.Contains("Pear", grid);
             Assert.DoesNotContain("Carrot", grid);
+        }
+
+        [Fact]
+        public void FilterOfANumberColumnInSequencesListsAllItsValuesWhenTheyOutnumberItsLimit()
+        {
+            // three amounts (5, 12 or 13 after the Excel test, 7) over a limit of two, in a browser without AJAX lists: the values
+            // come from the database, each its own item since none follows another
+            DataGridHost.Sql("UPDATE scolumns SET filtergroup = 2, filterrpp = 2 WHERE id = 1002");
+            try
+            {
+                browser.UserAgent = "Opera/9.80 (J2ME/MIDP; Opera Mini/9.80)";
+                string amount = Regex.Match(browser.Get(Page), "ddl_InitAjax\\(this, 0, 100, 1002,.*?</select>", RegexOptions.Singleline).Value;
+                Assert.Equal(DataGridHost.Sql("SELECT GROUP_CONCAT(DISTINCT amount ORDER BY amount) FROM ng_items").ToString(),
+                    string.Join(",", Regex.Matches(amount, "value=\"4\b(\\d+)\"").Cast<Match>().Select(m => m.Groups[1].Value)));
+            }
+            finally { DataGridHost.Sql("UPDATE scolumns SET filtergroup = NULL, filterrpp = NULL WHERE id = 1002"); }
         }
 
         [Fact]

@@ -1011,6 +1011,8 @@ public partial class FilterAnalyzer {
                     }
 
                     if (foo) {
+                        // foo becomes InsertValue's open-run flag here too, as in the view path.
+                        foo = false;
                         if (AllowAjax) {
                             cancelled = true;
                         }
@@ -1195,6 +1197,10 @@ public partial class FilterAnalyzer {
                             catch (Exception e) {
                                 Log.WriteToLogsDirectory("System", "Reading filter values * " + q2 + " ERROR " + e.Message);
                             }
+                        }
+
+                        if (foo) {
+                            InsertSequence();
                         }
                     }
                     else {
