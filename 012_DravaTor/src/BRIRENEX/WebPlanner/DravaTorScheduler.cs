@@ -1213,10 +1213,11 @@ namespace BRIRENEX.WebPlanner
                 TimeSpan ts = timeValue.Date.Date.Subtract(periodEnd.Date.Date);
 
                 // Days past the period end go into EndOffset, minus 1 because the period's last
-                // day is itself a cell: ending 3 days after the period end gives an offset of 2.
+                // day is itself a cell, plus the day an end with a time of day fills: ending at
+                // midnight 3 days after the period end gives an offset of 2.
                 if (DateTime.Compare(timeValue.Date.Date, periodEnd.Date.Date) > 0)
                 {
-                    item.EndOffset = ts.Days - 1;
+                    item.EndOffset = ts.Days - 1 + extraDay;
                 }
 
                 // With overflow, the end cell is pinned to one past the period's last day.
@@ -1297,9 +1298,10 @@ namespace BRIRENEX.WebPlanner
 
             DateTime dtBeginDay = mode.PeriodStartDate;
             DateTime dtBeginDate = dtBeginDay.AddDays(-item.BeginOffset + item.BeginCell);
-            // EndCell is already one past the last day, so the end date needs no minus 1 here.
-            // Both times keep their hour and minute, and seconds are dropped.
-            DateTime dtEndDate = dtBeginDay.AddDays(item.EndCell + item.EndOffset);
+            // EndCell is one past the last day, so an end with a time of day falls on the day
+            // before it, while a midnight end is that day's start. Both times keep their hour and
+            // minute, and seconds are dropped.
+            DateTime dtEndDate = dtBeginDay.AddDays(item.EndCell + item.EndOffset - (item.PlannerEndTime.TimeOfDay.Ticks > 0 ? 1 : 0));
             DateTime dtCurrentBeginTime = item.PlannerStartTime;
             DateTime dtCurrentEndTime = item.PlannerEndTime;
             item.PlannerStartTime = new DateTime(dtBeginDate.Year, dtBeginDate.Month, dtBeginDate.Day,
