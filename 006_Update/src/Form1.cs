@@ -231,8 +231,11 @@ namespace Update
 
 		private void Go()
 		{
-			btGo.Text=Dictionary.Cancel(lng);
-			btGo.Refresh();
+			BeginInvoke(new MethodInvoker(delegate
+			{
+				btGo.Text=Dictionary.Cancel(lng);
+				btGo.Refresh();
+			}));
 			
 			bool exitapp=false;
 			bool dllpresent=false;
@@ -302,13 +305,17 @@ namespace Update
 			{
 				if (!job) MessageBox.Show(ex.Message,"NET Pelnerix Update");
 				else exitapp=true;
-				Reset();
+				if (IsHandleCreated) BeginInvoke(new MethodInvoker(Reset));
 			}
 			
-			if (exitapp) Close();
+			//the controls belong to the window's thread; once the window is closed they are gone
+			if (IsHandleCreated) BeginInvoke(new MethodInvoker(delegate
+			{
+				if (exitapp) Close();
 			
-			btGo.Text=Dictionary.Update(lng);
-			btGo.Refresh();
+				btGo.Text=Dictionary.Update(lng);
+				btGo.Refresh();
+			}));
 		}
 		
 		private void Download(string filename)
@@ -319,10 +326,13 @@ namespace Update
 			WebResponse myWebResponse=myWebRequest.GetResponse();
 			
 			int filesize=(int)myWebResponse.ContentLength;
-			lblSize_.Text=FileSize(filesize);
-			lblBytesReceived_.Text="0b";
-			panel.Width=0;
-			gb.Refresh();
+			if (IsHandleCreated) BeginInvoke(new MethodInvoker(delegate
+			{
+				lblSize_.Text=FileSize(filesize);
+				lblBytesReceived_.Text="0b";
+				panel.Width=0;
+				gb.Refresh();
+			}));
 
 			//download
 			string tmpfile=Path.GetTempFileName();
@@ -339,9 +349,12 @@ namespace Update
 				if (bytesSize<=0) break;
 				fs.Write (buffer, 0, bytesSize);
 				receivedBytes += bytesSize;        
-				lblBytesReceived_.Text=FileSize(receivedBytes)+" ("+Math.Round((receivedBytes/filesize)*100)+"%)"; 
-				panel.Width=(int)((receivedBytes/filesize)*360);
-				gb.Refresh();
+				if (IsHandleCreated) BeginInvoke(new MethodInvoker(delegate
+				{
+					lblBytesReceived_.Text=FileSize(receivedBytes)+" ("+Math.Round((receivedBytes/filesize)*100)+"%)"; 
+					panel.Width=(int)((receivedBytes/filesize)*360);
+					gb.Refresh();
+				}));
 			}
 			ReceiveStream.Close();
 			fs.Close();
