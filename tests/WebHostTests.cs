@@ -142,5 +142,19 @@ namespace Tests
             Assert.StartsWith("0;", File.ReadAllText(log));
             Assert.Contains("id=\"Login1_bt\"", Get("Portlets.aspx"));
         }
+
+        // A view page's statistics are written on a thread of their own connection: when it does not open, the
+        // thread ends without them and closes the connection, as the host's other threads do.
+        [Fact]
+        public void StatisticsThreadWhoseConnectionFailsEndsQuietly()
+        {
+            Type type = typeof(DravaTor.DbConnection).Assembly.GetType("DravaTor.C.ViewPageInfo3");
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            object statistics = Activator.CreateInstance(type, true);
+            var conn = new DravaTor.DbConnection("Server=127.0.0.1;Port=1;Database=dravator;Uid=dravator;Pwd=dravator;");
+            type.GetField("conn", flags).SetValue(statistics, conn);
+            type.GetMethod("WriteStatistics_Execute", flags).Invoke(statistics, null);
+            Assert.True(conn.IsDisposed);
+        }
     }
 }

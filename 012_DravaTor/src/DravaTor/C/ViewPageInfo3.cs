@@ -45,10 +45,10 @@ namespace DravaTor.C
 		
 		private void WriteStatistics_Execute()
 		{
-			conn.Open();
-		
 			try
 			{
+				conn.Open();
+		
 				DateTime pageStatisticsTime = DateTime.MinValue;
 				
 				DbCommand cmd = new DbCommand(
