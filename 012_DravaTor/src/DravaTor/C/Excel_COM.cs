@@ -579,12 +579,11 @@ namespace DravaTor.C
 					}
 				}
 				
-				// With no data, blank data rows are added so the placeholders in the block are
+				// With no data, one blank record is added so the placeholders in the block are
 				// still replaced rather than left as text.
 				if(data.Rows.Count == 0)
 				{
-					for(int i = 0; i < variableRows; i++)
-						data.Rows.Add(data.NewRow());
+					data.Rows.Add(data.NewRow());
 				}
 			}
 			
