@@ -323,34 +323,6 @@ namespace DravaTor.C
       t_stemplates.Columns.Add("finalfilename");
       bool hasToImportSystemPart = false;
 
-      if(t_sapps.Rows.Count == 1 && ((int) t_sapps.Rows[0]["id"]) == 1)
-      {
-        hasToImportSystemPart = true;
-
-        MultipleDataSaver sa = new MultipleDataSaver();
-        AppInfo.Delete(1, true, sa, user, conn);
-        sa.Execute(cmd);
-        if(sa.ErrorLog != null)
-          Log.WriteToLogsDirectory("System", "MultipleDataSaver ERROR" + "\r\n" + sa.ErrorLog);
-
-        cmd.CommandText = "DELETE FROM susers_rights";
-        cmd.ExecuteNonQuery();
-        cmd.CommandText = "DELETE FROM susergroups_rights";
-        cmd.ExecuteNonQuery();
-
-        AppGroupInfo.ClearCache(false, null);
-        AppInfo.ClearCache(false, null);
-        CategoryInfo.ClearCache(false, null);
-        ViewPageInfo.ClearCache(false, null);
-        ViewFieldInfo.ClearCache(false, null);
-        FormInfo.ClearCache(false, null);
-        Export.ClearCache(false, null);
-        ColumnInfo.ClearCache(false, null);
-        Assignments.ClearCache(false, null);
-        QueryBuilder.ClearCache(false, null);
-        Script.ClearCache(false, null);
-      }
-
       cmd.Transaction = conn.BeginTransaction();
 
       MultipleDataSaver f;
@@ -367,6 +339,37 @@ namespace DravaTor.C
 
       try
       {
+        // A system part replaces the system application and all rights within the transaction;
+        // the old application's files are deleted once it is committed.
+        MultipleDataSaver sa = new MultipleDataSaver();
+
+        if(t_sapps.Rows.Count == 1 && ((int) t_sapps.Rows[0]["id"]) == 1)
+        {
+          hasToImportSystemPart = true;
+
+          AppInfo.Delete(1, true, sa, user, conn);
+          sa.Execute(cmd);
+          if(sa.ErrorLog != null)
+            Log.WriteToLogsDirectory("System", "MultipleDataSaver ERROR" + "\r\n" + sa.ErrorLog);
+
+          cmd.CommandText = "DELETE FROM susers_rights";
+          cmd.ExecuteNonQuery();
+          cmd.CommandText = "DELETE FROM susergroups_rights";
+          cmd.ExecuteNonQuery();
+
+          AppGroupInfo.ClearCache(false, null);
+          AppInfo.ClearCache(false, null);
+          CategoryInfo.ClearCache(false, null);
+          ViewPageInfo.ClearCache(false, null);
+          ViewFieldInfo.ClearCache(false, null);
+          FormInfo.ClearCache(false, null);
+          Export.ClearCache(false, null);
+          ColumnInfo.ClearCache(false, null);
+          Assignments.ClearCache(false, null);
+          QueryBuilder.ClearCache(false, null);
+          Script.ClearCache(false, null);
+        }
+
         for(i = 0; i < t_sfiles.Rows.Count; i ++)
           tFiles.Add
           (
@@ -1408,6 +1411,7 @@ namespace DravaTor.C
         }
 
         cmd.Transaction.Commit();
+        sa.DeleteFiles();
       }
       catch(System.Exception e)
       {
