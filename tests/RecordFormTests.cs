@@ -144,6 +144,18 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEditSavesTheRecordOfThePageWhateverRecordIdIsPostedBack()
+        {
+            string page = "Form.aspx?form=" + FormId;
+            Post(page, Get(page), "btSave", Values("Alice", "1"));
+            Post(page, Get(page), "btSave", Values("Bob", "2"));
+            object alice = Scalar("SELECT id FROM recordformtest WHERE name = 'Alice'"), bob = Scalar("SELECT id FROM recordformtest WHERE name = 'Bob'");
+            page += "&id=" + alice;
+            Post(page, Get(page), "btSave", new Dictionary<string, string> { { "hfID", bob.ToString() }, { "C1$tb", "3" } });
+            Assert.Equal("Alice:3 Bob:2", Scalar("SELECT GROUP_CONCAT(name, ':', amount ORDER BY name SEPARATOR ' ') FROM recordformtest"));
+        }
+
+        [Fact]
         public void ARecordSavedOnALinkedFormReachesTheRemoteFormAndItsEditFollows()
         {
             // the host is its own linked server; the synchronisation password is stored as Portal_Modify stores it

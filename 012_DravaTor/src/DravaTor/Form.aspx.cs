@@ -845,7 +845,7 @@ namespace DravaTor
 			System.Threading.Thread.CurrentThread.CurrentCulture = Parser.DateCulture;
 			C.Client.RegisterDateSeparator(Page, user);
 
-			ds = new DataSaverSynchro(QS.Form, nID = Data.IdAfterSynchro(Page.IsPostBack ? Parser.ToInt32(Request.Form[hfID.UniqueID]) : QS.ID, QS.Form, conn), user, conn);
+			ds = new DataSaverSynchro(QS.Form, nID = Data.IdAfterSynchro(Page.IsPostBack && QS.ID == 0 ? Parser.ToInt32(Request.Form[hfID.UniqueID]) : QS.ID, QS.Form, conn), user, conn);
 
 			ds.FormInfo.LoadAllowModify(user, conn);
 			conn.Register(ds.newdata, ds.history, Page, lblMessage, user);
