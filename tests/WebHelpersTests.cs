@@ -126,5 +126,13 @@ namespace Tests
 
             Assert.Equal("<p>Hello <b>world</b></p>", html);
         }
+
+        [Fact]
+        public void ATextAreaValueIsShownAsItsTextWithItsLineBreaks()
+        {
+            string html = Parser.FormatValue(Parser.FormatDetail, "a <b> c\r\nTom & Jerry", "note", "TextArea", "", "", false, false, false, "", true, false, null, null);
+
+            Assert.Equal("a &lt;b&gt; c<br>Tom &amp; Jerry", html);
+        }
     }
 }

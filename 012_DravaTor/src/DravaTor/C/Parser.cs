@@ -599,7 +599,7 @@ namespace DravaTor.C
 					}
 					break;
 				case "TextArea":
-					if (html) s = s.Replace("\r\n", "<br>");
+					if (html) s = HttpUtility.HtmlEncode(s).Replace("\r\n", "<br>");
 					else s = s.Replace("\r\n", "\n");
 					break;
 				case "ListBox":
