@@ -22,6 +22,7 @@ public class Restart : System.Web.UI.Page
 	private void Page_Load(object sender, System.EventArgs e)
 	{
 		if (Sys.WebDemo) return;
+		if (!C.User.Current.AdministratorRights) return;
 
 		CSS oCSS = new CSS();	// CSS
 		oCSS.LoadCurrent(null);
