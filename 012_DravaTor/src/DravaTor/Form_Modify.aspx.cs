@@ -257,8 +257,8 @@ namespace DravaTor
 			}
 			var conn = new DbConnection(Conn.ConnectionString);
 			conn.Open();
-			// A second connection is passed to child-rights saving and column cache clearing while
-			// conn holds the open transaction.
+			// A second connection is passed to child-rights saving while conn holds the open
+			// transaction.
 			var conn2 = new DbConnection(Conn.ConnectionString);
 			conn2.Open();
 			int f = QS.Form;
@@ -289,8 +289,6 @@ namespace DravaTor
 					if (this.chbRR.Checked || this.chbAR.Checked || this.chbRR2.Checked)
 					{
 						Rights.Save_Form_Children(f, this.mlb2.Selected, this.chbAR.Checked ? this.mlb2.Selected : null, this.chbRR2.Checked ? this.mlb2.Selected : null, dbc, conn2);
-						ColumnInfo.ClearCache(true, conn2);
-						new ColumnInfo2().RebuildRights();
 					}
 				}
 				// A new form gets a Title column holding its name and a separator Space line, both
@@ -312,9 +310,13 @@ namespace DravaTor
 				// Caches are cleared only after commit, so other requests never reload uncommitted
 				// data.
 				FormInfo.ClearCache(true, conn);
-				if (QS.Form == 0)
+				if (QS.Form == 0 || this.chbRR.Checked || this.chbAR.Checked || this.chbRR2.Checked)
 				{
 					ColumnInfo.ClearCache(true, conn);
+				}
+				if (QS.Form != 0 && (this.chbRR.Checked || this.chbAR.Checked || this.chbRR2.Checked))
+				{
+					new ColumnInfo2().RebuildRights();
 				}
 				C.QueryBuilder.ClearCache(true, conn);
 			}
