@@ -134,5 +134,13 @@ namespace Tests
 
             Assert.Equal("a &lt;b&gt; c<br>Tom &amp; Jerry", html);
         }
+
+        [Fact]
+        public void ATextAreaValueInAGridIsShownAsItsTextWithItsLineBreaks()
+        {
+            string html = Parser2.FormatValue(Parser2.ValueStyle.Grid, "<b>x</b> & y\r\na < b", 100, 1, 0, 1005, "Note", "note", "TextArea", "", "", false, false, false, false, false, false, "", true, true, true, false, false, false, false, null, false, new User(), null);
+
+            Assert.Equal("&lt;b&gt;x&lt;/b&gt; &amp; y<br>a &lt; b", html);
+        }
     }
 }

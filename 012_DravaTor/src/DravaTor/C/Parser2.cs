@@ -588,7 +588,8 @@ namespace DravaTor.C
 				#endregion
 				#region 1 TextArea
 				case 1:
-					if (html) value = value.Replace("\r\n", "<br>").Replace("  ", "&nbsp;&nbsp;");
+					// Text is encoded to show as text; an ngef2/ngefx2 expression, evaluated below, is left unencoded.
+					if (html) value = (readOnly && hidden && (value.StartsWith("ngef2(") || value.StartsWith("ngefx2(")) && value.EndsWith(")") ? value : HttpUtility.HtmlEncode(value)).Replace("\r\n", "<br>").Replace("  ", "&nbsp;&nbsp;");
 					else value = value.Replace("\r\n", "\n");
 
 					if (readOnly && hidden)
