@@ -272,8 +272,8 @@ namespace DravaTor {
 
 			DbConnection conn = new DbConnection(Conn.ConnectionString);
 			conn.Open();
-			// A second connection is passed to the child-rights save and the field cache clear,
-			// alongside the transaction on conn.
+			// A second connection is passed to the child-rights save, alongside the transaction on
+			// conn.
 			DbConnection conn2 = new DbConnection(Conn.ConnectionString);
 			conn2.Open();
 
@@ -312,15 +312,19 @@ namespace DravaTor {
 				if (QS.ViewPage != 0) {
 					if (chbRR.Checked || chbAR.Checked || chbRR2.Checked) {
 						Rights.Save_ViewPage_Children(viewPage, data, chbAR.Checked ? mlb.Selected : null, chbRR2.Checked ? mlb.Selected : null, cm, conn2);
-						ViewFieldInfo.ClearCache(true, conn2);
+					}
+				}
+				cm.Transaction.Commit();
+				// The caches are cleared and the rights rebuilt only after a successful commit. On
+				// failure the transaction is rolled back and the error rethrown through cm.ThrowException.
+				ViewPageInfo.ClearCache(true, conn);
+				if (QS.ViewPage != 0) {
+					if (chbRR.Checked || chbAR.Checked || chbRR2.Checked) {
+						ViewFieldInfo.ClearCache(true, conn);
 						new ViewPageInfo2().RebuildRights();
 						new ViewFieldInfo2().RebuildRights();
 					} else if (Rights.Ids(last) != Rights.Ids(data)) new ViewPageInfo2().RebuildRights();
 				}
-				cm.Transaction.Commit();
-				// The cache is cleared only after a successful commit. On failure the transaction
-				// is rolled back and the error rethrown through cm.ThrowException.
-				ViewPageInfo.ClearCache(true, conn);
 			} catch (Exception me) {
 				cm.Transaction.Rollback();
 				cm.ThrowException(me, conn, conn2);
