@@ -217,6 +217,18 @@ namespace Tests
             Assert.DoesNotContain("Carrot", grid);
         }
 
+        [Theory]
+        [InlineData(Page, "DataGrid_SortOrder.aspx?qid=100&form=100&hfvalue=C0_h4")]
+        public void SortOrderLoadsOnlyTheQueryThatItsGridWrote(string page, string sortOrder)
+        {
+            // the popup's hidden field takes the opener's query attribute; an edited one loads nothing
+            string query = HttpUtility.HtmlDecode(Regex.Match(browser.Get(page), "<h4 id=\"C0_h4\" query=\"([^\"]*)\"").Groups[1].Value);
+            string html = browser.Get(sortOrder);
+            Func<string, string> load = q => browser.Post(sortOrder, html, new Dictionary<string, string> { { "HfValue1$hf", q }, { "ddl", "name" }, { "bt.x", "1" }, { "bt.y", "1" } });
+            Assert.Contains(">Carrot</option>", load(query));
+            Assert.DoesNotContain(">Carrot</option>", load(query.Replace(" ASC,", " DESC,")));
+        }
+
         [Fact]
         public void ColumnHeaderSortsAndASecondClickTurnsTheOrder()
         {

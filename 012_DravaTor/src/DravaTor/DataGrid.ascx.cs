@@ -168,7 +168,7 @@ namespace DravaTor
 		{
 			set
 			{
-				h4.Attributes["query"] = HfValue.Encode(value);
+				h4.Attributes["query"] = HfValue.Encode(C.HfValue.Keep(value));
 			}
 			get
 			{

@@ -104,7 +104,7 @@ namespace DravaTor
 			string q = HfValue1.Value;
 			if (Request.QueryString ["pid"] != null)
 				q = q.Replace (".pid = 0 ", ".pid = " + Parser.ToInt32 (Request.QueryString ["pid"]) + ' ');
-			DataTable dt = Data.Get (q, conn);
+			DataTable dt = C.HfValue.Kept (HfValue1.Value) ? Data.Get (q, conn) : new DataTable ();
 			DataTable ns = new DataTable ();
 			DataTable cols = ddl.SelectedIndex != 0 ? null : C.Export.GetColumns (new C.QueryBuilder (C.QS.QID, user, conn), false, false, false, user, conn);
 			ns.Columns.Add ("id");

@@ -108,7 +108,7 @@ namespace DravaTor {
 		}
 		public string Query{
 			get { return HfValue.Decode(h4.Attributes["query"]); }
-			set { h4.Attributes["query"] = HfValue.Encode(value); }
+			set { h4.Attributes["query"] = HfValue.Encode(C.HfValue.Keep(value)); }
 		}
 		public string XmlPath{
 			get { return lXml.Text; }
