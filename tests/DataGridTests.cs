@@ -71,7 +71,12 @@ namespace Tests
                 INSERT INTO sviewfields (id, viewpage, name, type, query, sortid, `system`, newrecord, showfilters, usefilteratonce, showgrid, showdetails, showtooltip, showfooter, showuppertoolbar, excelimport, multipleassignment, runscript, sheets)
                   VALUES (102, 101, 'Items', 'DataGrid', 100, 1000, 'False', 'False', 'True', 'False', 'True', 'False', 'False', 'False', 'False', 'False', 'False', 'False', 'False'),
                   (103, 101, 'History', 'History', 100, 1001, 'False', 'False', 'True', 'False', 'True', 'False', 'False', 'False', 'False', 'False', 'False', 'False', 'False');
-                INSERT INTO sviewpages_rights (groupid, viewpageid) VALUES (2, 100), (2, 101); INSERT INTO sviewfields_rights (groupid, viewfieldid) VALUES (2, 100), (2, 101), (2, 102), (2, 103);
+                INSERT INTO squerybuilder (id, form, colorcolumn, colortext, columnid, datecolumn, distinct2, form2, joincolumn, joincolumn2, jointype, jointype2, saveto, sortcolumn, sortdirection, stat)
+                  VALUES (101, 100, 0, 'False', 1001, 0, 'False', 0, 0, 0, 'LEFT', 0, 'False', 1002, 'ASC', 'False');
+                INSERT INTO sviewpages (id, app, name, form, type, sortid, `system`, backviewpage, category) VALUES (102, 1, 'Items tree', 0, 0, 1002, 'False', 0, 0);
+                INSERT INTO sviewfields (id, viewpage, name, type, query, sortid, `system`, newrecord, showfilters, usefilteratonce, showgrid, showdetails, showtooltip, showfooter, showuppertoolbar, excelimport, multipleassignment, runscript, sheets, alternatecolor, texttype)
+                  VALUES (104, 102, 'Tree', 'Tree', 101, 1000, 'False', 'False', 'False', 'False', 'False', 'False', 'False', 'False', 'False', 'False', 'False', 'False', 'True', 'False', 0);
+                INSERT INTO sviewpages_rights (groupid, viewpageid) VALUES (2, 100), (2, 101), (2, 102); INSERT INTO sviewfields_rights (groupid, viewfieldid) VALUES (2, 100), (2, 101), (2, 102), (2, 103), (2, 104);
                 INSERT INTO scolumns_rights (groupid, columnid) VALUES (2, 1001), (2, 1002), (2, 1003), (2, 1004); INSERT INTO stables_rights_modify (groupid, form) VALUES (2, 100);
                 INSERT INTO ng_items (`system`, pform, pid, userid, id2, pid2, name, amount, date_, kind) VALUES
                   ('False', 0, 0, 1, 0, 0, 'Apple', 5, '2026-01-10', 'Fruit'), ('False', 0, 0, 1, 0, 0, 'Carrot', 12, '2026-02-11', 'Vegetable'),
@@ -85,10 +90,10 @@ namespace Tests
         void Drop()
         {
             Sql(@"DROP TABLE IF EXISTS ng_items; DROP TABLE IF EXISTS ng_items_history;
-                DELETE FROM stables WHERE id = 100; DELETE FROM scolumns WHERE form = 100 OR id BETWEEN 1001 AND 1004; DELETE FROM squerybuilder WHERE id = 100;
-                DELETE FROM sdefaultcolumns WHERE query = 100; DELETE FROM sviewpages WHERE id IN (100, 101); DELETE FROM sviewfields WHERE viewpage IN (100, 101) OR id BETWEEN 100 AND 103;
-                DELETE FROM susers_vf WHERE query = 100; DELETE FROM susers_vfc WHERE query = 100; DELETE FROM smultiselect WHERE query = 100; DELETE FROM sviewpages_rights WHERE viewpageid IN (100, 101);
-                DELETE FROM sviewfields_rights WHERE viewfieldid BETWEEN 100 AND 103; DELETE FROM scolumns_rights WHERE columnid BETWEEN 1001 AND 1004;
+                DELETE FROM stables WHERE id = 100; DELETE FROM scolumns WHERE form = 100 OR id BETWEEN 1001 AND 1004; DELETE FROM squerybuilder WHERE id IN (100, 101);
+                DELETE FROM sdefaultcolumns WHERE query = 100; DELETE FROM sviewpages WHERE id IN (100, 101, 102); DELETE FROM sviewfields WHERE viewpage IN (100, 101, 102) OR id BETWEEN 100 AND 104;
+                DELETE FROM susers_vf WHERE query IN (100, 101); DELETE FROM susers_vfc WHERE query IN (100, 101); DELETE FROM smultiselect WHERE query = 100; DELETE FROM sviewpages_rights WHERE viewpageid IN (100, 101, 102);
+                DELETE FROM sviewfields_rights WHERE viewfieldid BETWEEN 100 AND 104; DELETE FROM scolumns_rights WHERE columnid BETWEEN 1001 AND 1004;
                 DELETE FROM stables_rights_modify WHERE form = 100;");
         }
 
@@ -194,7 +199,7 @@ namespace Tests
         public DataGridTests(DataGridHost host)
         {
             // the user's grid settings (sorting, filters) are kept between requests: each test starts without them
-            DataGridHost.Sql("DELETE FROM susers_vf WHERE query = 100; DELETE FROM susers_vfc WHERE query = 100;");
+            DataGridHost.Sql("DELETE FROM susers_vf WHERE query IN (100, 101); DELETE FROM susers_vfc WHERE query IN (100, 101);");
             browser = new Browser(host.Url);
         }
 
@@ -219,7 +224,8 @@ namespace Tests
 
         [Theory]
         [InlineData(Page, "DataGrid_SortOrder.aspx?qid=100&form=100&hfvalue=C0_h4")]
-        public void SortOrderLoadsOnlyTheQueryThatItsGridWrote(string page, string sortOrder)
+        [InlineData("ViewPage.aspx?viewpage=102", "Tree_SortOrder.aspx?qid=101&form=100&hfvalue=C0_h4")]
+        public void SortOrderLoadsOnlyTheQueryThatItsGridOrTreeWrote(string page, string sortOrder)
         {
             // the popup's hidden field takes the opener's query attribute; an edited one loads nothing
             string query = HttpUtility.HtmlDecode(Regex.Match(browser.Get(page), "<h4 id=\"C0_h4\" query=\"([^\"]*)\"").Groups[1].Value);

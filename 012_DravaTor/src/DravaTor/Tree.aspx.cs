@@ -346,7 +346,7 @@ namespace DravaTor
 				
 				DravaTor.C.Controls.SetDisplay(Table3.Rows[1].Style, btCancelSearch.Visible || activatesearch);
 				
-				h4.Attributes["query"] = qb.GetQuery(0, true, qb.DbCondition.ToString() + qb.DbUserCondition.ToString() + " AND (" + idAlias + " IS NULL OR " + idAlias + " = 0)", qb.SortColumnInfo, qb.SortDirection);
+				h4.Attributes["query"] = C.HfValue.Keep(qb.GetQuery(0, true, qb.DbCondition.ToString() + qb.DbUserCondition.ToString() + " AND (" + idAlias + " IS NULL OR " + idAlias + " = 0)", qb.SortColumnInfo, qb.SortDirection));
 				
 				DataTable dt;
 				try

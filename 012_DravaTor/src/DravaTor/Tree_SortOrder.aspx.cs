@@ -181,7 +181,7 @@ public class Tree_SortOrder : Page {
         }
 
         // Data
-        DataTable ddt = Data.Get(sql, conn);
+        DataTable ddt = C.HfValue.Kept(HfValue1.Value) ? Data.Get(sql, conn) : new DataTable();
         int max = 100;
         foreach (DataRow dr in ddt.Rows){
             string text = dr[ddl.SelectedValue].ToString();
