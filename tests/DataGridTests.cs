@@ -222,6 +222,16 @@ namespace Tests
             Assert.DoesNotContain("Carrot", grid);
         }
 
+        [Fact]
+        public void FilterValuesFollowTheGridsQueryAndNotAConditionInTheRequest()
+        {
+            string html = browser.Get(Page);
+            string gcid = Regex.Match(html, "ddl_InitAjax\\(this, 0, 100, 1001, -1, (\\d+),").Groups[1].Value;
+            string values = browser.Get("Filters.aspx?qid=100&cid=1001&gcid=" + gcid + "&type=DataGrid&condition=" + HttpUtility.UrlEncode(" AND ng_items.kind = 'Vegetable'"));
+            Assert.Contains(">Apple</OPTION>", values);
+            Assert.Contains(">Pear</OPTION>", values);
+        }
+
         [Theory]
         [InlineData(Page, "DataGrid_SortOrder.aspx?qid=100&form=100&hfvalue=C0_h4")]
         [InlineData("ViewPage.aspx?viewpage=102", "Tree_SortOrder.aspx?qid=101&form=100&hfvalue=C0_h4")]

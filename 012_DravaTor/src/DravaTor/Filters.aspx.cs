@@ -38,7 +38,7 @@ public class Filters : System.Web.UI.Page
 					foreach (DataRow c in fa.columns)
 						if (fa.ID(c) == gcID) {
 							fa.Eval(c);
-							fa.SetupFilterCondition(c, condition);
+							fa.SetupFilterCondition(c, qb.DbCondition.ToString());
 							fa.Setup(ddl, c, null, false, search); 
 							break;
 						}
@@ -53,7 +53,7 @@ public class Filters : System.Web.UI.Page
 							DataRow c = (DataRow)fa.columns[i];
 							c["selectedvalue"] = Parser.ToString(Session["Picker" + cID + "_f_" + i]); //Selected value
 							fa.Eval(c);
-							fa.SetupFilterCondition(c, condition);
+							fa.SetupFilterCondition(c, qb.DbCondition.ToString());
 							fa.Setup(ddl, c, null, false, search);
 							break;
 						}
@@ -66,7 +66,7 @@ public class Filters : System.Web.UI.Page
 					foreach (DataRow c in fa.columns)
 					if (fa.ID(c) == gcID) {
 						fa.Eval(c);
-						fa.SetupFilterCondition(c, condition);
+						fa.SetupFilterCondition(c, qb.DbCondition.ToString());
 						fa.Setup(ddl, c, null, true, search); 
 						break;
 					}
@@ -145,7 +145,7 @@ public class Filters : System.Web.UI.Page
 									DataRow c2 = FilterAnalyzer.Column(c["name"].ToString(), i, columns2);
 									if (c2 != null) {
 										fa.Eval(c, c2);
-										fa.SetupFilterCondition(c2, conditions[i]);
+										fa.SetupFilterCondition(c2, qbs[i].DbCondition.ToString());
 									}
 								}
 								fa.Setup(ddl, c, null, false, search); 
