@@ -349,6 +349,9 @@ namespace Tests
             Assert.Equal(new DateTime(2026, 1, 10), sheet.GetRow(2).GetCell(3).DateCellValue);
             Assert.Equal("Fruit", sheet.GetRow(2).GetCell(4).StringCellValue);
             Assert.Equal(new[] { "Carrot", "Pear" }, new[] { 3, 4 }.Select(r => sheet.GetRow(r).GetCell(1).StringCellValue));
+            // a query that its grid did not write exports nothing
+            browser.PostData(excel, browser.Get(excel), new Dictionary<string, string> { { "HfValue1$hf", query.Replace(" ASC,", " DESC,") }, { "btOK", "OK" } });
+            Assert.NotEqual("application/vnd.ms-excel", browser.ContentType);
 
             sheet.GetRow(3).GetCell(2).SetCellValue(13);
             var changed = new MemoryStream();

@@ -232,6 +232,7 @@ namespace DravaTor
 
 		private void btOK_Click(object sender, System.EventArgs e)
 		{
+			if (!C.HfValue.Kept(HfValue1.Value)) return;
 			DbConnection Conn = new DbConnection(C.Conn.ConnectionString);
 			Conn.Open();
 			string param = HfValue1.Value;

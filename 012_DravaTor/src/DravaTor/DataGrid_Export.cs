@@ -128,6 +128,7 @@ namespace DravaTor
 		{
 			string root = System.Config.RootPath;
 			string param = HfValue1.Value;
+			if (!C.HfValue.Kept(param)) return;
 
             DbConnection Conn = new DbConnection(C.Conn.ConnectionString);
             Conn.Open();

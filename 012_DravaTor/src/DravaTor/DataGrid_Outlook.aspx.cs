@@ -77,6 +77,7 @@ namespace DravaTor
 
 		private void btOK_Click(object sender, System.EventArgs e)
 		{
+			if (!chbAllData.Checked && !C.HfValue.Kept(HfValue1.Value)) return;
 			// The mail message is built in memory and saved as a .eml file that the browser
 			// downloads.
 			CDO.Message m = new CDO.MessageClass();

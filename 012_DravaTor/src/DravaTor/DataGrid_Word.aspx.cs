@@ -77,6 +77,7 @@ namespace DravaTor
 		/// </summary>
 		private void btOK_Click(object sender, System.EventArgs e)
 		{
+			if (!chbAllData.Checked && !C.HfValue.Kept(HfValue1.Value)) return;
 			SqlConnection conn = new SqlConnection(Conn.ConnectionString);
 			conn.Open();
 			Word_COM Word1 = new Word_COM(conn);

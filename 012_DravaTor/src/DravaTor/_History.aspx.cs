@@ -97,7 +97,7 @@ using DravaTor.C;
 
       public string Query {
          get { return HfValue.Decode(h4.Attributes["query"]); }
-         set { h4.Attributes["query"] = HfValue.Encode(value); }
+         set { h4.Attributes["query"] = HfValue.Encode(C.HfValue.Keep(value)); }
       }
 
       C.DataGrid_Control Settings() {
