@@ -119,7 +119,6 @@ public class Filters : System.Web.UI.Page
 					condition.ToLower().IndexOf("alter") == -1 &&
 					condition.ToLower().IndexOf("drop") == -1 &&
 					(search == null || search.Length != 0 && !search.EndsWith("[*8*]"))) {
-					string[] conditions = System.Text.RegularExpressions.Regex.Split(condition, System.Text.RegularExpressions.Regex.Escape("[*VS*]")); //Delim
 					if (search != null) search = search.Replace("[*8*]", Convert.ToChar(8).ToString());
 					User user = C.User.Current;
 					DbConnection conn = new DbConnection(C.Conn.ConnectionString);

@@ -310,12 +310,13 @@ namespace DravaTor
 				// Caches are cleared only after commit, so other requests never reload uncommitted
 				// data.
 				FormInfo.ClearCache(true, conn);
-				if (QS.Form == 0 || this.chbRR.Checked || this.chbAR.Checked || this.chbRR2.Checked)
+				if (QS.Form == 0)
 				{
 					ColumnInfo.ClearCache(true, conn);
 				}
-				if (QS.Form != 0 && (this.chbRR.Checked || this.chbAR.Checked || this.chbRR2.Checked))
+				else if (this.chbRR.Checked || this.chbAR.Checked || this.chbRR2.Checked)
 				{
+					ColumnInfo.ClearCache(true, conn);
 					new ColumnInfo2().RebuildRights();
 				}
 				C.QueryBuilder.ClearCache(true, conn);
